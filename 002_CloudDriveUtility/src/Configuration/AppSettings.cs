@@ -1,0 +1,29 @@
+using System;
+
+namespace CloudDriveUtility.Configuration
+{
+    public class AppSettings
+    {
+        public bool IsVCRD64Bit { get; set; }
+        public bool Vc64Installed { get; set; }
+        public bool Vc32Installed { get; set; }
+        public bool Is64BitOs { get; } = Environment.Is64BitOperatingSystem;
+        public string ProgramDataPath { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        public string TempFolderName { get; set; } = "CloudDriveTemp";
+        public string ZipFileName { get; set; } = "sync_dependencies.zip";
+        public string DownloadPath { get; set; }
+        public string VcRedist32Url { get; } = "https://www.brivedor.com/downloads/valvotro/sync_dependencies.zip";
+        public string VcRedist64Url { get; } = "https://www.brivedor.com/downloads/valvotro/sync_dependencies_x64.zip";
+        public string LogFilePath { get; } = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\BriveDor\\IBCOMMON\\Installer\\CloudUtilityLog.txt";
+
+        public AppSettings()
+        {
+            UpdateDownloadPath();
+        }
+
+        public void UpdateDownloadPath()
+        {
+            DownloadPath = ProgramDataPath + "\\" + TempFolderName + "\\" + ZipFileName;
+        }
+    }
+}

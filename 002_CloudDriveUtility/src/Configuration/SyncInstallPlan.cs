@@ -1,0 +1,33 @@
+namespace CloudDriveUtility.Configuration
+{
+    public sealed class SyncInstallPlan
+    {
+        public SyncInstallScenario Scenario { get; }
+        public string PreCopyArchitecture { get; }
+        public VcInstallMode VcInstallMode { get; }
+        public string PostInstallCopyArchitecture { get; }
+        public bool Use64BitPackage { get; }
+        public bool ShowWaitMessage => VcInstallMode == VcInstallMode.Blocking;
+
+        public SyncInstallPlan(
+            SyncInstallScenario scenario,
+            string preCopyArchitecture,
+            VcInstallMode vcInstallMode,
+            string postInstallCopyArchitecture,
+            bool use64BitPackage)
+        {
+            Scenario = scenario;
+            PreCopyArchitecture = preCopyArchitecture;
+            VcInstallMode = vcInstallMode;
+            PostInstallCopyArchitecture = postInstallCopyArchitecture;
+            Use64BitPackage = use64BitPackage;
+        }
+    }
+
+    public enum SyncInstallCompletionMode
+    {
+        RequiresBlockingInstall,
+        ExitApplication,
+        BackgroundVcInstallStarted
+    }
+}

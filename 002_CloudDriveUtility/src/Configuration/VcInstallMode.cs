@@ -1,0 +1,9 @@
+namespace CloudDriveUtility.Configuration
+{
+    public enum VcInstallMode
+    {
+        None,
+        Blocking,
+        Background
+    }
+}

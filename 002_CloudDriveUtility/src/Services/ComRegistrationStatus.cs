@@ -1,0 +1,9 @@
+namespace CloudDriveUtility.Services
+{
+    public enum ComRegistrationStatus
+    {
+        AlreadyRegistered,
+        FreshlyRegistered,
+        Failed
+    }
+}

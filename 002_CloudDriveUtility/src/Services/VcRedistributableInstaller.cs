@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using CloudDriveUtility.Configuration;
+
+namespace CloudDriveUtility.Services
+{
+    public class VcRedistributableInstaller
+    {
+        public bool ShouldInstall(string fileName, AppSettings settings)
+        {
+            if (fileName.Equals("VC_redist.x64.exe", StringComparison.OrdinalIgnoreCase))
+            {
+                return Environment.Is64BitOperatingSystem && !settings.Vc64Installed;
+            }
+
+            return fileName.Equals("VC_redist.x86.exe", StringComparison.OrdinalIgnoreCase)
+                && !Environment.Is64BitOperatingSystem && !settings.Vc32Installed;
+        }
+
+        public bool Install(string installerPath)
+        {
+            try
+            {
+                var startInfo = new ProcessStartInfo
+                {
+                    FileName = installerPath,
+                    Arguments = "/SILENT /VERYSILENT /SUPPRESSMSGBOXES /NORESTART"
+                };
+                var fileName = Path.GetFileName(installerPath);
+
+                Log.WriteErrorLog("Visual C++ 2015 - 2022 Redistributables Installation Started [" + fileName + "]");
+
+                using (var process = Process.Start(startInfo))
+                {
+                    process.WaitForExit();
+                }
+
+                Log.WriteErrorLog("Visual C++ 2015 - 2022 Redistributables Installation Completed [" + fileName + "]");
+                return true;
+            }
+            catch (Exception ex)
+            {
+                var fileName = Path.GetFileName(installerPath);
+                Log.WriteErrorLog("File copy failed [" + fileName + "][" + ex.ToString() + "]");
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using Microsoft.Win32;
+using CloudDriveUtility.Configuration;
+
+namespace CloudDriveUtility.Services
+{
+    public class VcRuntimeDetector
+    {
+        private static readonly string[] VcRedistBaseMarkers =
+        {
+            "Microsoft Visual C++ 2015-2022",
+            "Microsoft Visual C++ v14 Redistributable"
+        };
+
+        public bool IsX86Installed()
+        {
+            return IsVcRuntimeInstalled("(x86)");
+        }
+
+        public bool IsX64Installed()
+        {
+            return IsVcRuntimeInstalled("(x64)");
+        }
+
+        public void RefreshInstallState(AppSettings settings)
+        {
+            settings.Vc64Installed = settings.Is64BitOs && IsVcRuntimeInstalled("(x64)");
+            settings.Vc32Installed = IsVcRuntimeInstalled("(x86)");
+        }
+
+        private bool IsVcRuntimeInstalled(string architectureMarker)
+        {
+            foreach (var registryView in new[] { RegistryView.Registry32, RegistryView.Registry64 })
+            {
+                using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                using (var uninstall = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"))
+                {
+                    if (uninstall == null)
+                    {
+                        continue;
+                    }
+
+                    foreach (var subKeyName in uninstall.GetSubKeyNames())
+                    {
+                        using (var appKey = uninstall.OpenSubKey(subKeyName))
+                        {
+                            var displayName = appKey?.GetValue("DisplayName") as string;
+                            if (IsMatchingVcRuntime(displayName, architectureMarker))
+                            {
+                                Log.WriteErrorLog(
+                                    "Detected VC runtime [" + architectureMarker + "] in registry display name: " + displayName);
+                                return true;
+                            }
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        private static bool IsMatchingVcRuntime(string displayName, string architectureMarker)
+        {
+            if (string.IsNullOrEmpty(displayName) || !displayName.Contains(architectureMarker))
+            {
+                return false;
+            }
+
+            foreach (var marker in VcRedistBaseMarkers)
+            {
+                if (displayName.Contains(marker))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+}

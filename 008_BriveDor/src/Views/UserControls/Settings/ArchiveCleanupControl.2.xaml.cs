@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using BriveDor.ViewModels.Helpers;
+using BriveDor.ViewModels.ServerBackup;
+using BriveDor.ViewModels.Settings;
+using IDUserControlLib.ViewModels.BaseViewModels;
+using IDUserControlLib.ViewModels.Utility;
+
+namespace BriveDor.Views.UserControls.Settings
+{
+    /// <summary>
+    /// Interaction logic for ArchiveCleanupControl.xaml
+    /// </summary>
+    public partial class ArchiveCleanupControl : UserControl
+    {
+        /// <summary>
+        /// There is no code-behind logic; the label and the cleanup toggle are defined entirely in
+        /// the XAML.
+        /// </summary>
+        public ArchiveCleanupControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxteZo.AdvanceBackupModel
+{
+    /// <summary>
+    /// Holds no members of its own.
+    /// </summary>
+    class AdvanceBackupModel: IAdvanceBackupModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+using System.Security.Permissions;
+
+namespace UserControls
+{
+}

@@ -1,0 +1,5 @@
+using System.Drawing.Drawing2D;
+
+namespace UserControls
+{
+}
