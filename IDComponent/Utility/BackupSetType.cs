@@ -1,0 +1,14 @@
+namespace IDComponent.Utility
+{
+    /// <summary>Kind of a backup set (decides its file name, folder and destination).</summary>
+    public enum BackupSetType
+    {
+        Normal, BackupNow, Backup, BackupData, NEW_BACKUPSET, Settings,
+        Online, OnlineBackup, OnlineBackupSet, Cloud,
+        Local, LocalBackup, LocalBackupSet, LocalUserProfile, LatestBackupset, Express, Express_Backup,
+        MappedDrive, NETWORK, NetworkBackup, SAN,
+        FileSystem, AI, IDMachineBkset, DiskImage, ImageBackupSets, Wimlib, Wimlib_ImageBackupSets, SystemState,
+        SQL, MSSQL, VssMsSql, MySQL, Oracle, OracleBkpSet, Exchange, ExchangeDatabase, SharePoint, SharePointOnline,
+        Office, VMware, HyperV
+    }
+}

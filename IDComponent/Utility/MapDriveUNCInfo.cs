@@ -1,0 +1,11 @@
+namespace IDComponent.Utility
+{
+    /// <summary>A mapped drive letter, its UNC path and the credentials saved for it.</summary>
+    public class MapDriveUNCInfo
+    {
+        public string DriveLetter { get; set; } = string.Empty;
+        public string UNCPath { get; set; } = string.Empty;
+        public string UserName { get; set; } = string.Empty;
+        public string Password { get; set; } = string.Empty;
+    }
+}
