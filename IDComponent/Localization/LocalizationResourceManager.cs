@@ -28,7 +28,7 @@ namespace IDComponent.Localization
 
         public string UserChosenLanguage { get; set; } = DefaultCulture;
         public string UserChosenPrevLanguage { get; set; } = string.Empty;
-        public string FilePath { get; set; } = Path.Combine(Path.GetDirectoryName(typeof(LocalizationResourceManager).Assembly.Location) ?? string.Empty, "Strings.ini");
+        public string FilePath { get; set; } = AppResource.ResourceDictionary.ShippedFile("Strings.ini");
 
         private LocalizationResourceManager() { }
 
