@@ -237,6 +237,18 @@ namespace IDComponent.Utility
         }
         #endregion
 
+        /// <summary>The AI assistant whose backup folder ("AI/&lt;name&gt;") holds one of the selected items; "" when none.</summary>
+        public string CheckIfAiItemsChecked(List<string> items)
+        {
+            foreach (string name in AiAssistantPathScanner.GetRegisteredProviderNames())
+            {
+                string dest = "/" + AiAssistantPathScanner.GetBackupDestination(name) + "/";
+                if ((items ?? new List<string>()).Any(i => ("/" + ConvertToUnixPath(i).Trim('/') + "/").IndexOf(dest, StringComparison.OrdinalIgnoreCase) >= 0))
+                    return name;
+            }
+            return string.Empty;
+        }
+
         #region System
         public bool GetProxyStatus()
         {
