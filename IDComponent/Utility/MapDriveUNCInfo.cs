@@ -7,5 +7,8 @@ namespace IDComponent.Utility
         public string UNCPath { get; set; } = string.Empty;
         public string UserName { get; set; } = string.Empty;
         public string Password { get; set; } = string.Empty;
+
+        /// <summary>The share answered when the details were read (only checked when asked).</summary>
+        public bool IsOpen { get; set; }
     }
 }

@@ -164,9 +164,10 @@ namespace IDComponent.Utility
             return true;
         }
 
-        public bool WriteBackupSetContent(string setName, string userName, List<string> content)
+        /// <summary>Writes the set's items given as text, one per line.</summary>
+        public bool WriteBackupSetContent(string setName, string userName, string content)
         {
-            return WriteBackupSetContent(setName, userName, content, 0, false, false);
+            return WriteBackupSetContent(setName, userName, (content ?? string.Empty).Split('\n').Select(l => l.TrimEnd('\r')).ToList(), 0, false, false);
         }
 
         /// <summary>
@@ -196,7 +197,7 @@ namespace IDComponent.Utility
                 added.Add(p);
             }
             if (added.Count > 0)
-                WriteBackupSetContent(setName, userName, content.Concat(added).ToList());
+                WriteBackupSetContent(setName, userName, content.Concat(added).ToList(), 0, false, false);
             return added;
         }
 

@@ -282,7 +282,8 @@ namespace IDComponent.Utility
             return ReadMapInformation(driveLetter, uncPath, false, false);
         }
 
-        public MapDriveUNCInfo ReadMapInformation(string driveLetter, string uncPath, bool matchPrefix, bool wifi)
+        /// <summary>Like ReadMapInformation(letter, unc); checkOpen also tests whether the share answers (IsOpen); wifi looks in the Wi-Fi devices.</summary>
+        public MapDriveUNCInfo ReadMapInformation(string driveLetter, string uncPath, bool checkOpen, bool wifi)
         {
             string letter = DriveKey(driveLetter);
             string unc = (uncPath ?? string.Empty).Trim().TrimEnd('\\');
@@ -291,10 +292,14 @@ namespace IDComponent.Utility
                 string remote = (m.RemotePath ?? string.Empty).TrimEnd('\\');
                 bool byLetter = letter.Length > 0 && string.Equals(DriveKey(m.LocalPath), letter, StringComparison.OrdinalIgnoreCase);
                 bool byUnc = unc.Length > 0 && (string.Equals(remote, unc, StringComparison.OrdinalIgnoreCase)
-                    || (matchPrefix && unc.StartsWith(remote + "\\", StringComparison.OrdinalIgnoreCase))
+                    || (remote.Length > 0 && unc.StartsWith(remote + "\\", StringComparison.OrdinalIgnoreCase))
                     || string.Equals(DriveKey(m.LocalPath), DriveKey(unc), StringComparison.OrdinalIgnoreCase));
                 if (byLetter || byUnc)
-                    return new MapDriveUNCInfo { DriveLetter = DriveKey(m.LocalPath), UNCPath = m.RemotePath, UserName = m.UserName, Password = m.Password };
+                    return new MapDriveUNCInfo
+                    {
+                        DriveLetter = DriveKey(m.LocalPath), UNCPath = m.RemotePath, UserName = m.UserName, Password = m.Password,
+                        IsOpen = checkOpen && Directory.Exists(FixPath(m.RemotePath))
+                    };
             }
             return null;
         }
@@ -310,7 +315,7 @@ namespace IDComponent.Utility
         public string GetUNCPath(string path, ref string userName, ref string password, bool useSaved)
         {
             string unc = GetUNCPath(path);
-            MapDriveUNCInfo info = IsDriveLocation(path) ? ReadMapInformation(path.Substring(0, 1), string.Empty) : ReadMapInformation(string.Empty, unc, true, false);
+            MapDriveUNCInfo info = IsDriveLocation(path) ? ReadMapInformation(path.Substring(0, 1), string.Empty) : ReadMapInformation(string.Empty, unc, false, false);
             if (info != null && (useSaved || string.IsNullOrEmpty(userName)))
             {
                 userName = info.UserName;
@@ -323,7 +328,7 @@ namespace IDComponent.Utility
 
         public string UNCPathToMappedDrive(string uncPath)
         {
-            MapDriveUNCInfo info = ReadMapInformation(string.Empty, uncPath, true, false);
+            MapDriveUNCInfo info = ReadMapInformation(string.Empty, uncPath, false, false);
             if (info == null || string.IsNullOrEmpty(info.DriveLetter)) return uncPath;
             return info.DriveLetter + uncPath.Trim().Substring(info.UNCPath.TrimEnd('\\').Length);
         }

@@ -250,6 +250,26 @@ namespace IDComponent.Utility
         }
 
         #region System
+        /// <summary>Measures the upload speed to the web service (256 KB probe) and keeps it, in KB/s, as "UploadRate" in the profile INI.</summary>
+        public void CalculateUploadRate()
+        {
+            try
+            {
+                byte[] probe = new byte[256 * 1024];
+                new Random().NextBytes(probe);
+                Stopwatch watch = Stopwatch.StartNew();
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                    client.UploadData("http://" + ResOr("ServerAddress", "127.0.0.1:8081") + "/cgi-bin/upload_rate", probe);
+                watch.Stop();
+                long rate = (long)(probe.Length / 1024.0 / Math.Max(watch.Elapsed.TotalSeconds, 0.001));
+                WriteUserProfile(JoinPath(APPDATA_PATH, IBCOMMON), IBWINIDRIVEINI, ELMERAIDRIVE, "UploadRate", rate.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            }
+            catch (Exception ex)
+            {
+                Write_Trace("CalculateUploadRate: " + ex.Message);
+            }
+        }
+
         public bool GetProxyStatus()
         {
             string server = string.Empty;

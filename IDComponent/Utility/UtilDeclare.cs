@@ -27,7 +27,7 @@ namespace IDComponent.Utility
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct WIN32_FIND_DATA
         {
-            public uint dwFileAttributes;
+            public FileAttributes dwFileAttributes;
             public System.Runtime.InteropServices.ComTypes.FILETIME ftCreationTime;
             public System.Runtime.InteropServices.ComTypes.FILETIME ftLastAccessTime;
             public System.Runtime.InteropServices.ComTypes.FILETIME ftLastWriteTime;
@@ -53,7 +53,7 @@ namespace IDComponent.Utility
             long size = info is FileInfo ? ((FileInfo)info).Length : 0;
             return new WIN32_FIND_DATA
             {
-                dwFileAttributes = (uint)info.Attributes,
+                dwFileAttributes = info.Attributes,
                 nFileSizeHigh = (uint)(size >> 32),
                 nFileSizeLow = (uint)(size & 0xFFFFFFFF),
                 cFileName = info.Name,
