@@ -1,0 +1,12 @@
+namespace IDComponent.TCP
+{
+    /// <summary>Kind of a <see cref="TCPMessage"/>.</summary>
+    public enum MessageType
+    {
+        Command,
+        Request,
+        Response,
+        Update,
+        BACKUP_RESTORE_RESULT
+    }
+}
