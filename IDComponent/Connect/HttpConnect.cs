@@ -12,9 +12,10 @@ namespace IDComponent.Connect
 {
     /// <summary>
     /// HTTP(S) calls to the product's web service. Hosts come from the callers (mostly from the
-    /// resources); the resource "WebServiceOverride" (host:port) sends every call to that address
-    /// instead, keeping the named host in the Host header. Loopback hosts are called over plain
-    /// http. A call that reaches no server returns false with the reply "sendfailure".
+    /// resources); a resource "Host.&lt;host&gt;" (host:port) sends the calls for a host that the
+    /// code names to that address instead, keeping the named host in the Host header. Loopback
+    /// hosts are called over plain http. A call that reaches no server returns false with the
+    /// reply "sendfailure".
     /// </summary>
     public class HttpConnect
     {
@@ -239,7 +240,7 @@ namespace IDComponent.Connect
             string host = slash < 0 ? server : server.Substring(0, slash);
             string path = slash < 0 ? string.Empty : server.Substring(slash);
             string target = host;
-            string over = ResourceDictionary.Resources.GetResource("WebServiceOverride");
+            string over = ResourceDictionary.Resources.GetResource("Host." + host);
             if (!string.IsNullOrEmpty(over))
             {
                 target = over;
