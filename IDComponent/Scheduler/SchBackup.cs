@@ -1,0 +1,354 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using IDComponent.BackupRestore;
+using IDComponent.Utility;
+
+namespace IDComponent.Scheduler
+{
+    /// <summary>
+    /// Scheduled backups: keeps the schedule records in the schedule data file (one record a
+    /// line, as the schedule screens write them) and runs the backup set of a record when it
+    /// falls due.
+    /// </summary>
+    public class SchBackup
+    {
+        public const string SCH_TIME_FORMAT = "MM-dd-yyyy H:mm:ss";
+        public const string IMMEDIATE = "Immediate";
+        public const string DAILY = "Daily";
+        private const string IBCOMMON = "IBCOMMON";
+
+        public delegate void ScheduleListUpdatedHandler(List<GlobalType.Scheduledval> schlist);
+        public event ScheduleListUpdatedHandler ScheduleListUpdated;
+
+        private readonly string sAppPath;
+        private readonly string sExePath;
+        private readonly Util objUtil;
+        private List<GlobalType.Scheduledval> m_schlist;
+        private GlobalType.Scheduledval m_dueSch;
+        private System.Threading.Timer m_timer;
+
+        /// <summary>Default backup set that context-menu and web-managed schedules use.</summary>
+        public string BackupsetName { get; set; } = "Default BackupSet";
+        /// <summary>Set while a context-menu backup set is being scheduled.</summary>
+        public bool IsContextMenuBkpset { get; set; }
+        /// <summary>True when the last ExecuteSchBackup ran its backup to the end.</summary>
+        public bool LastSchBackupRanToEnd { get; private set; }
+        /// <summary>Result of the last scheduled backup (items missing, bytes sent, errors).</summary>
+        public Backup LastBackup { get; private set; }
+
+        public SchBackup(string sAppPath, string sExePath)
+        {
+            this.sAppPath = sAppPath ?? string.Empty;
+            this.sExePath = sExePath ?? string.Empty;
+            this.objUtil = new Util(this.sAppPath, this.sExePath);
+            this.m_schlist = this.ReadSchList();
+        }
+
+        public SchBackup(string sAppPath, string sExePath, ref List<GlobalType.Scheduledval> schlist) : this(sAppPath, sExePath)
+        {
+            schlist = this.m_schlist;
+        }
+
+        private string SchDataFile
+        {
+            get
+            {
+                string sName = AppResource.ResourceDictionary.Resources.GetResource("schDataFile");
+                return EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + (string.IsNullOrEmpty(sName) ? "SchData.txt" : sName));
+            }
+        }
+
+        private List<GlobalType.Scheduledval> ReadSchList()
+        {
+            List<GlobalType.Scheduledval> list = new List<GlobalType.Scheduledval>();
+            if (!File.Exists(this.SchDataFile))
+                return list;
+            foreach (string sLine in File.ReadAllLines(this.SchDataFile, Encoding.UTF8))
+            {
+                GlobalType.Scheduledval schVal = new GlobalType.Scheduledval();
+                this.objUtil.LoadToSchedulerStruct(sLine, ref schVal);
+                if (!string.IsNullOrEmpty(schVal.BackupsetName) && !string.IsNullOrEmpty(schVal.username))
+                    list.Add(schVal);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Writes the list back; the record now running is kept in a leading cur_rec line.
+        /// </summary>
+        private void SaveSchList(string sCurrentRecord = "")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(this.SchDataFile));
+            List<string> lines = new List<string>();
+            if (!string.IsNullOrEmpty(sCurrentRecord))
+                lines.Add("<cur_rec>" + sCurrentRecord + "</cur_rec>");
+            lines.AddRange(this.m_schlist.Select(Util.SchedulerStructToLine));
+            File.WriteAllLines(this.SchDataFile, lines, new UTF8Encoding(false));
+            this.ScheduleListUpdated?.Invoke(this.m_schlist);
+        }
+
+        private int FindRecord(GlobalType.Scheduledval schVal)
+        {
+            if (!string.IsNullOrEmpty(schVal.recordno))
+            {
+                int i = this.m_schlist.FindIndex(s => s.recordno == schVal.recordno);
+                if (i >= 0)
+                    return i;
+            }
+            return this.m_schlist.FindIndex(s => string.Equals(s.username, schVal.username, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(s.BackupsetName, schVal.BackupsetName, StringComparison.OrdinalIgnoreCase)
+                && (s.ProfileUser ?? string.Empty) == (schVal.ProfileUser ?? string.Empty));
+        }
+
+        /// <summary>
+        /// Stores a schedule record for the user (a new record gets the next record number).
+        /// With bNoSchedule the set has no schedule any more and its record is removed.
+        /// bTrace writes the change to the scheduler trace; bKeepTime stores Nexttransfer as
+        /// given even when it lies in the past.
+        /// </summary>
+        public void WriteSchData(GlobalType.Scheduledval schVal, string sUsername, bool bNoSchedule, bool bTrace, bool bKeepTime)
+        {
+            this.m_schlist = this.ReadSchList();
+            schVal.username = sUsername;
+            int i = this.FindRecord(schVal);
+            if (bNoSchedule)
+            {
+                if (i >= 0)
+                    this.m_schlist.RemoveAt(i);
+            }
+            else
+            {
+                if (string.IsNullOrEmpty(schVal.recordno) || i < 0)
+                    schVal.recordno = i >= 0 ? this.m_schlist[i].recordno : (this.m_schlist.Select(s => int.TryParse(s.recordno, out int n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString();
+                if (!bKeepTime && schVal.ScheduledForDay != IMMEDIATE && TryParseTime(schVal.Nexttransfer, out DateTime dtNext) && dtNext < DateTime.Now)
+                    schVal.Nexttransfer = NextTransfer(schVal.ScheduledForDay, dtNext, DateTime.Now);
+                if (i >= 0)
+                    this.m_schlist[i] = schVal;
+                else
+                    this.m_schlist.Add(schVal);
+            }
+            this.SaveSchList();
+            if (bTrace)
+                this.objUtil.Write_Scheduler_Trace("[Schedule]: " + (bNoSchedule ? "removed " : "saved ") + schVal.BackupsetName + " for " + sUsername + " next " + schVal.Nexttransfer);
+        }
+
+        public void DeleteRecord(GlobalType.Scheduledval schVal)
+        {
+            this.m_schlist = this.ReadSchList();
+            int i = this.FindRecord(schVal);
+            if (i >= 0)
+            {
+                this.m_schlist.RemoveAt(i);
+                this.SaveSchList();
+            }
+        }
+
+        /// <summary>
+        /// Removes the records a previous sign-in left for other accounts on this profile.
+        /// </summary>
+        public void DeletePrevUserRecord(string sUsername, string sProfileName)
+        {
+            this.m_schlist = this.ReadSchList();
+            int nRemoved = this.m_schlist.RemoveAll(s => (string.IsNullOrEmpty(s.ProfileUser) || string.Equals(s.ProfileUser, sProfileName, StringComparison.OrdinalIgnoreCase))
+                && !string.Equals(s.username, sUsername, StringComparison.OrdinalIgnoreCase));
+            if (nRemoved > 0)
+                this.SaveSchList();
+        }
+
+        /// <summary>
+        /// Finds the record that is due now (an immediate one, or one whose next transfer time
+        /// has passed). iSchStatus is 3 when schedules exist, 2 when there are none.
+        /// </summary>
+        public bool LoadSchData(ref GlobalType.Scheduledval schVal, bool bOnlyCurrentProfile, bool bIncludeRestore, bool bAnyTime, ref int iSchStatus)
+        {
+            this.m_schlist = this.ReadSchList();
+            iSchStatus = this.m_schlist.Count > 0 ? 3 : 2;
+            DateTime dtNow = DateTime.Now;
+            foreach (GlobalType.Scheduledval sch in this.m_schlist.OrderBy(s => TryParseTime(s.Nexttransfer, out DateTime d) ? d : DateTime.MaxValue))
+            {
+                if (!bIncludeRestore && string.Equals(sch.BackupsetName, "Restore ItemSet", StringComparison.OrdinalIgnoreCase))
+                    continue;
+                if (bOnlyCurrentProfile && !string.IsNullOrEmpty(sch.ProfileUser) && !string.Equals(sch.ProfileUser, Environment.UserName, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                bool bDue = string.Equals(sch.ScheduledForDay, IMMEDIATE, StringComparison.OrdinalIgnoreCase)
+                    || (TryParseTime(sch.Nexttransfer, out DateTime dtNext) && (bAnyTime || dtNext <= dtNow));
+                if (bDue)
+                {
+                    schVal = sch;
+                    this.m_dueSch = sch;
+                    return true;
+                }
+            }
+            schVal = new GlobalType.Scheduledval();
+            this.m_dueSch = new GlobalType.Scheduledval();
+            return false;
+        }
+
+        /// <summary>
+        /// Keeps the schedule list fresh between the service's checks: re-reads the schedule
+        /// data file every minute.
+        /// </summary>
+        public void CreateTimerObject()
+        {
+            if (this.m_timer == null)
+                this.m_timer = new System.Threading.Timer(_ => { try { this.m_schlist = this.ReadSchList(); } catch (IOException) { } }, null, 60000, 60000);
+        }
+
+        /// <summary>
+        /// Runs the backup set of the record that LoadSchData found due, for the given profile,
+        /// then moves the record to its next time (or removes an immediate / one-time record).
+        /// nBandwidth is the share of bandwidth (percent) the engine may use.
+        /// </summary>
+        public void ExecuteSchBackup(string sCaller, string sProfile, string sOpType, int nBandwidth, bool bIsCDP)
+        {
+            this.LastSchBackupRanToEnd = false;
+            GlobalType.Scheduledval sch = this.m_dueSch;
+            if (string.IsNullOrEmpty(sch.BackupsetName))
+                return;
+            if (!string.IsNullOrEmpty(sch.ProfileUser) && !string.IsNullOrEmpty(sProfile) && !string.Equals(sch.ProfileUser, sProfile, StringComparison.OrdinalIgnoreCase))
+                return;
+            string sUserDir = EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
+            string sSetFile = Path.Combine(sUserDir, this.objUtil.GetBackupsetFilename(sch.BackupsetName, sch.username, false) + ".txt");
+            this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + " started by " + sCaller + " (" + sOpType + ")");
+            this.m_schlist = this.ReadSchList();
+            this.SaveSchList(sch.recordno);
+            try
+            {
+                Backup objBackup = new Backup();
+                this.LastBackup = objBackup;
+                if (!File.Exists(sSetFile))
+                {
+                    objBackup.sErrors = "Backup set file not found: " + sSetFile;
+                    this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + objBackup.sErrors);
+                }
+                else
+                {
+                    string sPassword = string.Empty;
+                    string sPwdFile = Path.Combine(sUserDir, sch.username + ".txt");
+                    if (File.Exists(sPwdFile))
+                        sPassword = File.ReadAllText(sPwdFile, Encoding.Unicode).Trim('\n', '\r');
+                    EVSAPIParameters objParams = new EVSAPIParameters();
+                    objParams.IntialiseEVSAPIParameters(new EVSGlobals(), new GlobalType.OperationTypes { backup = true }, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
+                        sch.username, sPassword, "SchBackup_term.txt", "SchBackup_FilesFrom.txt", "/", "OutputFile_SchBackup.txt", "ErrorFile_SchBackup.txt", string.Empty,
+                        "SchBackup_Args.txt", "/", "IDTEMP", string.Empty, string.Empty, string.Empty, 1, false,
+                        nBandwidth, true, DateTime.Now.ToString("yyyyMMddHHmmss"), this.sAppPath, "Backup", false, string.Empty, sch.BackupsetName, false,
+                        string.Empty, string.Empty, 0, false, sProfile, false, false,
+                        false, false, false, string.Empty, false, false, false);
+                    EVSOperations objEvs = new EVSOperations(this.sAppPath, this.sExePath, false);
+                    bool bOk = objBackup.StartBackup(objEvs, objParams, File.ReadAllLines(sSetFile, Encoding.UTF8));
+                    this.LastSchBackupRanToEnd = true;
+                    this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + (bOk ? " completed, " : " completed with errors (" + objBackup.sErrors + "), ") + objBackup.TotBackedupSize + " bytes");
+                }
+            }
+            finally
+            {
+                this.m_schlist = this.ReadSchList();
+                int i = this.FindRecord(sch);
+                if (i >= 0)
+                {
+                    GlobalType.Scheduledval done = this.m_schlist[i];
+                    done.Actualtransfer = DateTime.Now.ToString(SCH_TIME_FORMAT, CultureInfo.InvariantCulture);
+                    string sNext = TryParseTime(done.Nexttransfer, out DateTime dtNext) ? NextTransfer(done.ScheduledForDay, dtNext, DateTime.Now) : string.Empty;
+                    if (sNext == string.Empty)
+                        this.m_schlist.RemoveAt(i);
+                    else
+                    {
+                        done.Nexttransfer = sNext;
+                        this.m_schlist[i] = done;
+                    }
+                }
+                this.SaveSchList();
+                this.m_dueSch = new GlobalType.Scheduledval();
+            }
+        }
+
+        private string WebMgmtSchFile
+        {
+            get { return EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\WebMgmtSch.ini"); }
+        }
+
+        /// <summary>
+        /// Keeps the schedule that web management (or the context menu) chose for the default
+        /// backup set, for WriteDefaultBkupSch to apply.
+        /// </summary>
+        public void WriteWebMgmtSchINI(string sEnabled, string sScheduledForDay, string sNextTransfer, string sMailTo, string sMailNotify, string sProfileUser, string sCutoff)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(this.WebMgmtSchFile));
+            File.WriteAllLines(this.WebMgmtSchFile, new[]
+            {
+                "Enabled=" + sEnabled, "ScheduledForDay=" + sScheduledForDay, "Nexttransfer=" + sNextTransfer,
+                "Mailto=" + sMailTo, "mailnoti=" + sMailNotify, "ProfileUser=" + sProfileUser, "Cutoff=" + sCutoff
+            }, new UTF8Encoding(false));
+        }
+
+        /// <summary>
+        /// Writes the default backup set's schedule record from the web-management values: a
+        /// context-menu set runs immediately; "Enabled" other than "1" removes the record.
+        /// </summary>
+        public bool WriteDefaultBkupSch(string sUsername)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            if (File.Exists(this.WebMgmtSchFile))
+                foreach (string sLine in File.ReadAllLines(this.WebMgmtSchFile))
+                {
+                    int i = sLine.IndexOf('=');
+                    if (i > 0)
+                        values[sLine.Substring(0, i)] = sLine.Substring(i + 1);
+                }
+            if (values.Count == 0)
+                return false;
+            GlobalType.Scheduledval schVal = new GlobalType.Scheduledval
+            {
+                BackupsetName = this.BackupsetName,
+                ProfileUser = values["ProfileUser"],
+                Mailto = values["Mailto"],
+                mailnoti = values["mailnoti"],
+                ScheduledForDay = this.IsContextMenuBkpset || values["ScheduledForDay"] == string.Empty ? IMMEDIATE : values["ScheduledForDay"],
+                Nexttransfer = values["Nexttransfer"] == string.Empty ? DateTime.Now.ToString(SCH_TIME_FORMAT, CultureInfo.InvariantCulture) : values["Nexttransfer"]
+            };
+            this.WriteSchData(schVal, sUsername, values["Enabled"] != "1", false, false);
+            return true;
+        }
+
+        /// <summary>The default backup set's record of the user, after LoadDefaultSchData.</summary>
+        public GlobalType.Scheduledval DefaultSchData { get; private set; }
+
+        public void LoadDefaultSchData(string sUsername)
+        {
+            this.m_schlist = this.ReadSchList();
+            this.DefaultSchData = this.m_schlist.FirstOrDefault(s => string.Equals(s.username, sUsername, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(s.BackupsetName, this.BackupsetName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        internal static bool TryParseTime(string sTime, out DateTime dtTime)
+        {
+            return DateTime.TryParseExact(sTime ?? string.Empty, SCH_TIME_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out dtTime);
+        }
+
+        /// <summary>
+        /// Next run after now: daily, or on the named week days ("Mon,Wed"); an immediate or
+        /// one-time schedule has none ("").
+        /// </summary>
+        internal static string NextTransfer(string sScheduledForDay, DateTime dtLast, DateTime dtNow)
+        {
+            string sDays = (sScheduledForDay ?? string.Empty).Trim();
+            if (sDays == string.Empty || string.Equals(sDays, IMMEDIATE, StringComparison.OrdinalIgnoreCase) || string.Equals(sDays, "Once", StringComparison.OrdinalIgnoreCase))
+                return string.Empty;
+            bool bDaily = string.Equals(sDays, DAILY, StringComparison.OrdinalIgnoreCase);
+            string[] days = sDays.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            DateTime dtNext = dtLast;
+            for (int n = 0; n < 3660; n++)
+            {
+                dtNext = dtNext.AddDays(1);
+                string sDay = dtNext.DayOfWeek.ToString();
+                if (dtNext > dtNow && (bDaily || days.Any(d => sDay.StartsWith(d, StringComparison.OrdinalIgnoreCase))))
+                    return dtNext.ToString(SCH_TIME_FORMAT, CultureInfo.InvariantCulture);
+            }
+            return string.Empty;
+        }
+    }
+}

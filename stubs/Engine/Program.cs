@@ -1,0 +1,182 @@
+// Stand-in for the backup engine "idevsutil", a separate program outside this product that
+// the client runs as a process (011 EVSAPI/FolderListExplorer, 012 EVSGetTrayQuota, and
+// IDComponent.BackupRestore.EVSOperations for 008 ExecuteThread and the service).
+// The cloud account is a local folder: IDEVSUTIL_ACCOUNT_ROOT, or by default
+// <ApplicationData>/idevsutil-account; each user has <root>/<user>/data (current files) and
+// <root>/<user>/versions/<path>/<n> (older versions). IDEVSUTIL_TOTAL_QUOTA sets the quota.
+// Reads the arguments its callers build (also through --utf8-cmd=<file>) and writes plain
+// text or, with --xml-output, one XML record a line.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace EngineStub
+{
+    internal static class Program
+    {
+        private static bool xml;
+        private static string accountRoot;
+
+        private static int Main(string[] argv)
+        {
+            Console.OutputEncoding = new UTF8Encoding(false);
+            try
+            {
+                List<string> args = new List<string>(argv);
+                string cmdFile = Option(args, "--utf8-cmd");
+                if (cmdFile != null)
+                    args = SplitCommandLine(File.ReadAllText(cmdFile, Encoding.UTF8));
+                return Run(args);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("idevsutil: " + ex.Message);
+                return 1;
+            }
+        }
+
+        private static int Run(List<string> args)
+        {
+            string encode = Option(args, "--string-encode");
+            if (encode != null)
+            {
+                Console.WriteLine("Encoded string=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(encode)));
+                return 0;
+            }
+            xml = args.Contains("--xml-output");
+            accountRoot = Environment.GetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT");
+            if (string.IsNullOrEmpty(accountRoot))
+                accountRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "idevsutil-account");
+
+            List<string> positional = args.Where(a => !a.StartsWith("--")).ToList();
+            int remoteIndex = positional.FindIndex(a => a.Contains("::"));
+            if (remoteIndex < 0)
+                return Fail(1, "syntax error: no account path given (user@server::path)");
+            string remote = positional[remoteIndex];
+            string user = remote.Substring(0, remote.IndexOf('@') < 0 ? remote.IndexOf("::") : remote.IndexOf('@'));
+            string remotePath = Normalize(remote.Substring(remote.IndexOf("::") + 2));
+            if (string.IsNullOrEmpty(user))
+                return Fail(1, "syntax error: no user name given");
+            string password = Option(args, "--password-file");
+            if (string.IsNullOrEmpty(password))
+                return Fail(2, "login failed: password is required");
+            if (remotePath.StartsWith("/elmera", StringComparison.OrdinalIgnoreCase))
+                remotePath = Normalize(remotePath.Substring("/elmera".Length));
+            if (args.Contains("--trash"))
+                remotePath = Normalize("/.trash" + remotePath);
+
+            Account account = new Account(Path.Combine(accountRoot, user));
+            string filesFrom = Option(args, "--files-from");
+
+            if (args.Contains("--get-quota"))
+                return account.Quota(false);
+            if (args.Contains("--quota-fromfile"))
+                return account.Quota(true);
+            if (args.Contains("--version-info"))
+                return account.Versions(remotePath);
+            if (args.Contains("--search"))
+                return account.Search(remotePath, Option(args, "--search-key") ?? "*", Int(Option(args, "--start")), Int(Option(args, "--limit")));
+            if (args.Contains("--delete-items"))
+                return account.Delete(remotePath, ReadList(filesFrom));
+            if (args.Contains("--empty-trash"))
+                return account.EmptyTrash();
+            if (args.Contains("--auth-list"))
+                return account.List(remotePath);
+            if (filesFrom == null)
+                return Fail(1, "syntax error: --files-from is required for a transfer");
+            if (remoteIndex == positional.Count - 1 && remoteIndex > 0)
+                return account.Upload(positional[remoteIndex - 1], remotePath, ReadList(filesFrom));
+            if (remoteIndex < positional.Count - 1)
+                return account.Download(remotePath, positional[remoteIndex + 1], ReadList(filesFrom), Option(args, "--version"));
+            return Fail(1, "syntax error: no local path given");
+        }
+
+        internal static int Fail(int code, string message)
+        {
+            Console.Error.WriteLine(message);
+            return code;
+        }
+
+        private static int Int(string s)
+        {
+            return int.TryParse(s, out int n) ? n : 0;
+        }
+
+        private static List<string> ReadList(string file)
+        {
+            if (string.IsNullOrEmpty(file))
+                return new List<string>();
+            return File.ReadAllLines(file, Encoding.UTF8).Select(l => l.Trim()).Where(l => l != string.Empty).ToList();
+        }
+
+        /// <summary>Account path form: '/' separators, leading '/', no drive colon.</summary>
+        internal static string Normalize(string path)
+        {
+            path = (path ?? string.Empty).Replace('\\', '/');
+            path = Regex.Replace(path, "^/?([A-Za-z]):", "/$1");
+            path = Regex.Replace(path, "/+", "/");
+            if (!path.StartsWith("/"))
+                path = "/" + path;
+            return path;
+        }
+
+        private static string Option(List<string> args, string name)
+        {
+            string arg = args.FirstOrDefault(a => a.StartsWith(name + "="));
+            return arg?.Substring(name.Length + 1);
+        }
+
+        /// <summary>Splits a command line into arguments; quotes group, \" is a quote.</summary>
+        internal static List<string> SplitCommandLine(string line)
+        {
+            List<string> result = new List<string>();
+            StringBuilder cur = new StringBuilder();
+            bool quoted = false, any = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                char c = line[i];
+                if (c == '\\' && i + 1 < line.Length && line[i + 1] == '"') { cur.Append('"'); i++; any = true; }
+                else if (c == '"') { quoted = !quoted; any = true; }
+                else if (char.IsWhiteSpace(c) && !quoted)
+                {
+                    if (any) result.Add(cur.ToString());
+                    cur.Clear();
+                    any = false;
+                }
+                else { cur.Append(c); any = true; }
+            }
+            if (any) result.Add(cur.ToString());
+            return result;
+        }
+
+        internal static void Record(string plain, params string[] attributes)
+        {
+            if (!xml)
+            {
+                Console.WriteLine(plain);
+                return;
+            }
+            StringBuilder sb = new StringBuilder("<item");
+            for (int i = 0; i + 1 < attributes.Length; i += 2)
+                sb.Append(" " + attributes[i] + "=\"" + SecurityElement.Escape(attributes[i + 1]) + "\"");
+            Console.WriteLine(sb.Append("/>").ToString());
+        }
+
+        internal static void Tree(string plain, params string[] attributes)
+        {
+            if (!xml)
+            {
+                Console.WriteLine(plain);
+                return;
+            }
+            StringBuilder sb = new StringBuilder("<tree message=\"SUCCESS\"");
+            for (int i = 0; i + 1 < attributes.Length; i += 2)
+                sb.Append(" " + attributes[i] + "=\"" + SecurityElement.Escape(attributes[i + 1]) + "\"");
+            Console.WriteLine(sb.Append("/>").ToString());
+        }
+    }
+}
