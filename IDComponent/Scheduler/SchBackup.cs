@@ -227,17 +227,9 @@ namespace IDComponent.Scheduler
                 }
                 else
                 {
-                    string sPassword = string.Empty;
-                    string sPwdFile = Path.Combine(sUserDir, sch.username + ".txt");
-                    if (File.Exists(sPwdFile))
-                        sPassword = File.ReadAllText(sPwdFile, Encoding.Unicode).Trim('\n', '\r');
-                    EVSAPIParameters objParams = new EVSAPIParameters();
-                    objParams.IntialiseEVSAPIParameters(new EVSGlobals(), new GlobalType.OperationTypes { backup = true }, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
-                        sch.username, sPassword, "SchBackup_term.txt", "SchBackup_FilesFrom.txt", "/", "OutputFile_SchBackup.txt", "ErrorFile_SchBackup.txt", string.Empty,
-                        "SchBackup_Args.txt", "/", "IDTEMP", string.Empty, string.Empty, string.Empty, 1, false,
-                        nBandwidth, true, DateTime.Now.ToString("yyyyMMddHHmmss"), this.sAppPath, "Backup", false, string.Empty, sch.BackupsetName, false,
-                        string.Empty, string.Empty, 0, false, sProfile, false, false,
-                        false, false, false, string.Empty, false, false, false);
+                    EVSAPIParameters objParams = EngineJob.Params(this.sAppPath, sch.username, "SchBackup", new GlobalType.OperationTypes { backup = true }, "/", "/", "SchBackup_FilesFrom.txt", sProfile);
+                    objParams.nBandwidth = nBandwidth;
+                    objParams.sBackupSetName = sch.BackupsetName;
                     EVSOperations objEvs = new EVSOperations(this.sAppPath, this.sExePath, false);
                     bool bOk = objBackup.StartBackup(objEvs, objParams, File.ReadAllLines(sSetFile, Encoding.UTF8));
                     this.LastSchBackupRanToEnd = true;
