@@ -31,7 +31,7 @@ namespace IDComponent.BackupRestore
             List<string> lstFiles = new List<string>();
             foreach (string sItem in lstItems)
             {
-                string sPath = EnginePath.Fix(sItem.Trim());
+                string sPath = Util.FixPath(sItem.Trim());
                 if (sPath == string.Empty)
                     continue;
                 if (File.Exists(sPath))
@@ -49,7 +49,7 @@ namespace IDComponent.BackupRestore
                 this.sErrors = "No items to back up";
                 return false;
             }
-            string sTemp = EnginePath.Fix((objParams.sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\" + objParams.sLocalTemp);
+            string sTemp = Util.FixPath((objParams.sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\" + objParams.sLocalTemp);
             Directory.CreateDirectory(sTemp);
             if (string.IsNullOrEmpty(objParams.sFilesFrom))
                 objParams.sFilesFrom = "BackupFilesFrom.txt";

@@ -15,12 +15,12 @@ namespace IDComponent.BackupRestore
     {
         internal static string UserFolder(string sAppPath, string sUsername)
         {
-            return EnginePath.Fix((sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\IBCOMMON\\" + sUsername);
+            return Util.FixPath((sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\IBCOMMON\\" + sUsername);
         }
 
         internal static IEnumerable<string> Users(string sAppPath)
         {
-            string sCommon = EnginePath.Fix((sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\IBCOMMON");
+            string sCommon = Util.FixPath((sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\IBCOMMON");
             if (!Directory.Exists(sCommon))
                 return Enumerable.Empty<string>();
             return Directory.GetDirectories(sCommon).Select(Path.GetFileName).Where(u => File.Exists(Path.Combine(sCommon, u, u + ".txt"))).ToList();
@@ -61,7 +61,7 @@ namespace IDComponent.BackupRestore
         /// <summary>Writes a list file for --files-from into the run's temp folder.</summary>
         internal static void WriteList(string sAppPath, string sName, IEnumerable<string> items)
         {
-            string sTemp = EnginePath.Fix((sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\IDTEMP");
+            string sTemp = Util.FixPath((sAppPath ?? string.Empty).TrimEnd('\\', '/') + "\\IDTEMP");
             Directory.CreateDirectory(sTemp);
             File.WriteAllLines(Path.Combine(sTemp, sName), items, new UTF8Encoding(false));
         }

@@ -40,7 +40,7 @@ namespace IDComponent.LDB
 
         protected virtual string DbFolder(string sAppPath)
         {
-            return EnginePath.Fix((sAppPath ?? this.sAppPath).TrimEnd('\\', '/') + "\\" + this.sProfileName + "\\LDBNEW");
+            return Util.FixPath((sAppPath ?? this.sAppPath).TrimEnd('\\', '/') + "\\" + this.sProfileName + "\\LDBNEW");
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace IDComponent.LDB
                 .Select(c => c[0]);
             if (strucSearch.nMaxLimit > 0)
                 found = found.Skip((int)strucSearch.nStartVal).Take((int)strucSearch.nMaxLimit);
-            File.WriteAllLines(EnginePath.Fix(sOutputFile), found, new UTF8Encoding(false));
+            File.WriteAllLines(Util.FixPath(sOutputFile), found, new UTF8Encoding(false));
         }
 
         /// <summary>Saves and closes the index.</summary>

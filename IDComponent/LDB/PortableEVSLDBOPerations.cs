@@ -23,7 +23,7 @@ namespace IDComponent.LDB
         {
             if (string.IsNullOrEmpty(this.sPortableDrive))
                 return base.DbFolder(sAppPath);
-            return EnginePath.Fix(this.sPortableDrive.TrimEnd('\\', '/') + "\\" + this.sProfileName + "\\LDBNEW");
+            return Util.FixPath(this.sPortableDrive.TrimEnd('\\', '/') + "\\" + this.sProfileName + "\\LDBNEW");
         }
     }
 }

@@ -24,7 +24,7 @@ namespace IDComponent.MFTEnumeration
         /// </summary>
         public Statistics VerifySelection(EnumReqeuestData objData, bool bRemoveMissing)
         {
-            string sAppPath = EnginePath.Fix(string.IsNullOrEmpty(objData.AppPath) ? Util.GetAppDataPath() : objData.AppPath);
+            string sAppPath = Util.FixPath(string.IsNullOrEmpty(objData.AppPath) ? Util.GetAppDataPath() : objData.AppPath);
             Util objUtil = new Util(sAppPath, string.Empty);
             string sSetFile = Path.Combine(sAppPath, "IBCOMMON", objData.UserName, objUtil.GetBackupsetFilename(objData.BackupSetName, objData.UserName, false) + ".txt");
             Statistics statistics = new Statistics();
@@ -32,7 +32,7 @@ namespace IDComponent.MFTEnumeration
             List<string> items = File.Exists(sSetFile) ? File.ReadAllLines(sSetFile, Encoding.UTF8).Where(l => l.Trim() != string.Empty).ToList() : new List<string>();
             foreach (string sItem in items)
             {
-                string sPath = EnginePath.Fix(sItem.Trim());
+                string sPath = Util.FixPath(sItem.Trim());
                 if (ExcludedItems.Instance.IsExcluded(sPath))
                     continue;
                 IEnumerable<string> files;

@@ -26,9 +26,9 @@ namespace IDComponent.MFTEnumeration
         /// </summary>
         public void RefreshExcludedItemsLists()
         {
-            string sFile = Path.Combine(EnginePath.Fix(string.IsNullOrEmpty(this.AppPath) ? Util.GetAppDataPath() : this.AppPath), "ExcludedItems.txt");
+            string sFile = Path.Combine(Util.FixPath(string.IsNullOrEmpty(this.AppPath) ? Util.GetAppDataPath() : this.AppPath), "ExcludedItems.txt");
             List<string> lines = File.Exists(sFile) ? File.ReadAllLines(sFile).Select(l => l.Trim()).Where(l => l != string.Empty).ToList() : new List<string>();
-            this.fullPaths = lines.Where(l => !l.Contains("*") && !l.Contains("?")).Select(l => EnginePath.Fix(l).TrimEnd(Path.DirectorySeparatorChar)).ToList();
+            this.fullPaths = lines.Where(l => !l.Contains("*") && !l.Contains("?")).Select(l => Util.FixPath(l).TrimEnd(Path.DirectorySeparatorChar)).ToList();
             this.patterns = lines.Where(l => l.Contains("*") || l.Contains("?"))
                 .Select(l => new Regex("^" + Regex.Escape(l).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase)).ToList();
         }
@@ -38,7 +38,7 @@ namespace IDComponent.MFTEnumeration
         /// </summary>
         public bool IsExcluded(string sPath)
         {
-            string sFixed = EnginePath.Fix(sPath);
+            string sFixed = Util.FixPath(sPath);
             return this.fullPaths.Any(p => string.Equals(sFixed, p, StringComparison.OrdinalIgnoreCase) || sFixed.StartsWith(p + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 || this.patterns.Any(r => r.IsMatch(Path.GetFileName(sFixed)));
         }

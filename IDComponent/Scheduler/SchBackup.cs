@@ -58,7 +58,7 @@ namespace IDComponent.Scheduler
             get
             {
                 string sName = AppResource.ResourceDictionary.Resources.GetResource("schDataFile");
-                return EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + (string.IsNullOrEmpty(sName) ? "SchData.txt" : sName));
+                return Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + (string.IsNullOrEmpty(sName) ? "schdata.txt" : sName));
             }
         }
 
@@ -211,7 +211,7 @@ namespace IDComponent.Scheduler
                 return;
             if (!string.IsNullOrEmpty(sch.ProfileUser) && !string.IsNullOrEmpty(sProfile) && !string.Equals(sch.ProfileUser, sProfile, StringComparison.OrdinalIgnoreCase))
                 return;
-            string sUserDir = EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
+            string sUserDir = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
             string sSetFile = Path.Combine(sUserDir, this.objUtil.GetBackupsetFilename(sch.BackupsetName, sch.username, false) + ".txt");
             this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + " started by " + sCaller + " (" + sOpType + ")");
             this.m_schlist = this.ReadSchList();
@@ -260,7 +260,7 @@ namespace IDComponent.Scheduler
 
         private string WebMgmtSchFile
         {
-            get { return EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\WebMgmtSch.ini"); }
+            get { return Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\WebMgmtSch.ini"); }
         }
 
         /// <summary>

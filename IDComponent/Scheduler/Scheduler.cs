@@ -25,7 +25,7 @@ namespace IDComponent.Scheduler
         public void GetImmediateSchedulerData(string sUsername, Util objUtil, string sIBCommon, ref string sNextTransfer, ref string sScheduledForDay, ref string sBackupsetName, ref string sProfileUser, ref bool bImmediate)
         {
             List<GlobalType.Scheduledval> schlist = new List<GlobalType.Scheduledval>();
-            new SchBackup(this.sAppPath, objUtil?.EXE_PATH, ref schlist);
+            new SchBackup(this.sAppPath, objUtil?.EXEPATH, ref schlist);
             GlobalType.Scheduledval[] mine = schlist.Where(s => string.Equals(s.username, sUsername, StringComparison.OrdinalIgnoreCase)).ToArray();
             sNextTransfer = string.Empty;
             sScheduledForDay = string.Empty;

@@ -34,7 +34,7 @@ namespace IDComponent.Deduplication.DBReplication
                 foreach (string sUser in EngineJob.Users(sAppPath))
                 {
                     EVSLDBOPerations objLdb = EVSLDBOPerations.GetLDBObject(sAppPath, sExePath, sUser);
-                    string sIndex = EnginePath.Fix(sAppPath.TrimEnd('\\', '/') + "\\" + sUser + "\\LDBNEW\\" + sUser + ".ldb");
+                    string sIndex = Util.FixPath(sAppPath.TrimEnd('\\', '/') + "\\" + sUser + "\\LDBNEW\\" + sUser + ".ldb");
                     if (operation == ServerDbOperations.CheckSync && File.Exists(sIndex))
                         continue;
                     EVSAPIParameters p = EngineJob.Params(sAppPath, sUser, "DBReplication", new GlobalType.OperationTypes { reindex = true }, "/", string.Empty, string.Empty);

@@ -34,7 +34,7 @@ namespace IDComponent.Deduplication.Indexing
             DateTime dtNewest = files.Select(r => Regex.Match(r, "mod_time=\"([^\"]*)\""))
                 .Select(m => DateTime.TryParseExact(m.Groups[1].Value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? d : DateTime.MinValue)
                 .DefaultIfEmpty(DateTime.MinValue).Max();
-            string sFile = EnginePath.Fix(this.App.TrimEnd('\\', '/') + "\\" + sProfileName + "\\" + this.FilePath);
+            string sFile = Util.FixPath(this.App.TrimEnd('\\', '/') + "\\" + sProfileName + "\\" + this.FilePath);
             Directory.CreateDirectory(Path.GetDirectoryName(sFile));
             File.WriteAllText(sFile, files.Count + "|" + (files.Count == 0 ? string.Empty : dtNewest.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
         }
@@ -43,7 +43,7 @@ namespace IDComponent.Deduplication.Indexing
         {
             sIndexNumber = string.Empty;
             sDateTime = string.Empty;
-            sFile = EnginePath.Fix(sFile);
+            sFile = Util.FixPath(sFile);
             if (!File.Exists(sFile))
                 return;
             string[] parts = File.ReadAllText(sFile).Trim().Split('|');
@@ -56,15 +56,13 @@ namespace IDComponent.Deduplication.Indexing
         /// </summary>
         public void FindLastIndexAndSave(string sUsername)
         {
-            string sProfile = Environment.UserName;
+            string sProfile = Util.StripSpecialChars(Util.GetCurrentProfilename());
             this.ExecuteLastIndexCommand(sUsername, sProfile);
             string sIndex = string.Empty, sTime = string.Empty;
             this.GetLastIndexNumber(this.App.TrimEnd('\\', '/') + "\\" + sProfile + "\\" + this.FilePath, ref sIndex, ref sTime);
             Util objUtil = new Util(this.App, string.Empty);
             string sUserFolder = this.App.TrimEnd('\\', '/') + "\\IBCOMMON\\" + sUsername + "\\";
-            string sIni = AppResource.ResourceDictionary.Resources.GetResource("IBWINSERVERINI");
-            string sSection = AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
-            objUtil.WriteUserProfile(sUserFolder, sIni == string.Empty ? "Server.ini" : sIni, sSection == string.Empty ? "Server" : sSection, "FileIndexNumber", sIndex);
+            objUtil.WriteUserProfile(sUserFolder, objUtil.IBWINSERVERINI, objUtil.ELMERAIDRIVE, "FileIndexNumber", sIndex);
         }
     }
 }

@@ -29,9 +29,6 @@ namespace IDComponent.Utility.AutoSync
             this.objUtil = new Util(this.sAppPath, this.sExePath);
         }
 
-        private string ServerIni => AppResource.ResourceDictionary.Resources.GetResource("IBWINSERVERINI") is string s && s != string.Empty ? s : "Server.ini";
-        private string Section => AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE") is string s && s != string.Empty ? s : "Server";
-
         /// <summary>
         /// Runs the cleanup of every account that is due; only the service instance ("brimerel")
         /// does it.
@@ -56,7 +53,7 @@ namespace IDComponent.Utility.AutoSync
         private string Setting(string sUserFolder, string sKey, string sDefault)
         {
             string sValue = string.Empty;
-            this.objUtil.ReadUserProfile(sUserFolder, this.ServerIni, this.Section, sKey, ref sValue);
+            this.objUtil.ReadUserProfile(sUserFolder, this.objUtil.IBWINSERVERINI, this.objUtil.ELMERAIDRIVE, sKey, ref sValue);
             return sValue == string.Empty ? sDefault : sValue;
         }
 
@@ -88,7 +85,7 @@ namespace IDComponent.Utility.AutoSync
                 .Select(r => Regex.Match(r, "fname=\"([^\"]*)\"").Groups[1].Value.Replace("&amp;", "&"))
                 .Where(f => !f.StartsWith("/.trash/")).ToList();
             List<string> gone = files.Where(f => !File.Exists(LocalPathOf(f))).ToList();
-            this.objUtil.WriteUserProfile(sUserFolder, this.ServerIni, this.Section, "LASTARCHIVE", DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+            this.objUtil.WriteUserProfile(sUserFolder, this.objUtil.IBWINSERVERINI, this.objUtil.ELMERAIDRIVE, "LASTARCHIVE", DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
             if (gone.Count == 0)
                 return;
             if (gone.Count * 100 > files.Count * nPercent)

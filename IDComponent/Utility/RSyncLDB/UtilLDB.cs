@@ -25,8 +25,6 @@ namespace IDComponent.Utility.RSyncLDB
         }
 
         private string CommonFolder => this.sAppPath.TrimEnd('\\', '/') + "\\IBCOMMON\\";
-        private string Ini => AppResource.ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI") is string s && s != string.Empty ? s : "User.ini";
-        private string Section => AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE") is string s && s != string.Empty ? s : "User";
 
         /// <summary>
         /// Reads the rebuild state of the user's index: its status and the engine error number
@@ -35,7 +33,7 @@ namespace IDComponent.Utility.RSyncLDB
         public void GetDBStatusAndDate(string sUsername, Util objUtil, ref string sStatus, ref int nErrorNumber)
         {
             string sValue = string.Empty;
-            (objUtil ?? this.objUtil).ReadUserProfile(this.CommonFolder, this.Ini, this.Section, "ReCalculate_" + sUsername, ref sValue);
+            (objUtil ?? this.objUtil).ReadUserProfile(this.CommonFolder, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "ReCalculate_" + sUsername, ref sValue);
             string[] parts = sValue.Split(new[] { "<<" }, StringSplitOptions.None);
             sStatus = parts[0].Trim();
             nErrorNumber = parts.Length > 2 && int.TryParse(parts[2], out int n) ? n : 0;
@@ -50,7 +48,7 @@ namespace IDComponent.Utility.RSyncLDB
             if (!string.Equals(sGuid, "brimerel", StringComparison.OrdinalIgnoreCase))
                 return;
             string sList = string.Empty;
-            this.objUtil.ReadUserProfile(this.CommonFolder, this.Ini, this.Section, "RecalculateListing", ref sList);
+            this.objUtil.ReadUserProfile(this.CommonFolder, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "RecalculateListing", ref sList);
             foreach (string sUser in sList.Split(new[] { "<<" }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()))
             {
                 string sStatus = string.Empty;
@@ -65,7 +63,7 @@ namespace IDComponent.Utility.RSyncLDB
                 if (!bDone)
                     objLdb.DB_CleanupDB(sUser);
                 string sDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                this.objUtil.WriteUserProfile(this.CommonFolder, this.Ini, this.Section, "ReCalculate_" + sUser, bDone ? "1<<" + sDate : "2<<" + sDate + "<<" + p.objGlobal.nExitCode);
+                this.objUtil.WriteUserProfile(this.CommonFolder, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "ReCalculate_" + sUser, bDone ? "1<<" + sDate : "2<<" + sDate + "<<" + p.objGlobal.nExitCode);
             }
         }
     }

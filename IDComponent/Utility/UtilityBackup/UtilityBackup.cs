@@ -20,9 +20,6 @@ namespace IDComponent.Utility.UtilityBackup
             this.objUtil = new Util(sAppPath, sExePath);
         }
 
-        private string Ini => AppResource.ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI") is string s && s != string.Empty ? s : "User.ini";
-        private string Section => AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE") is string s && s != string.Empty ? s : "User";
-
         private void Upload(string sAppPath, string sExePath, string sUser, string sJob, string sFolder, string[] files, string sDest)
         {
             EngineJob.WriteList(sAppPath, sJob + "_list.txt", files.Select(f => f.Substring(sFolder.Length).TrimStart(Path.DirectorySeparatorChar)));
@@ -37,15 +34,15 @@ namespace IDComponent.Utility.UtilityBackup
         {
             string sCommon = sAppPath.TrimEnd('\\', '/') + "\\IBCOMMON\\";
             string sLast = string.Empty;
-            this.objUtil.ReadUserProfile(sCommon, this.Ini, this.Section, "LastLogUpload_" + sAppId, ref sLast);
+            this.objUtil.ReadUserProfile(sCommon, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "LastLogUpload_" + sAppId, ref sLast);
             if (DateTime.TryParseExact(sLast, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dtLast) && dtLast.AddDays(1) > DateTime.Now)
                 return;
-            string sFolder = EnginePath.Fix(sAppPath.TrimEnd('\\', '/'));
+            string sFolder = Util.FixPath(sAppPath.TrimEnd('\\', '/'));
             string[] logs = Directory.Exists(sFolder) ? Directory.GetFiles(sFolder, "*.txt") : new string[0];
             if (logs.Length > 0)
                 foreach (string sUser in EngineJob.Users(sAppPath))
                     this.Upload(sAppPath, sExePath, sUser, "LogUpload", sFolder, logs, "/" + Environment.MachineName + "_logs/");
-            this.objUtil.WriteUserProfile(sCommon, this.Ini, this.Section, "LastLogUpload_" + sAppId, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+            this.objUtil.WriteUserProfile(sCommon, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "LastLogUpload_" + sAppId, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
             this.objUtil.Write_Trace("UtilityBackup (" + sCaller + "): " + logs.Length + " log file(s) uploaded");
         }
 
@@ -61,14 +58,14 @@ namespace IDComponent.Utility.UtilityBackup
                     continue;
                 string sUserFolder = EngineJob.UserFolder(sAppPath, sUser) + Path.DirectorySeparatorChar;
                 string sLast = string.Empty;
-                this.objUtil.ReadUserProfile(sUserFolder, this.Ini, this.Section, "LastThumbUpload_" + sAppId, ref sLast);
+                this.objUtil.ReadUserProfile(sUserFolder, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "LastThumbUpload_" + sAppId, ref sLast);
                 DateTime dtLast = DateTime.TryParseExact(sLast, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? d : DateTime.MinValue;
                 string[] changed = Directory.GetFiles(sFolder, "*", SearchOption.AllDirectories).Where(f => File.GetLastWriteTime(f) > dtLast).ToArray();
                 if (changed.Length == 0)
                     continue;
                 DateTime dtNow = DateTime.Now;
                 this.Upload(sAppPath, sExePath, sUser, "ThumbUpload", sFolder, changed, "/" + Environment.MachineName + "_thumbnails/");
-                this.objUtil.WriteUserProfile(sUserFolder, this.Ini, this.Section, "LastThumbUpload_" + sAppId, dtNow.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+                this.objUtil.WriteUserProfile(sUserFolder, this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "LastThumbUpload_" + sAppId, dtNow.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                 this.objUtil.Write_Trace("UtilityBackup (" + sCaller + "): " + changed.Length + " thumbnail(s) of " + sUser + " uploaded");
             }
         }
