@@ -62,7 +62,7 @@ namespace IDComponent.Utility
             public bool backup, authlist, recur_list, createdir, delete, dft, mto, rename, restore, search, versions;
             public bool bandwidth_up, bandwidth_dn, getquotasize, getfoldersize, getquotasizefrom;
             public bool stringencodepswd, stringencodeuname, stringencodekey, stringencodersynckey;
-            public bool property, getIndexes, getDeviceList, syncCheck, emptyTrash, snapshot, getsessionID, reindex;
+            public bool property, getIndexes, getDeviceList, syncCheck, emptyTrash, snapshot, getsessionID, reindex, getdbtype, wimsearch;
         }
 
         /// <summary>Options of a search or version listing.</summary>
