@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace IDUserControlLib.ViewModels.Utility
+{
+    /// <summary>
+    /// UI texts by key, read from the strings resource that ships inside this library
+    /// (Resources/Strings.txt, one KEY=Text a line).
+    /// </summary>
+    public static class LocalizationUtility
+    {
+        private const string ResourceName = "IDUserControlLib.Resources.Strings.txt";
+
+        private static readonly Lazy<Dictionary<string, string>> strings =
+            new Lazy<Dictionary<string, string>>(Load);
+
+        /// <summary>Text for a label or message key; a key that has no text is returned as given.</summary>
+        public static string GetLocalizationString(string key)
+        {
+            if (string.IsNullOrEmpty(key))
+                return string.Empty;
+            return strings.Value.TryGetValue(key, out string text) ? text : key;
+        }
+
+        /// <summary>Text for a message key; same lookup as <see cref="GetLocalizationString"/>.</summary>
+        public static string GetLocalizedMessage(string key)
+        {
+            return GetLocalizationString(key);
+        }
+
+        private static Dictionary<string, string> Load()
+        {
+            var table = new Dictionary<string, string>(StringComparer.Ordinal);
+            using (Stream stream = typeof(LocalizationUtility).Assembly.GetManifestResourceStream(ResourceName))
+            {
+                if (stream == null)
+                    return table;
+                using (var reader = new StreamReader(stream, Encoding.UTF8))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        if (line.Length == 0 || line[0] == '#')
+                            continue;
+                        int split = line.IndexOf('=');
+                        if (split <= 0)
+                            continue;
+                        table[line.Substring(0, split).Trim()] = line.Substring(split + 1).Replace("\\n", Environment.NewLine);
+                    }
+                }
+            }
+            return table;
+        }
+    }
+}
