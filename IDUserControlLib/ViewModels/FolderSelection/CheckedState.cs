@@ -1,0 +1,9 @@
+namespace IDUserControlLib.ViewModels.FolderSelection
+{
+    public enum CheckedState
+    {
+        UnChecked,
+        Checked,
+        HalfChecked
+    }
+}

@@ -1,0 +1,11 @@
+namespace IDUserControlLib.ViewModels.FolderSelection
+{
+    public enum DirectoryNodeType
+    {
+        Root,
+        Drive,
+        RemoteDrive,
+        Folder,
+        File
+    }
+}
