@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -9,16 +8,6 @@ namespace IDComponent.Utility
     public partial class Util
     {
         private static readonly Dictionary<string, MapDetails> savedMapDetails = new Dictionary<string, MapDetails>();
-
-        public void Write_UITrace(string message)
-        {
-            Trace.WriteLine(message);
-        }
-
-        public void Write_Trace(string message)
-        {
-            Trace.WriteLine(message);
-        }
 
         /// <summary>Keeps the credentials of a mapped drive or share, by drive (or share when no drive).</summary>
         public void SaveMapDriveDetails(MapDetails mapDetails)

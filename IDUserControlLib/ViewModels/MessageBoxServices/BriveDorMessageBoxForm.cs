@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using IDUserControlLib.ViewModels.Utility;
+using IDUserControlLib.Views.UserControls.Message_Popup;
 
 namespace IDUserControlLib.ViewModels.MessageBoxServices
 {
@@ -19,7 +20,10 @@ namespace IDUserControlLib.ViewModels.MessageBoxServices
         {
             bool question = popupType == PopupType.Question || popupType == PopupType.ThreeButton || cancelText != null;
             string[] buttons = question ? new[] { okText ?? "Yes", cancelText ?? "No" } : new[] { okText ?? "OK" };
-            return Run(message, popupType, windowType, topMost, buttons, null, out _) == 0;
+            bool confirmed = Run(message, popupType, windowType, topMost, buttons, null, out _) == 0;
+            if (!question)
+                PopupWithOkButton.RaisePopupClosed();
+            return confirmed;
         }
 
         /// <summary>Asks a yes/no question (Yes / No / Cancel for ThreeButton); true for Yes.</summary>

@@ -1,0 +1,10 @@
+namespace BriveDor.ViewModels.BaseViewModels
+{
+    /// <summary>
+    /// Base of BriveDor's view models: the shared view-model base (ObjUtil, RaisePropertyChanged,
+    /// OnPropertyChanged, SetProperty) under the application's own namespace.
+    /// </summary>
+    public class BaseViewModel : IDUserControlLib.ViewModels.BaseViewModels.BaseViewModel
+    {
+    }
+}
