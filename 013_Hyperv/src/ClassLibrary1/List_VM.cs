@@ -51,7 +51,7 @@ namespace ClassLibrary1
         /// Each VHD or VHDX path is stored as both key and value. Every exception is swallowed, so
         /// the caller keeps whatever was added before a failure.
         /// </summary>
-        public static void GetVMMachines_Path(string strVirtualString, string ID, ref Hashtable diskaray)
+        public static List<string> GetVMMachines_Path(string strVirtualString, string ID, ref Hashtable diskaray)
         {
             try
             {
@@ -143,6 +143,7 @@ namespace ClassLibrary1
             {
 
             }
+            return diskaray.Keys.Cast<string>().ToList();
         }
 
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using console.util;
+
 using System.Xml.Schema;
 using System.Collections;
 using System.IO.Compression;
@@ -59,7 +59,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
                         //for rollback
                         writetrace("[Added Rollback] 3Directory, May need remove_vm with ID");
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         // Both rollback actions are registered after the import has already
                         // started, so a rollback wipes the whole destination folder and stops the
                         // management service, whichever stage the import reached.
@@ -220,7 +220,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         writetrace("Waiting for pipeline to finish...");
 
                         // This loop has no cancel check, so it blocks until Import-VM finishes.
@@ -314,7 +314,7 @@ namespace Hyperv
                         PSDataCollection<PSObject> outputCollection = new PSDataCollection<PSObject>();
                         PowerShellInstance.Streams.Error.Clear();
                         PowerShellInstance.Streams.Warning.Clear();
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         writetrace("Waiting for pipeline to finish...");
                         while (!asyncResult.IsCompleted)
                         {
@@ -427,7 +427,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         while (!asyncResult.IsCompleted)
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -496,6 +496,7 @@ namespace Hyperv
         }
 
 
+#if false // older copies of seven methods that vmbackup.cs holds; vmbackup.cs's are built
         //Only finalized -second
         public bool removenetworkadapterandexecute(string vhdsource, string vhddestination, string vmcxpath, string vmmachinepath, ref string newid, ref string erroroutput)
         {
@@ -535,7 +536,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         while (!asyncResult.IsCompleted)
                         {
                             writetrace("waiting to finish");
@@ -884,7 +885,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         while (!asyncResult.IsCompleted)
                         {
                             writetrace("Waiting for pipeline to finish...");
@@ -949,7 +950,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
                         writetrace("Waiting for pipeline to finish...");
                         while (!asyncResult.IsCompleted)
                         {
@@ -977,6 +978,7 @@ namespace Hyperv
             }
             return success;
         }
+#endif
     }
 
     }

@@ -9,8 +9,8 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Text;
-using DraleVio.Vhdx;
-using DraleVio.Streams;
+using DiscUtils.Vhdx;
+using DiscUtils.Streams;
 using System.Linq;
 namespace Hyperv
 {

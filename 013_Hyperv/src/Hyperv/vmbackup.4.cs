@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Management;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using IDVirtualDiskConvert;
+
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using HypervBackup;
@@ -112,7 +112,7 @@ namespace Hyperv
                             () => remove_vm_new(vmidtemp, tempname));
 
                         string newExistVMName = string.Empty;
-                        if (CheckVMWithSameNameExistsandRename(vmidtemp, tempname, ref newExistVMName))
+                        if (CheckVMWithSameNameExistsandRename(vmidtemp, tempname, out newExistVMName))
                         {
                             if (!string.IsNullOrEmpty(newExistVMName))
                             {

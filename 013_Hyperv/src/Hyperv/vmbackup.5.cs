@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Diagnostics;
 using System.Linq;
+using static ClassLibrary1.List_VM;
 
 namespace Hyperv
 {

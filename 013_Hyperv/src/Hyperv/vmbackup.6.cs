@@ -8,6 +8,7 @@ using System.Diagnostics; //for process namespace
 using System.Threading; //For thread namespace 
 using System.Reflection; //For reflection assembly 
 using System.Text.RegularExpressions;
+using static ClassLibrary1.List_VM;
 
 
 namespace Hyperv
@@ -562,7 +563,7 @@ namespace Hyperv
                             writeini(inifile, vmid, "status", "failure");
                         }
                         writeini(inifile, vmid, "Duplicate_parent", duplicate_parent);
-                        path1 = convert_referencepoint(snapshot_point, vmid);
+                        path1 = convert_referencepoint(new HypervDiskData { snapshotId = snapshot_point }, vmid);
                         // Change IDs are saved only when at least one disk yielded an ID and the
                         // checkpoint gave at least one reference point. Otherwise the whole run is
                         // marked failure.
@@ -964,7 +965,7 @@ namespace Hyperv
                                     writeini(inifile, vmid, "othersnapshot_found", "failure");
                                     writeini(inifile, vmid, "status", "failure");
                                 }
-                                path1 = convert_referencepoint(snapshot_point, vmid);
+                                path1 = convert_referencepoint(new HypervDiskData { snapshotId = snapshot_point }, vmid);
                                 if (((vhd_path_list_duplicate.Count > 0) && (path1.Count > 0)))
                                 {
                                     foreach (DictionaryEntry element in toatbl)

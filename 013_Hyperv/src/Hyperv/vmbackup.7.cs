@@ -11,12 +11,12 @@ using System.Security.Principal;
 using System.Threading;
 using System.Linq;
 using System.Xml;
-using DraleVio.Streams;
-using DraleVio.Vhd;
-using DraleVio.Vhdx;
+using DiscUtils.Streams;
+using DiscUtils.Vhd;
+using DiscUtils.Vhdx;
 using System.Management.Automation;
 using System.Security.AccessControl;
-using DraleVio.Common;
+
 using HypervBackup;
 
 
@@ -62,17 +62,17 @@ namespace Hyperv
                 }
 
                 string extension = Path.GetExtension(destinationFilePath).ToLowerInvariant();
-                DraleVio.VirtualDisk disk = null;
+                DiscUtils.VirtualDisk disk = null;
                 // The destination extension picks the container format. Anything other than vhd,
                 // avhd, vhdx or avhdx is refused before any write.
                 if (extension == ".vhd" || extension == ".avhd")
                 {
-                    disk = new DraleVio.Vhd.Disk(destinationFilePath, FileAccess.ReadWrite);
+                    disk = new DiscUtils.Vhd.Disk(destinationFilePath, FileAccess.ReadWrite);
 
                 }
                 else if (extension == ".vhdx" || extension == ".avhdx")
                 {
-                    disk = new DraleVio.Vhdx.Disk(destinationFilePath, FileAccess.ReadWrite);
+                    disk = new DiscUtils.Vhdx.Disk(destinationFilePath, FileAccess.ReadWrite);
                 }
                 else
                 {
@@ -671,7 +671,7 @@ namespace Hyperv
         /// kills the tool, sets cancelSplitOp and stops waiting. Exceptions are traced and
         /// rethrown.
         /// </summary>
-        public static void executeprocess(string exepath, string strcmdline, long backedupSize = 0)
+        public static int executeprocess(string exepath, string strcmdline, long backedupSize = 0)
         {
             if (string.IsNullOrWhiteSpace(exepath))
                 throw new ArgumentNullException(nameof(exepath));
@@ -764,6 +764,7 @@ namespace Hyperv
                     }
 
                     writetrace($"Process {exepath} exited with code: {process.ExitCode}");
+                    return process.ExitCode;
                 }
             }
             catch (Exception ex)

@@ -109,7 +109,7 @@ namespace Hyperv
                                 remove_vm_new(test.ToString(), myName);
                             });
                             string newname = string.Empty;
-                            if (CheckVMWithSameNameExistsandRename(newid, myName, ref newname) && !string.IsNullOrEmpty(newname))
+                            if (CheckVMWithSameNameExistsandRename(newid, myName, out newname) && !string.IsNullOrEmpty(newname))
                             {
                                 myName = newname;
                             }
