@@ -47,7 +47,7 @@ namespace Sync
             }
             catch (Exception ex)
             {
-                TraceWriter.Write(TraceWriter.TraceType.ERROR,
+                TraceWriter.Write(TraceWriter.TraceType.FAILURE,
                     "Exception in GetBriveDorAccountInfo: " + ex.ToString());
                 return "Error occurred: " + ex.Message;
             }
@@ -134,7 +134,7 @@ namespace Sync
             }
             catch (Exception ex)
             {
-                TraceWriter.Write(TraceWriter.TraceType.ERROR,
+                TraceWriter.Write(TraceWriter.TraceType.FAILURE,
                     "Exception in ExecuteApi: " + ex.ToString());
 
                 return "Error occurred: " + ex.Message;

@@ -102,7 +102,7 @@ namespace Sync
                 // (2,2,96,26), which leaves a 1-pixel ring.
                 Rectangle adjRect = new Rectangle(2, 2, this.Width -4, this.Height - 4);
                 Rectangle rectBorder = new Rectangle(1, 1, this.Width - 2, this.Height - 2);
-                myPen = new Pen(CustomStyle.Border);
+                myPen = new Pen(CustomStyle.BorderColor);
                 switch (enmEventType)
                 {
                     case EventType.Hover:

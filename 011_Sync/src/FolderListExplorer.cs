@@ -338,7 +338,7 @@ namespace Sync
             }
 
         }
-        private static string GetEncodedString(string sConfigurationfilepath, string strValue, string sEVSCLUPath)
+        internal static string GetEncodedString(string sConfigurationfilepath, string strValue, string sEVSCLUPath)
         {
             String strToEncode = "<ENCODE_PREFIX>" + EVSAPI.EncryptString(strValue);
             string sEncodedValue = string.Empty;

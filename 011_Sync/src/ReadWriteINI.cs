@@ -7,7 +7,7 @@ namespace Sync
     /// Wraps the Win32 private-profile API. Section and key names are the enum member names spelled
     /// exactly.
     /// </summary>
-    public class ReadWriteINI
+    public partial class ReadWriteINI
     {
        
         public enum INISection
@@ -38,7 +38,8 @@ namespace Sync
         {
            
             // The return value is ignored, so a failed write goes unnoticed.
-            WritePrivateProfileString(Section.ToString(), Key.ToString(), Value, INIPath);
+            try { WritePrivateProfileString(Section.ToString(), Key.ToString(), Value, INIPath); }
+            catch (System.Exception e) when (IsApiMissing(e)) { ManagedWrite(Section.ToString(), Key.ToString(), Value, INIPath); }
         }
 
         public static string IniReadValue(INISection Section, INIKey Key, string INIPath)
@@ -47,7 +48,8 @@ namespace Sync
             // terminating null.
             StringBuilder retVal = new StringBuilder(0xff);
             // A missing file, section or key gives an empty string.
-            GetPrivateProfileString(Section.ToString(), Key.ToString(), "", retVal, 0xff, INIPath);
+            try { GetPrivateProfileString(Section.ToString(), Key.ToString(), "", retVal, 0xff, INIPath); }
+            catch (System.Exception e) when (IsApiMissing(e)) { retVal.Append(ManagedRead(Section.ToString(), Key.ToString(), INIPath, 0xff)); }
             return retVal.ToString();
         }
 
@@ -57,7 +59,8 @@ namespace Sync
         public static string IniReadValue( string Section, INIKey Key, string INIPath)
         {
             StringBuilder retVal = new StringBuilder(0xff);
-            GetPrivateProfileString(Section, Key.ToString(), "", retVal, 0xff, INIPath);
+            try { GetPrivateProfileString(Section, Key.ToString(), "", retVal, 0xff, INIPath); }
+            catch (System.Exception e) when (IsApiMissing(e)) { retVal.Append(ManagedRead(Section, Key.ToString(), INIPath, 0xff)); }
             return retVal.ToString();
         }
     }

@@ -12,7 +12,6 @@ namespace Sync
     using System.Text;
     using System.Web;
     using System.Web.UI.WebControls;
-    using static BriveDor;
 
     #endregion
 
@@ -579,7 +578,7 @@ namespace Sync
 
                 TraceWriter.Write(TraceWriter.TraceType.INFORMATION, "CallScriptForGetComputerStatus: starting pinned HTTPS via ExecuteApi.");
 
-                string str = BriveDorAccountInfo.ExecuteApi(devicesUrl, method, headers, payload, contentType, ConfigPath);
+                string str = BriveDorAccountInfo.ExecuteApi(devicesUrl, method, headers, payload, contentType);
 
                 TraceWriter.Write(TraceWriter.TraceType.INFORMATION, "Response from CallScriptForGetComputerStatus  : " + str);
                 return str;
