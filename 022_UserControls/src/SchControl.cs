@@ -7,12 +7,6 @@ using System.Security;
 using System.Globalization;
 using System.Data.OleDb;
 using IDComponent.Utility;
-using IDComponent.Data;
-using IDComponent.Cryptography;
-using IDComponent.Job;
-using IDComponent.NetworkInfo;
-using IDComponent.Compression;
-using IDComponent.Preferences;
 using UserControls.Utility;
 
 namespace UserControls
