@@ -272,7 +272,7 @@ namespace AdvanceBackup.SQLServer
                             case AdvanceCommands.GetDMPDetails:
                                 if (response.Response is IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails)
                                 {
-                                    IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails dmpdetails = response.Response as IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails;
+                                    IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails dmpdetails = (IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails)response.Response;
                                     // Each GetDMPDetails response appends one dump. The list view
                                     // grows by one row per message and is never cleared here.
                                     dmpDetailsList.Add(dmpdetails);
@@ -282,12 +282,10 @@ namespace AdvanceBackup.SQLServer
                                     }
                                     txtDataFileName.Text = dmpdetails.sDMPDataPath;
                                     txtLogFileName.Text = dmpdetails.sDMPLogPath;
-                                    if (dmpdetails.sRstDataName != null)
+                                    if (dmpdetails.sRstDataBaseName != null)
                                     {
                                         // The database name is assumed to be wrapped in one
-                                        // delimiter on each side, which is stripped off. It is
-                                        // tested through sRstDataName but read from
-                                        // sRstDataBaseName.
+                                        // delimiter on each side, which is stripped off.
                                         txtDatabaseName.Text = (dmpdetails.sRstDataBaseName).Substring(1, dmpdetails.sRstDataBaseName.Length - 2);
                                     }
                                     if (dmpdetails.sRstDataPath != null)
