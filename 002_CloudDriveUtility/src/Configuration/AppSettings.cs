@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace CloudDriveUtility.Configuration
 {
@@ -12,9 +13,10 @@ namespace CloudDriveUtility.Configuration
         public string TempFolderName { get; set; } = "CloudDriveTemp";
         public string ZipFileName { get; set; } = "sync_dependencies.zip";
         public string DownloadPath { get; set; }
-        public string VcRedist32Url { get; } = "https://www.brivedor.com/downloads/valvotro/sync_dependencies.zip";
-        public string VcRedist64Url { get; } = "https://www.brivedor.com/downloads/valvotro/sync_dependencies_x64.zip";
-        public string LogFilePath { get; } = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\BriveDor\\IBCOMMON\\Installer\\CloudUtilityLog.txt";
+        public string DownloadHost { get; } = ReadSetting("DownloadHost");
+        public string VcRedist32Url => DownloadHost + "/downloads/valvotro/sync_dependencies.zip";
+        public string VcRedist64Url => DownloadHost + "/downloads/valvotro/sync_dependencies_x64.zip";
+        public string LogFilePath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BriveDor", "IBCOMMON", "Installer", "CloudUtilityLog.txt");
 
         public AppSettings()
         {
@@ -23,7 +25,23 @@ namespace CloudDriveUtility.Configuration
 
         public void UpdateDownloadPath()
         {
-            DownloadPath = ProgramDataPath + "\\" + TempFolderName + "\\" + ZipFileName;
+            DownloadPath = Path.Combine(ProgramDataPath, TempFolderName, ZipFileName);
+        }
+
+        // Settings ship beside the assembly in CloudDriveUtility.ini (key=value lines).
+        private static string ReadSetting(string key)
+        {
+            var file = Path.Combine(Path.GetDirectoryName(new Uri(typeof(AppSettings).Assembly.CodeBase).LocalPath), "CloudDriveUtility.ini");
+            foreach (var line in File.ReadAllLines(file))
+            {
+                var separator = line.IndexOf('=');
+                if (separator > 0 && line.Substring(0, separator).Trim() == key)
+                {
+                    return line.Substring(separator + 1).Trim();
+                }
+            }
+
+            throw new InvalidOperationException("Setting [" + key + "] missing in " + file);
         }
     }
 }
