@@ -9,15 +9,14 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
-using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
 using Ionic.Zip;
+using ZipFile = Ionic.Zip.ZipFile;
 using glib.Email;
 using System.Linq;
 using System.Xml;
 using System.Net;
 using System.Net.Mail;
-using glib.Cs;
 using System.Collections.Generic;
 using System.Net.Security;
 using System.Management.Automation;
@@ -587,9 +586,9 @@ namespace office365lib
                 Command getmailbox = new Command("get-mailbox");
                 getmailbox.Parameters.Add("ResultSize", "Unlimited");
 
-                Pipeline pipeLineObject = currentRunspace.CreatePipeline();
+                PowerShell pipeLineObject = PowerShell.Create(); pipeLineObject.Runspace = currentRunspace;
                 //add the command to our pipeline
-                pipeLineObject.Commands.Add(getmailbox);
+                pipeLineObject.Commands.AddCommand(getmailbox);
 
                 //execute the pipeline and save the result in a disposable variable
                 PSOutput = pipeLineObject.Invoke();
@@ -702,7 +701,7 @@ namespace office365lib
             }
             return users_adlist;
         }
-        public List<string> ListMailboxSMTP(string global_administrator, string username, string password, ref string error)
+        public List<string> ListMailboxSMTP(string global_administrator, string username, string password, ref string error, string exportJsonAuthPath = "")
         {
             List<string> users_adlist = new List<string>();
             try
@@ -2120,7 +2119,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
         {
             try
             {
-
+                destination_temp = destination;
                 gpmailbox = new Mailbox(username);
                 gpInbox = new FolderId(WellKnownFolderName.MsgFolderRoot, gpmailbox);
                 Folder curInbox = Folder.Bind(service, gpInbox);
@@ -3423,7 +3422,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
             try
             {
                 string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string fileName = path + "\\office365bkp.exe";
+                string fileName = Path.Combine(path, "office365bkp.exe");
                 using (StreamWriter writer = new StreamWriter(path + "\\officecred.txt"))
                 {
                     writer.WriteLine(global_administrator);
@@ -3532,7 +3531,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                 Write_trace("get_iblocalpath " + filepath_trace + filepath_trace);
 
                 string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string fileName = path + "\\office365bkp.exe";
+                string fileName = Path.Combine(path, "office365bkp.exe");
                 using (StreamWriter writer = new StreamWriter(path + "\\officecred.txt"))
                 {
                     writer.WriteLine(global_administrator);
