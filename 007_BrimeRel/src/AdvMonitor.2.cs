@@ -13,51 +13,6 @@ namespace BrimeRel
 {
     internal partial class AdvMonitor
     {
-        /// <summary>
-        /// Returns true as soon as the disk with this index has a partition associated with a
-        /// Win32_LogicalDisk. A disk with no such partition, or any WMI failure, gives false. The
-        /// index is compared as text, so "0" matches Index 0.
-        /// </summary>
-        public bool physicaldiskinclude(string tempdiskindex)
-        {
-            bool result = false;
-            try
-            {
-                //****************Query to get physical drive information*****************************
-                ManagementObjectSearcher hdd1 = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-
-                //****************Foreach loop for physical drive information*****************************
-                foreach (ManagementObject drive in hdd1.Get())
-                {
-                    uint diskIndex = (uint)drive.Properties["Index"].Value;
-                    if (tempdiskindex == diskIndex.ToString())
-                    {
-                        //****************Query to get patition information *****************************
-                        ManagementObjectSearcher hdd2 =
-                            new ManagementObjectSearcher("associators of {" + drive.Path.RelativePath + "} where AssocClass = Win32_DiskDriveToDiskPartition");
-
-                        //****************Foreach loop for patition information *****************************
-                        foreach (ManagementObject partition in hdd2.Get())
-                        {
-                            //****************Query to get logicaldriveinformation *****************************
-                            ManagementObjectSearcher hdd3 = new ManagementObjectSearcher("associators of {" + partition.Path.RelativePath + "} where AssocClass = Win32_LogicalDiskToPartition");
-                            int count = hdd3.Get().Count;
-                            foreach (ManagementBaseObject var in hdd3.Get())
-                            {
-                                var logicalPartition = (ManagementObject)var;
-                                result = true;
-                                return result;
-                            }
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                objUtil.Write_Trace("error in  physicaldiskinclude " + ex.ToString());
-            }
-            return result;
-        }
 
         
         public List<string> GetDiskInformation()

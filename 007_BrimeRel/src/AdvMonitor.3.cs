@@ -13,8 +13,6 @@ using System.ServiceProcess;
 using System.Configuration.Install;
 using System.Reflection;
 using Microsoft.Win32;
-using idriveonline;
-using brivedorOnline.OD;
 using System.Text;
 
 namespace BrimeRel

@@ -7,9 +7,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Management;
-using BriveDorLib;
 using IDComponent.TCP;
-using OfficeBackup;
 
 using System.Diagnostics;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 
-using BriveDorLib;
 using IDComponent.Utility;
 using BrimeRel.RemoteManage;
 using IDComponent.Connect;

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Management;
-using BriveDorLib;
 using System.Net.Mail;
 using System.Xml.XPath;
 using BrimeRel.RemoteManage;

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Web.Script.Serialization;
 
 using BriveDor.DiskImageBackup;
-using WEB;
 using IDComponent.Utility;
 
 namespace BrimeRel

@@ -12,9 +12,7 @@ using System.Security.Principal;
 using System.Runtime.InteropServices;
 using System.Data.SqlClient;
 
-using IDLOG;
 using System.Security.Cryptography;
-using IDMSVSSHELPER;
 using System.Runtime.InteropServices.ComTypes;
 using System.Web.Script.Serialization;
 
@@ -93,6 +91,7 @@ namespace BrimeRel
                 return false;
             }
         }
+#if OLDER_VERSIONS // older versions of StartOffice365Backup (007 AdvMonitor.6) and StartDiskImageBackup (007 AdvMonitor.3.2): those are built
         public bool StartOffice365Backup(string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
         {
             try
@@ -496,6 +495,7 @@ namespace BrimeRel
                 return false;
             }
         }
+#endif
 
         #endregion
 
