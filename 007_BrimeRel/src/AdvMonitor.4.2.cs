@@ -173,7 +173,7 @@ namespace BrimeRel
                                     sBrickBkpPer = sRegex[4];
 
                                 }
-                                if (StartExchangeBackup(strSetNo, strSetName, strBackupType, strAdmStatus, sBrickBkpPer))
+                                if (StartExchangeBackup(strSetNo, strSetName, strBackupType, strAdmStatus))
                                 {
                                     // The status file records "3" when the start succeeded and "1"
                                     // when it failed. Every application branch below follows the
@@ -413,7 +413,7 @@ namespace BrimeRel
             public Int64 ExtentLength;
         }
 
-         class Native
+         partial class Native
         {
             public const uint GENERIC_ALL = 0x10000000;
             public const uint GENERIC_EXECUTE = 0x20000000;

@@ -201,7 +201,7 @@ namespace BrimeRel
                 {
                     sAppName = IDComponent.Utility.Util.ProductName.Replace(" ", "");
                 }
-                objHttp.ExecutePost("www.updates.example", "/brivedor/app/getAppVersionAndSetup?", "appname=" + System.Web.HttpUtility.UrlEncode(sAppName), isProxy, "POST", out strPostResp, "application/x-www-form-urlencoded");
+                objHttp.ExecutePost(ResourceDictionary.Resources.GetResource("UpdateServer"), "/brivedor/app/getAppVersionAndSetup?", "appname=" + System.Web.HttpUtility.UrlEncode(sAppName), isProxy, "POST", out strPostResp, "application/x-www-form-urlencoded");
                 strPostResp = strPostResp.Trim();
                 objUtil.Write_Software_Update_Trace("CheckForNewVersion call: " + strPostResp.Trim());
                 // The check date is stored before the response is parsed, so even an unusable

@@ -12,26 +12,7 @@ namespace IDComponent.Utility
     /// </summary>
     public partial class Util
     {
-        private static readonly object traceLock = new object();
-
-        public string APPDATA_PATH { get; set; }
         public string EXE_PATH { get; set; }
-
-        public Util(string sAppPath, string sExePath)
-        {
-            this.APPDATA_PATH = sAppPath;
-            this.EXE_PATH = sExePath;
-        }
-
-        public void Write_Trace(string sText)
-        {
-            this.AppendTrace("Trace.txt", sText);
-        }
-
-        public void Write_Scheduler_Trace(string sText)
-        {
-            this.AppendTrace("SchedulerTrace.txt", sText);
-        }
 
         private void AppendTrace(string sFile, string sText)
         {

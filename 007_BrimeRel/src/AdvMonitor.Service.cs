@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Management;
+using System.Text;
+
+namespace BrimeRel
+{
+    /// <summary>
+    /// The members of AdvMonitor that its other parts call and no part holds: the command-file
+    /// reader, the VMware, Hyper-V, system and generic launches, BitLocker volume facts and the
+    /// time estimates.
+    /// </summary>
+    internal partial class AdvMonitor
+    {
+        /// <summary>Mailboxes in the running Office 365 backup.</summary>
+        private int totalMailBox = 0;
+
+        /// <summary>Hands StartAdvBackup the pending command.</summary>
+        private Func<string> getParameterDelegate
+        {
+            get { return ReadAdvanceCommand; }
+        }
+
+        /// <summary>
+        /// The command the GUI left for the service: AdvanceCmdParameters when it was set in this
+        /// process, otherwise the content of the command file. The file is taken (deleted) so the
+        /// same command does not run again on the next poll.
+        /// </summary>
+        private string ReadAdvanceCommand()
+        {
+            string sCmd = AdvanceBackup.AdvanceBackupInterface.AdvanceCmdParameters;
+            string sFile = strLocalPath + IBCOMMON + "\\" + ADMIN_ADV_FILE;
+            try
+            {
+                if (File.Exists(sFile))
+                {
+                    if (string.IsNullOrEmpty(sCmd))
+                        sCmd = File.ReadAllText(sFile, Encoding.Unicode);
+                    File.Delete(sFile);
+                }
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_Trace("Error in AdvMonitor.ReadAdvanceCommand: " + ex.Message);
+            }
+            return sCmd ?? string.Empty;
+        }
+
+        /// <summary>True when the terminate file holds "3" (cancel requested).</summary>
+        private bool IsTerminateRequested(string termfile)
+        {
+            string sStat = string.Empty;
+            objUtil.ReadUTF8file(strLocalPath, termfile, ref sStat, -1);
+            return sStat.Trim() == "3";
+        }
+
+        /// <summary>
+        /// Backs up a set that no application branch handles: runs the background backup exe for
+        /// the set and writes "1" (finished) or "3" (failed or cancelled) into the status file.
+        /// </summary>
+        private void LaunchAdvacnceProcess(string strSetNo, string strSetName, string strBackupType, string strAdmStatus)
+        {
+            bool bOk = false;
+            try
+            {
+                string sExe = Path.Combine(APPPATH, IDComponent.AppResource.ResourceDictionary.Resources.GetResource("BackgroundExe"));
+                objUtil.Write_Trace("AdvMonitor.LaunchAdvacnceProcess: " + sExe + " set " + strSetNo + " " + strSetName + " " + strBackupType);
+                ProcessStartInfo psi = new ProcessStartInfo(sExe, "\"" + strSetNo + "\" \"" + strSetName + "\" \"" + strBackupType + "\"");
+                psi.UseShellExecute = false;
+                psi.CreateNoWindow = true;
+                using (Process p = Process.Start(psi))
+                {
+                    p.WaitForExit();
+                    bOk = p.ExitCode == 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_Trace("Error in AdvMonitor.LaunchAdvacnceProcess: " + ex.Message);
+            }
+            objUtil.WriteFile(strLocalPath + IBCOMMON + "\\", strAdmStatus, bOk ? "1" : "3", Encoding.Unicode);
+        }
+
+        /// <summary>
+        /// sCmdArgs: one entry per VM separated by "||", each entry's fields separated by '\b':
+        /// host, user, password, port, VM name, vmx path, vmdk path, destination, datacentre, VM IP,
+        /// login type. Returns true only when the terminate file asked to stop.
+        /// </summary>
+        public bool StartVMwareBackup(string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
+        {
+            try
+            {
+                foreach (string sVm in sCmdArgs.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (IsTerminateRequested(termfile))
+                        return true;
+                    string[] f = sVm.Split('\b');
+                    if (f.Length < 11)
+                    {
+                        objUtil.Write_Trace("AdvMonitor.StartVMwareBackup: malformed entry, " + f.Length + " fields");
+                        return false;
+                    }
+                    DoVMwareBackup(f[0], f[1], f[2], f[3], f[4], f[5], f[6], f[7], f[8], f[9], f[10], sSessionFile, termfile);
+                }
+                return IsTerminateRequested(termfile);
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_Trace("Error in AdvMonitor.StartVMwareBackup: " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// sCmdArgs: the backup folder, then one VM per "||" entry as name '\b' id. Returns true
+        /// only when the terminate file asked to stop.
+        /// </summary>
+        public bool StartHyperVBackup(string strSetNo, string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
+        {
+            try
+            {
+                string[] arrEntries = sCmdArgs.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
+                if (arrEntries.Length < 2)
+                {
+                    objUtil.Write_Trace("AdvMonitor.StartHyperVBackup: no VM in set " + strSetNo);
+                    return false;
+                }
+                string sBackupFolder = arrEntries[0];
+                List<string> lstVMs = arrEntries.Skip(1).Select(e => e.Split('\b')[0]).ToList();
+                foreach (string sEntry in arrEntries.Skip(1))
+                {
+                    if (IsTerminateRequested(termfile))
+                        return true;
+                    string[] f = sEntry.Split('\b');
+                    string sError = string.Empty;
+                    new Hyperv.vmbackup().vm_backup(f[0], f.Length > 1 ? f[1] : string.Empty, sBackupFolder, ref sError, lstVMs);
+                    objUtil.Write_Trace("Hyper-V backup of " + f[0] + (string.IsNullOrEmpty(sError) ? " completed." : " failed: " + sError));
+                }
+                return IsTerminateRequested(termfile);
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_Trace("Error in AdvMonitor.StartHyperVBackup: " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// System (machine) backup: an image of the operating system volume into the destination
+        /// given in sCmdArgs, through StartDiskImageBackup.
+        /// </summary>
+        public bool StartSystemBackup(string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
+        {
+            BriveDor.DiskImageBackup.DiskBackup objDisk = new BriveDor.DiskImageBackup.DiskBackup();
+            string sOSDrive = objDisk.GetOSDrive();
+            string sDestination = sCmdArgs.Split('\b')[0];
+            string sVolume = sDestination + (char)8 + sOSDrive + (char)8 + objDisk.GetDiskIndex(sOSDrive);
+            return StartDiskImageBackup(sVolume, termfile, strAdmStatus, sSessionFile);
+        }
+
+        /// <summary>True when the volume is BitLocker-locked.</summary>
+        public bool IsDriveBitLockerEnabled(string strDriveLetter)
+        {
+            string sRoot = strDriveLetter.TrimEnd('\\') + "\\";
+            return getBitLockedDrives().Any(d => string.Equals(d, sRoot, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Capacity in bytes of a locked volume, from Win32_Volume; 0 when it cannot be read.</summary>
+        public long GetLockedVolumeTotalSize(string strDriveLetter)
+        {
+            try
+            {
+                string sLetter = strDriveLetter.TrimEnd('\\');
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Capacity FROM Win32_Volume WHERE DriveLetter = '" + sLetter + "'"))
+                {
+                    foreach (ManagementObject vol in searcher.Get())
+                        return Convert.ToInt64(vol["Capacity"]);
+                }
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_Trace("Error in AdvMonitor.GetLockedVolumeTotalSize: " + ex.Message);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Seconds left, from sizes done so far: elapsed × (total − completed) / completed. Nothing
+        /// completed yet, or a size that is not a number, gives 0.
+        /// </summary>
+        private decimal CalculateEstimatedTime(string strTotalSize, string strCompletedSize, TimeSpan elapsedTime)
+        {
+            decimal dTotal, dCompleted;
+            if (!decimal.TryParse(strTotalSize, out dTotal) || !decimal.TryParse(strCompletedSize, out dCompleted) || dCompleted <= 0 || dTotal <= dCompleted)
+                return 0;
+            return Math.Round((decimal)elapsedTime.TotalSeconds * (dTotal - dCompleted) / dCompleted);
+        }
+
+        /// <summary>Seconds left from a percentage done: elapsed × (100 − p) / p; 0 before any progress.</summary>
+        private decimal CalculateEstimatedTimeVMwareBkp(int nPercent, TimeSpan elapsedTime)
+        {
+            return CalculateEstimatedTime("100", nPercent.ToString(), elapsedTime);
+        }
+
+        partial class Native
+        {
+            public enum EIOControlCode : uint
+            {
+                IoCtlDiskGetDriveLayoutEx = IOCTL_DISK_GET_DRIVE_LAYOUT_EX
+            }
+        }
+    }
+}

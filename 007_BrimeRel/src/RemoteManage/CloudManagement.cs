@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IDComponent.AppResource;
+using Newtonsoft.Json.Linq;
+using RemoteManagement.Channels;
+using RemoteManagement.RemoteManageUtil;
+using RemoteManagement.Websock;
+
+namespace BrimeRel.RemoteManage
+{
+    /// <summary>
+    /// Web (remote) management from the service: opens the remote-management channel for the
+    /// signed-in user and hands each channel message to the handler written for it (backup,
+    /// restore, settings).
+    /// </summary>
+    class CloudManagement
+    {
+        private static CloudManagement instance;
+        private static readonly object instanceLock = new object();
+        private readonly string APPPATH, EXEPATH, IBCOMMON, IBWINIDRIVEINI, IBWINSERVERINI, ELMERAIDRIVE;
+        private readonly IDComponent.Utility.Util objUtil;
+        private WebSocketClient webSockClient;
+
+        public static CloudManagement Instance
+        {
+            get
+            {
+                lock (instanceLock)
+                {
+                    if (instance == null)
+                        instance = new CloudManagement(IDComponent.Utility.Util.GetAppDataPath(), AppDomain.CurrentDomain.BaseDirectory);
+                    return instance;
+                }
+            }
+        }
+
+        internal CloudManagement(string apppath, string exepath)
+        {
+            APPPATH = apppath;
+            EXEPATH = exepath;
+            IBCOMMON = ResourceDictionary.Resources.GetResource("IBCOMMON");
+            IBWINIDRIVEINI = ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI");
+            IBWINSERVERINI = ResourceDictionary.Resources.GetResource("IBWINSERVERINI");
+            ELMERAIDRIVE = ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
+            objUtil = new IDComponent.Utility.Util(apppath, exepath);
+        }
+
+        /// <summary>
+        /// Opens the channel for the user in the common INI; the server and port come from that
+        /// user's server INI (WSSERVER, WSPORT). Without a signed-in user nothing is opened.
+        /// </summary>
+        public void StartWebManagement()
+        {
+            try
+            {
+                string sUserName = string.Empty, sProfile = string.Empty, sServer = string.Empty, sPort = string.Empty;
+                objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref sUserName);
+                objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "AppProfileUser", ref sProfile);
+                if (string.IsNullOrEmpty(sUserName))
+                {
+                    RemoteLog.Write_Trace("StartWebManagement: no signed-in user, remote management not started.");
+                    return;
+                }
+                objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + sUserName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WSSERVER", ref sServer);
+                objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + sUserName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WSPORT", ref sPort);
+                ChannelParams channelParams = new ChannelParams
+                {
+                    AppPath = APPPATH,
+                    ExePath = EXEPATH,
+                    Username = sUserName,
+                    UsernameforChannel = sUserName,
+                    ProfileName = sProfile,
+                    ServerIP = sServer,
+                    PortNo = sPort,
+                    MachineName = Environment.MachineName,
+                    SytemUUID = objUtil.GetUUID(),
+                    TokenServerTime = new ServerTime(APPPATH, EXEPATH, sUserName)
+                };
+                webSockClient = new WebSocketClient(channelParams);
+                webSockClient.DataReceived += OnDataReceived;
+                webSockClient.JsonRequestReceived += OnJsonRequestReceived;
+                webSockClient.OpenWebSock();
+            }
+            catch (Exception ex)
+            {
+                RemoteLog.Write_Trace("StartWebManagement: " + ex.Message);
+            }
+        }
+
+        /// <summary>A pushed message: backup start, local restore, settings change.</summary>
+        internal void OnDataReceived(WebManageDataDetails webData)
+        {
+            try
+            {
+                switch (webData.DataType)
+                {
+                    case ChannelType.backup:
+                        new BackupProcess(APPPATH, EXEPATH).StartBackup(webData, true);
+                        break;
+                    case ChannelType.localrestore:
+                        new RestoreProcess(APPPATH, EXEPATH).ParseRestoresetData(ToRequest(webData.content, ChannelType.localrestore, webData.Username, webData.ProfileName), true, true);
+                        break;
+                    case ChannelType.settings:
+                        Dictionary<string, string> settings = ((JObject)webData.content).Properties().ToDictionary(p => p.Name, p => (string)p.Value);
+                        new SettingsReadWrite(APPPATH, EXEPATH).WriteJsontoINI(settings, webData.Username, webData.ProfileName, false, false, false);
+                        break;
+                    default:
+                        RemoteLog.Write_Trace("CloudManagement: no handler for channel " + webData.DataType);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                RemoteLog.Write_Trace("CloudManagement.OnDataReceived: " + ex.Message);
+            }
+        }
+
+        /// <summary>A request that wants an answer: restore listing/start, current settings.</summary>
+        internal KeyValuePair<ChannelType, dynamic> OnJsonRequestReceived(dynamic requestcontent, ChannelType channelType)
+        {
+            string sUserName = webSockClient != null ? webSockClient.Username : string.Empty;
+            string sProfile = webSockClient != null ? webSockClient.Profilename : string.Empty;
+            switch (channelType)
+            {
+                case ChannelType.restore:
+                case ChannelType.restoreset:
+                    return new KeyValuePair<ChannelType, dynamic>(channelType, new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(requestcontent, channelType, sUserName, sProfile)));
+                case ChannelType.getsettings:
+                    return new KeyValuePair<ChannelType, dynamic>(ChannelType.settings, new SettingsReadWrite(APPPATH, EXEPATH).ConvertAllINIvalueToJson(sUserName, sProfile));
+                default:
+                    RemoteLog.Write_Trace("CloudManagement: no handler for request " + channelType);
+                    return new KeyValuePair<ChannelType, dynamic>(channelType, null);
+            }
+        }
+
+        private static WebsockRequest ToRequest(object content, ChannelType channelType, string sUserName, string sProfile)
+        {
+            return new WebsockRequest { channeltype = channelType, username = sUserName, profilename = sProfile, request = Convert.ToString(content), JObjectContent = content };
+        }
+    }
+}
