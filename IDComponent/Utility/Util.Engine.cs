@@ -12,7 +12,7 @@ namespace IDComponent.Utility
     /// </summary>
     public partial class Util
     {
-        public string EXE_PATH { get; set; }
+        public string EXE_PATH { get { return EXEPATH; } set { EXEPATH = value; } }
 
         private void AppendTrace(string sFile, string sText)
         {
