@@ -205,12 +205,12 @@ namespace IDComponent.Scheduler
         /// </summary>
         public void ExecuteSchBackup(string sCaller, string sProfile, string sOpType, int nBandwidth, bool bIsCDP)
         {
-            this.LastSchBackupRanToEnd = false;
             GlobalType.Scheduledval sch = this.m_dueSch;
             if (string.IsNullOrEmpty(sch.BackupsetName))
                 return;
             if (!string.IsNullOrEmpty(sch.ProfileUser) && !string.IsNullOrEmpty(sProfile) && !string.Equals(sch.ProfileUser, sProfile, StringComparison.OrdinalIgnoreCase))
                 return;
+            this.LastSchBackupRanToEnd = false;
             string sUserDir = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
             string sSetFile = Path.Combine(sUserDir, this.objUtil.GetBackupsetFilename(sch.BackupsetName, sch.username, false) + ".txt");
             this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + " started by " + sCaller + " (" + sOpType + ")");
