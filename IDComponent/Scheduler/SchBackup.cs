@@ -58,7 +58,7 @@ namespace IDComponent.Scheduler
             get
             {
                 string sName = AppResource.ResourceDictionary.Resources.GetResource("schDataFile");
-                return EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + (string.IsNullOrEmpty(sName) ? "SchData.txt" : sName));
+                return Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + (string.IsNullOrEmpty(sName) ? "schdata.txt" : sName));
             }
         }
 
@@ -205,13 +205,13 @@ namespace IDComponent.Scheduler
         /// </summary>
         public void ExecuteSchBackup(string sCaller, string sProfile, string sOpType, int nBandwidth, bool bIsCDP)
         {
-            this.LastSchBackupRanToEnd = false;
             GlobalType.Scheduledval sch = this.m_dueSch;
             if (string.IsNullOrEmpty(sch.BackupsetName))
                 return;
             if (!string.IsNullOrEmpty(sch.ProfileUser) && !string.IsNullOrEmpty(sProfile) && !string.Equals(sch.ProfileUser, sProfile, StringComparison.OrdinalIgnoreCase))
                 return;
-            string sUserDir = EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
+            this.LastSchBackupRanToEnd = false;
+            string sUserDir = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
             string sSetFile = Path.Combine(sUserDir, this.objUtil.GetBackupsetFilename(sch.BackupsetName, sch.username, false) + ".txt");
             this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + " started by " + sCaller + " (" + sOpType + ")");
             this.m_schlist = this.ReadSchList();
@@ -227,17 +227,9 @@ namespace IDComponent.Scheduler
                 }
                 else
                 {
-                    string sPassword = string.Empty;
-                    string sPwdFile = Path.Combine(sUserDir, sch.username + ".txt");
-                    if (File.Exists(sPwdFile))
-                        sPassword = File.ReadAllText(sPwdFile, Encoding.Unicode).Trim('\n', '\r');
-                    EVSAPIParameters objParams = new EVSAPIParameters();
-                    objParams.IntialiseEVSAPIParameters(new EVSGlobals(), new GlobalType.OperationTypes { backup = true }, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
-                        sch.username, sPassword, "SchBackup_term.txt", "SchBackup_FilesFrom.txt", "/", "OutputFile_SchBackup.txt", "ErrorFile_SchBackup.txt", string.Empty,
-                        "SchBackup_Args.txt", "/", "IDTEMP", string.Empty, string.Empty, string.Empty, 1, false,
-                        nBandwidth, true, DateTime.Now.ToString("yyyyMMddHHmmss"), this.sAppPath, "Backup", false, string.Empty, sch.BackupsetName, false,
-                        string.Empty, string.Empty, 0, false, sProfile, false, false,
-                        false, false, false, string.Empty, false, false, false);
+                    EVSAPIParameters objParams = EngineJob.Params(this.sAppPath, sch.username, "SchBackup", new GlobalType.OperationTypes { backup = true }, "/", "/", "SchBackup_FilesFrom.txt", sProfile);
+                    objParams.nBandwidth = nBandwidth;
+                    objParams.sBackupSetName = sch.BackupsetName;
                     EVSOperations objEvs = new EVSOperations(this.sAppPath, this.sExePath, false);
                     bool bOk = objBackup.StartBackup(objEvs, objParams, File.ReadAllLines(sSetFile, Encoding.UTF8));
                     this.LastSchBackupRanToEnd = true;
@@ -268,7 +260,7 @@ namespace IDComponent.Scheduler
 
         private string WebMgmtSchFile
         {
-            get { return EnginePath.Fix(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\WebMgmtSch.ini"); }
+            get { return Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\WebMgmtSch.ini"); }
         }
 
         /// <summary>

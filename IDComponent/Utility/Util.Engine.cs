@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -7,30 +6,11 @@ using System.Text.RegularExpressions;
 namespace IDComponent.Utility
 {
     /// <summary>
-    /// Engine part of Util: the trace files and the schedule record line that the scheduler,
-    /// the tray and the schedule screens share.
+    /// Engine part of Util: the schedule record line that the scheduler, the tray and the
+    /// schedule screens share, and the backup set file name.
     /// </summary>
     public partial class Util
     {
-        public string EXE_PATH { get { return EXEPATH; } set { EXEPATH = value; } }
-
-        private void AppendTrace(string sFile, string sText)
-        {
-            try
-            {
-                string sFolder = EnginePath.Fix(this.APPDATA_PATH ?? string.Empty);
-                if (sFolder == string.Empty || !Directory.Exists(sFolder))
-                    return;
-                lock (traceLock)
-                {
-                    File.AppendAllText(Path.Combine(sFolder, sFile), DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + " " + sText + Environment.NewLine, Encoding.UTF8);
-                }
-            }
-            catch (IOException)
-            {
-            }
-        }
-
         /// <summary>
         /// Formats a schedule record as one line of tagged fields.
         /// </summary>
