@@ -4,6 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using IDComponent.BackupRestore;
+using IDComponent.Deduplication.DBReplication;
+using IDComponent.LDB;
+using IDComponent.Utility.AutoSync;
 using IDComponent.Scheduler;
 using IDComponent.Utility;
 using Xunit;
@@ -197,6 +200,43 @@ namespace IDComponent.Engine.Tests
             bool immediate = false;
             new IDComponent.Scheduler.Scheduler(this.appPath).GetImmediateSchedulerData(User, new Util(this.appPath, this.exePath), "IBCOMMON", ref next, ref days, ref set, ref profile, ref immediate);
             Assert.Equal("Later", set);
+        }
+        [Fact]
+        public void ArchiveCleanupRemovesFilesGoneFromComputerWithinItsShare()
+        {
+            this.WriteSet("Any");
+            string gone = this.SourceFile("old.txt", "o");
+            this.BackupFiles(gone, this.SourceFile("keep1.txt", "k"), this.SourceFile("keep2.txt", "k"));
+            File.Delete(gone);
+            Util util = new Util(this.appPath, this.exePath);
+            string userFolder = Path.Combine(this.appPath, "IBCOMMON", User) + Path.DirectorySeparatorChar;
+            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "AUTOARCHIVE", "1");
+            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "ARCHIVEPER", "10");
+            ArchiveCleanup cleanup = new ArchiveCleanup(this.appPath, this.exePath, "1");
+
+            cleanup.AutoArchiveCleanup("brimerel");
+            Assert.Equal(3, this.Run(this.Params("authlist", this.Account(this.source))).Count);
+
+            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "ARCHIVEPER", "50");
+            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "LASTARCHIVE", "");
+            cleanup.AutoArchiveCleanup("brimerel");
+            List<string> left = this.Run(this.Params("authlist", this.Account(this.source)));
+            Assert.Equal(2, left.Count);
+            Assert.DoesNotContain(left, r => r.Contains("old.txt"));
+        }
+
+        [Fact]
+        public void LocalIndexRebuiltFromAccountFindsBackedUpFile()
+        {
+            this.WriteSet("Any");
+            this.BackupFiles(this.SourceFile("indexed.txt", "i"), this.SourceFile("other.txt", "o"));
+            DbReplicationManager.ManagerObj.AppPath = this.appPath;
+            DbReplicationManager.ManagerObj.ExePath = this.exePath;
+            DbReplicationManager.ManagerObj.PerformOperation(ServerDbOperations.DBReset);
+
+            string output = Path.Combine(this.root, "found.txt");
+            EVSLDBOPerations.GetLDBObject(this.appPath, this.exePath, User).DB_GetDatabaseOperations(this.appPath, User, "/", "term.txt", "IDTEMP", output, "\"'index*'\"", "search", "", new GlobalType.SearchMethods());
+            Assert.Equal(new[] { this.Account(Path.Combine(this.source, "indexed.txt")) }, File.ReadAllLines(output));
         }
     }
 }
