@@ -201,6 +201,7 @@ namespace IDComponent.Engine.Tests
             new IDComponent.Scheduler.Scheduler(this.appPath).GetImmediateSchedulerData(User, new Util(this.appPath, this.exePath), "IBCOMMON", ref next, ref days, ref set, ref profile, ref immediate);
             Assert.Equal("Later", set);
         }
+
         [Fact]
         public void ArchiveCleanupRemovesFilesGoneFromComputerWithinItsShare()
         {
