@@ -22,6 +22,7 @@ namespace IDComponent.Utility
         public string sDestPath;
         public string sLocalTemp;
         public string ServerRoot;
+        /// <summary>For a restore, the version to restore (empty for the current one).</summary>
         public string sExtraArgs;
         public string sErrors = string.Empty;
         public string sPvtKey;

@@ -21,7 +21,6 @@ namespace IDComponent.Utility
             public bool emptyTrash;
             public bool reindex;
             public bool getdbtype;
-            public bool getdevicelist;
             public bool wimsearch;
         }
 
@@ -37,10 +36,11 @@ namespace IDComponent.Utility
             public string frestype;
         }
 
+        /// <summary>
+        /// Rename details of an engine run; no engine operation here renames yet.
+        /// </summary>
         public struct RenameDetail
         {
-            public string sOldName;
-            public string sNewName;
         }
 
         /// <summary>

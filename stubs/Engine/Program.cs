@@ -72,6 +72,12 @@ namespace EngineStub
             Account account = new Account(Path.Combine(accountRoot, user));
             string filesFrom = Option(args, "--files-from");
 
+            if (args.Contains("--dbtype"))
+            {
+                // The account keeps one index of current files and versions, uncompressed.
+                Record("db type: new db, compression: off", "op", "dbtype", "db", "new db", "n_acc", "0");
+                return 0;
+            }
             if (args.Contains("--get-quota"))
                 return account.Quota(false);
             if (args.Contains("--quota-fromfile"))
