@@ -37,6 +37,12 @@ namespace EngineStub
             return Program.Normalize(dataFile.Substring(this.dataRoot.Length));
         }
 
+        /// <summary>Deleted items wait in the account's /.trash folder.</summary>
+        private bool InTrash(string dataPath)
+        {
+            return this.AccountPath(dataPath).StartsWith("/.trash", StringComparison.Ordinal);
+        }
+
         private int OlderVersions(string accountPath)
         {
             string folder = this.VersionFolder(accountPath);
@@ -142,7 +148,7 @@ namespace EngineStub
             string folder = this.Data(accountPath);
             if (!Directory.Exists(folder))
                 return Program.Fail(23, "\"" + accountPath + "\" failed: No such file or directory (2)");
-            foreach (string dir in Directory.GetDirectories(folder).OrderBy(d => d, StringComparer.OrdinalIgnoreCase))
+            foreach (string dir in Directory.GetDirectories(folder).Where(d => !this.InTrash(d) || this.InTrash(folder)).OrderBy(d => d, StringComparer.OrdinalIgnoreCase))
                 Program.Record("D " + Path.GetFileName(dir), "restype", "D", "fname", Path.GetFileName(dir), "mod_time", Directory.GetLastWriteTime(dir).ToString(TimeFormat, CultureInfo.InvariantCulture));
             foreach (string file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                 this.FileRecord(file, Path.GetFileName(file));
@@ -187,7 +193,7 @@ namespace EngineStub
                 key = "*" + key + "*";
             Regex pattern = new Regex("^" + Regex.Escape(key).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
             IEnumerable<string> found = Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-                .Where(f => pattern.IsMatch(Path.GetFileName(f))).OrderBy(f => f, StringComparer.OrdinalIgnoreCase).Skip(start);
+                .Where(f => pattern.IsMatch(Path.GetFileName(f)) && (!this.InTrash(f) || this.InTrash(folder))).OrderBy(f => f, StringComparer.OrdinalIgnoreCase).Skip(start);
             if (limit > 0)
                 found = found.Take(limit);
             int count = 0;
@@ -254,7 +260,7 @@ namespace EngineStub
                 total = set;
             long used = Directory.GetFiles(this.dataRoot, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length)
                 + Directory.GetFiles(this.versionRoot, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
-            int count = Directory.GetFiles(this.dataRoot, "*", SearchOption.AllDirectories).Length;
+            int count = Directory.GetFiles(this.dataRoot, "*", SearchOption.AllDirectories).Count(f => !this.InTrash(f));
             if (fromFile)
                 Program.Tree("quota_used=" + used + " files_count=" + count, "quota_used", used + " bytes", "files_count", count.ToString());
             else
