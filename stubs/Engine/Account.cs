@@ -163,6 +163,18 @@ namespace EngineStub
                 "restype", "F", "fname", name, "size", info.Length.ToString(), "mod_time", info.LastWriteTime.ToString(TimeFormat, CultureInfo.InvariantCulture), "ver", (this.OlderVersions(accountPath) + 1).ToString());
         }
 
+        /// <summary>Size and file count of one account folder, its subfolders included.</summary>
+        internal int FolderSize(string accountPath)
+        {
+            string folder = this.Data(accountPath);
+            if (!Directory.Exists(folder))
+                return Program.Fail(23, "\"" + accountPath + "\" failed: No such file or directory (2)");
+            string[] files = Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Where(f => !this.InTrash(f) || this.InTrash(folder)).ToArray();
+            long size = files.Sum(f => new FileInfo(f).Length);
+            Program.Record("size=" + size + " files=" + files.Length + " " + accountPath, "op", "foldersize", "fname", accountPath, "size", size.ToString(), "files_count", files.Length.ToString());
+            return 0;
+        }
+
         /// <summary>Lists the versions of one file, oldest first; the last is the current one.</summary>
         internal int Versions(string accountPath)
         {

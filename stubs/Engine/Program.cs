@@ -82,6 +82,8 @@ namespace EngineStub
                 return account.Quota(false);
             if (args.Contains("--quota-fromfile"))
                 return account.Quota(true);
+            if (args.Contains("--get-size"))
+                return account.FolderSize(remotePath);
             if (args.Contains("--version-info"))
                 return account.Versions(remotePath);
             if (args.Contains("--search"))
