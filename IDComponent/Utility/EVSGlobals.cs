@@ -15,8 +15,8 @@ namespace IDComponent.Utility
         public string DeviceId = string.Empty;
         public string DeviceName = string.Empty;
         public string PortableDiskID = string.Empty;
-        /// <summary>Engine server host; the stand-in engine ignores it.</summary>
-        public string sServerAddress = "127.0.0.1";
+        /// <summary>Engine server of the account: the "Server" setting unless the caller sets it.</summary>
+        public string sServerAddress = AppResource.ResourceDictionary.Resources.GetResource("Server");
         /// <summary>Exit code of the last engine run.</summary>
         public int nExitCode;
     }
