@@ -7,9 +7,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Management;
-using BriveDorLib;
 using IDComponent.TCP;
-using OfficeBackup;
 
 using System.Diagnostics;
 
@@ -175,7 +173,7 @@ namespace BrimeRel
                                     sBrickBkpPer = sRegex[4];
 
                                 }
-                                if (StartExchangeBackup(strSetNo, strSetName, strBackupType, strAdmStatus, sBrickBkpPer))
+                                if (StartExchangeBackup(strSetNo, strSetName, strBackupType, strAdmStatus))
                                 {
                                     // The status file records "3" when the start succeeded and "1"
                                     // when it failed. Every application branch below follows the
@@ -415,7 +413,7 @@ namespace BrimeRel
             public Int64 ExtentLength;
         }
 
-         class Native
+         partial class Native
         {
             public const uint GENERIC_ALL = 0x10000000;
             public const uint GENERIC_EXECUTE = 0x20000000;
