@@ -6,6 +6,7 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using IDComponent.AppResource;
+using IDComponent.Utility;
 using Newtonsoft.Json.Linq;
 
 namespace IDComponent.Connect
@@ -44,6 +45,18 @@ namespace IDComponent.Connect
 
         /// <summary>Set by the login screens; an automatic login retries a failed connection once more.</summary>
         public bool IsAutoLogin { get; set; }
+
+        /// <summary>"1" when the proxy check is to be skipped ("AvoidProxy" under [Proxy] in the common INI).</summary>
+        public string AvoidProxy
+        {
+            get
+            {
+                Util util = new Util(logPath, exePath);
+                string value = string.Empty;
+                util.ReadUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, "Proxy", "AvoidProxy", ref value);
+                return value;
+            }
+        }
 
         /// <summary>Address that a proxy check calls: the web service host.</summary>
         public string ProxyCheckUrl

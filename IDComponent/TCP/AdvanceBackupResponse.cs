@@ -21,5 +21,8 @@ namespace IDComponent.TCP
         public bool IsSuccess { get; set; }
 
         public object Response { get; set; }
+
+        /// <summary>Plain database names that go with a GetDatabaseList answer.</summary>
+        public System.Collections.Generic.List<string> SimpleDBList { get; set; }
     }
 }

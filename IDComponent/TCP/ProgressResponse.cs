@@ -13,14 +13,14 @@ namespace IDComponent.TCP
             sCalledFrom = string.Empty;
         }
 
-        public ProgressResponse(string calledFrom, string contents, OpType opType, string userName, string backupSetName, object jObjectContent = null)
+        public ProgressResponse(string calledFrom, string contents, OpType opType, string userName, string clientID, object jObjectContent = null)
             : this()
         {
             sCalledFrom = calledFrom ?? string.Empty;
             Contents = contents;
             OpType = opType;
             UserName = userName;
-            BackupSetName = backupSetName;
+            ClientID = clientID;
             JObjectContent = jObjectContent;
         }
 
@@ -30,7 +30,8 @@ namespace IDComponent.TCP
 
         public string UserName { get; set; }
 
-        public string BackupSetName { get; set; }
+        /// <summary>Program that runs the job (empty for the main application's own jobs).</summary>
+        public string ClientID { get; set; }
 
         public object JObjectContent { get; set; }
 

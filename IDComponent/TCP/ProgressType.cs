@@ -11,8 +11,6 @@ namespace IDComponent.TCP
         Files = 3,
         Progress_1 = 4,
         Sync = 5,
-        BriveDor = 6,
-        BriveDorSync = 7,
         BACKUP_SUMMARY = 8,
         LOCAL_BACKUP_SUMMARY = 9,
         PrecopyDiskImage = 10,

@@ -151,6 +151,12 @@ namespace IDComponent
                 SendCachedProgress(from);
             }
 
+            UpdateNickName nickName = message as UpdateNickName;
+            if (nickName != null)
+            {
+                ServerOperationsManager.Instance.UpdateMPCName(message.ProfileName, nickName.NickName);
+            }
+
             ApplicationCommand appCommand = message as ApplicationCommand;
             if (appCommand != null && !(appCommand is DeleteDBEntriesApplicationCommand))
             {
