@@ -14,7 +14,7 @@ namespace IDComponent.Connect
     /// <summary>
     /// HTTP(S) calls to the product's web service. Hosts come from the callers (mostly from the
     /// resources); a resource "Host.&lt;host&gt;" (host:port) sends the calls for a host that the
-    /// code names to that address instead, keeping the named host in the Host header. Loopback
+    /// code names to that address instead. Loopback
     /// hosts are called over plain http. A call that reaches no server returns false with the
     /// reply "sendfailure".
     /// </summary>
@@ -80,7 +80,7 @@ namespace IDComponent.Connect
             return Send(server, null, page, postData, proxy, scheme, method, contentType, retry || IsAutoLogin, out reply);
         }
 
-        /// <summary>Like ExecutePost, but connects to ip (when given) and names server in the Host header.</summary>
+        /// <summary>Like ExecutePost, but connects to ip when one is given instead of server.</summary>
         public bool ExecutePostWithIP(string server, string ip, string page, string postData, bool proxy, string method, out string reply, string contentType)
         {
             return Send(server, ip, page, postData, proxy, "https://", method, contentType, true, out reply);
@@ -186,9 +186,7 @@ namespace IDComponent.Connect
         private bool TrySend(string server, string ip, string page, string postData, bool proxy, string scheme, string method, string contentType, out string reply, out bool ok)
         {
             ok = false;
-            string url;
-            string hostHeader;
-            BuildAddress(server, ip, page, scheme, out url, out hostHeader);
+            string url = BuildAddress(server, ip, page, scheme);
             bool isGet = string.Equals(method, "GET", StringComparison.OrdinalIgnoreCase);
             if (isGet && !string.IsNullOrEmpty(postData))
             {
@@ -200,10 +198,6 @@ namespace IDComponent.Connect
                 request.Method = string.IsNullOrEmpty(method) ? "POST" : method.ToUpperInvariant();
                 request.Timeout = 60000;
                 request.Proxy = proxy ? WebRequest.GetSystemWebProxy() : null;
-                if (hostHeader != null)
-                {
-                    request.Host = hostHeader;
-                }
                 if (!isGet)
                 {
                     byte[] body = Encoding.UTF8.GetBytes(postData ?? string.Empty);
@@ -238,10 +232,9 @@ namespace IDComponent.Connect
             }
         }
 
-        private static void BuildAddress(string server, string ip, string page, string scheme, out string url, out string hostHeader)
+        private static string BuildAddress(string server, string ip, string page, string scheme)
         {
             server = server ?? string.Empty;
-            hostHeader = null;
             string givenScheme = scheme;
             int schemeEnd = server.IndexOf("://", StringComparison.Ordinal);
             if (schemeEnd > 0)
@@ -262,16 +255,12 @@ namespace IDComponent.Connect
             {
                 target = ip;
             }
-            if (!string.Equals(target, host, StringComparison.OrdinalIgnoreCase))
-            {
-                hostHeader = host;
-            }
             string targetHost = target.Split(':')[0];
             if (targetHost == "127.0.0.1" || string.Equals(targetHost, "localhost", StringComparison.OrdinalIgnoreCase))
             {
                 givenScheme = "http://";
             }
-            url = (string.IsNullOrEmpty(givenScheme) ? "https://" : givenScheme) + target + path + (page ?? string.Empty);
+            return (string.IsNullOrEmpty(givenScheme) ? "https://" : givenScheme) + target + path + (page ?? string.Empty);
         }
 
         private static string ReadBody(HttpWebResponse response)
