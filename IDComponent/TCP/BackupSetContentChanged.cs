@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IDComponent.MFTEnumeration;
 
 namespace IDComponent.TCP
 {
