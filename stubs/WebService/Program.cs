@@ -130,8 +130,10 @@ namespace WebService
             string configType = (string)account["configtype"] ?? string.Empty;
             List<KeyValuePair<string, string>> attributes = Details(account).ToList();
             attributes.Add(new KeyValuePair<string, string>("quotaserver", "127.0.0.1:8081"));
-            attributes.Add(new KeyValuePair<string, string>("configstatus", configType.Length > 0 ? "SET" : "NOT SET"));
-            attributes.Add(new KeyValuePair<string, string>("configtype", configType));
+            // Whether the account's encryption is configured, and how (read by the login as
+            // KEYSTATUS and KEYTYPE).
+            attributes.Add(new KeyValuePair<string, string>("keystatus", configType.Length > 0 ? "set" : "not set"));
+            attributes.Add(new KeyValuePair<string, string>("keytype", configType.ToLowerInvariant()));
             // Cancelled, expired and maintenance accounts are refused with their status, which the
             // client turns into its message.
             string accountStatus = (string)account["details"]["accstatus"];
