@@ -30,16 +30,12 @@ namespace IDComponent.NamedPipes
 
         public string ProfileName { get; private set; }
 
-        /// <summary>Sets the profile that the requests are made for and connects when the service listens.</summary>
+        /// <summary>Sets the profile that the requests are made for; the pipe opens with the first request.</summary>
         public void Initialize(string profileName)
         {
             if (!string.IsNullOrEmpty(profileName))
             {
                 ProfileName = profileName;
-            }
-            lock (sendLock)
-            {
-                Connect(1000);
             }
         }
 
