@@ -85,6 +85,8 @@ namespace WebService
                     return Token(form);
                 if (path.EndsWith("/app/getAppVersionAndSetup"))
                     return AppVersion(form["appname"]);
+                if (path == "/")
+                    return "web service stand-in";
             }
             status = 404;
             return "not found";
