@@ -24,10 +24,13 @@ namespace TaskScheduler.Tests
             // id_healthcheck runs from its own folder, as installed
             Directory.CreateDirectory(_exeDir);
             var built = Path.GetDirectoryName(new Uri(typeof(HealthCheck).Assembly.CodeBase).LocalPath);
-            foreach (var file in new[] { "id_healthcheck.exe", "IDComponent.dll", "Interop.TaskScheduler.dll", "AppResources.ini" })
+            foreach (var file in new[] { "id_healthcheck.exe", "IDComponent.dll", "Interop.TaskScheduler.dll", "Newtonsoft.Json.dll", "Resources.ini", "Strings.ini" })
             {
                 File.Copy(Path.Combine(built, file), Path.Combine(_exeDir, file));
             }
+
+            // the installer's local-path file keeps the program's data (traces, INI) in the test folder
+            File.WriteAllText(Path.Combine(_exeDir, "IBLocalAppPath.txt"), Path.Combine(_root, "data"));
         }
 
         public void Dispose()
