@@ -152,7 +152,7 @@ namespace System.IO.Filesystem.Ntfs
         {
             foreach (string entry in ntfs.GetFileSystemEntries(folder))
             {
-                string path = entry.TrimStart('\\');
+                string path = entry.Replace('/', '\\').TrimStart('\\');
                 bool isDirectory = ntfs.DirectoryExists(path);
                 nodes.Add(new Node
                 {

@@ -1,0 +1,110 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using DiscUtils;
+using DiscUtils.Ntfs;
+using Xunit;
+
+namespace NtfsReaderSample.Tests
+{
+    public class FileListTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "ntfsreader-" + Guid.NewGuid().ToString("N"));
+        private readonly string _bin;
+        private readonly string _image;
+
+        public FileListTests()
+        {
+            // NtfsReaderSample runs from its own folder, as installed, with its data kept here
+            _bin = Path.Combine(_root, "bin");
+            Directory.CreateDirectory(_bin);
+            var built = Path.GetDirectoryName(new Uri(typeof(FileListTests).Assembly.CodeBase).LocalPath);
+            foreach (var file in Directory.GetFiles(built).Where(f => !Path.GetFileName(f).Contains("Tests") && !Path.GetFileName(f).StartsWith("xunit")))
+            {
+                File.Copy(file, Path.Combine(_bin, Path.GetFileName(file)));
+            }
+
+            File.WriteAllText(Path.Combine(_bin, "IBLocalAppPath.txt"), Path.Combine(_root, "data"));
+            foreach (var folder in new[] { "db", "g", "log" })
+            {
+                Directory.CreateDirectory(Path.Combine(_root, folder));
+            }
+
+            // a small NTFS volume image holding two files
+            _image = Path.Combine(_root, "volume.img");
+            using (var stream = File.Create(_image))
+            {
+                const long size = 16 * 1024 * 1024;
+                stream.SetLength(size);
+                using (var ntfs = NtfsFileSystem.Format(stream, "DATA", Geometry.FromCapacity(size), 0, size / 512))
+                {
+                    ntfs.CreateDirectory("docs");
+                    using (var file = ntfs.OpenFile(@"docs\a.txt", FileMode.Create))
+                    {
+                        file.Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
+                    }
+
+                    using (ntfs.OpenFile("b.txt", FileMode.Create))
+                    {
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_root, true); } catch (IOException) { }
+        }
+
+        private void Run(string mode, string globalLine, string letter)
+        {
+            File.WriteAllText(Path.Combine(_root, "g", "globalpath.txt"), globalLine + "\n");
+            var startInfo = new ProcessStartInfo("mono", string.Join(" ", new[]
+            {
+                Path.Combine(_bin, "NtfsReaderSample.exe"), Path.Combine(_root, "db", "IDMetadata_db.dat"),
+                Path.Combine(_root, "g"), Path.Combine(_root, "log"), mode
+            }.Select(a => "\"" + a + "\""))) { UseShellExecute = false };
+            // the program builds its paths with backslashes; the drive letter names the image here
+            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            startInfo.EnvironmentVariables["BRIVEDOR_DRIVE_" + letter] = _image;
+            using (var process = Process.Start(startInfo))
+            {
+                process.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void UpdateWritesTheVolumeFileListIntoTheMetadataArchive()
+        {
+            var archive = Path.Combine(_root, "db", "IDMetadata.dat");
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.Save(archive);
+            }
+
+            Run("UPDATE", _image + "#X", "X");
+
+            Assert.Equal("SUCCESS", File.ReadAllText(Path.Combine(_root, "log", "ntfsReaderSync.txt")));
+            using (var zip = Ionic.Zip.ZipFile.Read(archive))
+            using (var reader = new StreamReader(zip["IDMetadata_db.dat_NTFS"].OpenReader()))
+            {
+                var records = reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('\t')).ToList();
+                Assert.Contains(records, r => r[0] == "D" && r[1] == @"X:\docs");
+                Assert.Contains(records, r => r[0] == "F" && r[1] == @"X:\docs\a.txt" && r[5] == "5");
+                Assert.Contains(records, r => r[0] == "F" && r[1] == @"X:\b.txt");
+            }
+        }
+
+        [Fact]
+        public void UnknownVolumeIsReportedAsMissingBitmapData()
+        {
+            Run("PROCESSBITMAPERROR", Path.Combine(_root, "no-such-snapshot") + "#Y", "Y");
+
+            var status = Path.Combine(_root, "log", "ntfsReaderProcessError.txt");
+            Assert.Equal("FAILURE", File.ReadAllText(status));
+            Assert.StartsWith("No bitmap data available for the drive:Y.", File.ReadAllText(status + "_error.txt"));
+        }
+    }
+}
