@@ -128,7 +128,7 @@ namespace LorsaRel
                             {
                                 string message = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("MSG_SINGLE_PROFILE");
 
-                                IDUserControlLib.ViewModels.MessageBoxServices.BriveDorMessageBoxForm.Show(IDComponent.Utility.Util.GetMsg(message, LorsaRel.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT"), profile, LorsaRel.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT"), LorsaRel.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT")), PopupType.Information, WindowType.Normal);
+                                IDUserControlLib.ViewModels.MessageBoxServices.BriveDorMessageBoxForm.Show(IDComponent.Utility.Util.GetMsg(message, IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT"), profile, IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT"), IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT")), PopupType.Information, WindowType.Normal);
                             }
                             // Returning with no StartupUri means no window is created.
                             return;

@@ -16,6 +16,7 @@ using LorsaRel.View_Models;
 using LorsaRel.Views.Windows;
 using System.Globalization;
 using IDComponent.TCP;
+using IDUserControlLib.ViewModels.Utility;
 using LorsaRel.ViewModels.TCP;
 
 using ResourceDictionary = IDComponent.AppResource.ResourceDictionary;

@@ -1,4 +1,5 @@
 using IDComponent.TCP;
+using IDUserControlLib.ViewModels.Utility;
 using LorsaRel.ViewModels.TCP;
 using LorsaRel.ViewModels.Utility;
 using LorsaRel.View_Models;

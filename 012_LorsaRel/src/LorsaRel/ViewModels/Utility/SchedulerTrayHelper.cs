@@ -1,6 +1,7 @@
 using IDComponent;
 using IDComponent.Scheduler;
 using IDComponent.TCP;
+using IDUserControlLib.ViewModels.Utility;
 using IDComponent.Utility;
 using LorsaRel.ViewModels.TCP;
 using LorsaRel.View_Models;
