@@ -5,7 +5,6 @@ using IDComponent.AppResource;
 using IDComponent.Utility;
 using Client.ClientEVSOperations;
 using Client.Utility;
-using IDUserControlLib.ViewModels.UtilityControls.DownloadFileControl;
 using Sync;
 using IDUserControlLib.ViewModels.Utility;
 

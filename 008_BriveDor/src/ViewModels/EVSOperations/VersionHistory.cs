@@ -5,7 +5,6 @@ using IDComponent.Utility;
 using IDComponent.Utility.Controls;
 using BriveDor.ViewModels.Utility;
 using IxteZo.RestoreModel;
-using IDUserControlLib.ViewModels.Utility;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;

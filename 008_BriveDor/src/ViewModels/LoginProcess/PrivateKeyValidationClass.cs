@@ -10,7 +10,6 @@ using IDComponent.Connect;
 using IDComponent.Utility;
 using BriveDor.ViewModels.EVSOperations;
 using BriveDor.ViewModels.Utility;
-using IDUserControlLib.Helpers;
 using IDUserControlLib.ViewModels.Utility;
 using Microsoft.Win32;
 using TreeControls;

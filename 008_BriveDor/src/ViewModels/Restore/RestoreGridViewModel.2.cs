@@ -20,7 +20,6 @@ using BriveDor.ViewModels.BaseViewModels;
 using IDComponent.TCP;
 using System.Threading.Tasks;
 using Client;
-using IDUserControlLib.ViewModels.BaseViewModels;
 using IDComponent.Utility;
 
 namespace BriveDor.ViewModels.Restore

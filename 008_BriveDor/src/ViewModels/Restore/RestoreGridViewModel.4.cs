@@ -13,7 +13,6 @@ using BriveDor.ViewModels.Interface.Restore.ViewModels;
 using BriveDor.ViewModels.Interface.Restore.ViewModels.Factory;
 using BriveDor.ViewModels.Restore.Models;
 using BriveDor.ViewModels.Restore.Utility;
-using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
 using IxteZo.RestoreModel;
 using TreeControls.Tree;

@@ -24,11 +24,8 @@ using BriveDor.ViewModels.HypervRestore;
 using BriveDor.ViewModels.CommandHandler;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
-using IDUserControlLib.ViewModels.MessageBoxServices;
-using IDUserControlLib.ViewModels.Utility;
 using TreeControls.Tree;
 using BriveDor.ViewModels.ViewModelServices;
-using IDUserControlLib.ViewModels.Converters;
 using IxteZo;
 
 namespace BriveDor.ViewModels.Restore

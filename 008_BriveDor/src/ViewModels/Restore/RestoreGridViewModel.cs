@@ -32,18 +32,14 @@ using IDComponent.TCP;
 using IDComponent.Utility;
 using IDComponent.Utility.Json;
 using IDComponent.Views.Controls;
-using IDUserControlLib;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
 using Microsoft.Win32;
-using IDUserControlLib.Models.SharePointBackupModel;
-using IDUserControlLib.Models.CommonGridModel;
 using Newtonsoft.Json.Linq;
 using System.Threading;
 using System.Windows.Controls;
 using TreeControls.Tree;
-using IDUserControlLib.ViewModels;
 
 namespace BriveDor.ViewModels.Restore
 {

@@ -1,7 +1,6 @@
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.Commands;
-using IDUserControlLib.ViewModels.Utility;
 using System.Collections.ObjectModel;
 
 namespace BriveDor.ViewModels.Restore

@@ -11,8 +11,6 @@ using IDComponent.Utility;
 using BriveDor.ViewModels.LoginProcess;
 using BriveDor.ViewModels.ViewModelServices;
 using IxteZo.RestoreModel;
-using IDUserControlLib;
-using IDUserControlLib.ViewModels;
 using IDUserControlLib.ViewModels.Utility;
 using SearchMethods = IDComponent.Utility.GlobalType.SearchMethods;
 using RenameDetail = IDComponent.Utility.GlobalType.RenameDetail;

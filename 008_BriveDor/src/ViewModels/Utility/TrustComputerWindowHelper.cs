@@ -1,5 +1,4 @@
 using IDComponent.Utility;
-using IDUserControlLib.ViewModels.PreferenceOperations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using System.Timers;
-using static IDUserControlLib.ViewModels.PreferenceOperations.PreferencesOpStatusViewModel;
 
 namespace BriveDor.ViewModels.Utility
 {

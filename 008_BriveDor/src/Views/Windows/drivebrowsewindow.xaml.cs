@@ -1,6 +1,5 @@
 using BriveDor.ViewModels.Backup;
 using IDUserControlLib.ViewModels.FolderSelection;
-using IDUserControlLib.Views.UserControls.Tree_View;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using IDComponent.BackupRestore;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
-using IDUserControlLib.ViewModels.Utility;
 using IxteZo.AdoptPC;
 using System;
 using System.Threading.Tasks;

@@ -7,7 +7,6 @@ using System.Windows;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.ExchangeServer;
 using System.Windows.Threading;
-using IDUserControlLib.Models;
 using IDUserControlLib.ViewModels.Commands;
 using IDComponent.Utility;
 using BriveDor.ViewModels.ViewModelServices;

@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Client.Utility;
 using BriveDor.ViewModels.BaseViewModels;
-using IDUserControlLib.FolderBrowserDialogEx;
-using IDUserControlLib.ViewModels.FolderSelection;
 using IDComponent.Utility;
-using IDUserControlLib.ViewModels;
 using IDUserControlLib.ViewModels.Commands;
 
 namespace BriveDor.ViewModels.ServerBackup.ExchangeServer

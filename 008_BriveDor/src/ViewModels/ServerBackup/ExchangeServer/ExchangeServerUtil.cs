@@ -6,7 +6,6 @@ using BriveDor.ViewModels.BaseViewModels;
 using System.Windows.Controls;
 using IDUserControlLib;
 using IDUserControlLib.ViewModels.FolderSelection;
-using IDUserControlLib.ViewModels.Commands;
 using System.Windows;
 using System.Diagnostics;
 using Interop.CDOEXM;

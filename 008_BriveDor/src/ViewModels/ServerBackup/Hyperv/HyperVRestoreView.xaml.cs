@@ -25,10 +25,8 @@ using BriveDor.ViewModels.ServerBackup.Oracle;
 using BriveDor.ViewModels.Settings;
 using BriveDor.Views.Windows.Server_Backup.CommonControls;
 using BriveDor.Views.Windows.Server_Backup.HyperV;
-using IDUserControlLib.ViewModels;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
-using IDUserControlLib.Views.MessageBoxServices;
 using TreeControls.Tree;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv

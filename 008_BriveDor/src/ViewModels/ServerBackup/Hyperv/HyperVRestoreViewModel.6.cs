@@ -23,7 +23,6 @@ using BriveDor.ViewModels.Utility;
 using System.Collections.ObjectModel;
 using TreeNode = TreeControls.Tree.TreeNode;
 using System.Collections.Concurrent;
-using IDUserControlLib.ViewModels.Commands;
 using System.Linq;
 using System.Windows.Controls;
 using System.Collections;

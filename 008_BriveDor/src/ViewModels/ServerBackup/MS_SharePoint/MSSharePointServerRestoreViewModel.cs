@@ -12,7 +12,6 @@ using IDComponent.TCP;
 using IDComponent.Utility;
 using BriveDor.Properties;
 using IDUserControlLib;
-using IDUserControlLib.ViewModels;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDUserControlLib.ViewModels.MessageBoxServices;

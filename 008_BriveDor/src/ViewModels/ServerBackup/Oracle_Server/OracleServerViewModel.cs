@@ -41,7 +41,6 @@ using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDUserControlLib.ViewModels.Utility;
-using IDUserControlLib.Views;
 using BriveDor.ViewModels.ServerBackup.Exchange_Server;
 using MessageBoxServices = IDUserControlLib.ViewModels.MessageBoxServices;
 

@@ -9,8 +9,6 @@ using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
-using IDUserControlLib.Views.Controls;
-using IDUserControlLib.Views.Managers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

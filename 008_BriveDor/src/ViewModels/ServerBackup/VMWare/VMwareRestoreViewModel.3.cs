@@ -30,8 +30,6 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
     using IDComponent.TCP;    
     using IDUserControlLib.ViewModels.MessageBoxServices;
     using IDUserControlLib.ViewModels.Utility;
-    using IDUserControlLib.TreeViews.IDTreeView;
-    using IDUserControlLib.ContextMenu;
 
     /// <summary>
     /// Class provides the funtionality to restore backed-up virtual machines

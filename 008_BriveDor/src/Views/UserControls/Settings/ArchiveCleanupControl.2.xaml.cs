@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using BriveDor.ViewModels.Helpers;
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.Settings;
-using IDUserControlLib.ViewModels.BaseViewModels;
-using IDUserControlLib.ViewModels.Utility;
 
 namespace BriveDor.Views.UserControls.Settings
 {

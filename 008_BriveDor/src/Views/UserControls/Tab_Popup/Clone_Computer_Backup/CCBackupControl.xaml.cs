@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using IDUserControlLib;
 using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup

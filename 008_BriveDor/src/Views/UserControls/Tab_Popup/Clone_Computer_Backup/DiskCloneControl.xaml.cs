@@ -1,7 +1,6 @@
 using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
 using System.Windows.Controls;
 using System.Windows;
-using IDUserControlLib; 
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
 {

@@ -5,8 +5,6 @@ using BriveDor.ViewModels.ServerBackup.VMBackup;
 using BriveDor.ViewModels.Schedule;
 using BriveDor.Views.Windows;
 using IDUserControlLib;
-using IDUserControlLib.ViewModels;
-using IDUserControlLib.ViewModels.BaseViewModels;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDUserControlLib.ViewModels.Utility;
 using IDUserControlLib.Views.Windows.NetworkPathBox;
@@ -19,7 +17,6 @@ using System.Windows.Documents;
 using BriveDor.ViewModels;
 using System.Threading;
 using System.Threading.Tasks;
-using IDUserControlLib.Views.Windows.FolderBrowserModelPopup;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
 {

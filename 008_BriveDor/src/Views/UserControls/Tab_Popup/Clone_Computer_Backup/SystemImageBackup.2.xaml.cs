@@ -2,7 +2,6 @@ using BriveDor.ViewModels.Helpers;
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
 using IDUserControlLib;
-using IDUserControlLib.ViewModels.BaseViewModels;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDUserControlLib.Views.Windows.NetworkPathBox;
 using System;

@@ -1,5 +1,4 @@
 using BriveDor.ViewModels.ServerBackup.BrickExchange;
-using IDUserControlLib;
 using BriveDor.ViewModels.ServerBackup;
 using System.Windows.Controls;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using BriveDor.ViewModels.ServerBackup.MS_SharePoint;
-using IDUserControlLib.ViewModels.BaseViewModels;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
 {

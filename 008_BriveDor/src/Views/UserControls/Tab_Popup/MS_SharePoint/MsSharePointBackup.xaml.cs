@@ -1,5 +1,3 @@
-using IDUserControlLib.ViewModels.BaseViewModels;
-using IDUserControlLib.ViewModels.FileExplorerViewModels;
 using BriveDor.ModelControllers;
 using BriveDor.Models;
 using BriveDor.Models.Control_Panel;
@@ -14,7 +12,6 @@ using IxteZo.IDUserControlRequiredUserInterface;
 using IxteZo.Model;
 using IxteZo.Models;
 using IxteZo.Utilities;
-using BriveDorThemes.Utilities;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using OracleLib.ViewModels.ServerBackup.Oracle;

@@ -2,7 +2,6 @@ using BriveDor.ModelControllers;
 using BriveDor.Utilities;
 using BriveDor.ViewModels.ServerBackup.MS_SharePoint;
 using IxteZo.Enum;
-using BriveDorThemes.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,5 @@
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.MS_SharePoint;
-using IDUserControlLib.Views;
 using IDUserControlLib.ViewModels.BaseViewModels;
 using System;
 using System.Windows;

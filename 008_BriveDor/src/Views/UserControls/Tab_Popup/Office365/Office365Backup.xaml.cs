@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup.Office365;
-using IDUserControlLib.ViewModels.BaseViewModels;
 using System.Windows.Threading;
 using System;
 

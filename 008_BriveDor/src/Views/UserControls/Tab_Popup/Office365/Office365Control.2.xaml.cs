@@ -2,7 +2,6 @@ using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup.Office365;
-using IDUserControlLib.Interface.Errors.Infos;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Office365
 {

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using IDComponent.Utility;
-using IDUserControlLib.ViewModels.BaseViewModels;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Office365
 {

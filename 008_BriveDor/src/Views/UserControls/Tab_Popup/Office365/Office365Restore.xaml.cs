@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.Office365;
 using IxteZo.Helpers;
-using BriveDorThemes.Utilities;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Office365
 {

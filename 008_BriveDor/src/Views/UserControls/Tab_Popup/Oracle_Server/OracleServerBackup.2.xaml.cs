@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup.Oracle_Server;
-using IDUserControlLib.Interface.Errors.Infos;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using BriveDor.ViewModels.ServerBackup.Oracle_Server;
-using IDUserControlLib.ViewModels.BaseViewModels;
 using System.Windows.Threading;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server

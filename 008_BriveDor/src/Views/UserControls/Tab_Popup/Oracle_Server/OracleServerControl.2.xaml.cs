@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using BriveDor.ViewModels.ServerBackup.Oracle_Server;
-using IDUserControlLib.Interface.Errors.Infos;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server
 {

@@ -1,4 +1,3 @@
-using IDUserControlLib.ViewModels.BaseViewModels;
 using IDUserControlLib.ViewModels.Commands;
 using System;
 using System.Windows;

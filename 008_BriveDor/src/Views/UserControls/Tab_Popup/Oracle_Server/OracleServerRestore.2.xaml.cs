@@ -1,5 +1,4 @@
 using BriveDor.ViewModels.ServerBackup.Oracle_Server;
-using IDUserControlLib.Interface.Errors.Infos;
 using System.Windows;
 using System.Windows.Controls;
 

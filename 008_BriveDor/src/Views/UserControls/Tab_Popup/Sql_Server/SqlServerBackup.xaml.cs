@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup.SQLServer;
-using IDUserControlLib.ViewModels.BaseViewModels;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Sql_Server
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using IDComponent.Utility;
 using BriveDor.ViewModels.ServerBackup.System_State;
-using IDUserControlLib.ViewModels.BaseViewModels;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.System_State
 {

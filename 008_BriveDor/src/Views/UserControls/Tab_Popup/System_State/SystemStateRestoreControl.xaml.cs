@@ -4,7 +4,6 @@ using System.Windows.Navigation;
 using IDComponent.Utility;
 using BriveDor.ViewModels.ServerBackup.System_State;
 using BriveDor.Views.Windows.Server_Backup.System_State;
-using IDUserControlLib.ViewModels.BaseViewModels;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.System_State
 {

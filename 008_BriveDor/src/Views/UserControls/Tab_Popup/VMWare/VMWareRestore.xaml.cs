@@ -13,7 +13,6 @@ using IDComponent.Utility;
 using BriveDor.ViewModels.Restore;
 using BriveDor.ViewModels.ServerBackup.VMWare;
 using BriveDor.ViewModels.Utility;
-using IDUserControlLib.Views.UserControls.Tree_View;
 using TreeControls.Tree;
 using Binding = System.Windows.Data.Binding;
 using ComboBox = System.Windows.Controls.ComboBox;
