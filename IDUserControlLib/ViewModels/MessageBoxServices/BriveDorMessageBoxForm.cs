@@ -56,6 +56,18 @@ namespace IDUserControlLib.ViewModels.MessageBoxServices
                 new[] { "Yes", "No" }, null, out _) == 0;
         }
 
+        private static string Caption(PopupType popupType)
+        {
+            switch (popupType)
+            {
+                case PopupType.Warning: return "Warning";
+                case PopupType.Error: return "Error";
+                case PopupType.Question:
+                case PopupType.ThreeButton: return "Confirm";
+                default: return "Information";
+            }
+        }
+
         /// <summary>Builds and shows the box; returns the index of the clicked button, -1 when closed otherwise.</summary>
         private static int Run(string message, PopupType popupType, WindowType windowType, bool topMost, string[] buttons,
             string checkBoxText, out bool isChecked)
@@ -63,7 +75,7 @@ namespace IDUserControlLib.ViewModels.MessageBoxServices
             int choice = -1;
             using (var form = new Form())
             {
-                form.Text = windowType == WindowType.Alert_NoTitle ? string.Empty : popupType.ToString();
+                form.Text = windowType == WindowType.Alert_NoTitle ? string.Empty : Caption(popupType);
                 form.FormBorderStyle = FormBorderStyle.FixedDialog;
                 form.StartPosition = FormStartPosition.CenterScreen;
                 form.MinimizeBox = form.MaximizeBox = false;

@@ -12,7 +12,6 @@ using InteropLib;
 using TreeControls.Tree;
 
 using IDComponent.Utility;
-using Views = IDUserControlLib.Views.Windows;
 using InteropLibNative;
 using BriveDor.Views.Dashboard;
 using IDUserControlLib.ViewModels.MessageBoxServices;
