@@ -36,6 +36,10 @@ namespace IDUserControlLib.Tests
         {
             Assert.Equal("{0} of {1} used", LocalizationUtility.GetLocalizationString("MSG_OF_USED"));
             Assert.Equal("NO_SUCH_KEY", LocalizationUtility.GetLocalizedMessage("NO_SUCH_KEY"));
+            // A key the service's shared strings hold reads the same text on both sides.
+            Assert.Equal(IDComponent.Localization.LocalizationResourceManager.GetLocalizedMessage("MSG_LOG_ACT_CANCELLED"),
+                LocalizationUtility.GetLocalizationString("MSG_LOG_ACT_CANCELLED"));
+            Assert.NotEqual("MSG_LOG_ACT_CANCELLED", LocalizationUtility.GetLocalizationString("MSG_LOG_ACT_CANCELLED"));
         }
 
         private class SampleViewModel : BaseViewModel

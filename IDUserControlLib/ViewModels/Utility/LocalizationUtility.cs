@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using IDComponent.Localization;
 
 namespace IDUserControlLib.ViewModels.Utility
 {
     /// <summary>
-    /// UI texts by key, read from the strings resource that ships inside this library
-    /// (Resources/Strings.txt, one KEY=Text a line).
+    /// UI texts by key: first the shared strings of the user's language
+    /// (<see cref="LocalizationResourceManager"/>, also used by the service), then the UI strings
+    /// resource that ships inside this library (Resources/Strings.txt, one KEY=Text a line).
     /// </summary>
     public static class LocalizationUtility
     {
@@ -21,7 +23,10 @@ namespace IDUserControlLib.ViewModels.Utility
         {
             if (string.IsNullOrEmpty(key))
                 return string.Empty;
-            return strings.Value.TryGetValue(key, out string text) ? text : key;
+            string text = LocalizationResourceManager.Instance.GetLocalizedString(key);
+            if (text != null)
+                return text;
+            return strings.Value.TryGetValue(key, out text) ? text : key;
         }
 
         /// <summary>Text for a message key; same lookup as <see cref="GetLocalizationString"/>.</summary>
