@@ -25,10 +25,10 @@ namespace IDUserControlLib.ViewModels.Utility
         }
 
         /// <summary>True when the share behind the drive opens without credentials.</summary>
-        public static bool IsOpenNetworkMapDrive(string driveLetter, Util objUtil, string uncPath)
+        public static async Task<bool> IsOpenNetworkMapDrive(string driveLetter, Util objUtil, string uncPath)
         {
             string path = string.IsNullOrEmpty(uncPath) ? driveLetter.Substring(0, 1) + ":\\" : uncPath;
-            bool open = Directory.Exists(path);
+            bool open = await Task.Run(() => Directory.Exists(path));
             objUtil.Write_Trace("CheckMapDrive.IsOpenNetworkMapDrive " + path + ": " + open);
             return open;
         }
