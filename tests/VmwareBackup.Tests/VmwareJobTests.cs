@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using VmwareBackup;
+using Xunit;
+
+/// <summary>Backup jobs against the local-folder host of stubs/Vim25 and its transfer tool.</summary>
+public class VmwareJobTests : IDisposable
+{
+    const string Ip = "127.0.0.1", User = "root", Password = "secret", Port = "443";
+    const long Mb = 1024 * 1024;
+    readonly string root = Path.Combine(Path.GetTempPath(), "vmwtest_" + Path.GetRandomFileName());
+    readonly string vmDisk;
+
+    public VmwareJobTests()
+    {
+        Environment.SetEnvironmentVariable("VIM25_STANDIN_ROOT", root);
+        string host = Path.Combine(root, Ip);
+        string vmDir = Path.Combine(host, "datastores", "datastore1", "web01");
+        Directory.CreateDirectory(vmDir);
+        File.WriteAllLines(Path.Combine(host, "host.ini"), new[] { "user=" + User, "password=" + Password, "name=VMware ESXi", "version=7.0.3", "apiType=HostAgent" });
+        File.WriteAllLines(Path.Combine(vmDir, "web01.vmx"), new[] { "displayName = \"web01\"", "numvcpus = \"2\"", "memsize = \"2048\"", "guestOS = \"windows9Server64Guest\"", "powerState = \"poweredOn\"", "scsi0:0.fileName = \"web01.vmdk\"" });
+        vmDisk = Path.Combine(vmDir, "web01.vmdk");
+        using (FileStream fs = File.Create(vmDisk))
+        {
+            fs.SetLength(160 * Mb);
+        }
+        WriteAt(vmDisk, 0, 1);
+        WriteAt(vmDisk, 140 * Mb, 2);
+
+        // The backup starts the transfer tool as <program folder>\bin\VmwareStreamingClient.exe.
+        string exepath = Path.GetDirectoryName(typeof(Vmware).Assembly.Location);
+        Directory.CreateDirectory(Path.Combine(exepath, "bin"));
+        foreach (string file in new[] { "VmwareStreamingClient.exe" })
+        {
+            File.Copy(Path.Combine(exepath, file), Path.Combine(exepath, "bin", file), true);
+        }
+    }
+
+    public void Dispose()
+    {
+        Directory.Delete(root, true);
+    }
+
+    static void WriteAt(string file, long offset, byte value)
+    {
+        using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Write))
+        {
+            fs.Seek(offset, SeekOrigin.Begin);
+            fs.Write(Enumerable.Repeat(value, 4096).ToArray(), 0, 4096);
+        }
+    }
+
+    static string Hash(string file)
+    {
+        using (var sha = System.Security.Cryptography.SHA1.Create())
+        using (FileStream fs = File.OpenRead(file))
+        {
+            return Convert.ToBase64String(sha.ComputeHash(fs));
+        }
+    }
+
+    [Fact]
+    public void ListsTheHostsVmsAndReportsAWrongPassword()
+    {
+        var vmware = new Vmware();
+        Assert.Equal("vm-web01", vmware.CLONE_MOREF_all(Ip, User, Password, Port, null, null)["web01"]);
+
+        Assert.False(vmware.Vm_backup(Ip, User, "wrong", Port, "web01", "", "", root + "/dest/", "", out string error));
+        Assert.Equal("Cannot complete login due to an incorrect user name or password.", error);
+    }
+
+    [Fact]
+    public void FullThenIncrementalBackupRestoresAsNewAndAsSameVm()
+    {
+        var vmware = new Vmware();
+        string dest = root + "/dest/";
+        string diskFolder = dest + Ip + " web01\\" + "web01.vmdk\\";
+
+        Assert.True(vmware.Vm_backup(Ip, User, Password, Port, "web01", "", "", dest, "", out string error), error);
+        Assert.Equal(new[] { "web01.vmdk_0", "web01.vmdk_2" }, Directory.GetFiles(diskFolder + "full").Select(Path.GetFileName).OrderBy(n => n));
+
+        WriteAt(vmDisk, 141 * Mb, 3);
+        Assert.True(vmware.Vm_backup(Ip, User, Password, Port, "web01", "", "", dest, "", out error), error);
+        Assert.Equal(new[] { "web01.vmdk_2" }, Directory.GetFiles(diskFolder + "inc1").Select(Path.GetFileName));
+        string expected = Hash(vmDisk);
+
+        // New VM from the backup: full dump, then the incremental one.
+        var disks = new Dictionary<string, long> { { "[datastore1] web01/web01.vmdk", 160 * Mb } };
+        var mapped = new Dictionary<string, string>();
+        string moref = "";
+        string ini = dest + Ip + " web01\\backup.ini";
+        Assert.True(vmware.Get_Vm_For_Restore(Ip, User, Password, Port, "web01", ini, "web01-new", ref moref, disks, "datastore1", ref error, ref mapped, new StreamingRestoreSettings()), error);
+        Assert.Equal("vm-web01-new", moref);
+        foreach (string dump in new[] { "full", "inc1" })
+        {
+            Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + dump, moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
+        }
+        Assert.Equal(expected, Hash(Path.Combine(root, Ip, "datastores", "datastore1", "web01-new", "web01.vmdk")));
+
+        // Same VM: refused unless overwriting is allowed; then the running VM is powered off first.
+        mapped.Clear();
+        Assert.False(vmware.Get_Vm_For_Restore(Ip, User, Password, Port, "web01", ini, "web01", ref moref, disks, "datastore1", ref error, ref mapped, new StreamingRestoreSettings()));
+        Assert.Equal("Restoring to existing virtual machine is failed, as overwriting virtual machine is disabled", error);
+        WriteAt(vmDisk, 0, 9);
+        var overwrite = new StreamingRestoreSettings { overWriteExistingVM = true, powerOffAndContinue = true };
+        Assert.True(vmware.Get_Vm_For_Restore(Ip, User, Password, Port, "web01", ini, "web01", ref moref, disks, "datastore1", ref error, ref mapped, overwrite), error);
+        Assert.DoesNotContain("poweredOn", File.ReadAllText(Path.Combine(root, Ip, "datastores", "datastore1", "web01", "web01.vmx")));
+        Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + "full", moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
+        Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + "inc1", moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
+        Assert.Equal(expected, Hash(vmDisk));
+    }
+}
