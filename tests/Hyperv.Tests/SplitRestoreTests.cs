@@ -31,6 +31,8 @@ public class SplitRestoreTests
         Assert.Equal(2, restored[1024]);
         Assert.Equal(3, restored[3 * 1024 - 1]);
         Assert.Empty(Directory.GetFiles(dump));
+        Directory.Delete(dump, true);
+        Directory.Delete(Path.GetDirectoryName(dest), true);
     }
 
     [Fact]
@@ -54,5 +56,6 @@ public class SplitRestoreTests
             Assert.Equal(0, head[4096]);
         }
         Assert.False(vmbackup.MergeSplitFileIntoMasterHyperv(split, Path.Combine(dir, "disk.img"), 1024, 4, 0, ref aborted, ref error));
+        Directory.Delete(dir, true);
     }
 }

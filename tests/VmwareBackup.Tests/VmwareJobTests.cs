@@ -29,14 +29,6 @@ public class VmwareJobTests : IDisposable
         }
         WriteAt(vmDisk, 0, 1);
         WriteAt(vmDisk, 140 * Mb, 2);
-
-        // The backup starts the transfer tool as <program folder>\bin\VmwareStreamingClient.exe.
-        string exepath = Path.GetDirectoryName(typeof(Vmware).Assembly.Location);
-        Directory.CreateDirectory(Path.Combine(exepath, "bin"));
-        foreach (string file in new[] { "VmwareStreamingClient.exe" })
-        {
-            File.Copy(Path.Combine(exepath, file), Path.Combine(exepath, "bin", file), true);
-        }
     }
 
     public void Dispose()
