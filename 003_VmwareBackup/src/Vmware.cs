@@ -49,11 +49,6 @@ namespace VmwareBackup
             }
         }
 
-        public new string getThumbprint(string Serverip)
-        {
-            return Utility.GetRemoteCertificateThumbprint(Serverip, 443, 100000);
-        }
-
         /// <summary>VM name to VM moref of every VM the host or vCenter holds (datacentre/host narrow it when given).</summary>
         public Hashtable CLONE_MOREF_all(string ipAdress, string userName, string password, string port, string datacentre, string host)
         {
@@ -86,8 +81,11 @@ namespace VmwareBackup
             return vms;
         }
 
-        /// <summary>Powers the named VM on or off; true when the VM ends in that state.</summary>
-        public bool VMPowerState(string vmname, string ipAdress, string userName, string password, string port, bool powerOn)
+        /// <summary>
+        /// Powers the named VM off, or with powerOff false back on (as after a restore); true when
+        /// the VM ends in that state.
+        /// </summary>
+        public bool VMPowerState(string vmname, string ipAdress, string userName, string password, string port, bool powerOff)
         {
             Hashtable vms = CLONE_MOREF_all(ipAdress, userName, password, port, null, null);
             VimService service = null;
@@ -101,7 +99,7 @@ namespace VmwareBackup
             try
             {
                 var vm = new ManagedObjectReference { type = "VirtualMachine", Value = (string)vms[vmname] };
-                return powerOn ? PowerOnVm(ref service, sic, vm) : PowerOffVm(ref service, sic, vm);
+                return powerOff ? PowerOffVm(ref service, sic, vm) : PowerOnVm(ref service, sic, vm);
             }
             finally
             {
@@ -165,8 +163,15 @@ namespace VmwareBackup
 
                 Dictionary<string, string> dumps = ReadIniSection(iniPath, "Backups");
                 var ini = new StringBuilder();
-                ini.AppendLine("[VM]").AppendLine("name=" + vmname).AppendLine("moref=" + vm.obj.Value).AppendLine("numcpu=" + after.hardware.numCPU)
-                   .AppendLine("memorymb=" + after.hardware.memoryMB).AppendLine("guestid=" + after.guestId).AppendLine("version=" + after.version);
+                // The VM's section holds the settings a restore creates the VM with.
+                ini.AppendLine("[" + vmname + "]").AppendLine("moref=" + vm.obj.Value).AppendLine("numcpu=" + after.hardware.numCPU)
+                   .AppendLine("memoryMB=" + after.hardware.memoryMB).AppendLine("guestid=" + after.guestId).AppendLine("firmware=" + after.firmware)
+                   .AppendLine("version=" + after.version);
+                int controller = 0;
+                foreach (VirtualSCSIController scsi in after.hardware.device.OfType<VirtualSCSIController>())
+                {
+                    ini.AppendLine("SCSI controller " + controller++ + "=" + scsi.GetType().Name);
+                }
                 var cbt = new StringBuilder("[CBT]" + Environment.NewLine);
                 var sizes = new StringBuilder("[Disks]" + Environment.NewLine);
                 var folders = new StringBuilder("[Backups]" + Environment.NewLine);

@@ -197,7 +197,7 @@ namespace VmwareBackup
 
         /// <summary>
         /// Creates the VM that receives restored disks, with the CPU, memory, guest and SCSI
-        /// controllers recorded in the backup's ini. Returns its moref, or "" with error set.
+        /// controllers recorded in the backup's ini (section Vmname). Returns its moref, or "" with error set.
         /// </summary>
         public string create_NewVm_SplitBackup(ref VimService service, ref ServiceContent sic, string NewVmName, string Vmname, string datastoreName,
             Dictionary<string, long> backupDisks, ref Dictionary<string, string> mappedDisk, ref string error, string iniFilePath, string targetHost)
@@ -208,11 +208,12 @@ namespace VmwareBackup
                 ManagedObjectReference pool = GetMoRefProp(ref service, ref sic, computeResource, "resourcePool");
                 ManagedObjectReference datacenter = GetAll(ref service, ref sic, "Datacenter", "name").First().obj;
                 ManagedObjectReference vmFolder = GetMoRefProp(ref service, ref sic, datacenter, "vmFolder");
-                Dictionary<string, string> vmSection = ReadIniSection(iniFilePath, "VM");
-                Dictionary<string, string> controllers = ReadIniSection(iniFilePath, "SCSI");
+                // The backup's ini keeps the VM's settings in a section named after the VM.
+                Dictionary<string, string> vmSection = ReadIniSection(iniFilePath, Vmname);
+                Dictionary<string, string> controllers = vmSection.Where(kv => kv.Key.StartsWith("scsi controller")).ToDictionary(kv => kv.Key, kv => kv.Value);
                 if (controllers.Count == 0)
                 {
-                    controllers["scsi0"] = "lsilogic";
+                    controllers["scsi controller 0"] = "lsilogic";
                 }
                 VirtualMachineConfigSpec spec = createVmConfigSpec_splitBackup(ref service, ref sic, NewVmName, Vmname, datastoreName, 0, computeResource, host,
                     backupDisks, ref mappedDisk, controllers, vmSection.TryGetValue("numcpu", out string cpus) ? int.Parse(cpus) : 1);

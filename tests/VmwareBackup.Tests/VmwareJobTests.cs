@@ -86,6 +86,7 @@ public class VmwareJobTests : IDisposable
         string ini = dest + Ip + " web01\\backup.ini";
         Assert.True(vmware.Get_Vm_For_Restore(Ip, User, Password, Port, "web01", ini, "web01-new", ref moref, disks, "datastore1", ref error, ref mapped, new StreamingRestoreSettings()), error);
         Assert.Equal("vm-web01-new", moref);
+        Assert.Contains("numvcpus = \"2\"", File.ReadAllText(Path.Combine(root, Ip, "datastores", "datastore1", "web01-new", "web01-new.vmx")));
         foreach (string dump in new[] { "full", "inc1" })
         {
             Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + dump, moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
