@@ -222,7 +222,16 @@ namespace VmwareBackup
             }
             finally
             {
-                Session_logout(vmDiskData);
+                // Session_logout removes the snapshot and logs out; without a snapshot only the
+                // session is closed.
+                if (vmDiskData.isSnapshotCreated)
+                {
+                    Session_logout(vmDiskData);
+                }
+                else
+                {
+                    CloseVmwareSession(vmDiskData._service, vmDiskData._sic);
+                }
             }
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for the VMware disk transfer tool (VmwareStreamingClient.exe, built on the VMware disk
-// library) over the local-folder host of stubs/Vim25. It reads and writes the host's disk files:
+// Stand-in for the VMware disk transfer tools (VmwareStreamingClient.exe, and vmdisk.exe for hosts
+// before 6.5, built on the VMware disk library) over the local-folder host of stubs/Vim25. It reads
+// and writes the host's disk files:
 //   backup:  -host H -user U -password P [-ssmoref S] -dumplocal DIR -backup -evsfile NAME -split
 //            [-inc] -SplitSize N [-thumb T] -vm moref=M "[ds] vm/disk.vmdk"
 //            writes DIR/NAME_<n> for each split n holding data (full) or a changed area (-inc,
@@ -7,6 +8,7 @@
 //   restore: -restore -host H -user U -password P -vm moref=M -offset O -size S -SplitSize N
 //            [-split] -dumplocal SRC "[ds] vm/disk.vmdk"
 //            writes split files (SRC a folder) at O + n*N, or the file SRC at O.
+//   clone:   -clone FILE -host H -user U -password P "[ds] vm/disk.vmdk"   writes FILE into the disk.
 // It writes "success" or "failure" to status.txt beside itself and stops when cancelled.txt
 // appears there; these files are named the way the callers build them (program folder + "\bin\"
 // + name), which on Windows is the plain path.
@@ -39,7 +41,7 @@ namespace VmwareTools
         {
             var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var flags = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            string[] valued = { "-host", "-user", "-password", "-ssmoref", "-initex", "-dumplocal", "-evsfile", "-SplitSize", "-thumb", "-vm", "-dumpSpecifiedSplit", "-offset", "-size" };
+            string[] valued = { "-host", "-user", "-password", "-ssmoref", "-initex", "-dumplocal", "-evsfile", "-SplitSize", "-thumb", "-vm", "-dumpSpecifiedSplit", "-offset", "-size", "-clone" };
             string diskPath = null;
             for (int i = 0; i < args.Length; i++)
             {
@@ -64,8 +66,20 @@ namespace VmwareTools
                     return Fail("Cannot complete login due to an incorrect user name or password.");
                 }
                 string disk = host.ResolveDatastorePath(diskPath);
-                long splitSize = long.Parse(options["-SplitSize"]);
-                int code = flags.Contains("-restore") ? Restore(disk, options, splitSize, flags.Contains("-split")) : Backup(disk, options, splitSize, flags.Contains("-inc"));
+                long splitSize = options.ContainsKey("-SplitSize") ? long.Parse(options["-SplitSize"]) : 0;
+                int code;
+                if (options.ContainsKey("-clone"))
+                {
+                    code = Restore(disk, options["-clone"], options, splitSize, false);
+                }
+                else if (flags.Contains("-restore"))
+                {
+                    code = Restore(disk, options["-dumplocal"], options, splitSize, flags.Contains("-split"));
+                }
+                else
+                {
+                    code = Backup(disk, options, splitSize, flags.Contains("-inc"));
+                }
                 if (code == 0)
                 {
                     File.WriteAllText(WorkFile("status.txt"), "success");
@@ -112,7 +126,7 @@ namespace VmwareTools
                     {
                         return Fail("cancelled");
                     }
-                    string target = Path.Combine(dumpDir, options["-evsfile"] + "_" + n);
+                    string target = Path.Combine(dumpDir, (options.ContainsKey("-evsfile") ? options["-evsfile"] : Path.GetFileName(disk)) + "_" + n);
                     source.Seek(n * splitSize, SeekOrigin.Begin);
                     long remaining = Math.Min(splitSize, length - n * splitSize);
                     bool hasData = incremental;
@@ -136,9 +150,8 @@ namespace VmwareTools
             return 0;
         }
 
-        static int Restore(string disk, Dictionary<string, string> options, long splitSize, bool split)
+        static int Restore(string disk, string source, Dictionary<string, string> options, long splitSize, bool split)
         {
-            string source = options["-dumplocal"];
             long offset = options.ContainsKey("-offset") ? long.Parse(options["-offset"]) : 0;
             long size = options.ContainsKey("-size") ? long.Parse(options["-size"]) : 0;
             using (FileStream target = new FileStream(disk, FileMode.OpenOrCreate, FileAccess.ReadWrite))
