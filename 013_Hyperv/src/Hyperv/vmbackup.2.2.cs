@@ -536,7 +536,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
                         while (!asyncResult.IsCompleted)
                         {
                             writetrace("waiting to finish");
@@ -885,7 +885,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
                         while (!asyncResult.IsCompleted)
                         {
                             writetrace("Waiting for pipeline to finish...");
@@ -950,7 +950,7 @@ namespace Hyperv
                         PowerShellInstance.Streams.Warning.Clear();
 
                         // invoke execution on the pipeline (use Async method to execute script asynchronously)
-                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
+                        IAsyncResult asyncResult = PowerShellInstance.BeginInvoke(null, outputCollection);
                         writetrace("Waiting for pipeline to finish...");
                         while (!asyncResult.IsCompleted)
                         {
