@@ -86,7 +86,7 @@ namespace IDComponent.Scheduler
             List<string> lines = new List<string>();
             if (!string.IsNullOrEmpty(sCurrentRecord))
                 lines.Add("<cur_rec>" + sCurrentRecord + "</cur_rec>");
-            lines.AddRange(this.m_schlist.Select(Util.SchedulerStructToLine));
+            lines.AddRange(this.m_schlist.Select(Util.SchedulerLine));
             File.WriteAllLines(this.SchDataFile, lines, new UTF8Encoding(false));
             this.ScheduleListUpdated?.Invoke(this.m_schlist);
         }
