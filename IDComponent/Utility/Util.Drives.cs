@@ -45,12 +45,6 @@ namespace IDComponent.Utility
             catch { return false; }
         }
 
-        public string GetDriveFormat(string path)
-        {
-            try { return DriveOf(path.Length == 1 ? path + ":" : path).DriveFormat; }
-            catch { return string.Empty; }
-        }
-
         public bool IsRemovableDrive(string path)
         {
             try { return !string.IsNullOrEmpty(path) && !path.StartsWith(@"\\") && DriveOf(path).DriveType == DriveType.Removable; }
@@ -109,15 +103,6 @@ namespace IDComponent.Utility
                     return ping.Send(host, 3000).Status == IPStatus.Success;
             }
             catch { return false; }
-        }
-
-        public bool IsDirectory(string path, bool followLinks, out long size)
-        {
-            size = 0;
-            string p = FixPath(path);
-            if (Directory.Exists(p)) return true;
-            if (File.Exists(p)) size = new FileInfo(p).Length;
-            return false;
         }
 
         public bool GetListofFolders(string path, bool recursive, ref List<string> folders)
