@@ -109,7 +109,7 @@ namespace IDComponent.Utility
         }
 
         /// <summary>The id of this machine, made once and kept in the app-data folder.</summary>
-        public string GetUUID(bool create)
+        public string GetUUID(bool create = true)
         {
             string file = JoinPath(JoinPath(APPDATA_PATH, IBCOMMON), "machine_uuid.txt");
             if (File.Exists(file))
