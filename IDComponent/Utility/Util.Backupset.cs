@@ -140,7 +140,7 @@ namespace IDComponent.Utility
                 else if (line.Trim().Length > 0)
                     kept.Add(line.TrimEnd('\r'));
             }
-            return removed && WriteFile(Path.GetDirectoryName(file), Path.GetFileName(file), string.Join("\n", kept) + "\n", Encoding.Unicode);
+            return removed && WriteFile(Path.GetDirectoryName(file), Path.GetFileName(file), string.Join("\n", kept) + "\n", new UTF8Encoding(false));
         }
 
         public bool ReadBackupSetContent(string setName, string userName, ref List<string> content)
@@ -159,7 +159,7 @@ namespace IDComponent.Utility
             content = new List<string>();
             string file = FixPath(setFile);
             if (string.IsNullOrEmpty(file) || !File.Exists(file)) return false;
-            IEnumerable<string> items = File.ReadAllLines(file, Encoding.Unicode).Select(l => StripNull(l, true)).Where(l => l.Length > 0);
+            IEnumerable<string> items = ReadText(file, Encoding.Unicode).Split('\n').Select(l => StripNull(l, true)).Where(l => l.Length > 0);
             content = distinct ? items.Distinct(StringComparer.OrdinalIgnoreCase).ToList() : items.ToList();
             return true;
         }

@@ -92,7 +92,7 @@ namespace IDComponent.Utility
             Read_File(SchDataFolder, SchDataFileName, ref content);
             List<string> lines = (content ?? string.Empty).Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0 && !l.StartsWith("<status>")).ToList();
             lines.Insert(0, "<status>" + status + "</status><cur_rec>" + currentRecord + "</cur_rec>");
-            WriteFile(SchDataFolder, SchDataFileName, string.Join("\n", lines) + "\n", Encoding.Unicode);
+            WriteFile(SchDataFolder, SchDataFileName, string.Join("\n", lines) + "\n", new UTF8Encoding(false));
         }
 
         public bool IsSchDataAvailable(string userName)

@@ -71,5 +71,33 @@ namespace IDComponent.Tests
             Assert.Equal(string.Empty, content);
             Assert.True(Util.DeleteFileEx(root + "nowhere\\missing.txt"));
         }
+
+        [Fact]
+        public void NextScheduleTimeIsTheEarliestOfTheUser()
+        {
+            string file = Path.Combine(root, util.IBCOMMON, ResourceDictionary.Resources.GetResource("schDataFile"));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, new[]
+            {
+                Util.SchedulerLine(new GlobalType.Scheduledval { username = "u1", BackupsetName = "A", ScheduledForDay = "Mon", Nexttransfer = "05-02-2027 9:00:00" }),
+                Util.SchedulerLine(new GlobalType.Scheduledval { username = "u1", BackupsetName = "B", ScheduledForDay = "Tue", Nexttransfer = "05-01-2027 10:30:00" }),
+                Util.SchedulerLine(new GlobalType.Scheduledval { username = "u2", BackupsetName = "C", ScheduledForDay = "Wed", Nexttransfer = "01-01-2027 8:00:00" })
+            });
+            Assert.Equal("05-01-2027 10:30:00", util.GetNextScheduleTime("u1", util));
+            Assert.True(util.RemoveBackupJob("B", BackupSetType.Normal, "u1"));
+            Assert.Equal("05-02-2027 9:00:00", util.GetNextScheduleTime("u1", util));
+        }
+
+        [Fact]
+        public void BackupSetContentAddsOnlyNewItems()
+        {
+            Assert.True(util.WriteBackupSetContent("My Set", "u1", new System.Collections.Generic.List<string> { @"C:\a", @"C:\b" }, 0, false, false));
+            var added = util.AddToBackupSet(new System.Collections.Generic.List<string> { @"C:\B", @"C:\c" }, "My Set", "u1", false);
+            Assert.Equal(new[] { @"C:\c" }, added);
+            System.Collections.Generic.List<string> content = null;
+            Assert.True(util.ReadBackupSetContent("My Set", "u1", ref content));
+            Assert.Equal(3, content.Count);
+            Assert.Equal(BackupSetType.Normal, util.GetBackupsetType("My Set", "u1"));
+        }
     }
 }
