@@ -267,8 +267,7 @@ namespace IDComponent.Utility
             return ReadMapInformation(driveLetter, uncPath, false, false);
         }
 
-        /// <summary>Like ReadMapInformation(letter, unc); checkOpen also tests whether the share answers (IsOpen); wifi looks in the Wi-Fi devices.</summary>
-        public MapDriveUNCInfo ReadMapInformation(string driveLetter, string uncPath, bool checkOpen, bool wifi)
+        public MapDriveUNCInfo ReadMapInformation(string driveLetter, string uncPath, bool matchPrefix, bool wifi)
         {
             string letter = DriveKey(driveLetter);
             string unc = (uncPath ?? string.Empty).Trim().TrimEnd('\\');
@@ -277,14 +276,10 @@ namespace IDComponent.Utility
                 string remote = (m.RemotePath ?? string.Empty).TrimEnd('\\');
                 bool byLetter = letter.Length > 0 && string.Equals(DriveKey(m.LocalPath), letter, StringComparison.OrdinalIgnoreCase);
                 bool byUnc = unc.Length > 0 && (string.Equals(remote, unc, StringComparison.OrdinalIgnoreCase)
-                    || (remote.Length > 0 && unc.StartsWith(remote + "\\", StringComparison.OrdinalIgnoreCase))
+                    || (matchPrefix && unc.StartsWith(remote + "\\", StringComparison.OrdinalIgnoreCase))
                     || string.Equals(DriveKey(m.LocalPath), DriveKey(unc), StringComparison.OrdinalIgnoreCase));
                 if (byLetter || byUnc)
-                    return new MapDriveUNCInfo
-                    {
-                        DriveLetter = DriveKey(m.LocalPath), UNCPath = m.RemotePath, UserName = m.UserName, Password = m.Password,
-                        IsOpen = checkOpen && Directory.Exists(FixPath(m.RemotePath))
-                    };
+                    return new MapDriveUNCInfo { DriveLetter = DriveKey(m.LocalPath), UNCPath = m.RemotePath, UserName = m.UserName, Password = m.Password, IsOpen = m.Autenticate == 0 };
             }
             return null;
         }
@@ -300,7 +295,7 @@ namespace IDComponent.Utility
         public string GetUNCPath(string path, ref string userName, ref string password, bool useSaved)
         {
             string unc = GetUNCPath(path);
-            MapDriveUNCInfo info = IsDriveLocation(path) ? ReadMapInformation(path.Substring(0, 1), string.Empty) : ReadMapInformation(string.Empty, unc, false, false);
+            MapDriveUNCInfo info = IsDriveLocation(path) ? ReadMapInformation(path.Substring(0, 1), string.Empty) : ReadMapInformation(string.Empty, unc, true, false);
             if (info != null && (useSaved || string.IsNullOrEmpty(userName)))
             {
                 userName = info.UserName;
@@ -313,7 +308,7 @@ namespace IDComponent.Utility
 
         public string UNCPathToMappedDrive(string uncPath)
         {
-            MapDriveUNCInfo info = ReadMapInformation(string.Empty, uncPath, false, false);
+            MapDriveUNCInfo info = ReadMapInformation(string.Empty, uncPath, true, false);
             if (info == null || string.IsNullOrEmpty(info.DriveLetter)) return uncPath;
             return info.DriveLetter + uncPath.Trim().Substring(info.UNCPath.TrimEnd('\\').Length);
         }
