@@ -108,24 +108,26 @@ namespace IDComponent.Utility
                 ? deviceId.Substring(DevicePrefix.Length, deviceId.Length - DevicePrefix.Length - DeviceSuffix.Length) : deviceId;
         }
 
-        /// <summary>The id of this machine, made once and kept in the app-data folder.</summary>
+        private string UuidFolder { get { return JoinPath(APPDATA_PATH, IBCOMMON); } }
+
+        /// <summary>The id of this machine, made once (when asked) and kept in the app-data folder.</summary>
         public string GetUUID(bool create = true)
         {
-            string file = JoinPath(JoinPath(APPDATA_PATH, IBCOMMON), "machine_uuid.txt");
-            if (File.Exists(file))
-            {
-                string id = File.ReadAllText(file).Trim();
-                if (id.Length > 0) return id;
-            }
+            string id = string.Empty;
+            if (Read_File(UuidFolder, "machine_uuid.txt", new UTF8Encoding(false), ref id) && id.Trim().Length > 0)
+                return id.Trim();
             if (!create) return string.Empty;
-            string uuid = Guid.NewGuid().ToString().ToUpperInvariant();
-            SetUUID(uuid);
-            return uuid;
+            SetUUID(true);
+            Read_File(UuidFolder, "machine_uuid.txt", new UTF8Encoding(false), ref id);
+            return id.Trim();
         }
 
-        public void SetUUID(string uuid)
+        /// <summary>Makes a new machine id when asked to clean the old one or when there is none.</summary>
+        public void SetUUID(bool clean)
         {
-            WriteFile(JoinPath(APPDATA_PATH, IBCOMMON), "machine_uuid.txt", (uuid ?? string.Empty).Trim(), new UTF8Encoding(false));
+            string id = string.Empty;
+            if (clean || !Read_File(UuidFolder, "machine_uuid.txt", new UTF8Encoding(false), ref id) || id.Trim().Length == 0)
+                WriteFile(UuidFolder, "machine_uuid.txt", Guid.NewGuid().ToString().ToUpperInvariant(), new UTF8Encoding(false));
         }
 
         /// <summary>Writes the device of an express/local destination into the destination's DeviceInfo.xml.</summary>
