@@ -303,31 +303,29 @@ namespace IDComponent.Utility
         }
 
         /// <summary>
-        /// Starts the tray for the profile when the profile is this Windows profile (or none is given);
-        /// false when another profile's tray owns the app.
+        /// The single-profile rule: when the app is locked to one Windows profile ("SingleProfile" in the
+        /// common INI) and this is another profile, that profile's name is handed back and the answer is
+        /// false. Otherwise the tray is started (when not running yet) and the answer is true.
         /// </summary>
         public static bool CheckProfileAndStartTrayExe(ref string profileName)
         {
-            string current = StripSpecialChars(GetCurrentProfilename());
-            if (string.IsNullOrEmpty(profileName))
-                profileName = current;
-            if (!string.Equals(StripSpecialChars(profileName), current, StringComparison.OrdinalIgnoreCase))
+            Util util = new Util(GetLocalPath(), string.Empty);
+            string single = string.Empty;
+            util.ReadUserProfile(JoinPath(util.APPDATA_PATH, util.IBCOMMON), util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "SingleProfile", ref single);
+            single = single.Trim();
+            if (single.Length > 0 && !string.Equals(StripSpecialChars(single), StripSpecialChars(GetCurrentProfilename()), StringComparison.OrdinalIgnoreCase))
+            {
+                profileName = single;
                 return false;
+            }
             string tray = ResOr("StrTrayExeName", "LorsaRel.exe");
-            if (IsExeRunning(tray, false))
-                return true;
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tray);
-            if (!File.Exists(exe))
-                return false;
-            try
+            if (!IsExeRunning(tray, false) && File.Exists(exe))
             {
-                System.Diagnostics.Process.Start(exe);
-                return true;
+                try { System.Diagnostics.Process.Start(exe); }
+                catch (Exception ex) { util.Write_Trace("CheckProfileAndStartTrayExe: " + ex.Message); }
             }
-            catch
-            {
-                return false;
-            }
+            return true;
         }
 
         public static bool IsServiceStopped()
