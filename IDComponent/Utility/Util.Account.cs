@@ -320,7 +320,8 @@ namespace IDComponent.Utility
             }
             string tray = ResOr("StrTrayExeName", "LorsaRel.exe");
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tray);
-            if (!IsExeRunning(tray, false) && File.Exists(exe))
+            string self = Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? string.Empty);
+            if (!string.Equals(self, tray, StringComparison.OrdinalIgnoreCase) && !IsExeRunning(tray, false) && File.Exists(exe))
             {
                 try { System.Diagnostics.Process.Start(exe); }
                 catch (Exception ex) { util.Write_Trace("CheckProfileAndStartTrayExe: " + ex.Message); }
