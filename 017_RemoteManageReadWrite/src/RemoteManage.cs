@@ -1,6 +1,5 @@
 using IDComponent;
 using IDComponent.AppResource;
-using IDComponent.Logging;
 using IDComponent.MFTEnumeration;
 using IDComponent.NamedPipes;
 using IDComponent.Scheduler;
@@ -113,7 +112,10 @@ namespace RemoteManageReadWrite
                 GetModuleFileName(IntPtr.Zero, sb, sb.Capacity);
             }
             catch
-            { }
+            {
+                // No kernel32 (Mono outside Windows): the running executable's path, in the backslash form used below.
+                sb.Clear().Append(System.Reflection.Assembly.GetEntryAssembly().Location.Replace('/', '\\'));
+            }
             return sb.ToString();
         }
 
@@ -137,9 +139,9 @@ namespace RemoteManageReadWrite
                 // The file is opened read-only and with FileShare.Read, so other readers can open
                 // it at the same time. sFileData is left unchanged when the file is missing or
                 // empty.
-                if ((((sFolderPath + sFilePath) != "") && File.Exists(sFolderPath + sFilePath)))
+                if ((((sFolderPath + sFilePath) != "") && File.Exists(Util.FixPath(sFolderPath + sFilePath))))
                 {
-                    objFS = File.Open(sFolderPath + sFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    objFS = File.Open(Util.FixPath(sFolderPath + sFilePath), FileMode.Open, FileAccess.Read, FileShare.Read);
 
                     if (objFS != null)
                     {

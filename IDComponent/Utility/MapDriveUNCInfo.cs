@@ -7,5 +7,7 @@ namespace IDComponent.Utility
         public string UNCPath { get; set; } = string.Empty;
         public string UserName { get; set; } = string.Empty;
         public string Password { get; set; } = string.Empty;
+        /// <summary>The share opens without credentials (saved with Autenticate 0).</summary>
+        public bool IsOpen { get; set; }
     }
 }
