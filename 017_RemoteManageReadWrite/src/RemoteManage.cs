@@ -113,8 +113,8 @@ namespace RemoteManageReadWrite
             }
             catch
             {
-                // No kernel32 (Mono outside Windows): the running executable's path, in the backslash form used below.
-                sb.Clear().Append(System.Reflection.Assembly.GetEntryAssembly().Location.Replace('/', '\\'));
+                // No kernel32 (Mono outside Windows): this program's path, in the backslash form used below.
+                sb.Clear().Append(typeof(RemoteManage).Assembly.Location.Replace('/', '\\'));
             }
             return sb.ToString();
         }
