@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -7,7 +8,7 @@ using System.Xml.Linq;
 
 namespace IDComponent.Utility
 {
-    // Members 017 (RemoteManage) needs, in the form of the util owner's branch; the lead keeps the owner's.
+    // Members 017 (RemoteManage) and 018 (IxteZo) need, in the form of the util owner's branch; the lead keeps the owner's.
     // Backup sets: IBCOMMON\<user>\BackupSets.xml lists each set (name, type, file); the set's items are
     // one a line in IBCOMMON\<user>\<file>.txt (Unicode).
     public partial class Util
@@ -142,6 +143,87 @@ namespace IDComponent.Utility
         {
             Util util = new Util(GetLocalPath(), string.Empty);
             return RemoteIsSet(util.RemoteServerValue(userName, "ISBACKUPRUNNING"));
+        }
+        /// <summary>Writes the set's items given as text, one item a line.</summary>
+        public bool WriteBackupSetContent(string setName, string userName, string content)
+        {
+            return WriteBackupSetContent(setName, userName, (content ?? string.Empty).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList(), 0, false, false);
+        }
+
+        /// <summary>The name this computer has in the user's account; the machine name until one is set.</summary>
+        public string GetCompName(string userName)
+        {
+            string name = RemoteServerValue(userName, "COMPNAME");
+            return name.Length > 0 ? name : Environment.MachineName;
+        }
+
+        public static bool GetDiskFreeSpaceEx(string path, ref ulong freeToCaller, ref ulong total, ref ulong free)
+        {
+            try
+            {
+                DriveInfo drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(FixPath(path))));
+                freeToCaller = (ulong)drive.AvailableFreeSpace;
+                total = (ulong)drive.TotalSize;
+                free = (ulong)drive.TotalFreeSpace;
+                return true;
+            }
+            catch { return false; }
+        }
+
+        /// <summary>The UNC form of the path, with the saved credentials of its share (always, or when none are given).</summary>
+        public string GetUNCPath(string path, ref string userName, ref string password, bool useSaved)
+        {
+            string unc = GetUNCPath(path);
+            MapDriveUNCInfo info = IsDriveLocation(path) ? ReadMapInformation(path.Substring(0, 1), string.Empty, false, false) : ReadMapInformation(string.Empty, unc, true, false);
+            if (info != null && (useSaved || string.IsNullOrEmpty(userName)))
+            {
+                userName = info.UserName;
+                password = info.Password;
+            }
+            return unc;
+        }
+
+        /// <summary>Connects a UNC path with "net use" and the given credentials; the lines of output are handed back.</summary>
+        public bool CheckNetUseCommand(string uncPath, string userName, string password, ref List<string> output, ref string connectedPath, string driveLetter, bool persistent = false)
+        {
+            string target = (uncPath ?? string.Empty).TrimEnd('\\');
+            string letter = string.IsNullOrEmpty(driveLetter) ? string.Empty : driveLetter.Substring(0, 1).ToUpperInvariant() + ":";
+            StringBuilder args = new StringBuilder("use ");
+            if (letter.Length > 0) args.Append(letter).Append(' ');
+            args.Append('"').Append(target).Append('"');
+            if (!string.IsNullOrEmpty(userName)) args.Append(" \"").Append(password ?? string.Empty).Append("\" /user:\"").Append(userName).Append('"');
+            args.Append(persistent ? " /persistent:yes" : " /persistent:no");
+            int exitCode = -1;
+            output = new List<string>();
+            try
+            {
+                ProcessStartInfo info = new ProcessStartInfo("net", args.ToString()) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true };
+                using (Process p = Process.Start(info))
+                {
+                    string text = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                    p.WaitForExit(60000);
+                    exitCode = p.HasExited ? p.ExitCode : -1;
+                    output.AddRange(text.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Trim().Length > 0));
+                }
+            }
+            catch (Exception ex)
+            {
+                output.Add("System error: " + ex.Message);
+            }
+            bool ok = exitCode == 0 || output.Any(l => l.IndexOf("multiple connections", StringComparison.OrdinalIgnoreCase) >= 0);
+            if (ok)
+            {
+                connectedPath = letter.Length == 0 ? target : letter;
+                lock (nUncPaths)
+                    if (!nUncPaths.Contains(connectedPath)) nUncPaths.Add(connectedPath);
+            }
+            return ok;
+        }
+
+        /// <summary>Connection for an upload destination (admin share when given instead of the path).</summary>
+        public bool CheckNetUseCommand_upload(string destination, string userName, string password, ref List<string> output, ref string connectedPath, string adminShare)
+        {
+            return CheckNetUseCommand(string.IsNullOrEmpty(adminShare) ? destination : adminShare, userName, password, ref output, ref connectedPath, string.Empty, false);
         }
     }
 }

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using IDComponent.AppResource;
 using BriveDor.DiskImageBackup;
 using System.Diagnostics;
-using BriveDor.DiskImageBackup.RestoreUtil;
 using IDComponent.TCP;
 using IDComponent.AdvanceBackup.DiskImage;
 

@@ -1,0 +1,10 @@
+namespace IxteZo.SettingsModel
+{
+    /// <summary>
+    /// What SettingsModel offers its users; the main app reaches the model only through its public types, so the
+    /// interface names no members.
+    /// </summary>
+    public interface ISettingsModel
+    {
+    }
+}
