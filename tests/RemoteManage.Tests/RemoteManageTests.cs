@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -14,7 +16,7 @@ namespace RemoteManage.Tests
 {
     /// <summary>
     /// Runs RemoteManage.Main (the context-menu tool) in this process against a local data folder named by
-    /// IBLocalAppPath.txt beside the tool, with the service's TCP server started here. Message boxes show
+    /// IBLocalAppPath.txt beside the tool, with the service's TCP server started here (on a free port). Message boxes show
     /// under Xvfb and are answered with their first button (OK / Yes).
     /// </summary>
     public class RemoteManageTests : IDisposable
@@ -39,6 +41,11 @@ namespace RemoteManage.Tests
             {
                 if (!serverStarted)
                 {
+                    // A free port, shared by the server and the tool's client in this process.
+                    var probe = new TcpListener(IPAddress.Loopback, 0);
+                    probe.Start();
+                    TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                    probe.Stop();
                     TCPIP.Instance.Start();
                     serverStarted = true;
                 }
