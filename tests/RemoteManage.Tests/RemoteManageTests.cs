@@ -194,5 +194,18 @@ namespace RemoteManage.Tests
             Assert.Single(shownMessages);
             Assert.Empty(ReadSet("IDBackupset_" + profile));
         }
+        [Fact]
+        public void MobileOnlyAccountIsStoppedAfterItsMessage()
+        {
+            string docs = NewFolder();
+            File.WriteAllText(Path.Combine(userDir, "ibserver.ini"), "[ELMERAIDRIVE]\nMOBILEONLY=1\n");
+            WriteList(Path.Combine(userDir, "MySet.txt"), docs);
+
+            Run("11MySet");
+
+            Assert.Single(shownMessages);
+            Assert.Empty(ReadSet("IDBackupset_" + profile));
+            Assert.True(File.Exists(Path.Combine(userDir, "MySet.txt")));
+        }
     }
 }
