@@ -279,7 +279,7 @@ namespace IDComponent.Utility
                     || (matchPrefix && unc.StartsWith(remote + "\\", StringComparison.OrdinalIgnoreCase))
                     || string.Equals(DriveKey(m.LocalPath), DriveKey(unc), StringComparison.OrdinalIgnoreCase));
                 if (byLetter || byUnc)
-                    return new MapDriveUNCInfo { DriveLetter = DriveKey(m.LocalPath), UNCPath = m.RemotePath, UserName = m.UserName, Password = m.Password };
+                    return new MapDriveUNCInfo { DriveLetter = DriveKey(m.LocalPath), UNCPath = m.RemotePath, UserName = m.UserName, Password = m.Password, IsOpen = m.Autenticate == 0 };
             }
             return null;
         }
