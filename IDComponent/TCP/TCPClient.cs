@@ -183,7 +183,8 @@ namespace IDComponent.TCP
             }
             clientDisconnected?.Invoke(this, EventArgs.Empty);
             ServerStopped?.Invoke(this, EventArgs.Empty);
-            if (listening)
+            // At process exit the runtime closes the socket too; no new connect thread can start then.
+            if (listening && !Environment.HasShutdownStarted)
             {
                 StartClientConnection();
             }
