@@ -164,12 +164,6 @@ namespace IDComponent.Utility
             return true;
         }
 
-        /// <summary>Writes the set's items given as text, one per line.</summary>
-        public bool WriteBackupSetContent(string setName, string userName, string content)
-        {
-            return WriteBackupSetContent(setName, userName, (content ?? string.Empty).Split('\n').Select(l => l.TrimEnd('\r')).ToList(), 0, false, false);
-        }
-
         /// <summary>
         /// Writes the set's items (itemType 0 = files and folders); the set is listed as remote-managed,
         /// mapped-drive or normal in BackupSets.xml when it is new.
