@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Drawing;
 using System.IO;
+using System.Resources;
 using IDComponent.Utility;
 
 namespace IDComponent.Localization
@@ -30,7 +32,30 @@ namespace IDComponent.Localization
         public string UserChosenPrevLanguage { get; set; } = string.Empty;
         public string FilePath { get; set; } = AppResource.ResourceDictionary.ShippedFile("Strings.ini");
 
+        /// <summary>Localized images: Images\&lt;culture&gt;\&lt;name&gt;.png next to the library (null when there is none).</summary>
+        public ResourceManager resourceManager { get; } = new ImageFileResourceManager();
+
         private LocalizationResourceManager() { }
+
+        private class ImageFileResourceManager : ResourceManager
+        {
+            public override object GetObject(string name)
+            {
+                return GetObject(name, CultureInfo.CurrentUICulture);
+            }
+
+            public override object GetObject(string name, CultureInfo culture)
+            {
+                string folder = Path.Combine(Path.GetDirectoryName(AppResource.ResourceDictionary.ShippedFile("Strings.ini")) ?? string.Empty, "Images");
+                foreach (string c in new[] { (culture ?? CultureInfo.CurrentUICulture).Name, DefaultCulture })
+                {
+                    string file = Path.Combine(folder, c, name + ".png");
+                    if (File.Exists(file))
+                        return new Bitmap(file);
+                }
+                return null;
+            }
+        }
 
         /// <summary>Sets UserChosenLanguage from the user profile INI; an unknown culture falls back to en-US.</summary>
         public void ConfigureLocalizationLanguage()
