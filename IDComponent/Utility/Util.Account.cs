@@ -202,18 +202,22 @@ namespace IDComponent.Utility
 
         public void Set2FAValue(string userName, string value) { WriteUserServerProfile("TWOFA", value, userName); }
 
+        /// <summary>Error code of the last failed backup ("LastBackupError" in the server profile); 0 when none.</summary>
         public int GetBackupError(string userName)
         {
-            return int.TryParse(ServerValue(userName, "LASTBACKUPERROR"), out int err) ? err : 0;
+            return int.TryParse(ServerValue(userName, "LastBackupError"), out int err) ? err : 0;
         }
 
-        /// <summary>Status of the last backup: "status|quota" as written after each backup; false when none.</summary>
-        public string GetLastBackupStatus(string userName, out decimal quota, out bool status)
+        /// <summary>
+        /// The last backup from "LastBackupStatus" in the server profile: "&lt;status&gt;|&lt;end time, Unix seconds&gt;"
+        /// with status 0 success, 1 failure, 2 incomplete, 3 missed; time 0 when no backup ran yet.
+        /// </summary>
+        public string GetLastBackupStatus(string userName, out decimal lastTime, out bool success)
         {
-            string value = ServerValue(userName, "LASTBACKUPSTATUS");
+            string value = ServerValue(userName, "LastBackupStatus");
             string[] parts = value.Split('|');
-            status = parts.Length > 0 && parts[0].Trim() == "1";
-            quota = parts.Length > 1 && decimal.TryParse(parts[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal q) ? q : 0;
+            success = parts[0].Trim() == "0";
+            lastTime = parts.Length > 1 && decimal.TryParse(parts[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal t) ? t : 0;
             return value;
         }
         #endregion

@@ -185,11 +185,11 @@ namespace IDComponent.Utility
             return root + "\\" + ResOr("StrPortablePath", "BriveDorPortable") + "\\";
         }
 
-        /// <summary>Destination folder of the user's backups on the server: "/&lt;server root or computer&gt;/"; enc gets the account's encryption.</summary>
+        /// <summary>Destination folder of the user's backups on the server: "/&lt;server root or computer&gt;/"; encryption gets the account's "ENCON" when it has one.</summary>
         public string BuildBackupDestination(string userName, bool isRsync, ref string encryption, string compName, string noMirrorPath)
         {
-            encryption = ServerValue(userName, "ENC");
-            if (encryption.Length == 0) encryption = "DEFAULT";
+            string encon = ServerValue(userName, "ENCON");
+            if (encon.Length > 0) encryption = encon;
             string root = isRsync ? ProcessCompName(compName) : GetDeviceInfo(userName).ServerRoot;
             if (string.IsNullOrEmpty(root)) root = ProcessCompName(compName);
             string dest = "/" + root.Trim('/') + "/";
