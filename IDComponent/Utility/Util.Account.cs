@@ -173,11 +173,11 @@ namespace IDComponent.Utility
         /// <summary>Mobile-only accounts may not back up from a computer (flag set at login).</summary>
         public bool CheckforMobileOnlyAcc(string userName) { return IsSet(ServerValue(userName, "MOBILEONLY")); }
 
-        /// <summary>True when the account is cancelled; the flag value is handed back.</summary>
+        /// <summary>True when the account is cancelled ("C") or expired ("E"): the "ACCSTATUS" flag written at login, handed back.</summary>
         public bool CheckForCancelAccount(string userName, string password, ref string flag)
         {
-            flag = ServerValue(userName, "ACCCANCEL");
-            return IsSet(flag);
+            flag = ServerValue(userName, "ACCSTATUS");
+            return flag == "C" || flag == "E";
         }
 
         public bool IsSyncEnabled(string userName) { return IsSet(ServerValue(userName, "SYNC")); }
