@@ -69,13 +69,13 @@ namespace IDComponent.Utility
 
         public DeviceInfo GetDeviceInfo(string userName)
         {
-            return new DeviceInfo { DeviceID = ServerValue(userName, "DEVICEID"), ServerRoot = ServerValue(userName, "ServerRoot") };
+            return new DeviceInfo { DeviceID = ServerValue(userName, "DeviceId"), ServerRoot = ServerValue(userName, "ServerRoot") };
         }
 
         /// <summary>The device id of the user's computer, from the server profile, else from the registry.</summary>
         public string GetDeviceId(string userName, bool wrapped, out bool found)
         {
-            string id = ServerValue(userName, "DEVICEID");
+            string id = ServerValue(userName, "DeviceId");
             if (id.Length == 0)
             {
                 string regPath = "Software\\" + ResOr("IDREGPATH", "Brivedor") + "\\" + (userName ?? string.Empty).Trim();
@@ -90,7 +90,7 @@ namespace IDComponent.Utility
             string id = wrapped ? TruncateDeviceId(deviceId) : deviceId;
             string regPath = "Software\\" + ResOr("IDREGPATH", "Brivedor") + "\\" + (userName ?? string.Empty).Trim();
             WriteIntoRegistry("HKEY_CURRENT_USER", regPath, "D_ID", id ?? string.Empty, "String");
-            WriteUserServerProfile("DEVICEID", id, userName);
+            WriteUserServerProfile("DeviceId", id, userName);
             WriteUserServerProfile("ServerRoot", serverRoot, userName);
         }
 
@@ -180,7 +180,13 @@ namespace IDComponent.Utility
             return flag == "C" || flag == "E";
         }
 
-        public bool IsSyncEnabled(string userName) { return IsSet(ServerValue(userName, "SYNC")); }
+        /// <summary>The account has a sync user mapped to it ("SYNCUSER" in the server profile's Sync section).</summary>
+        public bool IsSyncEnabled(string userName)
+        {
+            string syncUser = string.Empty;
+            ReadUserProfile(UserFolder(userName), IBWINSERVERINI, "Sync", "SYNCUSER", ref syncUser);
+            return syncUser.Trim().Length > 0;
+        }
 
         public bool IsOptimizedDB(string userName) { return IsSet(ServerValue(userName, "OPTIMIZEDDB")); }
 
