@@ -650,7 +650,7 @@ namespace UserControls
 			
             // For AppID "1", the backup-now set cannot have its schedule edited, so its panels are
             // disabled.
-            if (this.AppID == "1" && schview.SelectedItems[0].Tag != null && schview.SelectedItems[0].Tag.ToString().ToLowerInvariant().Contains(sBackupnowsetName.ToLowerInvariant()))
+            if (SchControl.AppID == "1" && schview.SelectedItems[0].Tag != null && schview.SelectedItems[0].Tag.ToString().ToLowerInvariant().Contains(sBackupnowsetName.ToLowerInvariant()))
 			{
 				panelSch1.Enabled = panelSch3_schctrl.Enabled = false;
 				ChangeEnableStatus(pnlEmailNotification, false);
@@ -715,7 +715,7 @@ namespace UserControls
 				}
 				
 
-				if (this.AppID == "1" && backupsetname.ToLowerInvariant().Contains(sBackupnowsetName.ToLowerInvariant()))
+				if (SchControl.AppID == "1" && backupsetname.ToLowerInvariant().Contains(sBackupnowsetName.ToLowerInvariant()))
 				{
 					panelSch1.Enabled = panelSch3_schctrl.Enabled = false;
 					ChangeEnableStatus(pnlEmailNotification, false);

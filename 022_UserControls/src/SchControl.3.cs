@@ -260,7 +260,7 @@ namespace UserControls
                 {
                     string strAddStr = string.Empty;
                     PictureBox ActnowTooltip = sender as PictureBox;
-                    strAddStr = AppResource.ToolTips.GetLocalizationString("MSG_LOCKICON_HELP");
+                    strAddStr = IDComponent.AppResource.ToolTips.GetLocalizationString("MSG_LOCKICON_HELP");
 
                     if (!string.IsNullOrEmpty(strAddStr))
                     {

@@ -87,7 +87,7 @@ namespace IDComponent.Scheduler
             if (!string.IsNullOrEmpty(sCurrentRecord))
                 lines.Add("<cur_rec>" + sCurrentRecord + "</cur_rec>");
             lines.AddRange(this.m_schlist.Select(Util.SchedulerStructToLine));
-            File.WriteAllLines(this.SchDataFile, lines, new UTF8Encoding(false));
+            File.WriteAllLines(this.SchDataFile, lines, new UTF8Encoding(true));
             this.ScheduleListUpdated?.Invoke(this.m_schlist);
         }
 
@@ -333,11 +333,19 @@ namespace IDComponent.Scheduler
             bool bDaily = string.Equals(sDays, DAILY, StringComparison.OrdinalIgnoreCase);
             string[] days = sDays.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             DateTime dtNext = dtLast;
+            // the schedule screen also stores "Hourly", "Monthly" and day numbers 1 (Sunday) to 7
+            if (string.Equals(sDays, "Hourly", StringComparison.OrdinalIgnoreCase) || string.Equals(sDays, "Monthly", StringComparison.OrdinalIgnoreCase))
+            {
+                bool bHourly = sDays.Length == 6;
+                while (dtNext <= dtNow)
+                    dtNext = bHourly ? dtNext.AddHours(1) : dtNext.AddMonths(1);
+                return dtNext.ToString(SCH_TIME_FORMAT, CultureInfo.InvariantCulture);
+            }
             for (int n = 0; n < 3660; n++)
             {
                 dtNext = dtNext.AddDays(1);
                 string sDay = dtNext.DayOfWeek.ToString();
-                if (dtNext > dtNow && (bDaily || days.Any(d => sDay.StartsWith(d, StringComparison.OrdinalIgnoreCase))))
+                if (dtNext > dtNow && (bDaily || days.Any(d => sDay.StartsWith(d, StringComparison.OrdinalIgnoreCase) || d == ((int)dtNext.DayOfWeek + 1).ToString())))
                     return dtNext.ToString(SCH_TIME_FORMAT, CultureInfo.InvariantCulture);
             }
             return string.Empty;
