@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -117,6 +119,46 @@ namespace IDComponent.Utility
                 SecurityElement.Escape(schVal.BackupsetName ?? string.Empty), SecurityElement.Escape(schVal.username ?? string.Empty),
                 SecurityElement.Escape(schVal.ScheduledForDay ?? string.Empty), SecurityElement.Escape(schVal.Nexttransfer ?? string.Empty),
                 SecurityElement.Escape(schVal.Mailto ?? string.Empty), SecurityElement.Escape(schVal.mailnoti ?? string.Empty));
+        }
+
+        /// <summary>
+        /// Connects a network path with the given credentials ("net use"); newPath is the path to
+        /// use from then on. Where the net command is missing, a path this system can already
+        /// open counts as connected. Error lines of the command go to errorLines.
+        /// </summary>
+        public bool CheckNetUseCommand(string serverPath, string userName, string password, ref List<string> errorLines, ref string newPath, string driveLetter)
+        {
+            errorLines = errorLines ?? new List<string>();
+            string target = (serverPath ?? string.Empty).TrimEnd('\\');
+            string args = "use " + (string.IsNullOrEmpty(driveLetter) ? string.Empty : driveLetter + " ") + "\"" + target + "\"";
+            if (!string.IsNullOrEmpty(userName))
+                args += " \"" + password + "\" /user:\"" + userName + "\"";
+            try
+            {
+                using (Process net = Process.Start(new ProcessStartInfo("net", args) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true }))
+                {
+                    string error = net.StandardError.ReadToEnd();
+                    net.StandardOutput.ReadToEnd();
+                    net.WaitForExit();
+                    if (net.ExitCode == 0 || error.Contains("1219"))
+                    {
+                        newPath = target;
+                        return true;
+                    }
+                    errorLines.AddRange(error.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                    return false;
+                }
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                if (Directory.Exists(FixPath(target)))
+                {
+                    newPath = target;
+                    return true;
+                }
+                errorLines.Add("The network path " + target + " cannot be reached.");
+                return false;
+            }
         }
     }
 }
