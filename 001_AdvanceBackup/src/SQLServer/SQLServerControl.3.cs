@@ -11,7 +11,6 @@ using System.Security;
 using System.IO;
 using System.Xml.XPath;
 using System.Data.SqlClient;
-using IDComponent.Win32;
 
 namespace AdvanceBackup.SQLServer
 {

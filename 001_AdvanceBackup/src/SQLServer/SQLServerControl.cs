@@ -12,11 +12,9 @@ using UserControls;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using UserControls.Utility;
-using AdvanceBackup.DiskImg;
 using IDComponent.AppResource;
 using IDComponent.AdvanceBackup.SQLUserDefinedTypes;
 using System.Timers;
-using IDComponent.Common;
 
 namespace AdvanceBackup.SQLServer
 {
