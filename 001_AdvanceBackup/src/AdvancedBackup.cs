@@ -73,6 +73,20 @@ namespace AdvanceBackup
         public string ExePath { get; set; }
 
         public string UserName { get; set; }
+
+        /// <summary>
+        /// The backup screen whose schedule was asked for (null for none).
+        /// </summary>
+        public UserControl ActiveControl { get; set; }
+
+        public UserControl SQLServer { get; set; }
+
+        /// <summary>
+        /// Set when a backup screen handed its selection over for scheduling.
+        /// </summary>
+        public bool IsScheduleMapped { get; set; }
+
+        public bool IsOnline { get; set; }
     }
 
     public class ScheduleEventArgs

@@ -1,7 +1,7 @@
 namespace IDComponent.TCP
 {
     /// <summary>The service's answer to an advanced-backup request (<see cref="AdvanceCommands"/>).</summary>
-    public class AdvanceBackupResponse : TCPMessage
+    public partial class AdvanceBackupResponse : TCPMessage
     {
         public AdvanceBackupResponse()
         {

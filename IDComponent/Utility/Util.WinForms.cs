@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -159,6 +161,58 @@ namespace IDComponent.Utility
                 errorLines.Add("The network path " + target + " cannot be reached.");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The path with a mapped drive letter replaced by its UNC path; other paths unchanged.
+        /// </summary>
+        public string GetUNCPath(string path)
+        {
+            if (string.IsNullOrEmpty(path) || path.Length < 2 || path[1] != ':')
+                return path;
+            string unc = LetterToUNCPath(path.Substring(0, 1));
+            return unc.Length == 0 ? path : unc.TrimEnd('\\') + path.Substring(2);
+        }
+
+        /// <summary>
+        /// Drive letter mapped to the share of a UNC path; empty when none is.
+        /// </summary>
+        public string UNCPathToMappedDrive(string uncPath)
+        {
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
+            {
+                if (drive.DriveType != DriveType.Network)
+                    continue;
+                string unc = LetterToUNCPath(drive.Name.Substring(0, 1));
+                if (unc.Length > 0 && uncPath.StartsWith(unc, StringComparison.OrdinalIgnoreCase))
+                    return drive.Name.Substring(0, 1);
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// Settings of a SQL Server backup set (IBCOMMON\&lt;user&gt;\&lt;set&gt;_bkpdata.txt): Server,
+        /// Username, Password (decrypted), LocalPath, BackupType, SelectAll, and "Databases"
+        /// with the list of databases. Null when the set has no such file.
+        /// </summary>
+        public Hashtable GetSQLBackupsetContent(string userName, string backupSetName)
+        {
+            string file = JoinPath(JoinPath(JoinPath(APPDATA_PATH, IBCOMMON), (userName ?? string.Empty).Trim()), Regex.Replace(backupSetName ?? string.Empty, "[\\\\/:*?\"<>|]", "_") + "_bkpdata.txt");
+            if (!File.Exists(file))
+                return null;
+            var content = new Hashtable();
+            var databases = new List<string>();
+            foreach (string line in File.ReadAllLines(file))
+            {
+                int eq = line.IndexOf('=');
+                string key = eq > 0 ? line.Substring(0, eq) : string.Empty;
+                if (key == "Server" || key == "Username" || key == "Password" || key == "LocalPath" || key == "BackupType" || key == "SelectAll")
+                    content[key] = key == "Password" ? DecryptPwd(line.Substring(eq + 1)) : line.Substring(eq + 1);
+                else if (line.Trim().Length > 0)
+                    databases.Add(line.Trim());
+            }
+            content["Databases"] = databases;
+            return content;
         }
     }
 }

@@ -12,6 +12,7 @@ namespace AdvanceBackup.SQLServer
         /// </summary>
         private enum BackupType : int
         {
+            None = -1,
             /// <summary>
             /// Description holds the user-facing text, kept separate from the member name.
             /// </summary>

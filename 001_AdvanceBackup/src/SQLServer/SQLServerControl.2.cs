@@ -384,10 +384,10 @@ namespace AdvanceBackup.SQLServer
                     }
 
                     //Set backup location (local or online)
-                    this.rbOnlineBackup_CheckedChanged(null, null);
+                    this.rbOnlineBkp_CheckedChanged(null, null);
                     // Both handlers run with null arguments to apply whichever backup location
                     // radio button is currently checked.
-                    this.rbLocalBackup_CheckedChanged(null, null);
+                    this.rbLocalBkp_CheckedChanged(null, null);
                     #endregion
 
                     return true;
