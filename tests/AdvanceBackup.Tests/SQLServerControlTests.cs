@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using AdvanceBackup;
+using AdvanceBackup.SQLServer;
+using IDComponent;
+using IDComponent.AdvanceBackup.SQLUserDefinedTypes;
+using IDComponent.TCP;
+using UserControls;
+using Xunit;
+
+namespace AdvanceBackup.Tests
+{
+    public class SQLServerControlTests
+    {
+        private const string Server = @"SRV\SQL1";
+
+        // The service side: answers a SQL Server login with the instance's databases.
+        private static SQLLoginCommand StartService()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            TCPIP.Instance.Start();
+            var received = new SQLLoginCommand();
+            TCPIP.Instance.MessageReceived += (sender, message) =>
+            {
+                if (message is PauseCommand pause)
+                    received.Contents = pause.Pausetype + ":" + pause.Contents;
+                if (message is SQLLoginCommand login)
+                {
+                    received.UserName = login.UserName;
+                    received.Server = login.Server;
+                    var databases = new List<DatabaseDetail>
+                    {
+                        new DatabaseDetail { Name = "master", Size = "4096" },
+                        new DatabaseDetail { Name = "tempdb", Size = "1024" },
+                        new DatabaseDetail { Name = "sales", Size = "2048" }
+                    };
+                    TCPIP.Instance.SendMessage(new AdvanceBackupResponse(AdvanceCommands.GetDatabaseList, login.Server == Server, databases) { SimpleDBList = databases.Select(d => d.Name).ToList() });
+                }
+            };
+            return received;
+        }
+
+        [Fact]
+        public void ShowsTheServiceDatabaseListAndHandsOverOnlyAChosenSelection()
+        {
+            SQLLoginCommand login = StartService();
+            string appData = Path.Combine(Path.GetTempPath(), "sqltest_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(appData);
+            var details = new AppDetails { AppDataPath = appData, ExePath = appData, UserName = "alice" };
+            var dialogs = new List<string>();
+
+            using (var host = new Form())
+            using (var control = new SQLServerControl { ApplicationDetails = details })
+            using (var timer = new Timer { Interval = 100 })
+            {
+                // Plays the user in the dialogs the control opens.
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (open is SQLLogin sqlLogin && sqlLogin.Visible && sqlLogin.Controls.Find("btnLogin", true).Single().Enabled)
+                        {
+                            sqlLogin.Controls.Find("txtServer", true).Single().Text = Server;
+                            sqlLogin.Controls.Find("txtUser", true).Single().Text = "sa";
+                            ((Button)sqlLogin.Controls.Find("btnLogin", true).Single()).PerformClick();
+                        }
+                        else if (open is MessageBoxForm box)
+                        {
+                            dialogs.Add(box.Text + box.Message);
+                            box.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                host.Controls.Add(control);
+                host.Show();
+
+                Assert.True(control.Launch(true, false));
+
+                Assert.Equal("sa", login.UserName);
+                var list = ((ListViewControl)control.Controls.Find("lvwBkpDatabases", true).Single()).m_ListViewControl;
+                Assert.Equal(new[] { "master", "sales" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+                var schedule = (CustomButton)control.Controls.Find("btnSqlBkpSchNow", true).Single();
+                schedule.PerformClick();
+                Assert.Single(dialogs);
+                Assert.Contains("check atleast one", dialogs[0]);
+                Assert.False(details.IsScheduleMapped);
+
+                list.Items[1].Checked = true;
+                schedule.PerformClick();
+                Assert.True(details.IsScheduleMapped);
+                Assert.True(details.IsOnline);
+                Assert.False(host.Visible);
+
+                // pausing the running backup is asked of the service
+                var pause = control.Controls.Find("pictpauseresume", true).Single();
+                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(pause, new object[] { EventArgs.Empty });
+                for (int i = 0; i < 50 && login.Contents == string.Empty; i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.Equal("PauseLocalBackup:1", login.Contents);
+            }
+        }
+    }
+}
