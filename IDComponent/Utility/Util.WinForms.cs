@@ -214,5 +214,30 @@ namespace IDComponent.Utility
             content["Databases"] = databases;
             return content;
         }
+
+        /// <summary>
+        /// Excludes an item (fileOrFolder "File" or "Folder") from backups, or takes it back
+        /// when it was excluded: the list is ExcludedItems.txt of the product data folder.
+        /// </summary>
+        public bool AddItemExcludeList(string fileOrFolder, string item)
+        {
+            try
+            {
+                string file = JoinPath(APPDATA_PATH, "ExcludedItems.txt");
+                var lines = File.Exists(file) ? File.ReadAllLines(file).ToList() : new List<string>();
+                bool removed = lines.RemoveAll(l => string.Equals(l.Trim(), item, StringComparison.OrdinalIgnoreCase)) > 0;
+                if (!removed)
+                    lines.Add(item);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllLines(file, lines);
+                Write_Trace((removed ? "Included again: " : "Excluded: ") + fileOrFolder + " " + item);
+                return true;
+            }
+            catch (IOException ex)
+            {
+                Write_Trace("AddItemExcludeList: " + ex.Message);
+                return false;
+            }
+        }
     }
 }
