@@ -159,11 +159,11 @@ namespace AdvanceBackup.SQLServer
         private void LoadSQLBkpSetContent(string backupSetName)
         {
             Hashtable content = new Util(ApplicationDetails.AppDataPath, ApplicationDetails.ExePath).GetSQLBackupsetContent(ApplicationDetails.UserName, backupSetName);
-            if (content == null)
+            if (content == null || content.Count == 0)
                 return;
-            var databases = (List<string>)content["Databases"];
+            var databases = content["Databases"] as List<string> ?? new List<string>();
             foreach (ListViewItem item in lvwBkpDatabases.m_ListViewControl.Items)
-                item.Checked = databases.Contains(item.Text);
+                item.Checked = databases.Contains(item.Text) || content.ContainsKey(item.Text);
             txtBackupDest.Text = content["LocalPath"] as string ?? string.Empty;
             switch (content["BackupType"] as string)
             {
