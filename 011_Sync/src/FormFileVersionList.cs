@@ -59,7 +59,7 @@ namespace Sync
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            var versions = ParseVersions(EVSAPI.ExecuteEvsExe(BuildCommand("--version-info", null)));
+            var versions = ParseVersions(EVSAPI.ExecuteEvsExe(BuildCommand("--version-info", RemotePath(), null)));
             foreach (var v in versions)
                 listVersions.Items.Add(new ListViewItem(v));
             if (versions.Count == 0)
@@ -97,7 +97,7 @@ namespace Sync
             return "elmera/" + relative.Replace('\\', '/').TrimStart('/');
         }
 
-        private string BuildCommand(string operation, string target)
+        private string BuildCommand(string operation, string remotePath, string target)
         {
             string exe = PathEngine.GetApplicationPath() + "\\" + Sync.Properties.Resources.UtilexeName;
             string user = UserSettingsReaderWriter.GetConfigurationValue(configPath, ConfigurationKey.SUserId);
@@ -108,7 +108,7 @@ namespace Sync
             if (port == ConfigurationKey.NoFileorKey.ToString())
                 port = "443";
             string command = string.Format("--xml-output --encode {0} --proxy={1} --port={2} --pvt-key=\"{3}\" --password-file=\"{4}\" \"{5}\"@{6}::{7}",
-                operation, EVSAPI.MakeProxyString(configPath), port, key, pwd, user, server, RemotePath());
+                operation, EVSAPI.MakeProxyString(configPath), port, key, pwd, user, server, remotePath);
             return target == null ? command : command + " \"" + target + "\"";
         }
 
@@ -123,7 +123,11 @@ namespace Sync
             {
                 string user = UserSettingsReaderWriter.GetConfigurationValue(configPath, ConfigurationKey.SUserId);
                 string password = UserSettingsReaderWriter.GetConfigurationValue(configPath, ConfigurationKey.SPassword);
-                using (var progress = new FormProgressforVersion(user, password, BuildCommand("--version=" + version, tempFolder)))
+                // the engine restores the listed item of the file's account folder into the target
+                string listFile = Path.Combine(tempFolder, "files_from.txt");
+                File.WriteAllText(listFile, Path.GetFileName(filePath));
+                string remoteFolder = RemotePath().Substring(0, RemotePath().LastIndexOf('/'));
+                using (var progress = new FormProgressforVersion(user, password, BuildCommand("--version=" + version + " --files-from=\"" + listFile + "\"", remoteFolder, tempFolder)))
                 {
                     progress.ShowDialog(this);
                     string downloaded = Path.Combine(tempFolder, Path.GetFileName(filePath));
