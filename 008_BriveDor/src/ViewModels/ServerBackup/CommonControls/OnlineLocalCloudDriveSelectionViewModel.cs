@@ -1,6 +1,5 @@
 using System;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.Views.UserControls.Tab_Popup.CommonControls;
 
 namespace BriveDor.ViewModels.ServerBackup.CommonControls
 {
@@ -11,7 +10,6 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
     /// </summary>
     public partial class OnlineLocalCloudDriveSelectionViewModel : BaseViewModel
     {
-        private readonly OnlineLocalCloudDriveSelectionView view;
         private bool isOnlineCloudBackup;
         private bool isLocalCloudBackup;
         private bool isBrivedorExpressCloudBackup;
@@ -24,9 +22,9 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
         public event EventHandler LocalCloudDriveChecked;
         public event EventHandler BackupLocationChanged;
 
-        public OnlineLocalCloudDriveSelectionViewModel(OnlineLocalCloudDriveSelectionView view)
+        /// <summary>Made by the OnlineLocalCloudDriveSelectionView that shows it (passed as view).</summary>
+        public OnlineLocalCloudDriveSelectionViewModel(object view)
         {
-            this.view = view;
         }
 
         /// <summary>The server backup type of the host screen, copied from the view on Loaded.</summary>
