@@ -1,7 +1,6 @@
 using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Utility;
-using IDComponent.Utility.Logger;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.Utility;

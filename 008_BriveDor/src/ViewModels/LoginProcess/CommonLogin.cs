@@ -8,9 +8,7 @@ using IDComponent.Connect;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Utility;
 using Microsoft.Win32;
-using Client.Properties;
 using Newtonsoft.Json.Linq;
-using IxteZo;
 
 
 

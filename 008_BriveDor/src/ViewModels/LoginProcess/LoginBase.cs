@@ -8,15 +8,11 @@ using System.Threading.Tasks;
 using System.Timers;
 
 using Client.Utility;
-using Client.Utility.SecureTransactions;
 
-using BriveDor.Enums;
-using BriveDor.Services;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 
-using IxteZo;
 
 using IDComponent.AppResource;
 using IDComponent.Connect;
@@ -24,14 +20,12 @@ using IDComponent.LDB;
 using IDComponent.NamedPipes;
 using IDComponent.Scheduler;
 using IDComponent.TCP;
-using IDComponent.Uitrace;
 using IDComponent.Utility;
 
 using IDUserControlLib.ViewModels.Utility;
 
 using Sync;
 
-using SystemBootInitiator.Enums;
 
 namespace BriveDor.ViewModels.LoginProcess
 {

@@ -1,7 +1,6 @@
 using IDComponent.AppResource;
 using IDComponent.Utility;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.ScheduleManagement.Managers;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.Commands;

@@ -11,7 +11,6 @@ using IDComponent.Connect;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Utility;
 using Client.Utility;
-using IDComponent.Crypto;
 #endregion
 
 namespace BriveDor.ViewModels.LoginProcess

@@ -9,8 +9,6 @@ using IDComponent.Utility;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using Client.Utility;
-using BriveDor.ViewModels.ConfigSchedule;
-using BriveDor.ViewModels.BackupProcess;
 
 namespace BriveDor.ViewModels.LoginProcess
 {

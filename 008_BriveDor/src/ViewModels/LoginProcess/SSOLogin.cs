@@ -1,4 +1,3 @@
-using CommonUtilities;
 using System;
 using System.Text;
 using System.Threading;
@@ -9,7 +8,6 @@ using BriveDor.ViewModels.Utility;
 using IDComponent.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using System.Web.Script.Serialization;
-using BriveDor.ViewModels.ConfigSchedule;
 using IDComponent.Connect;
 using System.Web;
 using CsharpAes;

@@ -33,7 +33,7 @@ namespace BriveDor.ViewModels.Utility
             // This must be assigned before GetAppDataPath runs, because that method builds the
             // data folder from it.
             BriveDorElmeRa = ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
-            AppPath =   GetAppDataPath();
+            AppPath = Util.GetAppDataPath();
             ExePath = AppDomain.CurrentDomain.BaseDirectory;
             ProfileName = Util.GetCurrentProfilename();
         }
