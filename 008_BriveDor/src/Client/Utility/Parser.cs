@@ -1,0 +1,22 @@
+namespace Client.Utility
+{
+    /// <summary>Reads the attributes of the engine's item lines (&lt;item fname="..." ver="..." .../&gt;).</summary>
+    public partial class Parser
+    {
+        /// <summary>Fills the attributes found in the line; those it lacks stay as they are.</summary>
+        public void XMLParser(GlobalOperation globalOp, string line, ref AttributeDetails attributes, string type)
+        {
+            attributes.fName = Value(line, "fname", attributes.fName);
+            attributes.fVersion = Value(line, "ver", attributes.fVersion);
+            attributes.fSize = Value(line, "size", attributes.fSize);
+            attributes.fMod_Time = Value(line, "mod_time", attributes.fMod_Time);
+            attributes.wlib = Value(line, "wlib", attributes.wlib);
+        }
+
+        private static string Value(string line, string name, string current)
+        {
+            string value = IDComponent.Utility.Util.GetAttributeValue(" " + name + "=\"", line);
+            return string.IsNullOrEmpty(value) ? current : System.Net.WebUtility.HtmlDecode(value);
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System.Threading;
+using BriveDor.ViewModels.BaseViewModels;
+
+namespace BriveDor.ViewModels.ViewModelServices
+{
+    /// <summary>
+    /// Application-wide state shared by the shell and the view models (one instance per process):
+    /// start-up flags from the command line, sign-in state, and the events through which the
+    /// login and logout steps reach the shell. Other areas add their members in
+    /// ViewModelService.&lt;Area&gt;.cs.
+    /// </summary>
+    public sealed partial class ViewModelService : BaseViewModel
+    {
+        private static readonly ViewModelService instance = new ViewModelService();
+
+        public delegate void LogoutUserHandler(bool isDeleted);
+        public delegate void CancelSSOsigninHandler(bool isCancelClicked);
+        public delegate void CancelGsigninHandler(bool isCancelClicked);
+        public delegate void FirstLoginHandler();
+
+        /// <summary>Raised when the session is logged off; the flag tells whether this computer was deleted or adopted.</summary>
+        public event LogoutUserHandler LogoutUser;
+        public event CancelSSOsigninHandler CancelSSOsignin;
+        public event CancelGsigninHandler CancelThirdPartysignin;
+        /// <summary>Raised on the first login of the account on this computer: the default backup set is to be created.</summary>
+        public event FirstLoginHandler DefaultBackupsetCreation;
+        /// <summary>Raised after login for accounts that may back up: the default schedule is to be set.</summary>
+        public event FirstLoginHandler ScheduleForFirstLogin;
+
+        private ViewModelService()
+        {
+        }
+
+        public static ViewModelService Instance
+        {
+            get { return instance; }
+        }
+
+        /// <summary>UI culture kept in the user's settings (empty when none was chosen).</summary>
+        public string CurrentCulture
+        {
+            get
+            {
+                string culture = string.Empty;
+                ObjUtil.ReadUserProfile(IDComponent.Utility.Util.GetAppDataPath() + "IBCOMMON\\", Utility.ClientConstants.IBWINIDRIVEINI, Utility.ClientConstants.ELMERAIDRIVE, "CurrentCulture", ref culture);
+                return culture;
+            }
+        }
+
+        /// <summary>The UI thread's context, for posting work back from worker threads.</summary>
+        public SynchronizationContext MainThread { get; set; }
+
+        public bool bIsInstallation { get; set; }
+        public bool IsSettingsLaunchedFromTray { get; set; }
+        public bool IsSchedulerLaunchedFromTray { get; set; }
+        public string ActivityLogsSelectedBackupsetName { get; set; }
+        public bool IsVisualCueVisibilityAllowed { get; set; }
+        public bool IsBackUpVisualCueVisible { get; set; }
+        public bool IsRestoreVisualCueVisible { get; set; }
+
+        /// <summary>Set when the tray asked for the login screen or the session was disconnected.</summary>
+        public bool IsDisconnect { get; set; }
+        public bool IsDashBoardDelete { get; set; }
+        public bool IsBackupUserChanged { get; set; }
+        public bool IsCreateSyncShortcut { get; set; }
+        public bool IsBucketCreationCompleted { get; set; }
+        public bool IsPrivateKeyAuthenticationFailed { get; set; }
+        public bool bShowQuotaExceed { get; set; }
+        public bool ShowQuotaUpgradeConfirmation { get; set; }
+
+        /// <summary>Message shown on the login screen after a forced log-off, and the account it concerns.</summary>
+        public string LogoutErrorMessage { get; private set; }
+        public string LogoutUserName { get; private set; }
+
+        public void SetLogoutErrorMessage(string message, string userName)
+        {
+            LogoutErrorMessage = message;
+            LogoutUserName = userName;
+            LogoutUser?.Invoke(IsDisconnect || IsDashBoardDelete);
+        }
+
+        public void RaiseCancelSSOsignin(bool isCancelClicked)
+        {
+            CancelSSOsignin?.Invoke(isCancelClicked);
+        }
+
+        public void RaiseCancelThirdPartysignin(bool isCancelClicked)
+        {
+            CancelThirdPartysignin?.Invoke(isCancelClicked);
+        }
+
+        public void RaiseDefaultBackupsetCreation()
+        {
+            DefaultBackupsetCreation?.Invoke();
+        }
+
+        public void RaiseScheduleForFirstLogin()
+        {
+            ScheduleForFirstLogin?.Invoke();
+        }
+    }
+}
