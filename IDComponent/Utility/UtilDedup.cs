@@ -52,7 +52,7 @@ namespace IDComponent.Utility
         }
 
         /// <summary>The account logged in on this profile uses the dedup server.</summary>
-        public bool IsDedupServer { get { return IsDedupServerUser(LoggedInUser()); } }
+        public bool IsDedupServer { get { return IsDedupServerUser(LoggedInUser()); } set { Read(LoggedInUser())[0] = value; } }
 
         /// <summary>The logged-in account's dedup server is enabled (checked) for it.</summary>
         public bool IsDedupUser { get { return IsDedupServerEnabledUser(LoggedInUser()); } }

@@ -14,13 +14,20 @@ namespace Client.Utility
         public enum EApplicationType
         {
             BACKUP = 1,
-            SYNC = 2,
-            DR = 3,
-            IBWIN = 4
+            DR = 3
+        }
+
+        /// <summary>Product ids with their own quota rules.</summary>
+        public enum briveDorApp
+        {
+            SMBR = 4
         }
 
         /// <summary>The product id of this build, from the resource "Id".</summary>
         public static int IDRIVEAPPLICATION = int.Parse(Util.ConvertToType("int32", ResourceDictionary.Resources.GetResource("Id")));
+
+        /// <summary>The tray program's file name, from the resource "StrTrayExeName".</summary>
+        public static string strTrayExeName = ResourceDictionary.Resources.GetResource("StrTrayExeName");
 
         /// <summary>Whether the account's database is the optimized (new) kind, as "getdbtype" reported.</summary>
         public static bool IsOptimizedDB;

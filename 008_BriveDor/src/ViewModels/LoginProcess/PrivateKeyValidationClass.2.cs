@@ -11,6 +11,7 @@ using IDComponent.Connect;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Utility;
 using Client.Utility;
+using IDComponent.Crypto;
 #endregion
 
 namespace BriveDor.ViewModels.LoginProcess

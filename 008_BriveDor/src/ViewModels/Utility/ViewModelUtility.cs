@@ -1,7 +1,4 @@
-using Constants;
 using IDComponent.Utility;
-using BriveDor.Services;
-using BriveDor.ViewModels.Backup;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.Views.Windows;
 using IDUserControlLib.ViewModels.MessageBoxServices;
@@ -391,7 +388,7 @@ namespace BriveDor.ViewModels.Utility
         Util objUtil;
         public WifiConnection()
         {
-            objUtil = new Util(AppPath, ExePath, Util.StripSpecialChars(Util.GetCurrentProfilename()));
+            objUtil = new Util(CurrentUserData.AppPath, CurrentUserData.ExePath, Util.StripSpecialChars(Util.GetCurrentProfilename()));
         }
 
         public DriveDetails ConnectToWifi(IDComponent.Wifi.WifiDetails wifidevice, IDComponent.Utility.DriveDetails drivedetails)
@@ -525,7 +522,7 @@ namespace BriveDor.ViewModels.Utility
                     var loginVM = (WifiLoginWindowViewModel)wndWLogin.DataContext;
                     loginVM.UserName = devicepath;
                     loginVM.Password = password;
-                    wndWLogin.Show();
+                    wndWLogin.ShowDialog();
                     // When _status is false, nothing is saved and null is returned.
                     if (wndWLogin._status)
                     {

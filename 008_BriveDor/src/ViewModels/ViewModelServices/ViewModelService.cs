@@ -17,6 +17,7 @@ namespace BriveDor.ViewModels.ViewModelServices
         public delegate void CancelSSOsigninHandler(bool isCancelClicked);
         public delegate void CancelGsigninHandler(bool isCancelClicked);
         public delegate void FirstLoginHandler();
+        public delegate void StopBackupHandler(bool value, string prevUser = "");
 
         /// <summary>Raised when the session is logged off; the flag tells whether this computer was deleted or adopted.</summary>
         public event LogoutUserHandler LogoutUser;
@@ -26,6 +27,27 @@ namespace BriveDor.ViewModels.ViewModelServices
         public event FirstLoginHandler DefaultBackupsetCreation;
         /// <summary>Raised after login for accounts that may back up: the default schedule is to be set.</summary>
         public event FirstLoginHandler ScheduleForFirstLogin;
+
+        /// <summary>Asks the running backup to stop (true: stop now; the previous user when the account changed).</summary>
+        public event StopBackupHandler StopBackup;
+        /// <summary>Asks the running restore to stop.</summary>
+        public event System.Action<object> StopRestore;
+
+        /// <summary>Whether the UI's own engine operations have finished (all start finished).</summary>
+        public static class GetOperationStatus
+        {
+            public static bool IsReindexingComplete { get; set; } = true;
+            public static bool IsLocalBackupComplete { get; set; } = true;
+            public static bool IsAuthlistComplete { get; set; } = true;
+            public static bool IsDeleteComplete { get; set; } = true;
+            public static bool IsGetFldSizeComplete { get; set; } = true;
+            public static bool IsGetPropertiesComplete { get; set; } = true;
+            public static bool IsMTOComplete { get; set; } = true;
+            public static bool IsRenameComplete { get; set; } = true;
+            public static bool IsSearchComplete { get; set; } = true;
+            public static bool IsSnapshotsComplete { get; set; } = true;
+            public static bool IsVersionHistryComplete { get; set; } = true;
+        }
 
         private ViewModelService()
         {
@@ -68,6 +90,16 @@ namespace BriveDor.ViewModels.ViewModelServices
         public bool bShowQuotaExceed { get; set; }
         public bool ShowQuotaUpgradeConfirmation { get; set; }
 
+        public bool IsBackupInProgress { get; set; }
+        public bool IsRestoreInProgress { get; set; }
+        /// <summary>Set while a scheduled backup (started by the service) runs.</summary>
+        public bool SchBackupIsRunning { get; set; }
+        /// <summary>Windows profile whose backup / restore is running.</summary>
+        public string Bckuprunningforprofile { get; set; } = string.Empty;
+        public string Restrunningforprofile { get; set; } = string.Empty;
+        public bool IsAllTabsUnSelected { get; set; }
+        public bool IsStaySchedulerTabSelected { get; set; }
+
         /// <summary>Message shown on the login screen after a forced log-off, and the account it concerns.</summary>
         public string LogoutErrorMessage { get; private set; }
         public string LogoutUserName { get; private set; }
@@ -87,6 +119,16 @@ namespace BriveDor.ViewModels.ViewModelServices
         public void RaiseCancelThirdPartysignin(bool isCancelClicked)
         {
             CancelThirdPartysignin?.Invoke(isCancelClicked);
+        }
+
+        public void RaiseStopBackup(bool value, string prevUser)
+        {
+            StopBackup?.Invoke(value, prevUser);
+        }
+
+        public void RaiseStopRestore()
+        {
+            StopRestore?.Invoke(null);
         }
 
         public void RaiseDefaultBackupsetCreation()
