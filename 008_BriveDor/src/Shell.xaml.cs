@@ -5,7 +5,6 @@ using BriveDor.ViewModels;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
-using BriveDor.Views.UserControls.Login.ViewFactory;
 using BriveDor.Views.UserPreferences;
 using System;
 using System.ComponentModel;

@@ -49,6 +49,14 @@ namespace BriveDor.ViewModels.ViewModelServices
             public static bool IsVersionHistryComplete { get; set; } = true;
         }
 
+        /// <summary>Raised when IsLastSelectBackupClicked is set (the activity log is to show the last backup).</summary>
+        public event System.Action IsLastSelectBackupClickRaised;
+        /// <summary>Raised when IsActivityLogUpdateRequested is set (the activity log is to reload).</summary>
+        public event System.Action IsActivityLogUpdateRequestRaised;
+
+        private bool isLastSelectBackupClicked;
+        private bool isActivityLogUpdateRequested;
+
         private ViewModelService()
         {
         }
@@ -86,6 +94,8 @@ namespace BriveDor.ViewModels.ViewModelServices
         public bool IsBackupUserChanged { get; set; }
         public bool IsCreateSyncShortcut { get; set; }
         public bool IsBucketCreationCompleted { get; set; }
+        /// <summary>Set by the adopt-PC window: this computer took over (or was added as) a backup location.</summary>
+        public bool IsAdoptionSuccessful { get; set; }
         public bool IsPrivateKeyAuthenticationFailed { get; set; }
         public bool bShowQuotaExceed { get; set; }
         public bool ShowQuotaUpgradeConfirmation { get; set; }
@@ -99,6 +109,29 @@ namespace BriveDor.ViewModels.ViewModelServices
         public string Restrunningforprofile { get; set; } = string.Empty;
         public bool IsAllTabsUnSelected { get; set; }
         public bool IsStaySchedulerTabSelected { get; set; }
+
+        /// <summary>Whether the verification window offers to send a mobile code by e-mail.</summary>
+        public bool IsMobileIdCodeEmailVisible { get; set; }
+
+        public bool IsLastSelectBackupClicked
+        {
+            get { return isLastSelectBackupClicked; }
+            set
+            {
+                isLastSelectBackupClicked = value;
+                IsLastSelectBackupClickRaised?.Invoke();
+            }
+        }
+
+        public bool IsActivityLogUpdateRequested
+        {
+            get { return isActivityLogUpdateRequested; }
+            set
+            {
+                isActivityLogUpdateRequested = value;
+                IsActivityLogUpdateRequestRaised?.Invoke();
+            }
+        }
 
         /// <summary>Message shown on the login screen after a forced log-off, and the account it concerns.</summary>
         public string LogoutErrorMessage { get; private set; }
