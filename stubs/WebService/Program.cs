@@ -1,6 +1,8 @@
 // Stands in for the product's web service on 127.0.0.1:8081: the login CGI and account check,
 // e-mail to user-name lookup, tokens, account (encryption) configuration, device/bucket
-// creation, adoption and renaming, and the update check. Accounts, buckets and app versions are
+// creation, adoption and renaming, the update check, two-step verification codes (sent to the
+// account's "mails" list instead of a mailbox), SSO sign-in and Google/Apple/Microsoft sign-in
+// (their provider pages are plain pages here: opening the sign-in link signs in). Accounts, buckets and app versions are
 // kept in accounts.json (next to the program, or the path given as first argument); changes are
 // written back. Plans are what the data file says; nothing here grants a licence.
 using System;
@@ -21,6 +23,10 @@ namespace WebService
         private readonly string dataFile;
         private readonly JObject data;
         private readonly Dictionary<string, string> tokens = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        // Pending SSO / social sign-ins by session id: the account once its sign-in page was opened.
+        private readonly Dictionary<string, string> signIns = new Dictionary<string, string>();
+        // One-time passwords handed out by SSO and social sign-in, accepted by the login calls.
+        private readonly Dictionary<string, string> secrets = new Dictionary<string, string>();
 
         public Program(string dataFile)
         {
@@ -43,7 +49,7 @@ namespace WebService
                 try
                 {
                     string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                    string answer = service.Answer(context.Request.Url.AbsolutePath, context.Request.Url.Query, body, out int status);
+                    string answer = service.Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Url.Query, body, out int status);
                     byte[] bytes = Encoding.UTF8.GetBytes(answer);
                     context.Response.StatusCode = status;
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -51,24 +57,42 @@ namespace WebService
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
-                    context.Response.StatusCode = 500;
+                    // The listener may already have answered (e.g. 411 for a POST without length).
+                    try { context.Response.StatusCode = 500; } catch (ObjectDisposedException) { }
                 }
-                context.Response.Close();
+                try { context.Response.Close(); } catch (ObjectDisposedException) { }
             }
         }
 
         /// <summary>Answers one call in the form its callers parse.</summary>
-        public string Answer(string path, string query, string body, out int status)
+        public string Answer(string method, string path, string query, string body, out int status)
         {
             status = 200;
             NameValueCollection form = HttpUtility.ParseQueryString(query.TrimStart('?'));
             string formBody = body.StartsWith("login?") ? body.Substring("login?".Length) : body;
+            JObject json = null;
             if (!formBody.TrimStart().StartsWith("{"))
             {
                 form.Add(HttpUtility.ParseQueryString(formBody));
             }
+            else
+            {
+                json = JObject.Parse(formBody);
+            }
             lock (data)
             {
+                if (path.EndsWith("/evs/sendTwoFACode"))
+                    return SendTwoFACode(form);
+                if (path.EndsWith("/evs/verifyTwoFACode"))
+                    return VerifyTwoFACode(form);
+                if (path == "/sso/token")
+                    return SsoToken(form["username"]);
+                if (path.StartsWith("/sso/signin/"))
+                    return SsoSignIn(path.Substring("/sso/signin/".Length), method == "GET");
+                if (path == "/account/login/social/client_token")
+                    return SocialToken(json);
+                if (path.StartsWith("/account/login/social/session/"))
+                    return SocialSession(path.Substring("/account/login/social/session/".Length), method == "GET" ? form["username"] : null, json);
                 if (path.EndsWith("/evs/validateAccount"))
                     return ValidateAccount(form);
                 if (path.EndsWith("/evs/configureAccount"))
@@ -97,11 +121,15 @@ namespace WebService
             return data["accounts"].Children<JObject>().FirstOrDefault(a => string.Equals((string)a["username"], user, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>The account when user and password match, else null.</summary>
+        /// <summary>The account when user and password (or a one-time sign-in secret) match, else null.</summary>
         private JObject SignedIn(NameValueCollection form)
         {
             JObject account = Account(form["uid"] ?? form["username"]);
-            return account != null && (string)account["password"] == form["pwd"] ? account : null;
+            if (account == null || form["pwd"] == null)
+                return null;
+            string secretOwner;
+            bool secretMatches = secrets.TryGetValue(form["pwd"], out secretOwner) && string.Equals(secretOwner, (string)account["username"], StringComparison.OrdinalIgnoreCase);
+            return (string)account["password"] == form["pwd"] || secretMatches ? account : null;
         }
 
         private static string Item(string message, string desc, IEnumerable<KeyValuePair<string, string>> attributes)
@@ -243,13 +271,148 @@ namespace WebService
             return account == null ? "ERROR: invalid username or password" : "SUCCESS:" + NewToken((string)account["username"]);
         }
 
-        /// <summary>User names registered with an e-mail address, space separated.</summary>
+        /// <summary>
+        /// The accounts registered with an e-mail address: "Success:" and "user:Active" (or
+        /// ":Cancel" for a cancelled account), space separated.
+        /// </summary>
         private string LookupEmail(string email)
         {
             List<string> users = data["accounts"].Children<JObject>()
                 .Where(a => string.Equals((string)a["email"], email, StringComparison.OrdinalIgnoreCase))
-                .Select(a => (string)a["username"]).ToList();
-            return users.Count == 0 ? "error: not found" : string.Join(" ", users);
+                .Select(a => (string)a["username"] + ((string)a["details"]["accstatus"] == "C" ? ":Cancel" : ":Active")).ToList();
+            return users.Count == 0 ? "error: not found" : "Success:" + string.Join(" ", users);
+        }
+
+        /// <summary>
+        /// Two-step verification: for an account with "twofa" on, a new six-digit code is "sent"
+        /// (kept in the account and added to the data file's "mails").
+        /// </summary>
+        private string SendTwoFACode(NameValueCollection form)
+        {
+            JObject account = SignedIn(form);
+            if (account == null)
+                return Item("ERROR", "invalid username or password", new KeyValuePair<string, string>[0]);
+            bool on = (bool?)account["twofa"] ?? false;
+            if (on)
+            {
+                string code = new Random().Next(0, 1000000).ToString("000000");
+                account["twofa_code"] = code;
+                account["twofa_attempts"] = 0;
+                if (data["mails"] == null)
+                    data["mails"] = new JArray();
+                ((JArray)data["mails"]).Add(new JObject { ["to"] = (string)account["email"], ["code"] = code });
+                Save();
+            }
+            return Item("SUCCESS", string.Empty, new[]
+            {
+                new KeyValuePair<string, string>("twofa", on ? "on" : "off"),
+                new KeyValuePair<string, string>("email", (string)account["email"]),
+                new KeyValuePair<string, string>("otptype", "1")
+            });
+        }
+
+        /// <summary>Checks a verification code; after five wrong codes the account is refused until a new code is sent.</summary>
+        private string VerifyTwoFACode(NameValueCollection form)
+        {
+            JObject account = SignedIn(form);
+            if (account == null)
+                return Item("ERROR", "invalid username or password", new KeyValuePair<string, string>[0]);
+            int attempts = (int?)account["twofa_attempts"] ?? 0;
+            if (attempts >= 5)
+                return Item("ERROR", "You have exceeded the number of attempts. Please try again later.", new KeyValuePair<string, string>[0]);
+            string code = (string)account["twofa_code"];
+            if (string.IsNullOrEmpty(code) || code != (form["code"] ?? string.Empty).Trim())
+            {
+                account["twofa_attempts"] = attempts + 1;
+                Save();
+                return Item("ERROR", "invalid code", new KeyValuePair<string, string>[0]);
+            }
+            account.Remove("twofa_code");
+            account["twofa_attempts"] = 0;
+            Save();
+            return Item("SUCCESS", "verified", new KeyValuePair<string, string>[0]);
+        }
+
+        /// <summary>SSO: a sign-in link for an account with "sso" on; the client opens it and then polls it for the secret.</summary>
+        private string SsoToken(string user)
+        {
+            JObject account = Account(user);
+            if (account == null || !((bool?)account["sso"] ?? false))
+                return JsonConvert.SerializeObject(new { error_code = 404, message = "SSO is not enabled for this account" });
+            string id = Guid.NewGuid().ToString("N");
+            signIns[id] = null;
+            signIns["sso:" + id] = (string)account["username"];
+            return JsonConvert.SerializeObject(new { result = new { token_url = "https://www.sso-backup.example/sso/signin/" + id } });
+        }
+
+        /// <summary>
+        /// The sign-in link: opening it (GET) stands for signing in at the identity provider;
+        /// polling it (POST) gives the one-time secret once signed in.
+        /// </summary>
+        private string SsoSignIn(string id, bool opened)
+        {
+            if (!signIns.ContainsKey(id))
+                return JsonConvert.SerializeObject(new { error_code = 400, message = "unknown sign-in" });
+            string user = signIns["sso:" + id];
+            if (opened)
+            {
+                signIns[id] = user;
+                return "signed in as " + user + "; return to the application";
+            }
+            if (signIns[id] == null)
+                return JsonConvert.SerializeObject(new { result = new { status = "pending" } });
+            signIns.Remove(id);
+            signIns.Remove("sso:" + id);
+            return JsonConvert.SerializeObject(new { result = new { secret = NewSecret(user) } });
+        }
+
+        /// <summary>Google/Apple/Microsoft sign-in: a session link for this machine and provider.</summary>
+        private string SocialToken(JObject request)
+        {
+            string provider = request == null ? null : (string)request["appType"];
+            if (string.IsNullOrEmpty(provider) || string.IsNullOrEmpty((string)request["machineId"]))
+                return JsonConvert.SerializeObject(new { error = "true", message = "invalid request" });
+            string id = Guid.NewGuid().ToString("N");
+            signIns[id] = null;
+            signIns["social:" + id] = provider;
+            return JsonConvert.SerializeObject(new { error = "false", result = new { token = "https://www.backupservice.example/account/login/social/session/" + id } });
+        }
+
+        /// <summary>
+        /// The provider's page (GET with ?username=, the account that signs in there; it must have
+        /// the provider in its "social" list), and the client's exchange (POST) of the session
+        /// for the account's user name and a one-time password, or its delete.
+        /// </summary>
+        private string SocialSession(string id, string user, JObject request)
+        {
+            if (!signIns.ContainsKey(id))
+                return JsonConvert.SerializeObject(new { error = "true", message = "unknown session" });
+            string provider = signIns["social:" + id];
+            if (user != null)
+            {
+                JObject account = Account(user);
+                JArray social = account == null ? null : account["social"] as JArray;
+                if (social == null || !social.Values<string>().Contains(provider, StringComparer.OrdinalIgnoreCase))
+                    return "no account linked with " + provider;
+                signIns[id] = (string)account["username"];
+                return "signed in with " + provider + "; return to the application";
+            }
+            if (request != null && (string)request["delete"] == "yes")
+            {
+                signIns.Remove(id);
+                signIns.Remove("social:" + id);
+                return JsonConvert.SerializeObject(new { error = "false" });
+            }
+            if (signIns[id] == null)
+                return JsonConvert.SerializeObject(new { error = "true", message = "sign-in not completed" });
+            return JsonConvert.SerializeObject(new { error = "false", result = new { username = signIns[id], password = NewSecret(signIns[id]) } });
+        }
+
+        private string NewSecret(string user)
+        {
+            string secret = Guid.NewGuid().ToString("N");
+            secrets[secret] = user;
+            return secret;
         }
 
         private string Token(NameValueCollection form)
