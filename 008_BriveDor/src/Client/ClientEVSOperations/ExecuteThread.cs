@@ -233,7 +233,7 @@ namespace Client.ClientEVSOperations
         {
             try
             {
-                Backup bkp = new Backup();
+                IDComponent.BackupRestore.Backup bkp = new IDComponent.BackupRestore.Backup();
 
                 new Util(objEngine.sLogPath, objEngine.sEXEPath);
                 GlobalType.StructParams structParams = new GlobalType.StructParams();

@@ -18,7 +18,6 @@ using Sync;
 using IDComponent.LDB;
 using System.Collections.ObjectModel;
 using IDUserControlLib.ViewModels.Utility;
-using CsharpAes;
 
 namespace BriveDor.ViewModels.LoginProcess
 {

@@ -10,7 +10,6 @@ using BriveDor.ViewModels.ViewModelServices;
 using System.Web.Script.Serialization;
 using IDComponent.Connect;
 using System.Web;
-using CsharpAes;
 
 namespace BriveDor.ViewModels.LoginProcess
 {
