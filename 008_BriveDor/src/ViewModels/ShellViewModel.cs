@@ -1,15 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.LoginProcess;
-using BriveDor.ViewModels.LoginProcess.AdoptPC;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
-using IDUserControlLib.ViewModels.Utility;
 
 namespace BriveDor.ViewModels
 {
@@ -43,11 +39,13 @@ namespace BriveDor.ViewModels
         private ShellViewModel(string[] args)
         {
             CommandLineArgs = args ?? new string[0];
-            LoginVM = new LoginViewModel(this);
             SearchCommand = new RelayCommand(o => IsRestoreTabSelected = true, o => !string.IsNullOrWhiteSpace(SearchText));
-            DeviceRegistration.LaunchAdoptPCWindow += OnLaunchAdoptPCWindow;
+            InitializeLogin();
             ListenForWebLaunch();
         }
+
+        /// <summary>Sets up the login screen and the device step (ShellViewModel.Login.cs).</summary>
+        partial void InitializeLogin();
 
         public static ShellViewModel Instance(string[] args)
         {
@@ -58,7 +56,6 @@ namespace BriveDor.ViewModels
         }
 
         public string[] CommandLineArgs { get; }
-        public LoginViewModel LoginVM { get; }
         public Window ShellWindow { get; set; }
         /// <summary>Closes the user (profile) popup of the shell.</summary>
         public EventHandler CloseProfilePopup { get; set; }
@@ -73,43 +70,6 @@ namespace BriveDor.ViewModels
         public int TaskBarProgressState { get; set; }
         public int BackupPercentage { get; set; }
         public int RestorePercentage { get; set; }
-
-        /// <summary>
-        /// A login went through: two-step verification when the account asks for it and this
-        /// computer is not trusted (TWOFA "0"), then the main view.
-        /// </summary>
-        internal void OnLoginCompleted(string userName, bool is2faRequired)
-        {
-            if (is2faRequired && !IsComputerTrusted(userName))
-            {
-                TwoFAServerCallHelper twoFA = new TwoFAServerCallHelper();
-                if (twoFA.Check2FAEnable() && !(OTPWindowOpenReceived?.Invoke(twoFA.MailId, twoFA.OTPType) ?? false))
-                {
-                    // Without the code the account stays signed out and the login screen stays.
-                    Client.Utility.UserDetails.GetUserDetailsObj().bLogedin = false;
-                    LoginVM.ErrorMessage = LocalizationUtility.GetLocalizationString("LBL_ERROR_2FA");
-                    return;
-                }
-            }
-            ViewModelService.Instance.IsDisconnect = false;
-            IsLoginVisible = false;
-            IsBackupTabSelected = true;
-        }
-
-        private bool IsComputerTrusted(string userName)
-        {
-            string value = string.Empty;
-            ObjUtil.ReadUserServerProfile(userName, "TWOFA", ref value);
-            return value == "0";
-        }
-
-        private bool OnLaunchAdoptPCWindow(List<ComboBoxItemDeviceID> deviceIDs)
-        {
-            AdoptPCWindowViewModel windowViewModel = new AdoptPCWindowViewModel();
-            windowViewModel.DeviceIDs = deviceIDs;
-            LaunchAdoptPC?.Invoke(windowViewModel);
-            return ViewModelService.Instance.IsAdoptionSuccessful;
-        }
 
         /// <summary>
         /// A second start of the program signals the event named after the single-instance mutex

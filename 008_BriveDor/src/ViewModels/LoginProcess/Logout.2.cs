@@ -4,7 +4,6 @@ using IDComponent.Utility;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.Utility;
-using static BriveDor.ViewModels.LoginProcess.LoginBase;
 
 namespace BriveDor.ViewModels.LoginProcess
 {
