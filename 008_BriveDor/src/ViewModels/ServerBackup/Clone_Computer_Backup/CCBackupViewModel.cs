@@ -1,14 +1,4 @@
-using BriveDor.Interfaces.Service.BackupService;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.ServerBackup.OS_System_Backup;
-using BriveDor.ViewModels.ServerRestore.AccessRestoreFiles;
-using BriveDor.ViewModels.ServerRestore.AccountManager.ManageUserAccounts;
-using BriveDor.ViewModels.ServerRestore.Advanced_Restore_Options;
-using BriveDor.ViewModels.ServerRestore.ArchiveRestore;
-using BriveDor.ViewModels.ServerRestore.BackupLocationDetails;
-using BriveDor.ViewModels.ServerRestore.ConfirmPassword.Popups;
-using BriveDor.ViewModels.ServerRestore.FileRestore;
-using BriveDor.ViewModels.ServerRestore.PermissionsViewModel;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.MessageBoxServices;

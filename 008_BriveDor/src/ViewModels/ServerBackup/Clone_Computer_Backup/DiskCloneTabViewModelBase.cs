@@ -1,5 +1,4 @@
 using IxteZo.DiskImage;
-using IxteZo.LocalBackup;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ViewModelServices;
 using IDComponent.TCP;

@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
 using IDUserControlLib.ViewModels.BaseViewModels;
-using BrivedorI18n;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
 {
