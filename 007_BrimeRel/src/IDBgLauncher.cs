@@ -4,6 +4,7 @@ using IDComponent.Scheduler;
 using IDComponent.Utility;
 using BrimeRel.RemoteManage;
 using RemoteManagement;
+using RemoteManageUtil = RemoteManagement.RemoteManageUtil;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

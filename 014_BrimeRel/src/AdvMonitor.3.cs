@@ -12,7 +12,6 @@ using System.Linq;
 using System.Net;
 using IDComponent.Utility;
 using IDComponent.Logger;
-using hribDbg = IDComponent.Utility.Debug;
 using System.Data;
 
 namespace BrimeRel

@@ -3,7 +3,6 @@ using System.Web;
 using System.Reflection;
 using System.IO;
 using IDComponent.Utility;
-using IDComponent.MySQL;
 
 namespace RemoteManagement.RemoteManageUtil
 {

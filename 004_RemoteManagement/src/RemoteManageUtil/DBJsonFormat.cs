@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using IDComponent.MySQL;
 
 namespace RemoteManagement.RemoteManageUtil
 {

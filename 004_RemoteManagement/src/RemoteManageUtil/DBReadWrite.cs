@@ -6,7 +6,6 @@ using System.Threading;
 using WebSocket4Net;
 using IDComponent.Connect;
 using IDComponent.Utility;
-using IDComponent.MySQL;
 
 namespace RemoteManagement.RemoteManageUtil
 {

@@ -1,4 +1,3 @@
-using IDComponent.MySQL;
 
 namespace RemoteManagement.RemoteManageUtil
 {

@@ -21,7 +21,8 @@ namespace RemoteManagement.RemoteManageUtil
     {
         read = 0,
         insert = 1,
-        delete = 2
+        delete = 2,
+        operation = 3
     }
 
     /// <summary>

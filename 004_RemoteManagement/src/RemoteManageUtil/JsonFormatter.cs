@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IDComponent.MySQL;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using IDComponent.Utility;

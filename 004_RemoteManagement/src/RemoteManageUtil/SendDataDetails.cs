@@ -1,4 +1,3 @@
-using IDComponent.MySQL;
 namespace RemoteManagement.RemoteManageUtil {
     /// <summary>
     /// Holds one piece of data to send, keyed by profile, user and channel type.

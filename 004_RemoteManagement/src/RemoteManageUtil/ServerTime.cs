@@ -178,7 +178,7 @@ namespace RemoteManagement.RemoteManageUtil
                     "uid=" + HttpUtility.UrlEncode(username) + "&pwd=" + HttpUtility.UrlEncode(pwd),
                     objUtil.GetProxyStatus(),
                     "POST",
-                    ref responseString ,
+                    out responseString ,
                     "application/x-www-form-urlencoded",
                     IsWebsock);
                 }
@@ -190,7 +190,7 @@ namespace RemoteManagement.RemoteManageUtil
                     "parent=" + HttpUtility.UrlEncode(parentusername) + "&uid=" + HttpUtility.UrlEncode(username) + "&pwd=" + HttpUtility.UrlEncode(pwd),
                     objUtil.GetProxyStatus(),
                     "POST",
-                    ref responseString,
+                    out responseString,
                     "application/x-www-form-urlencoded",
                     IsWebsock);
                 }

@@ -1,4 +1,3 @@
-using IDComponent.MySQL;
 namespace RemoteManagement.RemoteManageUtil {
     /// <summary>
     /// Holds one incoming request together with its channel type and user.

@@ -23,13 +23,14 @@ using SuperSocket.ClientEngine;
 
 namespace RemoteManagement.Websock
 {
-    class WebSocketClient : ChannelReadWrite
+    public class WebSocketClient : ChannelReadWrite
     {
         public WebSocketClient(ChannelParams channelparams)
             :base(channelparams)
         {
             APPPATH = channelparams.AppPath;
             EXEPATH = channelparams.ExePath;
+            objUtil = new Util(APPPATH, EXEPATH);
             RestartWebsockLock = new Object();
             CloseWebsockLock = new Object();
             IBCOMMON = ResourceDictionary.Resources.GetResource("IBCOMMON");
@@ -76,6 +77,7 @@ namespace RemoteManagement.Websock
         private System.DateTime getGrpNameDt;
         private System.Timers.Timer _restartTimer;
         private bool isRestartRequired;
+        private Util objUtil;
         #endregion
 
         #region Events
@@ -607,10 +609,10 @@ namespace RemoteManagement.Websock
                     byte[] hashkey = Encoding.UTF8.GetBytes(WebManageConstants.AES_KEY);
                     byte[] IVbytes = null;
                     string url = getGrpNameUrl + "?";
-                    string postDataStr = "uname=" + HttpUtility.UrlEncode(Username) + "&pwd=" + HttpUtility.UrlEncode(Util.AESEncrypt(pwdbytes, hashkey, ref IVbytes)) +
-                        "&auth=" + HttpUtility.UrlEncode(Util.AESEncrypt(authbytes, hashkey, ref IVbytes));
+                    string postDataStr = "uname=" + HttpUtility.UrlEncode(Username) + "&pwd=" + HttpUtility.UrlEncode(Util.AESEncrypt(pwdbytes, hashkey, out IVbytes)) +
+                        "&auth=" + HttpUtility.UrlEncode(Util.AESEncrypt(authbytes, hashkey, out IVbytes));
                     if (!httpCon.ExecutePost(serverName, url, postDataStr, objUtil.GetProxyStatus(), "POST",
-                                ref output, "application/x-www-form-urlencoded"))
+                                out output, "application/x-www-form-urlencoded"))
                     {
                         RemoteLog.Write_Trace("GetGroupNames failed for " + UserName);
                     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using IDComponent;
 using IDComponent.AppResource;
+using Utility = IDComponent.Utility;
 
 namespace BrimeRel.RemoteManage
 {
