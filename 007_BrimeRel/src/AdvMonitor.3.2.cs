@@ -185,7 +185,7 @@ namespace BrimeRel
                         // Start the backup set backup process
                         objUtil.Write_Trace("AdvanceBackupInterfaces.StartDiskImageBackup. Parameters=> strDestinationPath: " + strDestinationPath + " strSourceDiveLetter: " + strDriveLetter + " strDiskId: " + strDiskId + " strDiskSize: " + strDiskSize);
                         objUtil.ReadUserProfile(objUtil.APPDATA_PATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref sUserName);
-                        if (DoDiskImageBackup(sUserName, strDestinationPath, strDriveLetter, strDiskId, strDiskSize, strDiskSizeTotal, bVSSFoldersCreated, true, sSessionTime) == false)
+                        if (DoDiskImageBackup(sUserName, strDestinationPath, strDriveLetter, strDiskId, true, sSessionTime) == false)
                         {
                             // The reason is taken from the first trace line that holds "Invalid
                             // argument" together with "writing" (target) or "reading" (source).

@@ -259,7 +259,7 @@ namespace BrimeRel
                     // old Success.
                     objUtil.WriteUserProfile(sBackupPath + "\\" + sInstanceName + "\\" + sDatabase + "\\", "Sqldb.ini", "Backup", "BackupStatus", string.Empty);
                     objUtil.Write_Trace("Before calling objSQL.SQLDBbackup() function from SQLWrapperdll for the database: " + sDatabase);
-                    objSQL.SQLDBbackup(sServer, sUser, sPassword, sDatabase, sBackupPath, sBackupType, out result);
+                    objSQL.SQLDBbackup(sServer, sUser, sPassword, sDatabase, sBackupPath, sBackupType, ref result);
                     objUtil.Write_Trace("After calling objSQL.SQLDBbackup() function from SQLWrapperdll for the database: " + sDatabase);
                     Thread.Sleep(100);
                     // The result is written per database beside its backup, at
@@ -276,7 +276,7 @@ namespace BrimeRel
                         objUtil.Write_Log(strSQLLogFilePath, "SQL Backup failed for - database: " + sDatabase + " BackupPath: " + Util.GetLongPath(sBackupPath), LogFormat.Error);
                     }
                     string strReadterminate = string.Empty;
-                    objUtil.ReadUTF8file(strLocalPath, termfile, out strReadterminate);
+                    objUtil.ReadUTF8file(strLocalPath, termfile, ref strReadterminate);
                     // A value of "3" in the terminate file means the user cancelled. The same code
                     // is then written to the status file below.
                     if (strReadterminate.Trim() == "3")
@@ -453,7 +453,7 @@ namespace BrimeRel
                                     objUtil.Write_Trace("VMware Backup: Backup completed incorrectly, because .lck directory exists for vmname: " + vmname + " sDestPath: " + sDestPath +
                                         ". Hence deleted folder: " + destVMpath);
                                     string strReadterminate = string.Empty;
-                                    objUtil.ReadUTF8file(strLocalPath, termfile, out strReadterminate);
+                                    objUtil.ReadUTF8file(strLocalPath, termfile, ref strReadterminate);
                                     if (strReadterminate.Trim() == "3")
                                     {
                                         objUtil.Write_Log(sSessionlog, "VMware Backup: Backup cancelled for vmname: " + vmname + " sDestPath: " + sDestPath, EventBasedLogFormat.Percent_Completion);
@@ -471,7 +471,7 @@ namespace BrimeRel
                 bool isBackupSuccess = false;
                 // A run counts as successful only if all three hold: backup.ini says success (in
                 // any letter case), a .vmdk was found, and no leftover lock caused a delete.
-                objUtil.ReadUserProfile(destVMpath, "backup.ini", vmname, "BackupStatus", out sReadBackupStatus);
+                objUtil.ReadUserProfile(destVMpath, "backup.ini", vmname, "BackupStatus", ref sReadBackupStatus);
                 if (sReadBackupStatus.ToLowerInvariant() == "success")
                 {
                     if (blckdircreation && !vmwarebackupSuccess)

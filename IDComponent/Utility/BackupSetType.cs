@@ -9,6 +9,6 @@ namespace IDComponent.Utility
         MappedDrive, NETWORK, NetworkBackup, SAN,
         FileSystem, AI, IDMachineBkset, DiskImage, ImageBackupSets, Wimlib, Wimlib_ImageBackupSets, SystemState,
         SQL, MSSQL, VssMsSql, MySQL, Oracle, OracleBkpSet, Exchange, ExchangeDatabase, SharePoint, SharePointOnline,
-        Office, VMware, HyperV
+        Office, VMware, HyperV, Office365
     }
 }

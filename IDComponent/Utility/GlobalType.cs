@@ -63,6 +63,7 @@ namespace IDComponent.Utility
             public bool bandwidth_up, bandwidth_dn, getquotasize, getfoldersize, getquotasizefrom;
             public bool stringencodepswd, stringencodeuname, stringencodekey, stringencodersynckey;
             public bool property, getIndexes, getDeviceList, syncCheck, emptyTrash, snapshot, getsessionID, reindex;
+            public bool getdbtype, getdevicelist, wimsearch;
         }
 
         /// <summary>Options of a search or version listing.</summary>
