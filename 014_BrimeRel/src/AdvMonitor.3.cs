@@ -113,7 +113,7 @@ namespace BrimeRel
                         string sArgument = string.Empty;
                         List<string> outputList = new List<string>();
 
-                        if (!objUtil.CheckNetUseCommand(sIPAddress, oMapInfo.UserName, oMapInfo.Password, out outputList, out sAdmLogfile, sArgument))
+                        if (!objUtil.CheckNetUseCommand(sIPAddress, oMapInfo.UserName, oMapInfo.Password, ref outputList, ref sAdmLogfile, sArgument))
                         {
                             var errMsg = objUtil.GetErrorByPriority(outputList);
                             string strMsgText = "Unable to continue SQL backup. Reason: Unable to connect to network drive : " + sAdmLogfile + " Error: " + errMsg;
@@ -162,7 +162,7 @@ namespace BrimeRel
                                 IsError = true;
                                 string sArgument = string.Empty;
                                 List<string> outputList = new List<string>();
-                                if (!objUtil.CheckNetUseCommand(strRemainUNCPath, oMapDetail.UserName, oMapDetail.Password, out outputList, out sAdmLogfile, sArgument))
+                                if (!objUtil.CheckNetUseCommand(strRemainUNCPath, oMapDetail.UserName, oMapDetail.Password, ref outputList, ref sAdmLogfile, sArgument))
                                 {
                                     var errMsg = objUtil.GetErrorByPriority(outputList);
                                     string strMsgText1 = "Unable to continue SQL backup. Reason: Unable to connect to network drive : " + sAdmLogfile + " Error: " + errMsg;

@@ -382,6 +382,11 @@ namespace IDComponent.Utility
             }
         }
 
+        public bool ChkforWriteAccess_Folder(string folder)
+        {
+            return ChkforWriteAccess_Folder(folder, false).Result;
+        }
+
         /// <summary>Whether the folder can be written: a probe file is created and removed.</summary>
         public Task<bool> ChkforWriteAccess_Folder(string folder, bool bCreate)
         {
@@ -520,10 +525,8 @@ namespace IDComponent.Utility
             return bOk;
         }
 
-        public bool CheckNetUseCommand(string share, string user, string password, out List<string> results, out string sDriveOrPath, string sArgument)
+        public bool CheckNetUseCommand(string share, string user, string password, ref List<string> results, ref string sDriveOrPath, string sArgument)
         {
-            results = new List<string>();
-            sDriveOrPath = string.Empty;
             return CheckNetUseCommand(share, user, password, ref results, ref sDriveOrPath, sArgument, false);
         }
 

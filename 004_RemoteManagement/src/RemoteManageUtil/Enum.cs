@@ -103,6 +103,14 @@ namespace RemoteManagement.RemoteManageUtil
         schedulerdelete = 48,
         deletecomputer = 49,
         get_backup_events = 50,
-        getdrive = 51
+        getdrive = 51,
+        // Restore requests as the service's restore handler names them; the channel's restore,
+        // getpath, setpath, localrestore, restorestop and restoreset messages map onto them.
+        Restore_Run = 52,
+        Restore_SetDestination = 53,
+        Restore_SetDestination_In = 54,
+        LocalRestore = 55,
+        Restore_StopRestore = 56,
+        Restore_GetRestoreset = 57
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text;
 using IDComponent;
 using IDComponent.AppResource;
+using AppResource = IDComponent.AppResource;
+using TCP = IDComponent.TCP;
 using Utility = IDComponent.Utility;
 
 namespace BrimeRel.RemoteManage

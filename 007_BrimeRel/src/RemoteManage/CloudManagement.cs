@@ -99,7 +99,7 @@ namespace BrimeRel.RemoteManage
                         new BackupProcess(APPPATH, EXEPATH).StartBackup(webData, true);
                         break;
                     case ChannelType.localrestore:
-                        new RestoreProcess(APPPATH, EXEPATH).ParseRestoresetData(ToRequest(webData.content, ChannelType.localrestore, webData.Username, webData.ProfileName), true, true);
+                        new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(webData.content, ChannelType.LocalRestore, webData.Username, webData.ProfileName));
                         break;
                     case ChannelType.settings:
                         Dictionary<string, string> settings = ((JObject)webData.content).Properties().ToDictionary(p => p.Name, p => (string)p.Value);
@@ -125,7 +125,11 @@ namespace BrimeRel.RemoteManage
             {
                 case ChannelType.restore:
                 case ChannelType.restoreset:
-                    return new KeyValuePair<ChannelType, dynamic>(channelType, new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(requestcontent, channelType, sUserName, sProfile)));
+                case ChannelType.restorestop:
+                case ChannelType.getpath:
+                case ChannelType.setpath:
+                    object answer = new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(requestcontent, RestoreRequests[channelType], sUserName, sProfile));
+                    return new KeyValuePair<ChannelType, dynamic>(channelType, answer);
                 case ChannelType.getsettings:
                     return new KeyValuePair<ChannelType, dynamic>(ChannelType.settings, new SettingsReadWrite(APPPATH, EXEPATH).ConvertAllINIvalueToJson(sUserName, sProfile));
                 default:
@@ -133,6 +137,16 @@ namespace BrimeRel.RemoteManage
                     return new KeyValuePair<ChannelType, dynamic>(channelType, null);
             }
         }
+
+        /// <summary>The restore handler's name for each restore message of the channel.</summary>
+        private static readonly Dictionary<ChannelType, ChannelType> RestoreRequests = new Dictionary<ChannelType, ChannelType>
+        {
+            { ChannelType.restore, ChannelType.Restore_Run },
+            { ChannelType.restoreset, ChannelType.Restore_GetRestoreset },
+            { ChannelType.restorestop, ChannelType.Restore_StopRestore },
+            { ChannelType.getpath, ChannelType.Restore_SetDestination },
+            { ChannelType.setpath, ChannelType.Restore_SetDestination_In }
+        };
 
         private static WebsockRequest ToRequest(object content, ChannelType channelType, string sUserName, string sProfile)
         {
