@@ -167,6 +167,7 @@ namespace BrimeRel
         {
             try
             {
+                IDComponent.TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(localPath, ExePath).Run;
                 IDComponent.TCPIP.Instance.Start();
             }
             catch (Exception Ex)

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using IDComponent.BackupRestore;
+using IDComponent.TCP;
+using IDComponent.Utility;
+
+namespace BrimeRel
+{
+    /// <summary>
+    /// The service's job runner for the backup and restore requests that clients (the main app,
+    /// the trays, remote management) send over TCP: the command line is the job's parameters as
+    /// CommandBuilder wrote them; the job runs through the engine and its result goes back.
+    /// </summary>
+    class ApplicationCommandRunner
+    {
+        private readonly string APPPATH, EXEPATH;
+
+        public ApplicationCommandRunner(string sAppPath, string sExePath)
+        {
+            APPPATH = sAppPath;
+            EXEPATH = sExePath;
+        }
+
+        private static bool IsRestore(ApplicationCommands command)
+        {
+            return command == ApplicationCommands.START_RESTORE || command == ApplicationCommands.START || command == ApplicationCommands.RestoreFromLocation
+                || command == ApplicationCommands.VM_START_RESTORE || command == ApplicationCommands.VMBrowse;
+        }
+
+        /// <summary>
+        /// Backup: the items listed in the set file (sBksetFile) go up. Restore: the server paths
+        /// listed in sBksetFile come back under sDestination. Result true means the job failed.
+        /// </summary>
+        public BackupRestoreResult Run(string sProfile, ApplicationCommand command)
+        {
+            GlobalType.StructParams sp = CommandBuilder.Parse(command.CommandLine);
+            string sUser = string.IsNullOrEmpty(sp.sUsername) ? command.UserName : sp.sUsername;
+            bool bRestore = IsRestore(command.Command);
+            string sOp = bRestore ? "Restore" : "Backup";
+            Util objUtil = new Util(APPPATH, EXEPATH, sProfile);
+            string sSetFile = Util.FixPath(sp.sBksetFile ?? string.Empty);
+            if (!File.Exists(sSetFile))
+                return new BackupRestoreResult(true, "Set file not found: " + sp.sBksetFile, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };
+
+            string[] arrItems = File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+            string sPassword = sp.sPassword;
+            if (string.IsNullOrEmpty(sPassword))
+                objUtil.ReadEvsEncPswdPvtKey(sUser, false, ref sPassword, ref sp.sPvtKey);
+            EVSOperations objEvs = new EVSOperations(APPPATH, EXEPATH, sp.bRsync);
+            GlobalType.OperationTypes op = new GlobalType.OperationTypes();
+            objEvs.InitializeOpStruct(bRestore ? "restore" : "backup", ref op);
+            string sFilesFrom = sOp + "_TCP_FilesFrom.txt";
+            EVSAPIParameters objParams = new EVSAPIParameters();
+            objParams.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
+                sUser, sPassword, sOp + "_TCP_term.txt", sFilesFrom, "/", "OutputFile_" + sOp + "_TCP.txt", "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
+                sOp + "_TCP_Args.txt", bRestore ? sp.sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
+                100, true, DateTime.Now.ToString("yyyyMMddHHmmss"), APPPATH, sOp, false, sp.sPortNum ?? string.Empty, sp.sBksetName ?? string.Empty, false,
+                string.Empty, string.Empty, 0, false, sProfile, false, false,
+                false, false, false, string.Empty, false, false, false);
+            objUtil.Write_Trace("[TCP " + command.Command + "]: " + sOp + " of " + (sp.sBksetName ?? sSetFile) + " for " + sUser + " from " + command.Source);
+
+            bool bOk;
+            string sErrors;
+            if (bRestore)
+            {
+                string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP");
+                Directory.CreateDirectory(sTemp);
+                File.WriteAllLines(Path.Combine(sTemp, sFilesFrom), arrItems.Select(i => i.Replace('\\', '/').TrimStart('/')), new UTF8Encoding(false));
+                Directory.CreateDirectory(Util.FixPath(sp.sDestination ?? string.Empty));
+                bOk = objEvs.EVS_API_EXECUTE(objParams, false);
+                sErrors = objParams.sErrors;
+            }
+            else
+            {
+                Backup objBackup = new Backup();
+                bOk = objBackup.StartBackup(objEvs, objParams, arrItems);
+                sErrors = objBackup.sErrors;
+            }
+            objUtil.Write_Trace("[TCP " + command.Command + "]: " + sOp + (bOk ? " completed" : " failed: " + sErrors));
+            return new BackupRestoreResult(!bOk, bOk ? string.Empty : sErrors, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>Unicode when the file starts with its byte-order mark (restore lists of remote management), else UTF-8.</summary>
+        private static Encoding DetectEncoding(string sFile)
+        {
+            byte[] bom = new byte[2];
+            using (FileStream fs = File.OpenRead(sFile))
+                fs.Read(bom, 0, 2);
+            return bom[0] == 0xFF && bom[1] == 0xFE ? Encoding.Unicode : Encoding.UTF8;
+        }
+    }
+}
