@@ -32,7 +32,7 @@ namespace BrimeRel
         private string ReadAdvanceCommand()
         {
             string sCmd = AdvanceBackup.AdvanceBackupInterface.AdvanceCmdParameters;
-            string sFile = strLocalPath + IBCOMMON + "\\" + ADMIN_ADV_FILE;
+            string sFile = IDComponent.Utility.Util.FixPath(strLocalPath + IBCOMMON + "\\" + ADMIN_ADV_FILE);
             try
             {
                 if (File.Exists(sFile))

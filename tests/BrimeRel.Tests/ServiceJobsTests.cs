@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using BrimeRel;
+using BrimeRel.RemoteManage;
+using IDComponent.AppResource;
+using IDComponent.TCP;
+using IDComponent.Utility;
+using Newtonsoft.Json.Linq;
+using RemoteManagement.RemoteManageUtil;
+using Xunit;
+
+namespace BrimeRel.Tests
+{
+    /// <summary>
+    /// The service's jobs through its own classes, each with a fresh app folder and a fresh
+    /// account folder of the engine stand-in.
+    /// </summary>
+    public class ServiceJobsTests : IDisposable
+    {
+        private const string User = "tester";
+        private const string Profile = "prof";
+        private readonly string root, appPath, exePath = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly Util util;
+
+        public ServiceJobsTests()
+        {
+            ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
+            ResourceDictionary.Resources.LoadResources(1);
+            root = Path.Combine(Path.GetTempPath(), "brimerel-tests-" + Guid.NewGuid().ToString("N"));
+            appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(appPath, "IBCOMMON", User));
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", User, User + ".txt"), "secret", Encoding.Unicode);
+            util = new Util(appPath, exePath);
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "UserName", User);
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "AppProfileUser", Profile);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        private string Common(string name)
+        {
+            return Path.Combine(appPath, "IBCOMMON", name);
+        }
+
+        [Fact]
+        public void BackupThenRestoreRequestedOverTcpAreCarriedOut()
+        {
+            string src = Path.Combine(root, "src");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "doc.txt"), "keep me");
+            string setFile = Path.Combine(appPath, "IBCOMMON", User, "set.txt");
+            File.WriteAllText(setFile, Path.Combine(src, "doc.txt") + Environment.NewLine);
+            ApplicationCommandRunner runner = new ApplicationCommandRunner(appPath, exePath);
+
+            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetName = "Default BackupSet_" + Profile, sBksetFile = setFile, sOpType = "Backup" };
+            BackupRestoreResult up = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(backup).ToString(), 1, User, backup.sBksetName));
+            Assert.False(up.Result, up.Errors);
+
+            string restoreList = Path.Combine(appPath, "IBCOMMON", User, "RestoresetData.txt");
+            File.WriteAllText(restoreList, "/" + src.Replace('\\', '/').TrimStart('/') + "/doc.txt", Encoding.Unicode);
+            string dest = Path.Combine(root, "restored");
+            GlobalType.StructParams restore = new GlobalType.StructParams { sUsername = User, sBksetFile = restoreList, sDestination = dest, sOpType = "Restore" };
+            BackupRestoreResult down = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(restore).ToString(), 1, User, "Restore"));
+            Assert.False(down.Result, down.Errors);
+            Assert.Contains(Directory.GetFiles(dest, "doc.txt", SearchOption.AllDirectories), f => File.ReadAllText(f) == "keep me");
+        }
+
+        [Fact]
+        public void BackupRequestForAMissingSetFileFails()
+        {
+            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetFile = Path.Combine(root, "none.txt") };
+            BackupRestoreResult result = new ApplicationCommandRunner(appPath, exePath).Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.Backup, new CommandBuilder(backup).ToString(), 1, User, "x"));
+            Assert.True(result.Result);
+        }
+
+        [Fact]
+        public void AdvancedMonitorDispatchesTheCommandFileAndWritesItsStatus()
+        {
+            string db = Path.Combine(root, "mail.edb");
+            File.WriteAllText(db, "exchange data");
+            string temp = Path.Combine(root, "exchtemp");
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "ExchVersion", "2010");
+            string cmdFile = Common(ResourceDictionary.Resources.GetResource("admadv"));
+            File.WriteAllText(cmdFile, db + "\n" + temp + "\nterm_adv.txt\nExchange Server\n", Encoding.Unicode);
+
+            AdvMonitor monitor = new AdvMonitor(appPath, exePath);
+            typeof(AdvMonitor).GetMethod("StartAdvBackup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(monitor, null);
+
+            Assert.Equal("exchange data", File.ReadAllText(Path.Combine(temp, "mail.edb")));
+            Assert.False(File.Exists(cmdFile));
+            Assert.Equal("1", File.ReadAllText(Common(ResourceDictionary.Resources.GetResource("admstatus")), Encoding.Unicode).Trim('\uFEFF', ' ', '\r', '\n'));
+        }
+
+        [Fact]
+        public void RemoteSettingsMessageChangesTheIni()
+        {
+            CloudManagement cloud = new CloudManagement(appPath, exePath);
+            cloud.OnDataReceived(new WebManageDataDetails { Username = User, ProfileName = Profile, DataType = ChannelType.settings, content = JObject.FromObject(new Dictionary<string, string> { { "chk_cdp", "1" } }) });
+            string value = string.Empty;
+            util.ReadUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "CDPCHECKED", ref value);
+            Assert.Equal("1", value);
+        }
+
+        [Fact]
+        public void UpdateCheckAsksTheServerAtMostOnceADay()
+        {
+            string host = ResourceDictionary.Resources.GetResource("UpdateServer");
+            int requests = 0;
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://" + host + "/");
+                listener.Start();
+                Thread server = new Thread(() =>
+                {
+                    try
+                    {
+                        while (listener.IsListening)
+                        {
+                            HttpListenerContext ctx = listener.GetContext();
+                            Interlocked.Increment(ref requests);
+                            byte[] body = Encoding.UTF8.GetBytes("{\"version\":\"0.0.0.1\",\"setupname\":\"setup.exe\"}");
+                            ctx.Response.OutputStream.Write(body, 0, body.Length);
+                            ctx.Response.Close();
+                        }
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                }) { IsBackground = true };
+                server.Start();
+
+                AutoUpdateManager manager = new AutoUpdateManager(appPath, exePath);
+                MethodInfo check = typeof(AutoUpdateManager).GetMethod("AutoUpdateCall", BindingFlags.NonPublic | BindingFlags.Instance);
+                check.Invoke(manager, null);
+                check.Invoke(manager, null);
+                listener.Stop();
+            }
+            Assert.Equal(1, requests);
+            string checkedOn = string.Empty;
+            util.ReadUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "VersionCheckDate", ref checkedOn);
+            Assert.Equal(util.FormatDate(), checkedOn);
+        }
+
+        [Fact]
+        public void SecondInstanceIsRefusedByTheMutex()
+        {
+            ResourceDictionary.Resources.LoadResources(1);
+            string name = "Global\\BrimeRel" + ResourceDictionary.Resources.GetResource("Id");
+            using (ManualResetEvent held = new ManualResetEvent(false))
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                Thread owner = new Thread(() =>
+                {
+                    using (Mutex first = new Mutex(true, name))
+                    {
+                        held.Set();
+                        done.WaitOne();
+                        first.ReleaseMutex();
+                    }
+                });
+                owner.Start();
+                held.WaitOne();
+                MethodInfo main = typeof(IDBgLauncher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+                Thread second = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
+                second.Start();
+                bool returned = second.Join(5000);
+                done.Set();
+                owner.Join();
+                Assert.True(returned);
+            }
+        }
+    }
+}
