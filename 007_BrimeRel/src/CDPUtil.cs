@@ -123,9 +123,9 @@ namespace BrimeRel
         /// <summary>
         /// Backs up a set whose items changed since the last run through the engine (the
         /// account's stored password, the set's items), and tells the profile's clients the
-        /// result over TCP.
+        /// result over TCP. False when nothing changed or the backup failed.
         /// </summary>
-        private void BackupChangedSet(string sKey, bool bAI)
+        internal bool BackupChangedSet(string sKey, bool bAI)
         {
             ConcurrentQueue<CDPNotificationInfo> queue = dictChanges[sKey];
             List<CDPNotificationInfo> lstChanges = new List<CDPNotificationInfo>();
@@ -133,7 +133,8 @@ namespace BrimeRel
             while (queue.TryDequeue(out info))
                 lstChanges.Add(info);
             if (lstChanges.Count == 0)
-                return;
+                return false;
+            bool bOk = false;
             string[] arrKey = sKey.Split('|');
             string sUser = arrKey[0], sProfile = arrKey[1], sSetName = bAI ? arrKey[2].Substring(3) : arrKey[2];
             objUtil.Write_Trace("CDP: " + lstChanges.Count + " change(s) in " + sSetName + ": " + string.Join(", ", lstChanges.Take(5)));
@@ -152,7 +153,7 @@ namespace BrimeRel
                     string.Empty, string.Empty, 0, false, sProfile, false, false,
                     false, false, false, string.Empty, false, false, false);
                 Backup objBackup = new Backup();
-                bool bOk = File.Exists(sSetFile) && objBackup.StartBackup(new EVSOperations(APPPATH, EXEPATH, false), objParams, File.ReadAllLines(sSetFile, Encoding.UTF8));
+                bOk = File.Exists(sSetFile) && objBackup.StartBackup(new EVSOperations(APPPATH, EXEPATH, false), objParams, File.ReadAllLines(sSetFile, Encoding.UTF8));
                 IDComponent.TCPIP.Instance.SendMessage(new BackupRestoreResult(!bOk, objBackup.sErrors, string.Empty, "Backup", false, true, sUser, bAI) { BackupSetName = sSetName, ProfileName = sProfile, IsProfileSpecific = true });
             }
             catch (Exception ex)
@@ -163,6 +164,7 @@ namespace BrimeRel
             {
                 objUtil.WriteUserServerProfile("backuptype", string.Empty, sUser);
             }
+            return bOk;
         }
     }
 }

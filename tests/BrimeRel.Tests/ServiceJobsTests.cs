@@ -177,5 +177,33 @@ namespace BrimeRel.Tests
                 Assert.True(returned);
             }
         }
+        [Fact]
+        public void ChangedItemOfTheCdpSetIsBackedUp()
+        {
+            string src = Path.Combine(root, "cdp");
+            Directory.CreateDirectory(src);
+            string setName = "Default BackupSet_" + Profile;
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", User, util.GetBackupsetFilename(setName, User, false) + ".txt"), src + Environment.NewLine);
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "CDPCHECKED", "1");
+            CDPUtil cdp = new CDPUtil(appPath, exePath);
+            cdp.StartCDPWatcher();
+            File.WriteAllText(Path.Combine(src, "new.txt"), "fresh");
+            Thread.Sleep(1000);
+            Assert.True(cdp.BackupChangedSet(User + "|" + Profile + "|" + setName, false));
+            Assert.False(cdp.BackupChangedSet(User + "|" + Profile + "|" + setName, false));
+        }
+
+        [Fact]
+        public void TraceTimerTrimsATraceOverFiveMegabytes()
+        {
+            string trace = Path.Combine(appPath, "IBCOMMON", Profile, "Tracefile.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(trace));
+            File.WriteAllBytes(trace, new byte[6 * 1024 * 1000]);
+            typeof(IDBgLauncher).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, appPath);
+            typeof(IDBgLauncher).GetField("ExePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, exePath);
+            object launcher = Activator.CreateInstance(typeof(IDBgLauncher), true);
+            typeof(IDBgLauncher).GetMethod("timer_TraceFileSizeMonitor_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(launcher, new object[] { null });
+            Assert.False(File.Exists(trace));
+        }
     }
 }
