@@ -720,7 +720,7 @@ namespace BrimeRel
                 bool bdiscoveryrun = false;
                 foreach (KeyValuePair<string, string> user in objLoggedInUserProfileDict)
                 {
-                    if (!string.IsNullOrEmpty(objUtil.GetDeviceId(user.Value, false, ref bdiscoveryrun)))
+                    if (!string.IsNullOrEmpty(objUtil.GetDeviceId(user.Value, false, out bdiscoveryrun)))
                     {
                         objUtil = new Utility.Util(localPath, ExePath, user.Key);
                         objLastIndexFinder.ExecuteLastIndexCommand(user.Value, user.Key);

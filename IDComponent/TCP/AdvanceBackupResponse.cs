@@ -1,7 +1,7 @@
 namespace IDComponent.TCP
 {
     /// <summary>The service's answer to an advanced-backup request (<see cref="AdvanceCommands"/>).</summary>
-    public class AdvanceBackupResponse : TCPMessage
+    public partial class AdvanceBackupResponse : TCPMessage
     {
         public AdvanceBackupResponse()
         {
@@ -21,5 +21,8 @@ namespace IDComponent.TCP
         public bool IsSuccess { get; set; }
 
         public object Response { get; set; }
+
+        /// <summary>Plain database names that go with a GetDatabaseList answer.</summary>
+        public System.Collections.Generic.List<string> SimpleDBList { get; set; }
     }
 }

@@ -3,27 +3,26 @@ using Newtonsoft.Json;
 namespace IDComponent.Utility
 {
     /// <summary>
-    /// The command line of a backup or restore job sent to the service: the job's parameters
-    /// serialized as JSON, read back by the service with <see cref="Parse"/>.
+    /// The command that the programs send to the service to start an engine operation: the
+    /// operation's parameters as JSON (Parse reads them back on the service side).
     /// </summary>
     public class CommandBuilder
     {
-        private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
-        private readonly GlobalType.StructParams structParams;
+        private readonly GlobalType.StructParams parameters;
 
-        public CommandBuilder(GlobalType.StructParams structParams)
+        public CommandBuilder(GlobalType.StructParams parameters)
         {
-            this.structParams = structParams;
+            this.parameters = parameters;
         }
 
         public override string ToString()
         {
-            return JsonConvert.SerializeObject(structParams, Formatting.None, settings);
+            return JsonConvert.SerializeObject(parameters);
         }
 
-        public static GlobalType.StructParams Parse(string commandLine)
+        public static GlobalType.StructParams Parse(string command)
         {
-            return JsonConvert.DeserializeObject<GlobalType.StructParams>(commandLine, settings);
+            return JsonConvert.DeserializeObject<GlobalType.StructParams>(command);
         }
     }
 }

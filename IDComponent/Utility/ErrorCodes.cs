@@ -1,9 +1,11 @@
 namespace IDComponent.Utility
 {
-    /// <summary>Outcome of preparing a backup destination.</summary>
+    /// <summary>Results of the destination folder checks.</summary>
     public enum ErrorCodes
     {
         Success = 0,
-        MapedDriveAcessError = 1
+        InvalidAccess = 1,
+        InvalidPath = 2,
+        MapedDriveAcessError = 3
     }
 }

@@ -39,6 +39,9 @@ namespace BrimeRel.Tests
             util = new Util(appPath, exePath);
             util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "UserName", User);
             util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "AppProfileUser", Profile);
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", Profile, "UserName", User);
+            Util.SetCurrentProfileUser(Profile);
+            util.WriteProfileNames();
         }
 
         public void Dispose()
