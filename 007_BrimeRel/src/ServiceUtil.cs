@@ -328,7 +328,9 @@ namespace BrimeRel
             }
             catch (Exception)
             {
-                return path.ToString();
+                // Where the native call is missing (not Windows), the service's own assembly
+                // gives the path, in the backslash form the callers cut.
+                return typeof(ServiceUtil).Assembly.Location.Replace('/', '\\');
             }
 
         }
