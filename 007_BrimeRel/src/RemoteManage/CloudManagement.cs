@@ -28,8 +28,10 @@ namespace BrimeRel.RemoteManage
             {
                 lock (instanceLock)
                 {
+                    // The service's own folders: common application data under ELMERAIDRIVE, and the exe's folder.
                     if (instance == null)
-                        instance = new CloudManagement(IDComponent.Utility.Util.GetAppDataPath(), AppDomain.CurrentDomain.BaseDirectory);
+                        instance = new CloudManagement(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\" + ResourceDictionary.Resources.GetResource("ELMERAIDRIVE") + "\\",
+                            System.IO.Path.GetDirectoryName(typeof(CloudManagement).Assembly.Location) + "\\");
                     return instance;
                 }
             }
@@ -48,7 +50,8 @@ namespace BrimeRel.RemoteManage
 
         /// <summary>
         /// Opens the channel for the user in the common INI; the server and port come from that
-        /// user's server INI (WSSERVER, WSPORT). Without a signed-in user nothing is opened.
+        /// user's server INI (WSSERVER, WSPORT), else from the WebSocketServer setting. Without a
+        /// signed-in user nothing is opened.
         /// </summary>
         public void StartWebManagement()
         {
@@ -64,6 +67,13 @@ namespace BrimeRel.RemoteManage
                 }
                 objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + sUserName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WSSERVER", ref sServer);
                 objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + sUserName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WSPORT", ref sPort);
+                if (string.IsNullOrEmpty(sServer))
+                {
+                    // No server given to the account yet: the WebSocketServer setting (host:port).
+                    string[] arrHost = ResourceDictionary.Resources.GetResource("WebSocketServer").Split(':');
+                    sServer = arrHost[0];
+                    sPort = arrHost.Length > 1 ? arrHost[1] : sPort;
+                }
                 ChannelParams channelParams = new ChannelParams
                 {
                     AppPath = APPPATH,
