@@ -208,5 +208,27 @@ namespace BrimeRel.Tests
             typeof(IDBgLauncher).GetMethod("timer_TraceFileSizeMonitor_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(launcher, new object[] { null });
             Assert.False(File.Exists(trace));
         }
+        [Fact]
+        public void RemoteBackupMessageBecomesABackupCommandForTheJobRunner()
+        {
+            ApplicationCommand received = null;
+            using (ManualResetEvent got = new ManualResetEvent(false))
+            {
+                IDComponent.TCPIP.Instance.ApplicationCommandProcessor = (profile, command) => { received = command; got.Set(); return null; };
+                try
+                {
+                    new BackupProcess(appPath, exePath).StartBackup(new WebManageDataDetails { Username = User, ProfileName = Profile, DataType = ChannelType.backup, Data = "Default BackupSet_" + Profile }, true);
+                    Assert.True(got.WaitOne(10000));
+                }
+                finally
+                {
+                    IDComponent.TCPIP.Instance.ApplicationCommandProcessor = null;
+                }
+            }
+            Assert.Equal(ApplicationCommands.Backup, received.Command);
+            GlobalType.StructParams sp = CommandBuilder.Parse(received.CommandLine);
+            Assert.Equal("Default BackupSet_" + Profile, sp.sBksetName);
+            Assert.EndsWith(util.GetBackupsetFilename(sp.sBksetName, User, false) + ".txt", sp.sBksetFile);
+        }
     }
 }
