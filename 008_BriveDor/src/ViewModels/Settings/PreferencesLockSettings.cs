@@ -1,8 +1,5 @@
 using System.Web.UI.WebControls;
-using BriveDor.Helpers;
-using BriveDor.Models;
 using BriveDor.ViewModels.BaseViewModels;
-using IxteZo;
 
 namespace BriveDor.ViewModels.Settings
 {
@@ -271,5 +268,26 @@ namespace BriveDor.ViewModels.Settings
             }
         }
 
+        /// <summary>
+        /// Sets the flags from the lock string that remote management keeps for the account
+        /// (LOCKSETTINGS: one character per lock bit, '1' = locked), at the bit positions the
+        /// service checks before it writes a setting.
+        /// </summary>
+        public void Load(string lockBits)
+        {
+            lockBits = lockBits ?? string.Empty;
+            System.Func<int, bool> bit = i => lockBits.Length > i && lockBits[i] == '1';
+            IsCDPLocked = bit(0);
+            IsSchBkpFailureAlertLocked = bit(1);
+            IsPowerOffCheckLocked = bit(2);
+            IsWakeUpCheckLocked = bit(3);
+            IsWhereToSaveBeforeRestoreLocked = bit(4);
+            IsSoftwareUpdatesAlertLocked = bit(5);
+            IsAutoPauseCheckLocked = bit(6);
+            IsExcludeLocked = bit(9);
+            IsMissingPercLocked = bit(29);
+            IsUpldMultiChunksLocked = bit(30);
+            IsOpenFileBkpLocked = bit(34);
+        }
     }
 }

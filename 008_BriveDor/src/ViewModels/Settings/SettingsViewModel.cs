@@ -1,12 +1,7 @@
 #region NameSpaces
 using IDComponent;
-using IDComponent.Logging;
-using IDComponent.SecureStorage;
-using IxteZo;
-using BriveDor.Views;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ViewModelServices;
-using BriveDor.Views.UILibrary.ViewModels.Settings;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
@@ -21,26 +16,17 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using IDComponent.UILibrary.Settings;
-using IxteZo.TreeView;
-using IDComponent.NativeMethods;
 using BriveDor.Views.UserControls.Settings;
 using System.Windows.Threading;
 using System.Threading;
 using IDComponent.Utility;
 using System.Windows.Input;
-using IDComponent.ThirdPartyIntergration;
 using BriveDor.ViewModels.Utility;
 using Client.Utility;
 using System.Windows.Shapes;
 using System.Windows.Media.Animation;
-using BriveDor.Views.UILibrary.Controls;
-using BriveDor.Views.Dedup.FileSearch;
-using BriveDor.Views.UILibrary.Controls.ToggleButtonControls;
-using BriveDor.Views.UserControls.Display;
 using BriveDor.Views.UserControls;
 using Microsoft.Win32;
-using Cloud.Utility;
 using Microsoft.Win32.TaskScheduler;
 using IDComponent.AppResource;
 #endregion
@@ -887,7 +873,7 @@ namespace BriveDor.ViewModels.Settings
                     var tmpMap = this.arrMapDetails[this.Drives.IndexOf(SelectedDrive)];
                     tmpMap.Password = "";
                     Password = password = "";
-                    tmpMap.username = UserName;
+                    tmpMap.UserName = UserName;
                     this.arrMapDetails[this.Drives.IndexOf(SelectedDrive)] = tmpMap;
 
                     FocusPassword?.Invoke();
@@ -910,7 +896,7 @@ namespace BriveDor.ViewModels.Settings
                     var tmpMap = this.arrUNCDetails[this.SharePaths.IndexOf(SelectedUNCPath)];
                     tmpMap.Password = "";
                     NetworkPassword = networkpassword = "";
-                    tmpMap.username = NetworkUserName;
+                    tmpMap.UserName = NetworkUserName;
                     this.arrUNCDetails[this.SharePaths.IndexOf(SelectedUNCPath)] = tmpMap;
                     FocusNetworkPassword?.Invoke();
 
@@ -1073,7 +1059,7 @@ namespace BriveDor.ViewModels.Settings
         public bool showDeleteForm = false;
 
 
-        private BriveDor.Views.UserControls.Settings.SyncdeletePopUp frmSyncDelete;
+        private BriveDor.Views.Windows.cloud_drive.SyncdeletePopUp frmSyncDelete;
         private string userName;
         private string networkUserName;
         private SynchronizationContext uiContext;

@@ -1085,7 +1085,7 @@ namespace BriveDor.Views.CustomControls.TimerControl
                 if (txtAMPMSnp.IsVisible == false)
                 {
                     //Remove unnessesary textboxes in an array list from the collection.
-                    items = items.Reverse().Skip(1).Reverse().ToArray();
+                    items = items.AsEnumerable().Reverse().Skip(1).Reverse().ToArray();
                 }
                 //Get the index of the current focused text
                 var index = (Array.IndexOf(items, currTextBox) + dir + items.Length) % items.Length;

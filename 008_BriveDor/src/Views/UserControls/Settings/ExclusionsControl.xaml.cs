@@ -1,4 +1,3 @@
-using BriveDor.Utility;
 using BriveDor.ViewModels.Settings;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
@@ -265,7 +264,7 @@ namespace BriveDor.Views.UserControls.Settings
 
                 // Editing is allowed only when IsExcludeLocked is true. When it is false, the box
                 // stays read-only and its border is hidden.
-                if (!vm.prefLockSettings_Instance.IsExcludeLocked)
+                if (vm.prefLockSettings_Instance.IsExcludeLocked)
                 {
                     parent.BorderBrush = Brushes.Transparent;
                     textBox.IsReadOnly = true;

@@ -1,5 +1,3 @@
-using BriveDor.Enums;
-using BriveDor.ViewModels.Backup;
 using BriveDor.ViewModels.Settings;
 using System.Windows;
 using System.Windows.Controls;

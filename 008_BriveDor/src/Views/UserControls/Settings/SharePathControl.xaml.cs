@@ -1,7 +1,7 @@
-using BriveDor.ViewModels.Backup;
 using BriveDor.ViewModels.Settings;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 
 namespace BriveDor.Views.UserControls.Settings

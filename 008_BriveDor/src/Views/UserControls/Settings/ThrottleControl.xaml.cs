@@ -1,4 +1,3 @@
-using IDComponent.Constants;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using BriveDor.ViewModels.AElmeRas.Claude;
 using System.Windows.Controls;
 namespace BriveDor.Views.UserControls.AElmeRas.CodexBackup
 {
