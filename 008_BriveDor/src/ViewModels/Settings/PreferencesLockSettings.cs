@@ -1,4 +1,3 @@
-using System.Web.UI.WebControls;
 using BriveDor.ViewModels.BaseViewModels;
 
 namespace BriveDor.ViewModels.Settings
