@@ -31,7 +31,7 @@ namespace BriveDor.Views.UserControls.Custom_Controls
         /// The default DateTime.Now is evaluated once, when the property is registered. Every
         /// instance shares that moment until Value is set.
         /// </summary>
-        private static readonly DependencyProperty
+        public static readonly DependencyProperty
             ValueProperty = DependencyProperty.Register("Value",
             typeof(DateTime), typeof(SchedulerTimer), new PropertyMetadata(DateTime.Now, ValueChangedCallback));
 

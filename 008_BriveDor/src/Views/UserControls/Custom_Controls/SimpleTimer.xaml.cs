@@ -4,17 +4,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using BriveDor.ViewModels.Base;
-using BriveDorRecovery;
 using System.Globalization;
 using Newtonsoft.Json;
 using Client.Utility;
-using BriveDor.Models;
 using BriveDor.Views.Windows;
-using BriveDor.Helper;
 using Newtonsoft.Json.Linq;
 using TreeControls;
-using BriveDor.Models.Helpers;
 
 namespace BriveDor.Views.UserControls.Custom_Controls
 {
@@ -417,7 +412,7 @@ namespace BriveDor.Views.UserControls.Custom_Controls
                 if (txtAMPM.IsVisible)
                     timeBoxes = new[] { txtHr, txtMin, txtSec, txtAMPM };
                 else
-                    timeBoxes = new[] { txtHr, txtMin, txtSec, txtAMPM }.Reverse().Skip(1).Reverse().ToArray();
+                    timeBoxes = new[] { txtHr, txtMin, txtSec, txtAMPM }.AsEnumerable().Reverse().Skip(1).Reverse().ToArray();
 
                 var currIndex = Array.IndexOf(timeBoxes, currTextBox);
                 var newIndex = (currIndex + dir + timeBoxes.Length) % timeBoxes.Length;
