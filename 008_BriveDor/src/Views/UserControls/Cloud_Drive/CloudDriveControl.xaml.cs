@@ -3,7 +3,6 @@ using BriveDor.ViewModels.Cloud_Drive;
 using BriveDor.Views.Windows;
 using System.Windows;
 using Client.Utility;
-using BriveDor.Helper;
 namespace BriveDor.Views.UserControls.Cloud_Drive
 {
     /// <summary>
