@@ -7,7 +7,6 @@ using System.Threading;
 using Client.ClientEVSOperations;
 using IDComponent;
 using IDComponent.AppResource;
-using IDComponent.Log;
 using IDComponent.MFTEnumeration;
 using IDComponent.TCP;
 using IDComponent.Utility;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using IDComponent.AppResource;
-using IDComponent.Log;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using BriveDor.ViewModels.BaseViewModels;
