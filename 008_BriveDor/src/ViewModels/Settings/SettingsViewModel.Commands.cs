@@ -190,7 +190,7 @@ namespace BriveDor.ViewModels.Settings
 
         private void LoadMappedDrives()
         {
-            arrMapDetails = ObjUtil.GetMapDriveDetails().Where(m => !m.RemotePath.StartsWith("\\\\") || m.LocalPath.Length > 0).ToList();
+            arrMapDetails = ObjUtil.GetMapDriveDetails().Where(m => m.LocalPath.Length > 0).ToList();
             arrUNCDetails = ObjUtil.GetMapDriveDetails().Where(m => m.LocalPath.Length == 0).ToList();
             Drives = new ObservableCollection<string>(arrMapDetails.Select(m => m.LocalPath));
             SharePaths = new ObservableCollection<string>(arrUNCDetails.Select(m => m.RemotePath));
@@ -452,7 +452,7 @@ namespace BriveDor.ViewModels.Settings
                 PreferencesLockSettings locks = store.ReadLocks();
                 prefLockSettings_Instance = locks;
                 bool refused = !store.SaveThrottle(IsCPUThrottleChecked, CPUThrottleValue, ThrottleValue, IsAutoPauseChecked, PCinUseBandWidthValue, PCNotinUseBandWidthValue, locks);
-                if (ExcludeItems != null && !ExcludeItems.Select(i => i.FileName).SequenceEqual(initialExcludeItems.Select(i => i.FileName)))
+                if (ExcludeItems != null && (initialExcludeItems == null || !ExcludeItems.Select(i => i.FileName).SequenceEqual(initialExcludeItems.Select(i => i.FileName))))
                     refused |= !store.SaveExcludeItems(ExcludeItems.Select(i => i.FileName), locks);
                 if (!locks.IsSoftwareUpdatesAlertLocked)
                     store.WriteFlag("AutoUpdateStatus", NotifyUpdates);

@@ -841,6 +841,7 @@ namespace BriveDor.ViewModels.Settings
             NetUseCommandStatusTimer.Interval = 30000; /* 30 second*/
             NetUseCommandStatusTimer.Enabled = false;
             NetUseCommandStatusTimer.Tick += NetUseCommandStatusTimer_Tick;
+            SettingsInitialization();
         }
 
         /// <summary>
