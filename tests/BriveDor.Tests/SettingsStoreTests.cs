@@ -61,7 +61,11 @@ namespace BriveDor.Tests
             Assert.False(store.SaveExcludeItems(new[] { "other" }, locks));
             Assert.False(store.SaveThrottle(false, 10, 10, false, 10, 10, locks));
             Assert.Equal(new[] { "keep.me" }, util.ReadExcludeItems(false).ToArray());
-            Assert.Equal(string.Empty, ServiceRead(ResourceDictionary.Resources.GetResource("ELMERAIDRIVE"), "CPUTHROTTLE"));
+            string elmera = ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
+            Assert.Equal(string.Empty, ServiceRead(elmera, "BANDWIDTH"));
+            Assert.Equal(string.Empty, ServiceRead("AUTOPAUSE", "PCNOTINUSE"));
+            // CPU throttle has no lock bit of its own.
+            Assert.Equal("10", ServiceRead(elmera, "CPUTHROTTLE"));
         }
     }
 }

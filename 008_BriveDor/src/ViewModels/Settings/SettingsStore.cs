@@ -43,18 +43,20 @@ namespace BriveDor.ViewModels.Settings
         }
 
         /// <summary>
-        /// Saves CPU and bandwidth throttle and auto pause (PC in use / not in use). These sit
-        /// under the auto-pause lock bit: when it is set nothing is written and false is returned.
+        /// Saves CPU throttle, bandwidth throttle and auto pause (PC in use / not in use). Bandwidth
+        /// and auto pause sit under the auto-pause lock bit: while it is set they are not written
+        /// and false is returned (CPU throttle has no lock bit and is saved).
         /// </summary>
         public bool SaveThrottle(bool isCPUThrottle, int cpuThrottle, int bandwidth, bool autoPause, int pcInUse, int pcNotInUse, PreferencesLockSettings locks)
         {
+            bool saved = util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "ISCPUTHROTTLE", isCPUThrottle ? "1" : "0")
+                && util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "CPUTHROTTLE", cpuThrottle.ToString());
             if (locks.IsAutoPauseCheckLocked)
             {
-                util.Write_Trace("Throttle settings are locked by the administrator; not saved.");
+                util.Write_Trace("Bandwidth throttle and auto pause are locked by the administrator; not saved.");
                 return false;
             }
-            return util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "ISCPUTHROTTLE", isCPUThrottle ? "1" : "0")
-                && util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "CPUTHROTTLE", cpuThrottle.ToString())
+            return saved
                 && util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "BANDWIDTH", bandwidth.ToString())
                 && util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "AUTOPAUSECHECK", autoPause ? "1" : "0")
                 && util.WriteUserProfile(commonPath, util.IBWINIDRIVEINI, "AUTOPAUSE", "BANDWIDTHPAUSE", pcInUse.ToString())
