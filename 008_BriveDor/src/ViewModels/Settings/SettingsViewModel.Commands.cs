@@ -288,10 +288,11 @@ namespace BriveDor.ViewModels.Settings
         #endregion
 
         #region Throttle, alerts, help
+        /// <summary>CPU throttle switched off: the service runs unthrottled (100%).</summary>
         private void CPUSelectCommandCommandExecute(object obj)
         {
-            if (prefLockSettings_Instance.IsAutoPauseCheckLocked)
-                IsCPUThrottleChecked = !IsCPUThrottleChecked;
+            if (!IsCPUThrottleChecked)
+                CPUThrottleValue = 100;
         }
 
         private void SchAlertCommandExecute(object obj)
