@@ -137,7 +137,11 @@ namespace BriveDor.ViewModels.Settings
                 ObjUtil.ReadUserServerProfile(CurrentUserData.Username, "SchAlert", ref schAlert);
                 AlertScheduleFails = schAlert == "1";
                 IsEnabledAlertSchFails = !prefLockSettings_Instance.IsSchBkpFailureAlertLocked;
-                BackUpLocation = Environment.MachineName.ToUpperInvariant();
+                BackUpLocation = ObjUtil.GetCompName(CurrentUserData.Username);
+                string strings = IDComponent.AppResource.ResourceDictionary.ShippedFile("Strings.ini");
+                Languages = new ObservableCollection<string>((System.IO.File.Exists(strings) ? System.IO.File.ReadAllLines(strings) : new string[0])
+                    .Select(l => l.Trim()).Where(l => l.StartsWith("[") && l.EndsWith("]")).Select(l => l.Trim('[', ']')));
+                SelectedLanguage = string.IsNullOrEmpty(ViewModelService.Instance.CurrentCulture) ? "en-US" : ViewModelService.Instance.CurrentCulture;
                 LoadMappedDrives();
                 UpdateForNonDedup();
                 RefreshExcludeList();
@@ -463,6 +467,10 @@ namespace BriveDor.ViewModels.Settings
                     store.WriteFlag("USEVSS", IsOpenFileBackupChecked);
                 if (!locks.IsBatteryStopLocked)
                     store.WriteFlag("ConsiderBatteryLevel", IsBatteryStopScheduledJobs);
+                if (!string.IsNullOrEmpty(SelectedLanguage) && SelectedLanguage != ViewModelService.Instance.CurrentCulture)
+                    ObjUtil.WriteUserProfile(Util.GetAppDataPath() + "IBCOMMON\\", ClientConstants.IBWINIDRIVEINI, ClientConstants.ELMERAIDRIVE, "CurrentCulture", SelectedLanguage);
+                if (!string.IsNullOrWhiteSpace(BackUpLocation) && BackUpLocation.Trim() != ObjUtil.GetCompName(CurrentUserData.Username))
+                    ObjUtil.SetCompName(CurrentUserData.Username, BackUpLocation.Trim(), true);
                 if (!locks.IsSchBkpFailureAlertLocked)
                     ObjUtil.WriteUserServerProfile("SchAlert", AlertScheduleFails ? "1" : "0", CurrentUserData.Username);
                 initialExcludeItems = new ObservableCollection<SettingsModel>((ExcludeItems ?? new ObservableCollection<SettingsModel>()).Select(i => new SettingsModel(i.FileName)));
