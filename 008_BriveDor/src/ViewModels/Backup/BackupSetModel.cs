@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using UserControls;
 
 namespace BriveDor.ViewModels.Backup
 {
