@@ -34,7 +34,7 @@ namespace BriveDor.Tests
             MessageReceivedEventHandler serviceHandler = (s, m) => { if (m is TCPCommand c && c.Command == Commands.LOAD_USER_DETAILS) atService = c; };
             ProgressResponse restoreProgress = null, backupProgress = null;
             TCPClientOperations.Instance.RestoreProgressResponseReceived += (s, e) => restoreProgress = e;
-            TCPClientOperations.Instance.BackupProgressResponseReceived += (s, e) => backupProgress = e;
+            TCPClientOperations.Instance.BackupProgressResponseReceived += (s, e) => { if (e.UserName == "carol") backupProgress = e; };
             TCPIP.Instance.MessageReceived += serviceHandler;
             try
             {
