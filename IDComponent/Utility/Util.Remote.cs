@@ -1,14 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml.Linq;
 
 namespace IDComponent.Utility
 {
-    // Members 017 (RemoteManage) and 018 (IxteZo) need that the util owner's files don't hold.
+    // Member 018 (IxteZo) needs from Util.
     public partial class Util
     {
         /// <summary>Writes the set's items given as text, one item a line.</summary>
