@@ -3,21 +3,16 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
-using Client.Restore;
 using Client.Utility;
 using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Utility;
 using IDComponent.TCP;
-using IDComponent.WSClient;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.Dialogs;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
-using IDComponent.LogManager;
-using IDComponent.Models.Configuration;
 
 namespace BriveDor.ViewModels.Backup
 {

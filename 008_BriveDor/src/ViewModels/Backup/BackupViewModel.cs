@@ -24,8 +24,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Client.Utility;
 using IDComponent.AppResource;
-using OracleLib;
-using SharepointLib;
 using IDComponent.Utility;
 using IDUserControlLib;
 #endregion

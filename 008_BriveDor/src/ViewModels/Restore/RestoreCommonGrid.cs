@@ -12,17 +12,13 @@ using System.Text;
 using Newtonsoft.Json;
 using BriveDor.ViewModels.ViewModelServices;
 using BriveDor.ViewModels.Utility;
-using BriveDor.Navigation;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
-using IDDedupAppSrvrClnt;
 using IDComponent;
 using IDComponent.Utility;
 using System.Collections.ObjectModel;
-using BriveDor.Configuration;
 using Client.Utility;
 using System.Windows.Controls;
-using BriveDor.ViewModels.ServerBackup.Exchange;
 using System.Collections.Specialized;
 using System.Windows.Data;
 using IDComponent.TCP;
@@ -30,7 +26,6 @@ using BriveDor.ViewModels.TCP;
 using IxteZo.RestoreModel;
 using BriveDor.ViewModels.ServerBackup.VMWare;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
-using BriveDor.ViewModels.BaseViewModels.ServerBackups;
 using to = IDComponent.Utility.EVSGlobals;
 
 namespace BriveDor.ViewModels.Restore {

@@ -3,22 +3,16 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using TreeControls.Tree;
-using TreeControls.WatermakLib;
-using ProgressGrid;
-using BriveDor.Models;
 using System.IO;
 using Newtonsoft.Json;
-using IDComponent.HandlerService;
 using IDComponent;
 using System.Threading.Tasks;
 using BriveDor.ViewModels.EVSOperations;
-using AppGlobalData;
 using Sync;
 using System.Linq;
 using Client.Utility;
 using System.Text;
 using IxteZo.RestoreModel;
-using BriveDor.Models.StartPage;
 using System.DirectoryServices.AccountManagement;
 using BriveDor.ViewModels.Restore;
 using IDComponent.Utility;
@@ -327,24 +321,6 @@ namespace BriveDor.ViewModels.Restore
             else
             {
                 IsSearchCMVisible = CanContextMenuSearchCommandExecute();
-            }
-        }
-
-        public void GetChildren(object parent, TreeList treeList, bool allowAddElement)
-        {
-            try
-            {
-                // The GetTreeNodes object is built only for what its constructor does and is not
-                // kept. Exceptions are logged and not rethrown.
-                new GetTreeNodes(
-                    this,
-                    (TreeDetails)parent,
-                    treeList,
-                    allowAddElement);
-            }
-            catch(Exception ex)
-            {
-                IDenticalViewModel.Instance.ObjUtil.Write_UITrace("Error in RestoreGridViewModel GetChildren: " +ex.Message.ToString());
             }
         }
 
@@ -797,10 +773,6 @@ namespace BriveDor.ViewModels.Restore
             {
                 ObjUtil.Write_UITrace("Error in RestoreGridViewModel.AssignTreeviewType: " + ex.Message.ToString());
             }
-        }
-
-        internal async Task RestoreNow(string RestoreLocation, bool IsRestoreToOrigChecked)
-        {
         }
 
         private void StopRestore()

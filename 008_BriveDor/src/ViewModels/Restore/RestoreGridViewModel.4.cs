@@ -9,15 +9,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.Interface.Restore.ViewModels;
-using BriveDor.ViewModels.Interface.Restore.ViewModels.Factory;
-using BriveDor.ViewModels.Restore.Models;
-using BriveDor.ViewModels.Restore.Utility;
 using IDUserControlLib.ViewModels.Utility;
 using IxteZo.RestoreModel;
 using TreeControls.Tree;
 using System.Web;
-using IxteZo.DataSource;
 
 namespace BriveDor.ViewModels.Restore
 {

@@ -11,17 +11,13 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using Client;
 using Client.ClientEVSOperations;
-using Client.RetentionPolicy;
 using Client.Utility;
 using IDComponent;
-using IDComponent.HyperV;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using BriveDor.ViewModels.BaseViewModels;
 
 using BriveDor.ViewModels.EVSOperations;
-using BriveDor.ViewModels.HypervRestore;
-using BriveDor.ViewModels.CommandHandler;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
 using TreeControls.Tree;
@@ -73,7 +69,7 @@ namespace BriveDor.ViewModels.Restore
         /// Loads one level of the tree under parent. Errors are only traced, so the caller gets no
         /// failure signal.
         /// </summary>
-        private async void GetChildren(object parent,TreeList treeList, bool allowAddElement = true)
+        public async void GetChildren(object parent,TreeList treeList, bool allowAddElement = true)
         {
             try
             {
@@ -152,7 +148,7 @@ namespace BriveDor.ViewModels.Restore
         /// Builds the restore request from the current tree type, device, version and destination,
         /// then runs it. Any exception is traced and the restore is dropped.
         /// </summary>
-        private async Task RestoreNow(string RestoreLocation, bool IsRestoreToOrigChecked)
+        internal async Task RestoreNow(string RestoreLocation, bool IsRestoreToOrigChecked)
         {
             try
             {

@@ -1,12 +1,7 @@
-using IDComponent.Global;
-using IDComponent.MessageDisplay;
 using IDComponent.Utility;
-using BriveDor.Utility;
 using BriveDor.ViewModels.Backup;
-using BriveDor.ViewModels.SchedulerService;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
-using BriveDor.Views.ChildWindow;
 using BriveDor.Views.Windows;
 using System;
 using System.Collections.Generic;
@@ -16,9 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using BriveDor.Utils;
-using IDComponent.Properties;
-using BriveDor.Utility.Resources.Language;
 
 
 namespace BriveDor.Views.UserControls.Backup

@@ -14,8 +14,6 @@ using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
 using BriveDor.Views.Windows;
 using System.Windows.Forms;
-using BriveDor.Views.Windows.ViewBackup;
-using BriveDor.Views.UserControls.ViewBackup;
 
 namespace BriveDor.Views.UserControls.Restore
 {
