@@ -18,18 +18,19 @@ using Xunit;
 namespace BriveDor.Tests
 {
     /// <summary>
-    /// Backup now, pause and stop as the main application sends them (ExecuteThread.BackupThread,
-    /// BackupGridViewModel): the service side here runs the set through the engine stand-in and
-    /// reports progress the way AdvMonitor does; the application parses it with ProgressParser.
+    /// Backup now, pause, stop and restore as the main application sends them (ExecuteThread.BackupThread,
+    /// BackupGridViewModel, RestoreGridViewModel.RestoreNow): the service side here runs the job through
+    /// the engine stand-in and reports progress the way AdvMonitor does; the application parses it with
+    /// ProgressParser.
     /// </summary>
-    public class BackupJobsTests : IDisposable
+    public class BackupRestoreJobsTests : IDisposable
     {
         private const string User = "dave";
         private readonly string root = Path.Combine(Path.GetTempPath(), "brivedor-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string appPath;
         private readonly string exePath = AppDomain.CurrentDomain.BaseDirectory;
 
-        public BackupJobsTests()
+        public BackupRestoreJobsTests()
         {
             // The service (TCPIP on a free port) is started once, by the other test class.
             RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
@@ -68,15 +69,46 @@ namespace BriveDor.Tests
                     m.Groups[1].Value, m.Groups[2].Value, done, total, sp.sUsername, sp.sBksetName);
                 TCPIP.Instance.SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Backup + "::" + item, OpType.BkpBriveDor, sp.sUsername, string.Empty));
             };
-            GlobalType.OperationTypes op = new GlobalType.OperationTypes();
-            ops.InitializeOpStruct(sp.sOpType, ref op);
-            EVSAPIParameters p = new EVSAPIParameters();
-            p.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), sp.sUsername, sp.sPassword, "term.txt", "",
-                "/", "OutputFile_Backup.txt", "ErrorFile_Backup.txt", "", "Args_Backup.txt", "/", "IDTEMP", "", "", "", 1, false,
-                0, true, "", sp.sAppDataPath, sp.sOpType, false, "443", "", false, "", "", 0, false, profile ?? string.Empty, false, false, false, false, false, "", false, false, false);
+            EVSAPIParameters p = Params(sp.sOpType, sp, profile, "/", "/", "", "");
             Backup backup = new Backup();
             bool ok = backup.StartBackup(ops, p, items);
             return new BackupRestoreResult(!ok, backup.sErrors, string.Empty, sp.sOpType, false, false, sp.sUsername, false);
+        }
+
+        private EVSAPIParameters Params(string opType, GlobalType.StructParams sp, string profile, string source, string dest, string filesFrom, string version)
+        {
+            GlobalType.OperationTypes op = new GlobalType.OperationTypes();
+            new EVSOperations(sp.sAppDataPath, exePath, false).InitializeOpStruct(opType, ref op);
+            EVSAPIParameters p = new EVSAPIParameters();
+            p.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), sp.sUsername, sp.sPassword, "term.txt", filesFrom,
+                source, "OutputFile_" + opType + ".txt", "ErrorFile_" + opType + ".txt", "", "Args_" + opType + ".txt", dest, "IDTEMP", "", version, "", 1, false,
+                0, true, "", sp.sAppDataPath, opType, false, "443", "", false, "", "", 0, false, profile ?? string.Empty, false, false, false, false, false, "", false, false, false);
+            return p;
+        }
+
+        /// <summary>
+        /// The service's restore runner: the set file lists the items under sSourcePath; they go to
+        /// sDestination, or back where they came from when org_loc_restore is set; sRestoreVersion
+        /// picks an older version.
+        /// </summary>
+        private BackupRestoreResult RunRestore(string profile, ApplicationCommand command)
+        {
+            GlobalType.StructParams sp = CommandBuilder.Parse(command.CommandLine);
+            string account = "/" + sp.sSourcePath.Replace('\\', '/').TrimStart('/');
+            string dest = sp.org_loc_restore ? sp.sSourcePath : sp.sDestination;
+            Directory.CreateDirectory(Path.Combine(sp.sAppDataPath, "IDTEMP"));
+            File.Copy(sp.sBksetFile, Path.Combine(sp.sAppDataPath, "IDTEMP", "Restore_list.txt"), true);
+            EVSOperations ops = new EVSOperations(sp.sAppDataPath, exePath, false);
+            ops.AuthListOutputReceived += record =>
+            {
+                Match m = Regex.Match(record, "op=\"restore\" status=\"transferred\" fname=\"([^\"]*)\" size=\"(\\d+)\"");
+                if (m.Success)
+                    TCPIP.Instance.SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Files + "::" + string.Format("<item desc=\"\" fname=\"{0}\" type=\"F\" size=\"{1}\" cumsize=\"{1}\" totrfsize=\"{1}\" trfrate=\"0\"/>", m.Groups[1].Value, m.Groups[2].Value),
+                        OpType.RestoreBrivedor, sp.sUsername, string.Empty));
+            };
+            EVSAPIParameters p = Params("Restore", sp, profile, account, dest, "Restore_list.txt", sp.sRestoreVersion == "0" ? "" : sp.sRestoreVersion);
+            bool ok = ops.EVS_API_EXECUTE(p, false);
+            return new BackupRestoreResult(!ok, p.sErrors, string.Empty, "Restore", false, false, sp.sUsername, false);
         }
 
         [Fact]
@@ -153,6 +185,82 @@ namespace BriveDor.Tests
                 TCPIP.Instance.MessageReceived -= atService;
                 TCPClientOperations.Instance.PauseCommandReceived -= onPause;
             }
+        }
+
+        private void BackedUp(string file)
+        {
+            var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sAppDataPath = appPath };
+            Backup backup = new Backup();
+            Assert.True(backup.StartBackup(new EVSOperations(appPath, exePath, false), Params("Backup", sp, "", "/", "/", "", ""), new[] { file }), backup.sErrors);
+        }
+
+        /// <summary>Sends a restore as RestoreGridViewModel.RestoreNow/ExecuteThread do and waits for its result; returns the parsed progress.</summary>
+        private List<AttributeDetails> Restore(string sourceFolder, string name, string destination, bool original, string version)
+        {
+            string list = Path.Combine(root, "ListViewRestoreSet.txt");
+            File.WriteAllLines(list, new[] { name });
+            var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Restore", sSourcePath = sourceFolder, sDestination = destination,
+                org_loc_restore = original, sRestoreVersion = version, sBksetFile = list, sAppDataPath = appPath };
+            TCPIP.Instance.ApplicationCommandProcessor = RunRestore;
+            var parsed = new List<AttributeDetails>();
+            BackupRestoreResult completed = null;
+            EventHandler<ProgressResponse> onProgress = (s, e) =>
+            {
+                if (e.UserName == User)
+                    lock (parsed) parsed.Add(ProgressParser.GetAttributeDetailsFromXml(e.Contents.Split(new[] { "::" }, StringSplitOptions.None), "restore"));
+            };
+            EventHandler<BackupRestoreResult> onDone = (s, e) => { if (e.UserName == User) completed = e; };
+            TCPClientOperations.Instance.RestoreProgressResponseReceived += onProgress;
+            TCPClientOperations.Instance.RestoreCompletedMessageReceived += onDone;
+            try
+            {
+                TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(User, false, "0"));
+                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(sp).ToString(),
+                    System.Diagnostics.Process.GetCurrentProcess().Id, User, string.Empty));
+                Assert.NotNull(WaitFor(() => completed));
+                Assert.False(completed.Result, completed.Errors);
+                lock (parsed) return parsed.ToList();
+            }
+            finally
+            {
+                TCPClientOperations.Instance.RestoreProgressResponseReceived -= onProgress;
+                TCPClientOperations.Instance.RestoreCompletedMessageReceived -= onDone;
+            }
+        }
+
+        [Fact]
+        public void RestoreBringsAFileToAnotherFolderAndBackToItsOriginalPlace()
+        {
+            string folder = Path.Combine(root, "docs");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "letter.txt");
+            File.WriteAllText(file, "dear reader");
+            BackedUp(file);
+
+            string other = Path.Combine(root, "restored");
+            List<AttributeDetails> progress = Restore(folder, "letter.txt", other, false, "0");
+            Assert.Equal("dear reader", File.ReadAllText(Path.Combine(other, "letter.txt")));
+            Assert.EndsWith("letter.txt", Assert.Single(progress).FileName);
+
+            File.Delete(file);
+            Restore(folder, "letter.txt", other, true, "0");
+            Assert.Equal("dear reader", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void RestoreOfAnOlderVersionGivesThatVersion()
+        {
+            string folder = Path.Combine(root, "work");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "plan.txt");
+            File.WriteAllText(file, "first draft");
+            BackedUp(file);
+            File.WriteAllText(file, "second draft, longer");
+            BackedUp(file);
+
+            string other = Path.Combine(root, "v1");
+            Restore(folder, "plan.txt", other, false, "1");
+            Assert.Equal("first draft", File.ReadAllText(Path.Combine(other, "plan.txt")));
         }
 
         [Fact]
