@@ -28,8 +28,10 @@ namespace BrimeRel.RemoteManage
             {
                 lock (instanceLock)
                 {
+                    // The service's own folders: common application data under ELMERAIDRIVE, and the exe's folder.
                     if (instance == null)
-                        instance = new CloudManagement(IDComponent.Utility.Util.GetAppDataPath(), AppDomain.CurrentDomain.BaseDirectory);
+                        instance = new CloudManagement(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\" + ResourceDictionary.Resources.GetResource("ELMERAIDRIVE") + "\\",
+                            System.IO.Path.GetDirectoryName(typeof(CloudManagement).Assembly.Location) + "\\");
                     return instance;
                 }
             }
@@ -48,7 +50,8 @@ namespace BrimeRel.RemoteManage
 
         /// <summary>
         /// Opens the channel for the user in the common INI; the server and port come from that
-        /// user's server INI (WSSERVER, WSPORT). Without a signed-in user nothing is opened.
+        /// user's server INI (WSSERVER, WSPORT), else from the WebSocketServer setting. Without a
+        /// signed-in user nothing is opened.
         /// </summary>
         public void StartWebManagement()
         {
@@ -64,6 +67,13 @@ namespace BrimeRel.RemoteManage
                 }
                 objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + sUserName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WSSERVER", ref sServer);
                 objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + sUserName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WSPORT", ref sPort);
+                if (string.IsNullOrEmpty(sServer))
+                {
+                    // No server given to the account yet: the WebSocketServer setting (host:port).
+                    string[] arrHost = ResourceDictionary.Resources.GetResource("WebSocketServer").Split(':');
+                    sServer = arrHost[0];
+                    sPort = arrHost.Length > 1 ? arrHost[1] : sPort;
+                }
                 ChannelParams channelParams = new ChannelParams
                 {
                     AppPath = APPPATH,
@@ -99,7 +109,7 @@ namespace BrimeRel.RemoteManage
                         new BackupProcess(APPPATH, EXEPATH).StartBackup(webData, true);
                         break;
                     case ChannelType.localrestore:
-                        new RestoreProcess(APPPATH, EXEPATH).ParseRestoresetData(ToRequest(webData.content, ChannelType.localrestore, webData.Username, webData.ProfileName), true, true);
+                        new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(webData.content, ChannelType.LocalRestore, webData.Username, webData.ProfileName));
                         break;
                     case ChannelType.settings:
                         Dictionary<string, string> settings = ((JObject)webData.content).Properties().ToDictionary(p => p.Name, p => (string)p.Value);
@@ -125,7 +135,11 @@ namespace BrimeRel.RemoteManage
             {
                 case ChannelType.restore:
                 case ChannelType.restoreset:
-                    return new KeyValuePair<ChannelType, dynamic>(channelType, new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(requestcontent, channelType, sUserName, sProfile)));
+                case ChannelType.restorestop:
+                case ChannelType.getpath:
+                case ChannelType.setpath:
+                    object answer = new RestoreProcess(APPPATH, EXEPATH).ProcessJsonRestoreRequest(ToRequest(requestcontent, RestoreRequests[channelType], sUserName, sProfile));
+                    return new KeyValuePair<ChannelType, dynamic>(channelType, answer);
                 case ChannelType.getsettings:
                     return new KeyValuePair<ChannelType, dynamic>(ChannelType.settings, new SettingsReadWrite(APPPATH, EXEPATH).ConvertAllINIvalueToJson(sUserName, sProfile));
                 default:
@@ -133,6 +147,16 @@ namespace BrimeRel.RemoteManage
                     return new KeyValuePair<ChannelType, dynamic>(channelType, null);
             }
         }
+
+        /// <summary>The restore handler's name for each restore message of the channel.</summary>
+        private static readonly Dictionary<ChannelType, ChannelType> RestoreRequests = new Dictionary<ChannelType, ChannelType>
+        {
+            { ChannelType.restore, ChannelType.Restore_Run },
+            { ChannelType.restoreset, ChannelType.Restore_GetRestoreset },
+            { ChannelType.restorestop, ChannelType.Restore_StopRestore },
+            { ChannelType.getpath, ChannelType.Restore_SetDestination },
+            { ChannelType.setpath, ChannelType.Restore_SetDestination_In }
+        };
 
         private static WebsockRequest ToRequest(object content, ChannelType channelType, string sUserName, string sProfile)
         {
