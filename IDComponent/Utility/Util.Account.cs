@@ -69,13 +69,13 @@ namespace IDComponent.Utility
 
         public DeviceInfo GetDeviceInfo(string userName)
         {
-            return new DeviceInfo { DeviceID = ServerValue(userName, "DEVICEID"), ServerRoot = ServerValue(userName, "ServerRoot") };
+            return new DeviceInfo { DeviceID = ServerValue(userName, "DeviceId"), ServerRoot = ServerValue(userName, "ServerRoot") };
         }
 
         /// <summary>The device id of the user's computer, from the server profile, else from the registry.</summary>
         public string GetDeviceId(string userName, bool wrapped, out bool found)
         {
-            string id = ServerValue(userName, "DEVICEID");
+            string id = ServerValue(userName, "DeviceId");
             if (id.Length == 0)
             {
                 string regPath = "Software\\" + ResOr("IDREGPATH", "Brivedor") + "\\" + (userName ?? string.Empty).Trim();
@@ -90,7 +90,7 @@ namespace IDComponent.Utility
             string id = wrapped ? TruncateDeviceId(deviceId) : deviceId;
             string regPath = "Software\\" + ResOr("IDREGPATH", "Brivedor") + "\\" + (userName ?? string.Empty).Trim();
             WriteIntoRegistry("HKEY_CURRENT_USER", regPath, "D_ID", id ?? string.Empty, "String");
-            WriteUserServerProfile("DEVICEID", id, userName);
+            WriteUserServerProfile("DeviceId", id, userName);
             WriteUserServerProfile("ServerRoot", serverRoot, userName);
         }
 
@@ -108,24 +108,26 @@ namespace IDComponent.Utility
                 ? deviceId.Substring(DevicePrefix.Length, deviceId.Length - DevicePrefix.Length - DeviceSuffix.Length) : deviceId;
         }
 
-        /// <summary>The id of this machine, made once and kept in the app-data folder.</summary>
-        public string GetUUID(bool create)
+        private string UuidFolder { get { return JoinPath(APPDATA_PATH, IBCOMMON); } }
+
+        /// <summary>The id of this machine, made once (when asked) and kept in the app-data folder.</summary>
+        public string GetUUID(bool create = true)
         {
-            string file = JoinPath(JoinPath(APPDATA_PATH, IBCOMMON), "machine_uuid.txt");
-            if (File.Exists(file))
-            {
-                string id = File.ReadAllText(file).Trim();
-                if (id.Length > 0) return id;
-            }
+            string id = string.Empty;
+            if (Read_File(UuidFolder, "machine_uuid.txt", new UTF8Encoding(false), ref id) && id.Trim().Length > 0)
+                return id.Trim();
             if (!create) return string.Empty;
-            string uuid = Guid.NewGuid().ToString().ToUpperInvariant();
-            SetUUID(uuid);
-            return uuid;
+            SetUUID(true);
+            Read_File(UuidFolder, "machine_uuid.txt", new UTF8Encoding(false), ref id);
+            return id.Trim();
         }
 
-        public void SetUUID(string uuid)
+        /// <summary>Makes a new machine id when asked to clean the old one or when there is none.</summary>
+        public void SetUUID(bool clean)
         {
-            WriteFile(JoinPath(APPDATA_PATH, IBCOMMON), "machine_uuid.txt", (uuid ?? string.Empty).Trim(), new UTF8Encoding(false));
+            string id = string.Empty;
+            if (clean || !Read_File(UuidFolder, "machine_uuid.txt", new UTF8Encoding(false), ref id) || id.Trim().Length == 0)
+                WriteFile(UuidFolder, "machine_uuid.txt", Guid.NewGuid().ToString().ToUpperInvariant(), new UTF8Encoding(false));
         }
 
         /// <summary>Writes the device of an express/local destination into the destination's DeviceInfo.xml.</summary>
@@ -171,14 +173,20 @@ namespace IDComponent.Utility
         /// <summary>Mobile-only accounts may not back up from a computer (flag set at login).</summary>
         public bool CheckforMobileOnlyAcc(string userName) { return IsSet(ServerValue(userName, "MOBILEONLY")); }
 
-        /// <summary>True when the account is cancelled; the flag value is handed back.</summary>
+        /// <summary>True when the account is cancelled ("C") or expired ("E"): the "ACCSTATUS" flag written at login, handed back.</summary>
         public bool CheckForCancelAccount(string userName, string password, ref string flag)
         {
-            flag = ServerValue(userName, "ACCCANCEL");
-            return IsSet(flag);
+            flag = ServerValue(userName, "ACCSTATUS");
+            return flag == "C" || flag == "E";
         }
 
-        public bool IsSyncEnabled(string userName) { return IsSet(ServerValue(userName, "SYNC")); }
+        /// <summary>The account has a sync user mapped to it ("SYNCUSER" in the server profile's Sync section).</summary>
+        public bool IsSyncEnabled(string userName)
+        {
+            string syncUser = string.Empty;
+            ReadUserProfile(UserFolder(userName), IBWINSERVERINI, "Sync", "SYNCUSER", ref syncUser);
+            return syncUser.Trim().Length > 0;
+        }
 
         public bool IsOptimizedDB(string userName) { return IsSet(ServerValue(userName, "OPTIMIZEDDB")); }
 
@@ -200,18 +208,22 @@ namespace IDComponent.Utility
 
         public void Set2FAValue(string userName, string value) { WriteUserServerProfile("TWOFA", value, userName); }
 
+        /// <summary>Error code of the last failed backup ("LastBackupError" in the server profile); 0 when none.</summary>
         public int GetBackupError(string userName)
         {
-            return int.TryParse(ServerValue(userName, "LASTBACKUPERROR"), out int err) ? err : 0;
+            return int.TryParse(ServerValue(userName, "LastBackupError"), out int err) ? err : 0;
         }
 
-        /// <summary>Status of the last backup: "status|quota" as written after each backup; false when none.</summary>
-        public string GetLastBackupStatus(string userName, out decimal quota, out bool status)
+        /// <summary>
+        /// The last backup from "LastBackupStatus" in the server profile: "&lt;status&gt;|&lt;end time, Unix seconds&gt;"
+        /// with status 0 success, 1 failure, 2 incomplete, 3 missed; time 0 when no backup ran yet.
+        /// </summary>
+        public string GetLastBackupStatus(string userName, out decimal lastTime, out bool success)
         {
-            string value = ServerValue(userName, "LASTBACKUPSTATUS");
+            string value = ServerValue(userName, "LastBackupStatus");
             string[] parts = value.Split('|');
-            status = parts.Length > 0 && parts[0].Trim() == "1";
-            quota = parts.Length > 1 && decimal.TryParse(parts[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal q) ? q : 0;
+            success = parts[0].Trim() == "0";
+            lastTime = parts.Length > 1 && decimal.TryParse(parts[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal t) ? t : 0;
             return value;
         }
         #endregion
@@ -301,31 +313,30 @@ namespace IDComponent.Utility
         }
 
         /// <summary>
-        /// Starts the tray for the profile when the profile is this Windows profile (or none is given);
-        /// false when another profile's tray owns the app.
+        /// The single-profile rule: when the app is locked to one Windows profile ("SingleProfile" in the
+        /// common INI) and this is another profile, that profile's name is handed back and the answer is
+        /// false. Otherwise the tray is started (when not running yet) and the answer is true.
         /// </summary>
         public static bool CheckProfileAndStartTrayExe(ref string profileName)
         {
-            string current = StripSpecialChars(GetCurrentProfilename());
-            if (string.IsNullOrEmpty(profileName))
-                profileName = current;
-            if (!string.Equals(StripSpecialChars(profileName), current, StringComparison.OrdinalIgnoreCase))
+            Util util = new Util(GetLocalPath(), string.Empty);
+            string single = string.Empty;
+            util.ReadUserProfile(JoinPath(util.APPDATA_PATH, util.IBCOMMON), util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "SingleProfile", ref single);
+            single = single.Trim();
+            if (single.Length > 0 && !string.Equals(StripSpecialChars(single), StripSpecialChars(GetCurrentProfilename()), StringComparison.OrdinalIgnoreCase))
+            {
+                profileName = single;
                 return false;
+            }
             string tray = ResOr("StrTrayExeName", "LorsaRel.exe");
-            if (IsExeRunning(tray, false))
-                return true;
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tray);
-            if (!File.Exists(exe))
-                return false;
-            try
+            string self = Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? string.Empty);
+            if (!string.Equals(self, tray, StringComparison.OrdinalIgnoreCase) && !IsExeRunning(tray, false) && File.Exists(exe))
             {
-                System.Diagnostics.Process.Start(exe);
-                return true;
+                try { System.Diagnostics.Process.Start(exe); }
+                catch (Exception ex) { util.Write_Trace("CheckProfileAndStartTrayExe: " + ex.Message); }
             }
-            catch
-            {
-                return false;
-            }
+            return true;
         }
 
         public static bool IsServiceStopped()
