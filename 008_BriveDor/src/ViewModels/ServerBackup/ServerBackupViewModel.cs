@@ -1,68 +1,37 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using BriveDor.ViewModels.BaseViewModels;
-using IDComponent.TCP;
-using IDComponent.Utility;
-
 namespace BriveDor.ViewModels.ServerBackup
 {
     /// <summary>
-    /// Shared view model of the server backup area; its screens write their traces through it and
-    /// hand their backup requests to the service through it.
+    /// The server backup screens' shared state (one instance for the main control and the popup):
+    /// which VMware tabs may be used and whether the VMware host is signed in.
     /// </summary>
-    public partial class ServerBackupViewModel : BaseViewModel
+    public partial class ServerBackupViewModel : BaseViewModels.BaseViewModel
     {
-        private static readonly object padlock = new object();
         private static ServerBackupViewModel instance;
-
-        private ServerBackupViewModel()
-        {
-        }
+        private bool isVMwareRestoreTabEnabled = true;
+        private bool isVMwareLoginSuccess;
 
         public static ServerBackupViewModel Instance
         {
             get
             {
-                lock (padlock)
+                if (instance == null)
                 {
-                    if (instance == null)
-                        instance = new ServerBackupViewModel();
-                    return instance;
+                    instance = new ServerBackupViewModel();
                 }
+                return instance;
             }
         }
 
-        /// <summary>
-        /// Writes the set (its type in BackupSets.xml, its items in the set file) and asks the
-        /// service to run it: a StartBackupSet command whose command line holds the set name, set
-        /// file, user and destination as the service's CommandBuilder.Parse reads them. An empty
-        /// destination means the online (cloud) account. Returns false when the set can't be written
-        /// or the request can't be sent.
-        /// </summary>
-        public bool StartServerBackup(string userName, string setName, BackupSetType setType, List<string> items, string destination)
+        public bool IsVMwareRestoreTabEnabled
         {
-            try
-            {
-                if (!ObjUtil.WriteBackupSetXML(setName, userName, setType) || !ObjUtil.WriteBackupSetContent(setName, userName, items, 0, false, false))
-                    return false;
-                GlobalType.StructParams sp = new GlobalType.StructParams();
-                sp.sUsername = userName;
-                sp.sBksetName = setName;
-                sp.sBksetFile = Util.JoinPath(Util.JoinPath(Util.JoinPath(ObjUtil.APPDATA_PATH, ObjUtil.IBCOMMON), userName), ObjUtil.GetBackupsetFilename(setName, userName) + ".txt");
-                sp.sDestination = destination ?? string.Empty;
-                sp.bIsLocalBackup = !string.IsNullOrEmpty(destination);
-                sp.sProfileUser = Util.GetCurrentProfilename();
-                ObjUtil.Write_UITrace("StartServerBackup: " + setType + " set " + setName + " to " + (sp.bIsLocalBackup ? destination : "online"));
-                TCPClientWrapper.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.StartBackupSet, new CommandBuilder(sp).ToString(),
-                    Process.GetCurrentProcess().Id, Environment.UserName, setName));
-                return true;
-            }
-            catch (Exception ex)
-            {
-                ObjUtil.Write_UITrace("Error in ServerBackupViewModel.StartServerBackup: " + ex.Message);
-                return false;
-            }
+            get { return isVMwareRestoreTabEnabled; }
+            set { isVMwareRestoreTabEnabled = value; RaisePropertyChanged("IsVMwareRestoreTabEnabled"); }
+        }
+
+        public bool IsVMwareLoginSuccess
+        {
+            get { return isVMwareLoginSuccess; }
+            set { isVMwareLoginSuccess = value; RaisePropertyChanged("IsVMwareLoginSuccess"); }
         }
     }
 }
