@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace IDComponent.Utility
@@ -6,8 +5,6 @@ namespace IDComponent.Utility
     /// <summary>Service part of Util: the members the background service calls that no other part holds.</summary>
     public partial class Util
     {
-        private string CommonFolder { get { return JoinPath(APPDATA_PATH, IBCOMMON); } }
-
         /// <summary>Re-checks the items of every signed-in profile's default backup set.</summary>
         public void StartEnumerationForAllBkpSets()
         {
@@ -15,22 +12,6 @@ namespace IDComponent.Utility
             {
                 MFTEnumeration.BackupSetVerifier.Instance.VerifySelection(new MFTEnumeration.EnumReqeuestData { UserName = user.Value, ProfileName = user.Key, BackupSetName = "Default BackupSet_" + user.Key, AppPath = APPDATA_PATH }, false);
             }
-        }
-
-        /// <summary>Identifier of this installation (SystemUUID in the common INI); a new one is made when missing or when bClean asks for it.</summary>
-        public void SetUUID(bool bClean)
-        {
-            string sId = string.Empty;
-            ReadUserProfile(CommonFolder, IBWINIDRIVEINI, ELMERAIDRIVE, "SystemUUID", ref sId);
-            if (bClean || string.IsNullOrEmpty(sId))
-                WriteUserProfile(CommonFolder, IBWINIDRIVEINI, ELMERAIDRIVE, "SystemUUID", Guid.NewGuid().ToString().ToUpperInvariant());
-        }
-
-        public string GetUUID()
-        {
-            string sId = string.Empty;
-            ReadUserProfile(CommonFolder, IBWINIDRIVEINI, ELMERAIDRIVE, "SystemUUID", ref sId);
-            return sId;
         }
     }
 }
