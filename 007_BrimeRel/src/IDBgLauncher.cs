@@ -1051,6 +1051,7 @@ namespace BrimeRel
                                     }
                                     else
                                     {
+                                        IDComponent.BackupRestore.Backup objPrevBackup = objScheduler.LastBackup;
                                         foreach (string sProfile in lstProfileNames)
                                         {
                                             if (bkpSetType == BackupSetType.MySQL || bkpSetType == BackupSetType.ExchangeDatabase || bkpSetType == BackupSetType.SharePointOnline
@@ -1079,6 +1080,10 @@ namespace BrimeRel
                                         {
                                             sLastImmediateSchKey = sSchKey;
                                         }
+                                        // A run that took place tells the clients its result (true = failed).
+                                        IDComponent.BackupRestore.Backup objRun = objScheduler.LastBackup;
+                                        if (objRun != null && !ReferenceEquals(objRun, objPrevBackup))
+                                            IDComponent.TCPIP.Instance.SendMessage(new TCP.BackupRestoreResult(!string.IsNullOrEmpty(objRun.sErrors), objRun.sErrors, string.Empty, "Backup", true, false, objSchVal.username, false) { BackupSetName = objSchVal.BackupsetName });
                                     }
                                 }
                             }
