@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using IDComponent;
 using IDComponent.AppResource;
-using IDComponent.EU;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using Microsoft.Win32;

@@ -1,9 +1,6 @@
 using IDComponent.AppResource;
-using IDComponent.Log;
 using IDComponent.TCP;
 using IDComponent.Utility;
-using Sync.Models;
-using Sync.Services;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

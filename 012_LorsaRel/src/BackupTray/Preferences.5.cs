@@ -6,20 +6,15 @@ using System.Timers;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using IDComponent;
-using IDComponent.SpectreFast;
 using UserControls.Utility;
-using UserControls.Utility.Common;
-using UserControls.UserControls;
 using IDComponent.AppResource;
-using IDComponent.Jobs;
 using IDComponent.Utility;
 using IDComponent.Localization;
 using System.Collections.Concurrent;
-using IDComponent.Compression;
 
 namespace BackupTray
 {
-    public class Preferences : System.Windows.Forms.Form
+    public partial class Preferences : System.Windows.Forms.Form
     {
 #region Methods
 

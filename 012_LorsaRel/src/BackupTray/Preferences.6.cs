@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using IDComponent;
 using IDComponent.Localization;
-using IDComponent.Request;
 using IDComponent.TCP;
 using IDComponent.Utility;
 

@@ -8,11 +8,6 @@ using System.Threading;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using Sync;
-using Sync.UpdateNotification;
-using Sync.Sync1;
-using Sync.Path;
-using SimpleSplash;
-using Backup_Set;
 using BackupTray;
 
 namespace BackupTray

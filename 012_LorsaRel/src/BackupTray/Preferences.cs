@@ -17,7 +17,6 @@ using System.Timers;
 using BackupTray.Properties;
 using IDComponent.Utility;
 
-using SynchedDirUtil;
 using System.Reflection.Emit;
 using Microsoft.Win32;
 

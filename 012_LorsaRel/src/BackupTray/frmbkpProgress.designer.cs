@@ -45,7 +45,7 @@ namespace BackupTray
             this.pic_BWHelp = new System.Windows.Forms.PictureBox();
             this.pic_AutoPauseHelp = new System.Windows.Forms.PictureBox();
             this.lblProgressText = new System.Windows.Forms.Label();
-            this.bufPanel_PauseStop = new BufferedPanel();
+            this.bufPanel_PauseStop = new UserControls.BufferedPanel();
             this.customButton2 = new UserControls.CustomButton();
             this.customButton1 = new UserControls.CustomButton();
             this.progressBarBkp = new UserControls.ProgressBar();
@@ -528,7 +528,7 @@ namespace BackupTray
         private System.Windows.Forms.Label lblFilePath;
         private System.Windows.Forms.Label lblBkpRestProg;
         private System.Windows.Forms.Label lblProgressText;
-        private BufferedPanel bufPanel_PauseStop;
+        private UserControls.BufferedPanel bufPanel_PauseStop;
         private UserControls.ProgressBar progressBarBkp;
         private System.Windows.Forms.Timer timer_BkpProgress;
         private System.Windows.Forms.ToolTip toolTips;
