@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Text;
+using Newtonsoft.Json;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -43,6 +46,28 @@ namespace IDComponent.Utility
             for (int i = 1; File.Exists(JoinPath(folder, fileName)) && i < 1000; i++)
                 fileName = baseName + "_" + i + extension;
             return !File.Exists(JoinPath(folder, fileName));
+        }
+
+        /// <summary>Keeps why an operation stopped (abort code) for the log and the next start.</summary>
+        public void WriteAbortReason(string operation, string code)
+        {
+            WriteintoUTF8file(JoinPath(APPDATA_PATH, IBCOMMON), "abort_" + operation + "_" + StripSpecialChars(GetCurrentProfilename()) + ".txt", code, true);
+        }
+
+        private class TrayExcludeLists
+        {
+            public List<string> Exclude = new List<string>();
+            public List<string> PartialExclude = new List<string>();
+        }
+
+        /// <summary>The exclude items (full and partial, IBCOMMON\ExcludeItems.json), also written to the trace when asked.</summary>
+        public List<string> ReadExcludeItems(bool trace)
+        {
+            string file = FixPath(JoinPath(JoinPath(APPDATA_PATH, IBCOMMON), "ExcludeItems.json"));
+            TrayExcludeLists lists = File.Exists(file) ? JsonConvert.DeserializeObject<TrayExcludeLists>(File.ReadAllText(file)) ?? new TrayExcludeLists() : new TrayExcludeLists();
+            List<string> all = lists.Exclude.Concat(lists.PartialExclude).ToList();
+            if (trace) Write_Trace("Exclude items: " + string.Join("; ", all));
+            return all;
         }
     }
 }

@@ -60,6 +60,7 @@ namespace BackupTray
         /// </summary>
         public bool PauseSync
         {
+            get => m_bIsSyncPaused;
             set
             {
                 m_bIsSyncPaused = value;

@@ -10,7 +10,7 @@ namespace UserControls.Utility
     /// UI texts by key for the WinForms controls, read from the strings resource shipped inside
     /// this library (Resources/Strings.txt, one KEY=Text a line).
     /// </summary>
-    public static class LocalizationUtility
+    public static partial class LocalizationUtility
     {
         private const string ResourceName = "UserControls.Resources.Strings.txt";
 

@@ -1,0 +1,97 @@
+using System.Windows.Forms;
+
+namespace BackupTray
+{
+    /// <summary>The controls that InitializeComponent (Preferences.7.cs) creates.</summary>
+    public partial class Preferences
+    {
+        private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.Panel pnl_TopRight;
+        private System.Windows.Forms.PictureBox pic_Close;
+        private System.Windows.Forms.PictureBox pic_Minimize;
+        private System.Windows.Forms.Label lbl_BlueStrip;
+        private System.Windows.Forms.Label lblTitleProxySettings;
+        private System.Windows.Forms.Label lblAppUsername;
+        private System.Windows.Forms.Label lblChangePswd;
+        private System.Windows.Forms.ContextMenuStrip mnuTray;
+        private System.Windows.Forms.ToolStripMenuItem mnuQuotaUpgrade;
+        private System.Windows.Forms.ToolStripMenuItem mnuReferral;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem5;
+        private System.Windows.Forms.ToolStripMenuItem mnuLaunchBriveDor;
+        private System.Windows.Forms.ToolStripMenuItem mnuBriveDorWebsite;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem4;
+        private System.Windows.Forms.ToolStripMenuItem mnuCheckForUpdate;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
+        private System.Windows.Forms.ToolStripMenuItem mnuProxySettings;
+        private System.Windows.Forms.ToolStripMenuItem mnuSettings;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem6;
+        private System.Windows.Forms.ToolStripMenuItem mnuStatus;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+        private System.Windows.Forms.ToolStripMenuItem mnu_ViewProgress_1;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
+        private System.Windows.Forms.ToolStripMenuItem mnuScheduler;
+        private System.Windows.Forms.ToolStripMenuItem mnuManageAllSchJob;
+        private System.Windows.Forms.ToolStripMenuItem mnu_ViewProgress;
+        private System.Windows.Forms.ToolStripMenuItem mnuPauseBackup;
+        private System.Windows.Forms.ToolStripMenuItem mnuStopSchBackup;
+        private System.Windows.Forms.ToolStripMenuItem mnuDisableBackupSch;
+        private System.Windows.Forms.ToolStripMenuItem mnuBackupNow;
+        private System.Windows.Forms.ToolStripMenuItem mnuEditScheduler;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem mnuCDP;
+        private System.Windows.Forms.ToolStripMenuItem mnuWebManagement;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
+        private System.Windows.Forms.ToolStripMenuItem mnuBriveDorSync;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem2;
+        private System.Windows.Forms.ToolStripMenuItem mnuViewLogs_TrayCMItem;
+        private System.Windows.Forms.ToolStripMenuItem mnuSendErrReport;
+        private System.Windows.Forms.ToolStripMenuItem mnuHelp;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem3;
+        private System.Windows.Forms.ToolStripMenuItem mnuQuit;
+        private System.Windows.Forms.NotifyIcon notifyIconTray;
+        private System.Windows.Forms.ToolTip toolTip1;
+        private System.Windows.Forms.PictureBox pic_TopSeparator;
+        private System.Windows.Forms.ToolTip toolTips;
+        private System.Windows.Forms.PictureBox pictHelp;
+        private System.Windows.Forms.Timer timer_NotificMsg;
+        private System.Windows.Forms.ImageList imglstTrayIcons;
+        private System.Windows.Forms.Timer timer_ReadSchData;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel1;
+        private UserControls.CustomButton btnUpgrade;
+        private System.Windows.Forms.ComboBox cmbChooseLanguages;
+        private System.Windows.Forms.Label lblChooseLang;
+        private System.Windows.Forms.Label lbl_TabControlPatch;
+        private System.Windows.Forms.Panel panelNetwork;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel9;
+        private System.Windows.Forms.TextBox txtProxyPassword;
+        private System.Windows.Forms.Label lblProxyPassword;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel8;
+        private System.Windows.Forms.TextBox txtProxyUsername;
+        private System.Windows.Forms.Label lblProxyUsername;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel10;
+        private System.Windows.Forms.Label lblServer;
+        private System.Windows.Forms.TextBox txtProxyServer;
+        private System.Windows.Forms.Label lblPort;
+        private System.Windows.Forms.TextBox txtProxyPort;
+        private System.Windows.Forms.CheckBox chkProxyAuthenticate;
+        private System.Windows.Forms.PictureBox pictProxy;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel2;
+        private System.Windows.Forms.RadioButton rbNoProxy;
+        private System.Windows.Forms.RadioButton rbAuto;
+        private System.Windows.Forms.RadioButton rbManual;
+        private System.Windows.Forms.Panel pnl_Title;
+        private System.Windows.Forms.PictureBox picClose;
+        private System.Windows.Forms.Label lblTitleProxy;
+        private System.Windows.Forms.PictureBox pictBoxLogo;
+        private System.Windows.Forms.Label lblTitleMessage;
+        private UserControls.CustomButton btnProxyOk;
+        private UserControls.BufferedFlowLayoutPanel updateFlowPanel;
+        private System.Windows.Forms.PictureBox pict_Logo;
+        private System.Windows.Forms.Label lbl_Version_Pref;
+        private UserControls.CustomButton btnCheckUpdate;
+        private System.Drawing.Size ClientSize;
+        private System.Drawing.Font Font;
+        private System.Drawing.Size MaximumSize;
+        private System.Drawing.Size MinimumSize;
+    }
+}
