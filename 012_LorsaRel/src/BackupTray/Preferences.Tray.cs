@@ -357,6 +357,7 @@ namespace BackupTray
             BindLanguages();
             LoadPreferences();
             LoadProxyDetails();
+            RefreshQuota();
             timer_ReadSchData.Start();
             timer_NotificMsg.Start();
         }
@@ -512,9 +513,31 @@ namespace BackupTray
             bSummaryPending = false;
             if (frmProgress.Visible)
                 frmProgress.Hide();
+            RefreshQuota();
             string next = GetNextImmediateSchedulerData(sSummaryUser);
             if (bShowDesktopNotification)
                 ShowBackupNotificationScreen(ref frmNotifyBackupStatus, sSummaryUser, nSummaryTotal, nSummarySynced, nSummaryFailed, nSummaryBackedUp, next, LocalizationUtility.GetLocalizedMessage("MSG_LOG_OPTYPE_1"), false);
+        }
+
+        /// <summary>
+        /// The logged-in user's quota through the engine (written to the profile as USPACEBYTES);
+        /// while it is full the tray icon flashes (quotatimer), else the icon follows the schedulers.
+        /// </summary>
+        private void RefreshQuota()
+        {
+            if (string.IsNullOrEmpty(sUserName))
+                return;
+            new Forms.EVSGetTrayQuota(sUserName, LOCALPATH, FILEPATHNAME).cont_GetQuota(true);
+            if (CheckforQuotaExceed(sUserName))
+            {
+                quotatimer.Start();
+            }
+            else
+            {
+                quotatimer.Stop();
+                bOverQuotaIcon = false;
+                UpdateTrayIcon();
+            }
         }
 
         private void timer_ReadSchData_Tick(object sender, EventArgs e)

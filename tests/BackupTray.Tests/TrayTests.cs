@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BackupTray;
+using IDComponent;
+using IDComponent.TCP;
+using IDComponent.Utility;
+using Xunit;
+
+namespace BackupTray.Tests
+{
+    /// <summary>
+    /// The service's TCP server on a free port of this machine, and the tray form built and run on
+    /// its own UI thread (as Program.Main runs it), so the tray's TCP client connects to the server.
+    /// </summary>
+    public class TrayFixture : IDisposable
+    {
+        public Preferences Tray;
+        private readonly Thread ui;
+
+        public TrayFixture()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            TCPIP.Instance.Start();
+            ManualResetEvent ready = new ManualResetEvent(false);
+            ui = new Thread(() =>
+            {
+                Tray = new Preferences("min", new Mutex(true));
+                IntPtr handle = Tray.Handle;
+                ready.Set();
+                Application.Run();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            ready.WaitOne();
+        }
+
+        public T Ui<T>(Func<T> f) { return (T)Tray.Invoke(f); }
+
+        public object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        }
+
+        public void Call(object owner, string name, params object[] args)
+        {
+            Ui<object>(() => owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, args));
+        }
+
+        public void Dispose()
+        {
+            Tray.BeginInvoke(new MethodInvoker(Application.ExitThread));
+        }
+    }
+
+    public class TrayTests : IClassFixture<TrayFixture>
+    {
+        private readonly TrayFixture fx;
+
+        public TrayTests(TrayFixture fx) { this.fx = fx; }
+
+        private static T Await<T>(Func<T> poll) where T : class
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                T value = poll();
+                if (value != null)
+                    return value;
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        private T Received<T>(Action act, Func<T, bool> match) where T : TCPMessage
+        {
+            T received = null;
+            MessageReceivedEventHandler handler = (s, m) => { if (m is T t && match(t)) received = t; };
+            TCPIP.Instance.MessageReceived += handler;
+            try
+            {
+                act();
+                return Await(() => received);
+            }
+            finally
+            {
+                TCPIP.Instance.MessageReceived -= handler;
+            }
+        }
+
+        [Fact]
+        public void TrayMenuDisablesThenEnablesTheSchedulersAtTheService()
+        {
+            Assert.NotNull(Await(() => TCPClientWrapper.Instance.IsConnected ? "up" : null));
+            TCPCommand first = Received<TCPCommand>(() => fx.Call(fx.Tray, "mnuDisableBackupSch_Click", null, EventArgs.Empty), c => c.Command == Commands.SCHEDULER_DEACTIVATION);
+            Assert.NotNull(first);
+            TCPCommand second = Received<TCPCommand>(() => fx.Call(fx.Tray, "mnuDisableBackupSch_Click", null, EventArgs.Empty), c => c.Command == Commands.SCHEDULER_DEACTIVATION);
+            Assert.NotNull(second);
+            Assert.NotEqual(first.Contents, second.Contents);
+            Assert.False(second.IsProfileSpecific);
+            var cached = (System.Collections.Generic.Dictionary<string, string>)fx.Field(fx.Tray, "IniParams");
+            Assert.Equal(second.Contents, cached["DisableAllSchdulers"]);
+        }
+
+        [Fact]
+        public void ProgressFromTheServiceShowsInTheProgressFormWhichPausesTheJob()
+        {
+            Assert.NotNull(Await(() => TCPClientWrapper.Instance.IsConnected ? "up" : null));
+            TCPClientWrapper.Instance.SendMessage(new TCPCommand(Commands.TrayCommand, "TRAY"));
+            Thread.Sleep(300);
+            frmbkpProgress progress = (frmbkpProgress)fx.Field(fx.Tray, "frmProgress");
+            UserControls.ProgressBar bar = (UserControls.ProgressBar)fx.Field(progress, "progressBarBkp");
+            TCPIP.Instance.SendMessage(new ProgressResponse("", "1::<item desc=\"Backup\" fname=\"a.txt\" size=\"5\" totpers=\"40\" telapse=\"00:00:05\" tleft=\"00:00:10\" cumsize=\"2\" totrfsize=\"5\" trfrate=\"1 KB/s\"/>", OpType.BkpScheduled, "bob", ""));
+            Assert.NotNull(Await(() => fx.Ui(() => bar.Value) == 40 ? "shown" : null));
+            Assert.Equal("40%", fx.Ui(() => ((Label)fx.Field(progress, "lblProgPerc")).Text));
+
+            PauseCommand pause = Received<PauseCommand>(() => fx.Ui(() => { ((Button)fx.Field(progress, "customButton1")).PerformClick(); return 0; }), p => p.Pausetype == PauseType.PC_Bkp_Rest_Pause);
+            Assert.NotNull(pause);
+            Assert.Equal("1", pause.Contents);
+            Assert.Equal("bob", pause.UserName);
+        }
+
+        [Fact]
+        public void ProxyPanelSavesAManualProxy()
+        {
+            Util util = new Util(Util.GetLocalPath(), string.Empty);
+            string localPath = (string)fx.Field(fx.Tray, "LOCALPATH"), common = (string)fx.Field(fx.Tray, "IBCOMMON"), ini = (string)fx.Field(fx.Tray, "IBWINIDRIVEINI");
+            fx.Ui(() =>
+            {
+                ((RadioButton)fx.Field(fx.Tray, "rbManual")).Checked = true;
+                ((TextBox)fx.Field(fx.Tray, "txtProxyServer")).Text = "proxy.test";
+                ((TextBox)fx.Field(fx.Tray, "txtProxyPort")).Text = "3128";
+                return 0;
+            });
+            fx.Call(fx.Tray, "btnProxyOk_Click", null, EventArgs.Empty);
+            string type = "", name = "", port = "";
+            util.ReadUserProfile(localPath + common + "\\", ini, "Proxy", "ProxyType", ref type);
+            util.ReadUserProfile(localPath + common + "\\", ini, "Proxy", "ProxyName", ref name);
+            util.ReadUserProfile(localPath + common + "\\", ini, "Proxy", "ProxyPort", ref port);
+            Assert.Equal(new[] { "Manual", "proxy.test", "3128" }, new[] { type, name, port });
+        }
+
+        [Fact]
+        public void ProxyPortRefusesLettersAsTyped()
+        {
+            KeyPressEventArgs letter = new KeyPressEventArgs('x'), digit = new KeyPressEventArgs('8');
+            fx.Call(fx.Tray, "txtProxyPort_KeyPress", null, letter);
+            fx.Call(fx.Tray, "txtProxyPort_KeyPress", null, digit);
+            Assert.True(letter.Handled);
+            Assert.False(digit.Handled);
+        }
+    }
+
+    /// <summary>The quota through the engine stand-in, on an account of a test folder.</summary>
+    public class QuotaTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "tray-quota-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void QuotaIsWhatTheEngineReportsForTheAccount()
+        {
+            string appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
+            string exePath = AppDomain.CurrentDomain.BaseDirectory;
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            Directory.CreateDirectory(Path.Combine(root, "account", "quser", "data", "docs"));
+            File.WriteAllText(Path.Combine(root, "account", "quser", "data", "docs", "a.txt"), "1234567");
+            Util util = new Util(appPath, exePath);
+            util.WriteintoUTF8file(appPath + "IBCOMMON\\quser\\", "quser.txt", Util.EncryptPwd("secret"), true);
+
+            new BackupTray.Forms.EVSGetTrayQuota("quser", appPath, exePath).cont_GetQuota(true);
+
+            string used = "";
+            util.ReadUserProfile(appPath + IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBCOMMON") + "\\quser", IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBWINSERVERINI"), IDComponent.AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE"), "USPACEBYTES", ref used);
+            Assert.Equal("7", used);
+        }
+    }
+}
