@@ -121,7 +121,7 @@ namespace BackupTray.Tests
             Assert.NotNull(Await(() => fx.Ui(() => bar.Value) == 40 ? "shown" : null));
             Assert.Equal("40%", fx.Ui(() => ((Label)fx.Field(progress, "lblProgPerc")).Text));
 
-            PauseCommand pause = Received<PauseCommand>(() => fx.Ui(() => { ((Button)fx.Field(progress, "customButton1")).PerformClick(); return 0; }), p => p.Pausetype == PauseType.PC_Bkp_Rest_Pause);
+            PauseCommand pause = Received<PauseCommand>(() => fx.Call(progress, "pictBkpPauseRes_Click", null, EventArgs.Empty), p => p.Pausetype == PauseType.PC_Bkp_Rest_Pause);
             Assert.NotNull(pause);
             Assert.Equal("1", pause.Contents);
             Assert.Equal("bob", pause.UserName);
