@@ -10,7 +10,7 @@ using System.Diagnostics.Eventing;
 using System.Security.Cryptography.X509Certificates;
 using System.Diagnostics.Eventing.Reader;
 using System.Windows.Controls;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Runtime.CompilerServices;
 using System.Net.NetworkInformation;
 using IDUserControlLib.ViewModels.MessageBoxServices;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Threading.Tasks;
 using System.ComponentModel;
 using IDComponent.Utility;
