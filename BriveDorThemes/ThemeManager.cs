@@ -1,57 +1,79 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
+using Microsoft.Win32;
 
 namespace BriveDorThemes
 {
-    public delegate void ThemeChangedHandler(Themes currTheme);
-
     /// <summary>
-    /// The current theme of the WPF programs: its colours stand in the application's resources
-    /// (keys "ThemeBackground"/"ThemeForeground"), windows take them, and ThemeChanged tells open
-    /// views to refresh.
+    /// Follows the Windows app colour setting (light or dark): puts the matching resource
+    /// dictionary into the application's resources, colours windows with it, and tells
+    /// listeners when the user switches.
     /// </summary>
     public class ThemeManager
     {
+        private const string PersonalizeKey = @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize";
+
+        private ResourceDictionary currentDictionary;
+
+        private ThemeManager()
+        {
+        }
+
+        public delegate void ThemeChangedEventHandler(Themes currTheme);
+
         public static ThemeManager Instance { get; private set; }
 
-        public event ThemeChangedHandler ThemeChanged;
+        public event ThemeChangedEventHandler ThemeChanged;
 
         public Themes CurrentTheme { get; private set; }
 
-        /// <summary>Creates the manager with the light theme and puts its colours into the application's resources.</summary>
+        /// <summary>Loads the theme of the current Windows setting and starts following its changes.</summary>
         public static void Initialize()
         {
-            if (Instance == null)
-                Instance = new ThemeManager();
-            Instance.ApplyTheme(Themes.Light);
+            if (Instance != null)
+                return;
+            Instance = new ThemeManager();
+            Instance.Apply(ReadSystemTheme());
+            SystemEvents.UserPreferenceChanged += (s, e) =>
+            {
+                if (e.Category == UserPreferenceCategory.General && ReadSystemTheme() != Instance.CurrentTheme)
+                    Application.Current?.Dispatcher.Invoke(() => Instance.Apply(ReadSystemTheme()));
+            };
         }
 
-        /// <summary>Switches the theme, updates the application's resources and raises ThemeChanged.</summary>
-        public void ApplyTheme(Themes theme)
+        /// <summary>Colours the window with the current theme, now and after each switch.</summary>
+        public void ApplyThemeToWindow(Window window)
+        {
+            window.SetResourceReference(Control.BackgroundProperty, "WindowBackgroundBrush");
+            window.SetResourceReference(Control.ForegroundProperty, "WindowForegroundBrush");
+        }
+
+        private void Apply(Themes theme)
         {
             CurrentTheme = theme;
-            if (Application.Current != null)
+            var dictionary = new ResourceDictionary
             {
-                ResourceDictionary colours = new ResourceDictionary
-                {
-                    ["ThemeBackground"] = new SolidColorBrush(theme == Themes.Dark ? Color.FromRgb(32, 32, 32) : Colors.White),
-                    ["ThemeForeground"] = new SolidColorBrush(theme == Themes.Dark ? Colors.White : Color.FromRgb(32, 32, 32))
-                };
-                Application.Current.Resources.MergedDictionaries.Clear();
-                Application.Current.Resources.MergedDictionaries.Add(colours);
+                Source = new Uri("pack://application:,,,/BriveDorThemes;component/Themes/" + theme + ".xaml", UriKind.Absolute)
+            };
+            var resources = Application.Current?.Resources;
+            if (resources != null)
+            {
+                if (currentDictionary != null)
+                    resources.MergedDictionaries.Remove(currentDictionary);
+                resources.MergedDictionaries.Add(dictionary);
             }
+            currentDictionary = dictionary;
             ThemeChanged?.Invoke(theme);
         }
 
-        /// <summary>Gives a window the theme's background and foreground.</summary>
-        public void ApplyThemeToWindow(Window window)
+        /// <summary>Dark when Windows is set to dark app mode (AppsUseLightTheme = 0).</summary>
+        private static Themes ReadSystemTheme()
         {
-            if (window == null || Application.Current == null)
-                return;
-            window.SetResourceReference(Control.BackgroundProperty, "ThemeBackground");
-            window.SetResourceReference(Control.ForegroundProperty, "ThemeForeground");
+            using (var key = Registry.CurrentUser.OpenSubKey(PersonalizeKey))
+            {
+                return key?.GetValue("AppsUseLightTheme") is int light && light == 0 ? Themes.Dark : Themes.Light;
+            }
         }
     }
 }

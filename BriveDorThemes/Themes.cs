@@ -1,6 +1,6 @@
 namespace BriveDorThemes
 {
-    /// <summary>The application's colour themes.</summary>
+    /// <summary>Colour schemes of the applications.</summary>
     public enum Themes
     {
         Light,
