@@ -15,9 +15,6 @@ namespace UserControls
             set { BackColor = value; }
         }
 
-        /// <summary>Where the progress text is drawn, relative to the bar.</summary>
-        public Point ProgressTextLocation { get; set; }
-
         /// <summary>A bar that ran into a limit (quota) is painted red.</summary>
         public bool RedEnd
         {
