@@ -8,7 +8,7 @@ namespace IDUserControlLib.ViewModels.BaseViewModels
     /// What every view model shares: the utility object for traces and profile access, and
     /// property change notification.
     /// </summary>
-    public class CommonProperties : INotifyPropertyChanged
+    public partial class CommonProperties : INotifyPropertyChanged
     {
         public CommonProperties()
         {

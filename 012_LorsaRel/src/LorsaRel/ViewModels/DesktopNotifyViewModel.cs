@@ -1,3 +1,4 @@
+using AppResource = IDComponent.AppResource;
 using IDComponent.TCP;
 using IDUserControlLib.ViewModels.Utility;
 using LorsaRel.ViewModels.TCP;
