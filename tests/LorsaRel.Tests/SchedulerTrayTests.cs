@@ -1,0 +1,64 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using IDComponent;
+using IDComponent.TCP;
+using LorsaRel.ViewModels.Utility;
+using LorsaRel.View_Models;
+using Xunit;
+
+namespace LorsaRel.Tests
+{
+    /// <summary>The WPF tray's scheduler logic (no WPF needed) against the service's TCP server on this machine.</summary>
+    public class SchedulerTrayTests
+    {
+        static SchedulerTrayTests()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            TCPIP.Instance.Start();
+        }
+
+        private static T Await<T>(Func<T> poll) where T : class
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                T value = poll();
+                if (value != null)
+                    return value;
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void PauseThenResumeOfTheScheduledJobReachTheService()
+        {
+            SchedulerTrayHelper helper = TrayViewModelService.Instance.SchedulerHelper;
+            TCPCommand received = null;
+            MessageReceivedEventHandler handler = (s, m) => { if (m is TCPCommand c && c.Command == Commands.UPDATE_SCH_PAUSESTATUS) received = c; };
+            TCPIP.Instance.MessageReceived += handler;
+            try
+            {
+                Assert.NotNull(Await(() => TCPClientWrapper.Instance.IsConnected ? "up" : null));
+                TrayViewModelService.Instance.UpdateScheduledPauseVisible = true;
+                TrayViewModelService.Instance.UpdateSchPauseEnable = true;
+                helper.PauseResumeScheduledJobs();
+                Assert.NotNull(Await(() => received));
+                Assert.Equal("1", received.Contents);
+                Assert.Equal("1", helper.IniParams["PauseStatus"]);
+
+                helper.PauseResumeScheduledJobs();
+                Assert.Equal("0", helper.IniParams["PauseStatus"]);
+                Assert.True(TrayViewModelService.Instance.UpdateSchPauseEnable);
+            }
+            finally
+            {
+                TCPIP.Instance.MessageReceived -= handler;
+            }
+        }
+    }
+}
