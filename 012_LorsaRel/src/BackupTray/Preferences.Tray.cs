@@ -148,11 +148,12 @@ namespace BackupTray
                 new Parser().XMLParser(strData, ref attribs, optype);
                 if (optype == (int)IDComponent.TCP.ProgressType.BACKUP_SUMMARY)
                 {
-                    // A summary has the counts of the whole run in its item.
-                    nSummaryTotal = ToLong(strData, "totfiles");
-                    nSummarySynced = ToLong(strData, "syncfiles");
-                    nSummaryFailed = ToLong(strData, "errfiles");
-                    nSummaryBackedUp = ToLong(strData, "bkdfiles");
+                    // A summary has the counts of the whole run in its item, named as in the session
+                    // record of a finished operation (total, transferred, skipped, failed).
+                    nSummaryTotal = ToLong(strData, "total");
+                    nSummarySynced = ToLong(strData, "skipped");
+                    nSummaryFailed = ToLong(strData, "failed");
+                    nSummaryBackedUp = ToLong(strData, "transferred");
                     sSummaryUser = attribs.fUserName;
                     bSummaryPending = true;
                     AddToIniParams("SCHJOBSTARTED", "0");
