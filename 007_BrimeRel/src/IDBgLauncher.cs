@@ -4,6 +4,7 @@ using IDComponent.Scheduler;
 using IDComponent.Utility;
 using BrimeRel.RemoteManage;
 using RemoteManagement;
+using RemoteManageUtil = RemoteManagement.RemoteManageUtil;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -166,6 +167,7 @@ namespace BrimeRel
         {
             try
             {
+                IDComponent.TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(localPath, ExePath).Run;
                 IDComponent.TCPIP.Instance.Start();
             }
             catch (Exception Ex)
@@ -718,7 +720,7 @@ namespace BrimeRel
                 bool bdiscoveryrun = false;
                 foreach (KeyValuePair<string, string> user in objLoggedInUserProfileDict)
                 {
-                    if (!string.IsNullOrEmpty(objUtil.GetDeviceId(user.Value, false, ref bdiscoveryrun)))
+                    if (!string.IsNullOrEmpty(objUtil.GetDeviceId(user.Value, false, out bdiscoveryrun)))
                     {
                         objUtil = new Utility.Util(localPath, ExePath, user.Key);
                         objLastIndexFinder.ExecuteLastIndexCommand(user.Value, user.Key);
@@ -1049,6 +1051,7 @@ namespace BrimeRel
                                     }
                                     else
                                     {
+                                        IDComponent.BackupRestore.Backup objPrevBackup = objScheduler.LastBackup;
                                         foreach (string sProfile in lstProfileNames)
                                         {
                                             if (bkpSetType == BackupSetType.MySQL || bkpSetType == BackupSetType.ExchangeDatabase || bkpSetType == BackupSetType.SharePointOnline
@@ -1077,6 +1080,10 @@ namespace BrimeRel
                                         {
                                             sLastImmediateSchKey = sSchKey;
                                         }
+                                        // A run that took place tells the clients its result (true = failed).
+                                        IDComponent.BackupRestore.Backup objRun = objScheduler.LastBackup;
+                                        if (objRun != null && !ReferenceEquals(objRun, objPrevBackup))
+                                            IDComponent.TCPIP.Instance.SendMessage(new TCP.BackupRestoreResult(!string.IsNullOrEmpty(objRun.sErrors), objRun.sErrors, string.Empty, "Backup", true, false, objSchVal.username, false) { BackupSetName = objSchVal.BackupsetName });
                                     }
                                 }
                             }
