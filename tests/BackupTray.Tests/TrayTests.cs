@@ -145,6 +145,9 @@ namespace BackupTray.Tests
             util.ReadUserProfile(localPath + common + "\\", ini, "Proxy", "ProxyName", ref name);
             util.ReadUserProfile(localPath + common + "\\", ini, "Proxy", "ProxyPort", ref port);
             Assert.Equal(new[] { "Manual", "proxy.test", "3128" }, new[] { type, name, port });
+            // the tray's settings live in the user's app data: back to no proxy
+            fx.Ui(() => { ((RadioButton)fx.Field(fx.Tray, "rbNoProxy")).Checked = true; return 0; });
+            fx.Call(fx.Tray, "btnProxyOk_Click", null, EventArgs.Empty);
         }
 
         [Fact]
