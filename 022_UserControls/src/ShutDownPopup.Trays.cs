@@ -4,12 +4,11 @@ using System.Windows.Forms;
 namespace UserControls
 {
     /// <summary>
-    /// Small always-on-top notice shown while the computer shuts down with a job still running;
-    /// the owner sets the text with ShowMessage and hides it again.
+    /// Small always-on-top notice for the computer shutting down while a job still runs.
     /// </summary>
     public class ShutDownPopup : Form
     {
-        private readonly Label lblMessage = new Label { Name = "lblMessage", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
+        private readonly Label lblMessage = new Label { Name = "lblMessage", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Text = "MSG_SHUTDOWN_JOB_RUNNING" };
 
         public ShutDownPopup()
         {
@@ -20,12 +19,6 @@ namespace UserControls
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(360, 90);
             Controls.Add(lblMessage);
-        }
-
-        public void ShowMessage(string message)
-        {
-            lblMessage.Text = message;
-            Show();
         }
     }
 }

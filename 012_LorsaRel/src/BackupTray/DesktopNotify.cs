@@ -35,9 +35,7 @@ namespace BackupTray
         public ProgressType ProgressType { get; set; } = ProgressType.Backup;
 
         /// <summary>The panel the last InitialPanelSettings call chose.</summary>
-        public string PanelName { get; private set; } = string.Empty;
-
-        public string Message => lblMessage.Text;
+        private string PanelName = string.Empty;
 
         public void SetUserName(string strUserName)
         {
