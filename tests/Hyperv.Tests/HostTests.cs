@@ -63,4 +63,45 @@ public class HostTests
         Assert.True(vmbackup.GetIncrementalChanges(disk, 128 * 1024, rct, ref nchange));
         Assert.False(nchange);
     }
+
+    static string Export(string vmid, string disk, out string set)
+    {
+        set = Path.Combine(Path.GetTempPath(), "hvset_" + Path.GetRandomFileName());
+        string status = "";
+        new vmbackup().exportsnapshot("web", vmid, Path.Combine(set, "configuration"), Path.Combine(set, "Hypervbackup.ini"), ref status);
+        File.Copy(disk, Path.Combine(set, "web.vhdx"));
+        return Path.Combine(set, "configuration", "web", "Virtual Machines", vmid + ".vmcx");
+    }
+
+    [Fact]
+    public void RestoreAsNewVmCopiesTheDisksUnderANewIdAndRenamesItBesideTheOriginal()
+    {
+        string vmid = NewVm(out string disk);
+        string vmcx = Export(vmid, disk, out string set);
+        string dest = Path.Combine(set, "restored");
+        string newid = "", error = "";
+
+        Assert.True(new vmbackup().power_vmrestore_newid(set, vmid, "web", vmcx, set, dest, dest, ref newid, ref error), error);
+        Assert.NotEqual(vmid, newid, StringComparer.OrdinalIgnoreCase);
+        var chains = new Hashtable();
+        vmbackup.GetVMMachinesvhdrecursive("web_Restored", newid.ToUpperInvariant(), ref chains);
+        Assert.Equal(Path.Combine(dest, "web.vhdx"), chains.Keys.Cast<string>().Single());
+    }
+
+    [Fact]
+    public void RestoreAsSameVmIsRefusedWhileItExistsAndRegistersItOnceRemoved()
+    {
+        string vmid = NewVm(out string disk);
+        string vmcx = Export(vmid, disk, out string set);
+        string error = "";
+
+        Assert.False(new vmbackup().power_vmrestore_sameconfig(vmcx, ref error));
+        Assert.Contains("already exists", error);
+        vmbackup.remove_vm_new(vmid, "web");
+        error = "";
+        Assert.True(new vmbackup().power_vmrestore_sameconfig(vmcx, ref error), error);
+        var chains = new Hashtable();
+        vmbackup.GetVMMachinesvhdrecursive("web", vmid, ref chains);
+        Assert.Equal(disk, chains.Keys.Cast<string>().Single());
+    }
 }
