@@ -23,8 +23,8 @@ namespace RemoteManagement.RemoteManageUtil
             string serverResponse = string.Empty;
             try
             {
-                Util objutill = new Util(Util.GetLocalPath(), Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
-                IDComponent.Connect.HttpConnect httpconnect = new IDComponent.Connect.HttpConnect(Util.GetLocalPath(), Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
+                Util objutill = new Util(Util.GetLocalPath(), Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location));
+                IDComponent.Connect.HttpConnect httpconnect = new IDComponent.Connect.HttpConnect(Util.GetLocalPath(), Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location));
                 // Status is true only when the post returns 0.
                 dbResult.Status = httpconnect.HttpWebManagePost(serverip + ":443", "/" + WebManageConstants.EVSNOTIFY_REST + "/" + (read ? "sub" : "push") + "?", "endpoint=" + dbpath + "&data=" + request, objutill.GetProxyStatus(),method:"POST", serverResponse:ref serverResponse) == 0;
 

@@ -55,7 +55,7 @@ namespace RemoteManagement.RemoteManageUtil
         private DBReadWrite()
         {
             APPPATH = Util.GetLocalPath();
-            EXEPATH = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            EXEPATH = Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
             // Adds a trailing separator so Util gets a directory path it can append file names to.
             if (!EXEPATH.EndsWith("\\"))
             {
@@ -191,6 +191,12 @@ namespace RemoteManagement.RemoteManageUtil
                     DBWebsock web = new DBWebsock();
                     result = web.StartWebsock("wss://" + ip + ":" + portno + "/" + WebManageConstants.EVSNOTIFY_WS + WebManageConstants.EVSNOTIFYDB + dbpath, Util.ConvertToBase64(data), request.token);
                     weishinser = UpdateServerTimeisCalledFrom.DBWebsock;
+                    if (!result.Status && (result.Data == null || result.Data.ToString() != "4009"))
+                    {
+                        //REST fallback when the socket fails
+                        result = new DBHttpCall().PostHttpCall(ip, portno, dbpath, request.channeltype == DBChannelType.read, Util.ConvertToBase64(data));
+                        weishinser = UpdateServerTimeisCalledFrom.DBRestAPI;
+                    }
                     // "4009" is the text both transports put in Data on an authentication failure.
                     // Without a subscriber it counts as an ordinary failure.
                     if (result.Data != null && result.Data.ToString() == "4009" && UpdateWebsockServerToken != null)

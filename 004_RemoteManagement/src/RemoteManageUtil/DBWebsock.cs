@@ -39,7 +39,7 @@ namespace RemoteManagement.RemoteManageUtil
                 cookies.Add(new KeyValuePair<string, string>("st", token));
                 string Domain = new Uri(endpoint).Host;
                 string APPPATH = Util.GetLocalPath();
-                string EXEPATH = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+                string EXEPATH = Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
 
                 //Cert authentication register
                 WebsockCertValidation.Register(new HttpConnect(APPPATH, EXEPATH), Domain);

@@ -173,6 +173,7 @@ namespace RemoteManagement.Websock
                 if (UserName.ToLowerInvariant() != UsernameforChannel.ToLowerInvariant())
                     headers.Add(new KeyValuePair<string, string>("cnameb64", Util.ConvertToBase64forWebsockURL(UserName)));
                 headers.Add(new KeyValuePair<string, string>("st", serverToken.Token));
+                WebsockCertValidation.Register(new HttpConnect(APPPATH, EXEPATH), ServerIP);
 
                 websocket = new WebSocket4Net.WebSocket(wsURL, string.Empty, null, headers, null, "https://www.brivedor.example", WebSocketVersion.None, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls);
                 if (!IsOnlytoSend)

@@ -87,6 +87,8 @@ namespace BrimeRel.RemoteManage
                     SytemUUID = objUtil.GetUUID(),
                     TokenServerTime = new ServerTime(APPPATH, EXEPATH, sUserName)
                 };
+                // The channel's token is the server time: fetched before the socket opens.
+                channelParams.TokenServerTime.StartServerTime(sServer, sPort, true);
                 webSockClient = new WebSocketClient(channelParams);
                 webSockClient.DataReceived += OnDataReceived;
                 webSockClient.JsonRequestReceived += OnJsonRequestReceived;
