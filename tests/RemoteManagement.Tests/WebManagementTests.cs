@@ -5,9 +5,12 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using BrimeRel;
 using BrimeRel.RemoteManage;
 using IDComponent.AppResource;
 using IDComponent.Connect;
+using IDComponent.Scheduler;
+using IDComponent.TCP;
 using IDComponent.Utility;
 using Newtonsoft.Json.Linq;
 using RemoteManageServer;
@@ -116,6 +119,32 @@ namespace RemoteManagement.Tests
                 lock (server.Received) answer = server.Received.First(m => (string)m["bid"] == "b1");
                 Assert.Equal("settings", (string)answer["channeltype"]);
                 Assert.Equal("1", (string)answer["content"]["chk_cdp"]);
+
+                // A schedule read answers with the profile's schedule records.
+                new SchBackup(appPath, exePath).WriteSchData(new GlobalType.Scheduledval { ProfileUser = Profile, BackupsetName = "Default BackupSet_" + Profile, ScheduledForDay = SchBackup.DAILY, Nexttransfer = DateTime.Now.AddHours(1).ToString(SchBackup.SCH_TIME_FORMAT) }, User, false, false, true);
+                server.Send("getscheduler", null, "b2");
+                WaitFor(() => { lock (server.Received) return server.Received.Any(m => (string)m["bid"] == "b2"); });
+                lock (server.Received) answer = server.Received.First(m => (string)m["bid"] == "b2");
+                Assert.Equal("scheduler", (string)answer["channeltype"]);
+                Assert.Equal("Default BackupSet_" + Profile, (string)answer["content"][0]["BackupsetName"]);
+
+                // A backup request becomes the backup command for the service's job runner.
+                ApplicationCommand received = null;
+                using (ManualResetEvent got = new ManualResetEvent(false))
+                {
+                    IDComponent.TCPIP.Instance.ApplicationCommandProcessor = (profile, command) => { received = command; got.Set(); return null; };
+                    try
+                    {
+                        server.Send("backup", "Default BackupSet_" + Profile, null);
+                        Assert.True(got.WaitOne(20000));
+                    }
+                    finally
+                    {
+                        IDComponent.TCPIP.Instance.ApplicationCommandProcessor = null;
+                    }
+                }
+                Assert.Equal(ApplicationCommands.Backup, received.Command);
+                Assert.Equal("Default BackupSet_" + Profile, CommandBuilder.Parse(received.CommandLine).sBksetName);
             }
         }
 

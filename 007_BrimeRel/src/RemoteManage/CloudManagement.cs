@@ -108,6 +108,9 @@ namespace BrimeRel.RemoteManage
                 switch (webData.DataType)
                 {
                     case ChannelType.backup:
+                        // The channel's backup message names its set in the content.
+                        if (string.IsNullOrEmpty(webData.Data))
+                            webData.Data = Convert.ToString(webData.content);
                         new BackupProcess(APPPATH, EXEPATH).StartBackup(webData, true);
                         break;
                     case ChannelType.localrestore:
@@ -144,6 +147,11 @@ namespace BrimeRel.RemoteManage
                     return new KeyValuePair<ChannelType, dynamic>(channelType, answer);
                 case ChannelType.getsettings:
                     return new KeyValuePair<ChannelType, dynamic>(ChannelType.settings, new SettingsReadWrite(APPPATH, EXEPATH).ConvertAllINIvalueToJson(sUserName, sProfile));
+                case ChannelType.getscheduler:
+                    // The signed-in profile's schedule records, as the scheduler keeps them.
+                    List<IDComponent.Utility.GlobalType.Scheduledval> schlist = null;
+                    new IDComponent.Scheduler.SchBackup(APPPATH, EXEPATH, ref schlist);
+                    return new KeyValuePair<ChannelType, dynamic>(ChannelType.scheduler, JArray.FromObject(schlist.Where(s => s.username == sUserName && s.ProfileUser == sProfile)));
                 default:
                     RemoteLog.Write_Trace("CloudManagement: no handler for request " + channelType);
                     return new KeyValuePair<ChannelType, dynamic>(channelType, null);
