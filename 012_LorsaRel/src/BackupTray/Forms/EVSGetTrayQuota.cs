@@ -7,11 +7,8 @@ using System.Net.NetworkInformation;
 using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Utility;
-using IDComponent.Backupset;
-using IDComponent.Parser;
 using IDComponent.Scheduler;
 using IDComponent.BackupRestore;
-using IDComponent.AutoProxy;
 using IDComponent.Localization;
 using UserControls;
 using UserControls.Utility;
@@ -73,7 +70,6 @@ namespace BackupTray.Forms
             strucRename = new GlobalType.RenameDetail();
             strucOptType = new GlobalType.OperationTypes();
 
-            Parser objParse = new Parser();
             // This local shadows the objUtil field. Both are built from the same paths, and
             // EVSExecute and the helpers use the field.
             Util objUtil = new Util(sAppPath, sExePath);
