@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using TreeControls;
-using static TreeControls.Tree;
+using Tree = TreeControls.Tree;
 
 namespace BriveDor.ViewModels.Utility
 {
