@@ -4,6 +4,7 @@ using IDComponent.Scheduler;
 using IDComponent.Utility;
 using BrimeRel.RemoteManage;
 using RemoteManagement;
+using RemoteManageUtil = RemoteManagement.RemoteManageUtil;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -166,6 +167,7 @@ namespace BrimeRel
         {
             try
             {
+                IDComponent.TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(localPath, ExePath).Run;
                 IDComponent.TCPIP.Instance.Start();
             }
             catch (Exception Ex)
@@ -718,7 +720,7 @@ namespace BrimeRel
                 bool bdiscoveryrun = false;
                 foreach (KeyValuePair<string, string> user in objLoggedInUserProfileDict)
                 {
-                    if (!string.IsNullOrEmpty(objUtil.GetDeviceId(user.Value, false, ref bdiscoveryrun)))
+                    if (!string.IsNullOrEmpty(objUtil.GetDeviceId(user.Value, false, out bdiscoveryrun)))
                     {
                         objUtil = new Utility.Util(localPath, ExePath, user.Key);
                         objLastIndexFinder.ExecuteLastIndexCommand(user.Value, user.Key);
