@@ -75,5 +75,28 @@ namespace BriveDor.Tests
             Assert.Equal(TwoFAServerCallHelper.ErrorMessage.InvalidCode, refused);
             Assert.True(helper.Validate2FAEnable(code, "1"));
         }
+
+        [Fact]
+        public void FirstLoginAsksForTheDefaultBackupSetOnce()
+        {
+            SignIn("first-login-user", "pass");
+            new Util().WriteUserServerProfile("FirstLogin", "0", "first-login-user");
+            int defaultSetRequests = 0;
+            ViewModelService.FirstLoginHandler count = () => defaultSetRequests++;
+            ViewModelService.Instance.DefaultBackupsetCreation += count;
+            try
+            {
+                new ReadWriteLoginDetails().DoFirstLogin();
+                new ReadWriteLoginDetails().DoFirstLogin();
+            }
+            finally
+            {
+                ViewModelService.Instance.DefaultBackupsetCreation -= count;
+            }
+            string firstLogin = string.Empty;
+            new Util().ReadUserServerProfile("first-login-user", "FirstLogin", ref firstLogin);
+            Assert.Equal(1, defaultSetRequests);
+            Assert.Equal("1", firstLogin);
+        }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
-using System.Windows.Forms;
-using System.Windows.Interop;
 using IDComponent.Connect;
 using IDComponent.Utility;
 using BriveDor.ViewModels.Utility;
