@@ -41,6 +41,11 @@ namespace BriveDor.ViewModels
             CommandLineArgs = args ?? new string[0];
             SearchCommand = new RelayCommand(o => IsRestoreTabSelected = true, o => !string.IsNullOrWhiteSpace(SearchText));
             InitializeLogin();
+            ViewModelService.Instance.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(ViewModelService.LoginScreenVisible) && ViewModelService.Instance.LoginScreenVisible)
+                    IsLoginVisible = true;
+            };
             ListenForWebLaunch();
         }
 

@@ -4,7 +4,7 @@ namespace BriveDor.ViewModels.BaseViewModels
     /// Base of BriveDor's view models: the shared view-model base (ObjUtil, RaisePropertyChanged,
     /// OnPropertyChanged, SetProperty) under the application's own namespace.
     /// </summary>
-    public class BaseViewModel : IDUserControlLib.ViewModels.BaseViewModels.BaseViewModel
+    public partial class BaseViewModel : IDUserControlLib.ViewModels.BaseViewModels.BaseViewModel
     {
     }
 }

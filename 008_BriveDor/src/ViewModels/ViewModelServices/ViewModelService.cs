@@ -110,6 +110,18 @@ namespace BriveDor.ViewModels.ViewModelServices
         public bool IsAllTabsUnSelected { get; set; }
         public bool IsStaySchedulerTabSelected { get; set; }
 
+        private bool loginScreenVisible;
+
+        /// <summary>Set when a step (e.g. a cancelled adopt-PC) sends the user back to the login screen.</summary>
+        public bool LoginScreenVisible
+        {
+            get { return loginScreenVisible; }
+            set { SetProperty(ref loginScreenVisible, value); }
+        }
+
+        /// <summary>Set when this computer was adopted: the visual cues are shown again.</summary>
+        public bool IsVisualCueVisibleFromAdoptPC { get; set; }
+
         /// <summary>Whether the verification window offers to send a mobile code by e-mail.</summary>
         public bool IsMobileIdCodeEmailVisible { get; set; }
 

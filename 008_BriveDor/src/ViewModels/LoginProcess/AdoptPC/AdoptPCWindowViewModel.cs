@@ -1,5 +1,4 @@
 using IDComponent.Utility;
-using BriveDor.ViewModels.Models;
 using System;
 using System.Collections.Generic;
 using System.Windows;
