@@ -1,15 +1,11 @@
-using BriveDor.ViewModels.Utility;
+using IDComponent.AppResource;
 
 namespace BriveDor.ViewModels.BaseViewModels
 {
-    // Members the application's view models read from their base: the paths of the running
-    // application and the names of its settings files and section.
+    // Members the login and adopt-PC view models read from their base.
     public partial class BaseViewModel
     {
-        protected Client.Utility.GlobalOperation GlobalOp = new Client.Utility.GlobalOperation();
-        protected string IBCOMMON = ClientConstants.IBCOMMON;
-        protected string IBWINIDRIVEINI = ClientConstants.IBWINIDRIVEINI;
-        protected string IBWINSERVERINI = ClientConstants.IBWINSERVERINI;
-        protected string ELMERAIDRIVE = ClientConstants.ELMERAIDRIVE;
+        /// <summary>Name of the per-account settings INI.</summary>
+        public string IBWINSERVERINI { get; set; } = ResourceDictionary.Resources.GetResource("IBWINSERVERINI");
     }
 }
