@@ -25,7 +25,7 @@ namespace BriveDor.ViewModels.Backup
     {
         #region Event Handlers
 
-        private void BackupSetValueReceived(object sender, RemoteManagBkpsetCommand e)
+        private void BackupSetValueReceived(object sender, IDComponent.TCP.RemoteManagBkpsetCommand e)
         {
             try
             {

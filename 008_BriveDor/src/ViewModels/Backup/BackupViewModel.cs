@@ -340,7 +340,7 @@ namespace BriveDor.ViewModels.Backup
             }
         }
 
-        private void BackupSetValueReceived(object sender, RemoteManagBkpsetCommand e)
+        private void BackupSetValueReceived(object sender, IDComponent.TCP.RemoteManagBkpsetCommand e)
         {
             try
             {

@@ -2,7 +2,7 @@ using Client.ClientEVSOperations;
 using Client.Utility;
 using IDComponent.LDB;
 using IDComponent.Utility;
-using IDComponent.Utility.Controls;
+using AttributeDetails = Client.Utility.AttributeDetails;
 using BriveDor.ViewModels.Utility;
 using IxteZo.RestoreModel;
 using System;

@@ -12,7 +12,6 @@ using System.Web;
 using System.Windows;
 using System.Xml.Linq;
 using Sync;
-using BriveDor.ViewModels.EVSOperations;
 using BriveDor.ViewModels.Utility;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDComponent.AppResource;

@@ -27,6 +27,7 @@ using IxteZo.RestoreModel;
 using BriveDor.ViewModels.ServerBackup.VMWare;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using to = IDComponent.Utility.EVSGlobals;
+using AttributeDetails = BriveDor.ViewModels.Utility.AttributeDetails;
 
 namespace BriveDor.ViewModels.Restore {
     /// <summary>

@@ -6,12 +6,10 @@ namespace BriveDor.ViewModels.ViewModelServices
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Threading.Tasks;
-    using Client.Model;
     using Client.Utility;
     using IDComponent.Utility;
     using IxteZo.RestoreModel;
     using BriveDor.ViewModels.BaseViewModels;
-    using BriveDor.ViewModels.Computer;
     using BriveDor.ViewModels.EVSOperations;
     using BriveDor.ViewModels.Utility;
     using TreeControls.Tree;
