@@ -111,6 +111,36 @@ namespace BriveDor.Tests
             return new BackupRestoreResult(!ok, p.sErrors, string.Empty, "Restore", false, false, sp.sUsername, false);
         }
 
+        /// <summary>Sends a backup of the set file as ExecuteThread.BackupThread does and waits for its result; returns the parsed progress.</summary>
+        private List<AttributeDetails> BackupNow(string setFile, out BackupRestoreResult completed)
+        {
+            TCPIP.Instance.ApplicationCommandProcessor = RunBackup;
+            var parsed = new List<AttributeDetails>();
+            BackupRestoreResult done = null;
+            EventHandler<ProgressResponse> onProgress = (s, e) =>
+            {
+                if (e.UserName == User)
+                    lock (parsed) parsed.Add(ProgressParser.GetAttributeDetailsFromXml(e.Contents.Split(new[] { "::" }, StringSplitOptions.None), "backup"));
+            };
+            EventHandler<BackupRestoreResult> onDone = (s, e) => { if (e.UserName == User) done = e; };
+            TCPClientOperations.Instance.BackupProgressResponseReceived += onProgress;
+            TCPClientOperations.Instance.BackupCompletedMessageReceived += onDone;
+            try
+            {
+                var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Backup", sBksetName = "DefaultBackupSet", sBksetFile = setFile, sAppDataPath = appPath };
+                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(sp).ToString(),
+                    System.Diagnostics.Process.GetCurrentProcess().Id, User, sp.sBksetName));
+                completed = WaitFor(() => done);
+                Assert.NotNull(completed);
+                lock (parsed) return parsed.ToList();
+            }
+            finally
+            {
+                TCPClientOperations.Instance.BackupProgressResponseReceived -= onProgress;
+                TCPClientOperations.Instance.BackupCompletedMessageReceived -= onDone;
+            }
+        }
+
         [Fact]
         public void BackupNowRunsTheSetThroughTheEngineAndItsProgressIsParsed()
         {
@@ -118,40 +148,26 @@ namespace BriveDor.Tests
             File.WriteAllText(file, "quarterly numbers");
             string setFile = Path.Combine(root, "DefaultBackupSet.txt");
             File.WriteAllLines(setFile, new[] { file });
-            TCPIP.Instance.ApplicationCommandProcessor = RunBackup;
 
-            var parsed = new List<AttributeDetails>();
-            BackupRestoreResult completed = null;
-            EventHandler<ProgressResponse> onProgress = (s, e) =>
-            {
-                if (e.UserName == User)
-                    lock (parsed) parsed.Add(ProgressParser.GetAttributeDetailsFromXml(e.Contents.Split(new[] { "::" }, StringSplitOptions.None), "backup"));
-            };
-            EventHandler<BackupRestoreResult> onDone = (s, e) => { if (e.UserName == User) completed = e; };
-            TCPClientOperations.Instance.BackupProgressResponseReceived += onProgress;
-            TCPClientOperations.Instance.BackupCompletedMessageReceived += onDone;
-            try
-            {
-                // As ExecuteThread.BackupThread sends a backup to the service.
-                var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Backup", sBksetName = "DefaultBackupSet", sBksetFile = setFile, sAppDataPath = appPath };
-                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(sp).ToString(),
-                    System.Diagnostics.Process.GetCurrentProcess().Id, User, sp.sBksetName));
+            List<AttributeDetails> parsed = BackupNow(setFile, out BackupRestoreResult completed);
+            Assert.False(completed.Result, completed.Errors);
+            Assert.Equal("DefaultBackupSet", completed.BackupSetName);
+            AttributeDetails progress = Assert.Single(parsed);
+            Assert.NotNull(progress);
+            Assert.Equal(17, progress.FileTotalTransferRate);
+            Assert.Equal("DefaultBackupSet", progress.fBackUpsetName);
+            Assert.EndsWith("report.txt", progress.FileName);
+        }
 
-                Assert.NotNull(WaitFor(() => completed));
-                Assert.False(completed.Result, completed.Errors);
-                Assert.Equal("DefaultBackupSet", completed.BackupSetName);
-                AttributeDetails progress;
-                lock (parsed) progress = parsed.Single();
-                Assert.NotNull(progress);
-                Assert.Equal(17, progress.FileTotalTransferRate);
-                Assert.Equal("DefaultBackupSet", progress.fBackUpsetName);
-                Assert.EndsWith("report.txt", progress.FileName);
-            }
-            finally
-            {
-                TCPClientOperations.Instance.BackupProgressResponseReceived -= onProgress;
-                TCPClientOperations.Instance.BackupCompletedMessageReceived -= onDone;
-            }
+        [Fact]
+        public void BackupOfAnEmptySelectionIsRefused()
+        {
+            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
+            File.WriteAllLines(setFile, new string[0]);
+
+            Assert.Empty(BackupNow(setFile, out BackupRestoreResult completed));
+            Assert.True(completed.Result);
+            Assert.Equal("No items to back up", completed.Errors);
         }
 
         [Fact]
