@@ -17,15 +17,6 @@ namespace IDComponent.Utility
             }
         }
 
-        /// <summary>Identifier of this installation (SystemUUID in the common INI); a new one is made when missing or when bClean asks for it.</summary>
-        public void SetUUID(bool bClean)
-        {
-            string sId = string.Empty;
-            ReadUserProfile(CommonFolder, IBWINIDRIVEINI, ELMERAIDRIVE, "SystemUUID", ref sId);
-            if (bClean || string.IsNullOrEmpty(sId))
-                WriteUserProfile(CommonFolder, IBWINIDRIVEINI, ELMERAIDRIVE, "SystemUUID", Guid.NewGuid().ToString().ToUpperInvariant());
-        }
-
         public string GetUUID()
         {
             string sId = string.Empty;
