@@ -486,7 +486,7 @@ namespace Client.ClientEVSOperations
         /// Same flow as ThreadInterface, but waits with 25 ms delays so the caller's thread is not
         /// blocked. It does not wait on thrBackupEnum.
         /// </summary>
-        public async Task<TaskResults> ThreadInterfaceAsync(Client.Utility.GlobalOperation objEngine, SearchMethods strucSearch, RenameDetail strucRename, bool otherRestore, object param = null)
+        public async Task<TaskResults> ThreadInterfaceAsync(Client.Utility.GlobalOperation objEngine, SearchMethods strucSearch, RenameDetail strucRename, bool otherRestore = false, object param = null)
         {
             OperationTypes strucOptType = new OperationTypes();
             string serverPortVal = "443";

@@ -159,7 +159,7 @@ namespace BriveDor.ViewModels.EVSOperations
 					// still holds the previous versions.
 					IsVersionLoadCompleted(m_VersionPath);
 					string strOutput = "";
-					objUtil.ReadUTF8file(m_GlobalOp.sAppPath + "\\" + m_GlobalOp.sLocalTemp + "\\", m_threadExecute.sOutData, ref strOutput, 0L);
+					objUtil.ReadUTF8file(m_GlobalOp.sAppPath + "\\" + m_GlobalOp.sLocalTemp + "\\", m_threadExecute.sOutData, ref strOutput, 0);
 					ClearItemsFromListView();
 					if (strOutput != "")
 					{
