@@ -15,6 +15,7 @@ using Sync;
 using BriveDor.ViewModels.Utility;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDComponent.AppResource;
+using ResourceDictionary = IDComponent.AppResource.ResourceDictionary;
 
 namespace BriveDor.ViewModels.FolderSelection
 {
@@ -69,6 +70,12 @@ namespace BriveDor.ViewModels.FolderSelection
         }
 
         #region Get Sync Config File Path
+
+        /// <summary>Local folder of the signed-in user's cloud drive (SYNCROOT of the sync configuration), without a trailing separator.</summary>
+        private string CloudDriveSyncLocation
+        {
+            get { return (UserSettingsReaderWriter.GetConfigurationValue(GetSyncConfigPath(new GlobalOperation().sUsername), ConfigurationKey.SYNCROOT) ?? string.Empty).TrimEnd('\\', '/'); }
+        }
 
         private string GetSyncConfigPath(string userName)
         {
