@@ -38,7 +38,7 @@ namespace BriveDor.Views.UserControls.Backup
             if (this.ArchiveCleanupVisibility == System.Windows.Visibility.Visible)
             {
                 ArchiveCleanupWindow dailog = new ArchiveCleanupWindow(selectedBackupSetItems);
-                dailog.Owner = GetWindow(this);
+                dailog.Owner = Window.GetWindow(this);
                 dailog.Owner.IsEnabled = false;
                 dailog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 dailog.ShowDialog();
