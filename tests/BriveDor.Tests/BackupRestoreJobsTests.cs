@@ -5,6 +5,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
+using Client.ClientEVSOperations;
+using GlobalOperation = Client.Utility.GlobalOperation;
+using AttributeDetails = BriveDor.ViewModels.Utility.AttributeDetails;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
 using IDComponent;
@@ -111,8 +115,8 @@ namespace BriveDor.Tests
             return new BackupRestoreResult(!ok, p.sErrors, string.Empty, "Restore", false, false, sp.sUsername, false);
         }
 
-        /// <summary>Sends a backup of the set file as ExecuteThread.BackupThread does and waits for its result; returns the parsed progress.</summary>
-        private List<AttributeDetails> BackupNow(string setFile, out BackupRestoreResult completed)
+        /// <summary>Backs up the set file through ExecuteThread (as BackupGridViewModel.BackupNow does) and waits for its result; returns the parsed progress.</summary>
+        private List<AttributeDetails> BackupNow(string setFile, out BackupRestoreResult completed, out TaskResults executed)
         {
             TCPIP.Instance.ApplicationCommandProcessor = RunBackup;
             var parsed = new List<AttributeDetails>();
@@ -127,9 +131,9 @@ namespace BriveDor.Tests
             TCPClientOperations.Instance.BackupCompletedMessageReceived += onDone;
             try
             {
-                var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Backup", sBksetName = "DefaultBackupSet", sBksetFile = setFile, sAppDataPath = appPath };
-                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(sp).ToString(),
-                    System.Diagnostics.Process.GetCurrentProcess().Id, User, sp.sBksetName));
+                var op = new GlobalOperation { OpType = "Backup", OpName = "backup", sUsername = User, sPassword = "secret", sBkpsetFile = setFile, sLocalTemp = "IDTEMP" };
+                op.sAppPath = op.sLogPath = appPath;
+                executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Result;
                 completed = WaitFor(() => done);
                 Assert.NotNull(completed);
                 lock (parsed) return parsed.ToList();
@@ -149,7 +153,8 @@ namespace BriveDor.Tests
             string setFile = Path.Combine(root, "DefaultBackupSet.txt");
             File.WriteAllLines(setFile, new[] { file });
 
-            List<AttributeDetails> parsed = BackupNow(setFile, out BackupRestoreResult completed);
+            List<AttributeDetails> parsed = BackupNow(setFile, out BackupRestoreResult completed, out TaskResults executed);
+            Assert.True(executed.isExecuted, executed.errors);
             Assert.False(completed.Result, completed.Errors);
             Assert.Equal("DefaultBackupSet", completed.BackupSetName);
             AttributeDetails progress = Assert.Single(parsed);
@@ -165,7 +170,8 @@ namespace BriveDor.Tests
             string setFile = Path.Combine(root, "DefaultBackupSet.txt");
             File.WriteAllLines(setFile, new string[0]);
 
-            Assert.Empty(BackupNow(setFile, out BackupRestoreResult completed));
+            Assert.Empty(BackupNow(setFile, out BackupRestoreResult completed, out TaskResults executed));
+            Assert.False(executed.isExecuted);
             Assert.True(completed.Result);
             Assert.Equal("No items to back up", completed.Errors);
         }
@@ -210,13 +216,11 @@ namespace BriveDor.Tests
             Assert.True(backup.StartBackup(new EVSOperations(appPath, exePath, false), Params("Backup", sp, "", "/", "/", "", ""), new[] { file }), backup.sErrors);
         }
 
-        /// <summary>Sends a restore as RestoreGridViewModel.RestoreNow/ExecuteThread do and waits for its result; returns the parsed progress.</summary>
+        /// <summary>Restores through ExecuteThread as RestoreGridViewModel.RestoreNow does and waits for its result; returns the parsed progress.</summary>
         private List<AttributeDetails> Restore(string sourceFolder, string name, string destination, bool original, string version)
         {
             string list = Path.Combine(root, "ListViewRestoreSet.txt");
             File.WriteAllLines(list, new[] { name });
-            var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Restore", sSourcePath = sourceFolder, sDestination = destination,
-                org_loc_restore = original, sRestoreVersion = version, sBksetFile = list, sAppDataPath = appPath };
             TCPIP.Instance.ApplicationCommandProcessor = RunRestore;
             var parsed = new List<AttributeDetails>();
             BackupRestoreResult completed = null;
@@ -230,9 +234,13 @@ namespace BriveDor.Tests
             TCPClientOperations.Instance.RestoreCompletedMessageReceived += onDone;
             try
             {
+                // As RestoreGridViewModel.RestoreNow: stop the other job, then restore through ExecuteThread.
                 TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(User, false, "0"));
-                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(sp).ToString(),
-                    System.Diagnostics.Process.GetCurrentProcess().Id, User, string.Empty));
+                var op = new GlobalOperation { OpType = "Restore", OpName = "restore", sUsername = User, sPassword = "secret", sSourcePath = sourceFolder, sDestPath = destination,
+                    org_loc_restore = original, sRestoreVersion = version, sBkpsetFile = list, sLocalTemp = "IDTEMP" };
+                op.sAppPath = op.sLogPath = appPath;
+                TaskResults executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), true)).Result;
+                Assert.True(executed.isExecuted, executed.errors);
                 Assert.NotNull(WaitFor(() => completed));
                 Assert.False(completed.Result, completed.Errors);
                 lock (parsed) return parsed.ToList();

@@ -342,6 +342,9 @@ namespace Client.ClientEVSOperations
                 structParams.sPvtKey = objEngine.sPvtKey;
                 structParams.sBksetName = this.objUtil.GetBackupSetName(structParams.sUsername, structParams.sBksetFile);
                 bkp.TotBackedupSize = 0;
+                // The service answers with a BACKUP_RESTORE_RESULT (or stops); both end the wait.
+                TCPClientWrapper.Instance.MessageReceived += Instance_MessageReceived;
+                TCPClientWrapper.Instance.ServerStopped += Instance_ServerStopped;
                 CommandBuilder commandBuilder = new CommandBuilder(structParams);
                 var command = commandBuilder.ToString();
                 // Backup and restore are sent through different clients. An OpType other than
