@@ -271,8 +271,24 @@ namespace BriveDor.Tests
             Assert.Equal("dear reader", File.ReadAllText(file));
         }
 
+        /// <summary>Runs an engine operation of the signed-in user through ExecuteThread (as RestoreSearch, VersionHistory and the delete do) and returns its records.</summary>
+        private List<string> Engine(string opType, string sourcePath, GlobalType.SearchMethods search, string filesFrom = "")
+        {
+            CurrentUserData.Username = User;
+            CurrentUserData.Password = "secret";
+            var op = new GlobalOperation { OpType = opType, OpName = opType, sUsername = User, sSourcePath = sourcePath, sDestPath = "/", sFilesFrom = filesFrom, sLocalTemp = "IDTEMP",
+                sOutputLog = "OutputFile_" + opType + ".txt", sErrorLog = "ErrorFile_" + opType + ".txt", sArgsFile = "Args_" + opType + ".txt", sTerminateFile = "term_" + opType + ".txt", nTotRetryCount = 1 };
+            op.sAppPath = op.sLogPath = appPath;
+            var records = new List<string>();
+            ExecuteThread thread = new ExecuteThread();
+            thread.AuthListOutputReceived += r => { lock (records) records.Add(r); };
+            TaskResults executed = Task.Run(() => thread.ThreadInterfaceAsync(op, search, new GlobalType.RenameDetail())).Result;
+            Assert.True(executed.isExecuted, executed.errors);
+            lock (records) return records.ToList();
+        }
+
         [Fact]
-        public void RestoreOfAnOlderVersionGivesThatVersion()
+        public void SearchFindsAFileAndAnOlderVersionOfItIsRestored()
         {
             string folder = Path.Combine(root, "work");
             Directory.CreateDirectory(folder);
@@ -282,9 +298,35 @@ namespace BriveDor.Tests
             File.WriteAllText(file, "second draft, longer");
             BackedUp(file);
 
+            string found = Engine("search", "/plan", new GlobalType.SearchMethods()).Single(r => r.Contains("restype=\"F\""));
+            string accountPath = Regex.Match(found, "fname=\"([^\"]*)\"").Groups[1].Value;
+            Assert.EndsWith("/work/plan.txt", accountPath);
+            List<string> versions = Engine("versions", accountPath, new GlobalType.SearchMethods());
+            Assert.Contains(versions, v => v.Contains("ver=\"1\" size=\"11\""));
+
             string other = Path.Combine(root, "v1");
             Restore(folder, "plan.txt", other, false, "1");
             Assert.Equal("first draft", File.ReadAllText(Path.Combine(other, "plan.txt")));
+        }
+
+        [Fact]
+        public void DeleteMovesAFileToTrashAndDeleteInTrashRemovesIt()
+        {
+            string folder = Path.Combine(root, "old");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "memo.txt");
+            File.WriteAllText(file, "obsolete");
+            BackedUp(file);
+            string account = "/" + folder.Replace('\\', '/').TrimStart('/');
+            Directory.CreateDirectory(Path.Combine(appPath, "IDTEMP"));
+            File.WriteAllLines(Path.Combine(appPath, "IDTEMP", "Delete_list.txt"), new[] { "memo.txt" });
+
+            Engine("delete", account, new GlobalType.SearchMethods(), "Delete_list.txt");
+            Assert.DoesNotContain(Engine("authlist", account, new GlobalType.SearchMethods()), r => r.Contains("memo.txt"));
+            Assert.Single(Engine("authlist", account, new GlobalType.SearchMethods { Trash = true }), r => r.Contains("memo.txt"));
+
+            Engine("delete", account, new GlobalType.SearchMethods { Trash = true }, "Delete_list.txt");
+            Assert.DoesNotContain(Engine("authlist", account, new GlobalType.SearchMethods { Trash = true }), r => r.Contains("memo.txt"));
         }
 
         [Fact]
