@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Client.ClientEVSOperations;
 using GlobalOperation = Client.Utility.GlobalOperation;
 using AttributeDetails = BriveDor.ViewModels.Utility.AttributeDetails;
+using BriveDor.ViewModels.Backup;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
 using IDComponent;
@@ -177,30 +178,38 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void PauseAndStopReachTheServiceAndThePauseComesBack()
+        public void PauseAndStopReachTheServiceAndTheProgressPanelFollows()
         {
             PauseCommand pause = null;
             BkpRestStopCommand stop = null;
-            object paused = null;
             MessageReceivedEventHandler atService = (s, m) =>
             {
                 if (m is PauseCommand p && p.UserName == User) { pause = p; TCPIP.Instance.SendMessage(new PauseCommand(p.Pausetype, p.UserName, p.Contents)); }
-                if (m is BkpRestStopCommand c && c.UserName == User) stop = c;
+                if (m is BkpRestStopCommand c && c.UserName == User && c.Contents == "1") stop = c;
             };
-            EventHandler<bool> onPause = (s, e) => paused = e;
+            // As BackupViewModel.PauseCommandReceived hands the service's answer to the progress panel.
+            EventHandler<bool> onPause = (s, e) => ProgressViewModel.Instance.PauseCommandExecute(e);
             TCPIP.Instance.MessageReceived += atService;
             TCPClientOperations.Instance.PauseCommandReceived += onPause;
             try
             {
-                // As BackupGridViewModel pauses a running backup and BackupNow stops the other job.
+                ProgressViewModel.Instance.StartTimer();
+                // As BackupGridViewModel pauses a running backup.
                 TCPClientOperations.Instance.SendMessage(new PauseCommand(PauseType.PauseBackup, User, "1"));
                 Assert.NotNull(WaitFor(() => pause));
                 Assert.Equal(PauseType.PauseBackup, pause.Pausetype);
-                Assert.Equal(true, WaitFor(() => paused));
+                Assert.NotNull(WaitFor(() => ProgressViewModel.Instance.IsBackupPaused ? pause : null));
 
-                TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(User, true, "0"));
+                // The panel's stop: the signed-in user's backup terminate file and the service.
+                Util util = new Util();
+                util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", User);
+                ProgressViewModel.Instance.StopProgressCommandExecute(null);
                 Assert.NotNull(WaitFor(() => stop));
                 Assert.True(stop.IsBackup);
+                string term = string.Empty;
+                util.ReadUTF8file(Util.GetAppDataPath(), "backup_term_" + User + ".txt", ref term);
+                Assert.Equal("3", term.Trim());
+                Assert.False(ProgressViewModel.Instance.IsProgressBarVisible);
             }
             finally
             {
