@@ -5,6 +5,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
+using Client.ClientEVSOperations;
+using GlobalOperation = Client.Utility.GlobalOperation;
+using AttributeDetails = BriveDor.ViewModels.Utility.AttributeDetails;
+using BriveDor.ViewModels.Backup;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
 using IDComponent;
@@ -111,41 +116,28 @@ namespace BriveDor.Tests
             return new BackupRestoreResult(!ok, p.sErrors, string.Empty, "Restore", false, false, sp.sUsername, false);
         }
 
-        [Fact]
-        public void BackupNowRunsTheSetThroughTheEngineAndItsProgressIsParsed()
+        /// <summary>Backs up the set file through ExecuteThread (as BackupGridViewModel.BackupNow does) and waits for its result; returns the parsed progress.</summary>
+        private List<AttributeDetails> BackupNow(string setFile, out BackupRestoreResult completed, out TaskResults executed)
         {
-            string file = Path.Combine(root, "report.txt");
-            File.WriteAllText(file, "quarterly numbers");
-            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
-            File.WriteAllLines(setFile, new[] { file });
             TCPIP.Instance.ApplicationCommandProcessor = RunBackup;
-
             var parsed = new List<AttributeDetails>();
-            BackupRestoreResult completed = null;
+            BackupRestoreResult done = null;
             EventHandler<ProgressResponse> onProgress = (s, e) =>
             {
                 if (e.UserName == User)
                     lock (parsed) parsed.Add(ProgressParser.GetAttributeDetailsFromXml(e.Contents.Split(new[] { "::" }, StringSplitOptions.None), "backup"));
             };
-            EventHandler<BackupRestoreResult> onDone = (s, e) => { if (e.UserName == User) completed = e; };
+            EventHandler<BackupRestoreResult> onDone = (s, e) => { if (e.UserName == User) done = e; };
             TCPClientOperations.Instance.BackupProgressResponseReceived += onProgress;
             TCPClientOperations.Instance.BackupCompletedMessageReceived += onDone;
             try
             {
-                // As ExecuteThread.BackupThread sends a backup to the service.
-                var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Backup", sBksetName = "DefaultBackupSet", sBksetFile = setFile, sAppDataPath = appPath };
-                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(sp).ToString(),
-                    System.Diagnostics.Process.GetCurrentProcess().Id, User, sp.sBksetName));
-
-                Assert.NotNull(WaitFor(() => completed));
-                Assert.False(completed.Result, completed.Errors);
-                Assert.Equal("DefaultBackupSet", completed.BackupSetName);
-                AttributeDetails progress;
-                lock (parsed) progress = parsed.Single();
-                Assert.NotNull(progress);
-                Assert.Equal(17, progress.FileTotalTransferRate);
-                Assert.Equal("DefaultBackupSet", progress.fBackUpsetName);
-                Assert.EndsWith("report.txt", progress.FileName);
+                var op = new GlobalOperation { OpType = "Backup", OpName = "backup", sUsername = User, sPassword = "secret", sBkpsetFile = setFile, sLocalTemp = "IDTEMP" };
+                op.sAppPath = op.sLogPath = appPath;
+                executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Result;
+                completed = WaitFor(() => done);
+                Assert.NotNull(completed);
+                lock (parsed) return parsed.ToList();
             }
             finally
             {
@@ -155,30 +147,69 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void PauseAndStopReachTheServiceAndThePauseComesBack()
+        public void BackupNowRunsTheSetThroughTheEngineAndItsProgressIsParsed()
+        {
+            string file = Path.Combine(root, "report.txt");
+            File.WriteAllText(file, "quarterly numbers");
+            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
+            File.WriteAllLines(setFile, new[] { file });
+
+            List<AttributeDetails> parsed = BackupNow(setFile, out BackupRestoreResult completed, out TaskResults executed);
+            Assert.True(executed.isExecuted, executed.errors);
+            Assert.False(completed.Result, completed.Errors);
+            Assert.Equal("DefaultBackupSet", completed.BackupSetName);
+            AttributeDetails progress = Assert.Single(parsed);
+            Assert.NotNull(progress);
+            Assert.Equal(17, progress.FileTotalTransferRate);
+            Assert.Equal("DefaultBackupSet", progress.fBackUpsetName);
+            Assert.EndsWith("report.txt", progress.FileName);
+        }
+
+        [Fact]
+        public void BackupOfAnEmptySelectionIsRefused()
+        {
+            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
+            File.WriteAllLines(setFile, new string[0]);
+
+            Assert.Empty(BackupNow(setFile, out BackupRestoreResult completed, out TaskResults executed));
+            Assert.False(executed.isExecuted);
+            Assert.True(completed.Result);
+            Assert.Equal("No items to back up", completed.Errors);
+        }
+
+        [Fact]
+        public void PauseAndStopReachTheServiceAndTheProgressPanelFollows()
         {
             PauseCommand pause = null;
             BkpRestStopCommand stop = null;
-            object paused = null;
             MessageReceivedEventHandler atService = (s, m) =>
             {
                 if (m is PauseCommand p && p.UserName == User) { pause = p; TCPIP.Instance.SendMessage(new PauseCommand(p.Pausetype, p.UserName, p.Contents)); }
-                if (m is BkpRestStopCommand c && c.UserName == User) stop = c;
+                if (m is BkpRestStopCommand c && c.UserName == User && c.Contents == "1") stop = c;
             };
-            EventHandler<bool> onPause = (s, e) => paused = e;
+            // As BackupViewModel.PauseCommandReceived hands the service's answer to the progress panel.
+            EventHandler<bool> onPause = (s, e) => ProgressViewModel.Instance.PauseCommandExecute(e);
             TCPIP.Instance.MessageReceived += atService;
             TCPClientOperations.Instance.PauseCommandReceived += onPause;
             try
             {
-                // As BackupGridViewModel pauses a running backup and BackupNow stops the other job.
+                ProgressViewModel.Instance.StartTimer();
+                // As BackupGridViewModel pauses a running backup.
                 TCPClientOperations.Instance.SendMessage(new PauseCommand(PauseType.PauseBackup, User, "1"));
                 Assert.NotNull(WaitFor(() => pause));
                 Assert.Equal(PauseType.PauseBackup, pause.Pausetype);
-                Assert.Equal(true, WaitFor(() => paused));
+                Assert.NotNull(WaitFor(() => ProgressViewModel.Instance.IsBackupPaused ? pause : null));
 
-                TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(User, true, "0"));
+                // The panel's stop: the signed-in user's backup terminate file and the service.
+                Util util = new Util();
+                util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", User);
+                ProgressViewModel.Instance.StopProgressCommandExecute(null);
                 Assert.NotNull(WaitFor(() => stop));
                 Assert.True(stop.IsBackup);
+                string term = string.Empty;
+                util.ReadUTF8file(Util.GetAppDataPath(), "backup_term_" + User + ".txt", ref term);
+                Assert.Equal("3", term.Trim());
+                Assert.False(ProgressViewModel.Instance.IsProgressBarVisible);
             }
             finally
             {
@@ -194,13 +225,11 @@ namespace BriveDor.Tests
             Assert.True(backup.StartBackup(new EVSOperations(appPath, exePath, false), Params("Backup", sp, "", "/", "/", "", ""), new[] { file }), backup.sErrors);
         }
 
-        /// <summary>Sends a restore as RestoreGridViewModel.RestoreNow/ExecuteThread do and waits for its result; returns the parsed progress.</summary>
+        /// <summary>Restores through ExecuteThread as RestoreGridViewModel.RestoreNow does and waits for its result; returns the parsed progress.</summary>
         private List<AttributeDetails> Restore(string sourceFolder, string name, string destination, bool original, string version)
         {
             string list = Path.Combine(root, "ListViewRestoreSet.txt");
             File.WriteAllLines(list, new[] { name });
-            var sp = new GlobalType.StructParams { sUsername = User, sPassword = "secret", sOpType = "Restore", sSourcePath = sourceFolder, sDestination = destination,
-                org_loc_restore = original, sRestoreVersion = version, sBksetFile = list, sAppDataPath = appPath };
             TCPIP.Instance.ApplicationCommandProcessor = RunRestore;
             var parsed = new List<AttributeDetails>();
             BackupRestoreResult completed = null;
@@ -214,9 +243,13 @@ namespace BriveDor.Tests
             TCPClientOperations.Instance.RestoreCompletedMessageReceived += onDone;
             try
             {
+                // As RestoreGridViewModel.RestoreNow: stop the other job, then restore through ExecuteThread.
                 TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(User, false, "0"));
-                TCPClientOperations.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(sp).ToString(),
-                    System.Diagnostics.Process.GetCurrentProcess().Id, User, string.Empty));
+                var op = new GlobalOperation { OpType = "Restore", OpName = "restore", sUsername = User, sPassword = "secret", sSourcePath = sourceFolder, sDestPath = destination,
+                    org_loc_restore = original, sRestoreVersion = version, sBkpsetFile = list, sLocalTemp = "IDTEMP" };
+                op.sAppPath = op.sLogPath = appPath;
+                TaskResults executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), true)).Result;
+                Assert.True(executed.isExecuted, executed.errors);
                 Assert.NotNull(WaitFor(() => completed));
                 Assert.False(completed.Result, completed.Errors);
                 lock (parsed) return parsed.ToList();
@@ -247,8 +280,24 @@ namespace BriveDor.Tests
             Assert.Equal("dear reader", File.ReadAllText(file));
         }
 
+        /// <summary>Runs an engine operation of the signed-in user through ExecuteThread (as RestoreSearch, VersionHistory and the delete do) and returns its records.</summary>
+        private List<string> Engine(string opType, string sourcePath, GlobalType.SearchMethods search, string filesFrom = "")
+        {
+            CurrentUserData.Username = User;
+            CurrentUserData.Password = "secret";
+            var op = new GlobalOperation { OpType = opType, OpName = opType, sUsername = User, sSourcePath = sourcePath, sDestPath = "/", sFilesFrom = filesFrom, sLocalTemp = "IDTEMP",
+                sOutputLog = "OutputFile_" + opType + ".txt", sErrorLog = "ErrorFile_" + opType + ".txt", sArgsFile = "Args_" + opType + ".txt", sTerminateFile = "term_" + opType + ".txt", nTotRetryCount = 1 };
+            op.sAppPath = op.sLogPath = appPath;
+            var records = new List<string>();
+            ExecuteThread thread = new ExecuteThread();
+            thread.AuthListOutputReceived += r => { lock (records) records.Add(r); };
+            TaskResults executed = Task.Run(() => thread.ThreadInterfaceAsync(op, search, new GlobalType.RenameDetail())).Result;
+            Assert.True(executed.isExecuted, executed.errors);
+            lock (records) return records.ToList();
+        }
+
         [Fact]
-        public void RestoreOfAnOlderVersionGivesThatVersion()
+        public void SearchFindsAFileAndAnOlderVersionOfItIsRestored()
         {
             string folder = Path.Combine(root, "work");
             Directory.CreateDirectory(folder);
@@ -258,9 +307,35 @@ namespace BriveDor.Tests
             File.WriteAllText(file, "second draft, longer");
             BackedUp(file);
 
+            string found = Engine("search", "/plan", new GlobalType.SearchMethods()).Single(r => r.Contains("restype=\"F\""));
+            string accountPath = Regex.Match(found, "fname=\"([^\"]*)\"").Groups[1].Value;
+            Assert.EndsWith("/work/plan.txt", accountPath);
+            List<string> versions = Engine("versions", accountPath, new GlobalType.SearchMethods());
+            Assert.Contains(versions, v => v.Contains("ver=\"1\" size=\"11\""));
+
             string other = Path.Combine(root, "v1");
             Restore(folder, "plan.txt", other, false, "1");
             Assert.Equal("first draft", File.ReadAllText(Path.Combine(other, "plan.txt")));
+        }
+
+        [Fact]
+        public void DeleteMovesAFileToTrashAndDeleteInTrashRemovesIt()
+        {
+            string folder = Path.Combine(root, "old");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "memo.txt");
+            File.WriteAllText(file, "obsolete");
+            BackedUp(file);
+            string account = "/" + folder.Replace('\\', '/').TrimStart('/');
+            Directory.CreateDirectory(Path.Combine(appPath, "IDTEMP"));
+            File.WriteAllLines(Path.Combine(appPath, "IDTEMP", "Delete_list.txt"), new[] { "memo.txt" });
+
+            Engine("delete", account, new GlobalType.SearchMethods(), "Delete_list.txt");
+            Assert.DoesNotContain(Engine("authlist", account, new GlobalType.SearchMethods()), r => r.Contains("memo.txt"));
+            Assert.Single(Engine("authlist", account, new GlobalType.SearchMethods { Trash = true }), r => r.Contains("memo.txt"));
+
+            Engine("delete", account, new GlobalType.SearchMethods { Trash = true }, "Delete_list.txt");
+            Assert.DoesNotContain(Engine("authlist", account, new GlobalType.SearchMethods { Trash = true }), r => r.Contains("memo.txt"));
         }
 
         [Fact]
