@@ -748,6 +748,8 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
                 if (SqlLgn == null)
                 {
                     SqlLgn = new SQLLogin(uiContext);
+                    SqlLgn.LoginSucceeded += OnSuccessfulLogin;
+                    SqlLgn.LoginFailed += OnUnsuccessfulLogin;
                 }
                 // Adds one combo item per instance reported by SqlLgn, but only while the bound
                 // list is shorter than that source. After a refresh the list starts empty and
