@@ -24,7 +24,6 @@ using IDComponent.TCP;
 using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Utility;
-using BriveDor.ViewModels.ServerBackup.Vmware_Server;
 using BriveDor.ViewModels.BaseViewModels;
 
 namespace BriveDor.ViewModels.ServerBackup.Oracle_Server

@@ -22,26 +22,22 @@ using System.Security.Cryptography;
 
 using IDComponent;
 using IDComponent.TCP;
+using AdvanceBackup.SQLServer;
 using IDComponent.Utility;
 using IxteZo;
 using BriveDor.Models;
-using BriveDor.ValueObjects;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.Commands;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.ViewModelServices;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 
 using IDComponent.AppResource;
-using IDComponent.AdvanceBackup.SQL;
-using BriveDor.Exceptions.SchemaException;
 using IDUserControlLib;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.FolderSelection;
 using IDUserControlLib.ViewModels.Utility;
-using BriveDor.ViewModels.ServerBackup.Exchange_Server;
 using MessageBoxServices = IDUserControlLib.ViewModels.MessageBoxServices;
 
 namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
