@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Client.Utility;
 using BriveDor.ViewModels.BaseViewModels;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
