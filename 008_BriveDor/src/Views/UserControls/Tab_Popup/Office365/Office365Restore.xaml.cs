@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.Office365;
-using IxteZo.Helpers;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Office365
 {
