@@ -137,7 +137,11 @@ namespace BriveDor.ViewModels.Settings
                 ObjUtil.ReadUserServerProfile(CurrentUserData.Username, "SchAlert", ref schAlert);
                 AlertScheduleFails = schAlert == "1";
                 IsEnabledAlertSchFails = !prefLockSettings_Instance.IsSchBkpFailureAlertLocked;
-                BackUpLocation = Environment.MachineName.ToUpperInvariant();
+                BackUpLocation = ObjUtil.GetCompName(CurrentUserData.Username);
+                string strings = IDComponent.AppResource.ResourceDictionary.ShippedFile("Strings.ini");
+                Languages = new ObservableCollection<string>((System.IO.File.Exists(strings) ? System.IO.File.ReadAllLines(strings) : new string[0])
+                    .Select(l => l.Trim()).Where(l => l.StartsWith("[") && l.EndsWith("]")).Select(l => l.Trim('[', ']')));
+                SelectedLanguage = string.IsNullOrEmpty(ViewModelService.Instance.CurrentCulture) ? "en-US" : ViewModelService.Instance.CurrentCulture;
                 LoadMappedDrives();
                 UpdateForNonDedup();
                 RefreshExcludeList();
@@ -190,7 +194,7 @@ namespace BriveDor.ViewModels.Settings
 
         private void LoadMappedDrives()
         {
-            arrMapDetails = ObjUtil.GetMapDriveDetails().Where(m => !m.RemotePath.StartsWith("\\\\") || m.LocalPath.Length > 0).ToList();
+            arrMapDetails = ObjUtil.GetMapDriveDetails().Where(m => m.LocalPath.Length > 0).ToList();
             arrUNCDetails = ObjUtil.GetMapDriveDetails().Where(m => m.LocalPath.Length == 0).ToList();
             Drives = new ObservableCollection<string>(arrMapDetails.Select(m => m.LocalPath));
             SharePaths = new ObservableCollection<string>(arrUNCDetails.Select(m => m.RemotePath));
@@ -288,10 +292,11 @@ namespace BriveDor.ViewModels.Settings
         #endregion
 
         #region Throttle, alerts, help
+        /// <summary>CPU throttle switched off: the service runs unthrottled (100%).</summary>
         private void CPUSelectCommandCommandExecute(object obj)
         {
-            if (prefLockSettings_Instance.IsAutoPauseCheckLocked)
-                IsCPUThrottleChecked = !IsCPUThrottleChecked;
+            if (!IsCPUThrottleChecked)
+                CPUThrottleValue = 100;
         }
 
         private void SchAlertCommandExecute(object obj)
@@ -452,7 +457,7 @@ namespace BriveDor.ViewModels.Settings
                 PreferencesLockSettings locks = store.ReadLocks();
                 prefLockSettings_Instance = locks;
                 bool refused = !store.SaveThrottle(IsCPUThrottleChecked, CPUThrottleValue, ThrottleValue, IsAutoPauseChecked, PCinUseBandWidthValue, PCNotinUseBandWidthValue, locks);
-                if (ExcludeItems != null && !ExcludeItems.Select(i => i.FileName).SequenceEqual(initialExcludeItems.Select(i => i.FileName)))
+                if (ExcludeItems != null && (initialExcludeItems == null || !ExcludeItems.Select(i => i.FileName).SequenceEqual(initialExcludeItems.Select(i => i.FileName))))
                     refused |= !store.SaveExcludeItems(ExcludeItems.Select(i => i.FileName), locks);
                 if (!locks.IsSoftwareUpdatesAlertLocked)
                     store.WriteFlag("AutoUpdateStatus", NotifyUpdates);
@@ -462,6 +467,10 @@ namespace BriveDor.ViewModels.Settings
                     store.WriteFlag("USEVSS", IsOpenFileBackupChecked);
                 if (!locks.IsBatteryStopLocked)
                     store.WriteFlag("ConsiderBatteryLevel", IsBatteryStopScheduledJobs);
+                if (!string.IsNullOrEmpty(SelectedLanguage) && SelectedLanguage != ViewModelService.Instance.CurrentCulture)
+                    ObjUtil.WriteUserProfile(Util.GetAppDataPath() + "IBCOMMON\\", ClientConstants.IBWINIDRIVEINI, ClientConstants.ELMERAIDRIVE, "CurrentCulture", SelectedLanguage);
+                if (!string.IsNullOrWhiteSpace(BackUpLocation) && BackUpLocation.Trim() != ObjUtil.GetCompName(CurrentUserData.Username))
+                    ObjUtil.SetCompName(CurrentUserData.Username, BackUpLocation.Trim(), true);
                 if (!locks.IsSchBkpFailureAlertLocked)
                     ObjUtil.WriteUserServerProfile("SchAlert", AlertScheduleFails ? "1" : "0", CurrentUserData.Username);
                 initialExcludeItems = new ObservableCollection<SettingsModel>((ExcludeItems ?? new ObservableCollection<SettingsModel>()).Select(i => new SettingsModel(i.FileName)));
