@@ -1,7 +1,7 @@
 namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
 {
     using IDComponent.Utility;
-    using BriveDor.ViewModels.ServerBackup.Hyperv;
+    using BriveDor.ViewModels.ServerBackup.VMWare;
     using BriveDor.ViewModels.ViewModelServices;
     using System;
     using System.Globalization;

@@ -1,6 +1,6 @@
 namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
 {
-    using BriveDor.ViewModels.ServerBackup.Hyperv;
+    using BriveDor.ViewModels.ServerBackup.VMWare;
     using System;
     using System.ComponentModel;
     using System.Windows;

@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+
+namespace BriveDor.ViewModels.ViewModelServices
+{
+    public sealed partial class ViewModelService
+    {
+        /// <summary>
+        /// A date and time text shown in the current culture's format ("g": short date and time);
+        /// an empty text when it can't be read.
+        /// </summary>
+        public string ConvertAndGetDateTime(string dateTime, string format = "g")
+        {
+            string convertedDate = string.Empty;
+            try
+            {
+                convertedDate = DateTime.Parse(dateTime, CultureInfo.CurrentCulture).ToString(format, CultureInfo.CurrentCulture);
+            }
+            catch (Exception e)
+            {
+                ObjUtil.Write_UITrace("error in ConvertAndGetDateTime " + e.Message);
+            }
+            return convertedDate;
+        }
+    }
+}
