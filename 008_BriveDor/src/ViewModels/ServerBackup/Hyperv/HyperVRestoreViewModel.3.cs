@@ -17,40 +17,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
 {
     public partial class HyperVRestoreViewModel : BaseViewModel, TreeControls.Tree.ITreeModel
     {
-        #region Members
-
-        DateTime HyperVstartTime;
-        string _hyperVBackupSetFolder;
-        string sHyperVSessionlog = "";
-
-        /// <summary>
-        /// Nothing in this method clears these lists. An empty HyperVRestoreLogList is what sets
-        /// FFlag.
-        /// </summary>
-        List<string> HyperVRestoreLogList = new List<string>();
-        List<string> HyperVVMSelectionList = new List<string>();
-        #endregion;
-        #region Properties
-
-        public BriveDor.ViewModels.ServerBackup.CommonControls.ServerBackupProgressViewModel HyperVRestoreProgressInstance { get; set; }
-
-        /// <summary>
-        /// Property for Restore progress tab visibility 
-        /// </summary>
-        public bool IsRestoreProgressTabVisible { get; set; }
-
-        public bool HyperVRestoreCancelled { get; set; }
-
-        public bool bHyperVRestoreSuccess { get; set; }
-
-        public string HyperVstrRestoreErrorMsg { get; set; }
-
-        public bool IsProgressTabVisible { get; set; }
-
-        public bool IsHyperVRestorePregressTextVisible { get; set; }
-
-        #endregion
-
         #region HyperV Express Restore
 
         /// <summary>
