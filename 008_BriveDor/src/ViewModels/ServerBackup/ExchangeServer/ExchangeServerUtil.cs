@@ -11,7 +11,6 @@ using System.Diagnostics;
 using Interop.CDOEXM;
 using Exchange = BriveDor.BackupSetEntities.Exchange;
 using ExchDBBkp;
-using exchange;
 
 
 namespace BriveDor.ViewModels.ServerBackup.ExchangeServer

@@ -8,16 +8,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
 
-using InteropLib;
 using TreeControls.Tree;
 
 using IDComponent.Utility;
-using InteropLibNative;
-using BriveDor.Views.Dashboard;
 using IDUserControlLib.ViewModels.MessageBoxServices;
-using InteropLib.Win32Lib;
 using IDUserControlLib.ViewModels.Utility;
-using IxteZo.Network;
 using IDUserControlLib.ViewModels.Folder_Selection;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,5 @@
-using IDComponent.Download;
 using IDComponent.TCP;
 using IDComponent.Utility;
-using BriveDor.Models.BackupModel.Hyperv;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using BriveDor.ViewModels.Utility;
@@ -21,7 +19,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
-using TreeControls.Models;
 using TreeControls.Tree;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv

@@ -1,7 +1,6 @@
 using IDComponent;
 using IDComponent.AdvanceBackup.HyperV;
 using IDComponent.AppResource;
-using IDComponent.DomainObjects;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using BriveDor.ViewModels.TCP;
@@ -17,18 +16,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
-using BriveDor.Devices;
 using Newtonsoft.Json.Linq;
-using IDComponent.VirtualEnvironment;
 using BriveDor.ViewModels;
 using BriveDor.ViewModels.ServerBackup.VMWare;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
-using BriveDor.ViewModels.Messages;
 using System.ComponentModel;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.ServerBackup.VirtualEnvironmentControls;
 using BriveDor.ViewModels.ViewModelServices;
 using TreeControls.Tree;
 

@@ -7,7 +7,6 @@ using BriveDor.ViewModels.Restore;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.ViewModelServices;
-using IxteZo.Backup;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
 using System;

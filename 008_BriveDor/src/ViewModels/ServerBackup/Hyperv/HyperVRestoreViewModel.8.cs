@@ -12,7 +12,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
-using BriveDor.Views.ServerBackup.CommonControls;
 using IDUserControlLib.ViewModels.Utility;
 using Client.ClientEVSOperations;
 using IDComponent.Utility;
@@ -21,14 +20,9 @@ using BriveDor.ViewModels.Utility;
 using IDComponent;
 using BriveDor.ViewModels.EVSOperations;
 using BriveDor.ViewModels.ViewModelServices;
-using BriveDor.ViewModels.ServerBackup.Sharepoint;
-using BriveDor.ViewModels.ServerBackup.Oracle;
 using BriveDor.Views.Windows;
 using System.IO;
 using IDComponent.Utility.Constants;
-using BriveDor.ViewModels.Backup_Operations;
-using BriveDor.ViewModels.Network;
-using BriveDor.ViewModels.ServerBackup.Exchange;
 using System.Collections;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv

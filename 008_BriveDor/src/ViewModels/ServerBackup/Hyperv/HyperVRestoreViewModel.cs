@@ -1,8 +1,5 @@
 using IDComponent;
-using IDComponent.Handler;
-using IDComponent.Restore;
 using IDComponent.Utility;
-using IDComponent.Wrappers;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.EVSOperations;
 using BriveDor.ViewModels.Restore;
@@ -11,9 +8,7 @@ using BriveDor.ViewModels.ServerBackup.Hyperv;
 using BriveDor.ViewModels.ServerBackup.VMWare;
 using BriveDor.ViewModels.Utility;
 using IxteZo;
-using IxteZo.Response;
 using IxteZo.RestoreModel;
-using IxteZo.ServerBackup.VMWare;
 using IDUserControlLib;
 using IDUserControlLib.ViewModels.Commands;
 using IDUserControlLib.ViewModels.FolderSelection;
@@ -30,7 +25,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using TreeControls.Nodes;
 using TreeControls.Tree;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv

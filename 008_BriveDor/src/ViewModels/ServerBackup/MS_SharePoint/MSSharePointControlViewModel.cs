@@ -1,6 +1,5 @@
 using IDUserControlLib.ViewModels.Commands;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.BaseViewModels.TreeControlViewModels;
 using BriveDor.ViewModels.ViewModelServices;
 using System;
 using System.Windows;

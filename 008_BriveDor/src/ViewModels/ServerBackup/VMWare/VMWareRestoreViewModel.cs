@@ -2,7 +2,6 @@ using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Utility;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.Common.Connection;
 using BriveDor.ViewModels.ServerBackup.VMWare;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;

@@ -20,7 +20,6 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
     using TreeControls;
     using VmwareBackup;
     using IxteZo;
-    using BriveDor.Commands;
     using BriveDor.ViewModels.BaseViewModels;
     using BriveDor.ViewModels.ViewModelServices;
     using BriveDor.ViewModels.Utility;

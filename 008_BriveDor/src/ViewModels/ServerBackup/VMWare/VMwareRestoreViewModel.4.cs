@@ -19,17 +19,14 @@ using IDComponent.Utility;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ViewModelServices;
 using System.Windows.Controls;
-using BriveDor.ViewModels.CommandService;
 using BriveDor.ViewModels.EVSOperations;
 using System.Net.Http;
 using TreeControls.Tree;
-using Microsoft.Xaml.Behaviors;
 using IDUserControlLib.ViewModels.Utility;
 using static TreeControls.Tree.TreeDetails;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using System.Reflection;
 using System.ComponentModel.DataAnnotations;
-using BriveDor.ViewModels.EVSOperations.EVSCommunication;
 
 
 namespace BriveDor.ViewModels.ServerBackup.VMWare

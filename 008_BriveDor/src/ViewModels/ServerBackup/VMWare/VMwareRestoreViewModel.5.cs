@@ -10,22 +10,15 @@ using System.Text.RegularExpressions;
 using System.Collections.ObjectModel;
 
 using BriveDor.Views;
-using BriveDor.Views.Screens.VMWare;
 
-using BriveDor.ViewModels.ViewModelBase;
 using BriveDor.ViewModels.BaseViewModels;
-using BriveDor.ViewModels.Common;
 using BriveDor.ViewModels.EVSOperations;
-using BriveDor.ViewModels.Interface;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
-using BriveDor.ViewModels.MachineManagementServices;
 
 using IDUserControlLib.ViewModels.Utility;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 
-using IDUtilities;
-using TreeControls.IDTreeControl;
 using TreeControls.Tree;
 using VmwareBackup;
 using IDComponent.Utility;

@@ -1,14 +1,6 @@
-using BriveDor.Helpers;
-using BriveDor.ModelControllers;
 using BriveDor.Models;
-using BriveDor.ModelsDB;
-using BriveDor.Utilities;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using BriveDor.Views.UserControls.Tab_Popup.CommonControls;
-using IxteZo.Enum;
-using IxteZo.IDUserControlRequiredClass;
-using IxteZo.IDUserControlRequiredUserInterface;
-using IxteZo.Utilities;
 using System;
 using System.Timers;
 using System.Windows;
@@ -16,15 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
 using System.Windows.Interop;
-using IxteZo.Models;
 using Newtonsoft.Json.Linq;
-using OracleLib.ViewModels.ServerBackup.Oracle;
 using static BriveDor.Views.UserControls.Tab_Popup.SystemState.SystemStateBackupControl;
 using BriveDor.Views.UserControls;
 using System.Windows.Controls.Primitives;
 using TreeControls.Tree;
 using TreeControls;
-using BriveDor.Models.Control_Panel;
 using static BriveDor.Views.UserControls.Tab_Popup.Oracle.OracleBackup;
 
 

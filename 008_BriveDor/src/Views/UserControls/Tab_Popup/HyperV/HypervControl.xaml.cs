@@ -1,4 +1,3 @@
-using BriveDor.UCDetailView;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using System.Windows.Controls;
 

@@ -3,7 +3,6 @@ using BriveDor.ViewModels;
 using BriveDor.ViewModels.Restore;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using BriveDor.ViewModels.Utility;
-using IxteZo.Node;
 using System;
 using System.ComponentModel;
 using System.IO;

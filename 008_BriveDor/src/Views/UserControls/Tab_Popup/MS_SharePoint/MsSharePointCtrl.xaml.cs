@@ -1,7 +1,4 @@
-using BriveDor.ModelControllers;
-using BriveDor.Utilities;
 using BriveDor.ViewModels.ServerBackup.MS_SharePoint;
-using IxteZo.Enum;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,5 @@
 namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
 {
-    using BriveDor.Models.ServerBackup.ExchangeBackup;
     using BriveDor.ViewModels.ServerBackup.VMWare;
     using BriveDor.Views.CustomControls;
     using IDUserControlLib.ViewModels.Commands;
