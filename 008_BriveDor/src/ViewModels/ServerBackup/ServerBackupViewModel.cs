@@ -4,7 +4,7 @@ namespace BriveDor.ViewModels.ServerBackup
     /// The server backup screens' shared state (one instance for the main control and the popup):
     /// which VMware tabs may be used and whether the VMware host is signed in.
     /// </summary>
-    public class ServerBackupViewModel : BaseViewModels.BaseViewModel
+    public partial class ServerBackupViewModel : BaseViewModels.BaseViewModel
     {
         private static ServerBackupViewModel instance;
         private bool isVMwareRestoreTabEnabled = true;
