@@ -5,6 +5,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using IDComponent.AdvanceBackup.SQLUserDefinedTypes;
+using IDComponent.Utility;
+using IDUserControlLib.ViewModels.Commands;
 
 namespace BriveDor.ViewModels.ServerBackup.SQLServer
 {
@@ -42,6 +44,22 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
 
         public List<string> SimpleDbList { get; set; }
 
+        /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
+        public string CurrentOnlineLocalCloudDriveSelection { get; set; } = "Online";
+
+        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
+        public string BackupDestination { get; set; } = string.Empty;
+
+        /// <summary>True collapses the left columns of the backup grid.</summary>
+        public event Action<bool> ChangeLeftGridSize;
+
+        public RelayCommand SqlBackupNowCommand { get; set; }
+
+        private SqlBackupViewModel()
+        {
+            SqlBackupNowCommand = new RelayCommand(o => BackupNow(), o => _CheckedSqlDatabases.Count > 0);
+        }
+
         public List<DatabaseDetail> Databases
         {
             get { return databases; }
@@ -58,6 +76,69 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         {
             get { return isProgressTabVisible; }
             set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
+        }
+
+        public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsLocalCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            LocalBackupOnly = BrivedorExpressBackupOnly = false;
+            CurrentOnlineLocalCloudDriveSelection = "Online";
+            BackupDestination = string.Empty;
+            ChangeLeftGridSize?.Invoke(false);
+        }
+
+        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            LocalBackupOnly = true;
+            BrivedorExpressBackupOnly = false;
+            CurrentOnlineLocalCloudDriveSelection = "Local";
+            BackupDestination = selection.LocalBackupDestination;
+        }
+
+        public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsLocalCloudBackup = false;
+            LocalBackupOnly = false;
+            BrivedorExpressBackupOnly = true;
+            CurrentOnlineLocalCloudDriveSelection = "Express";
+            BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
+        public void ConfigureBackupLocation(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            if (LocalBackupOnly)
+                BackupDestination = selection.LocalBackupDestination;
+            else if (BrivedorExpressBackupOnly)
+                BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>
+        /// Asks the service to back up the ticked databases of the signed-in server, in the set
+        /// named after the server as the saved set is looked up. A local or express backup
+        /// without a drive is refused.
+        /// </summary>
+        public bool BackupNow()
+        {
+            if ((LocalBackupOnly || BrivedorExpressBackupOnly) && string.IsNullOrEmpty(BackupDestination))
+            {
+                ObjUtil.Write_UITrace("SqlBackupViewModel.BackupNow: no destination drive chosen");
+                return false;
+            }
+            string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
+            string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
+                + (LocalBackupOnly ? "[Local]" : BrivedorExpressBackupOnly ? "[Express]" : string.Empty);
+            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
+                _CheckedSqlDatabases.ToList(), BackupDestination);
+            return IsProgressTabVisible;
         }
 
         /// <summary>All is ticked when every listed database is in the ticked list.</summary>
