@@ -1,7 +1,8 @@
 // Stands in for the Oracle database library (OracleLib.oraclass): there is no Oracle server here.
 // The Oracle home is the folder ORACLE_HOME names; in it "version" holds the release (11gR2, 12c,
 // 18c), "users" holds "user:password" lines that may sign in, and "database" one line
-// "name|dbid|size|logmode|archivedest". A database's data files live in <home>\oradata\<name>;
+// "name|dbid|size|logmode|archivedest". A backup set folder holds backup.info, one line
+// "name|dbid|logmode|date|time|size" for the database it was taken of. A database's data files live in <home>\oradata\<name>;
 // recovery copies them back from the backup set folder and logs to IBCOMMON\IBOracle\LOGS\restore_log.txt.
 using System;
 using System.IO;
@@ -73,6 +74,38 @@ namespace OracleLib
             logArchiveDest = parts.Length > 4 ? parts[4] : string.Empty;
         }
 
+        /// <summary>The backup set must be one of the database this Oracle home runs.</summary>
+        public bool ValidateDBName(string user, string password, string host, string backupFolder, ref string error)
+        {
+            if (!GetOracleConnection(user, password, host, ref error))
+                return false;
+            string[] set = BackupInfo(backupFolder);
+            string current = File.ReadAllText(HomeFile("database")).Trim().Split('|')[0];
+            if (set == null || !set[0].Equals(current, StringComparison.OrdinalIgnoreCase))
+            {
+                error = "The backup set is not a backup of database " + current + ".";
+                return false;
+            }
+            return true;
+        }
+
+        public void OracleRestoreDetails(string user, string password, string host, string backupFolder, ref string name, ref string dbId,
+            ref string logMode, ref string backupDate, ref string backupTime, ref string size, ref string error)
+        {
+            string[] set = BackupInfo(backupFolder);
+            if (set == null || set.Length < 6)
+            {
+                error = "backup.info not found in " + backupFolder;
+                return;
+            }
+            name = set[0];
+            dbId = set[1];
+            logMode = set[2];
+            backupDate = set[3];
+            backupTime = set[4];
+            size = set[5];
+        }
+
         public void Database_Complete_Recovery(string appPath, string user, string password, string name, string backupFolder, ref string error)
         {
             Recover(appPath, user, password, name, backupFolder, "complete", ref error);
@@ -105,6 +138,12 @@ namespace OracleLib
             string logs = Path.Combine(Fix(appPath), "IBCOMMON", "IBOracle", "LOGS");
             Directory.CreateDirectory(logs);
             File.WriteAllText(Path.Combine(logs, "restore_log.txt"), string.Format("Recovery ({0}) of {1}: {2} file(s) restored\r\nRecovery Manager complete.\r\n", kind, name, copied));
+        }
+
+        private static string[] BackupInfo(string backupFolder)
+        {
+            string file = Path.Combine(Fix(backupFolder), "backup.info");
+            return File.Exists(file) ? File.ReadAllText(file).Trim().Split('|') : null;
         }
 
         private string HomeFile(string name)
