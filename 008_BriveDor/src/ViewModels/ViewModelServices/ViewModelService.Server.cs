@@ -22,5 +22,15 @@ namespace BriveDor.ViewModels.ViewModelServices
             }
             return convertedDate;
         }
+
+        /// <summary>
+        /// A server screen's restore (SharePoint, Oracle, ...) started (with the text to show) or
+        /// ended: while it runs, CheckServerRestoreProgress keeps the screens on their restore tab.
+        /// </summary>
+        public void ServerRestoreStartStopStatus(bool started, string message)
+        {
+            IsRestoreInProgress = started;
+            ObjUtil.Write_UITrace(started ? "Server restore started: " + message : "Server restore ended");
+        }
     }
 }

@@ -37,7 +37,7 @@ namespace BriveDor.ViewModels.ServerBackup.MS_SharePoint
         /// Exact name of the last folder segment that the browse loop accepts as a SharePoint
         /// backup set folder.
         /// </summary>
-        public static string IBIDSHAREPOINTBKSET = AppResource.ResourceDictionary.Resources.GetResource("IBIDSHAREPOINTBKSET");
+        public static string IBIDSHAREPOINTBKSET = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBIDSHAREPOINTBKSET");
         private bool _isViewLogButtonVisible;
         private bool _isMsSharePointServerRestoreProgressVisible;
 
