@@ -342,6 +342,9 @@ namespace Client.ClientEVSOperations
                 structParams.sPvtKey = objEngine.sPvtKey;
                 structParams.sBksetName = this.objUtil.GetBackupSetName(structParams.sUsername, structParams.sBksetFile);
                 bkp.TotBackedupSize = 0;
+                // The service answers with a BACKUP_RESTORE_RESULT (or stops); both end the wait.
+                TCPClientWrapper.Instance.MessageReceived += Instance_MessageReceived;
+                TCPClientWrapper.Instance.ServerStopped += Instance_ServerStopped;
                 CommandBuilder commandBuilder = new CommandBuilder(structParams);
                 var command = commandBuilder.ToString();
                 // Backup and restore are sent through different clients. An OpType other than
@@ -486,7 +489,7 @@ namespace Client.ClientEVSOperations
         /// Same flow as ThreadInterface, but waits with 25 ms delays so the caller's thread is not
         /// blocked. It does not wait on thrBackupEnum.
         /// </summary>
-        public async Task<TaskResults> ThreadInterfaceAsync(Client.Utility.GlobalOperation objEngine, SearchMethods strucSearch, RenameDetail strucRename, bool otherRestore, object param = null)
+        public async Task<TaskResults> ThreadInterfaceAsync(Client.Utility.GlobalOperation objEngine, SearchMethods strucSearch, RenameDetail strucRename, bool otherRestore = false, object param = null)
         {
             OperationTypes strucOptType = new OperationTypes();
             string serverPortVal = "443";
