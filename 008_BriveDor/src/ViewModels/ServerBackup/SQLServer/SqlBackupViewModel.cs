@@ -1,0 +1,173 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using BriveDor.ViewModels.ServerBackup.CommonControls;
+using IDComponent.AdvanceBackup.SQLUserDefinedTypes;
+using IDComponent.Utility;
+using IDUserControlLib.ViewModels.Commands;
+
+namespace BriveDor.ViewModels.ServerBackup.SQLServer
+{
+    /// <summary>
+    /// The SQL Server backup tab: the databases of the signed-in server, the ones ticked for
+    /// backup (from the saved backup set) and where the backup goes.
+    /// </summary>
+    public class SqlBackupViewModel : BaseViewModels.BaseViewModel
+    {
+        private static SqlBackupViewModel instance;
+        private List<DatabaseDetail> databases = new List<DatabaseDetail>();
+        private bool isAllChecked;
+        private bool isProgressTabVisible;
+
+        public static SqlBackupViewModel Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = new SqlBackupViewModel();
+                }
+                return instance;
+            }
+        }
+
+        /// <summary>Names of the databases ticked for backup.</summary>
+        public ObservableCollection<string> _CheckedSqlDatabases = new ObservableCollection<string>();
+
+        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
+
+        public bool LocalBackupOnly { get; set; }
+
+        public bool BrivedorExpressBackupOnly { get; set; }
+
+        public List<string> SimpleDbList { get; set; }
+
+        /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
+        public string CurrentOnlineLocalCloudDriveSelection { get; set; } = "Online";
+
+        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
+        public string BackupDestination { get; set; } = string.Empty;
+
+        /// <summary>True collapses the left columns of the backup grid.</summary>
+        public event Action<bool> ChangeLeftGridSize;
+
+        public RelayCommand SqlBackupNowCommand { get; set; }
+
+        private SqlBackupViewModel()
+        {
+            SqlBackupNowCommand = new RelayCommand(o => BackupNow(), o => _CheckedSqlDatabases.Count > 0);
+        }
+
+        public List<DatabaseDetail> Databases
+        {
+            get { return databases; }
+            set { databases = value ?? new List<DatabaseDetail>(); RaisePropertyChanged("Databases"); }
+        }
+
+        public bool IsAllChecked
+        {
+            get { return isAllChecked; }
+            set { isAllChecked = value; RaisePropertyChanged("IsAllChecked"); }
+        }
+
+        public bool IsProgressTabVisible
+        {
+            get { return isProgressTabVisible; }
+            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
+        }
+
+        public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsLocalCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            LocalBackupOnly = BrivedorExpressBackupOnly = false;
+            CurrentOnlineLocalCloudDriveSelection = "Online";
+            BackupDestination = string.Empty;
+            ChangeLeftGridSize?.Invoke(false);
+        }
+
+        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            LocalBackupOnly = true;
+            BrivedorExpressBackupOnly = false;
+            CurrentOnlineLocalCloudDriveSelection = "Local";
+            BackupDestination = selection.LocalBackupDestination;
+        }
+
+        public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsLocalCloudBackup = false;
+            LocalBackupOnly = false;
+            BrivedorExpressBackupOnly = true;
+            CurrentOnlineLocalCloudDriveSelection = "Express";
+            BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
+        public void ConfigureBackupLocation(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            if (LocalBackupOnly)
+                BackupDestination = selection.LocalBackupDestination;
+            else if (BrivedorExpressBackupOnly)
+                BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>
+        /// Asks the service to back up the ticked databases of the signed-in server, in the set
+        /// named after the server as the saved set is looked up. A local or express backup
+        /// without a drive is refused.
+        /// </summary>
+        public bool BackupNow()
+        {
+            if ((LocalBackupOnly || BrivedorExpressBackupOnly) && string.IsNullOrEmpty(BackupDestination))
+            {
+                ObjUtil.Write_UITrace("SqlBackupViewModel.BackupNow: no destination drive chosen");
+                return false;
+            }
+            string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
+            string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
+                + (LocalBackupOnly ? "[Local]" : BrivedorExpressBackupOnly ? "[Express]" : string.Empty);
+            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
+                _CheckedSqlDatabases.ToList(), BackupDestination);
+            return IsProgressTabVisible;
+        }
+
+        /// <summary>All is ticked when every listed database is in the ticked list.</summary>
+        public void CheckIfAllChecked()
+        {
+            IsAllChecked = Databases.Count > 0 && Databases.All(d => _CheckedSqlDatabases.Contains(d.Name));
+        }
+
+        /// <summary>
+        /// Ticks the databases that the saved backup set names and that the server still lists.
+        /// </summary>
+        public void LoadSQLBkpSetContent(string setName)
+        {
+            try
+            {
+                string user = string.Empty;
+                ObjUtil.ReadUserProfile(IDComponent.Utility.Util.JoinPath(ObjUtil.APPDATA_PATH, ObjUtil.IBCOMMON), ObjUtil.IBWINIDRIVEINI, ObjUtil.ELMERAIDRIVE, "UserName", ref user);
+                Hashtable content = ObjUtil.GetSQLBackupsetContent(user, setName);
+                _CheckedSqlDatabases.Clear();
+                foreach (DatabaseDetail database in Databases.Where(d => content.ContainsKey(d.Name)))
+                {
+                    _CheckedSqlDatabases.Add(database.Name);
+                }
+                CheckIfAllChecked();
+            }
+            catch (Exception ex)
+            {
+                ObjUtil.Write_UITrace("Exception in SqlBackupViewModel.LoadSQLBkpSetContent " + ex.Message);
+            }
+        }
+    }
+}
