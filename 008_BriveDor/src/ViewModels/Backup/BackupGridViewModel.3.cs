@@ -7,6 +7,7 @@ using Client.Utility;
 using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Utility;
+using IDComponent.LogManager;
 using IDComponent.TCP;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.Utility;

@@ -19,6 +19,7 @@ using IDComponent.MFTEnumeration;
 using FileInfo = System.IO.FileInfo;
 using IDUserControlLib.ViewModels.Utility;
 using IxteZo;
+using UserControls;
 using System.Threading;
 using BriveDor.ViewModels.BaseViewModels;
 using IDUserControlLib.ViewModels.Utility;

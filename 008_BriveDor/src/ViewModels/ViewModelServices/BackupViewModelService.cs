@@ -74,6 +74,9 @@ namespace BriveDor.ViewModels.ViewModelServices
 
         #region Properties
 
+        /// <summary>Set when the backup must be verified before it runs; a backup started from the grid clears it.</summary>
+        public bool IsBkpVerificationRequired { get; set; }
+
         public static BackupViewModelService Instance
         {
             get
