@@ -10,6 +10,7 @@ using IDComponent.AppResource;
 using IDComponent.MFTEnumeration;
 using IDComponent.TCP;
 using IDComponent.Utility;
+using UserControls;
 using BriveDor.ViewModels.Backup;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.TCP;
@@ -603,7 +604,7 @@ namespace BriveDor.ViewModels.AElmeRas
             UtilDeclare.WIN32_FIND_DATA foundFiles = new UtilDeclare.WIN32_FIND_DATA();
             try
             {
-                findHandle = UtilDeclare.FindFirstFile(longPathPattern, ref foundFiles);
+                findHandle = UtilDeclare.FindFirstFile(longPathPattern, out foundFiles);
                 if (findHandle == UtilDeclare.INVALID_HANDLE_VALUE)
                     return;
 
@@ -624,13 +625,13 @@ namespace BriveDor.ViewModels.AElmeRas
                             // A continue in a do-while jumps straight to the bFlag test, so each
                             // early skip has to advance the search itself. Otherwise the same
                             // entry would be read again forever.
-                            bFlag = UtilDeclare.FindNextFile(findHandle, ref foundFiles);
+                            bFlag = UtilDeclare.FindNextFile(findHandle, out foundFiles);
                             continue;
                         }
 
                         if (AiAssistantPathScanner.IsExcludedItem(providerName, fullName))
                         {
-                            bFlag = UtilDeclare.FindNextFile(findHandle, ref foundFiles);
+                            bFlag = UtilDeclare.FindNextFile(findHandle, out foundFiles);
                             continue;
                         }
 
@@ -651,7 +652,7 @@ namespace BriveDor.ViewModels.AElmeRas
                             contents.Add(new BackupSetModel { FileName = fullName, Type = FileType.File, FileSize = Util.FormatSize(fileSize), FileSizeBytes = fileSize });
                         }
                     }
-                    bFlag = UtilDeclare.FindNextFile(findHandle, ref foundFiles);
+                    bFlag = UtilDeclare.FindNextFile(findHandle, out foundFiles);
                 }
                 while (bFlag);
             }

@@ -38,6 +38,10 @@ namespace BriveDor.ViewModels.ViewModelServices
         public bool IsBackupStopped { get; set; }
         public bool IsOnlineBackupSet { get; set; }
         public bool IsUpgradeRequired { get; set; }
+        /// <summary>The user is signed in (set with the sign-in result by RaiseLoginStatus).</summary>
+        public bool LoginStatus { get; private set; }
+        /// <summary>The user chose to see the log from an operation summary.</summary>
+        public bool IsViewLogClicked { get; set; }
         public int ProcessID { get; } = Process.GetCurrentProcess().Id;
 
         /// <summary>The signed-in account is a Ralvabex account (server profile flag "RALVABEX").</summary>
@@ -95,7 +99,7 @@ namespace BriveDor.ViewModels.ViewModelServices
 
         public void RaiseWarningMessageVisibility() { UpdateWarningMessageVisibility?.Invoke(); }
         public void RaiseEditableDesktopLocation(bool isBackupRunning) { EditableDesktopLocation?.Invoke(!isBackupRunning); }
-        public void RaiseLoginStatus(bool status) { LoginStatusReceived?.Invoke(status); }
+        public void RaiseLoginStatus(bool status) { LoginStatus = status; LoginStatusReceived?.Invoke(status); }
         public void RaiseCreateDefaultBackupsetForFirstLogin() { CreateDefaultBackupsetForFirstLogin?.Invoke(); }
         public void RaiseBackupContentLocked() { BackupContentLocked?.Invoke(); }
         public void RaiseForceStopBackup() { ForceStopBackup?.Invoke(); }
