@@ -70,18 +70,20 @@ namespace BriveDor.ViewModels.ViewModelServices
         }
 
         /// <summary>
-        /// Checks the licence state of the signed-in account as written at sign-in ("ACCSTATUS" in its
-        /// server profile): a cancelled or expired account, or one whose state is not there, is refused.
+        /// Checks the licence state of the signed-in account as written at sign-in (its server profile's
+        /// "ACCSTATUS" and "ACCBLOCKED"): a cancelled, expired or blocked account, or one whose state
+        /// is not there, is refused.
         /// </summary>
         public bool VerifyLicense()
         {
-            string userName = GlobalOp.sUsername;
+            string userName = BriveDor.ViewModels.Utility.CurrentUserData.Username;
             if (string.IsNullOrEmpty(userName))
                 return false;
-            string accountStatus = string.Empty;
+            string accountStatus = string.Empty, blocked = string.Empty;
             if (ObjUtil.CheckForCancelAccount(userName, string.Empty, ref accountStatus))
                 return false;
-            return !string.IsNullOrEmpty(accountStatus);
+            ObjUtil.ReadUserServerProfile(userName, "ACCBLOCKED", ref blocked);
+            return !string.IsNullOrEmpty(accountStatus) && !string.Equals(blocked.Trim(), "y", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>The service stopped: no backup runs any more; the grids stop theirs.</summary>
