@@ -18,7 +18,12 @@ namespace BriveDor.ViewModels.ViewModelServices
         public delegate void RefreshBackupSetHandler();
         public delegate void LanguageChangedHandler();
 
-        public event UpdateSchedulerForFirstLoginHandler CreateDefaultBackupsetForFirstLogin;
+        /// <summary>The default set is created after the first sign-in: raised with DefaultBackupsetCreation (RaiseDefaultBackupsetCreation).</summary>
+        public event UpdateSchedulerForFirstLoginHandler CreateDefaultBackupsetForFirstLogin
+        {
+            add { DefaultBackupsetCreation += new FirstLoginHandler(value); }
+            remove { DefaultBackupsetCreation -= new FirstLoginHandler(value); }
+        }
         public event LoginStatusHandler LoginStatusReceived;
         public event BackupContentLockedHandler BackupContentLocked;
         public event MappedDriveVisibilityHandler MappedDriveVisibilityStatusReceived;
@@ -102,11 +107,5 @@ namespace BriveDor.ViewModels.ViewModelServices
         public void RaiseWarningMessageVisibility() { UpdateWarningMessageVisibility?.Invoke(); }
         public void RaiseEditableDesktopLocation(bool isBackupRunning) { EditableDesktopLocation?.Invoke(!isBackupRunning); }
         public void RaiseLoginStatus(bool status) { LoginStatus = status; LoginStatusReceived?.Invoke(status); }
-        public void RaiseCreateDefaultBackupsetForFirstLogin() { CreateDefaultBackupsetForFirstLogin?.Invoke(); }
-        public void RaiseBackupContentLocked() { BackupContentLocked?.Invoke(); }
-        public void RaiseForceStopBackup() { ForceStopBackup?.Invoke(); }
-        public void RaiseBackupRestart(string backupSetName) { BackupRestartEvent?.Invoke(backupSetName); }
-        public void RaiseRefreshBackupset() { RefreshBackupset?.Invoke(); }
-        public void RaiseApplicationLanguageChanged() { ApplicationLanguageChanged?.Invoke(); }
     }
 }
