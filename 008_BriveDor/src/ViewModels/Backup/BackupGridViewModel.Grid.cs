@@ -146,7 +146,7 @@ namespace BriveDor.ViewModels.Backup
             if (e == null || !string.Equals(e.BackupSetName, BackupSetName, StringComparison.OrdinalIgnoreCase))
                 return;
             Statistics statistics = EnumerationStatistics.Instance.GetTotalStatistics(CurrentUserData.Username, BackupSetName);
-            UpdateEnumerationTotalStatistics(BackupSetName, statistics.Count, statistics.Size, !e.IsEnumCompleted, LocalizationUtility.GetLocalizationString("MSG_SCANNING"));
+            UpdateEnumerationTotalStatistics(BackupSetName, statistics.Count, statistics.Size, !e.IsEnumCompleted, string.Empty);
             if (backupsetTimer != null && !e.IsEnumCompleted)
                 backupsetTimer.Change(TimeSpan.FromSeconds(30), TimeSpan.FromSeconds(30));
         }
