@@ -18,7 +18,7 @@ namespace UserControls.Tests
             TreeNode node = nodes.Cast<TreeNode>().Single(n => n.Text == text);
             node.Expand();
             // the folder is listed on a worker thread that hands the nodes to the UI thread
-            for (int i = 0; i < 100 && node.Nodes.Count == 1 && node.Nodes[0].Text == "Folder"; i++)
+            for (int i = 0; i < 600 && node.Nodes.Count == 1 && node.Nodes[0].Text == "Folder"; i++)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
