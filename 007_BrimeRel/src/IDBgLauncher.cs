@@ -168,6 +168,7 @@ namespace BrimeRel
             try
             {
                 IDComponent.TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(localPath, ExePath).Run;
+                IDComponent.TCPIP.Instance.MessageReceived += new AdvMonitor(localPath, ExePath).OnClientRequest;
                 IDComponent.TCPIP.Instance.Start();
             }
             catch (Exception Ex)

@@ -653,6 +653,7 @@ namespace BrimeRel
                         dbname = objServer.GetDatabaseList();
                 }
 
+                sqlDatabases = dbname;
                 if (dbname.Count > 0)
                 {
                     foreach (IDComponent.AdvanceBackup.SQLUserDefinedTypes.DatabaseDetail dtDetail in dbname)
@@ -664,6 +665,36 @@ namespace BrimeRel
                 objUtil.Write_Trace("SQL backup - Error in AdvMonitor.GetSQLDatabaseList: " + ex.ToString());
             }
             return lstDBList;
+        }
+
+        private List<IDComponent.AdvanceBackup.SQLUserDefinedTypes.DatabaseDetail> sqlDatabases;
+
+        /// <summary>
+        /// The service's handler of client requests: a SQLLoginCommand gets the GetDatabaseList
+        /// answer (no databases means the sign-in failed), a DiskImageList the GET_DRIVE_LIST answer.
+        /// </summary>
+        internal void OnClientRequest(object sender, IDComponent.TCP.TCPMessage message)
+        {
+            IDComponent.TCP.AdvanceBackupResponse response = null;
+            IDComponent.TCP.SQLLoginCommand login = message as IDComponent.TCP.SQLLoginCommand;
+            if (login != null)
+            {
+                sqlDatabases = null;
+                List<string> names = GetSQLDatabaseList(login.Server, login.UserName, login.Password);
+                response = new IDComponent.TCP.AdvanceBackupResponse(IDComponent.TCP.AdvanceCommands.GetDatabaseList, names.Count > 0, names.Count > 0 ? sqlDatabases : null) { SimpleDBList = names };
+            }
+            else if (message is IDComponent.TCP.DiskImageList)
+            {
+                List<IDComponent.AdvanceBackup.DiskImage.DriveInfoDetails> drives = new List<IDComponent.AdvanceBackup.DiskImage.DriveInfoDetails>();
+                foreach (DriveInfo d in DriveInfo.GetDrives().Where(d => d.IsReady && d.DriveType != DriveType.CDRom && d.DriveType != DriveType.Network && d.DriveType != DriveType.NoRootDirectory))
+                    drives.Add(new IDComponent.AdvanceBackup.DiskImage.DriveInfoDetails { DriveName = d.Name, DriveID = d.Name, DriveType = d.DriveType.ToString(), FileSystem = d.DriveFormat, TotalSpace = Util.FormatSize(d.TotalSize), FreeSpace = Util.FormatSize(d.AvailableFreeSpace) });
+                response = new IDComponent.TCP.AdvanceBackupResponse(IDComponent.TCP.AdvanceCommands.GET_DRIVE_LIST, true, drives);
+            }
+            if (response != null)
+            {
+                response.ProfileName = message.ProfileName;
+                IDComponent.TCPIP.Instance.SendMessage(response);
+            }
         }
         #endregion
     }

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using IDComponent;
+using IDComponent.AdvanceBackup.DiskImage;
+using IDComponent.AppResource;
+using IDComponent.TCP;
+using Xunit;
+
+namespace BrimeRel.Tests
+{
+    /// <summary>
+    /// Requests of the SQL Server and disk-image screens sent to the service's TCP server (on a
+    /// free port) and answered by its AdvMonitor handler.
+    /// </summary>
+    public class ServiceRepliesTests
+    {
+        private static AdvanceBackupResponse Ask(TCPMessage request, AdvanceCommands command)
+        {
+            string exePath = AppDomain.CurrentDomain.BaseDirectory;
+            ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
+            ResourceDictionary.Resources.LoadResources(1);
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            TCPIP.Instance.Start();
+            MessageReceivedEventHandler service = new AdvMonitor(Path.GetTempPath(), exePath).OnClientRequest;
+            AdvanceBackupResponse received = null;
+            MessageReceivedEventHandler client = (sender, message) =>
+            {
+                if (message is AdvanceBackupResponse response && response.CommandType == command)
+                    received = response;
+            };
+            TCPIP.Instance.MessageReceived += service;
+            TCPClientWrapper.Instance.MessageReceived += client;
+            try
+            {
+                TCPClientWrapper.Instance.SendMessage(request);
+                for (int i = 0; i < 600 && received == null; i++)
+                    Thread.Sleep(50);
+                return received;
+            }
+            finally
+            {
+                TCPClientWrapper.Instance.MessageReceived -= client;
+                TCPIP.Instance.MessageReceived -= service;
+                TCPIP.Instance.Stop();
+            }
+        }
+
+        [Fact]
+        public void SqlLoginWithNoReachableServerIsRefused()
+        {
+            AdvanceBackupResponse response = Ask(new SQLLoginCommand("sa", "wrong", "127.0.0.1,1"), AdvanceCommands.GetDatabaseList);
+            Assert.NotNull(response);
+            Assert.False(response.IsSuccess);
+            Assert.Null(response.Response);
+        }
+
+        [Fact]
+        public void DriveListRequestIsAnsweredWithTheRootVolume()
+        {
+            AdvanceBackupResponse response = Ask(new DiskImageList(), AdvanceCommands.GET_DRIVE_LIST);
+            Assert.NotNull(response);
+            Assert.True(response.IsSuccess);
+            string root = Path.GetPathRoot(Environment.CurrentDirectory);
+            Assert.Contains((List<DriveInfoDetails>)response.Response, d => d.DriveName == root);
+        }
+    }
+}
