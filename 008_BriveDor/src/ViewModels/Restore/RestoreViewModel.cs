@@ -1,0 +1,43 @@
+namespace BriveDor.ViewModels.Restore
+{
+    using BriveDor.ViewModels.BaseViewModels;
+    using BriveDor.ViewModels.Utility;
+
+    /// <summary>
+    /// The restore screen: one grid per tree type (online, local/express, wimlib, snapshot and
+    /// trash), the header grids and the flags RestoreViewModelService reaches through RestoreVM.
+    /// </summary>
+    public class RestoreViewModel : BaseViewModel
+    {
+        public RestoreGridViewModel RestoreOnlineTreeVM;
+        public RestoreGridViewModel RestoreExpressTreeVM;
+        public RestoreGridViewModel RestoreWimlibLocalTreeVM;
+        public RestoreGridViewModel RestoreTreeVM;
+        public RestoreSearchResultHeaderViewModel SearchResultHeaderVM;
+        public AuthListType restoreType;
+        public int NonDedupVersionNum;
+        public bool IsSearchDeleteExecuted;
+
+        public RestoreViewModel(System.Threading.SynchronizationContext uiContext)
+        {
+            RestoreOnlineTreeVM = new RestoreGridViewModel(AuthListType.OnlineTreeview, uiContext);
+            RestoreExpressTreeVM = new RestoreGridViewModel(AuthListType.LocalTreeview, uiContext);
+            RestoreWimlibLocalTreeVM = new RestoreGridViewModel(AuthListType.WimlibLocalTreeview, uiContext);
+            RestoreTreeVM = new RestoreGridViewModel(AuthListType.SnaphotTreeview, uiContext);
+            SearchResultHeaderVM = new RestoreSearchResultHeaderViewModel();
+        }
+
+        private bool isRestoreOptionEnabled;
+        public bool IsRestoreOptionEnabled { get { return isRestoreOptionEnabled; } set { isRestoreOptionEnabled = value; RaisePropertyChanged("IsRestoreOptionEnabled"); } }
+        private bool isLoading;
+        public bool IsLoading { get { return isLoading; } set { isLoading = value; RaisePropertyChanged("IsLoading"); } }
+        private bool isAnyItemChecked;
+        public bool IsAnyItemChecked { get { return isAnyItemChecked; } set { isAnyItemChecked = value; RaisePropertyChanged("IsAnyItemChecked"); } }
+        private bool isOnlineRestoreVisible;
+        public bool IsOnlineRestoreVisible { get { return isOnlineRestoreVisible; } set { isOnlineRestoreVisible = value; RaisePropertyChanged("IsOnlineRestoreVisible"); } }
+        private bool isLocalRestoreVisible;
+        public bool IsLocalRestoreVisible { get { return isLocalRestoreVisible; } set { isLocalRestoreVisible = value; RaisePropertyChanged("IsLocalRestoreVisible"); } }
+        private bool isExpressRestoreVisible;
+        public bool IsExpressRestoreVisible { get { return isExpressRestoreVisible; } set { isExpressRestoreVisible = value; RaisePropertyChanged("IsExpressRestoreVisible"); } }
+    }
+}
