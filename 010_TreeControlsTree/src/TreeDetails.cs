@@ -31,6 +31,7 @@ namespace TreeControls.Tree
 		public string ModifiedDate { get; set; }
 		public string RefId { get; set; }
 		public string Indexes { get; set; }
+		public string Wlib { get; set; }
 
 		public override string ToString()
 		{

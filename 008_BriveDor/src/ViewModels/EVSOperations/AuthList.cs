@@ -138,7 +138,8 @@ namespace BriveDor.ViewModels.EVSOperations
 				Size = size,
 				FormattedSize = long.TryParse(size, NumberStyles.Integer, CultureInfo.InvariantCulture, out bytes) ? Util.FormatSize(bytes).ToString() : string.Empty,
 				ModifiedDate = Util.GetAttributeValue(" mod_time=\"", record),
-				Version = Util.GetAttributeValue(" ver=\"", record)
+				Version = Util.GetAttributeValue(" ver=\"", record),
+				Wlib = Util.GetAttributeValue(" wlib=\"", record)
 			};
 		}
 

@@ -716,7 +716,7 @@ namespace BriveDor.ViewModels.Restore
 
         #region "Restore Set methods"
 
-        private List<string> GetRestoreSetList()
+        internal List<string> GetRestoreSetList()
         {
             List<string> lstBkSetData = new List<string>();
             try

@@ -4,6 +4,7 @@ namespace BriveDor.ViewModels.Restore
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Threading;
+    using System.Windows.Input;
     using IDComponent.Utility;
     using IxteZo.RestoreModel;
     using BriveDor.ViewModels.BaseViewModels;
@@ -18,19 +19,25 @@ namespace BriveDor.ViewModels.Restore
     public partial class RestoreGridViewModel
     {
         public delegate void SelectedItemsListModifiedHandler();
-        public delegate void RestoreTreeAnyItemCheckedHandler(bool isChecked);
+
+        /// <summary>Products whose trees cannot be renamed (the local and portable ones).</summary>
+        public enum Application
+        {
+            TalviVel = 2,
+            DriveImage = 3
+        }
 
         /// <summary>Raised after the tree is reloaded, so the view resets its columns.</summary>
         public event GridViewResetHandler GridViewReset;
         public event SelectedItemsListModifiedHandler SelectedItemsListModeified;
-        public event RestoreTreeAnyItemCheckedHandler IsRestoreTreeAnyItemIsCheckedEvent;
+        public event IsRestoreTreeAnyItemIsChecked IsRestoreTreeAnyItemIsCheckedEvent;
 
         public TreeList _treeList;
         public SynchronizationContext uiContext;
         public AuthList authlist;
         public bool onlineRestoreModel;
         public bool isReindexApplicable;
-        public DateTime startDate;
+        public DateTime? startDate;
         public string deletedAIProviderName = string.Empty;
         public List<string> EnumRstSet = new List<string>();
         public List<SearchResultModel> SelectedItemsList = new List<SearchResultModel>();
@@ -45,6 +52,26 @@ namespace BriveDor.ViewModels.Restore
         public string RestoreFileName { get; set; }
         public string SortByColumnName { get; set; } = "Name";
         public string ContextMenuSearchPath { get; set; }
+        /// <summary>The item chosen in the non-dedup trash list.</summary>
+        public NonDedupTrashFile NondedupSelectedItem { get; set; }
+        public ICommand SelectItemsCommand { get; set; }
+        public ICommand SearchShareCommand { get; set; }
+        public ICommand SearchPreviousVersionCommand { get; set; }
+        public ICommand SearchPrevVersionCommand { get; set; }
+        public ICommand SearchGetFolderSizeCommand { get; set; }
+        public ICommand ReIndexFilesFoldersCommand { get; set; }
+        public ICommand ReCreateDbCommand { get; set; }
+        public ICommand PreviousVersionCOmmand { get; set; }
+        public ICommand NonDedupTrashPrevButtonCommand { get; set; }
+        public ICommand NonDedupTrashNextButtonCommand { get; set; }
+        public ICommand NonDedupRestoreVersionsCommand { get; set; }
+        public ICommand MouseDoubleClick { get; set; }
+        public ICommand GetFolderSizeCommand { get; set; }
+        public ICommand GetDeviceQuotaCommand { get; set; }
+        public ICommand ContextSearchDeleteCommand { get; set; }
+        public ICommand ContextMenuSearchCommand { get; set; }
+        public ICommand ContextMenuRefreshCommand { get; set; }
+        public ICommand ContextMenuNonDedupRenameCommand { get; set; }
         public bool IsAscendingSort { get; set; }
         public bool IsContextMenuRefreshClicked { get; set; }
         public bool IsDedupTrash { get; set; }
@@ -96,6 +123,8 @@ namespace BriveDor.ViewModels.Restore
         public bool IsVersionColumnVisible { get { return _isVersionColumnVisible; } set { _isVersionColumnVisible = value; RaisePropertyChanged("IsVersionColumnVisible"); } }
         private bool _isDataRestoring;
         public bool IsDataRestoring { get { return _isDataRestoring; } set { _isDataRestoring = value; RaisePropertyChanged("IsDataRestoring"); } }
+        private bool _isNondedupTrashViewEnabled;
+        public bool IsNondedupTrashViewEnabled { get { return _isNondedupTrashViewEnabled; } set { _isNondedupTrashViewEnabled = value; RaisePropertyChanged("IsNondedupTrashViewEnabled"); } }
         private string _noItemsWatermarkText = string.Empty;
         public string NoItemsWatermarkText { get { return _noItemsWatermarkText; } set { _noItemsWatermarkText = value; RaisePropertyChanged("NoItemsWatermarkText"); } }
         private string _restoreErrorMessage = string.Empty;

@@ -1,4 +1,5 @@
 using BriveDor.ViewModels.BaseViewModels;
+using IDComponent.Utility;
 using BriveDor.ViewModels.ViewModelServices;
 using IDUserControlLib.ViewModels.Commands;
 using System.Collections.ObjectModel;

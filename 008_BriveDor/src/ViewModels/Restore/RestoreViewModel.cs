@@ -14,8 +14,12 @@ namespace BriveDor.ViewModels.Restore
         public RestoreGridViewModel RestoreWimlibLocalTreeVM;
         public RestoreGridViewModel RestoreTreeVM;
         public RestoreSearchResultHeaderViewModel SearchResultHeaderVM;
+        public RestoreCommonHeaderGrid RestoreCommonHeaderVM;
+        public RestoreTrashHeaderViewModel RestoreTrashHeaderVM;
+        public RestoreCommonGrid RestoreCommonGrid;
         public AuthListType restoreType;
-        public int NonDedupVersionNum;
+        public string NonDedupVersionNum;
+        public bool displayBackupSummary;
         public bool IsSearchDeleteExecuted;
 
         public RestoreViewModel(System.Threading.SynchronizationContext uiContext)
@@ -25,8 +29,15 @@ namespace BriveDor.ViewModels.Restore
             RestoreWimlibLocalTreeVM = new RestoreGridViewModel(AuthListType.WimlibLocalTreeview, uiContext);
             RestoreTreeVM = new RestoreGridViewModel(AuthListType.SnaphotTreeview, uiContext);
             SearchResultHeaderVM = new RestoreSearchResultHeaderViewModel();
+            RestoreCommonHeaderVM = new RestoreCommonHeaderGrid();
+            RestoreTrashHeaderVM = new RestoreTrashHeaderViewModel();
+            RestoreCommonGrid = new RestoreCommonGrid(ObjUtil, uiContext, AuthListType.OnlineTreeview);
         }
 
+        private bool isRestoreGridEnabled;
+        public bool IsRestoreGridEnabled { get { return isRestoreGridEnabled; } set { isRestoreGridEnabled = value; RaisePropertyChanged("IsRestoreGridEnabled"); } }
+        private bool isOriginalLocationCheckBoxVisible;
+        public bool IsOriginalLocationCheckBoxVisible { get { return isOriginalLocationCheckBoxVisible; } set { isOriginalLocationCheckBoxVisible = value; RaisePropertyChanged("IsOriginalLocationCheckBoxVisible"); } }
         private bool isRestoreOptionEnabled;
         public bool IsRestoreOptionEnabled { get { return isRestoreOptionEnabled; } set { isRestoreOptionEnabled = value; RaisePropertyChanged("IsRestoreOptionEnabled"); } }
         private bool isLoading;

@@ -86,7 +86,18 @@ namespace BriveDor.ViewModels.ViewModelServices
         public string ActivityLogsSelectedBackupsetName { get; set; }
         public bool IsVisualCueVisibilityAllowed { get; set; }
         public bool IsBackUpVisualCueVisible { get; set; }
-        public bool IsRestoreVisualCueVisible { get; set; }
+        private bool isRestoreVisualCueVisible;
+
+        /// <summary>Every assignment, also of the same value, tells the restore grids through RestoreVisualCueVisibilityEvent.</summary>
+        public bool IsRestoreVisualCueVisible
+        {
+            get { return isRestoreVisualCueVisible; }
+            set
+            {
+                isRestoreVisualCueVisible = value;
+                RestoreVisualCueVisibilityEvent?.Invoke(value);
+            }
+        }
 
         /// <summary>Set when the tray asked for the login screen or the session was disconnected.</summary>
         public bool IsDisconnect { get; set; }
