@@ -30,6 +30,17 @@ namespace BriveDor.ViewModels.ViewModelServices
         /// <summary>Set while the restore set is one version of a file rather than the checked items.</summary>
         public bool IsVersionRestore { get; set; }
 
+        /// <summary>Raised when the user stopped a drive or system image restore from the restore progress.</summary>
+        public event System.Action DiskImageStopEvent;
+
+        /// <summary>Percent of the running restore; -1 when none runs.</summary>
+        public double RestoreProgressValue { get; set; } = -1;
+
+        public void RaiseDiskImageStopEvent()
+        {
+            DiskImageStopEvent?.Invoke();
+        }
+
         /// <summary>The tree whose restore runs.</summary>
         public AuthListType RestoreInProgressType { get; set; }
         /// <summary>Set when the user stopped the running restore.</summary>
