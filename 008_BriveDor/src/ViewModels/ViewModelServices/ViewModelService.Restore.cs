@@ -16,7 +16,6 @@ namespace BriveDor.ViewModels.ViewModelServices
         public event LanguageChangedHandler ApplicationLanguageChanged;
         /// <summary>Raised with each search asked for (search box or context menu).</summary>
         public event SearchTextReceivedHandler SearchTextReceived;
-        public event VisibilityHandler RestoreVisualCueVisibilityEvent;
         public event VisibilityHandler WaterMarkVisibilityEvent;
         /// <summary>Raised when the engine reported the size of a folder asked for from a restore tree.</summary>
         public event FolderSizeLoadedHandler GetFolderSizeLoadedEvent;

@@ -88,6 +88,8 @@ namespace BriveDor.ViewModels.ViewModelServices
         public bool IsBackUpVisualCueVisible { get; set; }
         private bool isRestoreVisualCueVisible;
 
+        public event System.Action<bool> RestoreVisualCueVisibilityEvent;
+
         /// <summary>Every assignment, also of the same value, tells the restore grids through RestoreVisualCueVisibilityEvent.</summary>
         public bool IsRestoreVisualCueVisible
         {
