@@ -339,6 +339,40 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void RestoreTreeDeleteSendsTheRestoreSetPathsAndTheFileGoesToTrash()
+        {
+            // The restore tree hands Delete its restore-set entries ("path:size:wlib:time"); only the paths reach the engine.
+            string folder = Path.Combine(root, "drop");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "note.txt");
+            File.WriteAllText(file, "gone");
+            BackedUp(file);
+            string account = "/" + folder.Replace('\\', '/').TrimStart('/');
+            string appData = Util.GetAppDataPath();
+            var util = new Util(appData, exePath);
+            string previousUser = string.Empty;
+            util.ReadUserProfile(appData + "IBCOMMON\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", ref previousUser);
+            util.WriteUserProfile(appData + "IBCOMMON\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", User);
+            try
+            {
+                CurrentUserData.Username = User;
+                CurrentUserData.Password = "secret";
+                bool? success = null;
+                var delete = new BriveDor.ViewModels.EVSOperations.Delete(null, AuthListType.OnlineTreeview);
+                delete.RestoreDeleteSuccessEvent += ok => success = ok;
+                Task.Run(() => delete.Delete_Function(new List<string> { account + "/note.txt:4:0:0" }, BriveDor.ViewModels.EVSOperations.DeleteType.RestoreDelete)).Wait();
+
+                Assert.True(success);
+                Assert.DoesNotContain(Engine("authlist", account, new GlobalType.SearchMethods()), r => r.Contains("note.txt"));
+                Assert.Single(Engine("authlist", account, new GlobalType.SearchMethods { Trash = true }), r => r.Contains("note.txt"));
+            }
+            finally
+            {
+                util.WriteUserProfile(appData + "IBCOMMON\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", previousUser);
+            }
+        }
+
+        [Fact]
         public void ProgressWithoutTransferTotalIsDropped()
         {
             // long.Parse of the missing totrfsize throws, so a per-file message without it yields null.

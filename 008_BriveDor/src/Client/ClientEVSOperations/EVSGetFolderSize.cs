@@ -45,6 +45,7 @@ namespace Client.ClientEVSOperations
 			{
 				GlobalOperation globalOp = new GlobalOperation();
 				globalOp.OpType = "getfoldersize";
+				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
 				globalOp.deviceID = objGlobal.DeviceId ?? string.Empty;
 				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "FolderSize_args", ".txt", out var sFile);
 				globalOp.sArgsFile = sFile;

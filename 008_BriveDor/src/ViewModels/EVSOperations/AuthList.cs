@@ -74,6 +74,7 @@ namespace BriveDor.ViewModels.EVSOperations
 			try
 			{
 				globalOp.OpType = "authlist";
+				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
 				globalOp.deviceID = (machine == null) ? string.Empty : machine.DeviceID;
 				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "Authlist_args", ".txt", out var sFile);
 				globalOp.sArgsFile = sFile;

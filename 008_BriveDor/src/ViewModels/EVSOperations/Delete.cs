@@ -50,6 +50,7 @@ namespace BriveDor.ViewModels.EVSOperations
 			{
 				GlobalOperation globalOp = new GlobalOperation();
 				globalOp.OpType = "delete";
+				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
 				globalOp.deviceID = (machine == null) ? string.Empty : machine.DeviceID;
 				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "Delete_args", ".txt", out var sFile);
 				globalOp.sArgsFile = sFile;

@@ -42,6 +42,7 @@ namespace BriveDor.ViewModels.EVSOperations
 				strucRename.sNewName = (slash >= 0 ? oldPath.Substring(0, slash + 1) : "/") + newName;
 				GlobalOperation globalOp = new GlobalOperation();
 				globalOp.OpType = "rename";
+				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
 				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "Rename_args", ".txt", out var sFile);
 				globalOp.sArgsFile = sFile;
 				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "OutputFile_Rename", ".txt", out sFile);
