@@ -7,13 +7,10 @@ namespace BriveDor.ViewModels.ViewModelServices
     /// <summary>ViewModelService members the restore screens use.</summary>
     public sealed partial class ViewModelService
     {
-        public delegate void LanguageChangedHandler();
         public delegate void SearchTextReceivedHandler(string searchText, bool showOnlineSearch, string path, SearchType type);
         public delegate void VisibilityHandler(bool isVisible);
         public delegate void FolderSizeLoadedHandler(string folderPath, string folderSize, string filesCount);
 
-        /// <summary>Raised after the UI language was changed.</summary>
-        public event LanguageChangedHandler ApplicationLanguageChanged;
         /// <summary>Raised with each search asked for (search box or context menu).</summary>
         public event SearchTextReceivedHandler SearchTextReceived;
         public event VisibilityHandler WaterMarkVisibilityEvent;
@@ -44,28 +41,6 @@ namespace BriveDor.ViewModels.ViewModelServices
         public AuthListType RestoreInProgressType { get; set; }
         /// <summary>Set when the user stopped the running restore.</summary>
         public bool IsRestoreStopped { get; set; }
-
-        private bool isServerRestoreRunning;
-        private string serverRestoreMessage = string.Empty;
-
-        /// <summary>Set while a server (VMware, Hyper-V, SharePoint) restore runs; other actions show ServerRestoreMessage.</summary>
-        public bool IsServerRestoreRunning
-        {
-            get { return isServerRestoreRunning; }
-            private set { SetProperty(ref isServerRestoreRunning, value); }
-        }
-
-        public string ServerRestoreMessage
-        {
-            get { return serverRestoreMessage; }
-            private set { SetProperty(ref serverRestoreMessage, value); }
-        }
-
-        public void ServerRestoreStartStopStatus(bool isStarted, string message)
-        {
-            IsServerRestoreRunning = isStarted;
-            ServerRestoreMessage = message;
-        }
 
         private string searchText = string.Empty;
 
