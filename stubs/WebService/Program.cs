@@ -418,7 +418,15 @@ namespace WebService
         private string Token(NameValueCollection form)
         {
             JObject account = SignedIn(form);
-            return account == null ? "invalid login" : JsonConvert.SerializeObject(new { token = NewToken((string)account["username"]) });
+            if (account == null)
+                return "invalid login";
+            // The server time as remote management's ServerTime reads it: the seconds since 1970, padded to
+            // 16 digits, with the two digit pairs of each group of four swapped.
+            string digits = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString().PadRight(16, '0');
+            StringBuilder time = new StringBuilder();
+            for (int i = 0; i < 16; i += 4)
+                time.Append(digits, i + 2, 2).Append(digits, i, 2);
+            return JsonConvert.SerializeObject(new { token = time.ToString() });
         }
 
         private string NewToken(string user)
