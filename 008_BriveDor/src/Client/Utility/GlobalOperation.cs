@@ -22,6 +22,11 @@ namespace Client.Utility
         public string sUsername = string.Empty;
         public string sPassword = string.Empty;
         public string sPvtKey = string.Empty;
+        /// <summary>Account the sync index lives under, for sync users (from UserDetails).</summary>
+        public string sSyncUsername = string.Empty;
+        public string sSyncPassword = string.Empty;
+        /// <summary>Number of files an archive cleanup deleted; the total its log reports.</summary>
+        public long nFileDelCount;
         public string deviceID = string.Empty;
 
         public string OpType = string.Empty;
@@ -63,6 +68,8 @@ namespace Client.Utility
             sPassword = CurrentUserData.Password;
             sPvtKey = CurrentUserData.PrivateKey;
             deviceID = CurrentUserData.DeviceId;
+            sSyncUsername = UserDetails.GetUserDetailsObj().sSyncUsername;
+            sSyncPassword = UserDetails.GetUserDetailsObj().sSyncPassword;
             nPortable = UserDetails.IDRIVEAPPLICATION;
         }
 

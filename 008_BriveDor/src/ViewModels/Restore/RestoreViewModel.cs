@@ -21,6 +21,8 @@ namespace BriveDor.ViewModels.Restore
         public string NonDedupVersionNum;
         public bool displayBackupSummary;
         public bool IsSearchDeleteExecuted;
+        /// <summary>Watches the drives for the drop of a drag-and-drop restore from the trees.</summary>
+        public WatcherSystem DragDropDriveWatcher = new WatcherSystem();
 
         public RestoreViewModel(System.Threading.SynchronizationContext uiContext)
         {

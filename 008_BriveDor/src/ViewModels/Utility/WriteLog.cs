@@ -60,7 +60,8 @@ namespace BriveDor.ViewModels.Utility
                 strCompName = objUtil.GetCompName(m_GlobalOp.sUsername.Trim());
                 // For archive cleanup, the session file name is replaced by the CDP timestamp name
                 // and bStatus is forced to true, whatever the first call returned.
-                bStatus = Util.CreateTimeStampFile(ref FileName);
+                Util.CreateTimeStampFile(ref FileName);
+                bStatus = FileName != "";
                 if (m_GlobalOp.OpType.ToLowerInvariant() == "archive cleanup")
                 {
                     foldername = "Archive Cleanup";
@@ -541,7 +542,7 @@ namespace BriveDor.ViewModels.Utility
                     // Reassigning the parameter builds a new list of Unix-style paths. The
                     // caller's list is left unchanged.
                     deleteditems = deleteditems.Select(item => Util.ConvertToUnixPath(item)).ToList();
-                    DBDelete objDBdelete = new DBDelete(deleteditems, false, m_GlobalOp.sUsername, Util.StripSpecialChars(m_GlobalOp.sprofilename), DedupUtility.DBOpType.Open_DB, "id", false, deviceID)
+                    DBDelete objDBdelete = new DBDelete(deleteditems, false, m_GlobalOp.sUsername, Util.StripSpecialChars(m_GlobalOp.sprofilename), DBOpType.Open_DB, "id", false, deviceID)
                     {
                         IsArchiveCleanup = true
                     };
@@ -559,7 +560,7 @@ namespace BriveDor.ViewModels.Utility
         {
             GlobalOperation GlobalOp = new GlobalOperation();
             Util objUtil = new Util(GlobalOp.sAppPath, GlobalOp.sEXEPath, Util.StripSpecialChars(Util.GetCurrentProfilename()));
-            EVSOperations objPS = new EVSOperations(GlobalOp.sAppPath, GlobalOp.sEXEPath, UserDetails.GetUserDetailsObj().bIsRsyncUser);
+            IDComponent.BackupRestore.EVSOperations objPS = new IDComponent.BackupRestore.EVSOperations(GlobalOp.sAppPath, GlobalOp.sEXEPath, UserDetails.GetUserDetailsObj().bIsRsyncUser);
             EVSGlobals evsGlobals = new EVSGlobals();
             GlobalType.OperationTypes op = new GlobalType.OperationTypes();
             GlobalType.SearchMethods srchType = new GlobalType.SearchMethods();
