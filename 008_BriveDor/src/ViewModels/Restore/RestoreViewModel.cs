@@ -24,8 +24,19 @@ namespace BriveDor.ViewModels.Restore
         /// <summary>Watches the drives for the drop of a drag-and-drop restore from the trees.</summary>
         public WatcherSystem DragDropDriveWatcher = new WatcherSystem();
 
+        /// <summary>The restore screen's view (RestoreMainControl) makes the one restore view model.</summary>
+        public System.Windows.Controls.UserControl userControl;
+        /// <summary>Asks the view to confirm a restore to the original location; true when confirmed (the view then restores).</summary>
+        public event System.Func<bool, bool> RaiseRtoWindowEvent;
+
+        public RestoreViewModel() : this(System.Threading.SynchronizationContext.Current)
+        {
+        }
+
         public RestoreViewModel(System.Threading.SynchronizationContext uiContext)
         {
+            // Registered first: the grids and the service reach the screen through RestoreVM.
+            ViewModelServices.RestoreViewModelService.Instance.RestoreVM = this;
             RestoreOnlineTreeVM = new RestoreGridViewModel(AuthListType.OnlineTreeview, uiContext);
             RestoreExpressTreeVM = new RestoreGridViewModel(AuthListType.LocalTreeview, uiContext);
             RestoreWimlibLocalTreeVM = new RestoreGridViewModel(AuthListType.WimlibLocalTreeview, uiContext);
@@ -34,6 +45,26 @@ namespace BriveDor.ViewModels.Restore
             RestoreCommonHeaderVM = new RestoreCommonHeaderGrid();
             RestoreTrashHeaderVM = new RestoreTrashHeaderViewModel();
             RestoreCommonGrid = new RestoreCommonGrid(ObjUtil, uiContext, AuthListType.OnlineTreeview);
+        }
+
+        public bool IsRestoreToOrigChecked
+        {
+            get { return RestoreCommonGrid.IsRestoreToOrigChecked; }
+            set { RestoreCommonGrid.IsRestoreToOrigChecked = value; RaisePropertyChanged("IsRestoreToOrigChecked"); }
+        }
+
+        /// <summary>
+        /// Restore now: a restore to the original location not yet confirmed goes through the
+        /// view's confirmation, which restores again with isRtoConfirmed on yes.
+        /// </summary>
+        public void RestoreNowButtonCommandExecute(object o, bool isDragDropRestore, string dragDropRestoreSet, bool isRtoConfirmed)
+        {
+            if (IsRestoreToOrigChecked && !isRtoConfirmed && RaiseRtoWindowEvent != null)
+            {
+                RaiseRtoWindowEvent(true);
+                return;
+            }
+            RestoreCommonGrid.RestoreNowCommandExecute(o, isDragDropRestore, dragDropRestoreSet);
         }
 
         private bool isRestoreGridEnabled;
