@@ -21,6 +21,7 @@ namespace IDComponent.TCP
         EV_Progress = 15,
         CALC1 = 16,
         TEMP_RESTOREFROMLOCAL = 17,
-        TEMP_RESTOREFROMEXPRESS = 18
+        TEMP_RESTOREFROMEXPRESS = 18,
+        ExpressBackup = 19
     }
 }

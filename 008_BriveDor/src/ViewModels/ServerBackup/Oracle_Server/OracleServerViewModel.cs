@@ -538,7 +538,7 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
 
                             if (objAttDet.fBackUpsetName.StartsWith("ExpressBackupSet_") ||
                                 objAttDet.fBackUpsetName.ToLowerInvariant().EndsWith("[express]") ||
-                                (Int16.Parse(arrBkpProgressMsgTag[0]) == (short)IDCode.EXPRESS_BACKUP_PROGRESS))
+                                (Int16.Parse(arrBkpProgressMsgTag[0]) == (short)ProgressType.ExpressBackup))
                             {
                                 
                                     CurrentOnlineLocalCloudDriveSelection = "Express";
@@ -546,13 +546,13 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
                             }
                             else if (objAttDet.fBackUpsetName.StartsWith("LocalBackupSet_") ||
                                objAttDet.fBackUpsetName.ToLowerInvariant().EndsWith("[local]") ||
-                               (Int16.Parse(arrBkpProgressMsgTag[0]) == (short)IDCode.LOCAL_BACKUP_PROGRESS))
+                               (Int16.Parse(arrBkpProgressMsgTag[0]) == (short)ProgressType.LocalBackup))
                             {
                                 
                                     CurrentOnlineLocalCloudDriveSelection = "Local";
                                 
                             }
-                            else if (Int16.Parse(arrBkpProgressMsgTag[0]) == (short)IDCode.BACKUP_PROGRESS)
+                            else if (Int16.Parse(arrBkpProgressMsgTag[0]) == (short)ProgressType.Backup)
                             {
                                 CurrentOnlineLocalCloudDriveSelection = "Online";
                             }
@@ -677,7 +677,7 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
                     {
                         objSQLParserResponse.CompletedFiles = Util.GetAttributeValue("backedupFilesCount=\"", content);
                         objSQLParserResponse.RemainingFiles = Util.GetAttributeValue("remainingFilesCount=\"", content);
-                        objSQLParserResponse.fileName = Util.GetAttributeValue("fname=\"", content);
+                        objSQLParserResponse.FileName = Util.GetAttributeValue("fname=\"", content);
                         objSQLParserResponse.fTottrfrate = Util.GetAttributeValue("totrfsize=\"", content);
                         objSQLParserResponse.fCumSize = Util.GetAttributeValue("cumsize=\"", content);
                     }
@@ -866,7 +866,7 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
                     {
                         OracleBackupProgressInstance.HeaderText = MKeys.MSG_SERVERBACKUPTEMPPROGRESS;
                     }
-                    OracleBackupProgressInstance.FileName = spResponse.fileName;
+                    OracleBackupProgressInstance.FileName = spResponse.FileName;
                     OracleBackupProgressInstance.EstimatedTimeLeft = spResponse.TotTimeLeft;
                     try
                     {
