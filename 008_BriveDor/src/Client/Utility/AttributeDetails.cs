@@ -8,5 +8,8 @@ namespace Client.Utility
         public string fSize = string.Empty;
         public string fMod_Time = string.Empty;
         public string wlib = string.Empty;
+        public string frestype = string.Empty;
+        public string fRefId = string.Empty;
+        public string WimIndexes = string.Empty;
     }
 }

@@ -11,6 +11,9 @@ namespace Client.Utility
             attributes.fSize = Value(line, "size", attributes.fSize);
             attributes.fMod_Time = Value(line, "mod_time", attributes.fMod_Time);
             attributes.wlib = Value(line, "wlib", attributes.wlib);
+            attributes.frestype = Value(line, "restype", attributes.frestype);
+            attributes.fRefId = Value(line, "refid", attributes.fRefId);
+            attributes.WimIndexes = Value(line, "wimindexes", attributes.WimIndexes);
         }
 
         private static string Value(string line, string name, string current)

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.TextFormatting;
 using IDComponent;
 using IDComponent.Utility;
+using AppResource = IDComponent.AppResource;
 using BriveDor.ViewModels.LoginProcess;
 using BriveDor.ViewModels.ViewModelServices;
 using IxteZo.RestoreModel;
