@@ -804,10 +804,12 @@ namespace BriveDor.ViewModels.Restore
                 if (RestoreType == AuthListType.OnlineTreeview && showOnlineSearch == true)
                 {
                     IsSearchGridEnabled = true;
+                    _ = StartSearch(searchText, path, type);
                 }
                 else if (RestoreType == AuthListType.LocalTreeview && showOnlineSearch == false)
                 {
                     IsSearchGridEnabled = true;
+                    _ = StartSearch(searchText, path, type);
                 }
                 if (type == SearchType.Online)
                 {

@@ -133,6 +133,7 @@ namespace BriveDor.ViewModels.Restore
                             TreeDetails treeDetail = parentNode.Tag;
                             // The root entry is queried as "/" rather than by its FullPath.
                             this.authlist.GetAuthlistData(this.RestoreType, treeDetail.ResType == TreeDetails.ResourceType.RootDir ? "/" : treeDetail.FullPath);
+                            GridViewColumnWidth?.Invoke(parentNode);
                             this.authlist.lstfileitems.Clear();
                         }
                     }

@@ -80,7 +80,7 @@ namespace BriveDor.ViewModels.Restore
         public bool IsSearchViewClicked { get; set; }
         public bool IsViewTrashClicked { get; set; }
         private bool _isTreeLoading;
-        public bool IsTreeLoading { get { return _isTreeLoading; } set { _isTreeLoading = value; RaisePropertyChanged("IsTreeLoading"); } }
+        public bool IsTreeLoading { get { return _isTreeLoading; } set { _isTreeLoading = value; RaisePropertyChanged("IsTreeLoading"); IsRestoreTreeLoadCompleted?.Invoke(value); } }
         private bool _isCircularProgressVisible;
         public bool IsCircularProgressVisible { get { return _isCircularProgressVisible; } set { _isCircularProgressVisible = value; RaisePropertyChanged("IsCircularProgressVisible"); } }
         private bool _isSearchListViewEnabled;

@@ -101,10 +101,9 @@ namespace BriveDor.ViewModels.Utility
         #region Search
 
         /// <summary>
-        /// Declared async void, so callers cannot await it or see its exceptions; completion has to
-        /// be read from SearchList and the shared operation status.
+        /// Callers await it and then read SearchList.
         /// </summary>
-        public async void cont_Search(bool IsLocalSearch, string start = "0", string frestype = "", bool FromPrevButton = false)
+        public async System.Threading.Tasks.Task cont_Search(bool IsLocalSearch, string start = "0", string frestype = "", bool FromPrevButton = false)
         {
             Client.ClientEVSOperations.ExecuteThread threadExecute = new Client.ClientEVSOperations.ExecuteThread();
             var GlobalOp = new Client.Utility.GlobalOperation();
