@@ -61,7 +61,7 @@ namespace IDComponent.Wimlib
             p.sExtraArgs = "--wim=\"" + this.wimFilePath + "\" --wim-index=" + this.lastIndex
                 + (this.refWims.Count > 0 ? " --ref-wims=\"" + string.Join(";", this.refWims) + "\"" : string.Empty)
                 + (this.fromPrev ? " --reverse" : string.Empty);
-            EVSOperations ops = new EVSOperations(string.Empty, AppDomain.CurrentDomain.BaseDirectory, false);
+            EVSOperations ops = new EVSOperations(this.OutputPath, AppDomain.CurrentDomain.BaseDirectory, false);
             this.IsExecutionSuccess = ops.EVS_API_EXECUTE(p, true);
         }
     }
