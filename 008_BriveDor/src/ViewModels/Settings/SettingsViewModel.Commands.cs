@@ -474,6 +474,8 @@ namespace BriveDor.ViewModels.Settings
                 if (!locks.IsSchBkpFailureAlertLocked)
                     ObjUtil.WriteUserServerProfile("SchAlert", AlertScheduleFails ? "1" : "0", CurrentUserData.Username);
                 initialExcludeItems = new ObservableCollection<SettingsModel>((ExcludeItems ?? new ObservableCollection<SettingsModel>()).Select(i => new SettingsModel(i.FileName)));
+                if (!refused)
+                    ViewModelService.Instance.AnnounceSaved();
                 BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizationString(refused ? "MSG_SETTINGS_LOCKED" : "MSG_SETTINGS_SAVED"),
                     refused ? PopupType.Warning : PopupType.Information, WindowType.Small, false);
             }
