@@ -26,7 +26,7 @@ namespace IDComponent.BackupRestore
         {
             string data = "&nick_name=" + HttpUtility.UrlEncode(nickName ?? string.Empty) + "&os=" + HttpUtility.UrlEncode(os ?? string.Empty)
                 + "&uid_local=" + HttpUtility.UrlEncode(profile ?? profileName ?? string.Empty);
-            return Call(userName, "/evs/createBucket?", data, out bucketInfo, out error);
+            return Call(userName, "/evs/createBucket?", data, out bucketInfo, out error) && Link(userName, bucketInfo);
         }
 
         public bool AdoptPC(string userName, string deviceId, string serverRoot, string nickName, string os, string profile, out BucketInfo bucketInfo, out BucketCreationError error)
@@ -34,7 +34,18 @@ namespace IDComponent.BackupRestore
             string data = "&device_id=" + HttpUtility.UrlEncode(deviceId ?? string.Empty) + "&server_root=" + HttpUtility.UrlEncode(serverRoot ?? string.Empty)
                 + "&nick_name=" + HttpUtility.UrlEncode(nickName ?? string.Empty) + "&os=" + HttpUtility.UrlEncode(os ?? string.Empty)
                 + "&uid_local=" + HttpUtility.UrlEncode(profile ?? profileName ?? string.Empty);
-            return Call(userName, "/evs/adoptBucket?", data, out bucketInfo, out error);
+            return Call(userName, "/evs/adoptBucket?", data, out bucketInfo, out error) && Link(userName, bucketInfo);
+        }
+
+        /// <summary>
+        /// This computer now backs up to the bucket: its device id (in the wrapped form the device
+        /// lists use) and server root go to the user's profile, where the login and the adopt-PC
+        /// screens read them back.
+        /// </summary>
+        private bool Link(string userName, BucketInfo bucketInfo)
+        {
+            util.WriteDeviceIdToRegistry(util.AppendDeviceId(bucketInfo.DeviceId), bucketInfo.ServerRoot, (userName ?? string.Empty).Trim(), false);
+            return true;
         }
 
         public bool UpdateMPCName(string userName, string nickName, out BucketCreationError error)

@@ -12,7 +12,7 @@ namespace BriveDor.Tests
 {
     public class LoginTests
     {
-        private static readonly string DataFile = Path.Combine(Path.GetTempPath(), "brivedor-login-tests-accounts.json");
+        internal static readonly string DataFile = Path.Combine(Path.GetTempPath(), "brivedor-login-tests-accounts.json");
         internal static readonly object started = StartWebService();
 
         /// <summary>The web service stand-in on 127.0.0.1:8081 (the ServerName resource), with its shipped accounts.</summary>

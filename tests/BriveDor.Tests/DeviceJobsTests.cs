@@ -1,0 +1,65 @@
+extern alias app;
+using System.IO;
+using System.Linq;
+using app::BriveDor.ViewModels.LoginProcess;
+using IDComponent.BackupRestore;
+using IDComponent.Utility;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BriveDor.Tests
+{
+    /// <summary>
+    /// Registering this computer after sign-in, against the web service stand-in started by
+    /// LoginTests. DeviceRegistration and the adopt-PC view models reach WPF types (the restore
+    /// view model, RelayCommand&lt;Window&gt;) that don't load under Mono, so the tests call the
+    /// bucket calls they make (BucketManagement), in the same form.
+    /// </summary>
+    public class DeviceJobsTests
+    {
+        /// <summary>Signs in through the app's login with the default key, as a user does on the login screen.</summary>
+        private static void SignIn(string user, string password)
+        {
+            Assert.NotNull(LoginTests.started);
+            CommonLogin login = new CommonLogin(user, password);
+            login.CheckIsMultiUserAccount += () => false;
+            login.Login();
+            login.AuthenticatePrivateKey(user, password, string.Empty, string.Empty, true);
+        }
+
+        private static JObject Bucket(string owner)
+        {
+            return JObject.Parse(File.ReadAllText(LoginTests.DataFile))["buckets"].Children<JObject>().Last(b => (string)b["owner"] == owner);
+        }
+
+        [Fact]
+        public void NewBackupLocationIsCreatedAndLinkedToThisComputer()
+        {
+            SignIn("device-user", "device-pass");
+            Util util = new Util();
+
+            // As DeviceRegistration.RequestForNewBucket does when the account has no computer yet.
+            bool created = new BucketManagement("device-user").CreateNewBucket_API("device-user", util.GetCompName("device-user"), Util.GetOperatingSystem(), "device-user", out BucketInfo info, out BucketCreationError error);
+
+            JObject bucket = Bucket("device-user");
+            Assert.True(created);
+            Assert.Equal("5c0b" + bucket["device_id"] + "4b5z", util.GetDeviceInfo("device-user").DeviceID);
+            Assert.Equal((string)bucket["server_root"], util.GetDeviceInfo("device-user").ServerRoot);
+        }
+
+        [Fact]
+        public void ReplacingAnExistingComputerAdoptsItsBackupLocation()
+        {
+            SignIn("adopt-user", "adopt-pass");
+            Util util = new Util();
+            string thisComputer = util.GetCompName("adopt-user");
+
+            // As AdoptPCViewModel.AdoptPCLocation does for the computer picked in the list.
+            bool adopted = new BucketManagement("adopt-user").AdoptPC("adopt-user", "5c0b14b5z", "/adopt-user/1", thisComputer, Util.GetOperatingSystem(), "adopt-user", out BucketInfo info, out BucketCreationError error);
+
+            Assert.True(adopted);
+            Assert.Equal("5c0b14b5z", util.GetDeviceInfo("adopt-user").DeviceID);
+            Assert.Equal(thisComputer.ToUpperInvariant(), (string)Bucket("adopt-user")["nick_name"]);
+        }
+    }
+}
