@@ -5,7 +5,8 @@
 // <ApplicationData>/idevsutil-account; each user has <root>/<user>/data (current files) and
 // <root>/<user>/versions/<path>/<n> (older versions). IDEVSUTIL_TOTAL_QUOTA sets the quota.
 // Reads the arguments its callers build (also through --utf8-cmd=<file>) and writes plain
-// text or, with --xml-output, one XML record a line.
+// text or, with --xml-output, one XML record a line. The device list (--list-device) is the
+// account's buckets as the web service stand-in keeps them (its data file: IDEVSUTIL_DEVICES).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,7 @@ using System.Linq;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web.Script.Serialization;
 
 namespace EngineStub
 {
@@ -92,6 +94,8 @@ namespace EngineStub
                 return account.Delete(remotePath, ReadList(filesFrom));
             if (args.Contains("--empty-trash"))
                 return account.EmptyTrash();
+            if (args.Contains("--list-device"))
+                return Devices(user);
             if (args.Contains("--auth-list"))
                 return account.List(remotePath);
             if (filesFrom == null)
@@ -101,6 +105,30 @@ namespace EngineStub
             if (remoteIndex < positional.Count - 1)
                 return account.Download(remotePath, positional[remoteIndex + 1], ReadList(filesFrom), Option(args, "--version"));
             return Fail(1, "syntax error: no local path given");
+        }
+
+        /// <summary>
+        /// The account's computers: the buckets that the web service stand-in keeps for the user
+        /// in its data file (named by IDEVSUTIL_DEVICES), one record each; none without the file.
+        /// </summary>
+        private static int Devices(string user)
+        {
+            string file = Environment.GetEnvironmentVariable("IDEVSUTIL_DEVICES");
+            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+                return 0;
+            Dictionary<string, object> data = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(File.ReadAllText(file));
+            object buckets;
+            if (!data.TryGetValue("buckets", out buckets))
+                return 0;
+            foreach (Dictionary<string, object> b in ((object[])buckets).Cast<Dictionary<string, object>>())
+            {
+                Func<string, string> value = key => b.ContainsKey(key) ? Convert.ToString(b[key]) : string.Empty;
+                if (!string.Equals(value("owner"), user, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                Record(value("nick_name") + " " + value("server_root"), "device_id", value("device_id"), "nick_name", value("nick_name"), "server_root", value("server_root"),
+                    "os", value("os"), "bucket_ctime", value("bucket_ctime"), "ip", value("ip"), "loc", value("location"), "uid", value("uid"), "bucket_type", value("bucket_type"));
+            }
+            return 0;
         }
 
         internal static int Fail(int code, string message)

@@ -219,6 +219,8 @@ namespace WebService
                 ["os"] = form["os"] ?? string.Empty,
                 ["uid"] = form["uid_local"] ?? string.Empty,
                 ["location"] = "local",
+                // Created by the desktop application: a desktop bucket.
+                ["bucket_type"] = "D",
                 ["ip"] = "127.0.0.1",
                 ["bucket_ctime"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")
             };

@@ -1,7 +1,10 @@
 extern alias app;
+using System;
 using System.IO;
 using System.Linq;
 using app::BriveDor.ViewModels.LoginProcess;
+using BriveDor.ViewModels.EVSOperations;
+using BriveDor.ViewModels.Utility;
 using IDComponent.BackupRestore;
 using IDComponent.Utility;
 using Newtonsoft.Json.Linq;
@@ -33,18 +36,31 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void NewBackupLocationIsCreatedAndLinkedToThisComputer()
+        public void NewBackupLocationIsCreatedLinkedAndListed()
         {
             SignIn("device-user", "device-pass");
             Util util = new Util();
 
             // As DeviceRegistration.RequestForNewBucket does when the account has no computer yet.
             bool created = new BucketManagement("device-user").CreateNewBucket_API("device-user", util.GetCompName("device-user"), Util.GetOperatingSystem(), "device-user", out BucketInfo info, out BucketCreationError error);
+            // The device list on the next login, as DeviceRegistration.GetDeviceList asks the engine for it.
+            CurrentUserData.Username = "device-user";
+            CurrentUserData.Password = "device-pass";
+            Environment.SetEnvironmentVariable("IDEVSUTIL_DEVICES", LoginTests.DataFile);
+            UtilDedup.Instance.IsDedupServer = true;
+            try
+            {
+                ComboBoxItemDeviceID listed = Assert.Single(new RestorePCDetails(AuthListType.OnlineTreeview).GetDeviceList().Result);
 
-            JObject bucket = Bucket("device-user");
-            Assert.True(created);
-            Assert.Equal("5c0b" + bucket["device_id"] + "4b5z", util.GetDeviceInfo("device-user").DeviceID);
-            Assert.Equal((string)bucket["server_root"], util.GetDeviceInfo("device-user").ServerRoot);
+                Assert.True(created);
+                Assert.True(listed.IsDesktopBucket);
+                Assert.Equal(listed.DeviceID, util.GetDeviceInfo("device-user").DeviceID);
+                Assert.Equal(listed.ServerRoot, util.GetDeviceInfo("device-user").ServerRoot);
+            }
+            finally
+            {
+                UtilDedup.Instance.IsDedupServer = false;
+            }
         }
 
         [Fact]
