@@ -67,7 +67,7 @@ namespace BriveDor.ViewModels
         public RelayCommand SearchCommand { get; }
 
         public bool IsLoginVisible { get { return isLoginVisible; } set { SetProperty(ref isLoginVisible, value); } }
-        public bool IsBackupTabSelected { get { return isBackupTabSelected; } set { SetProperty(ref isBackupTabSelected, value); } }
+        public bool IsBackupTabSelected { get { return isBackupTabSelected; } set { SetProperty(ref isBackupTabSelected, value); if (value) ViewModelService.Instance.RaiseBackupTabOnFocus(); } }
         public bool IsRestoreTabSelected { get { return isRestoreTabSelected; } set { SetProperty(ref isRestoreTabSelected, value); } }
         public bool IsServerPopupVisible { get { return isServerPopupVisible; } set { SetProperty(ref isServerPopupVisible, value); } }
         public bool IsAElmeRaGridVisible { get { return isAElmeRaGridVisible; } set { SetProperty(ref isAElmeRaGridVisible, value); } }

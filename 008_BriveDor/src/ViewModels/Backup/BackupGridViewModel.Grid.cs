@@ -53,6 +53,7 @@ namespace BriveDor.ViewModels.Backup
                 WriteBackupSetToXml(paths);
                 TCPClientWrapper.Instance.SendMessage(new BackupSetContentChanged(CurrentUserData.Username, BackupSetName,
                     InstanceType != BackupSetType.Backup, BackupSetChangeType.SOURCE_ADD, paths, string.Empty, EnumRequestSource.UI));
+                ViewModelService.Instance.RaiseBackupsetChanged();
             }
             oldList = paths.ToList();
             CheckForMappedDriveAuthentication();

@@ -215,7 +215,7 @@ namespace BriveDor.ViewModels.Backup
                 if (status == 1)
                 {
                     var backupMode = string.Empty;
-                    ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "SchBackupMode", out backupMode);
+                    ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "SchBackupMode", ref backupMode);
                 }
                 else if (status == 2)
                 {
@@ -292,7 +292,7 @@ namespace BriveDor.ViewModels.Backup
                 var sName = string.Empty;
                 var sFromDate = string.Empty;
                 var bSchDisabled = false;
-                scheduler.GetImmediateSchedulerData(CurrentUserData.Username, ObjUtil, IBCOMMON, out sCommand, out sFreq, out sName, out sFromDate, out bSchDisabled);
+                scheduler.GetImmediateSchedulerData(CurrentUserData.Username, ObjUtil, IBCOMMON, ref sCommand, ref sFreq, ref sName, ref sFromDate, ref bSchDisabled);
                 // When no scheduled job exists, the default set name follows the selected option:
                 // local first, then express, then online.
                 if (string.IsNullOrEmpty(sName))
@@ -623,10 +623,10 @@ namespace BriveDor.ViewModels.Backup
                 GlobalOperation objGlob = new GlobalOperation();
                 string driveAndDriveType = string.Empty;
 
-                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableDrive", out driveAndDriveType);
+                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableDrive", ref driveAndDriveType);
 
                 string DeviceInfo = string.Empty;
-                ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableNameAndType", out DeviceInfo);
+                ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableNameAndType", ref DeviceInfo);
 
                 // Drive letters are normalized to "X:" and UNC paths keep their form. For example
                 // "E", "E:" and "E:\" all become "E:", and "\\srv\share:" becomes "\\srv\share".
@@ -684,10 +684,10 @@ namespace BriveDor.ViewModels.Backup
                 GlobalOperation objGlob = new GlobalOperation();
                 string driveAndDriveType = string.Empty;
 
-                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableDrive", out driveAndDriveType);
+                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableDrive", ref driveAndDriveType);
 
                 string DeviceInfo = string.Empty;
-                ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableNameAndType", out DeviceInfo);
+                ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableNameAndType", ref DeviceInfo);
 
                 // Same normalization as the express destination: drive letters become "X:", and
                 // UNC paths only lose a trailing ':'. An empty setting is replaced by the system
@@ -734,18 +734,18 @@ namespace BriveDor.ViewModels.Backup
                 GlobalOperation objGlob = new GlobalOperation();
 
                 string destinationPath = string.Empty;
-                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableDrive", out destinationPath);
+                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableDrive", ref destinationPath);
                 if (!string.IsNullOrEmpty(destinationPath))
                     return;
 
-                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableDrive", out destinationPath);
+                ObjUtil.ReadUserProfile(objGlob.sAppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableDrive", ref destinationPath);
                 string DeviceType = string.Empty;
                 string DeviceInfo = string.Empty;
 
                 if (!string.IsNullOrEmpty(destinationPath))
                 {
-                    ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableNameAndType", out DeviceInfo);
-                    ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableType", out DeviceType);
+                    ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableNameAndType", ref DeviceInfo);
+                    ObjUtil.ReadUserProfile(objGlob.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableType", ref DeviceType);
                 }
                 else
                 {

@@ -131,6 +131,7 @@ namespace BriveDor.ViewModels.LoginProcess
                     objUtil.WriteUserProfile(gOp.sAppPath + IBCOMMON + "\\" + gOp.sUsername + "\\", IBWINSERVERINI,ELMERAIDRIVE, "IsComputerDeleted", "0");
                     objUtil.Write_Trace("Machine logged out. Reason: You have been logged out as this computer adoption is canceled by user.");
                 }
+                ViewModelService.Instance.RaisePostLogout();
 
                
 

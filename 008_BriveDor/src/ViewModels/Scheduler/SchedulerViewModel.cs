@@ -145,6 +145,7 @@ namespace BriveDor.ViewModels.Scheduler
             List<GlobalType.Scheduledval> schedules = null;
             NewSchBackup(ref schedules).WriteSchData(sch, userName, !IsScheduleEnabled, true, false);
             TCPClientWrapper.Instance.SendMessage(new TCPCommand(Commands.CHECKSCHTIME, userName));
+            ViewModelServices.ViewModelService.Instance.RaiseSchedulerChanged();
             StatusMessage = LocalizationUtility.GetLocalizationString("MSG_SCH_SAVED");
             return true;
         }

@@ -85,7 +85,13 @@ namespace BriveDor.ViewModels.ViewModelServices
         public bool IsSchedulerLaunchedFromTray { get; set; }
         public string ActivityLogsSelectedBackupsetName { get; set; }
         public bool IsVisualCueVisibilityAllowed { get; set; }
-        public bool IsBackUpVisualCueVisible { get; set; }
+        private bool isBackUpVisualCueVisible;
+        /// <summary>Every assignment, also of the same value, tells the backup screen through BackUpVisualCueVisibilityEvent.</summary>
+        public bool IsBackUpVisualCueVisible
+        {
+            get { return isBackUpVisualCueVisible; }
+            set { isBackUpVisualCueVisible = value; BackUpVisualCueVisibilityEvent?.Invoke(value, IsVisualCueVisibleFromAdoptPC); }
+        }
         private bool isRestoreVisualCueVisible;
 
         public event System.Action<bool> RestoreVisualCueVisibilityEvent;
