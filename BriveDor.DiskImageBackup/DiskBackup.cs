@@ -6,9 +6,11 @@ using System.Linq;
 namespace BriveDor.DiskImageBackup
 {
     /// <summary>
-    /// Volume and partition facts for disk image backups, and the command line for the image
-    /// writer. The operating system volume is taken from the system directory; volumes are read
-    /// through DriveInfo.
+    /// Volume and partition facts for disk image backups, and the command lines for the image
+    /// program. The operating system volume is taken from SystemDrive or the system directory;
+    /// volumes are read through DriveInfo. Drive letters exist on Windows only: elsewhere a letter
+    /// whose BRIVEDOR_DRIVE_&lt;letter&gt; names a folder is that folder standing for the volume
+    /// (its files fill it: size = their bytes, nothing free).
     /// </summary>
     public class DiskBackup
     {
@@ -44,8 +46,31 @@ namespace BriveDor.DiskImageBackup
             return sDrive;
         }
 
+        /// <summary>The folder that stands for a drive letter where there are no drive letters; null on Windows or when none is named.</summary>
+        public static string MappedFolder(string sDrive)
+        {
+            string v = (sDrive ?? string.Empty).TrimEnd('\\', '/');
+            if (Path.DirectorySeparatorChar == '\\' || v.Length != 2 || v[1] != ':')
+                return null;
+            string sFolder = Environment.GetEnvironmentVariable("BRIVEDOR_DRIVE_" + char.ToUpperInvariant(v[0]));
+            return !string.IsNullOrEmpty(sFolder) && Directory.Exists(sFolder) ? sFolder : null;
+        }
+
+        /// <summary>The letters that stand for folders (see MappedFolder), as roots: "V:\\".</summary>
+        public static List<string> MappedVolumes()
+        {
+            return Environment.GetEnvironmentVariables().Keys.Cast<string>().Where(k => k.StartsWith("BRIVEDOR_DRIVE_") && k.Length == 16)
+                .Select(k => k.Substring(15) + ":\\").Where(v => MappedFolder(v) != null).OrderBy(v => v).ToList();
+        }
+
         public VolumeInfo GetVolumeInfo(string sDriveLetter)
         {
+            string sFolder = MappedFolder(sDriveLetter);
+            if (sFolder != null)
+            {
+                ulong nUsed = (ulong)Directory.GetFiles(sFolder, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+                return new VolumeInfo { Name = VolumeRoot(sDriveLetter.TrimEnd('\\')), FileSystem = new DriveInfo(sFolder).DriveFormat, Capacity = nUsed, FreeSpace = 0 };
+            }
             DriveInfo di = new DriveInfo(VolumeRoot(sDriveLetter));
             return new VolumeInfo
             {
@@ -56,21 +81,24 @@ namespace BriveDor.DiskImageBackup
             };
         }
 
-        /// <summary>The volume that holds the operating system, e.g. "C:" (the root "/" where there are no drive letters).</summary>
+        /// <summary>The volume that holds the operating system, e.g. "C:": SystemDrive, else the system directory's root (the root "/" where there are no drive letters).</summary>
         public string GetOSDrive()
         {
+            string sSystemDrive = Environment.GetEnvironmentVariable("SystemDrive");
+            if (!string.IsNullOrEmpty(sSystemDrive))
+                return sSystemDrive.TrimEnd('\\');
             string sRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
             if (string.IsNullOrEmpty(sRoot))
                 sRoot = Path.GetPathRoot(Environment.CurrentDirectory);
             return sRoot.Length >= 2 && sRoot[1] == ':' ? sRoot.Substring(0, 2) : sRoot;
         }
 
-        /// <summary>Index of the disk that holds the volume: its position among the fixed volumes.</summary>
+        /// <summary>Index of the disk that holds the volume: its position among the fixed volumes (then the mapped ones).</summary>
         public string GetDiskIndex(string sDrivePath)
         {
             string sRoot = VolumeRoot(sDrivePath);
-            List<DriveInfo> lstFixed = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed).ToList();
-            int nIndex = lstFixed.FindIndex(d => string.Equals(d.Name, sRoot, StringComparison.OrdinalIgnoreCase));
+            List<string> lstFixed = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed).Select(d => d.Name).Concat(MappedVolumes()).ToList();
+            int nIndex = lstFixed.FindIndex(d => string.Equals(d, sRoot, StringComparison.OrdinalIgnoreCase));
             return nIndex < 0 ? string.Empty : nIndex.ToString();
         }
 
@@ -102,14 +130,27 @@ namespace BriveDor.DiskImageBackup
         }
 
         /// <summary>
-        /// Command line for the image writer: source volume, image file and the kind of backup.
-        /// ulBackupVal gets the number of bytes to copy (the used space of the volume).
+        /// Command line for the image program: source volume, image file and the kind of backup.
+        /// ulBackupVal gets the number of bytes to copy (the used space of the volume). The volume
+        /// goes without its closing backslash, which would escape the closing quote.
         /// </summary>
         public string PrepareDriveBackupCommand(string sSourceDrive, string sImageFile, out ulong ulBackupVal, bool bIncremental)
         {
             VolumeInfo vi = GetVolumeInfo(sSourceDrive);
             ulBackupVal = vi.Capacity - vi.FreeSpace;
-            return string.Format("backup src=\"{0}\" dest=\"{1}\" type={2} size={3}", VolumeRoot(sSourceDrive), sImageFile, bIncremental ? "incremental" : "full", ulBackupVal);
+            return string.Format("backup src=\"{0}\" dest=\"{1}\" type={2} size={3}", QuotedPath(VolumeRoot(sSourceDrive)), sImageFile, bIncremental ? "incremental" : "full", ulBackupVal);
+        }
+
+        /// <summary>Command line for the image program that writes an image back onto a volume.</summary>
+        public string PrepareDriveRestoreCommand(string sImageFile, string sTargetDrive)
+        {
+            return string.Format("restore src=\"{0}\" dest=\"{1}\"", sImageFile, QuotedPath(VolumeRoot(sTargetDrive)));
+        }
+
+        /// <summary>A path to put between quotes: "C:\\" becomes "C:" (a root "/" stays).</summary>
+        private static string QuotedPath(string sPath)
+        {
+            return sPath.Length > 1 ? sPath.TrimEnd('\\') : sPath;
         }
     }
 }

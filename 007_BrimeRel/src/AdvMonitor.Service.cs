@@ -161,6 +161,65 @@ namespace BrimeRel
             return StartDiskImageBackup(sVolume, termfile, strAdmStatus, sSessionFile);
         }
 
+        /// <summary>
+        /// An image job that a client asked for over TCP: the disk image, entire machine and system
+        /// state screens send StartBackupSet / START_RESTORE naming a set of that type. A backup goes
+        /// to the advanced-backup dispatcher as its command file would: the set's volumes (disk image)
+        /// or the system volume (entire machine, system state) to sDestination; the dispatcher writes
+        /// the disk image status file and the job sends its own result, so null is returned. A
+        /// restore writes the image sSourcePath back onto the volume sDestination.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunImageJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp, IDComponent.Utility.BackupSetType setType, bool bRestore)
+        {
+            if (bRestore)
+            {
+                bool bOk = DoDiskImageRestore(sp.sSourcePath ?? string.Empty, sp.sDestination ?? string.Empty);
+                return new IDComponent.TCP.BackupRestoreResult(!bOk, bOk ? string.Empty : "Disk image restore of " + sp.sSourcePath + " to " + sp.sDestination + " failed.", sp.sSessionFile, "Restore", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+            }
+            string sArgs = sp.sDestination ?? string.Empty, sTag = "MachineBackup";
+            if (setType == IDComponent.Utility.BackupSetType.DiskImage)
+            {
+                List<string> lstVolumes = null;
+                objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstVolumes);
+                BriveDor.DiskImageBackup.DiskBackup objDisk = new BriveDor.DiskImageBackup.DiskBackup();
+                sArgs = string.Join("||", lstVolumes.Select(v => sp.sDestination + (char)8 + v + (char)8 + objDisk.GetDiskIndex(v)));
+                sTag = "DiskImage";
+            }
+            GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term_diskimg.txt\n" + sTag + "\n" + sp.sSessionFile, ADMSTATUS_DISKIMG);
+            return null;
+        }
+
+        /// <summary>
+        /// Writes a disk image back onto a volume through the image program; false when the volume
+        /// is not there or the program fails (its reason goes to the trace).
+        /// </summary>
+        public bool DoDiskImageRestore(string sImageFile, string sTargetDrive)
+        {
+            try
+            {
+                if (!new DriveInfo(sTargetDrive).IsReady)
+                {
+                    objUtil.Write_Trace("Disk image restore: volume " + sTargetDrive + " is not ready.");
+                    return false;
+                }
+                string sCmd = new BriveDor.DiskImageBackup.DiskBackup().PrepareDriveRestoreCommand(sImageFile, sTargetDrive);
+                objUtil.Write_Trace("Disk Image Restore Cmdline : " + sCmd);
+                ProcessStartInfo psi = new ProcessStartInfo(objUtil.EXEPATH + "\\" + IBID_DISKIMAGEBACKUPEXE, sCmd) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardError = true };
+                using (Process p = Process.Start(psi))
+                {
+                    string sError = p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                    objUtil.Write_Trace("Disk image restore of " + sImageFile + " to " + sTargetDrive + (p.ExitCode == 0 ? " completed." : " failed: " + sError));
+                    return p.ExitCode == 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_Trace("Error in AdvMonitor.DoDiskImageRestore: " + ex.Message);
+                return false;
+            }
+        }
+
         /// <summary>True when the volume is BitLocker-locked.</summary>
         public bool IsDriveBitLockerEnabled(string strDriveLetter)
         {
