@@ -87,9 +87,8 @@ namespace BriveDor.DiskImageBackup
             string sSystemDrive = Environment.GetEnvironmentVariable("SystemDrive");
             if (!string.IsNullOrEmpty(sSystemDrive))
                 return sSystemDrive.TrimEnd('\\');
-            string sRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
-            if (string.IsNullOrEmpty(sRoot))
-                sRoot = Path.GetPathRoot(Environment.CurrentDirectory);
+            string sSystem = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            string sRoot = Path.GetPathRoot(string.IsNullOrEmpty(sSystem) ? Environment.CurrentDirectory : sSystem);
             return sRoot.Length >= 2 && sRoot[1] == ':' ? sRoot.Substring(0, 2) : sRoot;
         }
 

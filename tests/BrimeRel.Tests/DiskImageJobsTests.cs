@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using IDComponent.AppResource;
+using IDComponent.TCP;
+using IDComponent.Utility;
+using Xunit;
+
+namespace BrimeRel.Tests
+{
+    /// <summary>
+    /// The image jobs of the disk image, entire machine and system state screens, as their requests
+    /// reach the service's job runner, carried out by the image program's stand-in. Volumes are
+    /// folders behind drive letters (BRIVEDOR_DRIVE_&lt;letter&gt;).
+    /// </summary>
+    public class DiskImageJobsTests : IDisposable
+    {
+        private const string User = "tester";
+        private const string Profile = "prof";
+        private readonly string root, appPath, dest, exePath = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly Util util;
+        private readonly List<string> variables = new List<string>();
+
+        public DiskImageJobsTests()
+        {
+            ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
+            ResourceDictionary.Resources.LoadResources(1);
+            root = Path.Combine(Path.GetTempPath(), "brimerel-image-" + Guid.NewGuid().ToString("N"));
+            appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
+            dest = Path.Combine(root, "dest") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(appPath, "IBCOMMON", User));
+            util = new Util(appPath, exePath);
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "UserName", User);
+        }
+
+        public void Dispose()
+        {
+            foreach (string name in variables)
+                Environment.SetEnvironmentVariable(name, null);
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        private string Volume(char letter, string file, string text)
+        {
+            string folder = Path.Combine(root, "volume" + letter);
+            Directory.CreateDirectory(Path.Combine(folder, "docs"));
+            if (file != null)
+                File.WriteAllText(Path.Combine(folder, "docs", file), text);
+            Environment.SetEnvironmentVariable("BRIVEDOR_DRIVE_" + letter, folder);
+            variables.Add("BRIVEDOR_DRIVE_" + letter);
+            return folder;
+        }
+
+        private BackupRestoreResult Request(ApplicationCommands command, GlobalType.StructParams sp)
+        {
+            sp.sUsername = User;
+            return new ApplicationCommandRunner(appPath, exePath).Run(Profile, new ApplicationCommand("MAINUI", command, new CommandBuilder(sp).ToString(), 1, User, sp.sBksetName));
+        }
+
+        private string BackUpSet(string setName, BackupSetType type, string item)
+        {
+            util.WriteBackupSetXML(setName, User, type);
+            util.WriteBackupSetContent(setName, User, new List<string> { item }, 0, false, false);
+            Assert.Null(Request(ApplicationCommands.StartBackupSet, new GlobalType.StructParams { sBksetName = setName, sBksetFile = "-", sDestination = dest }));
+            return Path.Combine(dest, ResourceDictionary.Resources.GetResource("IBIDDISKIMAGEDATA"), Environment.MachineName, item.Substring(0, 1), "DiskImage[" + item[0] + "].img");
+        }
+
+        [Fact]
+        public void VolumeImagedOnRequestIsRestoredOntoAnotherVolume()
+        {
+            Volume('V', "a.txt", "volume data");
+            string target = Volume('W', null, null);
+
+            string image = BackUpSet("IDDiskImageBkset", BackupSetType.DiskImage, "V:");
+            Assert.True(File.Exists(image));
+            Assert.Equal("Success", Util.ReadIniValue(Path.Combine(Path.GetDirectoryName(image), "Backup.ini"), "DiskBackup", "BackupStatus"));
+            Assert.Equal("1", File.ReadAllText(Path.Combine(appPath, "IBCOMMON", ResourceDictionary.Resources.GetResource("ADMSTATUS_DISKIMG")), Encoding.Unicode).Trim('\uFEFF', ' ', '\r', '\n'));
+
+            BackupRestoreResult restored = Request(ApplicationCommands.START_RESTORE, new GlobalType.StructParams { sBksetName = "IDDiskImageBkset", sSourcePath = image, sDestination = "W:" });
+            Assert.False(restored.Result, restored.Errors);
+            Assert.Equal("volume data", File.ReadAllText(Path.Combine(target, "docs", "a.txt")));
+        }
+
+        [Fact]
+        public void EntireMachineRequestImagesTheSystemVolume()
+        {
+            Volume('S', "boot.ini", "system");
+            Environment.SetEnvironmentVariable("SystemDrive", "S:");
+            variables.Add("SystemDrive");
+
+            Assert.True(File.Exists(BackUpSet("IDMachineBkset", BackupSetType.IDMachineBkset, "S:")));
+        }
+
+        [Fact]
+        public void RestoreOntoAnUnknownVolumeFails()
+        {
+            util.WriteBackupSetXML("IDDiskImageBkset", User, BackupSetType.DiskImage);
+            BackupRestoreResult result = Request(ApplicationCommands.START_RESTORE, new GlobalType.StructParams { sBksetName = "IDDiskImageBkset", sSourcePath = Path.Combine(root, "none.img"), sDestination = "Q:" });
+            Assert.True(result.Result);
+        }
+    }
+}
