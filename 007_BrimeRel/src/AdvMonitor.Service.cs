@@ -179,10 +179,12 @@ namespace BrimeRel
             string sArgs = sp.sDestination ?? string.Empty, sTag = "MachineBackup";
             if (setType == IDComponent.Utility.BackupSetType.DiskImage)
             {
+                // Each volume: destination, volume and volume id (its name, as in the drive list).
+                // "C:\" goes as "C:": the image program's command line ends with the volume, and a
+                // closing backslash would escape what follows it.
                 List<string> lstVolumes = null;
                 objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstVolumes);
-                BriveDor.DiskImageBackup.DiskBackup objDisk = new BriveDor.DiskImageBackup.DiskBackup();
-                sArgs = string.Join("||", lstVolumes.Select(v => sp.sDestination + (char)8 + v + (char)8 + objDisk.GetDiskIndex(v)));
+                sArgs = string.Join("||", lstVolumes.Select(v => v.Length > 1 ? v.TrimEnd('\\') : v).Select(v => sp.sDestination + (char)8 + v + (char)8 + v));
                 sTag = "DiskImage";
             }
             GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term_diskimg.txt\n" + sTag + "\n" + sp.sSessionFile, ADMSTATUS_DISKIMG);

@@ -72,7 +72,7 @@ namespace BrimeRel.Tests
             Volume('V', "a.txt", "volume data");
             string target = Volume('W', null, null);
 
-            string image = BackUpSet("IDDiskImageBkset", BackupSetType.DiskImage, "V:");
+            string image = BackUpSet("IDDiskImageBkset", BackupSetType.DiskImage, "V:\\");
             Assert.True(File.Exists(image));
             Assert.Equal("Success", Util.ReadIniValue(Path.Combine(Path.GetDirectoryName(image), "Backup.ini"), "DiskBackup", "BackupStatus"));
             Assert.Equal("1", File.ReadAllText(Path.Combine(appPath, "IBCOMMON", ResourceDictionary.Resources.GetResource("ADMSTATUS_DISKIMG")), Encoding.Unicode).Trim('\uFEFF', ' ', '\r', '\n'));
