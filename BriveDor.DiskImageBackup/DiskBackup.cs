@@ -56,7 +56,7 @@ namespace BriveDor.DiskImageBackup
             return !string.IsNullOrEmpty(sFolder) && Directory.Exists(sFolder) ? sFolder : null;
         }
 
-        /// <summary>The letters that stand for folders (see MappedFolder), as roots: "V:\\".</summary>
+        /// <summary>The letters that stand for folders (see MappedFolder), as roots: "V:\".</summary>
         public static List<string> MappedVolumes()
         {
             return Environment.GetEnvironmentVariables().Keys.Cast<string>().Where(k => k.StartsWith("BRIVEDOR_DRIVE_") && k.Length == 16)
@@ -146,7 +146,7 @@ namespace BriveDor.DiskImageBackup
             return string.Format("restore src=\"{0}\" dest=\"{1}\"", sImageFile, QuotedPath(VolumeRoot(sTargetDrive)));
         }
 
-        /// <summary>A path to put between quotes: "C:\\" becomes "C:" (a root "/" stays).</summary>
+        /// <summary>A path to put between quotes: "C:\" becomes "C:" (a root "/" stays).</summary>
         private static string QuotedPath(string sPath)
         {
             return sPath.Length > 1 ? sPath.TrimEnd('\\') : sPath;
