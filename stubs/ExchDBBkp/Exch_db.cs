@@ -4,7 +4,7 @@ using System.IO;
 
 namespace ExchDBBkp
 {
-    public class Exch_db
+    public partial class Exch_db
     {
         /// <summary>
         /// exchBackupFile lists one database file path per line (or is itself the database file);

@@ -120,6 +120,7 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
         {
             BrickExchangeBackupVM = new BrickExchangeBackupViewModel();
             BrickExchangeRestoreVM = new BrickExchangeRestoreViewModel();
+            BrickExchangeBackupVM.ClusterExchangeServerChanged += ClusterExchangeServerIndexChanged;
             this.ExchangeBrickLevelBackupCommand = new RelayCommand(o => ExchangeBrickLevelBackupCommandExecute(o), (p) => { return true; });
             this.ExchangeBrickLevelRestoreCommand = new RelayCommand(o => ExchangeBrickLevelRestoreCommandExecute(o), (p) => { return true; });
         }

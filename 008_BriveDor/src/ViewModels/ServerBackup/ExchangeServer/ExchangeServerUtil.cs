@@ -8,8 +8,6 @@ using IDUserControlLib;
 using IDUserControlLib.ViewModels.FolderSelection;
 using System.Windows;
 using System.Diagnostics;
-using Interop.CDOEXM;
-using Exchange = BriveDor.BackupSetEntities.Exchange;
 using ExchDBBkp;
 
 

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using BriveDor.ViewModels.ServerBackup.CommonControls;
+using IDComponent.Utility;
+using IDUserControlLib.ViewModels.Commands;
+
+namespace BriveDor.ViewModels.ServerBackup.BrickExchange
+{
+    /// <summary>
+    /// The Exchange brick level backup tab: the server's databases and mailboxes, the ones ticked
+    /// for backup (from the saved set) and where the backup goes.
+    /// </summary>
+    public class BrickExchangeBackupViewModel : BaseViewModels.BaseViewModel
+    {
+        private ObservableCollection<ExchangeBrickLevelModel> exchangeBrickLevelBackupData;
+        private bool isCircularProgressVisible;
+        private bool isProgressTabVisible;
+        private string clusterExchangeSelectedItem;
+
+        /// <summary>True collapses the left columns of the backup grid.</summary>
+        public event Action<bool> ChangeLeftGridSize;
+
+        /// <summary>Raised when another server of a clustered Exchange is picked.</summary>
+        public event Action ClusterExchangeServerChanged;
+
+        public BrickExchangeBackupViewModel()
+        {
+            ExchangeBrickBackupNowCommand = new RelayCommand(o => BackupNow(), o => ExchangeBrickLevelBackupData != null);
+        }
+
+        public RelayCommand ExchangeBrickBackupNowCommand { get; set; }
+
+        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
+
+        public bool ExchangeBrickLevelBackup { get; set; }
+        public bool IsClusterExchange { get; set; }
+        public bool IsLocalBackupOnly { get; set; }
+        public bool IsBrivedorExpressCloudBackup { get; set; }
+
+        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
+        public string BackupDestination { get; set; } = string.Empty;
+
+        public ObservableCollection<string> ClusterExchangeComboBox { get; } = new ObservableCollection<string>();
+
+        public ObservableCollection<ExchangeBrickLevelModel> ExchangeBrickLevelBackupData
+        {
+            get { return exchangeBrickLevelBackupData; }
+            set { exchangeBrickLevelBackupData = value; RaisePropertyChanged(nameof(ExchangeBrickLevelBackupData)); }
+        }
+
+        public bool IsCircularProgressVisible
+        {
+            get { return isCircularProgressVisible; }
+            set { isCircularProgressVisible = value; RaisePropertyChanged(nameof(IsCircularProgressVisible)); }
+        }
+
+        public bool IsProgressTabVisible
+        {
+            get { return isProgressTabVisible; }
+            set { isProgressTabVisible = value; RaisePropertyChanged(nameof(IsProgressTabVisible)); }
+        }
+
+        public string ClusterExchangeSelectedItem
+        {
+            get { return clusterExchangeSelectedItem; }
+            set
+            {
+                bool changed = clusterExchangeSelectedItem != null && clusterExchangeSelectedItem != value;
+                clusterExchangeSelectedItem = value;
+                RaisePropertyChanged(nameof(ClusterExchangeSelectedItem));
+                if (changed)
+                    ClusterExchangeServerChanged?.Invoke();
+            }
+        }
+
+        /// <summary>The set the ticked mailboxes are saved in, by destination.</summary>
+        public string BackupSetName => Constants.EXCH_BRICK_BKPSET + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
+
+        public void ConfigureOnlineBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsLocalCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            IsLocalBackupOnly = IsBrivedorExpressCloudBackup = false;
+            BackupDestination = string.Empty;
+            ChangeLeftGridSize?.Invoke(false);
+        }
+
+        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsLocalCloudBackup = false;
+            IsLocalBackupOnly = false;
+            IsBrivedorExpressCloudBackup = true;
+            BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            IsBrivedorExpressCloudBackup = false;
+            IsLocalBackupOnly = true;
+            BackupDestination = selection.LocalBackupDestination;
+        }
+
+        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
+        public void ConfigureBackupLocation(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            if (IsLocalBackupOnly)
+                BackupDestination = selection.LocalBackupDestination;
+            else if (IsBrivedorExpressCloudBackup)
+                BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>Ticks the databases and mailboxes that the saved set names.</summary>
+        public void Initialize_ExchangeBrickLevelBackup_View()
+        {
+            try
+            {
+                if (ExchangeBrickLevelBackupData == null)
+                    return;
+                List<string> content = null;
+                ObjUtil.ReadBackupSetContent(BackupSetName, Util.CurrentUser(ObjUtil.APPDATA_PATH), ref content);
+                foreach (ExchangeBrickLevelModel node in ExchangeBrickLevelBackupData.SelectMany(r => r.Descendants()).Where(n => n.Parent != null))
+                {
+                    if (content.Contains(node.FullPath, StringComparer.OrdinalIgnoreCase))
+                        node.IsChecked = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                ObjUtil.Write_UITrace("Error in BrickExchangeBackupViewModel.Initialize_ExchangeBrickLevelBackup_View: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Asks the service to back up the ticked mailboxes ("database\mailbox"). Nothing ticked,
+        /// or a local or express backup without a drive, is refused.
+        /// </summary>
+        public bool BackupNow()
+        {
+            List<string> items = (ExchangeBrickLevelBackupData ?? new ObservableCollection<ExchangeBrickLevelModel>())
+                .SelectMany(r => r.CheckedLeaves()).Select(n => n.FullPath).ToList();
+            if (items.Count == 0 || ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination)))
+            {
+                ObjUtil.Write_UITrace("BrickExchangeBackupViewModel.BackupNow: no mailbox or no destination drive chosen");
+                return false;
+            }
+            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), BackupSetName, BackupSetType.Exchange, items, BackupDestination);
+            return IsProgressTabVisible;
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using BriveDor.ViewModels.ServerBackup.BrickExchange;
+using BriveDor.ViewModels.ServerBackup.CommonControls;
+using IDComponent.Utility;
+using IDUserControlLib.ViewModels.Commands;
+using IDUserControlLib.ViewModels.Utility;
+
+namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
+{
+    /// <summary>
+    /// The Exchange Server backup tab: the server's storage groups and their databases, the ones
+    /// ticked for backup and where the backup goes.
+    /// </summary>
+    public class ExchangeServerBackupViewModel : BaseViewModels.BaseViewModel
+    {
+        public const string EXCHSYSTEMPATHINI = "ExchSystemPathRestore.ini";
+        private ObservableCollection<ExchangeBrickLevelModel> databases = new ObservableCollection<ExchangeBrickLevelModel>();
+        private string errorMessage = string.Empty;
+        private bool isProgressTabVisible;
+
+        /// <summary>True collapses the left columns of the backup grid.</summary>
+        public event Action<bool> ChangeLeftGridSize;
+
+        public ExchangeServerBackupViewModel()
+        {
+            ExchangeBackupNowCommand = new RelayCommand(o => BackupNow(), o => Databases.Count > 0);
+        }
+
+        public RelayCommand ExchangeBackupNowCommand { get; set; }
+
+        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
+
+        public bool IsLocalBackupOnly { get; set; }
+        public bool IsBrivedorExpressCloudBackup { get; set; }
+
+        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
+        public string BackupDestination { get; set; } = string.Empty;
+
+        /// <summary>The storage groups, each with its databases below it.</summary>
+        public ObservableCollection<ExchangeBrickLevelModel> Databases
+        {
+            get { return databases; }
+            set { databases = value; RaisePropertyChanged(nameof(Databases)); }
+        }
+
+        /// <summary>Why nothing is listed (no Exchange server to reach); empty otherwise.</summary>
+        public string ErrorMessage
+        {
+            get { return errorMessage; }
+            set { errorMessage = value; RaisePropertyChanged(nameof(ErrorMessage)); }
+        }
+
+        public bool IsProgressTabVisible
+        {
+            get { return isProgressTabVisible; }
+            set { isProgressTabVisible = value; RaisePropertyChanged(nameof(IsProgressTabVisible)); }
+        }
+
+        public void ConfigureOnlineBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsLocalCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            IsLocalBackupOnly = IsBrivedorExpressCloudBackup = false;
+            BackupDestination = string.Empty;
+            ChangeLeftGridSize?.Invoke(false);
+        }
+
+        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsLocalCloudBackup = false;
+            IsLocalBackupOnly = false;
+            IsBrivedorExpressCloudBackup = true;
+            BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            selection.IsOnlineCloudBackup = false;
+            selection.IsBrivedorExpressCloudBackup = false;
+            IsBrivedorExpressCloudBackup = false;
+            IsLocalBackupOnly = true;
+            BackupDestination = selection.LocalBackupDestination;
+        }
+
+        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
+        public void ConfigureBackupLocation(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            if (IsLocalBackupOnly)
+                BackupDestination = selection.LocalBackupDestination;
+            else if (IsBrivedorExpressCloudBackup)
+                BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>
+        /// Lists the storage groups and databases that MSExchangeServer.GetExchangeStatusinfo wrote
+        /// to ExchSystemPathRestore.ini (EXCHDETAILS NOSG/SGn; per group NODB/DBn). When the server
+        /// could not be read (serverRead false) the tab shows that Exchange is not there.
+        /// </summary>
+        public void LoadDatabases(bool serverRead, string iniFolder)
+        {
+            ObservableCollection<ExchangeBrickLevelModel> groups = new ObservableCollection<ExchangeBrickLevelModel>();
+            ErrorMessage = serverRead ? string.Empty : LocalizationUtility.GetLocalizedMessage("EXCH_SRV_NOT_INSTALLED");
+            if (serverRead)
+            {
+                ExchangeBrickLevelModel server = new ExchangeBrickLevelModel(Environment.MachineName, null);
+                for (int nSG = 1; nSG <= ReadCount(iniFolder, "EXCHDETAILS", "NOSG"); nSG++)
+                {
+                    string sGroup = ReadValue(iniFolder, "EXCHDETAILS", "SG" + nSG);
+                    ExchangeBrickLevelModel group = new ExchangeBrickLevelModel(sGroup, server);
+                    for (int nDB = 1; nDB <= ReadCount(iniFolder, sGroup, "NODB"); nDB++)
+                        group.Children.Add(new ExchangeBrickLevelModel(ReadValue(iniFolder, sGroup, "DB" + nDB), group));
+                    groups.Add(group);
+                }
+            }
+            Databases = groups;
+        }
+
+        private string ReadValue(string iniFolder, string section, string key)
+        {
+            string value = string.Empty;
+            ObjUtil.ReadUserProfile(iniFolder, EXCHSYSTEMPATHINI, section, key, ref value);
+            return value ?? string.Empty;
+        }
+
+        private int ReadCount(string iniFolder, string section, string key)
+        {
+            int count;
+            return int.TryParse(ReadValue(iniFolder, section, key), out count) ? count : 0;
+        }
+
+        /// <summary>
+        /// Asks the service to back up the ticked databases ("storage group\database"). Nothing
+        /// ticked, or a local or express backup without a drive, is refused.
+        /// </summary>
+        public bool BackupNow()
+        {
+            List<string> items = Databases.SelectMany(g => g.CheckedLeaves()).Select(d => d.FullPath).ToList();
+            if (items.Count == 0 || ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination)))
+            {
+                ObjUtil.Write_UITrace("ExchangeServerBackupViewModel.BackupNow: no database or no destination drive chosen");
+                return false;
+            }
+            string setName = Constants.EXCH_BKPSET + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
+            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.Exchange, items, BackupDestination);
+            return IsProgressTabVisible;
+        }
+    }
+}
