@@ -20,16 +20,23 @@ namespace ExchDBBkp
             string sHost = Environment.GetEnvironmentVariable("EXCHANGE_HOST_DIR");
             if (string.IsNullOrEmpty(sHost))
                 sHost = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExchangeHost");
-            foreach (string sEntry in File.ReadAllText(restoreListFile).Split(new[] { '\b', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            backupPath = Local(backupPath);
+            foreach (string sEntry in File.ReadAllText(Local(restoreListFile)).Split(new[] { '\b', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string sDb = sEntry.Trim().Split('\\', '/').Last();
                 string sBackup = Path.Combine(backupPath.TrimEnd('\\'), sDb + ".edb");
                 string sStore = Directory.GetFiles(sHost, sDb + ".edb", SearchOption.AllDirectories).FirstOrDefault();
                 if (!File.Exists(sBackup) || sStore == null)
                     throw new FileNotFoundException("Database not in the backup or on the server: " + sDb);
-                string sTarget = isRedirect ? Path.Combine(string.IsNullOrEmpty(movePath) ? Path.GetDirectoryName(sStore) : movePath, recoveryDbName + ".edb") : sStore;
+                string sTarget = isRedirect ? Path.Combine(string.IsNullOrEmpty(movePath) ? Path.GetDirectoryName(sStore) : Local(movePath), recoveryDbName + ".edb") : sStore;
                 File.Copy(sBackup, sTarget, true);
             }
+        }
+
+        /// <summary>The callers build Windows paths; elsewhere they become this platform's.</summary>
+        private static string Local(string path)
+        {
+            return Path.DirectorySeparatorChar == '\\' ? path : path.Replace('\\', '/');
         }
     }
 }

@@ -4,6 +4,7 @@
 //   <host>\<storage group>\              one folder per storage group (its system file path)
 //   <host>\<storage group>\Mailbox\*.edb mailbox store databases
 //   <host>\<storage group>\Public\*.edb  public store databases
+//   <host>\<storage group>\Mailbox\<db>\<mailbox>\  the mailboxes of a mailbox store (their items as files)
 // A store is offline (dismounted) while a file "<name>.edb.offline" sits beside it; its quotas
 // (KB: store, over quota, hard limit) are the three numbers of "<name>.edb.quota", -1 when unset.
 using System;
