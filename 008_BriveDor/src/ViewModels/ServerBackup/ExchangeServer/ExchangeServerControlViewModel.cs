@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Threading.Tasks;
 using IDComponent.Utility;
 
@@ -59,7 +60,12 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
                 {
                     ExchangeServerUtil.GetExchangeVersionInfo();
                     exchangeServer = new MSExchangeServer(ExchangeServerUtil.sExchangeVersion);
-                    bool serverRead = exchangeServer.GetExchangeStatusinfo();
+                    // 2010/2013: the helper program first tells whether Exchange is there at all.
+                    string sServer = string.Empty, sError = string.Empty;
+                    Hashtable databases = new Hashtable();
+                    if (ExchangeServerUtil.sExchangeVersion == 2010 || ExchangeServerUtil.sExchangeVersion == 2013)
+                        exchangeServer.Fillexchangeview2010(ref sServer, ref databases, ref sError);
+                    bool serverRead = string.IsNullOrEmpty(sError) && exchangeServer.GetExchangeStatusinfo();
                     ExchangeServerBackupVM.LoadDatabases(serverRead, Util.GetLocalPath() + "\\" + IBCOMMON);
                 });
             }
