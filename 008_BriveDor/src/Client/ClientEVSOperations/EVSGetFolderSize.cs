@@ -39,6 +39,16 @@ namespace Client.ClientEVSOperations
 		/// <summary>With showResult the size is handed on also when the engine reported none ("0").</summary>
 		public async Task cont_GetFolderSizeAsync(bool showResult)
 		{
+			await cont_GetFolderSizeAsync(showResult, null);
+		}
+
+		/// <summary>
+		/// Returns the formatted size ("" when none is handed on). With a provider (an AI
+		/// assistant's restore screen) the size goes back to that caller only, not to the shared
+		/// folder-size event of the restore trees.
+		/// </summary>
+		public async Task<string> cont_GetFolderSizeAsync(bool showResult, string provider)
+		{
 			string size = string.Empty;
 			string filesCount = string.Empty;
 			try
@@ -84,8 +94,11 @@ namespace Client.ClientEVSOperations
 			{
 				long bytes;
 				string formatted = long.TryParse(size, out bytes) ? Util.FormatSize(bytes) : "0";
-				BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.RaiseFolderSizeLoaded(folderPath, formatted, string.IsNullOrEmpty(filesCount) ? "0" : filesCount);
+				if (provider == null)
+					BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.RaiseFolderSizeLoaded(folderPath, formatted, string.IsNullOrEmpty(filesCount) ? "0" : filesCount);
+				return formatted;
 			}
+			return string.Empty;
 		}
 	}
 }

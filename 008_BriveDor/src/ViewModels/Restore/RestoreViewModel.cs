@@ -7,7 +7,7 @@ namespace BriveDor.ViewModels.Restore
     /// The restore screen: one grid per tree type (online, local/express, wimlib, snapshot and
     /// trash), the header grids and the flags RestoreViewModelService reaches through RestoreVM.
     /// </summary>
-    public class RestoreViewModel : BaseViewModel
+    public partial class RestoreViewModel : BaseViewModel
     {
         public RestoreGridViewModel RestoreOnlineTreeVM;
         public RestoreGridViewModel RestoreExpressTreeVM;

@@ -22,6 +22,7 @@ using TreeControls.Tree;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using Client.Utility;
+using ResourceDictionary = IDComponent.AppResource.ResourceDictionary;
 
 namespace BriveDor.ViewModels.AElmeRas.Claude
 {
@@ -353,7 +354,7 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
             if (!IsRestoreInProgress)
             {
                 string[] parsedString = e.Contents.Split(new string[] { "::" }, StringSplitOptions.None);
-                AttributeProgressDetails objAttributeDetails = ProgressParser.GetAttributeDetailsFromXml(parsedString, "restore");
+                BriveDor.ViewModels.Utility.AttributeDetails objAttributeDetails = ProgressParser.GetAttributeDetailsFromXml(parsedString, "restore");
                 if (objAttributeDetails.fBackUpsetName.Contains(provider))
                 {
                     IsProgressVisible = true;
@@ -512,7 +513,7 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
                     {
                         return GetNonDedupDeviceList();
                     }
-                    var restorePCDetails = new RestorePCDetails(BriveDor.ViewModels.EVSOperations.AuthListType.OnlineTreeview);
+                    var restorePCDetails = new RestorePCDetails(AuthListType.OnlineTreeview);
                     return restorePCDetails.GetDeviceList();
                 }, forceRefresh);
 
@@ -605,7 +606,7 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
             // release the wait early with a partial list.
             nondedupGetDevice.Reset();
             authlist = new AuthList(SelectedMachine, null, null, "");
-            authlist.GetAuthlistData(BriveDor.ViewModels.EVSOperations.AuthListType.OnlineTreeview, "/");
+            authlist.GetAuthlistData(AuthListType.OnlineTreeview, "/");
             authlist.AuthlistCompleted += NonDedup_DeviceListCompleted;
             authlist.SortRestoreTreeItemsEvent += Authlist_NonDedupDeviceListEvent;
             // The listing callbacks fill machineList, and NonDedup_DeviceListCompleted sets the
@@ -649,7 +650,7 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
                 authlist = new AuthList(SelectedMachine, null, null, "");
                 // On a dedup server the path is the provider destination alone. Otherwise it is
                 // prefixed with the device folder, giving "/<DeviceID><BACKUP_DEST>".
-                authlist.GetAuthlistData(BriveDor.ViewModels.EVSOperations.AuthListType.OnlineTreeview, UtilDedup.Instance.IsDedupServer ? BACKUP_DEST : "/" + SelectedMachine.DeviceID + BACKUP_DEST);
+                authlist.GetAuthlistData(AuthListType.OnlineTreeview, UtilDedup.Instance.IsDedupServer ? BACKUP_DEST : "/" + SelectedMachine.DeviceID + BACKUP_DEST);
                 authlist.AuthlistCompleted += Authlist_AuthlistCompleted;
                 authlist.SortRestoreTreeItemsEvent += Authlist_SortRestoreTreeItemsEvent;
                 isAuthlistInProgress = true;
@@ -820,7 +821,7 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
                 RestoreProgressViewModel.Instance.IsProgressBarVisible = false;
                 RestoreProgressViewModel.Instance.StartTimer();
                 TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(objExecuteOperation.sUsername, false, "0"));
-                CurrentUserData.SetDictionary(OperationType.Restore, evsrestore);
+                CurrentUserData.SetDictionary(Client.ClientEVSOperations.OperationType.Restore, evsrestore);
                 // In-progress state is set before awaiting, so progress and completion messages
                 // arriving during the run find the screen ready.
                 IsProgressVisible = true;
@@ -869,7 +870,7 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
                 // The shared delete flag stays set until the awaited delete returns, and restore
                 // options are then re-enabled.
                 ViewModelService.Instance.IsRestoreDeleteInProgress = true;
-                Delete deleteObj = new Delete(SelectedMachine, BriveDor.ViewModels.EVSOperations.AuthListType.OnlineTreeview);
+                Delete deleteObj = new Delete(SelectedMachine, AuthListType.OnlineTreeview);
                 deleteObj.RestoreDeleteSuccessEvent += Delete_RestoreDeleteSuccessEvent;
                 string selectedProfilePath = SelectedRestoreProfile.FullPath;
                 if (RestoreProfiles.Count == 1)
