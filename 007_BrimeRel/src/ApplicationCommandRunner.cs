@@ -79,7 +79,10 @@ namespace BrimeRel
                 sErrors = objBackup.sErrors;
             }
             objUtil.Write_Trace("[TCP " + command.Command + "]: " + sOp + (bOk ? " completed" : " failed: " + sErrors));
-            return new BackupRestoreResult(!bOk, bOk ? string.Empty : sErrors, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };
+            // A restore of an AI assistant's backup folder ("AI/<name>") is reported as an AI
+            // operation: the assistant's restore screen waits for that result.
+            bool bAI = bRestore && objUtil.CheckIfAiItemsChecked(arrItems.ToList()) != string.Empty;
+            return new BackupRestoreResult(!bOk, bOk ? string.Empty : sErrors, sp.sSessionFile, sOp, false, false, sUser, bAI) { BackupSetName = sp.sBksetName };
         }
 
         /// <summary>Unicode when the file starts with its byte-order mark (restore lists of remote management), else UTF-8.</summary>

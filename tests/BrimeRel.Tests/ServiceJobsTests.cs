@@ -78,6 +78,30 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void RestoreOfAnAIAssistantProfileIsReportedAsAnAIOperation()
+        {
+            AiAssistantProviderBootstrapper.RegisterAll();
+            string folder = Path.Combine(root, "AI", "Claude", Profile);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "settings.json"), "{}");
+            string setFile = Path.Combine(appPath, "IBCOMMON", User, "aiset.txt");
+            File.WriteAllText(setFile, Path.Combine(folder, "settings.json") + Environment.NewLine);
+            ApplicationCommandRunner runner = new ApplicationCommandRunner(appPath, exePath);
+            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetName = "IDAIClaudeBkset", sBksetFile = setFile, sOpType = "Backup" };
+            Assert.False(runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(backup).ToString(), 1, User, backup.sBksetName)).Result);
+
+            // As the assistant's restore screen: the profile folder in its own restore set file.
+            string restoreList = Path.Combine(appPath, "IBCOMMON", User, "AIRestoreSet_Claude.txt");
+            File.WriteAllText(restoreList, "/" + folder.Replace('\\', '/').TrimStart('/') + "/", Encoding.Unicode);
+            string dest = Path.Combine(root, "restored");
+            GlobalType.StructParams restore = new GlobalType.StructParams { sUsername = User, sBksetFile = restoreList, sDestination = dest, sOpType = "Restore" };
+            BackupRestoreResult down = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(restore).ToString(), 1, User, "AIRestoreSet_Claude"));
+            Assert.False(down.Result, down.Errors);
+            Assert.True(down.IsAIOperation);
+            Assert.Contains(Directory.GetFiles(dest, "settings.json", SearchOption.AllDirectories), f => File.ReadAllText(f) == "{}");
+        }
+
+        [Fact]
         public void BackupRequestForAMissingSetFileFails()
         {
             GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetFile = Path.Combine(root, "none.txt") };
