@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -52,6 +53,10 @@ namespace BrimeRel
             string sPassword = sp.sPassword;
             if (string.IsNullOrEmpty(sPassword))
                 objUtil.ReadEvsEncPswdPvtKey(sUser, false, ref sPassword, ref sp.sPvtKey);
+            // An AI assistant's backup goes to the assistant's folder ("AI/<name>") that the client names
+            // as destination, where its restore screen lists it; such a backup, or a restore from
+            // there, is reported as an AI operation: the assistant's screens wait for that result.
+            bool bAI = objUtil.CheckIfAiItemsChecked(bRestore ? arrItems.ToList() : new List<string> { sp.sDestination ?? string.Empty }) != string.Empty;
             EVSOperations objEvs = new EVSOperations(APPPATH, EXEPATH, sp.bRsync);
             GlobalType.OperationTypes op = new GlobalType.OperationTypes();
             objEvs.InitializeOpStruct(bRestore ? "restore" : "backup", ref op);
@@ -59,7 +64,7 @@ namespace BrimeRel
             EVSAPIParameters objParams = new EVSAPIParameters();
             objParams.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
                 sUser, sPassword, sOp + "_TCP_term.txt", sFilesFrom, "/", "OutputFile_" + sOp + "_TCP.txt", "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
-                sOp + "_TCP_Args.txt", bRestore ? sp.sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
+                sOp + "_TCP_Args.txt", bRestore || bAI ? sp.sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
                 100, true, DateTime.Now.ToString("yyyyMMddHHmmss"), APPPATH, sOp, false, sp.sPortNum ?? string.Empty, sp.sBksetName ?? string.Empty, false,
                 string.Empty, string.Empty, 0, false, sProfile, false, false,
                 false, false, false, string.Empty, false, false, false);
@@ -83,9 +88,6 @@ namespace BrimeRel
                 sErrors = objBackup.sErrors;
             }
             objUtil.Write_Trace("[TCP " + command.Command + "]: " + sOp + (bOk ? " completed" : " failed: " + sErrors));
-            // A restore of an AI assistant's backup folder ("AI/<name>") is reported as an AI
-            // operation: the assistant's restore screen waits for that result.
-            bool bAI = bRestore && objUtil.CheckIfAiItemsChecked(arrItems.ToList()) != string.Empty;
             return new BackupRestoreResult(!bOk, bOk ? string.Empty : sErrors, sp.sSessionFile, sOp, false, false, sUser, bAI) { BackupSetName = sp.sBksetName };
         }
 

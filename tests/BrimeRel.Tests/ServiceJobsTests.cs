@@ -78,21 +78,24 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void RestoreOfAnAIAssistantProfileIsReportedAsAnAIOperation()
+        public void BackupAndRestoreOfAnAIAssistantProfileGoThroughItsFolder()
         {
             AiAssistantProviderBootstrapper.RegisterAll();
-            string folder = Path.Combine(root, "AI", "Claude", Profile);
+            string folder = Path.Combine(root, ".claude", Profile);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "settings.json"), "{}");
             string setFile = Path.Combine(appPath, "IBCOMMON", User, "aiset.txt");
             File.WriteAllText(setFile, Path.Combine(folder, "settings.json") + Environment.NewLine);
             ApplicationCommandRunner runner = new ApplicationCommandRunner(appPath, exePath);
-            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetName = "IDAIClaudeBkset", sBksetFile = setFile, sOpType = "Backup" };
-            Assert.False(runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(backup).ToString(), 1, User, backup.sBksetName)).Result);
+            // As the assistant's backup screen: the destination is the device's "AI/Claude" folder.
+            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetName = "IDAIClaudeBkset", sBksetFile = setFile, sDestination = "/D1/AI/Claude", sOpType = "Backup" };
+            BackupRestoreResult up = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(backup).ToString(), 1, User, backup.sBksetName));
+            Assert.False(up.Result, up.Errors);
+            Assert.True(up.IsAIOperation);
 
-            // As the assistant's restore screen: the profile folder in its own restore set file.
+            // As the assistant's restore screen: the profile folder under that folder, in its own restore set file.
             string restoreList = Path.Combine(appPath, "IBCOMMON", User, "AIRestoreSet_Claude.txt");
-            File.WriteAllText(restoreList, "/" + folder.Replace('\\', '/').TrimStart('/') + "/", Encoding.Unicode);
+            File.WriteAllText(restoreList, "/D1/AI/Claude/" + folder.Replace('\\', '/').TrimStart('/') + "/", Encoding.Unicode);
             string dest = Path.Combine(root, "restored");
             GlobalType.StructParams restore = new GlobalType.StructParams { sUsername = User, sBksetFile = restoreList, sDestination = dest, sOpType = "Restore" };
             BackupRestoreResult down = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(restore).ToString(), 1, User, "AIRestoreSet_Claude"));
