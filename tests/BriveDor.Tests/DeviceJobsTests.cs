@@ -77,5 +77,23 @@ namespace BriveDor.Tests
             Assert.Equal("5c0b14b5z", util.GetDeviceInfo("adopt-user").DeviceID);
             Assert.Equal(thisComputer.ToUpperInvariant(), (string)Bucket("adopt-user")["nick_name"]);
         }
+
+        [Fact]
+        public void NameTakenInTheAccountIsRefusedAndTheRenamedComputerIsCreated()
+        {
+            SignIn("rename-user", "rename-pass");
+            Util util = new Util();
+            BucketManagement buckets = new BucketManagement("rename-user");
+
+            // As AdoptPCRenameViewModel.CreateNewLocation does with the name typed on the rename screen.
+            bool taken = buckets.CreateNewBucket_API("rename-user", "HOME-PC", Util.GetOperatingSystem(), "rename-user", out BucketInfo none, out BucketCreationError clash);
+            bool created = buckets.CreateNewBucket_API("rename-user", "STUDY-PC", Util.GetOperatingSystem(), "rename-user", out BucketInfo info, out BucketCreationError error);
+
+            Assert.False(taken);
+            Assert.Equal(BucketCreationError.Duplicate, clash);
+            Assert.True(created);
+            Assert.Equal("STUDY-PC", info.NickName);
+            Assert.Equal(util.AppendDeviceId(info.DeviceId), util.GetDeviceInfo("rename-user").DeviceID);
+        }
     }
 }
