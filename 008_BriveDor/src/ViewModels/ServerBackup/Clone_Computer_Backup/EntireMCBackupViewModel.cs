@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
@@ -11,14 +10,11 @@ namespace BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup
     /// Entire machine backup tab: the destination chosen in the selection view and the request
     /// that asks the service for a backup of the whole machine (the service's MachineBackup job).
     /// </summary>
-    public class EntireMCBackupViewModel : BaseViewModel
+    public class EntireMCBackupViewModel : ServerBackupDestinationViewModel
     {
         public const string MachineBackupSetName = "MachineBackup";
 
         private readonly OnlineLocalCloudDriveSelectionViewModel selectionVM;
-        private bool isLocalBackupOnly;
-        private bool isBrivedorExpressCloudBackup;
-        private string backupDestination = string.Empty;
 
         public EntireMCBackupViewModel(OnlineLocalCloudDriveSelectionViewModel selectionVM)
         {
@@ -28,59 +24,10 @@ namespace BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup
 
         public RelayCommand BackupNowCommand { get; set; }
 
-        public bool IsLocalBackupOnly
-        {
-            get { return isLocalBackupOnly; }
-            set { isLocalBackupOnly = value; RaisePropertyChanged("IsLocalBackupOnly"); }
-        }
+        /// <summary>The handlers act on the selection view model given at construction.</summary>
+        protected override OnlineLocalCloudDriveSelectionViewModel SelectionOf(object sender) => selectionVM;
 
-        public bool IsBrivedorExpressCloudBackup
-        {
-            get { return isBrivedorExpressCloudBackup; }
-            set { isBrivedorExpressCloudBackup = value; RaisePropertyChanged("IsBrivedorExpressCloudBackup"); }
-        }
-
-        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
-        public string BackupDestination
-        {
-            get { return backupDestination; }
-            set { backupDestination = value ?? string.Empty; RaisePropertyChanged("BackupDestination"); }
-        }
-
-        public void ConfigureOnlineBackupControls(object sender, EventArgs e)
-        {
-            selectionVM.IsLocalCloudBackup = false;
-            selectionVM.IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = false;
-            IsBrivedorExpressCloudBackup = false;
-            BackupDestination = string.Empty;
-        }
-
-        public void ConfigureBrivedorExpressBackupControls(object sender, EventArgs e)
-        {
-            selectionVM.IsOnlineCloudBackup = false;
-            selectionVM.IsLocalCloudBackup = false;
-            IsLocalBackupOnly = false;
-            IsBrivedorExpressCloudBackup = true;
-            BackupDestination = selectionVM.ExpressBackupDestination;
-        }
-
-        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
-        {
-            selectionVM.IsOnlineCloudBackup = false;
-            selectionVM.IsBrivedorExpressCloudBackup = false;
-            IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = true;
-            BackupDestination = selectionVM.LocalBackupDestination;
-        }
-
-        public void BackupLocationChanged(object sender, EventArgs e)
-        {
-            if (IsLocalBackupOnly)
-                BackupDestination = selectionVM.LocalBackupDestination;
-            else if (IsBrivedorExpressCloudBackup)
-                BackupDestination = selectionVM.ExpressBackupDestination;
-        }
+        public void BackupLocationChanged(object sender, EventArgs e) => ConfigureBackupLocation(sender, e);
 
         /// <summary>
         /// Asks the service to back up the whole machine to the chosen destination. A local or
@@ -88,11 +35,8 @@ namespace BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup
         /// </summary>
         public bool BackupNow()
         {
-            if ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination))
-            {
-                ObjUtil.Write_UITrace("EntireMCBackupViewModel.BackupNow: no destination drive chosen");
+            if (!HasDestination())
                 return false;
-            }
             return ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), MachineBackupSetName, BackupSetType.IDMachineBkset,
                 new List<string> { MachineBackupSetName }, BackupDestination);
         }

@@ -14,7 +14,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
     /// The SQL Server backup tab: the databases of the signed-in server, the ones ticked for
     /// backup (from the saved backup set) and where the backup goes.
     /// </summary>
-    public class SqlBackupViewModel : BaseViewModels.BaseViewModel
+    public class SqlBackupViewModel : ServerBackupDestinationViewModel
     {
         private static SqlBackupViewModel instance;
         private List<DatabaseDetail> databases = new List<DatabaseDetail>();
@@ -38,20 +38,14 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
 
         public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
 
-        public bool LocalBackupOnly { get; set; }
+        public bool LocalBackupOnly => IsLocalBackupOnly;
 
-        public bool BrivedorExpressBackupOnly { get; set; }
+        public bool BrivedorExpressBackupOnly => IsBrivedorExpressCloudBackup;
 
         public List<string> SimpleDbList { get; set; }
 
         /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
-        public string CurrentOnlineLocalCloudDriveSelection { get; set; } = "Online";
-
-        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
-        public string BackupDestination { get; set; } = string.Empty;
-
-        /// <summary>True collapses the left columns of the backup grid.</summary>
-        public event Action<bool> ChangeLeftGridSize;
+        public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
 
         public RelayCommand SqlBackupNowCommand { get; set; }
 
@@ -78,48 +72,11 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
         }
 
-        public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsLocalCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            LocalBackupOnly = BrivedorExpressBackupOnly = false;
-            CurrentOnlineLocalCloudDriveSelection = "Online";
-            BackupDestination = string.Empty;
-            ChangeLeftGridSize?.Invoke(false);
-        }
+        public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
-        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            LocalBackupOnly = true;
-            BrivedorExpressBackupOnly = false;
-            CurrentOnlineLocalCloudDriveSelection = "Local";
-            BackupDestination = selection.LocalBackupDestination;
-        }
+        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
 
-        public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsLocalCloudBackup = false;
-            LocalBackupOnly = false;
-            BrivedorExpressBackupOnly = true;
-            CurrentOnlineLocalCloudDriveSelection = "Express";
-            BackupDestination = selection.ExpressBackupDestination;
-        }
-
-        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
-        public void ConfigureBackupLocation(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            if (LocalBackupOnly)
-                BackupDestination = selection.LocalBackupDestination;
-            else if (BrivedorExpressBackupOnly)
-                BackupDestination = selection.ExpressBackupDestination;
-        }
+        public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>
         /// Asks the service to back up the ticked databases of the signed-in server, in the set
@@ -128,11 +85,8 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         /// </summary>
         public bool BackupNow()
         {
-            if ((LocalBackupOnly || BrivedorExpressBackupOnly) && string.IsNullOrEmpty(BackupDestination))
-            {
-                ObjUtil.Write_UITrace("SqlBackupViewModel.BackupNow: no destination drive chosen");
+            if (!HasDestination())
                 return false;
-            }
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
                 + (LocalBackupOnly ? "[Local]" : BrivedorExpressBackupOnly ? "[Express]" : string.Empty);
