@@ -4,7 +4,8 @@ using System.Windows.Input;
 namespace IDUserControlLib.ViewModels.Commands
 {
     /// <summary>
-    /// Typed form of <see cref="RelayCommand"/>: the command parameter is handed on as T.
+    /// Command that relays Execute/CanExecute to the delegates handed in by the view model, the
+    /// command parameter handed on as T.
     /// </summary>
     public class RelayCommand<T> : ICommand
     {

@@ -44,17 +44,9 @@ namespace Client.ClientEVSOperations
 			try
 			{
 				GlobalOperation globalOp = new GlobalOperation();
-				globalOp.OpType = "getfoldersize";
-				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
+				globalOp.PrepareOperation(objUtil, "getfoldersize", "FolderSize");
 				globalOp.deviceID = objGlobal.DeviceId ?? string.Empty;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "FolderSize_args", ".txt", out var sFile);
-				globalOp.sArgsFile = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "OutputFile_FolderSize", ".txt", out sFile);
-				globalOp.sOutputLog = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "ErrorFile_FolderSize", ".txt", out sFile);
-				globalOp.sErrorLog = sFile;
 				globalOp.sSourcePath = folderPath;
-				globalOp.nTotRetryCount = 4;
 				globalOp.bIsLocalBackup = isLocal;
 				globalOp.bIsWimlibBackup = IsWimFolder;
 				globalOp.Wim_Version = IsWimFolder ? Indexes : string.Empty;

@@ -73,19 +73,10 @@ namespace BriveDor.ViewModels.EVSOperations
 			List<TreeDetails> items = new List<TreeDetails>();
 			try
 			{
-				globalOp.OpType = "authlist";
-				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
+				globalOp.PrepareOperation(objUtil, "authlist", "Authlist");
 				globalOp.deviceID = (machine == null) ? string.Empty : machine.DeviceID;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "Authlist_args", ".txt", out var sFile);
-				globalOp.sArgsFile = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "OutputFile_Authlist", ".txt", out sFile);
-				globalOp.sOutputLog = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "ErrorFile_Authlist", ".txt", out sFile);
-				globalOp.sErrorLog = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "authlist_term_" + Util.CurrentUser(globalOp.sAppPath), ".txt", out sFile);
-				globalOp.sTerminateFile = sFile;
+				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "authlist_term_" + Util.CurrentUser(globalOp.sAppPath), ".txt", out globalOp.sTerminateFile);
 				globalOp.sSourcePath = path;
-				globalOp.nTotRetryCount = 4;
 				globalOp.bIsLocalBackup = restoreType == AuthListType.LocalTreeview || restoreType == AuthListType.WimlibLocalTreeview;
 				globalOp.bIsWimlibBackup = restoreType == AuthListType.WimlibLocalTreeview;
 				globalOp.Wim_Version = timestamp;

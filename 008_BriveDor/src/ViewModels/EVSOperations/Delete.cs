@@ -49,19 +49,11 @@ namespace BriveDor.ViewModels.EVSOperations
 			try
 			{
 				GlobalOperation globalOp = new GlobalOperation();
-				globalOp.OpType = "delete";
-				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
+				globalOp.PrepareOperation(objUtil, "delete", "Delete");
 				globalOp.deviceID = (machine == null) ? string.Empty : machine.DeviceID;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "Delete_args", ".txt", out var sFile);
-				globalOp.sArgsFile = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "OutputFile_Delete", ".txt", out sFile);
-				globalOp.sOutputLog = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "ErrorFile_Delete", ".txt", out sFile);
-				globalOp.sErrorLog = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "DeleteList", ".txt", out sFile);
+				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "DeleteList", ".txt", out var sFile);
 				globalOp.sFilesFrom = sFile;
 				globalOp.sSourcePath = "/";
-				globalOp.nTotRetryCount = 4;
 				globalOp.bIsLocalBackup = listType == AuthListType.LocalTreeview;
 				List<string> paths = items.ConvertAll(item => item.Split(':')[0]);
 				objUtil.WriteintoUTF8file(globalOp.sAppPath + globalOp.sLocalTemp + "\\", sFile, string.Join("\n", paths), true);

@@ -41,16 +41,8 @@ namespace BriveDor.ViewModels.EVSOperations
 				strucRename.sOldName = oldPath;
 				strucRename.sNewName = (slash >= 0 ? oldPath.Substring(0, slash + 1) : "/") + newName;
 				GlobalOperation globalOp = new GlobalOperation();
-				globalOp.OpType = "rename";
-				globalOp.sLocalTemp = Util.CurrentUser(globalOp.sAppPath) + "\\IDTEMP";
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "Rename_args", ".txt", out var sFile);
-				globalOp.sArgsFile = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "OutputFile_Rename", ".txt", out sFile);
-				globalOp.sOutputLog = sFile;
-				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "ErrorFile_Rename", ".txt", out sFile);
-				globalOp.sErrorLog = sFile;
+				globalOp.PrepareOperation(objUtil, "rename", "Rename");
 				globalOp.sSourcePath = oldPath;
-				globalOp.nTotRetryCount = 4;
 				globalOp.bIsLocalBackup = isLocal;
 				TaskResults results = new ExecuteThread().ThreadInterfaceAsync(globalOp, default(GlobalType.SearchMethods), strucRename).GetAwaiter().GetResult();
 				if (!results.isExecuted || !string.IsNullOrEmpty(results.errors))
