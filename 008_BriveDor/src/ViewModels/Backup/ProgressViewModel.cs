@@ -94,8 +94,7 @@ namespace BriveDor.ViewModels.Backup
             try
             {
                 string appPath = Util.GetAppDataPath();
-                string userName = string.Empty;
-                ObjUtil.ReadUserProfile(appPath + ObjUtil.IBCOMMON + "\\", ObjUtil.IBWINIDRIVEINI, ObjUtil.ELMERAIDRIVE, "UserName", ref userName);
+                string userName = SignedInUserName;
                 ObjUtil.WriteintoUTF8file(appPath, "backup_term_" + userName + ".txt", "3", true);
                 TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(userName, true, "1"));
                 elapsedTimer.Stop();

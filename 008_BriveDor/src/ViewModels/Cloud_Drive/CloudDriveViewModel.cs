@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using BriveDor.ViewModels.Utility;
 using BriveDor.Views.UserControls.Cloud_Drive;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
@@ -44,23 +43,13 @@ namespace BriveDor.ViewModels.Cloud_Drive
             bgMoveSyncFolderWorkerCopy.RunWorkerCompleted += MoveSyncFolderCompleted;
             GoToMyCloudDriveFolderCommand = new RelayCommand(o => System.Diagnostics.Process.Start(SyncLocation));
             MoveSyncFolderCommand = new RelayCommand(o => ChooseNewLocation());
-            SyncLocation = PathEngine.GetBriveDorSyncExplorerPath(ConfigFile, UserName);
+            SyncLocation = PathEngine.GetBriveDorSyncExplorerPath(ConfigFile, SignedInUserName);
         }
 
         public string SyncLocation { get { return syncLocation; } set { syncLocation = value; RaisePropertyChanged("SyncLocation"); } }
         public int ProgressValue { get { return progressValue; } set { progressValue = value; RaisePropertyChanged("ProgressValue"); } }
 
-        private string UserName
-        {
-            get
-            {
-                string userName = string.Empty;
-                ObjUtil.ReadUserProfile(ObjUtil.APPDATA_PATH + "IBCOMMON\\", ClientConstants.IBWINIDRIVEINI, ClientConstants.ELMERAIDRIVE, "UserName", ref userName);
-                return userName;
-            }
-        }
-
-        private string ConfigFile { get { return PathEngine.GetSyncConfigFullFilePath(UserName); } }
+        private string ConfigFile { get { return PathEngine.GetSyncConfigFullFilePath(SignedInUserName); } }
 
         private void ChooseNewLocation()
         {

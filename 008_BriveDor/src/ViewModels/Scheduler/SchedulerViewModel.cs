@@ -60,16 +60,6 @@ namespace BriveDor.ViewModels.Scheduler
         public bool IsEmailChecked { get { return isEmailChecked; } set { isEmailChecked = value; RaisePropertyChanged("IsEmailChecked"); } }
         public string StatusMessage { get { return statusMessage; } set { statusMessage = value; RaisePropertyChanged("StatusMessage"); } }
 
-        private string UserName
-        {
-            get
-            {
-                string userName = string.Empty;
-                ObjUtil.ReadUserProfile(ObjUtil.APPDATA_PATH + "IBCOMMON\\", ClientConstants.IBWINIDRIVEINI, ClientConstants.ELMERAIDRIVE, "UserName", ref userName);
-                return userName;
-            }
-        }
-
         private SchBackup NewSchBackup(ref List<GlobalType.Scheduledval> schedules)
         {
             return new SchBackup(ObjUtil.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory, ref schedules);
@@ -79,7 +69,7 @@ namespace BriveDor.ViewModels.Scheduler
         public void LoadBackupSets()
         {
             List<string> sets = new List<string>();
-            ObjUtil.ReadXMLBackupset(UserName, ref sets, (int)BackupSetType.Online);
+            ObjUtil.ReadXMLBackupset(SignedInUserName, ref sets, (int)BackupSetType.Online);
             if (sets.Count == 0)
                 sets.Add("Default BackupSet_" + Util.StripSpecialChars(Util.GetCurrentProfilename()));
             BackupSets.Clear();
@@ -93,7 +83,7 @@ namespace BriveDor.ViewModels.Scheduler
         {
             List<GlobalType.Scheduledval> schedules = null;
             NewSchBackup(ref schedules);
-            string userName = UserName;
+            string userName = SignedInUserName;
             GlobalType.Scheduledval sch = schedules.FirstOrDefault(s => string.Equals(s.username, userName, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(s.BackupsetName, SelectedBackupSet, StringComparison.OrdinalIgnoreCase));
             IsScheduleEnabled = !string.IsNullOrEmpty(sch.BackupsetName);
@@ -128,7 +118,7 @@ namespace BriveDor.ViewModels.Scheduler
                 StatusMessage = LocalizationUtility.GetLocalizationString("MSG_SCH_ENTER_EMAIL");
                 return false;
             }
-            string userName = UserName;
+            string userName = SignedInUserName;
             GlobalType.Scheduledval sch = new GlobalType.Scheduledval
             {
                 ProfileUser = Util.GetCurrentProfilename(),

@@ -108,9 +108,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         {
             try
             {
-                string user = string.Empty;
-                ObjUtil.ReadUserProfile(IDComponent.Utility.Util.JoinPath(ObjUtil.APPDATA_PATH, ObjUtil.IBCOMMON), ObjUtil.IBWINIDRIVEINI, ObjUtil.ELMERAIDRIVE, "UserName", ref user);
-                Hashtable content = ObjUtil.GetSQLBackupsetContent(user, setName);
+                Hashtable content = ObjUtil.GetSQLBackupsetContent(SignedInUserName, setName);
                 _CheckedSqlDatabases.Clear();
                 foreach (DatabaseDetail database in Databases.Where(d => content.ContainsKey(d.Name)))
                 {
