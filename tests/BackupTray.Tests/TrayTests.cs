@@ -10,6 +10,7 @@ using IDComponent;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using Xunit;
+using static Poll;
 
 namespace BackupTray.Tests
 {
@@ -66,18 +67,6 @@ namespace BackupTray.Tests
         private readonly TrayFixture fx;
 
         public TrayTests(TrayFixture fx) { this.fx = fx; }
-
-        private static T Await<T>(Func<T> poll) where T : class
-        {
-            for (int i = 0; i < 200; i++)
-            {
-                T value = poll();
-                if (value != null)
-                    return value;
-                Thread.Sleep(50);
-            }
-            return null;
-        }
 
         private T Received<T>(Action act, Func<T, bool> match) where T : TCPMessage
         {

@@ -5,6 +5,7 @@ using System.Threading;
 using IDComponent;
 using IDComponent.TCP;
 using Xunit;
+using static Poll;
 
 namespace IDComponent.Tcp.Tests
 {
@@ -22,20 +23,6 @@ namespace IDComponent.Tcp.Tests
 
     public class TcpTests : IClassFixture<TcpServerFixture>
     {
-        private static T Await<T>(Func<T> poll) where T : class
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                T value = poll();
-                if (value != null)
-                {
-                    return value;
-                }
-                Thread.Sleep(50);
-            }
-            return null;
-        }
-
         [Fact]
         public void CommandFromClientReachesServiceHandlerWithItsFields()
         {

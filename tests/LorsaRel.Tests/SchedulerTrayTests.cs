@@ -1,12 +1,11 @@
-using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using IDComponent;
 using IDComponent.TCP;
 using LorsaRel.ViewModels.Utility;
 using LorsaRel.View_Models;
 using Xunit;
+using static Poll;
 
 namespace LorsaRel.Tests
 {
@@ -20,18 +19,6 @@ namespace LorsaRel.Tests
             TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             TCPIP.Instance.Start();
-        }
-
-        private static T Await<T>(Func<T> poll) where T : class
-        {
-            for (int i = 0; i < 200; i++)
-            {
-                T value = poll();
-                if (value != null)
-                    return value;
-                Thread.Sleep(50);
-            }
-            return null;
         }
 
         [Fact]
