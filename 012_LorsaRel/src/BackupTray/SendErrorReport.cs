@@ -1,7 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
-using System.Text;
 using System.Windows.Forms;
 using IDComponent.Utility;
 using UserControls.Utility;
@@ -45,16 +43,7 @@ namespace BackupTray
         {
             try
             {
-                string folder = Util.GetAppDataPath();
-                StringBuilder report = new StringBuilder();
-                report.AppendLine("Product: " + Util.ProductName).AppendLine("User: " + Environment.UserName)
-                    .AppendLine("Date: " + DateTime.Now.ToString("u")).AppendLine().AppendLine(txtDescription.Text);
-                foreach (string trace in Directory.GetFiles(folder, "*trace*.txt", SearchOption.AllDirectories))
-                {
-                    report.AppendLine().AppendLine("==== " + trace).AppendLine(File.ReadAllText(trace));
-                }
-                ReportFile = Path.Combine(folder, "ErrorReport_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt");
-                File.WriteAllText(ReportFile, report.ToString());
+                ReportFile = Util.WriteErrorReport(txtDescription.Text);
                 MessageBox.Show(this, "The report was saved to " + ReportFile, Util.ProductName);
                 txtDescription.Clear();
                 Hide();
