@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -21,6 +22,29 @@ namespace IDComponent.Utility
             string reportFile = Path.Combine(folder, "ErrorReport_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt");
             File.WriteAllText(reportFile, report.ToString());
             return reportFile;
+        }
+
+        /// <summary>
+        /// The texts of a strings resource (one KEY=Text a line, "#" starts a comment, "\\n" a
+        /// new line) by key; empty when there is no such resource.
+        /// </summary>
+        public static Dictionary<string, string> ReadKeyTexts(Stream stream)
+        {
+            var table = new Dictionary<string, string>(StringComparer.Ordinal);
+            if (stream == null)
+                return table;
+            using (var reader = new StreamReader(stream, Encoding.UTF8))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    int split = line.IndexOf('=');
+                    if (line.Length == 0 || line[0] == '#' || split <= 0)
+                        continue;
+                    table[line.Substring(0, split).Trim()] = line.Substring(split + 1).Replace("\\n", Environment.NewLine);
+                }
+            }
+            return table;
         }
     }
 }

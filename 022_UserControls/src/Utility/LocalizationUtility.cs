@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Windows.Forms;
+using IDComponent.Utility;
 
 namespace UserControls.Utility
 {
@@ -47,24 +47,8 @@ namespace UserControls.Utility
 
         private static Dictionary<string, string> Load()
         {
-            var table = new Dictionary<string, string>(StringComparer.Ordinal);
             using (Stream stream = typeof(LocalizationUtility).Assembly.GetManifestResourceStream(ResourceName))
-            {
-                if (stream == null)
-                    return table;
-                using (var reader = new StreamReader(stream, Encoding.UTF8))
-                {
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        int split = line.IndexOf('=');
-                        if (line.Length == 0 || line[0] == '#' || split <= 0)
-                            continue;
-                        table[line.Substring(0, split).Trim()] = line.Substring(split + 1);
-                    }
-                }
-            }
-            return table;
+                return Util.ReadKeyTexts(stream);
         }
     }
 }

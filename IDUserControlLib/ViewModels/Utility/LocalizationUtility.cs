@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using IDComponent.Localization;
+using IDComponent.Utility;
 
 namespace IDUserControlLib.ViewModels.Utility
 {
@@ -37,26 +37,8 @@ namespace IDUserControlLib.ViewModels.Utility
 
         private static Dictionary<string, string> Load()
         {
-            var table = new Dictionary<string, string>(StringComparer.Ordinal);
             using (Stream stream = typeof(LocalizationUtility).Assembly.GetManifestResourceStream(ResourceName))
-            {
-                if (stream == null)
-                    return table;
-                using (var reader = new StreamReader(stream, Encoding.UTF8))
-                {
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        if (line.Length == 0 || line[0] == '#')
-                            continue;
-                        int split = line.IndexOf('=');
-                        if (split <= 0)
-                            continue;
-                        table[line.Substring(0, split).Trim()] = line.Substring(split + 1).Replace("\\n", Environment.NewLine);
-                    }
-                }
-            }
-            return table;
+                return Util.ReadKeyTexts(stream);
         }
     }
 }
