@@ -11,7 +11,7 @@ namespace ClassLibrary1
    /// Extension helpers over WMI management objects, and two lookups that add the disk paths of the
    /// VM whose Name equals ID to a Hashtable.
    /// </summary>
-   public static class  List_VM
+   public static partial class  List_VM
     {
         //handy extension methods on WMI management objects
         public static ManagementObject GetSettings(this ManagementObject VM)

@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using TreeControls.Tree;
 
 using IDComponent.Utility;
+using IDComponent.AdvanceBackup.HyperV;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
 using IDUserControlLib.ViewModels.Folder_Selection;

@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using IDComponent.Utility;
+using IDComponent.AdvanceBackup.HyperV;
 using BriveDor.ViewModels.BaseViewModels;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv

@@ -1,5 +1,6 @@
 using IDComponent.TCP;
 using IDComponent.Utility;
+using IDComponent.AdvanceBackup.HyperV;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using BriveDor.ViewModels.Utility;

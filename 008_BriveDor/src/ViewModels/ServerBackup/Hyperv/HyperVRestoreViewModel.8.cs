@@ -22,7 +22,7 @@ using BriveDor.ViewModels.EVSOperations;
 using BriveDor.ViewModels.ViewModelServices;
 using BriveDor.Views.Windows;
 using System.IO;
-using IDComponent.Utility.Constants;
+using static IDComponent.Utility.Constants;
 using System.Collections;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv

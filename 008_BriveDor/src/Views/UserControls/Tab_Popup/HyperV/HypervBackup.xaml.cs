@@ -9,12 +9,10 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using Newtonsoft.Json.Linq;
-using static BriveDor.Views.UserControls.Tab_Popup.SystemState.SystemStateBackupControl;
 using BriveDor.Views.UserControls;
 using System.Windows.Controls.Primitives;
 using TreeControls.Tree;
 using TreeControls;
-using static BriveDor.Views.UserControls.Tab_Popup.Oracle.OracleBackup;
 
 
 namespace BriveDor.Views.UserControls.Tab_Popup.HyperV

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BriveDor.ViewModels.BaseViewModels;
+using BriveDor.ViewModels.ServerBackup.CommonControls;
+using IDComponent.AdvanceBackup.HyperV;
+using IDComponent.TCP;
+using IDComponent.Utility;
+using IDUserControlLib.ViewModels.Commands;
+using TreeControls.Tree;
+
+namespace BriveDor.ViewModels.ServerBackup.Hyperv
+{
+    /// <summary>
+    /// The Hyper-V backup tab: the VMs of this host in a tick list, where the backup goes, and
+    /// the request that asks the service to back up the ticked VMs.
+    /// </summary>
+    public partial class HyperVBackupViewModel : BaseViewModel, ITreeModel
+    {
+        public const string HyperVSetName = "IDHyperVBkset";
+
+        private bool isProgressTabVisible;
+        private string vmSearchText = string.Empty;
+        private string backupProgressText = string.Empty;
+        private readonly HashSet<string> checkedVMs = new HashSet<string>();
+        private TreeList vmTree;
+
+        private Action addChildrenToTreeView;
+        private bool isVMListLoaded;
+
+        /// <summary>Raised when the VM list is ready for the tree; a view subscribing after that is called at once.</summary>
+        public event Action AddChildrenToTreeView
+        {
+            add { addChildrenToTreeView += value; if (isVMListLoaded) value(); }
+            remove { addChildrenToTreeView -= value; }
+        }
+
+        /// <summary>True collapses the side columns of the backup grid.</summary>
+        public event Action<bool> ChangeLeftGridSize;
+
+        public HyperVBackupViewModel()
+        {
+            BackupNowCommand = new RelayCommand(o => BackupNow(), o => !IsProgressTabVisible);
+            HyperVSearchCommand = new RelayCommand(o => addChildrenToTreeView?.Invoke(), o => true);
+            RefreshVMListCommand = new RelayCommand(o => LoadVMList(HyperVControlViewModel.Instance), o => true);
+        }
+
+        public RelayCommand BackupNowCommand { get; set; }
+
+        /// <summary>Lists the VMs of the host (through control, which may still be under construction), then hands them to the tree.</summary>
+        public async void LoadVMList(HyperVControlViewModel control)
+        {
+            await control.GetHyperVVMList();
+            isVMListLoaded = true;
+            addChildrenToTreeView?.Invoke();
+        }
+
+        /// <summary>Shows again the VMs whose name holds VMSearchText (all when it is empty).</summary>
+        public RelayCommand HyperVSearchCommand { get; set; }
+
+        /// <summary>Lists the VMs of the host again.</summary>
+        public RelayCommand RefreshVMListCommand { get; set; }
+
+        public bool IsDedupUser { get; set; }
+        public bool IsLocalBackupOnly { get; set; }
+        public bool IsBrivedorExpressCloudBackup { get; set; }
+
+        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
+        public string BackupDestination { get; set; } = string.Empty;
+
+        /// <summary>"Online", "Express" or "Local": the target chosen, re-applied when the view is rebuilt.</summary>
+        public string CurrentOnlineLocalCloudDriveSelection { get; set; } = "Online";
+
+        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
+
+        public bool IsProgressTabVisible
+        {
+            get { return isProgressTabVisible; }
+            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); ChangeLeftGridSize?.Invoke(value); }
+        }
+
+        public string VMSearchText
+        {
+            get { return vmSearchText; }
+            set { vmSearchText = value ?? string.Empty; RaisePropertyChanged("VMSearchText"); }
+        }
+
+        /// <summary>The service's last progress line of the running Hyper-V backup.</summary>
+        public string BackupProgressText
+        {
+            get { return backupProgressText; }
+            set { backupProgressText = value; RaisePropertyChanged("BackupProgressText"); }
+        }
+
+        public void ConfigureOnlineCloudDriveBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
+            OnlineLocalCloudDriveSelectionVM.IsLocalCloudBackup = false;
+            OnlineLocalCloudDriveSelectionVM.IsBrivedorExpressCloudBackup = false;
+            IsLocalBackupOnly = IsBrivedorExpressCloudBackup = false;
+            BackupDestination = string.Empty;
+            CurrentOnlineLocalCloudDriveSelection = "Online";
+        }
+
+        public void ConfigureBrivedorExpressBackupControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
+            OnlineLocalCloudDriveSelectionVM.IsOnlineCloudBackup = false;
+            OnlineLocalCloudDriveSelectionVM.IsLocalCloudBackup = false;
+            IsLocalBackupOnly = false;
+            IsBrivedorExpressCloudBackup = true;
+            BackupDestination = OnlineLocalCloudDriveSelectionVM.ExpressBackupDestination;
+            CurrentOnlineLocalCloudDriveSelection = "Express";
+        }
+
+        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
+            OnlineLocalCloudDriveSelectionVM.IsOnlineCloudBackup = false;
+            OnlineLocalCloudDriveSelectionVM.IsBrivedorExpressCloudBackup = false;
+            IsBrivedorExpressCloudBackup = false;
+            IsLocalBackupOnly = true;
+            BackupDestination = OnlineLocalCloudDriveSelectionVM.LocalBackupDestination;
+            CurrentOnlineLocalCloudDriveSelection = "Local";
+        }
+
+        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
+        public void ConfigureBackupLocation(object sender, EventArgs e)
+        {
+            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
+            if (IsLocalBackupOnly)
+                BackupDestination = selection.LocalBackupDestination;
+            else if (IsBrivedorExpressCloudBackup)
+                BackupDestination = selection.ExpressBackupDestination;
+        }
+
+        /// <summary>The ticked VMs as the service's Hyper-V set reads them: name '\b' id.</summary>
+        public List<string> GetCheckedVMEntries()
+        {
+            return HyperVControlViewModel.Instance.HyperVVMListDetails.Where(vm => checkedVMs.Contains(vm.VMID)).Select(vm => vm.Name + "\b" + vm.VMID).ToList();
+        }
+
+        /// <summary>
+        /// Asks the service to back up the ticked VMs to the chosen destination. Nothing ticked, or
+        /// a local or express backup without a drive, is refused.
+        /// </summary>
+        public bool BackupNow()
+        {
+            List<string> vms = GetCheckedVMEntries();
+            if (vms.Count == 0 || ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination)))
+            {
+                ObjUtil.Write_UITrace("HyperVBackupViewModel.BackupNow: no VM ticked or no destination drive chosen");
+                return false;
+            }
+            string setName = HyperVSetName + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
+            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.HyperV, vms, BackupDestination);
+            return IsProgressTabVisible;
+        }
+
+        public void BackupProgressResponseReceived(object sender, ProgressResponse e)
+        {
+            if (e != null)
+                BackupProgressText = e.Contents;
+        }
+
+        /// <summary>The end of a Hyper-V set's backup: the tab is free again and stops listening.</summary>
+        public void BackupCompletedMessageReceived(object sender, BackupRestoreResult e)
+        {
+            if (e == null || e.BackupSetName == null || !e.BackupSetName.StartsWith(HyperVSetName))
+                return;
+            BackupProgressText = e.Result ? e.Errors : string.Empty;
+            IsProgressTabVisible = false;
+            TCP.TCPClientOperations.Instance.BackupProgressResponseReceived -= BackupProgressResponseReceived;
+            TCP.TCPClientOperations.Instance.BackupCompletedMessageReceived -= BackupCompletedMessageReceived;
+            IsHypervBackupProgressSubScribed = false;
+        }
+
+        /// <summary>The tree's one level: the host's VMs whose name holds VMSearchText, by name.</summary>
+        public void GetChildren(object parent, TreeList treeList, bool allowAddElement)
+        {
+            vmTree = treeList;
+            List<TreeDetails> items = HyperVControlViewModel.Instance.HyperVVMListDetails
+                .Where(vm => vm.Name.IndexOf(VMSearchText, StringComparison.OrdinalIgnoreCase) >= 0)
+                .OrderBy(vm => vm.Name, StringComparer.OrdinalIgnoreCase)
+                .Select(vm => new TreeDetails { Name = vm.Name, FullPath = vm.VMID, ResType = TreeDetails.ResourceType.File }).ToList();
+            treeList.SetChildren(parent as TreeNode, items);
+        }
+
+        public bool HasChildren(object parent)
+        {
+            return false;
+        }
+
+        public void GetCheckedItem(TreeNode currentItem, TreeList treeList)
+        {
+            if (currentItem.IsChecked == true)
+                checkedVMs.Add(currentItem.Tag.FullPath);
+            else
+                checkedVMs.Remove(currentItem.Tag.FullPath);
+        }
+
+        public bool? IsItemPreviouslyChecked(string nodeLocation)
+        {
+            return checkedVMs.Contains(nodeLocation);
+        }
+
+        public bool IsNodeExpanded()
+        {
+            return false;
+        }
+    }
+}
