@@ -7,7 +7,6 @@ using IDComponent.AdvanceBackup.HyperV;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
-using TreeControls.Tree;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv
 {
@@ -15,7 +14,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
     /// The Hyper-V backup tab: the VMs of this host in a tick list, where the backup goes, and
     /// the request that asks the service to back up the ticked VMs.
     /// </summary>
-    public partial class HyperVBackupViewModel : BaseViewModel, ITreeModel
+    public partial class HyperVBackupViewModel : BaseViewModel
     {
         public const string HyperVSetName = "IDHyperVBkset";
 
@@ -23,7 +22,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
         private string vmSearchText = string.Empty;
         private string backupProgressText = string.Empty;
         private readonly HashSet<string> checkedVMs = new HashSet<string>();
-        private TreeList vmTree;
 
         private Action addChildrenToTreeView;
         private bool isVMListLoaded;
@@ -157,6 +155,23 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             return IsProgressTabVisible;
         }
 
+        /// <summary>Ticks or unticks a VM (by id) for the backup.</summary>
+        public void SetVMChecked(string vmId, bool isChecked)
+        {
+            if (isChecked)
+                checkedVMs.Add(vmId);
+            else
+                checkedVMs.Remove(vmId);
+        }
+
+        /// <summary>The VMs of the host whose name holds VMSearchText, by name.</summary>
+        public List<VMBackupInfo> GetDisplayedVMs()
+        {
+            return HyperVControlViewModel.Instance.HyperVVMListDetails
+                .Where(vm => vm.Name.IndexOf(VMSearchText, StringComparison.OrdinalIgnoreCase) >= 0)
+                .OrderBy(vm => vm.Name, StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
         public void BackupProgressResponseReceived(object sender, ProgressResponse e)
         {
             if (e != null)
@@ -173,40 +188,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             TCP.TCPClientOperations.Instance.BackupProgressResponseReceived -= BackupProgressResponseReceived;
             TCP.TCPClientOperations.Instance.BackupCompletedMessageReceived -= BackupCompletedMessageReceived;
             IsHypervBackupProgressSubScribed = false;
-        }
-
-        /// <summary>The tree's one level: the host's VMs whose name holds VMSearchText, by name.</summary>
-        public void GetChildren(object parent, TreeList treeList, bool allowAddElement)
-        {
-            vmTree = treeList;
-            List<TreeDetails> items = HyperVControlViewModel.Instance.HyperVVMListDetails
-                .Where(vm => vm.Name.IndexOf(VMSearchText, StringComparison.OrdinalIgnoreCase) >= 0)
-                .OrderBy(vm => vm.Name, StringComparer.OrdinalIgnoreCase)
-                .Select(vm => new TreeDetails { Name = vm.Name, FullPath = vm.VMID, ResType = TreeDetails.ResourceType.File }).ToList();
-            treeList.SetChildren(parent as TreeNode, items);
-        }
-
-        public bool HasChildren(object parent)
-        {
-            return false;
-        }
-
-        public void GetCheckedItem(TreeNode currentItem, TreeList treeList)
-        {
-            if (currentItem.IsChecked == true)
-                checkedVMs.Add(currentItem.Tag.FullPath);
-            else
-                checkedVMs.Remove(currentItem.Tag.FullPath);
-        }
-
-        public bool? IsItemPreviouslyChecked(string nodeLocation)
-        {
-            return checkedVMs.Contains(nodeLocation);
-        }
-
-        public bool IsNodeExpanded()
-        {
-            return false;
         }
     }
 }
