@@ -538,7 +538,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
 
                 HyperVControlViewModel.Instance.IsHyperVRestoreTabEnabled = true;
 
-                ViewModelService.Instance.ServerRestoreStartStopStatus(false);
+                ViewModelService.Instance.ServerRestoreStartStopStatus(false, "");
             }
         }
     }

@@ -7,6 +7,7 @@ using BriveDor.ViewModels.Restore;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.ViewModelServices;
+using BriveDor.ViewModels.Utility;
 using IDUserControlLib.ViewModels.MessageBoxServices;
 using IDUserControlLib.ViewModels.Utility;
 using System;

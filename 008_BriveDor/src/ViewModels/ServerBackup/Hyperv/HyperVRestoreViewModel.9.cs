@@ -78,20 +78,20 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     // calls never collide and the files of a single call can be matched up.
                     string guidGen = Guid.NewGuid().ToString();
                     string strTemp = "";
-                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "DeviceList_Args_" + guidGen, ".txt", ref strTemp);
+                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "DeviceList_Args_" + guidGen, ".txt", out strTemp);
                     GlobalOp.sArgsFile = strTemp;
 
-                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "Outfile_DeviceList_" + guidGen, ".txt", ref strTemp);
+                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "Outfile_DeviceList_" + guidGen, ".txt", out strTemp);
                     GlobalOp.sOutputLog = strTemp;
 
                     strTemp = "";
-                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "ErrorFile_Devicelist_" + guidGen, ".txt", ref strTemp);
+                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "ErrorFile_Devicelist_" + guidGen, ".txt", out strTemp);
                     GlobalOp.sErrorLog = strTemp;
 
                     strTemp = "";
                     // Unlike the other files, the terminate file is named per user rather than per
                     // call.
-                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "devicelist_term_" + Util.CurrentUser(GlobalOp.sAppPath), ".txt", ref strTemp);
+                    objUtil.VerifyAndReassignFileName(GlobalOp.sAppPath, "devicelist_term_" + Util.CurrentUser(GlobalOp.sAppPath), ".txt", out strTemp);
                     GlobalOp.sTerminateFile = strTemp;
 
                     GlobalOp.nTotRetryCount = 4;
