@@ -1,7 +1,7 @@
 namespace IDComponent.AdvanceBackup.HyperV
 {
     /// <summary>A Hyper-V VM found in a backup location.</summary>
-    public class VMBackupInfo
+    public partial class VMBackupInfo
     {
         public string Name { get; set; }
         public string VMID { get; set; }

@@ -8,7 +8,7 @@ namespace BriveDor.ViewModels.Restore
     /// Singleton view model for the restore progress panel; the constructor is public, so instances
     /// other than Instance can still be created.
     /// </summary>
-    internal class RestoreProgressViewModel : BaseViewModel
+    internal partial class RestoreProgressViewModel : BaseViewModel
     {
         /// <summary>
         /// Guards only the first creation of the shared instance.

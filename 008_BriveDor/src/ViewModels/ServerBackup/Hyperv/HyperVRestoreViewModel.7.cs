@@ -218,32 +218,23 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
 
                 TreeDetails td = ((TreeNode)parent).Tag as TreeDetails;
                 TreeNode temp = (TreeNode)parent;
-                temp.Tag = td;
-                // In the snapshot view the node path is the report name plus a trailing backslash.
-                // In other views it is the bare node name.
-                if (RestoreType == AuthListType.SnaphotTreeview)
+                // The hidden top of the tree gets the one root entry for "/" instead of a query.
+                if (td == null)
                 {
-                    temp.NodePath = td.ReportName + "\\";
-                }
-                else
-                {
-                    temp.NodePath = td.Name;
+                    new AuthList(SelectedMachine, treeList, temp, "").SetChildren(new List<TreeDetails> { new TreeDetails() { Name = RootNodeName, FullPath = "/", ResType = TreeDetails.ResourceType.RootDir } });
+                    return;
                 }
 
                 // Only folder nodes trigger a fetch; other node types return without changing the
                 // loading state.
-                if (td.ResType == TreeDetails.ResourceType.FOLDER)
+                if (td.ResType == TreeDetails.ResourceType.FOLDER || td.ResType == TreeDetails.ResourceType.Directory || td.ResType == TreeDetails.ResourceType.RootDir)
                 {
-                    string relativePath = "";
-                    string platform = "";
-                    int sortValue = 0;
-                    ObjUtil.GetSortOrderAndActualPath(ref relativePath, ref sortValue, ref platform, temp);
-                    //Here we using singleton instance to clear Task from previous AuthList Call
-                    if (_authList != null)
+                    string relativePath = td.ResType == TreeDetails.ResourceType.RootDir ? "/" : td.FullPath;
+                    _authList = new AuthList(SelectedMachine, treeList, temp, "");
+                    if (RestoreType == AuthListType.SnaphotTreeview && RestoreSnapShotHeaderVM?.startDate != null)
                     {
-                        AuthList.RestoreTasks.Clear();
+                        _authList.snapShotDetails = new EVSSnapshot(RestoreSnapShotHeaderVM.startDate.Value);
                     }
-                    _authList = AuthList.GetInstance(relativePath, temp, treeList, allowAddElement, sortValue);//initialise things needed for authlist, create AuthList Object
                     // When a load is already counted, AuthlistCompleted runs at once and
                     // decrements the count instead of attaching handlers again. Only the first
                     // call attaches them.
@@ -254,22 +245,19 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     else
                     {
                         subscriptionCount++;
-                        if (_authList != null) // Makes sure that tab did not close in the middle of function call
-                        {
-                            // Each handler is removed before being added, so repeated calls never
-                            // attach it twice to the same AuthList.
-                            _authList.AuthlistCompleted -= OnAuthListCompleted;
-                            _authList.AuthlistCompleted += OnAuthListCompleted;
-                            _authList.TreelistLoaded -= new EventHandler(TreelistLoaded);
-                            _authList.TreelistLoaded += new EventHandler(TreelistLoaded);
-                            _authList.AuthlistTreeClearEventRaise -= new AuthList.AuthlistTreeClear(Authlist_TreeClearEventRaise);
-                            _authList.AuthlistTreeClearEventRaise += new AuthList.AuthlistTreeClear(Authlist_TreeClearEventRaise);
-                            _authList.SortRestoreTreeItemsEvent -= SortTreeDetails;
-                            _authList.SortRestoreTreeItemsEvent += SortTreeDetails;
-                        }
+                        _authList.AuthlistCompleted += OnAuthListCompleted;
+                        // The tree's handler is removed before being added, so repeated calls
+                        // never attach it twice.
+                        treeList.TreelistLoaded -= new EventHandler(TreelistLoaded);
+                        treeList.TreelistLoaded += new EventHandler(TreelistLoaded);
                     }
+                    _authList.TreeClearEventRaise += new AuthList.TreeClearEvent(Authlist_TreeClearEventRaise);
+                    _authList.SortRestoreTreeItemsEvent += SortTreeDetails;
 
-                    await _authList.GetAuthList();
+                    TaskCompletionSource<bool> listed = new TaskCompletionSource<bool>();
+                    _authList.AuthlistCompleted += () => listed.TrySetResult(true);
+                    _authList.GetAuthlistData(RestoreType, relativePath);
+                    await listed.Task;
 
 
                     if (RestoreType == AuthListType.SnaphotTreeview)
@@ -414,7 +402,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                 {
                     _authList.AuthlistCompleted -= OnAuthListCompleted;
                     _authList.SortRestoreTreeItemsEvent -= SortTreeDetails;
-                    _authList.Dispose();
                     _authList = null;
                 }
             }

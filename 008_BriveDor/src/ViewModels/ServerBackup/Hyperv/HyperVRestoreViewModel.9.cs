@@ -114,7 +114,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
 
                     // The helper call blocks, so it runs on a pool thread to keep the UI
                     // responsive.
-                    TaskResults taskResult = await Task.Run(() => ExecuteThread.SyncExecuteP2PHelperThread(GlobalOp, executeThread.sOutData, true));
+                    TaskResults taskResult = await executeThread.ThreadInterfaceAsync(GlobalOp, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), false);
                     if (taskResult.isExecuted & string.IsNullOrEmpty(taskResult.errors))
                     {
                         string strContents = string.Empty;
