@@ -4,7 +4,6 @@ using System.Linq;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using IDComponent.AdvanceBackup.HyperV;
-using IDComponent.TCP;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
 
@@ -18,9 +17,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
     {
         public const string HyperVSetName = "IDHyperVBkset";
 
-        private bool isProgressTabVisible;
         private string vmSearchText = string.Empty;
-        private string backupProgressText = string.Empty;
         private readonly HashSet<string> checkedVMs = new HashSet<string>();
 
         private Action addChildrenToTreeView;
@@ -59,7 +56,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
         /// <summary>Lists the VMs of the host again.</summary>
         public RelayCommand RefreshVMListCommand { get; set; }
 
-        public bool IsDedupUser { get; set; }
         public bool IsLocalBackupOnly { get; set; }
         public bool IsBrivedorExpressCloudBackup { get; set; }
 
@@ -71,23 +67,10 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
 
         public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
 
-        public bool IsProgressTabVisible
-        {
-            get { return isProgressTabVisible; }
-            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); ChangeLeftGridSize?.Invoke(value); }
-        }
-
         public string VMSearchText
         {
             get { return vmSearchText; }
             set { vmSearchText = value ?? string.Empty; RaisePropertyChanged("VMSearchText"); }
-        }
-
-        /// <summary>The service's last progress line of the running Hyper-V backup.</summary>
-        public string BackupProgressText
-        {
-            get { return backupProgressText; }
-            set { backupProgressText = value; RaisePropertyChanged("BackupProgressText"); }
         }
 
         public void ConfigureOnlineCloudDriveBackupControls(object sender, EventArgs e)
@@ -152,6 +135,8 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             }
             string setName = HyperVSetName + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
             IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.HyperV, vms, BackupDestination);
+            // The side columns give way to the progress panel while the backup runs.
+            ChangeLeftGridSize?.Invoke(IsProgressTabVisible);
             return IsProgressTabVisible;
         }
 
@@ -170,24 +155,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             return HyperVControlViewModel.Instance.HyperVVMListDetails
                 .Where(vm => vm.Name.IndexOf(VMSearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                 .OrderBy(vm => vm.Name, StringComparer.OrdinalIgnoreCase).ToList();
-        }
-
-        public void BackupProgressResponseReceived(object sender, ProgressResponse e)
-        {
-            if (e != null)
-                BackupProgressText = e.Contents;
-        }
-
-        /// <summary>The end of a Hyper-V set's backup: the tab is free again and stops listening.</summary>
-        public void BackupCompletedMessageReceived(object sender, BackupRestoreResult e)
-        {
-            if (e == null || e.BackupSetName == null || !e.BackupSetName.StartsWith(HyperVSetName))
-                return;
-            BackupProgressText = e.Result ? e.Errors : string.Empty;
-            IsProgressTabVisible = false;
-            TCP.TCPClientOperations.Instance.BackupProgressResponseReceived -= BackupProgressResponseReceived;
-            TCP.TCPClientOperations.Instance.BackupCompletedMessageReceived -= BackupCompletedMessageReceived;
-            IsHypervBackupProgressSubScribed = false;
         }
     }
 }

@@ -16,9 +16,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
         /// <summary>The WMI namespace of Hyper-V on this host.</summary>
         public const string HyperVNamespace = @"root\virtualization\v2";
 
-        /// <summary>Held while a Hyper-V backup subscribes to the service's progress, so it subscribes once.</summary>
-        public static readonly object signleTonLockObj = new object();
-
         private bool isHyperVRestoreTabEnabled = true;
         private bool isHyperVListQuerying;
         private List<VMBackupInfo> hyperVVMListDetails = new List<VMBackupInfo>();
