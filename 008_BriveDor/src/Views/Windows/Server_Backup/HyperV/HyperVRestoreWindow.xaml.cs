@@ -5,8 +5,8 @@ using BriveDor.ViewModels.ServerBackup.Hyperv;
 namespace BriveDor.Views.Windows.Server_Backup.HyperV
 {
     /// <summary>
-    /// The Hyper-V restore steps as a dialog over the main window: each selected VM restored over
-    /// itself or as a new VM, then Next runs the restore.
+    /// The Hyper-V restore steps as a dialog over the main window: the VMs chosen, then each
+    /// restored over itself or under a new name, and Restore runs it.
     /// </summary>
     public partial class HyperVRestoreWindow : Window
     {
