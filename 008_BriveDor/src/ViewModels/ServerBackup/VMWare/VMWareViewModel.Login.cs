@@ -5,8 +5,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
     using System;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using Vim25Api;
-    using VmwareBackup;
+    using BriveDor.ViewModels.TCP;
 
     /// <summary>The VMware login page: the host's sign-in details and the login itself.</summary>
     public partial class VMWareViewModel
@@ -56,7 +55,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
 
         /// <summary>
         /// Signs in to the host with the entered details (the password from the PasswordBox passed in);
-        /// on success the VMware tabs open, else the host's message is shown.
+        /// on success the host's VMs are listed and the VMware tabs open, else the host's message is shown.
         /// </summary>
         public void LogintoELXiCommandExecute(object o)
         {
@@ -65,16 +64,16 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             {
                 VMWarePassword = passwordBox.Password;
             }
-            Vmware vmware = new Vmware();
-            VimService service = null;
-            ServiceContent content = null;
-            string errMessage = string.Empty;
-            VMWARETYPE vmType = VMWARETYPE.NONE;
-            bool loggedIn = vmware.GetVmwareServiceInsance(VMWareIPAdress, VMWareUserName, VMWarePassword, VMWarePort, ref service, ref content, ref errMessage, ref vmType) && content != null;
+            string errMessage;
+            bool loggedIn = VMwareBackupVM.ConnectToHost(VMWareIPAdress, VMWareUserName, VMWarePassword, VMWarePort, out errMessage);
             ServerBackupViewModel.Instance.IsVMwareLoginSuccess = loggedIn;
             if (loggedIn)
             {
-                vmware.CloseVmwareSession(service, content);
+                // the service's reports of the VMware backup reach the backup tab
+                TCPClientOperations.Instance.AdvanceBackupCommandMessageReceived -= Instance_MessageReceived;
+                TCPClientOperations.Instance.AdvanceBackupCommandMessageReceived += Instance_MessageReceived;
+                IDComponent.TCP.TCPClientWrapper.Instance.MessageReceived -= Instance_MessageReceived;
+                IDComponent.TCP.TCPClientWrapper.Instance.MessageReceived += Instance_MessageReceived;
             }
             else
             {
