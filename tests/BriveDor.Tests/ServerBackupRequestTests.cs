@@ -20,7 +20,7 @@ namespace BriveDor.Tests
             RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
         }
 
-        private static ApplicationCommand Capture(Func<bool> sendRequest)
+        internal static ApplicationCommand Capture(Func<bool> sendRequest)
         {
             ApplicationCommand atService = null;
             TCPIP.Instance.ApplicationCommandProcessor = (profile, command) =>
