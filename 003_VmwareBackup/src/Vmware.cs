@@ -13,7 +13,7 @@ namespace VmwareBackup
     /// VMware backup jobs as the service and the GUI start them: list the VMs, back up a VM
     /// (full, then incremental through changed-block tracking) and set power states.
     /// </summary>
-    public class Vmware : VmwareStreamingClient
+    public partial class Vmware : VmwareStreamingClient
     {
         /// <summary>The application data folder named in IBLocalService.txt beside the program, else the common one.</summary>
         public static string get_iblocalpath()

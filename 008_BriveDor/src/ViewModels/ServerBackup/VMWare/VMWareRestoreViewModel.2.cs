@@ -625,7 +625,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         string strBasicMsg = string.Empty;
                         VimService vimService = null;
                         ServiceContent serviceContent = null;
-                        VMWARETYPE vmwareType = VMWARETYPE.ESX;
+                        VMWARETYPE vmwareType = VMWARETYPE.ESXI;
                         
                         objVMware.GetVmwareServiceInsance(VMWareIPAdress, VMWareUserName, VMWarePassword, VMWarePort, ref vimService, ref serviceContent, ref sErrorMsg, ref vmwareType);
                         

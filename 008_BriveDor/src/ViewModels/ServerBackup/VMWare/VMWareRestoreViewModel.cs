@@ -592,7 +592,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
 
                         if (!isChildChecked)
                         {
-                            ReadOnlyCollection<TreeControls.Tree.Node> children = _treeList.Root.Children[0].Children;
+                            TreeControls.Tree.TreeNode.NodeCollection children = _treeList.Root.Children[0].Children;
                             foreach (TreeControls.Tree.TreeNode eachDatacenter in children)
                             {
                                 foreach (TreeControls.Tree.TreeNode eachHostNode in eachDatacenter.Children)

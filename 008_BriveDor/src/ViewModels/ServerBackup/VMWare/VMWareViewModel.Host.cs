@@ -4,6 +4,24 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
 
     public partial class VMWareViewModel
     {
+        /// <summary>A VM of the host as the backup tree of a vCenter groups it.</summary>
+        public struct VMWareVirtualMachineDetails
+        {
+            public string strDataCentre;
+            public string strVMName;
+            public string strVMXPath;
+            public bool isVmOn;
+            public string strMoref;
+            public string strVMSize;
+            public string strIP;
+        }
+
+        /// <summary>The VMs the restore window lists (the restore tab's choice).</summary>
+        public System.Collections.ObjectModel.ObservableCollection<VMDisplayModel> SelectedVMs
+        {
+            get { return VMwareRestoreVM.SelectedVMs; }
+        }
+
         /// <summary>The service's end of a VMware backup run closes the backup tab's progress panel.</summary>
         public void Instance_MessageReceived(object sender, TCPMessage message)
         {

@@ -10,7 +10,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             get { return instance ?? (instance = new VMWareViewModel()); }
         }
 
-        /// <summary>The VMware restore tab, once the VMware screen made it.</summary>
-        public VMwareRestoreViewModel VMwareRestoreVM { get; set; }
+        /// <summary>The VMware restore tab, made with the VMware screen.</summary>
+        public VMwareRestoreViewModel VMwareRestoreVM { get; set; } = new VMwareRestoreViewModel();
     }
 }

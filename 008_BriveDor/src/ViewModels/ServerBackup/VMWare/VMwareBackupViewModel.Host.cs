@@ -37,6 +37,12 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
         public string BackupDestination { get; set; } = string.Empty;
 
+        /// <summary>The signed-in host's version, e.g. "7.0.3".</summary>
+        public string HostVersion { get; private set; } = string.Empty;
+
+        /// <summary>Standalone (ESXi) or Cluster (vCenter).</summary>
+        public Util.VMwareHostType HostType { get; private set; } = Util.VMwareHostType.Standalone;
+
         /// <summary>The host's VMs, by name, with the VM's moref.</summary>
         public SortedDictionary<string, string> HostVirtualMachines { get; } = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -68,6 +74,8 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                 ObjUtil.Write_UITrace("VMwareBackupViewModel.ConnectToHost: " + ip + ": " + error);
                 return false;
             }
+            HostVersion = content.about?.version ?? string.Empty;
+            HostType = vmType == VMWARETYPE.VCENTER ? Util.VMwareHostType.Cluster : Util.VMwareHostType.Standalone;
             vmware.CloseVmwareSession(service, content);
             hostIP = ip;
             hostUser = user;

@@ -1,9 +1,10 @@
 namespace BriveDor.ViewModels.ServerBackup.VMWare
 {
     using System;
+    using System.Collections.Generic;
     using BriveDor.ViewModels.EVSOperations;
     using BriveDor.ViewModels.ViewModelServices;
-    using IDComponent.Utility;
+    using BriveDor.ViewModels.Utility;
     using TreeControls.Tree;
 
     /// <summary>
@@ -32,34 +33,30 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             }
         }
 
-        /// <summary>Lists a folder node's children from the account (snapshot or latest view, as the restore type says).</summary>
-        public async void GetChildren(object parent, TreeList treeList, bool allowAddElement)
+        /// <summary>
+        /// Lists a node's children from the account (latest or snapshot, as the restore type says);
+        /// the hidden top gets the account's root "/".
+        /// </summary>
+        public void GetChildren(object parent, TreeList treeList, bool allowAddElement)
         {
             try
             {
                 RestoreType = ViewModelService.Instance.authlistType;
+                _treeList1 = treeList;
                 TreeNode node = (TreeNode)parent;
-                TreeDetails td = node.Tag as TreeDetails;
-                node.NodePath = RestoreType == AuthListType.SnaphotTreeview ? td.ReportName + "\\" : td.Name;
-                if (td.ResType != TreeDetails.ResourceType.FOLDER)
+                _authList = new AuthList(selectedMachine, treeList, node, string.Empty);
+                if (RestoreType == AuthListType.SnaphotTreeview && RestoreViewModelService.Instance.SnapshotSelectedDate.HasValue)
                 {
+                    _authList.snapShotDetails = new EVSSnapshot(RestoreViewModelService.Instance.SnapshotSelectedDate.Value);
+                }
+                if (node.Tag == null)
+                {
+                    _authList.SetChildren(new List<TreeDetails> { new TreeDetails { Name = "My account", FullPath = "/", ResType = TreeDetails.ResourceType.RootDir } });
                     return;
                 }
-                string relativePath = string.Empty, platform = string.Empty;
-                int sortValue = 0;
-                ObjUtil.GetSortOrderAndActualPath(ref relativePath, ref sortValue, ref platform, node);
-                if (_authList != null)
-                {
-                    AuthList.RestoreTasks.Clear();
-                }
-                _authList = AuthList.GetInstance(relativePath, node, treeList, allowAddElement, sortValue);
-                _authList.AuthlistCompleted -= OnAuthListCompleted;
                 _authList.AuthlistCompleted += OnAuthListCompleted;
-                await _authList.GetAuthList();
-                if (RestoreType == AuthListType.SnaphotTreeview && ViewModelService.Instance.authlistType == AuthListType.SnaphotTreeview)
-                {
-                    RestoreSnapShotHeaderVM.IsFetchedSnaphotHasData = _treeList1.Items.Count > 0;
-                }
+                _authList.GetAuthlistData(RestoreType, node.Tag.ResType == TreeDetails.ResourceType.RootDir ? "/" : node.Tag.FullPath);
+                GridViewColumnWidth?.Invoke(node);
             }
             catch (Exception ex)
             {
@@ -69,13 +66,11 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
 
         private void OnAuthListCompleted()
         {
-            IsRestoreTreeLoadCompleted?.Invoke(true);
-            if (_authList != null)
+            if (RestoreType == AuthListType.SnaphotTreeview)
             {
-                _authList.AuthlistCompleted -= OnAuthListCompleted;
-                _authList.Dispose();
-                _authList = null;
+                RestoreSnapShotHeaderVM.IsFetchedSnaphotHasData = _treeList1.Items.Count > 0;
             }
+            IsRestoreTreeLoadCompleted?.Invoke(true);
         }
 
         /// <summary>Only file nodes have no children.</summary>

@@ -29,6 +29,7 @@ namespace BriveDor.Views.Windows.Server_Backup.VMware
             // Either view model can push a new password; both are routed to the same handler.
             vmwareViewModel.UpdateVMWarePassword += SBViewModel_UpdateVMWarePassword;
             _viewModel.UpdateVMWarePassword += SBViewModel_UpdateVMWarePassword;
+            _viewModel.CloseVMwarePopup += Close;
 
             // This runs after the box is filled and the handlers are attached, so any password
             // update it raises reaches the box.
@@ -45,6 +46,7 @@ namespace BriveDor.Views.Windows.Server_Backup.VMware
         {
             // The owner is re-enabled on close because it is disabled while this dialog is open.
             // If there is no owner, the exception is swallowed.
+            _viewModel.CloseVMwarePopup -= Close;
             try { if (Owner.IsEnabled == false) { Owner.IsEnabled = true; } }
             catch (System.Exception) { }
         }
