@@ -31,6 +31,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             BackupSetFileBrowserCommand = new RelayCommand(BackupSetFileBrowserCommandExecute);
             SnapShotsCommand = new RelayCommand(SnapShotsCommandExecute);
             NextCommand = new RelayCommand(NextCommandExecute);
+            SnapshotViewCommand = new RelayCommand(o => IsSnapshotViewVisible = true);
             VMWareRestoreNowCommand = new RelayCommand(VMWareRestoreNowCommandExecute);
             VMWareResetLoginDetailsCommand = new RelayCommand(VMWareResetLoginDetailsCommandExecute);
             IsRestoreTreeAnyItemIsCheckedEvent += VMwareStreamingRestore_IsRestoreTreeAnyItemIsCheckedEvent;
@@ -43,6 +44,8 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         public RelayCommand BackupSetFileBrowserCommand { get; set; }
         public RelayCommand SnapShotsCommand { get; set; }
         public RelayCommand NextCommand { get; set; }
+        /// <summary>Opens the snapshot view (the date is picked, then the tree lists the data of then).</summary>
+        public RelayCommand SnapshotViewCommand { get; set; }
         public RelayCommand VMWareRestoreNowCommand { get; set; }
         public RelayCommand VMWareResetLoginDetailsCommand { get; set; }
 
