@@ -7,6 +7,7 @@ using VmwareBackup;
 using Xunit;
 
 /// <summary>Backup jobs against the local-folder host of stubs/Vim25 and its transfer tool.</summary>
+[Collection("stubs/Vim25 host (one root folder per process)")]
 public class VmwareJobTests : IDisposable
 {
     const string Ip = "127.0.0.1", User = "root", Password = "secret", Port = "443";
