@@ -45,6 +45,7 @@ namespace BriveDor.Tests
             var backup = new VMwareBackupViewModel();
             Assert.True(backup.ConnectToHost(Ip, User, Password, Port, out string error), error);
             Assert.Equal("vm-web01", backup.HostVirtualMachines["web01"]);
+            backup.CheckedVMs.Clear();
             Assert.False(backup.BackupNow());
 
             backup.CheckedVMs.Add("web01");
@@ -56,6 +57,11 @@ namespace BriveDor.Tests
             Assert.Equal(BackupSetType.VMware, new Util().GetBackupsetType(sp.sBksetName, sp.sUsername));
             Util.VMListDetails vm = Assert.Single(new Util().GetVMwareBackupsetContent(sp.sUsername, sp.sBksetName));
             Assert.Equal(Ip + "/web01", vm.VMIP + "/" + vm.VMName);
+
+            // The next sign-in ticks the saved set's VM: the same request again, which the engine runs as incremental.
+            var again = new VMwareBackupViewModel();
+            Assert.True(again.ConnectToHost(Ip, User, Password, Port, out error), error);
+            Assert.Equal(new[] { "web01" }, again.CheckedVMs);
         }
     }
 }
