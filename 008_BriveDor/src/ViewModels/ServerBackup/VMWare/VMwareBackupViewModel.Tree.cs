@@ -14,6 +14,23 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             get { return new RelayCommand(o => AddChildrenToTreeView?.Invoke()); }
         }
 
+        /// <summary>Backs up the ticked VMs; the account's licence is checked first, as for every backup.</summary>
+        public ICommand VMWareBackupNowCommand
+        {
+            get
+            {
+                return new RelayCommand(o =>
+                {
+                    if (!ViewModelServices.ViewModelService.Instance.VerifyLicense())
+                    {
+                        ObjUtil.Write_UITrace("VMware backup: licence not verified");
+                        return;
+                    }
+                    BackupNow();
+                });
+            }
+        }
+
         public void GetChildren(object parent, TreeList treeList, bool allowAddElement)
         {
             TreeNode node = (TreeNode)parent;
