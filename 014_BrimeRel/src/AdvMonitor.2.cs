@@ -671,7 +671,8 @@ namespace BrimeRel
 
         /// <summary>
         /// The service's handler of client requests: a SQLLoginCommand gets the GetDatabaseList
-        /// answer (no databases means the sign-in failed), a DiskImageList the GET_DRIVE_LIST answer.
+        /// answer (no databases means the sign-in failed), a DiskImageList the GET_DRIVE_LIST answer;
+        /// a HyperVRestoreCommand starts the Hyper-V restore program it names, as that user's restore.
         /// </summary>
         internal void OnClientRequest(object sender, IDComponent.TCP.TCPMessage message)
         {
@@ -689,6 +690,32 @@ namespace BrimeRel
                 foreach (DriveInfo d in DriveInfo.GetDrives().Where(d => d.IsReady && d.DriveType != DriveType.CDRom && d.DriveType != DriveType.Network && d.DriveType != DriveType.NoRootDirectory))
                     drives.Add(new IDComponent.AdvanceBackup.DiskImage.DriveInfoDetails { DriveName = d.Name, DriveID = d.Name, DriveType = d.DriveType.ToString(), FileSystem = d.DriveFormat, TotalSpace = Util.FormatSize(d.TotalSize), FreeSpace = Util.FormatSize(d.AvailableFreeSpace) });
                 response = new IDComponent.TCP.AdvanceBackupResponse(IDComponent.TCP.AdvanceCommands.GET_DRIVE_LIST, true, drives);
+            }
+            else if (message is IDComponent.TCP.HyperVRestoreCommand)
+            {
+                // Contents is the quoted path of the restore program; it reads its job from
+                // HypervInput.dat and answers through files in IBCOMMON, which the main app waits on.
+                string user = message.ProfileName;
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    IDComponent.TCP.ServerOperationsManager.Instance.OperationStarted(user, user, "restore");
+                    try
+                    {
+                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(message.Contents.Trim().Trim('"')) { UseShellExecute = false, CreateNoWindow = true }))
+                        {
+                            p.WaitForExit();
+                            objUtil.Write_Trace("Hyper-V restore " + message.Contents + " ended with code " + p.ExitCode);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        objUtil.Write_Trace("Error in AdvMonitor.OnClientRequest, Hyper-V restore " + message.Contents + ": " + ex.Message);
+                    }
+                    finally
+                    {
+                        IDComponent.TCP.ServerOperationsManager.Instance.OperationEnded(user, "restore");
+                    }
+                });
             }
             if (response != null)
             {

@@ -1,0 +1,63 @@
+// The Hyper-V restore program (resource IB_ID_HYPERVBKPEXE), started by the service when the main
+// app sends a HyperVRestoreCommand. It reads the job the main app left in HypervInput.dat, restores
+// the VM through vmbackup and writes the outcome to hypvrest.txt, which the main app waits on.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using ClassLibrary1;
+
+namespace Hyperv
+{
+    static class HypervRestore
+    {
+        static int Main()
+        {
+            // UTF-16, fields joined by '\b': VM name, VM id, IBCOMMON folder (with its closing '\'),
+            // trace, error and status file names, "-r", the VM's backup folder and the metadata file.
+            string[] f = File.ReadAllText(vmbackup.get_iblocalpath() + "\\HypervInput.dat", Encoding.Unicode).Split('\b');
+            string error = f[6] == "-r" ? Restore(f[0], f[1], f[7].TrimEnd('\\')) : "of the unknown option " + f[6];
+            vmbackup.writetrace("Hyper-V restore of " + f[0] + ": " + (error.Length == 0 ? "success" : error));
+            if (error.Length > 0)
+            {
+                File.WriteAllText(f[2] + f[4], error);
+            }
+            // read as "success", "cancelled" or "failed::<reason>" ("turned on" has its own message)
+            File.WriteAllText(f[2] + "hypvrest.txt", error.Length == 0 ? "success" : vmbackup.checkforRestorecancel() ? "cancelled" : "failed::" + error);
+            return error.Length == 0 ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Restores the VM as itself: it must be off; its backed-up disks are copied back into the
+        /// folder they came from, the VM is taken off the host and its exported configuration is
+        /// imported in place, under the same id. Returns the reason of a failure, else empty.
+        /// </summary>
+        static string Restore(string name, string vmid, string folder)
+        {
+            string ini = folder + (File.Exists(folder + "\\Hypervbackup.ini") ? "\\Hypervbackup.ini" : "\\backup.ini");
+            vmid = vmid.Length > 0 ? vmid : vmbackup.readini(ini, "VMDET", "VID", "");
+            string[] vm = List_VM.GetVirtualMachines(@"root\virtualization\v2").FirstOrDefault(v => string.Equals(v[1], vmid, StringComparison.OrdinalIgnoreCase));
+            if (vm != null && vm[2] == "2")
+            {
+                return "turned on";
+            }
+            string vmcx = Directory.Exists(folder + "\\configuration") ? Directory.GetFiles(folder + "\\configuration", vmid + ".vmcx", SearchOption.AllDirectories).FirstOrDefault() : null;
+            if (vmcx == null)
+            {
+                return "the configuration of " + name + " is not in the backup";
+            }
+            vmbackup restore = new vmbackup();
+            string firstDisk = vmbackup.readini(ini, "Allvhds", "list", "").Trim('\x06').Split('\x06')[0];
+            if (!restore.copyallvhd_restoredirectory(ini, vmid, folder, restore.getdirindexvhd(vmbackup.readini(ini, firstDisk, "path", ""))))
+            {
+                return "the disks could not be copied back";
+            }
+            if (vm != null)
+            {
+                vmbackup.remove_vm_new(vmid, name);
+            }
+            string error = "";
+            return restore.power_vmrestore_sameconfig(vmcx, ref error) ? "" : error.Length > 0 ? error : "the import failed";
+        }
+    }
+}
