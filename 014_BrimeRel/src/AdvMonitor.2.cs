@@ -693,7 +693,7 @@ namespace BrimeRel
             }
             else if (message is IDComponent.TCP.HyperVRestoreCommand)
             {
-                // Contents is the quoted path of the restore program; it reads its job from
+                // Contents is the quoted path of the restore program (in Windows form); it reads its job from
                 // HypervInput.dat and answers through files in IBCOMMON, which the main app waits on.
                 string user = message.ProfileName;
                 System.Threading.Tasks.Task.Run(() =>
@@ -701,7 +701,7 @@ namespace BrimeRel
                     IDComponent.TCP.ServerOperationsManager.Instance.OperationStarted(user, user, "restore");
                     try
                     {
-                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(message.Contents.Trim().Trim('"')) { UseShellExecute = false, CreateNoWindow = true }))
+                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(message.Contents.Trim().Trim('"').Replace('\\', Path.DirectorySeparatorChar)) { UseShellExecute = false, CreateNoWindow = true }))
                         {
                             p.WaitForExit();
                             objUtil.Write_Trace("Hyper-V restore " + message.Contents + " ended with code " + p.ExitCode);
