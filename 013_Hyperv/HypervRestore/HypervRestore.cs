@@ -13,17 +13,23 @@ namespace Hyperv
     {
         static int Main()
         {
-            // UTF-16, fields joined by '\b': VM name, VM id, IBCOMMON folder (with its closing '\'),
-            // trace, error and status file names, "-r", the VM's backup folder and the metadata file.
-            string[] f = File.ReadAllText(vmbackup.get_iblocalpath() + "\\HypervInput.dat", Encoding.Unicode).Split('\b');
-            string error = f[6] == "-r" ? Restore(f[0], f[1], f[7].TrimEnd('\\')) : "of the unknown option " + f[6];
-            vmbackup.writetrace("Hyper-V restore of " + f[0] + ": " + (error.Length == 0 ? "success" : error));
-            if (error.Length > 0)
+            string common = vmbackup.get_iblocalpath() + "\\IBCOMMON\\", error;
+            try
             {
-                File.WriteAllText(f[2] + f[4], error);
+                // UTF-16, fields joined by '\b': VM name, VM id, IBCOMMON folder (with its closing '\'),
+                // trace, error and status file names, "-r", the VM's backup folder and the metadata file.
+                string[] f = File.ReadAllText(vmbackup.get_iblocalpath() + "\\HypervInput.dat", Encoding.Unicode).Split('\b');
+                common = f[2];
+                error = f[6] == "-r" ? Restore(f[0], f[1], f[7].TrimEnd('\\')) : "of the unknown option " + f[6];
             }
-            // read as "success", "cancelled" or "failed::<reason>" ("turned on" has its own message)
-            File.WriteAllText(f[2] + "hypvrest.txt", error.Length == 0 ? "success" : vmbackup.checkforRestorecancel() ? "cancelled" : "failed::" + error);
+            catch (Exception e)
+            {
+                error = e.Message;
+            }
+            vmbackup.writetrace("Hyper-V restore: " + (error.Length == 0 ? "success" : error));
+            // read as "success", "cancelled" or "failed::<reason>" ("turned on" has its own message);
+            // the main app waits on this file with no time limit, so it is written whatever happened
+            File.WriteAllText(common + "hypvrest.txt", error.Length == 0 ? "success" : vmbackup.checkforRestorecancel() ? "cancelled" : "failed::" + error);
             return error.Length == 0 ? 0 : 1;
         }
 
