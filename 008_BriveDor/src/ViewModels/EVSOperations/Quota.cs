@@ -192,6 +192,8 @@ namespace BriveDor.ViewModels.EVSOperations
 							if (strTemp != "")
 							{
 								attribs.FileTotalQuota = strTemp;
+								// Kept as TQUOTA for the file-based reply and QuatoFromFile, which carry no total.
+								objUtil.WriteUserProfile(m_GlobalOp.sLogPath + this.IBCOMMON + "\\" + m_GlobalOp.sUsername, this.IBWINSERVERINI, this.ELMERAIDRIVE, "TQUOTA", strTemp);
 							}
 						}
 

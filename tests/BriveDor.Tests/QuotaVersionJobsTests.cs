@@ -1,0 +1,84 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Threading;
+using BriveDor.ViewModels.EVSOperations;
+using BriveDor.ViewModels.Utility;
+using IDComponent.BackupRestore;
+using IDComponent.Utility;
+using IxteZo.RestoreModel;
+using Xunit;
+
+namespace BriveDor.Tests
+{
+    /// <summary>
+    /// The quota and a file's version history as the main app asks the engine stand-in for them
+    /// (Quota.GetQuota after sign-in, VersionHistory for the restore screen's version list). The
+    /// account is seeded in the stand-in's layout: &lt;root&gt;/&lt;user&gt;/data and versions.
+    /// </summary>
+    public class QuotaVersionJobsTests : IDisposable
+    {
+        private readonly string user = "qv" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly string root = Path.Combine(Path.GetTempPath(), "brivedor-qv-" + Guid.NewGuid().ToString("N"));
+        private readonly Util util = new Util();
+        private readonly string previousUser = string.Empty;
+
+        public QuotaVersionJobsTests()
+        {
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", root);
+            Environment.SetEnvironmentVariable("IDEVSUTIL_TOTAL_QUOTA", "1048576");
+            util.ReadUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", ref previousUser);
+            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", user);
+            CurrentUserData.Username = user;
+            CurrentUserData.Password = "secret";
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("IDEVSUTIL_TOTAL_QUOTA", null);
+            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", previousUser);
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        private void Stored(string relative, int bytes)
+        {
+            string file = Path.Combine(root, user, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, new byte[bytes]);
+        }
+
+        [Fact]
+        public void QuotaShowsUsedOfTotalAndTheFileCountReplyKeepsTheTotal()
+        {
+            Stored("data/docs/plan.txt", 262144);
+            Quota quota = new Quota();
+            Assert.Equal("256 KB of 1 MB used", quota.GetQuota(false).Result.Replace(".00", ""));
+            Assert.Equal("25%", quota.QuotaPercentage);
+
+            // The file-count reply has no total: the one the first reply gave is used.
+            Stored("versions/docs/plan.txt/1", 262144);
+            Assert.Equal("512 KB of 1 MB used", quota.GetQuota(true).Result.Replace(".00", ""));
+            Assert.Equal("50%", quota.QuotaPercentage);
+        }
+
+        [Fact]
+        public void VersionHistoryListsEveryStoredVersion()
+        {
+            Stored("versions/docs/plan.txt/1", 11);
+            Stored("data/docs/plan.txt", 20);
+            var versions = new ObservableCollection<VersionClass>();
+            VersionHistory history = new VersionHistory(ref versions, "/docs/plan.txt", new EVSGlobals());
+            bool failed = false;
+            history.IsVersionLoadCompleted += path => { };
+            history.IsVersionLoadCompletedWitherror += () => failed = true;
+
+            history.cont_VersionHistory(false, string.Empty, false);
+            for (int i = 0; i < 200 && versions.Count < 2 && !failed; i++)
+                Thread.Sleep(50);
+
+            Assert.False(failed);
+            Assert.Equal(new[] { 1, 2 }, new[] { versions[0].Version, versions[1].Version });
+            Assert.Equal(new[] { "11 bytes", "20 bytes" }, new[] { versions[0].Size, versions[1].Size });
+        }
+    }
+}
