@@ -1,0 +1,83 @@
+extern alias app;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using IDComponent;
+using IDComponent.TCP;
+using IDComponent.Utility;
+using IDUserControlLib.ViewModels.Commands;
+using Xunit;
+
+namespace BriveDor.Tests
+{
+    /// <summary>
+    /// Backup Now on an AI-assistant screen (AElmeRaBaseViewModel, internal to the app, so made
+    /// through the built app): the assistant's folders become its backup set and the backup
+    /// request reaches the service over TCP (the service's side is in BrimeRel.Tests).
+    /// </summary>
+    public class AIBackupJobTests : IDisposable
+    {
+        private class ScratchAssistant : AiAssistantPathProvider
+        {
+            internal static string Folder;
+            public override string Name { get { return "Scratch"; } }
+            public override string[] ExeNames { get { return new string[0]; } }
+            public override IEnumerable<string> CandidateFolders(string userHome) { return new[] { Folder }; }
+        }
+
+        /// <summary>The built app (its CurrentUserData and the AI screen's view model are internal).</summary>
+        internal static readonly System.Reflection.Assembly App = typeof(app::BriveDor.ViewModels.ViewModelServices.ViewModelService).Assembly;
+        private readonly string user = "ai" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly string root = Path.Combine(Path.GetTempPath(), "brivedor-ai-" + Guid.NewGuid().ToString("N"));
+        private readonly Util util = new Util();
+        private readonly string previousUser = string.Empty;
+
+        public AIBackupJobTests()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
+            ScratchAssistant.Folder = Path.Combine(root, ".scratch");
+            Directory.CreateDirectory(ScratchAssistant.Folder);
+            AiAssistantPathScanner.RegisterProvider(new ScratchAssistant());
+            util.ReadUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", ref previousUser);
+            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", user);
+            Type signedIn = App.GetType("BriveDor.ViewModels.Utility.CurrentUserData");
+            signedIn.GetProperty("Username").SetValue(null, user);
+            signedIn.GetProperty("Password").SetValue(null, "secret");
+        }
+
+        public void Dispose()
+        {
+            TCPIP.Instance.ApplicationCommandProcessor = null;
+            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", previousUser);
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void BackupNowSavesTheAssistantFoldersAsItsSetAndAsksTheServiceToBackItUp()
+        {
+            ApplicationCommand sent = null;
+            TCPIP.Instance.ApplicationCommandProcessor = (profile, command) =>
+            {
+                sent = command;
+                return new BackupRestoreResult(false, string.Empty, string.Empty, "Backup", false, false, user, false);
+            };
+            Type model = App.GetType("BriveDor.ViewModels.AElmeRas.AElmeRaBaseViewModel");
+            object screen = Activator.CreateInstance(model, "Scratch");
+
+            ((RelayCommand)model.GetProperty("BackupNowCommand").GetValue(screen)).Execute(null);
+            for (int i = 0; i < 200 && sent == null; i++)
+                Thread.Sleep(50);
+
+            Assert.NotNull(sent);
+            Assert.Equal(ApplicationCommands.START_BACKUP, sent.Command);
+            GlobalType.StructParams sp = CommandBuilder.Parse(sent.CommandLine);
+            Assert.Equal(user, sp.sUsername);
+            Assert.Equal("IDAIScratchBkset_" + Util.GetCurrentProfilename(), sent.BackupSetName);
+            Assert.EndsWith("AI/Scratch", sp.sDestination);
+            Assert.Equal(new[] { ScratchAssistant.Folder }, File.ReadAllLines(sp.sBksetFile.Replace('\\', '/')).Where(l => l != "").ToArray());
+        }
+    }
+}
