@@ -64,6 +64,8 @@ namespace Client.Utility
             sLogPath = sAppPath;
             sEXEPath = System.AppDomain.CurrentDomain.BaseDirectory;
             sprofilename = Util.GetCurrentProfilename();
+            // The user's temp folder (its callers read engine output from it; closing the app deletes it).
+            sLocalTemp = Util.CurrentUser(sAppPath) + "\\IDTEMP";
             new Util(sAppPath, sEXEPath).ReadUserProfile(sAppPath + "IBCOMMON\\", ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI"), ResourceDictionary.Resources.GetResource("ELMERAIDRIVE"), "UserName", ref sUsername);
             sPassword = CurrentUserData.Password;
             sPvtKey = CurrentUserData.PrivateKey;
