@@ -29,6 +29,7 @@ namespace BriveDor.ViewModels.Cloud_Drive
 
         private readonly CloudDriveControl view;
         private string syncLocation;
+        private string quota;
         private int progressValue;
 
         public RelayCommand GoToMyCloudDriveFolderCommand { get; private set; }
@@ -44,9 +45,12 @@ namespace BriveDor.ViewModels.Cloud_Drive
             GoToMyCloudDriveFolderCommand = new RelayCommand(o => System.Diagnostics.Process.Start(SyncLocation));
             MoveSyncFolderCommand = new RelayCommand(o => ChooseNewLocation());
             SyncLocation = PathEngine.GetBriveDorSyncExplorerPath(ConfigFile, SignedInUserName);
+            // The sync account's used and total space, asked of the engine off the UI thread.
+            System.Threading.Tasks.Task.Run(() => Quota = new CloudDriveQuota().SetQuota());
         }
 
         public string SyncLocation { get { return syncLocation; } set { syncLocation = value; RaisePropertyChanged("SyncLocation"); } }
+        public string Quota { get { return quota; } set { quota = value; RaisePropertyChanged("Quota"); } }
         public int ProgressValue { get { return progressValue; } set { progressValue = value; RaisePropertyChanged("ProgressValue"); } }
 
         private string ConfigFile { get { return PathEngine.GetSyncConfigFullFilePath(SignedInUserName); } }
