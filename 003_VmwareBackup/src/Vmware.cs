@@ -110,18 +110,22 @@ namespace VmwareBackup
         /// <summary>
         /// Backs up a VM's disks (all of them, or those named in vmdkpath) into
         /// destPath + [datacentre\vmIp | ip] + " " + vmname + "\": a checkpoint is taken, each disk is
-        /// dumped as split files into "disk.vmdk\full" or, when every disk has a change id from an
-        /// earlier run, only its changed splits into "disk.vmdk\incN"; backup.ini records the VM
-        /// settings, the disks and their change ids. A failure's text goes to error.
+        /// dumped as split files into "full\disk.vmdk" or, when every disk has a change id from an
+        /// earlier run, only its changed splits into "incN\disk.vmdk", and the splits are written
+        /// into the whole-disk copy "disk.vmdk" that the restore screen lists; backup.ini records the
+        /// VM settings with BackupStatus, the disks ("#datastore# path=size") and their change ids.
+        /// A failure's text goes to error.
         /// </summary>
         public bool Vm_backup(string ipAdress, string userName, string password, string port, string vmname, string vmxpath, string vmdkpath,
             string destPath, string thumbprint, out string error, string datacentre = null, string vmIp = null)
         {
             error = string.Empty;
             string vmFolder = datacentre != null ? destPath + datacentre + "\\" + vmIp + " " + vmname + "\\" : destPath + ipAdress + " " + vmname + "\\";
+            vmFolder = vmFolder.Replace('\\', Path.DirectorySeparatorChar);
             string iniPath = vmFolder + "backup.ini";
             VmDiskData vmDiskData = new VmDiskData { ipadress = ipAdress, username = userName, password = password, port = port, vmname = vmname };
             VMWARETYPE type = VMWARETYPE.NONE;
+            bool written = false;
             if (!GetVmwareServiceInsance(ipAdress, userName, password, port, ref vmDiskData._service, ref vmDiskData._sic, ref error, ref type))
             {
                 return false;
@@ -166,7 +170,7 @@ namespace VmwareBackup
                 // The VM's section holds the settings a restore creates the VM with.
                 ini.AppendLine("[" + vmname + "]").AppendLine("moref=" + vm.obj.Value).AppendLine("numcpu=" + after.hardware.numCPU)
                    .AppendLine("memoryMB=" + after.hardware.memoryMB).AppendLine("guestid=" + after.guestId).AppendLine("firmware=" + after.firmware)
-                   .AppendLine("version=" + after.version);
+                   .AppendLine("version=" + after.version).AppendLine("BackupStatus=success");
                 int controller = 0;
                 foreach (VirtualSCSIController scsi in after.hardware.device.OfType<VirtualSCSIController>())
                 {
@@ -194,7 +198,8 @@ namespace VmwareBackup
                     }
                     if (!noChanges)
                     {
-                        if (!DoBackup(userName, password, ipAdress, vmFolder + file + "\\" + dumpName, datastorePath, vmxpath, vm.obj.Value, backupType,
+                        string dumpFolder = Path.Combine(vmFolder, dumpName, file);
+                        if (!DoBackup(userName, password, ipAdress, dumpFolder, datastorePath, vmxpath, vm.obj.Value, backupType,
                             vmDiskData.vmVersion, datastorePath.TrimStart('[').Split(']')[0], SplitSize, false, "", file, vmDiskData.snapshotreference.Value, datacentre))
                         {
                             error = "Backup of " + file + " failed";
@@ -202,15 +207,30 @@ namespace VmwareBackup
                             break;
                         }
                         done = string.IsNullOrEmpty(done) || backupType == BackupType.FULL ? dumpName : done + ";" + dumpName;
+                        // The splits go into the whole-disk copy beside backup.ini (zeros where a full dump has no split).
+                        using (FileStream copy = new FileStream(vmFolder + file, FileMode.OpenOrCreate))
+                        {
+                            copy.SetLength(disk.capacityInBytes);
+                            foreach (string split in Directory.GetFiles(dumpFolder))
+                            {
+                                copy.Seek(long.Parse(split.Substring(split.LastIndexOf('_') + 1)) * SplitSize, SeekOrigin.Begin);
+                                using (FileStream part = File.OpenRead(split))
+                                {
+                                    part.CopyTo(copy);
+                                }
+                            }
+                        }
                     }
                     VirtualDisk snapshotDisk = after.hardware.device.OfType<VirtualDisk>().First(d => d.key == disk.key);
                     cbt.AppendLine(key + "=" + ((VirtualDiskFlatVer2BackingInfo)snapshotDisk.backing).changeId);
-                    sizes.AppendLine(datastorePath + "=" + disk.capacityInBytes);
+                    int close = datastorePath.IndexOf(']');
+                    sizes.AppendLine("#" + datastorePath.Substring(1, close - 1) + "#" + datastorePath.Substring(close + 1) + "=" + disk.capacityInBytes);
                     folders.AppendLine(file.ToLowerInvariant() + "=" + done);
                 }
                 if (success)
                 {
                     File.WriteAllText(iniPath, ini.ToString() + sizes + folders + cbt);
+                    written = true;
                 }
                 return success;
             }
@@ -222,6 +242,12 @@ namespace VmwareBackup
             }
             finally
             {
+                // An incremental run that failed leaves the earlier backup.ini (its change ids are
+                // still the base of the next run) marked as failed.
+                if (!written && File.Exists(iniPath))
+                {
+                    File.WriteAllText(iniPath, File.ReadAllText(iniPath).Replace("BackupStatus=success", "BackupStatus=failure"));
+                }
                 // Session_logout removes the snapshot and logs out; without a snapshot only the
                 // session is closed.
                 if (vmDiskData.isSnapshotCreated)

@@ -70,27 +70,28 @@ public class VmwareJobTests : IDisposable
     {
         var vmware = new Vmware();
         string dest = root + "/dest/";
-        string diskFolder = dest + Ip + " web01\\" + "web01.vmdk\\";
+        string vmFolder = Path.Combine(root, "dest", Ip + " web01");
+        string Dump(string name) => Path.Combine(vmFolder, name, "web01.vmdk");
 
         Assert.True(vmware.Vm_backup(Ip, User, Password, Port, "web01", "", "", dest, "", out string error), error);
-        Assert.Equal(new[] { "web01.vmdk_0", "web01.vmdk_2" }, Directory.GetFiles(diskFolder + "full").Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(new[] { "web01.vmdk_0", "web01.vmdk_2" }, Directory.GetFiles(Dump("full")).Select(Path.GetFileName).OrderBy(n => n));
 
         WriteAt(vmDisk, 141 * Mb, 3);
         Assert.True(vmware.Vm_backup(Ip, User, Password, Port, "web01", "", "", dest, "", out error), error);
-        Assert.Equal(new[] { "web01.vmdk_2" }, Directory.GetFiles(diskFolder + "inc1").Select(Path.GetFileName));
+        Assert.Equal(new[] { "web01.vmdk_2" }, Directory.GetFiles(Dump("inc1")).Select(Path.GetFileName));
         string expected = Hash(vmDisk);
 
         // New VM from the backup: full dump, then the incremental one.
         var disks = new Dictionary<string, long> { { "[datastore1] web01/web01.vmdk", 160 * Mb } };
         var mapped = new Dictionary<string, string>();
         string moref = "";
-        string ini = dest + Ip + " web01\\backup.ini";
+        string ini = Path.Combine(vmFolder, "backup.ini");
         Assert.True(vmware.Get_Vm_For_Restore(Ip, User, Password, Port, "web01", ini, "web01-new", ref moref, disks, "datastore1", ref error, ref mapped, new StreamingRestoreSettings()), error);
         Assert.Equal("vm-web01-new", moref);
         Assert.Contains("numvcpus = \"2\"", File.ReadAllText(Path.Combine(root, Ip, "datastores", "datastore1", "web01-new", "web01-new.vmx")));
         foreach (string dump in new[] { "full", "inc1" })
         {
-            Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + dump, moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
+            Assert.True(vmware.Restorevm(Ip, User, Password, Dump(dump), moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
         }
         Assert.Equal(expected, Hash(Path.Combine(root, Ip, "datastores", "datastore1", "web01-new", "web01.vmdk")));
 
@@ -102,8 +103,43 @@ public class VmwareJobTests : IDisposable
         var overwrite = new StreamingRestoreSettings { overWriteExistingVM = true, powerOffAndContinue = true };
         Assert.True(vmware.Get_Vm_For_Restore(Ip, User, Password, Port, "web01", ini, "web01", ref moref, disks, "datastore1", ref error, ref mapped, overwrite), error);
         Assert.DoesNotContain("poweredOn", File.ReadAllText(Path.Combine(root, Ip, "datastores", "datastore1", "web01", "web01.vmx")));
-        Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + "full", moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
-        Assert.True(vmware.Restorevm(Ip, User, Password, diskFolder + "inc1", moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
+        Assert.True(vmware.Restorevm(Ip, User, Password, Dump("full"), moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
+        Assert.True(vmware.Restorevm(Ip, User, Password, Dump("inc1"), moref, mapped["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, true));
         Assert.Equal(expected, Hash(vmDisk));
+    }
+
+    /// <summary>
+    /// The restore screen's local-folder reader (VMwareRestoreViewModel.FillRestoreTreeEsx, a WPF file, so
+    /// its calls are made here) lists "server vm" folders whose backup.ini says BackupStatus=success and
+    /// names "#datastore# path" disks with a copy beside it; its two-step restore gets the receiving VM
+    /// from create_vm and writes each copy into it.
+    /// </summary>
+    [Fact]
+    public void BackupIsListedByTheLocalRestoreReaderAndItsCopyRestores()
+    {
+        var vmware = new Vmware();
+        string dest = root + "/dest/";
+        Assert.True(vmware.Vm_backup(Ip, User, Password, Port, "web01", "", "", dest, "", out string error), error);
+        WriteAt(vmDisk, 141 * Mb, 3);
+        Assert.True(vmware.Vm_backup(Ip, User, Password, Port, "web01", "", "", dest, "", out error), error);
+
+        var util = new IDComponent.Utility.Util(root, root);
+        string vmFolder = Directory.GetDirectories(dest).Single(d => File.Exists(Path.Combine(d, "backup.ini")));
+        Assert.Equal(Ip + " web01", Path.GetFileName(vmFolder));
+        string status = "", cpus = "";
+        Assert.True(util.ReadUserProfile(vmFolder, "backup.ini", "web01", "BackupStatus", ref status) && util.ReadUserProfile(vmFolder, "backup.ini", "web01", "numcpu", ref cpus));
+        Assert.Equal("success", status);
+        Assert.Contains("#datastore1# web01/web01.vmdk=" + 160 * Mb, File.ReadAllLines(Path.Combine(vmFolder, "backup.ini")));
+        var copies = new List<string>();
+        util.GetUpdatedVmdkDetailsList(vmFolder, ref copies);
+        Assert.Equal(new[] { Path.Combine(vmFolder, "web01.vmdk") }, copies);
+
+        var settings = new System.Collections.Specialized.OrderedDictionary { { "numcpu", cpus } };
+        string store = "", newName = "", power = "";
+        var map = new System.Collections.Hashtable();
+        Assert.True(vmware.create_vm(Ip, User, Password, Port, "web01", copies.ToArray(), true, "web01-new", ref store, ref map, ref newName, ref power, ref error, ref settings), error);
+        string moref = (string)vmware.CLONE_MOREF_all(Ip, User, Password, Port, null, null)["web01-new"];
+        Assert.True(vmware.Restorevm(Ip, User, Password, copies[0], moref, (string)map["[datastore1] web01/web01.vmdk"], 0, 160 * Mb, false));
+        Assert.Equal(Hash(vmDisk), Hash(Path.Combine(root, Ip, "datastores", "datastore1", "web01-new", "web01.vmdk")));
     }
 }
