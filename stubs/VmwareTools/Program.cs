@@ -7,7 +7,7 @@
 //            areas from changefile.txt beside the tool: "\tstart\tlength" lines).
 //   restore: -restore -host H -user U -password P -vm moref=M -offset O -size S -SplitSize N
 //            [-split] -dumplocal SRC "[ds] vm/disk.vmdk"
-//            writes split files (SRC a folder) at O + n*N, or the file SRC at O.
+//            writes split files (SRC a folder, with -split) at O + n*N, or the file SRC at O.
 //   clone:   -clone FILE -host H -user U -password P "[ds] vm/disk.vmdk"   writes FILE into the disk.
 // It writes "success" or "failure" to status.txt beside itself and stops when cancelled.txt
 // appears there; these files are named the way the callers build them (program folder + "\bin\"
@@ -74,7 +74,8 @@ namespace VmwareTools
                 }
                 else if (flags.Contains("-restore"))
                 {
-                    code = Restore(disk, options["-dumplocal"], options, splitSize, flags.Contains("-split"));
+                    // -split with a whole disk file (the main app's restore of a streamed folder) writes that file.
+                    code = Restore(disk, options["-dumplocal"], options, splitSize, flags.Contains("-split") && Directory.Exists(options["-dumplocal"]));
                 }
                 else
                 {

@@ -59,11 +59,19 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             return System.Net.IPAddress.TryParse(rootIP, out _) && !string.IsNullOrEmpty(PathPartAfterBackupFolder(strDir, 2));
         }
 
-        /// <summary>Fills the local tree from a folder of two-step copies ("&lt;server&gt; &lt;vm&gt;" folders with backup.ini).</summary>
+        /// <summary>
+        /// Fills the local tree from a folder of two-step copies ("&lt;server&gt; &lt;vm&gt;" folders with backup.ini;
+        /// a vCenter backup's sit one level lower, in a folder per data center).
+        /// </summary>
         public void FillRestoreVMWareMachinedetails()
         {
             VMWareTreeRestoreData.Clear();
             FillRestoreTreeEsx();
+            string folder = VMWareBackupSetFolder.Trim();
+            foreach (string dataCenter in (Directory.Exists(folder) ? Directory.GetDirectories(folder) : new string[0]).Where(d => !File.Exists(Path.Combine(d, "backup.ini"))))
+            {
+                FillRestoreTreeEsx(dataCenter, new VMWareVirtualMachinesModel(Path.GetFileName(dataCenter), string.Empty, string.Empty) { key = "datacenter" });
+            }
         }
 
         /// <summary>
