@@ -66,8 +66,9 @@ namespace SharepointLib
         }
 
         /// <summary>
-        /// Puts a backed-up node (and what is below it) back into the farm under destination;
-        /// a list lands in the site named by destination.
+        /// Puts a backed-up node (and what is below it) back in its place in the farm (the restore
+        /// screen passes the chosen site as both node and destination); a list lands in the site
+        /// named by destination.
         /// </summary>
         public void RestoreSPData(string backupFolder, string destination, string sourceParent, SPNode node, string xmlData)
         {
@@ -79,7 +80,7 @@ namespace SharepointLib
                 File.Copy(source, Combine(target, node.Text), true);
                 return;
             }
-            Copy(source, Combine(target, node.Text));
+            Copy(source, Combine(Farm, node.Path));
         }
 
         private static SPNode Read(string folder, string path, SPNodeType type)
