@@ -22,6 +22,7 @@ namespace BriveDor.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("SHAREPOINT_FARM", null);
+            SynchronizationContext.SetSynchronizationContext(null);
             try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
