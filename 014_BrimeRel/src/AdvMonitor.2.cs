@@ -694,14 +694,16 @@ namespace BrimeRel
             else if (message is IDComponent.TCP.HyperVRestoreCommand)
             {
                 // Contents is the quoted path of the restore program (in Windows form); it reads its job from
-                // HypervInput.dat and answers through files in IBCOMMON, which the main app waits on.
-                string user = message.ProfileName;
+                // HypervInput.dat and answers through files in IBCOMMON, which the main app waits on. It is given
+                // the profile's account user, whose IBCOMMON folder holds the same-or-new VM choice.
+                string user = message.ProfileName, account;
+                objUtil.GetLoggedInProfileUsers().TryGetValue(Util.StripSpecialChars(user), out account);
                 System.Threading.Tasks.Task.Run(() =>
                 {
                     IDComponent.TCP.ServerOperationsManager.Instance.OperationStarted(user, user, "restore");
                     try
                     {
-                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(message.Contents.Trim().Trim('"').Replace('\\', Path.DirectorySeparatorChar)) { UseShellExecute = false, CreateNoWindow = true }))
+                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(message.Contents.Trim().Trim('"').Replace('\\', Path.DirectorySeparatorChar), "\"" + account + "\"") { UseShellExecute = false, CreateNoWindow = true }))
                         {
                             p.WaitForExit();
                             objUtil.Write_Trace("Hyper-V restore " + message.Contents + " ended with code " + p.ExitCode);
