@@ -700,7 +700,7 @@ namespace BrimeRel
                 objUtil.GetLoggedInProfileUsers().TryGetValue(Util.StripSpecialChars(user), out account);
                 System.Threading.Tasks.Task.Run(() =>
                 {
-                    IDComponent.TCP.ServerOperationsManager.Instance.OperationStarted(user, user, "restore");
+                    IDComponent.TCP.ServerOperationsManager.Instance.OperationStarted(account, user, "restore");
                     try
                     {
                         using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(message.Contents.Trim().Trim('"').Replace('\\', Path.DirectorySeparatorChar), "\"" + account + "\"") { UseShellExecute = false, CreateNoWindow = true }))
@@ -715,7 +715,7 @@ namespace BrimeRel
                     }
                     finally
                     {
-                        IDComponent.TCP.ServerOperationsManager.Instance.OperationEnded(user, "restore");
+                        IDComponent.TCP.ServerOperationsManager.Instance.OperationEnded(account, "restore");
                     }
                 });
             }

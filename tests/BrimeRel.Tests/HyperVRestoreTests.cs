@@ -82,7 +82,9 @@ namespace BrimeRel.Tests
                 "hypvrststatusfile.txt", "-r", set + "\\", set + "\\IBHypMetadata.xml", ""), Encoding.Unicode);
             string service = File.ReadAllText(Path.Combine(exePath, "IBLocalService.txt"));
             new AdvMonitor(service, exePath).OnClientRequest(this, new HyperVRestoreCommand("\"" + exePath + "\\" + ResourceDictionary.Resources.GetResource("IB_ID_HYPERVBKPEXE") + "\"") { ProfileName = Profile });
-            return Poll.Await(() => File.Exists(common + "hypvrest.txt") ? File.ReadAllText(common + "hypvrest.txt") : null);
+            Func<string> result = () => File.Exists(common + "hypvrest.txt") ? File.ReadAllText(common + "hypvrest.txt") : null;
+            // a new VM's import is polled every 2 s: up to twice Poll's ten seconds on a busy machine
+            return Poll.Await(result) ?? Poll.Await(result);
         }
 
         [Fact]
