@@ -35,6 +35,8 @@ namespace BrimeRel.Tests
             object launcher = Activator.CreateInstance(typeof(IDBgLauncher), true);
             string service = (string)typeof(IDBgLauncher).GetMethod("GetAppDataPath", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(launcher, null);
             File.WriteAllText(Path.Combine(exePath, "IBLocalService.txt"), service);
+            // a stop left in the service's folder by another run would cancel the backup
+            File.Delete(Util.FixPath(service + "sch_term.txt"));
             app = Util.GetAppDataPath();
             common = app + "IBCOMMON\\";
             util = new Util(service, exePath);
