@@ -12,15 +12,12 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
     /// The Exchange brick level backup tab: the server's databases and mailboxes, the ones ticked
     /// for backup (from the saved set) and where the backup goes.
     /// </summary>
-    public class BrickExchangeBackupViewModel : BaseViewModels.BaseViewModel
+    public class BrickExchangeBackupViewModel : ServerBackupDestinationViewModel
     {
         private ObservableCollection<ExchangeBrickLevelModel> exchangeBrickLevelBackupData;
         private bool isCircularProgressVisible;
         private bool isProgressTabVisible;
         private string clusterExchangeSelectedItem;
-
-        /// <summary>True collapses the left columns of the backup grid.</summary>
-        public event Action<bool> ChangeLeftGridSize;
 
         /// <summary>Raised when another server of a clustered Exchange is picked.</summary>
         public event Action ClusterExchangeServerChanged;
@@ -36,11 +33,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
 
         public bool ExchangeBrickLevelBackup { get; set; }
         public bool IsClusterExchange { get; set; }
-        public bool IsLocalBackupOnly { get; set; }
-        public bool IsBrivedorExpressCloudBackup { get; set; }
-
-        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
-        public string BackupDestination { get; set; } = string.Empty;
 
         public ObservableCollection<string> ClusterExchangeComboBox { get; } = new ObservableCollection<string>();
 
@@ -76,47 +68,10 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
         }
 
         /// <summary>The set the ticked mailboxes are saved in, by destination.</summary>
-        public string BackupSetName => Constants.EXCH_BRICK_BKPSET + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
+        public string BackupSetName => Constants.EXCH_BRICK_BKPSET + BackupSetSuffix;
 
-        public void ConfigureOnlineBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsLocalCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = IsBrivedorExpressCloudBackup = false;
-            BackupDestination = string.Empty;
-            ChangeLeftGridSize?.Invoke(false);
-        }
-
-        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsLocalCloudBackup = false;
-            IsLocalBackupOnly = false;
-            IsBrivedorExpressCloudBackup = true;
-            BackupDestination = selection.ExpressBackupDestination;
-        }
-
-        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = true;
-            BackupDestination = selection.LocalBackupDestination;
-        }
-
-        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
-        public void ConfigureBackupLocation(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            if (IsLocalBackupOnly)
-                BackupDestination = selection.LocalBackupDestination;
-            else if (IsBrivedorExpressCloudBackup)
-                BackupDestination = selection.ExpressBackupDestination;
-        }
+        /// <summary>The view hooks the express choice under this name.</summary>
+        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>Ticks the databases and mailboxes that the saved set names.</summary>
         public void Initialize_ExchangeBrickLevelBackup_View()
@@ -147,7 +102,7 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
         {
             List<string> items = (ExchangeBrickLevelBackupData ?? new ObservableCollection<ExchangeBrickLevelModel>())
                 .SelectMany(r => r.CheckedLeaves()).Select(n => n.FullPath).ToList();
-            if (items.Count == 0 || ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination)))
+            if (items.Count == 0 || !HasDestination())
             {
                 ObjUtil.Write_UITrace("BrickExchangeBackupViewModel.BackupNow: no mailbox or no destination drive chosen");
                 return false;

@@ -35,6 +35,12 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
             set { SetProperty(ref backupDestination, value ?? string.Empty); }
         }
 
+        /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
+        public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
+
+        /// <summary>What follows the set name of a local ("[Local]") or express ("[Express]") backup; empty for an online one.</summary>
+        protected string BackupSetSuffix => IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty;
+
         /// <summary>False where choosing online backup leaves the grid's left columns as they are.</summary>
         protected virtual bool ShowsLeftGridForOnlineBackup => true;
 

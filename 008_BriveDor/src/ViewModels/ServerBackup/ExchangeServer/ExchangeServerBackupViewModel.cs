@@ -14,15 +14,12 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
     /// The Exchange Server backup tab: the server's storage groups and their databases, the ones
     /// ticked for backup and where the backup goes.
     /// </summary>
-    public class ExchangeServerBackupViewModel : BaseViewModels.BaseViewModel
+    public class ExchangeServerBackupViewModel : ServerBackupDestinationViewModel
     {
         public const string EXCHSYSTEMPATHINI = "ExchSystemPathRestore.ini";
         private ObservableCollection<ExchangeBrickLevelModel> databases = new ObservableCollection<ExchangeBrickLevelModel>();
         private string errorMessage = string.Empty;
         private bool isProgressTabVisible;
-
-        /// <summary>True collapses the left columns of the backup grid.</summary>
-        public event Action<bool> ChangeLeftGridSize;
 
         public ExchangeServerBackupViewModel()
         {
@@ -32,12 +29,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
         public RelayCommand ExchangeBackupNowCommand { get; set; }
 
         public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
-        public bool IsLocalBackupOnly { get; set; }
-        public bool IsBrivedorExpressCloudBackup { get; set; }
-
-        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
-        public string BackupDestination { get; set; } = string.Empty;
 
         /// <summary>The storage groups, each with its databases below it.</summary>
         public ObservableCollection<ExchangeBrickLevelModel> Databases
@@ -59,45 +50,8 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
             set { isProgressTabVisible = value; RaisePropertyChanged(nameof(IsProgressTabVisible)); }
         }
 
-        public void ConfigureOnlineBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsLocalCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = IsBrivedorExpressCloudBackup = false;
-            BackupDestination = string.Empty;
-            ChangeLeftGridSize?.Invoke(false);
-        }
-
-        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsLocalCloudBackup = false;
-            IsLocalBackupOnly = false;
-            IsBrivedorExpressCloudBackup = true;
-            BackupDestination = selection.ExpressBackupDestination;
-        }
-
-        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = true;
-            BackupDestination = selection.LocalBackupDestination;
-        }
-
-        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
-        public void ConfigureBackupLocation(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            if (IsLocalBackupOnly)
-                BackupDestination = selection.LocalBackupDestination;
-            else if (IsBrivedorExpressCloudBackup)
-                BackupDestination = selection.ExpressBackupDestination;
-        }
+        /// <summary>The view hooks the express choice under this name.</summary>
+        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>
         /// Lists the storage groups and databases that MSExchangeServer.GetExchangeStatusinfo wrote
@@ -143,12 +97,12 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
         public bool BackupNow()
         {
             List<string> items = Databases.SelectMany(g => g.CheckedLeaves()).Select(d => d.FullPath).ToList();
-            if (items.Count == 0 || ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination)))
+            if (items.Count == 0 || !HasDestination())
             {
                 ObjUtil.Write_UITrace("ExchangeServerBackupViewModel.BackupNow: no database or no destination drive chosen");
                 return false;
             }
-            string setName = Constants.EXCH_BKPSET + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
+            string setName = Constants.EXCH_BKPSET + BackupSetSuffix;
             IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.Exchange, items, BackupDestination);
             return IsProgressTabVisible;
         }

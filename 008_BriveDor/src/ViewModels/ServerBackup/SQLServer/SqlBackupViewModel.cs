@@ -44,9 +44,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
 
         public List<string> SimpleDbList { get; set; }
 
-        /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
-        public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
-
         public RelayCommand SqlBackupNowCommand { get; set; }
 
         private SqlBackupViewModel()
@@ -89,7 +86,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
                 return false;
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
-                + (LocalBackupOnly ? "[Local]" : BrivedorExpressBackupOnly ? "[Express]" : string.Empty);
+                + BackupSetSuffix;
             IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
                 _CheckedSqlDatabases.ToList(), BackupDestination);
             return IsProgressTabVisible;
