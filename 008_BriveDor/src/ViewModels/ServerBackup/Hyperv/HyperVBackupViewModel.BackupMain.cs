@@ -1,4 +1,3 @@
-using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.TCP;
 using BriveDor.ViewModels.Utility;
 using BriveDor.ViewModels.ViewModelServices;
@@ -7,7 +6,7 @@ using IDComponent.TCP;
 namespace BriveDor.ViewModels.ServerBackup.Hyperv
 {
     /// <summary>The service's progress and end of a Hyper-V backup, handed on by the backup screen (BackupViewModel).</summary>
-    public partial class HyperVBackupViewModel : BaseViewModel
+    public partial class HyperVBackupViewModel
     {
         private bool isProgressTabVisible;
 

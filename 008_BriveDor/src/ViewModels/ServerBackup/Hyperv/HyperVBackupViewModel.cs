@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using IDComponent.AdvanceBackup.HyperV;
 using IDComponent.Utility;
@@ -13,7 +12,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
     /// The Hyper-V backup tab: the VMs of this host in a tick list, where the backup goes, and
     /// the request that asks the service to back up the ticked VMs.
     /// </summary>
-    public partial class HyperVBackupViewModel : BaseViewModel
+    public partial class HyperVBackupViewModel : ServerBackupDestinationViewModel
     {
         public const string HyperVSetName = "IDHyperVBkset";
 
@@ -29,9 +28,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             add { addChildrenToTreeView += value; if (isVMListLoaded) value(); }
             remove { addChildrenToTreeView -= value; }
         }
-
-        /// <summary>True collapses the side columns of the backup grid.</summary>
-        public event Action<bool> ChangeLeftGridSize;
 
         public HyperVBackupViewModel()
         {
@@ -56,15 +52,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
         /// <summary>Lists the VMs of the host again.</summary>
         public RelayCommand RefreshVMListCommand { get; set; }
 
-        public bool IsLocalBackupOnly { get; set; }
-        public bool IsBrivedorExpressCloudBackup { get; set; }
-
-        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
-        public string BackupDestination { get; set; } = string.Empty;
-
-        /// <summary>"Online", "Express" or "Local": the target chosen, re-applied when the view is rebuilt.</summary>
-        public string CurrentOnlineLocalCloudDriveSelection { get; set; } = "Online";
-
         public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
 
         public string VMSearchText
@@ -73,47 +60,14 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             set { vmSearchText = value ?? string.Empty; RaisePropertyChanged("VMSearchText"); }
         }
 
-        public void ConfigureOnlineCloudDriveBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
-            OnlineLocalCloudDriveSelectionVM.IsLocalCloudBackup = false;
-            OnlineLocalCloudDriveSelectionVM.IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = IsBrivedorExpressCloudBackup = false;
-            BackupDestination = string.Empty;
-            CurrentOnlineLocalCloudDriveSelection = "Online";
-        }
+        /// <summary>The view hooks the online choice under this name.</summary>
+        public void ConfigureOnlineCloudDriveBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
-        public void ConfigureBrivedorExpressBackupControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
-            OnlineLocalCloudDriveSelectionVM.IsOnlineCloudBackup = false;
-            OnlineLocalCloudDriveSelectionVM.IsLocalCloudBackup = false;
-            IsLocalBackupOnly = false;
-            IsBrivedorExpressCloudBackup = true;
-            BackupDestination = OnlineLocalCloudDriveSelectionVM.ExpressBackupDestination;
-            CurrentOnlineLocalCloudDriveSelection = "Express";
-        }
+        /// <summary>Choosing online backup leaves the side columns as they are.</summary>
+        protected override bool ShowsLeftGridForOnlineBackup => false;
 
-        public void ConfigureLocalCloudDriveControls(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
-            OnlineLocalCloudDriveSelectionVM.IsOnlineCloudBackup = false;
-            OnlineLocalCloudDriveSelectionVM.IsBrivedorExpressCloudBackup = false;
-            IsBrivedorExpressCloudBackup = false;
-            IsLocalBackupOnly = true;
-            BackupDestination = OnlineLocalCloudDriveSelectionVM.LocalBackupDestination;
-            CurrentOnlineLocalCloudDriveSelection = "Local";
-        }
-
-        /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
-        public void ConfigureBackupLocation(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            if (IsLocalBackupOnly)
-                BackupDestination = selection.LocalBackupDestination;
-            else if (IsBrivedorExpressCloudBackup)
-                BackupDestination = selection.ExpressBackupDestination;
-        }
+        /// <summary>The selection view whose choice was made is kept, so that a rebuilt view shows it again.</summary>
+        protected override OnlineLocalCloudDriveSelectionViewModel SelectionOf(object sender) => OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
 
         /// <summary>The ticked VMs as the service's Hyper-V set reads them: name '\b' id.</summary>
         public List<string> GetCheckedVMEntries()
@@ -128,15 +82,15 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
         public bool BackupNow()
         {
             List<string> vms = GetCheckedVMEntries();
-            if (vms.Count == 0 || ((IsLocalBackupOnly || IsBrivedorExpressCloudBackup) && string.IsNullOrEmpty(BackupDestination)))
+            if (vms.Count == 0 || !HasDestination())
             {
                 ObjUtil.Write_UITrace("HyperVBackupViewModel.BackupNow: no VM ticked or no destination drive chosen");
                 return false;
             }
-            string setName = HyperVSetName + (IsLocalBackupOnly ? "[Local]" : IsBrivedorExpressCloudBackup ? "[Express]" : string.Empty);
+            string setName = HyperVSetName + BackupSetSuffix;
             IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.HyperV, vms, BackupDestination);
             // The side columns give way to the progress panel while the backup runs.
-            ChangeLeftGridSize?.Invoke(IsProgressTabVisible);
+            RaiseChangeLeftGridSize(IsProgressTabVisible);
             return IsProgressTabVisible;
         }
 
