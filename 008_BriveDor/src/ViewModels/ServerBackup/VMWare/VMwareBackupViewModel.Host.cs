@@ -22,20 +22,19 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// <summary>Raised when the list of VMs is ready for the tree.</summary>
         public event Action AddChildrenToTreeView;
 
-        /// <summary>True collapses the left columns of the backup grid.</summary>
-        public event Action<bool> ChangeLeftGridSize;
-
         public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; } = new OnlineLocalCloudDriveSelectionViewModel(null);
 
-        /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
-        public string CurrentOnlineLocalCloudDriveSelection { get; set; } = "Online";
+        public bool VMWareLocalBackupOnly
+        {
+            get { return IsLocalBackupOnly; }
+            set { IsLocalBackupOnly = value; }
+        }
 
-        public bool VMWareLocalBackupOnly { get; set; }
-
-        public bool VMWareExpressBackupOnly { get; set; }
-
-        /// <summary>Drive of a local or express backup; empty for an online backup.</summary>
-        public string BackupDestination { get; set; } = string.Empty;
+        public bool VMWareExpressBackupOnly
+        {
+            get { return IsBrivedorExpressCloudBackup; }
+            set { IsBrivedorExpressCloudBackup = value; }
+        }
 
         /// <summary>The signed-in host's version, e.g. "7.0.3".</summary>
         public string HostVersion { get; private set; } = string.Empty;
@@ -55,7 +54,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// <summary>The set a backup of this host goes to, as the saved set is looked up.</summary>
         public string BackupSetName
         {
-            get { return Constants.VMWARE_BKPSET + "(" + hostIP + ")" + (VMWareExpressBackupOnly ? "[Express]" : VMWareLocalBackupOnly ? "[Local]" : string.Empty); }
+            get { return Constants.VMWARE_BKPSET + "(" + hostIP + ")" + BackupSetSuffix; }
         }
 
         /// <summary>
@@ -116,38 +115,18 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             return HostVirtualMachines.Keys.Where(n => string.IsNullOrEmpty(VMWareSearchText) || n.IndexOf(VMWareSearchText, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
         }
 
+        /// <summary>Online backup chosen: the VMs of that set are ticked.</summary>
         public void ConfigureOnlinebackupControls(object sender, EventArgs e)
         {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsLocalCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            VMWareLocalBackupOnly = VMWareExpressBackupOnly = false;
-            CurrentOnlineLocalCloudDriveSelection = "Online";
-            BackupDestination = string.Empty;
-            ChangeLeftGridSize?.Invoke(false);
+            ConfigureOnlineBackupControls(sender, e);
             LoadHostVirtualMachines();
         }
 
+        /// <summary>Local backup chosen: the VMs of that set are ticked.</summary>
         public void ConfigureLocalCloudbackupControls(object sender, EventArgs e)
         {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            selection.IsOnlineCloudBackup = false;
-            selection.IsBrivedorExpressCloudBackup = false;
-            VMWareLocalBackupOnly = true;
-            VMWareExpressBackupOnly = false;
-            CurrentOnlineLocalCloudDriveSelection = "Local";
-            BackupDestination = selection.LocalBackupDestination;
+            ConfigureLocalCloudDriveControls(sender, e);
             LoadHostVirtualMachines();
-        }
-
-        /// <summary>A new drive chosen in the selection view becomes the destination of a local backup.</summary>
-        public void ConfigureBackupLocation(object sender, EventArgs e)
-        {
-            OnlineLocalCloudDriveSelectionViewModel selection = sender as OnlineLocalCloudDriveSelectionViewModel;
-            if (VMWareLocalBackupOnly)
-                BackupDestination = selection.LocalBackupDestination;
-            else if (VMWareExpressBackupOnly)
-                BackupDestination = selection.ExpressBackupDestination;
         }
 
         /// <summary>
@@ -157,7 +136,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// </summary>
         public bool BackupNow()
         {
-            if (CheckedVMs.Count == 0 || (VMWareLocalBackupOnly || VMWareExpressBackupOnly) && string.IsNullOrEmpty(BackupDestination))
+            if (CheckedVMs.Count == 0 || !HasDestination())
             {
                 ObjUtil.Write_UITrace("VMwareBackupViewModel.BackupNow: no VM ticked or no destination drive chosen");
                 return false;

@@ -1,9 +1,9 @@
 namespace BriveDor.ViewModels.ServerBackup.VMWare
 {
-    using BriveDor.ViewModels.BaseViewModels;
+    using BriveDor.ViewModels.ServerBackup.CommonControls;
 
     /// <summary>The VMware backup tab: whether its progress panel shows a running backup.</summary>
-    public partial class VMwareBackupViewModel : BaseViewModel
+    public partial class VMwareBackupViewModel : ServerBackupDestinationViewModel
     {
         private bool isProgressTabVisible;
 
