@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using BriveDor.ViewModels.ServerBackup.BrickExchange;
 using BriveDor.ViewModels.ServerBackup.ExchangeServer;
 using IDComponent;
@@ -31,28 +30,6 @@ namespace BriveDor.Tests
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
-        private static ApplicationCommand Capture(Func<bool> sendRequest)
-        {
-            ApplicationCommand atService = null;
-            TCPIP.Instance.ApplicationCommandProcessor = (profile, command) =>
-            {
-                atService = command;
-                return new BackupRestoreResult(false, string.Empty, string.Empty, "Backup", false, false, command.UserName, false);
-            };
-            try
-            {
-                Assert.True(sendRequest());
-                for (int i = 0; i < 100 && atService == null; i++)
-                    Thread.Sleep(50);
-                Assert.NotNull(atService);
-                return atService;
-            }
-            finally
-            {
-                TCPIP.Instance.ApplicationCommandProcessor = null;
-            }
-        }
-
         [Fact]
         public void DatabaseTabListsStorageGroupsAndBacksUpTheTickedDatabase()
         {
@@ -73,7 +50,7 @@ namespace BriveDor.Tests
             Assert.False(vm.BackupNow());
 
             group.Children[0].IsChecked = true;
-            ApplicationCommand command = Capture(() => vm.BackupNow());
+            ApplicationCommand command = ServerBackupRequestTests.Capture(() => vm.BackupNow());
 
             GlobalType.StructParams sp = CommandBuilder.Parse(command.CommandLine);
             Assert.Equal(Constants.EXCH_BKPSET, sp.sBksetName);
@@ -104,7 +81,7 @@ namespace BriveDor.Tests
             Assert.Equal(new[] { "alice", "bob" }, server.Children[0].Children.Select(m => m.Name));
 
             server.Children[0].Children[1].IsChecked = true;
-            ApplicationCommand command = Capture(() => vm.BackupNow());
+            ApplicationCommand command = ServerBackupRequestTests.Capture(() => vm.BackupNow());
 
             GlobalType.StructParams sp = CommandBuilder.Parse(command.CommandLine);
             Assert.Equal(Constants.EXCH_BRICK_BKPSET, sp.sBksetName);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using IDComponent;
 using IDComponent.TCP;
@@ -47,25 +46,8 @@ namespace BriveDor.Tests
             HyperVBackupViewModel backup = HyperVControlViewModel.Instance.HyperVBackupVM;
             Assert.False(backup.BackupNow());
 
-            ApplicationCommand atService = null;
-            TCPIP.Instance.ApplicationCommandProcessor = (profile, command) =>
-            {
-                atService = command;
-                return new BackupRestoreResult(false, string.Empty, string.Empty, "Backup", false, false, command.UserName, false);
-            };
-            try
-            {
-                backup.SetVMChecked(vmid, true);
-                Assert.True(backup.BackupNow());
-                for (int i = 0; i < 100 && atService == null; i++)
-                    Thread.Sleep(50);
-            }
-            finally
-            {
-                TCPIP.Instance.ApplicationCommandProcessor = null;
-            }
-
-            Assert.NotNull(atService);
+            backup.SetVMChecked(vmid, true);
+            ApplicationCommand atService = ServerBackupRequestTests.Capture(() => backup.BackupNow());
             GlobalType.StructParams sp = CommandBuilder.Parse(atService.CommandLine);
             Assert.Equal(HyperVBackupViewModel.HyperVSetName, sp.sBksetName);
             Assert.Equal("db\b" + vmid, File.ReadAllLines(Util.FixPath(sp.sBksetFile)).Single(l => l.Length > 0));
