@@ -16,7 +16,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
     {
         private ObservableCollection<ExchangeBrickLevelModel> exchangeBrickLevelBackupData;
         private bool isCircularProgressVisible;
-        private bool isProgressTabVisible;
         private string clusterExchangeSelectedItem;
 
         /// <summary>Raised when another server of a clustered Exchange is picked.</summary>
@@ -46,12 +45,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
         {
             get { return isCircularProgressVisible; }
             set { isCircularProgressVisible = value; RaisePropertyChanged(nameof(IsCircularProgressVisible)); }
-        }
-
-        public bool IsProgressTabVisible
-        {
-            get { return isProgressTabVisible; }
-            set { isProgressTabVisible = value; RaisePropertyChanged(nameof(IsProgressTabVisible)); }
         }
 
         public string ClusterExchangeSelectedItem

@@ -12,6 +12,7 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
         private bool isLocalBackupOnly;
         private bool isBrivedorExpressCloudBackup;
         private string backupDestination = string.Empty;
+        private bool isProgressTabVisible;
 
         /// <summary>True collapses the left columns of the backup grid.</summary>
         public event Action<bool> ChangeLeftGridSize;
@@ -33,6 +34,13 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
         {
             get { return backupDestination; }
             set { SetProperty(ref backupDestination, value ?? string.Empty); }
+        }
+
+        /// <summary>Set while the progress panel of the tab's running backup is shown.</summary>
+        public bool IsProgressTabVisible
+        {
+            get { return isProgressTabVisible; }
+            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
         }
 
         /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>

@@ -19,7 +19,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
         public const string EXCHSYSTEMPATHINI = "ExchSystemPathRestore.ini";
         private ObservableCollection<ExchangeBrickLevelModel> databases = new ObservableCollection<ExchangeBrickLevelModel>();
         private string errorMessage = string.Empty;
-        private bool isProgressTabVisible;
 
         public ExchangeServerBackupViewModel()
         {
@@ -42,12 +41,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
         {
             get { return errorMessage; }
             set { errorMessage = value; RaisePropertyChanged(nameof(ErrorMessage)); }
-        }
-
-        public bool IsProgressTabVisible
-        {
-            get { return isProgressTabVisible; }
-            set { isProgressTabVisible = value; RaisePropertyChanged(nameof(IsProgressTabVisible)); }
         }
 
         /// <summary>The view hooks the express choice under this name.</summary>

@@ -8,15 +8,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
     /// <summary>The service's progress and end of a Hyper-V backup, handed on by the backup screen (BackupViewModel).</summary>
     public partial class HyperVBackupViewModel
     {
-        private bool isProgressTabVisible;
-
-        /// <summary>Set while the progress panel of a running Hyper-V backup is shown.</summary>
-        public bool IsProgressTabVisible
-        {
-            get { return isProgressTabVisible; }
-            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
-        }
-
         /// <summary>The signed-in user backs up to a dedup server.</summary>
         public bool IsDedupUser { get; set; }
 

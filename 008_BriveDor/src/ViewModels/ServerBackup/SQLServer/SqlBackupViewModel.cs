@@ -19,7 +19,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         private static SqlBackupViewModel instance;
         private List<DatabaseDetail> databases = new List<DatabaseDetail>();
         private bool isAllChecked;
-        private bool isProgressTabVisible;
 
         public static SqlBackupViewModel Instance
         {
@@ -61,12 +60,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         {
             get { return isAllChecked; }
             set { isAllChecked = value; RaisePropertyChanged("IsAllChecked"); }
-        }
-
-        public bool IsProgressTabVisible
-        {
-            get { return isProgressTabVisible; }
-            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
         }
 
         public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);

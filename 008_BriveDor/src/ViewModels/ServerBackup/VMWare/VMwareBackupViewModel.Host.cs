@@ -15,7 +15,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
     /// incremental is the engine's choice (Vmware.Vm_backup: incremental once every disk has a
     /// change id from an earlier run), so the same request serves both.
     /// </summary>
-    public partial class VMwareBackupViewModel
+    public partial class VMwareBackupViewModel : ServerBackupDestinationViewModel
     {
         private string hostIP = string.Empty, hostUser = string.Empty, hostPassword = string.Empty, hostPort = "443";
 
