@@ -24,14 +24,10 @@ namespace BrimeRel.Tests
 
         public DiskImageJobsTests()
         {
-            ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
-            ResourceDictionary.Resources.LoadResources(1);
             root = Path.Combine(Path.GetTempPath(), "brimerel-image-" + Guid.NewGuid().ToString("N"));
             appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
             dest = Path.Combine(root, "dest") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Path.Combine(appPath, "IBCOMMON", User));
-            util = new Util(appPath, exePath);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "UserName", User);
+            util = ServiceAppFolder.Create(appPath, exePath, User);
         }
 
         public void Dispose()

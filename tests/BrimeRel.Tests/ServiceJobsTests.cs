@@ -29,19 +29,10 @@ namespace BrimeRel.Tests
 
         public ServiceJobsTests()
         {
-            ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
-            ResourceDictionary.Resources.LoadResources(1);
             root = Path.Combine(Path.GetTempPath(), "brimerel-tests-" + Guid.NewGuid().ToString("N"));
             appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Path.Combine(appPath, "IBCOMMON", User));
             Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
-            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", User, User + ".txt"), "secret", Encoding.Unicode);
-            util = new Util(appPath, exePath);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "UserName", User);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "AppProfileUser", Profile);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", Profile, "UserName", User);
-            Util.SetCurrentProfileUser(Profile);
-            util.WriteProfileNames();
+            util = ServiceAppFolder.Create(appPath, exePath, User, Profile);
         }
 
         public void Dispose()

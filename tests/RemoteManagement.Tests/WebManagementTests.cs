@@ -34,18 +34,9 @@ namespace RemoteManagement.Tests
 
         public WebManagementTests()
         {
-            ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
-            ResourceDictionary.Resources.LoadResources(1);
             root = Path.Combine(Path.GetTempPath(), "webmanage-tests-" + Guid.NewGuid().ToString("N"));
             appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Path.Combine(appPath, "IBCOMMON", User));
-            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", User, User + ".txt"), "secret", Encoding.Unicode);
-            util = new Util(appPath, exePath);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "UserName", User);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "AppProfileUser", Profile);
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", Profile, "UserName", User);
-            Util.SetCurrentProfileUser(Profile);
-            util.WriteProfileNames();
+            util = ServiceAppFolder.Create(appPath, exePath, User, Profile);
             port = ResourceDictionary.Resources.GetResource("WebSocketServer").Split(':')[1];
             // One certificate for all runs: made once by the stand-in in the test output folder.
             server = new Server(int.Parse(port), Path.Combine(root, "server"), Path.Combine(exePath, "server.pfx"));
