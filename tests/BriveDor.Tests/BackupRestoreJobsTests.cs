@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using Client.ClientEVSOperations;
 using GlobalOperation = Client.Utility.GlobalOperation;
@@ -17,6 +16,7 @@ using IDComponent.BackupRestore;
 using IDComponent.TCP;
 using IDComponent.Utility;
 using Xunit;
+using static Poll;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -48,13 +48,6 @@ namespace BriveDor.Tests
         {
             TCPIP.Instance.ApplicationCommandProcessor = null;
             try { Directory.Delete(root, true); } catch (IOException) { }
-        }
-
-        private static T WaitFor<T>(Func<T> poll) where T : class
-        {
-            for (int i = 0; i < 200 && poll() == null; i++)
-                Thread.Sleep(50);
-            return poll();
         }
 
         /// <summary>The service's job runner: backs up the set file's items and sends one progress item per file.</summary>
@@ -135,7 +128,7 @@ namespace BriveDor.Tests
                 var op = new GlobalOperation { OpType = "Backup", OpName = "backup", sUsername = User, sPassword = "secret", sBkpsetFile = setFile, sLocalTemp = "IDTEMP" };
                 op.sAppPath = op.sLogPath = appPath;
                 executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Result;
-                completed = WaitFor(() => done);
+                completed = Await(() => done);
                 Assert.NotNull(completed);
                 lock (parsed) return parsed.ToList();
             }
@@ -196,15 +189,15 @@ namespace BriveDor.Tests
                 ProgressViewModel.Instance.StartTimer();
                 // As BackupGridViewModel pauses a running backup.
                 TCPClientOperations.Instance.SendMessage(new PauseCommand(PauseType.PauseBackup, User, "1"));
-                Assert.NotNull(WaitFor(() => pause));
+                Assert.NotNull(Await(() => pause));
                 Assert.Equal(PauseType.PauseBackup, pause.Pausetype);
-                Assert.NotNull(WaitFor(() => ProgressViewModel.Instance.IsBackupPaused ? pause : null));
+                Assert.NotNull(Await(() => ProgressViewModel.Instance.IsBackupPaused ? pause : null));
 
                 // The panel's stop: the signed-in user's backup terminate file and the service.
                 Util util = new Util();
                 util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", User);
                 ProgressViewModel.Instance.StopProgressCommandExecute(null);
-                Assert.NotNull(WaitFor(() => stop));
+                Assert.NotNull(Await(() => stop));
                 Assert.True(stop.IsBackup);
                 string term = string.Empty;
                 util.ReadUTF8file(Util.GetAppDataPath(), "backup_term_" + User + ".txt", ref term);
@@ -250,7 +243,7 @@ namespace BriveDor.Tests
                 op.sAppPath = op.sLogPath = appPath;
                 TaskResults executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), true)).Result;
                 Assert.True(executed.isExecuted, executed.errors);
-                Assert.NotNull(WaitFor(() => completed));
+                Assert.NotNull(Await(() => completed));
                 Assert.False(completed.Result, completed.Errors);
                 lock (parsed) return parsed.ToList();
             }
