@@ -19,7 +19,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         private static SqlBackupViewModel instance;
         private List<DatabaseDetail> databases = new List<DatabaseDetail>();
         private bool isAllChecked;
-        private bool isProgressTabVisible;
 
         public static SqlBackupViewModel Instance
         {
@@ -44,9 +43,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
 
         public List<string> SimpleDbList { get; set; }
 
-        /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
-        public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
-
         public RelayCommand SqlBackupNowCommand { get; set; }
 
         private SqlBackupViewModel()
@@ -66,12 +62,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             set { isAllChecked = value; RaisePropertyChanged("IsAllChecked"); }
         }
 
-        public bool IsProgressTabVisible
-        {
-            get { return isProgressTabVisible; }
-            set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
-        }
-
         public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
         public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
@@ -89,7 +79,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
                 return false;
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
-                + (LocalBackupOnly ? "[Local]" : BrivedorExpressBackupOnly ? "[Express]" : string.Empty);
+                + BackupSetSuffix;
             IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
                 _CheckedSqlDatabases.ToList(), BackupDestination);
             return IsProgressTabVisible;
