@@ -54,7 +54,8 @@ namespace BriveDor.ViewModels.EVSOperations
 				objUtil.VerifyAndReassignFileName(globalOp.sAppPath, "DeleteList", ".txt", out var sFile);
 				globalOp.sFilesFrom = sFile;
 				globalOp.sSourcePath = "/";
-				globalOp.bIsLocalBackup = listType == AuthListType.LocalTreeview;
+				globalOp.bIsLocalBackup = listType == AuthListType.LocalTreeview || listType == AuthListType.WimlibLocalTreeview;
+				globalOp.bIsWimlibBackup = listType == AuthListType.WimlibLocalTreeview;
 				List<string> paths = items.ConvertAll(item => item.Split(':')[0]);
 				objUtil.WriteintoUTF8file(globalOp.sAppPath + globalOp.sLocalTemp + "\\", sFile, string.Join("\n", paths), true);
 				GlobalType.SearchMethods strucSearch = default(GlobalType.SearchMethods);

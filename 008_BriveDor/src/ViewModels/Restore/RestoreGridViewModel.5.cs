@@ -109,6 +109,13 @@ namespace BriveDor.ViewModels.Restore
                         if (parentNode.Tag == null)
                         {
                             this.authlist.SetChildren(new List<TreeDetails> { new TreeDetails() { Name = RootNodeName, FullPath = "/", ResType = TreeDetails.ResourceType.RootDir } });                           
+                            // The disk-image tree lists the device's backup versions; the newest is chosen unless one still listed is.
+                            if (this.RestoreType == AuthListType.WimlibLocalTreeview && this.SelectedMachine != null)
+                                RestoreViewModelService.Instance.LoadWimVersions(this.SelectedMachine, () =>
+                                {
+                                    if (!RestoreViewModelService.Instance.WimVersions.ContainsKey(this.SelectedWimVersion ?? string.Empty))
+                                        RestoreViewModelService.Instance.SelectedWimVersion = RestoreViewModelService.Instance.WimlibVersionList.First();
+                                });
                         }
                         else
                         {

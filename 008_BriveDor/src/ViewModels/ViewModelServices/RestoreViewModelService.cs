@@ -19,7 +19,7 @@ namespace BriveDor.ViewModels.ViewModelServices
     /// class : RestoreViewModelService.
     /// Description : this service class is used to access members in RestoreViewModel.
     /// </summary>
-    public sealed class RestoreViewModelService : BaseViewModel
+    public sealed partial class RestoreViewModelService : BaseViewModel
     {
         /// <summary>
         /// Used by most catch blocks for trace output. A few methods write through ObjUtil instead.
