@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using IDComponent.Utility;
 
@@ -69,6 +71,23 @@ namespace IDComponent.Wimlib
             if (fields != null && fields.Length > 3)
                 refs.AddRange(fields[3].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
             return refs;
+        }
+
+        /// <summary>
+        /// The backup's versions as the restore's version list shows them, newest first: shown date
+        /// to version folder, a folder being named by its ticks; with none, noVersions stands for both.
+        /// </summary>
+        public static Dictionary<string, string> ToVersionList(IEnumerable<string> versionFolders, string noVersions)
+        {
+            Dictionary<string, string> versions = new Dictionary<string, string>();
+            foreach (string folder in versionFolders.OrderByDescending(f => f.PadLeft(20, '0'), StringComparer.Ordinal))
+            {
+                long ticks;
+                versions[long.TryParse(folder, out ticks) ? new DateTime(ticks).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : folder] = folder;
+            }
+            if (versions.Count == 0)
+                versions[noVersions] = noVersions;
+            return versions;
         }
 
         private string[] FindVersion(string version)
