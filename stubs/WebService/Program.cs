@@ -152,8 +152,9 @@ namespace WebService
 
         private string ValidateAccount(NameValueCollection form)
         {
-            JObject account = Account(form["uid"]);
-            if (account == null || (string)account["password"] != form["pwd"])
+            // The password, or the one-time secret that SSO and social sign-in hand out.
+            JObject account = SignedIn(form);
+            if (account == null)
             {
                 return Item("ERROR", "MSG_EVS_LOGIN_ERR_INVALID_UID_PWD", new KeyValuePair<string, string>[0]);
             }
@@ -407,7 +408,9 @@ namespace WebService
             }
             if (signIns[id] == null)
                 return JsonConvert.SerializeObject(new { error = "true", message = "sign-in not completed" });
-            return JsonConvert.SerializeObject(new { error = "false", result = new { username = signIns[id], password = NewSecret(signIns[id]) } });
+            // The password goes back AES-encrypted with the key the client shares (it decrypts it).
+            string password = IDComponent.Utility.Util.AESEncrypt(Encoding.UTF8.GetBytes(NewSecret(signIns[id])), Encoding.UTF8.GetBytes(IDComponent.Utility.Util.GetAESKey()), out byte[] iv);
+            return JsonConvert.SerializeObject(new { error = "false", result = new { username = signIns[id], password } });
         }
 
         private string NewSecret(string user)

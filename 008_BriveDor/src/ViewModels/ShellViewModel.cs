@@ -86,7 +86,8 @@ namespace BriveDor.ViewModels
             EventWaitHandle webLaunch;
             try
             {
-                webLaunch = new EventWaitHandle(false, EventResetMode.AutoReset, name);
+                // Manual reset, as ThirdPartySignIn opens it: a set wakes its wait for the browser too.
+                webLaunch = new EventWaitHandle(false, EventResetMode.ManualReset, name);
             }
             catch (Exception ex)
             {
@@ -97,6 +98,7 @@ namespace BriveDor.ViewModels
             {
                 while (webLaunch.WaitOne())
                 {
+                    webLaunch.Reset();
                     NormalizeWindowEvent?.Invoke();
                 }
             });
