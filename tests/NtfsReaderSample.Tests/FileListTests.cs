@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -64,7 +65,7 @@ namespace NtfsReaderSample.Tests
             var startInfo = new ProcessStartInfo("mono", string.Join(" ", new[]
             {
                 Path.Combine(_bin, "NtfsReaderSample.exe"), Path.Combine(_root, "db", "IDMetadata_db.dat"),
-                Path.Combine(_root, "g"), Path.Combine(_root, "log"), mode
+                Path.Combine(_root, "g"), Path.Combine(_root, "log") + Path.DirectorySeparatorChar, mode
             }.Select(a => "\"" + a + "\""))) { UseShellExecute = false };
             // the program builds its paths with backslashes; the drive letter names the image here
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -105,6 +106,55 @@ namespace NtfsReaderSample.Tests
             var status = Path.Combine(_root, "log", "ntfsReaderProcessError.txt");
             Assert.Equal("FAILURE", File.ReadAllText(status));
             Assert.StartsWith("No bitmap data available for the drive:Y.", File.ReadAllText(status + "_error.txt"));
+        }
+
+        [Theory]
+        [InlineData("PROCESSBITMAPERROR", "ntfsReaderProcessError.txt", null, new string[0])]
+        [InlineData("UPDATEACL", "ntfsReaderSyncComplete.txt", "IDMetadata_db.dat", new[] { @"X:\ D 1", @"X:\docs D 1", @"X:\docs\a.txt F 1 5", @"X:\gone.txt F 1 3" })]
+        [InlineData("UPDATENTFS", "ntfsReaderSync.txt", "db/IDMetadata_db.dat", new[] { @"X:\docs\a.txt F 1 5", @"X:\gone.txt F 0 3" })]
+        // the changed paths go into _NTFS as read from the live drive X:, which is not there on this machine
+        [InlineData("UPDATEACLNTFS", "ntfsReaderSyncComplete.txt", "IDMetadata_db.dat_NTFS", new[] { @"X:\", @"X:\docs", @"X:\docs\a.txt" })]
+        public void EachModeWritesItsFileListOrAclRecords(string mode, string statusFile, string database, string[] expected)
+        {
+            // the volume's snapshot as a folder (globalpath names it, the drive letter is the NTFS image),
+            // the change journal's paths under <log>\X, and the databases in the archive and loose beside it
+            var snapshot = Path.Combine(_root, "snap") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(snapshot, "docs"));
+            File.WriteAllText(Path.Combine(snapshot, "docs", "a.txt"), "hello");
+            Directory.CreateDirectory(Path.Combine(_root, "log", "X"));
+            File.WriteAllText(Path.Combine(_root, "log", "X", "usn.txt"), "X:\\docs\nX:\\docs\\a.txt\n");
+            var archive = Path.Combine(_root, "db", "IDMetadata.dat");
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("IDMetadata_db.dat", "F\tX:\\gone.txt\tgone.txt\t1\t1\t3\t0\t\nF\tX:\\docs\\a.txt\ta.txt\t1\t0\t5\t0\t\n");
+                zip.AddEntry("IDMetadata_db.dat_NTFS", string.Empty);
+                zip.Save(archive);
+                zip.ExtractAll(Path.Combine(_root, "db"));
+            }
+
+            Run(mode, (mode == "PROCESSBITMAPERROR" ? _image : snapshot) + "#X", "X");
+
+            var status = Path.Combine(_root, "log", statusFile);
+            Assert.Equal("SUCCESS", File.ReadAllText(status));
+            Assert.False(File.Exists(status + "_error.txt"));
+            if (database == null)
+            {
+                return;
+            }
+
+            // db/<name> is the database the mode leaves on disk, <name> its entry in the archive
+            string text;
+            using (var zip = Ionic.Zip.ZipFile.Read(archive))
+            using (var reader = database.StartsWith("db/") ? new StreamReader(Path.Combine(_root, database)) : new StreamReader(zip[database].OpenReader()))
+            {
+                text = reader.ReadToEnd();
+            }
+
+            var records = text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('\t')).ToList();
+            foreach (var record in expected.Select(e => e.Split(' ')))
+            {
+                Assert.Contains(records, r => new[] { r[1], r[0], r[4], r[5] }.Take(record.Length).SequenceEqual(record));
+            }
         }
     }
 }
