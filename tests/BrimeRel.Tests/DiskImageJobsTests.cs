@@ -14,27 +14,21 @@ namespace BrimeRel.Tests
     /// reach the service's job runner, carried out by the image program's stand-in. Volumes are
     /// folders behind drive letters (BRIVEDOR_DRIVE_&lt;letter&gt;).
     /// </summary>
-    public class DiskImageJobsTests : IDisposable
+    public class DiskImageJobsTests : ServiceAppFolder
     {
-        private const string User = "tester";
-        private const string Profile = "prof";
-        private readonly string root, appPath, dest, exePath = AppDomain.CurrentDomain.BaseDirectory;
-        private readonly Util util;
+        private readonly string dest;
         private readonly List<string> variables = new List<string>();
 
-        public DiskImageJobsTests()
+        public DiskImageJobsTests() : base("brimerel-image-", false)
         {
-            root = Path.Combine(Path.GetTempPath(), "brimerel-image-" + Guid.NewGuid().ToString("N"));
-            appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
             dest = Path.Combine(root, "dest") + Path.DirectorySeparatorChar;
-            util = ServiceAppFolder.Create(appPath, exePath, User);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (string name in variables)
                 Environment.SetEnvironmentVariable(name, null);
-            try { Directory.Delete(root, true); } catch (IOException) { }
+            base.Dispose();
         }
 
         private string Volume(char letter, string file, string text)

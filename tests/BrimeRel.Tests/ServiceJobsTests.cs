@@ -20,29 +20,31 @@ namespace BrimeRel.Tests
     /// The service's jobs through its own classes, each with a fresh app folder and a fresh
     /// account folder of the engine stand-in.
     /// </summary>
-    public class ServiceJobsTests : IDisposable
+    public class ServiceJobsTests : ServiceAppFolder
     {
-        private const string User = "tester";
-        private const string Profile = "prof";
-        private readonly string root, appPath, exePath = AppDomain.CurrentDomain.BaseDirectory;
-        private readonly Util util;
-
-        public ServiceJobsTests()
+        public ServiceJobsTests() : base("brimerel-tests-")
         {
-            root = Path.Combine(Path.GetTempPath(), "brimerel-tests-" + Guid.NewGuid().ToString("N"));
-            appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
             Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
-            util = ServiceAppFolder.Create(appPath, exePath, User, Profile);
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
         private string Common(string name)
         {
             return Path.Combine(appPath, "IBCOMMON", name);
+        }
+
+        /// <summary>A request of the main UI for the service's job runner, as the backup and restore screens send it.</summary>
+        private BackupRestoreResult Run(ApplicationCommands command, GlobalType.StructParams sp, string job)
+        {
+            sp.sUsername = User;
+            return new ApplicationCommandRunner(appPath, exePath).Run(Profile, new ApplicationCommand("MAINUI", command, new CommandBuilder(sp).ToString(), 1, User, job));
+        }
+
+        /// <summary>The restore job of that name for what the user's restore set file listName (one line) names, into &lt;root&gt;/restored.</summary>
+        private BackupRestoreResult Restore(string job, string listName, string line)
+        {
+            string restoreList = Path.Combine(appPath, "IBCOMMON", User, listName + ".txt");
+            File.WriteAllText(restoreList, line, Encoding.Unicode);
+            return Run(ApplicationCommands.START_RESTORE, new GlobalType.StructParams { sBksetFile = restoreList, sDestination = Path.Combine(root, "restored"), sOpType = "Restore" }, job);
         }
 
         [Fact]
@@ -53,19 +55,13 @@ namespace BrimeRel.Tests
             File.WriteAllText(Path.Combine(src, "doc.txt"), "keep me");
             string setFile = Path.Combine(appPath, "IBCOMMON", User, "set.txt");
             File.WriteAllText(setFile, Path.Combine(src, "doc.txt") + Environment.NewLine);
-            ApplicationCommandRunner runner = new ApplicationCommandRunner(appPath, exePath);
 
-            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetName = "Default BackupSet_" + Profile, sBksetFile = setFile, sOpType = "Backup" };
-            BackupRestoreResult up = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(backup).ToString(), 1, User, backup.sBksetName));
+            BackupRestoreResult up = Run(ApplicationCommands.START_BACKUP, new GlobalType.StructParams { sBksetName = "Default BackupSet_" + Profile, sBksetFile = setFile, sOpType = "Backup" }, "Default BackupSet_" + Profile);
             Assert.False(up.Result, up.Errors);
 
-            string restoreList = Path.Combine(appPath, "IBCOMMON", User, "RestoresetData.txt");
-            File.WriteAllText(restoreList, "/" + src.Replace('\\', '/').TrimStart('/') + "/doc.txt", Encoding.Unicode);
-            string dest = Path.Combine(root, "restored");
-            GlobalType.StructParams restore = new GlobalType.StructParams { sUsername = User, sBksetFile = restoreList, sDestination = dest, sOpType = "Restore" };
-            BackupRestoreResult down = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(restore).ToString(), 1, User, "Restore"));
+            BackupRestoreResult down = Restore("Restore", "RestoresetData", "/" + src.Replace('\\', '/').TrimStart('/') + "/doc.txt");
             Assert.False(down.Result, down.Errors);
-            Assert.Contains(Directory.GetFiles(dest, "doc.txt", SearchOption.AllDirectories), f => File.ReadAllText(f) == "keep me");
+            Assert.Contains(Directory.GetFiles(Path.Combine(root, "restored"), "doc.txt", SearchOption.AllDirectories), f => File.ReadAllText(f) == "keep me");
         }
 
         [Fact]
@@ -77,29 +73,22 @@ namespace BrimeRel.Tests
             File.WriteAllText(Path.Combine(folder, "settings.json"), "{}");
             string setFile = Path.Combine(appPath, "IBCOMMON", User, "aiset.txt");
             File.WriteAllText(setFile, Path.Combine(folder, "settings.json") + Environment.NewLine);
-            ApplicationCommandRunner runner = new ApplicationCommandRunner(appPath, exePath);
             // As the assistant's backup screen: the destination is the device's "AI/Claude" folder.
-            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetName = "IDAIClaudeBkset", sBksetFile = setFile, sDestination = "/D1/AI/Claude", sOpType = "Backup" };
-            BackupRestoreResult up = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, new CommandBuilder(backup).ToString(), 1, User, backup.sBksetName));
+            BackupRestoreResult up = Run(ApplicationCommands.START_BACKUP, new GlobalType.StructParams { sBksetName = "IDAIClaudeBkset", sBksetFile = setFile, sDestination = "/D1/AI/Claude", sOpType = "Backup" }, "IDAIClaudeBkset");
             Assert.False(up.Result, up.Errors);
             Assert.True(up.IsAIOperation);
 
             // As the assistant's restore screen: the profile folder under that folder, in its own restore set file.
-            string restoreList = Path.Combine(appPath, "IBCOMMON", User, "AIRestoreSet_Claude.txt");
-            File.WriteAllText(restoreList, "/D1/AI/Claude/" + folder.Replace('\\', '/').TrimStart('/') + "/", Encoding.Unicode);
-            string dest = Path.Combine(root, "restored");
-            GlobalType.StructParams restore = new GlobalType.StructParams { sUsername = User, sBksetFile = restoreList, sDestination = dest, sOpType = "Restore" };
-            BackupRestoreResult down = runner.Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.START_RESTORE, new CommandBuilder(restore).ToString(), 1, User, "AIRestoreSet_Claude"));
+            BackupRestoreResult down = Restore("AIRestoreSet_Claude", "AIRestoreSet_Claude", "/D1/AI/Claude/" + folder.Replace('\\', '/').TrimStart('/') + "/");
             Assert.False(down.Result, down.Errors);
             Assert.True(down.IsAIOperation);
-            Assert.Contains(Directory.GetFiles(dest, "settings.json", SearchOption.AllDirectories), f => File.ReadAllText(f) == "{}");
+            Assert.Contains(Directory.GetFiles(Path.Combine(root, "restored"), "settings.json", SearchOption.AllDirectories), f => File.ReadAllText(f) == "{}");
         }
 
         [Fact]
         public void BackupRequestForAMissingSetFileFails()
         {
-            GlobalType.StructParams backup = new GlobalType.StructParams { sUsername = User, sBksetFile = Path.Combine(root, "none.txt") };
-            BackupRestoreResult result = new ApplicationCommandRunner(appPath, exePath).Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.Backup, new CommandBuilder(backup).ToString(), 1, User, "x"));
+            BackupRestoreResult result = Run(ApplicationCommands.Backup, new GlobalType.StructParams { sBksetFile = Path.Combine(root, "none.txt") }, "x");
             Assert.True(result.Result);
         }
 

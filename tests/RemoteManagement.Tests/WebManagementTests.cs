@@ -23,20 +23,13 @@ namespace RemoteManagement.Tests
     /// The service's web management against the management-server stand-in on the port the
     /// WebSocketServer setting names, its certificate pinned as the service pins trusted ones.
     /// </summary>
-    public class WebManagementTests : IDisposable
+    public class WebManagementTests : ServiceAppFolder
     {
-        private const string User = "tester";
-        private const string Profile = "prof";
-        private readonly string root, appPath, exePath = AppDomain.CurrentDomain.BaseDirectory;
-        private readonly Util util;
         private readonly Server server;
         private readonly string port;
 
-        public WebManagementTests()
+        public WebManagementTests() : base("webmanage-tests-")
         {
-            root = Path.Combine(Path.GetTempPath(), "webmanage-tests-" + Guid.NewGuid().ToString("N"));
-            appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
-            util = ServiceAppFolder.Create(appPath, exePath, User, Profile);
             port = ResourceDictionary.Resources.GetResource("WebSocketServer").Split(':')[1];
             // One certificate for all runs: made once by the stand-in in the test output folder.
             server = new Server(int.Parse(port), Path.Combine(root, "server"), Path.Combine(exePath, "server.pfx"));
@@ -44,10 +37,10 @@ namespace RemoteManagement.Tests
             ApiTrustCache.Initialize(ProcessRole.Service, true, new[] { server.Certificate.Thumbprint });
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             server.Stop();
-            try { Directory.Delete(root, true); } catch (IOException) { }
+            base.Dispose();
         }
 
         private static void WaitFor(Func<bool> done)
