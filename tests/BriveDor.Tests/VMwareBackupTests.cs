@@ -16,13 +16,7 @@ namespace BriveDor.Tests
 
         public VMwareBackupTests()
         {
-            Environment.SetEnvironmentVariable("VIM25_STANDIN_ROOT", root);
-            string host = Path.Combine(root, Ip);
-            string vmDir = Path.Combine(host, "datastores", "datastore1", "web01");
-            Directory.CreateDirectory(vmDir);
-            File.WriteAllLines(Path.Combine(host, "host.ini"), new[] { "user=" + User, "password=" + Password, "name=VMware ESXi", "version=7.0.3", "apiType=HostAgent" });
-            File.WriteAllLines(Path.Combine(vmDir, "web01.vmx"), new[] { "displayName = \"web01\"", "powerState = \"poweredOn\"", "scsi0:0.fileName = \"web01.vmdk\"" });
-            File.WriteAllBytes(Path.Combine(vmDir, "web01.vmdk"), new byte[4096]);
+            File.WriteAllBytes(Vim25Host.Create(root), new byte[4096]);
         }
 
         public void Dispose()

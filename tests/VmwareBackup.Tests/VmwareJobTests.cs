@@ -17,13 +17,7 @@ public class VmwareJobTests : IDisposable
 
     public VmwareJobTests()
     {
-        Environment.SetEnvironmentVariable("VIM25_STANDIN_ROOT", root);
-        string host = Path.Combine(root, Ip);
-        string vmDir = Path.Combine(host, "datastores", "datastore1", "web01");
-        Directory.CreateDirectory(vmDir);
-        File.WriteAllLines(Path.Combine(host, "host.ini"), new[] { "user=" + User, "password=" + Password, "name=VMware ESXi", "version=7.0.3", "apiType=HostAgent" });
-        File.WriteAllLines(Path.Combine(vmDir, "web01.vmx"), new[] { "displayName = \"web01\"", "numvcpus = \"2\"", "memsize = \"2048\"", "guestOS = \"windows9Server64Guest\"", "powerState = \"poweredOn\"", "scsi0:0.fileName = \"web01.vmdk\"" });
-        vmDisk = Path.Combine(vmDir, "web01.vmdk");
+        vmDisk = Vim25Host.Create(root, "numvcpus = \"2\"", "memsize = \"2048\"", "guestOS = \"windows9Server64Guest\"");
         using (FileStream fs = File.Create(vmDisk))
         {
             fs.SetLength(160 * Mb);
