@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading;
 using BriveDor.ViewModels.EVSOperations;
-using BriveDor.ViewModels.Utility;
 using IDComponent.BackupRestore;
 using IDComponent.Utility;
 using IxteZo.RestoreModel;
@@ -16,28 +15,17 @@ namespace BriveDor.Tests
     /// (Quota.GetQuota after sign-in, VersionHistory for the restore screen's version list). The
     /// account is seeded in the stand-in's layout: &lt;root&gt;/&lt;user&gt;/data and versions.
     /// </summary>
-    public class QuotaVersionJobsTests : IDisposable
+    public class QuotaVersionJobsTests : EngineAccountTests
     {
-        private readonly string user = "qv" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        private readonly string root = Path.Combine(Path.GetTempPath(), "brivedor-qv-" + Guid.NewGuid().ToString("N"));
-        private readonly Util util = new Util();
-        private readonly string previousUser = string.Empty;
-
-        public QuotaVersionJobsTests()
+        public QuotaVersionJobsTests() : base("qv")
         {
-            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", root);
             Environment.SetEnvironmentVariable("IDEVSUTIL_TOTAL_QUOTA", "1048576");
-            util.ReadUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", ref previousUser);
-            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", user);
-            CurrentUserData.Username = user;
-            CurrentUserData.Password = "secret";
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Environment.SetEnvironmentVariable("IDEVSUTIL_TOTAL_QUOTA", null);
-            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", previousUser);
-            try { Directory.Delete(root, true); } catch (IOException) { }
+            base.Dispose();
         }
 
         private void Stored(string relative, int bytes)

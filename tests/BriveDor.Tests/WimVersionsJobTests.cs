@@ -19,26 +19,10 @@ namespace BriveDor.Tests
     /// under Mono, so the test lists the location as their AuthList does, maps it through the same
     /// WimlibConfigHelper.ToVersionList, and deletes through the same Delete call.
     /// </summary>
-    public class WimVersionsJobTests : IDisposable
+    public class WimVersionsJobTests : EngineAccountTests
     {
-        private readonly string user = "wv" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        private readonly string root = Path.Combine(Path.GetTempPath(), "brivedor-wv-" + Guid.NewGuid().ToString("N"));
-        private readonly Util util = new Util();
-        private readonly string previousUser = string.Empty;
-
-        public WimVersionsJobTests()
+        public WimVersionsJobTests() : base("wv")
         {
-            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", root);
-            util.ReadUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", ref previousUser);
-            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", user);
-            CurrentUserData.Username = user;
-            CurrentUserData.Password = "secret";
-        }
-
-        public void Dispose()
-        {
-            util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", previousUser);
-            try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
         /// <summary>The versions of /pc1 as LoadWimVersions fills WimVersions (AuthList.GetAuthlistData with WimlibLocalTreeview).</summary>
