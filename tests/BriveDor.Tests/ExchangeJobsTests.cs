@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BriveDor.ViewModels.ServerBackup.BrickExchange;
 using BriveDor.ViewModels.ServerBackup.ExchangeServer;
 using IDComponent;
@@ -19,11 +18,6 @@ namespace BriveDor.Tests
     public class ExchangeJobsTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "exch-" + Guid.NewGuid().ToString("N"));
-
-        static ExchangeJobsTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
-        }
 
         public void Dispose()
         {

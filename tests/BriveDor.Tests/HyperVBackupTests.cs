@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BriveDor.ViewModels.ServerBackup.Hyperv;
 using IDComponent;
 using IDComponent.TCP;
@@ -13,11 +12,6 @@ namespace BriveDor.Tests
     // The Hyper-V backup tab against the folder host stand-in (stubs/HyperVHost).
     public class HyperVBackupTests
     {
-        static HyperVBackupTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
-        }
-
         private static string NewHostWithVm(string name)
         {
             string host = Path.Combine(Path.GetTempPath(), "hvhost_" + Path.GetRandomFileName());

@@ -14,14 +14,10 @@ namespace BriveDor.Tests
 {
     public class ServerBackupRequestTests
     {
-        static ServerBackupRequestTests()
-        {
-            // the service's TCP server on a free port, as the TCP tests start it
-            RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
-        }
-
+        /// <summary>The command sendRequest makes reach the service's TCP server (on a free port, as the TCP tests start it).</summary>
         internal static ApplicationCommand Capture(Func<bool> sendRequest)
         {
+            RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
             ApplicationCommand atService = null;
             TCPIP.Instance.ApplicationCommandProcessor = (profile, command) =>
             {
