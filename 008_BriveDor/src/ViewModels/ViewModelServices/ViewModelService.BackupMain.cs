@@ -24,8 +24,6 @@ namespace BriveDor.ViewModels.ViewModelServices
         public event Action PostLogoutevent;
         /// <summary>Raised with whether the account is of the kind that has no express backup.</summary>
         public event Action<bool> UpdateVisibilityForMicrocentreAccountEvent;
-        /// <summary>Raised when a backup starts or ends: the screens that show schedules read them again.</summary>
-        public event Action<bool> RefreshSchedule;
         /// <summary>Asks the sync engine to stop (the device was deleted from the account).</summary>
         public event Action StopSync;
 
@@ -44,7 +42,6 @@ namespace BriveDor.ViewModels.ViewModelServices
 
         public void RaiseRefreshSchedule(bool value)
         {
-            RefreshSchedule?.Invoke(value);
             SchedulerChanged?.Invoke();
         }
     }
