@@ -24,7 +24,7 @@ namespace BriveDor.ViewModels.Backup
     public partial class BackupGridViewModel : BriveDor.ViewModels.BaseViewModels.BaseViewModel
     {
         /// <summary>
-        /// Starts the backup operation for the current backup type (BackupNow() and StartLocalBackup call it).
+        /// Starts the backup operation for the current backup type.
         /// </summary>
         private async void BackupNow(string destinationPath, bool isScheduled = false)
         {

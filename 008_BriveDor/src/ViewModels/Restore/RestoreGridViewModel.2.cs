@@ -716,7 +716,7 @@ namespace BriveDor.ViewModels.Restore
 
         #region "Restore Set methods"
 
-        internal List<string> GetRestoreSetList()
+        private List<string> GetRestoreSetList()
         {
             List<string> lstBkSetData = new List<string>();
             try

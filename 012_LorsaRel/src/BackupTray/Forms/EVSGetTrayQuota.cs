@@ -70,6 +70,7 @@ namespace BackupTray.Forms
             strucRename = new GlobalType.RenameDetail();
             strucOptType = new GlobalType.OperationTypes();
 
+            Parser objParse = new Parser();
             // This local shadows the objUtil field. Both are built from the same paths, and
             // EVSExecute and the helpers use the field.
             Util objUtil = new Util(sAppPath, sExePath);

@@ -262,7 +262,7 @@ namespace BriveDor.Views.UserControls.Settings
 
                 currentBorder = parent;
 
-                // Editing is allowed only when IsExcludeLocked is true. When it is false, the box
+                // Editing is allowed only when IsExcludeLocked is false. When it is true, the box
                 // stays read-only and its border is hidden.
                 if (vm.prefLockSettings_Instance.IsExcludeLocked)
                 {
