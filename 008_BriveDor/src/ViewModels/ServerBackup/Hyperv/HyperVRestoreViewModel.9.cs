@@ -112,7 +112,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                         IsSuccess = true
                     };
 
-                    // The helper call blocks, so it runs on a pool thread to keep the UI
+                    // The helper call is awaited, so the UI stays
                     // responsive.
                     TaskResults taskResult = await executeThread.ThreadInterfaceAsync(GlobalOp, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), false);
                     if (taskResult.isExecuted & string.IsNullOrEmpty(taskResult.errors))
