@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.IO;
 using System.Data;
 using System.Data.SqlClient;
@@ -17,10 +16,9 @@ namespace SQLWrapperdll
         private bool nchkcancel;
         private bool nrestore;
         private string sApploc = "";
-        [DllImport("kernel32.dll")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
-        [DllImport("kernel32.dll")]
-        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+        // INI files through IDComponent's own reader and writer (no kernel32 profile API under Mono)
+        private static long WritePrivateProfileString(string section, string key, string val, string filePath) => IDComponent.Utility.Util.WriteIniValue(filePath, section, key, val) ? 1 : 0;
+        private static int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath) => retVal.Clear().Append(IDComponent.Utility.Util.ReadIniValue(filePath, section, key) ?? def).Length;
        
         /// <summary>
         /// To get if the Databases are backup size
@@ -970,7 +968,7 @@ namespace SQLWrapperdll
         {
             try
             {
-                ProcessStartInfo procstart = new ProcessStartInfo(executablepath, cmdlineargs);
+                ProcessStartInfo procstart = new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs);
                 procstart.UseShellExecute = false;
                 procstart.ErrorDialog = false;
                 procstart.CreateNoWindow = true;
@@ -1004,7 +1002,7 @@ namespace SQLWrapperdll
         {
             try
             {
-                ProcessStartInfo procstart = new ProcessStartInfo(executablepath, cmdlineargs);
+                ProcessStartInfo procstart = new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs);
                 procstart.UseShellExecute = false;
                 procstart.ErrorDialog = false;
                 procstart.CreateNoWindow = true;
