@@ -18,7 +18,7 @@ namespace BrimeRel.Tests
     /// </summary>
     public class ServiceRepliesTests
     {
-        private static AdvanceBackupResponse Ask(TCPMessage request, AdvanceCommands command)
+        internal static AdvanceBackupResponse Ask(TCPMessage request, AdvanceCommands command)
         {
             string exePath = AppDomain.CurrentDomain.BaseDirectory;
             ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
