@@ -42,7 +42,7 @@ namespace SQLWrapperdll
                 string strConnectionInfo = "";
                 if ( username.Length >= 1 && password.Length >= 1 )
                 {
-                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2};Integrated Security=SSPI", servername, username, password);
+                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2}", servername, username, password);
                     writetrace("Connection string with username  " + username, sApploc);
                 }
                 else
@@ -268,7 +268,7 @@ namespace SQLWrapperdll
                 string strConnectionInfo = "";                
                 if ( username.Length >= 1 && password.Length >= 1 )
                 {
-                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2};Integrated Security=SSPI", servername, username, password);
+                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2}", servername, username, password);
                     writetrace("Connection string with username  " + username, sApploc);
                 }
                 else
@@ -372,7 +372,7 @@ namespace SQLWrapperdll
                 string strConnectionInfo = "";
                 if ( username.Length >= 1 && password.Length >= 1 )
                 {
-                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2};Integrated Security=SSPI", servername, username, password);
+                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2}", servername, username, password);
                     writetrace("Connection string with username  " + username, sApploc);
                 }
                 else
@@ -455,7 +455,7 @@ namespace SQLWrapperdll
                 
                 if ( username.Length >= 1 && password.Length >= 1 )
                 {
-                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2};Integrated Security=SSPI", servername, username, password);
+                    strConnectionInfo = string.Format("server={0};uid={1};pwd={2}", servername, username, password);
                     writetrace("Connection string with username  " + username, sApploc);
                 }
                 else
@@ -968,7 +968,7 @@ namespace SQLWrapperdll
         {
             try
             {
-                ProcessStartInfo procstart = new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs);
+                ProcessStartInfo procstart = new ProcessStartInfo(IDComponent.Utility.Util.FixPath(executablepath.Trim('"')), cmdlineargs);
                 procstart.UseShellExecute = false;
                 procstart.ErrorDialog = false;
                 procstart.CreateNoWindow = true;
@@ -1002,7 +1002,7 @@ namespace SQLWrapperdll
         {
             try
             {
-                ProcessStartInfo procstart = new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs);
+                ProcessStartInfo procstart = new ProcessStartInfo(IDComponent.Utility.Util.FixPath(executablepath.Trim('"')), cmdlineargs);
                 procstart.UseShellExecute = false;
                 procstart.ErrorDialog = false;
                 procstart.CreateNoWindow = true;
