@@ -23,7 +23,7 @@ namespace BrimeRel.Tests
     /// </summary>
     public class SqlServerJobsTests : ServiceAppFolder
     {
-        private readonly string bkp, pathFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IBLocalAppPath.txt");
+        private readonly string bkp, data, pathFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IBLocalAppPath.txt");
         private readonly TdsServer server;
         private readonly List<TCPMessage> received = new List<TCPMessage>();
 
@@ -31,7 +31,7 @@ namespace BrimeRel.Tests
 
         public SqlServerJobsTests() : base("sqljobs-")
         {
-            string data = Path.Combine(root, "host");
+            data = Path.Combine(root, "host");
             bkp = Path.Combine(root, "bkp");
             Directory.CreateDirectory(data);
             Directory.CreateDirectory(bkp);
@@ -68,8 +68,11 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void BackedUpDatabaseIsRestoredUnderANewName()
+        public void BackedUpDatabaseIsRestoredWithItsDifferentialUnderANewName()
         {
+            Assert.Equal("Success", Backup("Secret1"));
+            // the job's next run is a differential backup (into Sales.linc beside the full dump), restored after it
+            File.WriteAllBytes(Path.Combine(data, "Sales.mdf"), Enumerable.Repeat((byte)8, 8192).ToArray());
             Assert.Equal("Success", Backup("Secret1"));
             string dump = Util.FixPath(bkp + "\\" + Source + "\\Sales\\[Sales].dmp");
             Assert.True(File.Exists(dump));
@@ -101,7 +104,7 @@ namespace BrimeRel.Tests
 
                 Assert.True(Await<AdvanceBackupResponse>(r => r.CommandType == AdvanceCommands.ProductKeyValidation).IsSuccess);
                 Assert.NotNull(Await<ProgressResponse>(p => p.OpType == OpType.RestoreBrivedor && p.Contents == "PrecopySQL::mDmpName=" + dump + "|sStatus=100%"));
-                Assert.Equal(7, File.ReadAllBytes(Path.Combine(folder, "SalesCopy.mdf"))[100]);
+                Assert.Equal(8, File.ReadAllBytes(Path.Combine(folder, "SalesCopy.mdf"))[100]);
             }
             finally
             {
