@@ -144,9 +144,10 @@ namespace SqlServerHost
                 if (results.Count == 0 && !rpc)
                     t.Done(0xFD, 0, 0);
                 if (rpc)
+                {
                     t.ReturnStatus(0);
-                if (rpc)
                     t.Done(0xFE, 0, 0);
+                }
             }
             catch (SqlError e)
             {
