@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -12,6 +13,7 @@ using System.Threading;
 using System.Web.Script.Serialization;
 
 using BriveDor.DiskImageBackup;
+using IDComponent.AdvanceBackup.SQLUserDefinedTypes;
 using IDComponent.Utility;
 
 namespace BrimeRel
@@ -724,7 +726,7 @@ namespace BrimeRel
             {
                 // the screen lists a dump with what the server reads in it; its server and sign-in serve the SQL_RESTORE that follows
                 sqlRestoreLogin = (IDComponent.TCP.SQLParseDMP)message;
-                IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails dump;
+                DMPDetails dump;
                 bool read = ReadSQLDump(sqlRestoreLogin, out dump);
                 response = new IDComponent.TCP.AdvanceBackupResponse(IDComponent.TCP.AdvanceCommands.GetDMPDetails, read, read ? (object)dump : null);
             }
@@ -755,37 +757,32 @@ namespace BrimeRel
 
         private IDComponent.TCP.SQLParseDMP sqlRestoreLogin;
 
-        private static System.Data.SqlClient.SqlConnection SQLConnection(string server, string user, string password)
-        {
-            System.Data.SqlClient.SqlConnectionStringBuilder csb = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = server, IntegratedSecurity = string.IsNullOrEmpty(user) };
-            if (!csb.IntegratedSecurity)
-            {
-                csb.UserID = user;
-                csb.Password = password;
-            }
-            return new System.Data.SqlClient.SqlConnection(csb.ConnectionString);
-        }
-
         /// <summary>
         /// The dump's database (bracketed) and its data and log files, as the server reads them from the dump; the
         /// restore goes by default to the same database and files.
         /// </summary>
-        private bool ReadSQLDump(IDComponent.TCP.SQLParseDMP parse, out IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails dump)
+        private bool ReadSQLDump(IDComponent.TCP.SQLParseDMP parse, out DMPDetails dump)
         {
-            dump = new IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails { sDMPName = parse.DMPFile };
+            dump = new DMPDetails { sDMPName = parse.DMPFile };
             try
             {
-                using (System.Data.SqlClient.SqlConnection sql = SQLConnection(parse.Server, parse.UserName, parse.Password))
-                using (System.Data.SqlClient.SqlCommand header = new System.Data.SqlClient.SqlCommand("RESTORE HEADERONLY FROM DISK = @file", sql))
-                using (System.Data.SqlClient.SqlCommand files = new System.Data.SqlClient.SqlCommand("RESTORE FILELISTONLY FROM DISK = @file", sql))
+                SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder { DataSource = parse.Server, IntegratedSecurity = string.IsNullOrEmpty(parse.UserName) };
+                if (!csb.IntegratedSecurity)
+                {
+                    csb.UserID = parse.UserName;
+                    csb.Password = parse.Password;
+                }
+                using (SqlConnection sql = new SqlConnection(csb.ConnectionString))
+                using (SqlCommand header = new SqlCommand("RESTORE HEADERONLY FROM DISK = @file", sql))
+                using (SqlCommand files = new SqlCommand("RESTORE FILELISTONLY FROM DISK = @file", sql))
                 {
                     header.Parameters.AddWithValue("@file", Util.FixPath(parse.DMPFile));
                     files.Parameters.AddWithValue("@file", Util.FixPath(parse.DMPFile));
                     sql.Open();
-                    using (System.Data.SqlClient.SqlDataReader r = header.ExecuteReader())
+                    using (SqlDataReader r = header.ExecuteReader())
                         if (r.Read())
                             dump.sRstDataBaseName = "[" + r["DatabaseName"] + "]";
-                    using (System.Data.SqlClient.SqlDataReader r = files.ExecuteReader())
+                    using (SqlDataReader r = files.ExecuteReader())
                         while (r.Read())
                         {
                             if (r["Type"].ToString() == "L")
@@ -813,10 +810,10 @@ namespace BrimeRel
             bool restoredAll = true;
             try
             {
-                List<IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails> dumps;
+                List<DMPDetails> dumps;
                 using (Stream stream = File.OpenRead(Util.FixPath(listFile)))
-                    dumps = (List<IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
-                foreach (IDComponent.AdvanceBackup.SQLUserDefinedTypes.DMPDetails dump in dumps)
+                    dumps = (List<DMPDetails>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
+                foreach (DMPDetails dump in dumps)
                 {
                     SendSQLRestoreProgress(user, profile, dump.sDMPName, "0%");
                     string file = Util.FixPath(dump.sDMPName), folder = Path.GetDirectoryName(file);
