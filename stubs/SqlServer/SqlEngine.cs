@@ -136,7 +136,17 @@ namespace SqlServerHost
                 }
                 if ((m = Regex.Match(s, "^restore (filelistonly|headeronly) from disk ?= ?" + V + "$", RegexOptions.IgnoreCase)).Success)
                     return new List<Table> { ReadBackup(Value(m.Groups[2].Value, args), m.Groups[1].Value.ToLowerInvariant() == "headeronly", null) };
-                if ((m = Regex.Match(s, "^restore database " + V + " from disk ?= ?" + V + "(?: with (.+))?$", RegexOptions.IgnoreCase)).Success)
+                if ((m = Regex.Match(s, "^restore database " + V + " with recovery$", RegexOptions.IgnoreCase)).Success)
+                {
+                    // a database left restoring (NORECOVERY) comes online
+                    Db db = dbs.FirstOrDefault(d => d.Name.Equals(Value(m.Groups[1].Value, args), StringComparison.OrdinalIgnoreCase));
+                    if (db == null)
+                        throw new SqlError(911, "Database '" + Value(m.Groups[1].Value, args) + "' does not exist. Make sure that the name is entered correctly.");
+                    db.State = "ONLINE";
+                    Save();
+                    return new List<Table>();
+                }
+                if ((m = Regex.Match(s, "^restore (?:database|log) " + V + " from disk ?= ?" + V + "(?: with (.+))?$", RegexOptions.IgnoreCase)).Success)
                 {
                     Restore(Value(m.Groups[1].Value, args), Value(m.Groups[2].Value, args), m.Groups[3].Value, args);
                     return new List<Table>();
@@ -239,7 +249,9 @@ namespace SqlServerHost
             Db db = dbs.FirstOrDefault(d => d.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
             if (Convert.ToInt32(head.Rows[0][1]) != 1 && (db == null || db.State != "RESTORING"))
                 throw new SqlError(3117, "The log or differential backup cannot be restored because no files are ready to rollforward.");
-            string[] paths = list.Rows.Select(r => move.ContainsKey((string)r[0]) ? Path.GetFullPath(move[(string)r[0]]) : (string)r[1]).ToArray();
+            // a differential or log backup goes onto the restoring database's own files unless moved
+            bool onto = Convert.ToInt32(head.Rows[0][1]) != 1;
+            string[] paths = list.Rows.Select((r, i) => move.ContainsKey((string)r[0]) ? Path.GetFullPath(move[(string)r[0]]) : onto ? FullPath(i == 0 ? db.Data : db.Log) : (string)r[1]).ToArray();
             foreach (Db other in dbs.Where(d => d != db))
                 foreach (string path in paths.Where(p => p == FullPath(other.Data) || p == FullPath(other.Log)))
                     throw new SqlError(1834, "The file '" + path + "' cannot be overwritten. It is being used by database '" + other.Name + "'.");

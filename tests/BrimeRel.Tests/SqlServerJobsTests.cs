@@ -53,7 +53,7 @@ namespace BrimeRel.Tests
         /// <summary>Runs the backup job as the main app leaves it in the advanced command file; gives the database's BackupStatus.</summary>
         private string Backup(string password)
         {
-            string args = Source + "\bsa\b" + password + "\b" + bkp + "\bdiff\b\bfalse\bSQLSet\b" + User + "||Sales\b";
+            string args = Source + "\bsa\b" + password + "\b" + bkp + "\binc\b\bfalse\bSQLSet\b" + User + "||Sales\b";
             File.WriteAllText(Path.Combine(appPath, "IBCOMMON", ResourceDictionary.Resources.GetResource("admadv")), "1\n" + args + "\nterm_adv.txt\nSQL Server\n", Encoding.Unicode);
             typeof(AdvMonitor).GetMethod("StartAdvBackup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new AdvMonitor(appPath, exePath), null);
             string status = string.Empty;
@@ -68,10 +68,10 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void BackedUpDatabaseIsRestoredWithItsDifferentialUnderANewName()
+        public void BackedUpDatabaseIsRestoredWithItsLogBackupUnderANewName()
         {
             Assert.Equal("Success", Backup("Secret1"));
-            // the job's next run is a differential backup (into Sales.linc beside the full dump), restored after it
+            // the incremental job's next run is a log backup (into Sales.linc beside the full dump), restored after it
             File.WriteAllBytes(Path.Combine(data, "Sales.mdf"), Enumerable.Repeat((byte)8, 8192).ToArray());
             Assert.Equal("Success", Backup("Secret1"));
             string dump = Util.FixPath(bkp + "\\" + Source + "\\Sales\\[Sales].dmp");
