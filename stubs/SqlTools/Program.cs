@@ -35,10 +35,13 @@ namespace SqlTools
             bool recovery = Line(15) == "Recovery";
             try
             {
-                string connection = Line(3).Length > 0
-                    ? string.Format("server={0};uid={1};pwd={2}", Line(1), Line(3), Line(4))
-                    : string.Format("server={0};Integrated Security=SSPI", Line(1));
-                using (SqlConnection sql = new SqlConnection(connection))
+                SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder { DataSource = Line(1), IntegratedSecurity = Line(3).Length == 0 };
+                if (!csb.IntegratedSecurity)
+                {
+                    csb.UserID = Line(3);
+                    csb.Password = job.Length > 4 ? job[4] : string.Empty;
+                }
+                using (SqlConnection sql = new SqlConnection(csb.ConnectionString))
                 {
                     sql.InfoMessage += (s, e) => Output(e.Message);
                     sql.Open();
