@@ -20,5 +20,6 @@ namespace BackupTray
         public string fTotleft = string.Empty;
         public string fTotalQuota = string.Empty;
         public string fUsedQuota = string.Empty;
+        public string fBkupstart = string.Empty;
     }
 }

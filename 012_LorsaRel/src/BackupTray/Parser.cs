@@ -31,6 +31,7 @@ namespace BackupTray
             attribs.fTrfrate = Value(item, "trfrate", attribs.fTrfrate);
             attribs.fUserName = Value(item, "username", attribs.fUserName);
             attribs.fBackUpsetName = Value(item, "bkset", attribs.fBackUpsetName);
+            attribs.fBkupstart = Value(item, "bkupstart", attribs.fBkupstart);
             return true;
         }
 

@@ -1,3 +1,4 @@
+using BackupTray;
 using IDComponent;
 using IDComponent.Scheduler;
 using IDComponent.TCP;
