@@ -100,9 +100,9 @@ namespace WebService
                 if (path.EndsWith("/evs/createBucket"))
                     return CreateBucket(form);
                 if (path.EndsWith("/evs/adoptBucket"))
-                    return AdoptBucket(form);
+                    return AdoptBucket(form, false);
                 if (path.EndsWith("/evs/updateBucketName"))
-                    return RenameBucket(form);
+                    return AdoptBucket(form, true);
                 if (path.StartsWith("/cgi-bin/"))
                     return form["pwd"] != null ? LoginCgi(form) : LookupEmail(form["username"]);
                 if (path == "/api/token" || path == "/api/admintoken")
@@ -239,7 +239,8 @@ namespace WebService
             return data["buckets"].Children<JObject>().FirstOrDefault(b => (string)b["owner"] == (string)account["username"] && (string)b["device_id"] == id);
         }
 
-        private string AdoptBucket(NameValueCollection form)
+        /// <summary>Adopts a bucket (new nick name, os and uid) or, with rename, only renames it.</summary>
+        private string AdoptBucket(NameValueCollection form, bool rename)
         {
             JObject account = SignedIn(form);
             if (account == null)
@@ -247,24 +248,14 @@ namespace WebService
             JObject bucket = OwnBucket(account, form["device_id"]);
             if (bucket == null)
                 return Item("ERROR", "OperationFailed", new KeyValuePair<string, string>[0]);
-            bucket["nick_name"] = (form["nick_name"] ?? (string)bucket["nick_name"]).Trim().ToUpperInvariant();
-            bucket["os"] = form["os"] ?? (string)bucket["os"];
-            bucket["uid"] = form["uid_local"] ?? (string)bucket["uid"];
+            bucket["nick_name"] = (form["nick_name"] ?? (rename ? string.Empty : (string)bucket["nick_name"])).Trim().ToUpperInvariant();
+            if (!rename)
+            {
+                bucket["os"] = form["os"] ?? (string)bucket["os"];
+                bucket["uid"] = form["uid_local"] ?? (string)bucket["uid"];
+            }
             Save();
-            return Item("SUCCESS", "bucket adopted", BucketAttributes(bucket));
-        }
-
-        private string RenameBucket(NameValueCollection form)
-        {
-            JObject account = SignedIn(form);
-            if (account == null)
-                return Item("ERROR", "IDPWDNotMatch", new KeyValuePair<string, string>[0]);
-            JObject bucket = OwnBucket(account, form["device_id"]);
-            if (bucket == null)
-                return Item("ERROR", "OperationFailed", new KeyValuePair<string, string>[0]);
-            bucket["nick_name"] = (form["nick_name"] ?? string.Empty).Trim().ToUpperInvariant();
-            Save();
-            return Item("SUCCESS", "bucket renamed", BucketAttributes(bucket));
+            return Item("SUCCESS", rename ? "bucket renamed" : "bucket adopted", BucketAttributes(bucket));
         }
 
         /// <summary>The login CGI: "SUCCESS:token" for a valid user and password.</summary>
