@@ -23,86 +23,72 @@ namespace IDComponent.Tcp.Tests
 
     public class TcpTests : IClassFixture<TcpServerFixture>
     {
-        [Fact]
-        public void CommandFromClientReachesServiceHandlerWithItsFields()
+        /// <summary>Sends, then waits for the first message of type T that match accepts at the receiving side.</summary>
+        private static T Receive<T>(Action<MessageReceivedEventHandler> subscribe, Action<MessageReceivedEventHandler> unsubscribe, Func<T, bool> match, Action send) where T : TCPMessage
         {
-            PauseCommand received = null;
+            T received = null;
             MessageReceivedEventHandler handler = (sender, message) =>
             {
-                if (message is PauseCommand pause && pause.UserName == "alice")
+                if (message is T typed && match(typed))
                 {
-                    received = pause;
+                    received = typed;
                 }
             };
-            TCPIP.Instance.MessageReceived += handler;
+            subscribe(handler);
             try
             {
-                TCPClientWrapper.Instance.SendMessage(new PauseCommand(PauseType.PauseSchedulerBackup, "alice", "1"));
-                Assert.NotNull(Await(() => received));
-                Assert.Equal(PauseType.PauseSchedulerBackup, received.Pausetype);
-                Assert.Equal("1", received.Contents);
-                Assert.Equal(Environment.UserName, received.ProfileName);
+                send();
+                return Await(() => received);
             }
             finally
             {
-                TCPIP.Instance.MessageReceived -= handler;
+                unsubscribe(handler);
             }
+        }
+
+        [Fact]
+        public void CommandFromClientReachesServiceHandlerWithItsFields()
+        {
+            PauseCommand received = Receive<PauseCommand>(h => TCPIP.Instance.MessageReceived += h, h => TCPIP.Instance.MessageReceived -= h, pause => pause.UserName == "alice",
+                () => TCPClientWrapper.Instance.SendMessage(new PauseCommand(PauseType.PauseSchedulerBackup, "alice", "1")));
+            Assert.NotNull(received);
+            Assert.Equal(PauseType.PauseSchedulerBackup, received.Pausetype);
+            Assert.Equal("1", received.Contents);
+            Assert.Equal(Environment.UserName, received.ProfileName);
         }
 
         [Fact]
         public void ProgressFromServiceReachesClient()
         {
-            ProgressResponse received = null;
-            MessageReceivedEventHandler handler = (sender, message) =>
-            {
-                if (message is ProgressResponse progress && progress.UserName == "bob")
-                {
-                    received = progress;
-                }
-            };
-            TCPClientWrapper.Instance.MessageReceived += handler;
-            try
+            ProgressResponse received = Receive<ProgressResponse>(h => TCPClientWrapper.Instance.MessageReceived += h, h => TCPClientWrapper.Instance.MessageReceived -= h, progress => progress.UserName == "bob", () =>
             {
                 Assert.NotNull(Await(() => TCPClientWrapper.Instance.IsConnected ? "up" : null));
                 // The server learns the client's profile from its first message.
                 TCPClientWrapper.Instance.SendMessage(new TCPCommand(Commands.TrayCommand, "TRAY"));
                 Thread.Sleep(200);
                 TCPIP.Instance.SendMessage(new ProgressResponse("", (int)ProgressType.Backup + "::<item desc=\"x\"/>", OpType.BkpScheduled, "bob", "set1"));
-                Assert.NotNull(Await(() => received));
-                Assert.Equal(OpType.BkpScheduled, received.OpType);
-                Assert.Equal(ProgressType.Backup, (ProgressType)Enum.Parse(typeof(ProgressType), received.Contents.Split(new[] { "::" }, StringSplitOptions.None)[0]));
-            }
-            finally
-            {
-                TCPClientWrapper.Instance.MessageReceived -= handler;
-            }
+            });
+            Assert.NotNull(received);
+            Assert.Equal(OpType.BkpScheduled, received.OpType);
+            Assert.Equal(ProgressType.Backup, (ProgressType)Enum.Parse(typeof(ProgressType), received.Contents.Split(new[] { "::" }, StringSplitOptions.None)[0]));
         }
 
         [Fact]
         public void ApplicationCommandIsRunAndItsResultReachesClient()
         {
-            BackupRestoreResult received = null;
-            MessageReceivedEventHandler handler = (sender, message) =>
-            {
-                if (message is BackupRestoreResult result && result.UserName == "carol")
-                {
-                    received = result;
-                }
-            };
             TCPIP.Instance.ApplicationCommandProcessor = (profile, command) =>
                 new BackupRestoreResult(command.CommandLine != "run-set-1", string.Empty, string.Empty, "Backup", false, false, command.UserName, false);
-            TCPClientWrapper.Instance.MessageReceived += handler;
             try
             {
-                TCPClientWrapper.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, "run-set-1", 42, "carol", "set1"));
-                Assert.NotNull(Await(() => received));
+                BackupRestoreResult received = Receive<BackupRestoreResult>(h => TCPClientWrapper.Instance.MessageReceived += h, h => TCPClientWrapper.Instance.MessageReceived -= h, result => result.UserName == "carol",
+                    () => TCPClientWrapper.Instance.SendMessage(new ApplicationCommand("MAINUI", ApplicationCommands.START_BACKUP, "run-set-1", 42, "carol", "set1")));
+                Assert.NotNull(received);
                 Assert.False(received.Result);
                 Assert.Equal("set1", received.BackupSetName);
                 Assert.Equal(MessageType.BACKUP_RESTORE_RESULT, received.Type);
             }
             finally
             {
-                TCPClientWrapper.Instance.MessageReceived -= handler;
                 TCPIP.Instance.ApplicationCommandProcessor = null;
             }
         }
