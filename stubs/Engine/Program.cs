@@ -191,25 +191,23 @@ namespace EngineStub
 
         internal static void Record(string plain, params string[] attributes)
         {
-            if (!xml)
-            {
-                Console.WriteLine(plain);
-                return;
-            }
-            StringBuilder sb = new StringBuilder("<item");
-            for (int i = 0; i + 1 < attributes.Length; i += 2)
-                sb.Append(" " + attributes[i] + "=\"" + SecurityElement.Escape(attributes[i + 1]) + "\"");
-            Console.WriteLine(sb.Append("/>").ToString());
+            Write("<item", plain, attributes);
         }
 
         internal static void Tree(string plain, params string[] attributes)
+        {
+            Write("<tree message=\"SUCCESS\"", plain, attributes);
+        }
+
+        /// <summary>The plain line, or with --xml-output one element: head, then the name/value pairs as attributes.</summary>
+        private static void Write(string head, string plain, string[] attributes)
         {
             if (!xml)
             {
                 Console.WriteLine(plain);
                 return;
             }
-            StringBuilder sb = new StringBuilder("<tree message=\"SUCCESS\"");
+            StringBuilder sb = new StringBuilder(head);
             for (int i = 0; i + 1 < attributes.Length; i += 2)
                 sb.Append(" " + attributes[i] + "=\"" + SecurityElement.Escape(attributes[i + 1]) + "\"");
             Console.WriteLine(sb.Append("/>").ToString());
