@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using AdvanceBackup;
 using AdvanceBackup.SQLServer;
@@ -22,10 +20,7 @@ namespace AdvanceBackup.Tests
         // The service side: answers a SQL Server login with the instance's databases.
         private static SQLLoginCommand StartService()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            TCPServer.Port = Loopback.FreePort();
             TCPIP.Instance.Start();
             var received = new SQLLoginCommand();
             TCPIP.Instance.MessageReceived += (sender, message) =>

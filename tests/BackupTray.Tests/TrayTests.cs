@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -25,10 +23,7 @@ namespace BackupTray.Tests
 
         public TrayFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            TCPServer.Port = Loopback.FreePort();
             TCPIP.Instance.Start();
             ManualResetEvent ready = new ManualResetEvent(false);
             ui = new Thread(() =>

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using IDComponent.Connect;
@@ -10,19 +9,10 @@ namespace IDComponent.Tcp.Tests
 {
     public class HttpConnectTests
     {
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         [Fact]
         public async Task PostReachesLocalListenerAndReturnsItsAnswer()
         {
-            int port = FreePort();
+            int port = Loopback.FreePort();
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
@@ -54,7 +44,7 @@ namespace IDComponent.Tcp.Tests
         {
             string reply;
             bool ok = new HttpConnect(Path.GetTempPath(), Path.GetTempPath())
-                .ExecutePost("127.0.0.1:" + FreePort(), "/evs/validateAccount?", "uid=demo", false, "POST", out reply, "application/x-www-form-urlencoded", false);
+                .ExecutePost("127.0.0.1:" + Loopback.FreePort(), "/evs/validateAccount?", "uid=demo", false, "POST", out reply, "application/x-www-form-urlencoded", false);
             Assert.False(ok);
             Assert.Equal("sendfailure", reply);
         }

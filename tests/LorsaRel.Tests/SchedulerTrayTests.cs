@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using IDComponent;
 using IDComponent.TCP;
 using LorsaRel.ViewModels.Utility;
@@ -14,10 +12,7 @@ namespace LorsaRel.Tests
     {
         static SchedulerTrayTests()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            TCPServer.Port = Loopback.FreePort();
             TCPIP.Instance.Start();
         }
 

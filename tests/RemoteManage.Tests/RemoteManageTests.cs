@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -42,10 +40,7 @@ namespace RemoteManage.Tests
                 if (!serverStarted)
                 {
                     // A free port, shared by the server and the tool's client in this process.
-                    var probe = new TcpListener(IPAddress.Loopback, 0);
-                    probe.Start();
-                    TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                    probe.Stop();
+                    TCPServer.Port = Loopback.FreePort();
                     TCPIP.Instance.Start();
                     serverStarted = true;
                 }
