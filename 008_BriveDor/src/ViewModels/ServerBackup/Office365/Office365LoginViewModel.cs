@@ -8,6 +8,7 @@ namespace BriveDor.ViewModels.ServerBackup.Office365
         private bool adminMessageVisible;
         private bool isOffice365LoginViewVisible = true;
         private string userName;
+        private string tenantId;
 
         /// <summary>Asks the sign-in page to start the consent flow again.</summary>
         public event EventHandler OnLogin;
@@ -28,6 +29,13 @@ namespace BriveDor.ViewModels.ServerBackup.Office365
         {
             get { return userName; }
             set { SetProperty(ref userName, value); }
+        }
+
+        /// <summary>The consenting tenant, which signs the admin in as the password does.</summary>
+        public string TenantId
+        {
+            get { return tenantId; }
+            set { SetProperty(ref tenantId, value); }
         }
     }
 }

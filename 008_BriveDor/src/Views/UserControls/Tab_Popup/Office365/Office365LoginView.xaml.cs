@@ -390,6 +390,9 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Office365
                     // sees only these plain forms.
                     SecureFile.WriteAllText(CurrentUserData.AppPath + @"\IBCOMMON\" + "user.txt", userName);
                     SecureFile.WriteAllText(CurrentUserData.AppPath + @"\IBCOMMON\" + "tenant.txt", url);
+                    // The restore tab signs in with the same bare values.
+                    Office365LoginVM.UserName = userName;
+                    Office365LoginVM.TenantId = url;
 
                     // Sent only after both files are rewritten, so the backup service can read the
                     // tenant and user from them when it logs in.
