@@ -28,8 +28,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
 
         public RelayCommand ExchangeBrickBackupNowCommand { get; set; }
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         public bool ExchangeBrickLevelBackup { get; set; }
         public bool IsClusterExchange { get; set; }
 

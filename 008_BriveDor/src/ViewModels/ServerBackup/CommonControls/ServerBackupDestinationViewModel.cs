@@ -43,6 +43,9 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
             set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
         }
 
+        /// <summary>The tab's selection view model, where its view or handlers keep it (null otherwise).</summary>
+        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
+
         /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
         public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
 

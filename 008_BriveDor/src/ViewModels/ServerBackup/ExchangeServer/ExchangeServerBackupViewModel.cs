@@ -27,8 +27,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
 
         public RelayCommand ExchangeBackupNowCommand { get; set; }
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         /// <summary>The storage groups, each with its databases below it.</summary>
         public ObservableCollection<ExchangeBrickLevelModel> Databases
         {

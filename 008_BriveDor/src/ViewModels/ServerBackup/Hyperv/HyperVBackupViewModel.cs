@@ -52,8 +52,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
         /// <summary>Lists the VMs of the host again.</summary>
         public RelayCommand RefreshVMListCommand { get; set; }
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         public string VMSearchText
         {
             get { return vmSearchText; }

@@ -35,8 +35,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         /// <summary>Names of the databases ticked for backup.</summary>
         public ObservableCollection<string> _CheckedSqlDatabases = new ObservableCollection<string>();
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         public bool LocalBackupOnly => IsLocalBackupOnly;
 
         public bool BrivedorExpressBackupOnly => IsBrivedorExpressCloudBackup;

@@ -22,7 +22,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// <summary>Raised when the list of VMs is ready for the tree.</summary>
         public event Action AddChildrenToTreeView;
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; } = new OnlineLocalCloudDriveSelectionViewModel(null);
+        public VMwareBackupViewModel() => OnlineLocalCloudDriveSelectionVM = new OnlineLocalCloudDriveSelectionViewModel(null);
 
         public bool VMWareLocalBackupOnly
         {
