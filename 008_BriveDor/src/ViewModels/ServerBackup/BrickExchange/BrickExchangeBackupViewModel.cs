@@ -98,7 +98,7 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
                 ObjUtil.Write_UITrace("BrickExchangeBackupViewModel.BackupNow: no mailbox or no destination drive chosen");
                 return false;
             }
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), BackupSetName, BackupSetType.Exchange, items, BackupDestination);
+            IsProgressTabVisible = StartBackup(BackupSetName, BackupSetType.Exchange, items);
             return IsProgressTabVisible;
         }
     }

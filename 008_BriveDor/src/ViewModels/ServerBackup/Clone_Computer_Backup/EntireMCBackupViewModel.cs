@@ -37,8 +37,7 @@ namespace BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup
         {
             if (!HasDestination())
                 return false;
-            return ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), MachineBackupSetName, BackupSetType.IDMachineBkset,
-                new List<string> { MachineBackupSetName }, BackupDestination);
+            return StartBackup(MachineBackupSetName, BackupSetType.IDMachineBkset, new List<string> { MachineBackupSetName });
         }
     }
 }

@@ -94,7 +94,7 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
                 return false;
             }
             string setName = Constants.EXCH_BKPSET + BackupSetSuffix;
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.Exchange, items, BackupDestination);
+            IsProgressTabVisible = StartBackup(setName, BackupSetType.Exchange, items);
             return IsProgressTabVisible;
         }
     }

@@ -86,7 +86,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                 return false;
             }
             string setName = HyperVSetName + BackupSetSuffix;
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.HyperV, vms, BackupDestination);
+            IsProgressTabVisible = StartBackup(setName, BackupSetType.HyperV, vms);
             // The side columns give way to the progress panel while the backup runs.
             RaiseChangeLeftGridSize(IsProgressTabVisible);
             return IsProgressTabVisible;

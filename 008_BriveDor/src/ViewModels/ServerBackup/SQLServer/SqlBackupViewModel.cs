@@ -78,8 +78,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
                 + BackupSetSuffix;
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
-                _CheckedSqlDatabases.ToList(), BackupDestination);
+            IsProgressTabVisible = StartBackup(setName, BackupSetType.SQL, _CheckedSqlDatabases.ToList());
             return IsProgressTabVisible;
         }
 

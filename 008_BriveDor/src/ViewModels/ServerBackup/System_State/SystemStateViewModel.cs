@@ -53,8 +53,7 @@ namespace BriveDor.ViewModels.ServerBackup.System_State
         {
             if (!HasDestination())
                 return false;
-            return ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), SystemStateSetName, BackupSetType.SystemState,
-                new List<string> { SystemStateSetName }, BackupDestination);
+            return StartBackup(SystemStateSetName, BackupSetType.SystemState, new List<string> { SystemStateSetName });
         }
     }
 }

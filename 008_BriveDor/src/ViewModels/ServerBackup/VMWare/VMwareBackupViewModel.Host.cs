@@ -142,7 +142,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                 return false;
             }
             List<string> items = CheckedVMs.Select(vm => string.Join("|", hostIP, vm, string.Empty, string.Empty, BackupDestination)).ToList();
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), BackupSetName, BackupSetType.VMware, items, BackupDestination);
+            IsProgressTabVisible = StartBackup(BackupSetName, BackupSetType.VMware, items);
             return IsProgressTabVisible;
         }
     }
