@@ -48,6 +48,9 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
         /// <summary>The tab's selection view model, where its view or handlers keep it (null otherwise).</summary>
         public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
 
+        /// <summary>The signed-in user backs up to a dedup server (set for the Hyper-V and VMware tabs).</summary>
+        public bool IsDedupUser { get; set; }
+
         /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
         public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
 

@@ -8,9 +8,6 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
     /// <summary>The service's progress and end of a Hyper-V backup, handed on by the backup screen (BackupViewModel).</summary>
     public partial class HyperVBackupViewModel
     {
-        /// <summary>The signed-in user backs up to a dedup server.</summary>
-        public bool IsDedupUser { get; set; }
-
         /// <summary>Progress of this user's Hyper-V backup: the progress panel shows.</summary>
         public void BackupProgressResponseReceived(object sender, ProgressResponse e)
         {

@@ -11,9 +11,6 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// <summary>Set while this tab listens to the service's backup progress; BackupViewModel subscribes it on the first VMware progress.</summary>
         public bool isVMWareBackupProgressSubScribed { get; set; }
 
-        /// <summary>The signed-in user backs up to a dedup server.</summary>
-        public bool IsDedupUser { get; set; }
-
         /// <summary>Progress of this user's VMware backup: the progress panel shows.</summary>
         public void BackupProgressResponseReceived(object sender, ProgressResponse e)
         {
