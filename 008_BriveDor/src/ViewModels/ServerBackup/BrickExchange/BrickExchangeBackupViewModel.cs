@@ -61,9 +61,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
         /// <summary>The set the ticked mailboxes are saved in, by destination.</summary>
         public string BackupSetName => Constants.EXCH_BRICK_BKPSET + BackupSetSuffix;
 
-        /// <summary>The view hooks the express choice under this name.</summary>
-        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
-
         /// <summary>Ticks the databases and mailboxes that the saved set names.</summary>
         public void Initialize_ExchangeBrickLevelBackup_View()
         {

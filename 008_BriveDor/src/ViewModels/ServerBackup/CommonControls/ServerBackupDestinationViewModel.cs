@@ -96,6 +96,11 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
             BackupDestination = selection.LocalBackupDestination;
         }
 
+        /// <summary>Names some views (Exchange; SharePoint and SQL) hook the express and local handlers under.</summary>
+        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
+
+        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
+
         /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
         public void ConfigureBackupLocation(object sender, EventArgs e)
         {

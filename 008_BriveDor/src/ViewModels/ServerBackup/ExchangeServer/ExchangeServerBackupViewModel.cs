@@ -41,9 +41,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
             set { errorMessage = value; RaisePropertyChanged(nameof(ErrorMessage)); }
         }
 
-        /// <summary>The view hooks the express choice under this name.</summary>
-        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
-
         /// <summary>
         /// Lists the storage groups and databases that MSExchangeServer.GetExchangeStatusinfo wrote
         /// to ExchSystemPathRestore.ini (EXCHDETAILS NOSG/SGn; per group NODB/DBn). When the server

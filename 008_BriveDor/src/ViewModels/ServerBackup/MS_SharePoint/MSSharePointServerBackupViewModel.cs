@@ -1,4 +1,3 @@
-using System;
 using System.Collections.ObjectModel;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
 using SharepointLib;
@@ -21,7 +20,5 @@ namespace BriveDor.ViewModels.ServerBackup.MS_SharePoint
         {
             SharePointWebsites = MSSharePointModel.MSSharePointDataLoad(new Sharepoint().GetWebApplications());
         }
-
-        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
     }
 }

@@ -62,8 +62,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
 
         public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
-        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
-
         public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>
