@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using BriveDor.ViewModels.BaseViewModels;
+using IDComponent.Utility;
 
 namespace BriveDor.ViewModels.ServerBackup.CommonControls
 {
@@ -42,6 +44,12 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
             get { return isProgressTabVisible; }
             set { isProgressTabVisible = value; RaisePropertyChanged("IsProgressTabVisible"); }
         }
+
+        /// <summary>The tab's selection view model, where its view or handlers keep it (null otherwise).</summary>
+        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
+
+        /// <summary>The signed-in user backs up to a dedup server (set for the Hyper-V and VMware tabs).</summary>
+        public bool IsDedupUser { get; set; }
 
         /// <summary>"Online", "Local" or "Express": the destination last chosen.</summary>
         public string CurrentOnlineLocalCloudDriveSelection => IsLocalBackupOnly ? "Local" : IsBrivedorExpressCloudBackup ? "Express" : "Online";
@@ -88,6 +96,11 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
             BackupDestination = selection.LocalBackupDestination;
         }
 
+        /// <summary>Names some views (Exchange; SharePoint and SQL) hook the express and local handlers under.</summary>
+        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
+
+        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
+
         /// <summary>A new drive chosen in the selection view becomes the destination of a local or express backup.</summary>
         public void ConfigureBackupLocation(object sender, EventArgs e)
         {
@@ -97,6 +110,10 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
             else if (IsBrivedorExpressCloudBackup)
                 BackupDestination = selection.ExpressBackupDestination;
         }
+
+        /// <summary>Asks the service to back up items, in the set setName, to BackupDestination (empty: online); false where it can't be sent.</summary>
+        protected bool StartBackup(string setName, BackupSetType setType, List<string> items) =>
+            ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, setType, items, BackupDestination);
 
         /// <summary>False (and noted in the trace) for a local or express backup that has no drive yet.</summary>
         protected bool HasDestination()

@@ -35,8 +35,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         /// <summary>Names of the databases ticked for backup.</summary>
         public ObservableCollection<string> _CheckedSqlDatabases = new ObservableCollection<string>();
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         public bool LocalBackupOnly => IsLocalBackupOnly;
 
         public bool BrivedorExpressBackupOnly => IsBrivedorExpressCloudBackup;
@@ -64,8 +62,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
 
         public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
-        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
-
         public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>
@@ -80,8 +76,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
                 + BackupSetSuffix;
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
-                _CheckedSqlDatabases.ToList(), BackupDestination);
+            IsProgressTabVisible = StartBackup(setName, BackupSetType.SQL, _CheckedSqlDatabases.ToList());
             return IsProgressTabVisible;
         }
 
