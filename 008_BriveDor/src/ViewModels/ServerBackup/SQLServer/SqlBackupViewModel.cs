@@ -60,6 +60,9 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             set { isAllChecked = value; RaisePropertyChanged("IsAllChecked"); }
         }
 
+        /// <summary>The view's selection, kept on its first event (the login names the server on it).</summary>
+        protected override OnlineLocalCloudDriveSelectionViewModel SelectionOf(object sender) => OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
+
         public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
         public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
