@@ -28,8 +28,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
 
         public RelayCommand ExchangeBrickBackupNowCommand { get; set; }
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         public bool ExchangeBrickLevelBackup { get; set; }
         public bool IsClusterExchange { get; set; }
 
@@ -62,9 +60,6 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
 
         /// <summary>The set the ticked mailboxes are saved in, by destination.</summary>
         public string BackupSetName => Constants.EXCH_BRICK_BKPSET + BackupSetSuffix;
-
-        /// <summary>The view hooks the express choice under this name.</summary>
-        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>Ticks the databases and mailboxes that the saved set names.</summary>
         public void Initialize_ExchangeBrickLevelBackup_View()
@@ -100,7 +95,7 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
                 ObjUtil.Write_UITrace("BrickExchangeBackupViewModel.BackupNow: no mailbox or no destination drive chosen");
                 return false;
             }
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), BackupSetName, BackupSetType.Exchange, items, BackupDestination);
+            IsProgressTabVisible = StartBackup(BackupSetName, BackupSetType.Exchange, items);
             return IsProgressTabVisible;
         }
     }

@@ -27,8 +27,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
 
         public RelayCommand ExchangeBackupNowCommand { get; set; }
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         /// <summary>The storage groups, each with its databases below it.</summary>
         public ObservableCollection<ExchangeBrickLevelModel> Databases
         {
@@ -42,9 +40,6 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
             get { return errorMessage; }
             set { errorMessage = value; RaisePropertyChanged(nameof(ErrorMessage)); }
         }
-
-        /// <summary>The view hooks the express choice under this name.</summary>
-        public void ConfigureExpressCloudDriveControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
         /// <summary>
         /// Lists the storage groups and databases that MSExchangeServer.GetExchangeStatusinfo wrote
@@ -96,7 +91,7 @@ namespace BriveDor.ViewModels.ServerBackup.ExchangeServer
                 return false;
             }
             string setName = Constants.EXCH_BKPSET + BackupSetSuffix;
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.Exchange, items, BackupDestination);
+            IsProgressTabVisible = StartBackup(setName, BackupSetType.Exchange, items);
             return IsProgressTabVisible;
         }
     }

@@ -35,8 +35,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
         /// <summary>Names of the databases ticked for backup.</summary>
         public ObservableCollection<string> _CheckedSqlDatabases = new ObservableCollection<string>();
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; }
-
         public bool LocalBackupOnly => IsLocalBackupOnly;
 
         public bool BrivedorExpressBackupOnly => IsBrivedorExpressCloudBackup;
@@ -62,9 +60,10 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             set { isAllChecked = value; RaisePropertyChanged("IsAllChecked"); }
         }
 
-        public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
+        /// <summary>The view's selection, kept on its first event (the login names the server on it).</summary>
+        protected override OnlineLocalCloudDriveSelectionViewModel SelectionOf(object sender) => OnlineLocalCloudDriveSelectionVM = sender as OnlineLocalCloudDriveSelectionViewModel;
 
-        public void ConfigureLocalCloudBackupControls(object sender, EventArgs e) => ConfigureLocalCloudDriveControls(sender, e);
+        public void ConfigureOnlineCloudBackupControls(object sender, EventArgs e) => ConfigureOnlineBackupControls(sender, e);
 
         public void ConfigureBrivedorExpressCloudBackupControls(object sender, EventArgs e) => ConfigureBrivedorExpressBackupControls(sender, e);
 
@@ -80,8 +79,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
                 + BackupSetSuffix;
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, BackupSetType.SQL,
-                _CheckedSqlDatabases.ToList(), BackupDestination);
+            IsProgressTabVisible = StartBackup(setName, BackupSetType.SQL, _CheckedSqlDatabases.ToList());
             return IsProgressTabVisible;
         }
 

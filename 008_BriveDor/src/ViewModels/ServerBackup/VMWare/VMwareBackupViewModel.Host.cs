@@ -22,7 +22,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
         /// <summary>Raised when the list of VMs is ready for the tree.</summary>
         public event Action AddChildrenToTreeView;
 
-        public OnlineLocalCloudDriveSelectionViewModel OnlineLocalCloudDriveSelectionVM { get; set; } = new OnlineLocalCloudDriveSelectionViewModel(null);
+        public VMwareBackupViewModel() => OnlineLocalCloudDriveSelectionVM = new OnlineLocalCloudDriveSelectionViewModel(null);
 
         public bool VMWareLocalBackupOnly
         {
@@ -142,7 +142,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                 return false;
             }
             List<string> items = CheckedVMs.Select(vm => string.Join("|", hostIP, vm, string.Empty, string.Empty, BackupDestination)).ToList();
-            IsProgressTabVisible = ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), BackupSetName, BackupSetType.VMware, items, BackupDestination);
+            IsProgressTabVisible = StartBackup(BackupSetName, BackupSetType.VMware, items);
             return IsProgressTabVisible;
         }
     }
