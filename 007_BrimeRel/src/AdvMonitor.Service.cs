@@ -192,6 +192,31 @@ namespace BrimeRel
         }
 
         /// <summary>
+        /// A SQL set that a client asked to back up over TCP: its saved settings and databases go to the
+        /// dispatcher as the "SQL Server" command; the job leaves each database's result in its Sqldb.ini
+        /// (LocalPath\instance\database\), from which the result is given back.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunSQLJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            System.Collections.Hashtable set = objUtil.GetSQLBackupsetContent(sUser, sp.sBksetName);
+            if (set.Count == 0)
+                return new IDComponent.TCP.BackupRestoreResult(true, "SQL set not saved: " + sp.sBksetName, sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+            string sServer = set["Server"] as string ?? string.Empty;
+            string sArgs = string.Join("\b", sServer, set["Username"], set["Password"], set["LocalPath"], set["BackupType"], string.Empty,
+                "SelectAll=" + set["SelectAll"], sp.sBksetName, sUser) + "||" + string.Join("\b", (List<string>)set["Databases"]);
+            GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nSQL Server\n" + sp.sSessionFile, ADMSTATUS);
+            // the job adds every database to the set when all are selected
+            set = objUtil.GetSQLBackupsetContent(sUser, sp.sBksetName);
+            List<string> lstFailed = ((List<string>)set["Databases"]).Where(db =>
+            {
+                string sStatus = string.Empty;
+                objUtil.ReadUserProfile(((string)set["LocalPath"]).TrimEnd('\\') + "\\" + sServer.Replace("\\", " ").Replace("/", " ") + "\\" + db + "\\", "Sqldb.ini", "Backup", "BackupStatus", ref sStatus);
+                return sStatus != "Success";
+            }).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstFailed.Count > 0, lstFailed.Count > 0 ? "SQL backup failed for: " + string.Join(", ", lstFailed) : string.Empty, sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>
         /// Writes a disk image back onto a volume through the image program; false when the volume
         /// is not there or the program fails (its reason goes to the trace).
         /// </summary>

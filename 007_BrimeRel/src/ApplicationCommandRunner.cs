@@ -33,7 +33,8 @@ namespace BrimeRel
         /// <summary>
         /// Backup: the items listed in the set file (sBksetFile) go up. Restore: the server paths
         /// listed in sBksetFile come back under sDestination. Result true means the job failed.
-        /// Sets of the disk image, entire machine and system state screens go to AdvMonitor's image jobs.
+        /// Sets of the disk image, entire machine and system state screens go to AdvMonitor's image jobs,
+        /// SQL sets to its SQL Server job.
         /// </summary>
         public BackupRestoreResult Run(string sProfile, ApplicationCommand command)
         {
@@ -45,6 +46,8 @@ namespace BrimeRel
             BackupSetType? setType = objUtil.GetBackupsetType(sp.sBksetName ?? string.Empty, sUser);
             if (setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState)
                 return new AdvMonitor(APPPATH, EXEPATH).RunImageJob(sUser, sp, setType.Value, bRestore);
+            if (setType == BackupSetType.SQL && !bRestore)
+                return new AdvMonitor(APPPATH, EXEPATH).RunSQLJob(sUser, sp);
             string sSetFile = Util.FixPath(sp.sBksetFile ?? string.Empty);
             if (!File.Exists(sSetFile))
                 return new BackupRestoreResult(true, "Set file not found: " + sp.sBksetFile, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };

@@ -195,17 +195,26 @@ namespace IDComponent.Utility
             return added;
         }
 
-        /// <summary>SQL backup set content: "database|path" lines (or just the database) as a table.</summary>
+        /// <summary>
+        /// SQL (and Oracle) backup set content, as the SQL job saves it in IBCOMMON\&lt;user&gt;\&lt;file&gt;_bkpdata.txt:
+        /// "Server=", "Username=", "Password=" (EncryptPwd), "LocalPath=", "BackupType=", "SelectAll=" lines,
+        /// then one database a line. Gives the settings by key (the password decrypted) and the databases under "Databases".
+        /// </summary>
         public Hashtable GetSQLBackupsetContent(string userName, string setName)
         {
             Hashtable table = new Hashtable(StringComparer.OrdinalIgnoreCase);
-            List<string> content = null;
-            ReadBackupSetContent(setName, userName, ref content);
-            foreach (string line in content)
+            string file = JoinPath(UserFolder(userName), GetBackupsetFilename(setName, userName) + "_bkpdata.txt");
+            if (!File.Exists(FixPath(file))) return table;
+            string[] keys = { "Server", "Username", "Password", "LocalPath", "BackupType", "SelectAll" };
+            List<string> databases = new List<string>();
+            foreach (string line in ReadText(file, Encoding.Unicode).Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0))
             {
-                string[] parts = line.Split(new[] { '|' }, 2);
-                table[parts[0].Trim()] = parts.Length > 1 ? parts[1].Trim() : parts[0].Trim();
+                int eq = line.IndexOf('=');
+                string key = eq > 0 ? keys.FirstOrDefault(k => k == line.Substring(0, eq)) : null;
+                if (key == null) databases.Add(line);
+                else table[key] = key == "Password" ? DecryptPwd(line.Substring(eq + 1)) : line.Substring(eq + 1);
             }
+            table["Databases"] = databases;
             return table;
         }
 

@@ -117,6 +117,20 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void SqlSetOfTheBackupTabIsBackedUpWhenTheServiceIsAskedForIt()
+        {
+            // saved as the main app's SqlBackupViewModel.BackupNow saves it, all databases ticked, then asked for as ServerBackupViewModel asks
+            string setName = Constants.SQL_BKPSET + "(" + Source + ")[Local]";
+            Assert.True(util.WriteSQLBackupsetContent(User, setName, Source, "sa", "Secret1", bkp, "inc", true, new List<string> { "Sales" }));
+            GlobalType.StructParams sp = new GlobalType.StructParams { sUsername = User, sBksetName = setName, sBksetFile = "-", sDestination = bkp };
+            BackupRestoreResult result = new ApplicationCommandRunner(appPath, exePath).Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.StartBackupSet, new CommandBuilder(sp).ToString(), 1, User, setName));
+            Assert.False(result.Result, result.Errors);
+            Assert.True(File.Exists(Util.FixPath(bkp + "\\" + Source + "\\Sales\\[Sales].dmp")));
+            // the job saved the set again with the server's databases, its password encrypted as it reads it back
+            Assert.Equal("Secret1", util.GetSQLBackupsetContent(User, setName)["Password"]);
+        }
+
+        [Fact]
         public void WrongPasswordFailsTheBackupThroughTheErrorFile()
         {
             Assert.Equal("Failure", Backup("wrong"));

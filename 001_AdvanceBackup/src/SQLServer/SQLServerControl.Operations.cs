@@ -163,7 +163,7 @@ namespace AdvanceBackup.SQLServer
                 return;
             var databases = content["Databases"] as List<string> ?? new List<string>();
             foreach (ListViewItem item in lvwBkpDatabases.m_ListViewControl.Items)
-                item.Checked = databases.Contains(item.Text) || content.ContainsKey(item.Text);
+                item.Checked = databases.Contains(item.Text);
             txtBackupDest.Text = content["LocalPath"] as string ?? string.Empty;
             switch (content["BackupType"] as string)
             {

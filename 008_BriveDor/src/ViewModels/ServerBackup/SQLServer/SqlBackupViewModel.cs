@@ -79,6 +79,12 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             string host = SqlServerControlViewModel.Instance.SqlServerHostAddress ?? string.Empty;
             string setName = String.Format("{0}({1})", Constants.SQL_BKPSET, host.Replace(@"\", "##"))
                 + BackupSetSuffix;
+            // the set as the service's SQL job reads it: the signed-in server, the destination as its
+            // local path and an incremental backup (the tab offers no other type)
+            SqlServerControlViewModel login = SqlServerControlViewModel.Instance;
+            if (!ObjUtil.WriteSQLBackupsetContent(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, host, login.UserName, login.Password,
+                BackupDestination, "inc", IsAllChecked, _CheckedSqlDatabases.ToList()))
+                return false;
             IsProgressTabVisible = StartBackup(setName, BackupSetType.SQL, _CheckedSqlDatabases.ToList());
             return IsProgressTabVisible;
         }
@@ -98,7 +104,8 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             {
                 Hashtable content = ObjUtil.GetSQLBackupsetContent(SignedInUserName, setName);
                 _CheckedSqlDatabases.Clear();
-                foreach (DatabaseDetail database in Databases.Where(d => content.ContainsKey(d.Name)))
+                List<string> saved = content["Databases"] as List<string> ?? new List<string>();
+                foreach (DatabaseDetail database in Databases.Where(d => saved.Contains(d.Name)))
                 {
                     _CheckedSqlDatabases.Add(database.Name);
                 }
