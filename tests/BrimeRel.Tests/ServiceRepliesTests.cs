@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using IDComponent;
 using IDComponent.AdvanceBackup.DiskImage;
@@ -23,10 +21,7 @@ namespace BrimeRel.Tests
             string exePath = AppDomain.CurrentDomain.BaseDirectory;
             ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
             ResourceDictionary.Resources.LoadResources(1);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            TCPServer.Port = Loopback.FreePort();
             TCPIP.Instance.Start();
             MessageReceivedEventHandler service = new AdvMonitor(Path.GetTempPath(), exePath).OnClientRequest;
             AdvanceBackupResponse received = null;

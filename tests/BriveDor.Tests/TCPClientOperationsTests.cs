@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using BriveDor.ViewModels.TCP;
 using IDComponent;
@@ -13,10 +11,7 @@ namespace BriveDor.Tests
     {
         static TCPClientOperationsTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            TCPServer.Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            TCPServer.Port = Loopback.FreePort();
             TCPIP.Instance.Start();
         }
 
