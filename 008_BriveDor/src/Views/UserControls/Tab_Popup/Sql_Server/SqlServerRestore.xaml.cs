@@ -25,6 +25,8 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Sql_Server
             InitializeComponent();
             SSBViewModel = SqlRestoreViewModel.Instance;
             this.DataContext = SSBViewModel;
+            // the login asks for the folder of the SQL backups; only the shown copy of this view answers
+            SSBViewModel.SqlSerVerBackupFolder += () => { if (IsLoaded) SSBViewModel.BrowseSQLBackupFolder(this); };
         }
 
         #endregion
