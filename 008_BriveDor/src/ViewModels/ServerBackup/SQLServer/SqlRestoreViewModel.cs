@@ -103,7 +103,6 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             if (string.IsNullOrWhiteSpace(folder))
                 return;
             uiContext = SynchronizationContext.Current;
-            SQLTempPath = folder;
             dmpDetailsList.Clear();
             DMPFiles = new ObservableCollection<DmpFileDetails>();
             foreach (string dump in Directory.GetFiles(Util.FixPath(folder), "*.dmp", SearchOption.AllDirectories).Where(f => f.EndsWith("].dmp")))
