@@ -67,14 +67,18 @@ namespace office365lib.Tests
         }
 
         [Fact]
-        public void WrongLoginIsReportedWhenListingMailboxes()
+        public void MailboxesAreListedOnlyWithTheRightLogin()
         {
             string error = string.Empty;
+            Directory.CreateDirectory(Path.Combine(_root, "store", "mailboxes", Admin));
 
             var mailboxes = new office365bkp().ListMailboxSMTP(Admin, Admin, "wrong", ref error, Path.Combine(_root, "officecred2.txt"));
 
             Assert.Empty(mailboxes);
             Assert.Contains("401", error);
+            // Windows PowerShell is not here: its listing fails and the directory's name resolution answers
+            mailboxes = new office365bkp().ListMailboxSMTP(Admin, Admin, Password, ref error, Path.Combine(_root, "officecred2.txt"));
+            Assert.Equal(new[] { Admin, "user1@contoso.test", "user2@contoso.test" }, mailboxes.OrderBy(m => m));
         }
     }
 }
