@@ -258,6 +258,8 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
         {
             try
             {
+                if (!CheckOracleVersion())
+                    return;
                 // The login state must be reset before choosing a view, because
                 // OpenOracleServerBackupView reads IsLoginSuccess.
                 OracleServerLoginWindowVM.InitializeLoginViewModel();

@@ -14,6 +14,8 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server
             // shared singleton as they are created.
             DataContext = OracleServerControlViewModel.GetInstance;
             InitializeComponent();
+            // Each opening of the Oracle screen checks the Oracle install and starts at the login.
+            OracleServerControlViewModel.GetInstance.LoadLoginWindow();
         }
         
     }
