@@ -8,7 +8,8 @@ namespace IDComponent.Utility
         Local, LocalBackup, LocalBackupSet, LocalUserProfile, LatestBackupset, Express, Express_Backup,
         MappedDrive, NETWORK, NetworkBackup, SAN,
         FileSystem, AI, IDMachineBkset, DiskImage, ImageBackupSets, Wimlib, Wimlib_ImageBackupSets, SystemState,
-        SQL, MSSQL, VssMsSql, MySQL, Oracle, OracleBkpSet, Exchange, ExchangeDatabase, SharePoint, SharePointOnline,
+        // MSSQL and OracleBkpSet are the names the scheduler and the Oracle tab give the SQL Server and Oracle sets
+        SQL, MSSQL = SQL, VssMsSql, MySQL, Oracle, OracleBkpSet = Oracle, Exchange, ExchangeDatabase, SharePoint, SharePointOnline,
         Office, VMware, HyperV, Office365
     }
 }

@@ -60,9 +60,8 @@ namespace BriveDor.Tests
             vm.ServerNameRestore = "HOST\\SQLEXPRESS";
 
             vm.LoadDMPFolder(root, "sa", "secret");
-            Assert.True(SpinWait.SpinUntil(() => vm.DMPFiles.Count > 0, 5000));
+            Assert.True(SpinWait.SpinUntil(() => vm.DMPFiles.Count > 0 && vm.IsRestoreButtonEnabled, 5000));
             Assert.Equal(dump, vm.DMPFiles.Single().FileName);
-            Assert.True(vm.IsRestoreButtonEnabled);
 
             vm.SelectedDMPIndex = 0;
             vm.SQLRestoreDatabaseName = "SalesCopy";
