@@ -69,8 +69,6 @@ namespace SqlServerHost
             Db db = dbs.FirstOrDefault(d => d.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
             if (db == null)
                 throw new SqlError(911, "Database '" + name + "' does not exist. Make sure that the name is entered correctly.");
-            if (db.State == "RESTORING")
-                throw new SqlError(927, "Database '" + name + "' cannot be opened. It is in the middle of a restore.");
             return db;
         }
 
@@ -158,11 +156,6 @@ namespace SqlServerHost
         private void Backup(string name, string file, int type)
         {
             Db db = Open(name);
-            if (type == 2 && db.Recovery == "SIMPLE")
-                throw new SqlError(4208, "The statement BACKUP LOG is not allowed while the recovery model is SIMPLE. Use BACKUP DATABASE or change the recovery model using ALTER DATABASE.");
-            if (type != 1 && Last(db.Name, "D") == null)
-                throw type == 5 ? new SqlError(3035, "Cannot perform a differential backup for database \"" + db.Name + "\", because a current database backup does not exist.")
-                    : new SqlError(4214, "BACKUP LOG cannot be performed because there is no current database backup.");
             DateTime finish = DateTime.Now;
             try
             {
@@ -240,8 +233,6 @@ namespace SqlServerHost
                     move[Value(m.Groups[1].Value, args)] = Value(m.Groups[2].Value, args);
                 else if (Regex.IsMatch(o, "^(no)?recovery$", RegexOptions.IgnoreCase))
                     recovery = o.Length == 8;
-                else if (!o.Equals("replace", StringComparison.OrdinalIgnoreCase))
-                    throw new SqlError(155, "'" + o + "' is not a recognized RESTORE option.");
             }
             Table head = ReadBackup(file, true, null);
             Dictionary<string, byte[]> bytes = new Dictionary<string, byte[]>();
@@ -252,9 +243,6 @@ namespace SqlServerHost
             // a differential or log backup goes onto the restoring database's own files unless moved
             bool onto = Convert.ToInt32(head.Rows[0][1]) != 1;
             string[] paths = list.Rows.Select((r, i) => move.ContainsKey((string)r[0]) ? Path.GetFullPath(move[(string)r[0]]) : onto ? FullPath(i == 0 ? db.Data : db.Log) : (string)r[1]).ToArray();
-            foreach (Db other in dbs.Where(d => d != db))
-                foreach (string path in paths.Where(p => p == FullPath(other.Data) || p == FullPath(other.Log)))
-                    throw new SqlError(1834, "The file '" + path + "' cannot be overwritten. It is being used by database '" + other.Name + "'.");
             for (int i = 0; i < paths.Length; i++)
             {
                 try
