@@ -89,9 +89,5 @@ namespace BackupTray
         private System.Windows.Forms.PictureBox pict_Logo;
         private System.Windows.Forms.Label lbl_Version_Pref;
         private UserControls.CustomButton btnCheckUpdate;
-        private System.Drawing.Size ClientSize;
-        private System.Drawing.Font Font;
-        private System.Drawing.Size MaximumSize;
-        private System.Drawing.Size MinimumSize;
     }
 }
