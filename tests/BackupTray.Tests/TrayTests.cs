@@ -15,6 +15,7 @@ namespace BackupTray.Tests
     /// <summary>
     /// The service's TCP server on a free port of this machine, and the tray form built and run on
     /// its own UI thread (as Program.Main runs it), so the tray's TCP client connects to the server.
+    /// Started as "mini": hidden, with the window of all scheduled jobs open.
     /// </summary>
     public class TrayFixture : IDisposable
     {
@@ -28,7 +29,7 @@ namespace BackupTray.Tests
             ManualResetEvent ready = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
-                Tray = new Preferences("min", new Mutex(true));
+                Tray = new Preferences("mini", new Mutex(true));
                 IntPtr handle = Tray.Handle;
                 ready.Set();
                 Application.Run();
@@ -91,6 +92,17 @@ namespace BackupTray.Tests
             Assert.False(second.IsProfileSpecific);
             var cached = (System.Collections.Generic.Dictionary<string, string>)fx.Field(fx.Tray, "IniParams");
             Assert.Equal(second.Contents, cached["DisableAllSchdulers"]);
+        }
+
+        [Fact]
+        public void MiniStartOpensTheSchedulerWindowWhichSettles()
+        {
+            ManageScheduler window = (ManageScheduler)fx.Field(fx.Tray, "frm_ManageSch");
+            Assert.True(fx.Ui(() => window.Visible));
+            int resizes = 0;
+            fx.Ui(() => { window.ManageSch.Resize += (s, e) => resizes++; return 0; });
+            Thread.Sleep(500);
+            Assert.Equal(0, fx.Ui(() => resizes));
         }
 
         [Fact]

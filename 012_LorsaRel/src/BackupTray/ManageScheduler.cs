@@ -21,12 +21,15 @@ namespace BackupTray
             new FileReadWrite().GetLocalandAppDataPath(ref localPath, ref exePath);
             new Util(localPath, exePath).ReadUserProfile(localPath + ResourceDictionary.Resources.GetResource("IBCOMMON") + "\\",
                 ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI"), ResourceDictionary.Resources.GetResource("ELMERAIDRIVE"), "UserName", ref userName);
-            ManageSch = new SchControl(new SchGlobalOperation(localPath.TrimEnd('\\'), exePath, userName.Trim()), ResourceDictionary.Resources.GetResource("Id"), string.Empty, true) { Dock = DockStyle.Fill };
+            ManageSch = new SchControl(new SchGlobalOperation(localPath.TrimEnd('\\'), exePath, userName.Trim()), ResourceDictionary.Resources.GetResource("Id"), string.Empty, true);
             Name = "ManageScheduler";
             Text = Util.ProductName;
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(Screen.PrimaryScreen.WorkingArea.Width < ManageSch.Width ? Screen.PrimaryScreen.WorkingArea.Width : ManageSch.Width, ManageSch.Height);
             Controls.Add(ManageSch);
+            // the panel sets its own height (SchPanelResize): the window fits it rather than docking it
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             FormClosing += (s, e) => { if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; Hide(); } };
         }
 
