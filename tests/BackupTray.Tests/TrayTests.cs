@@ -168,21 +168,25 @@ namespace BackupTray.Tests
         }
 
         [Fact]
-        public void QuotaIsWhatTheEngineReportsForTheAccount()
+        public void QuotaRefreshedTwiceIsWhatTheEngineReportsForTheAccount()
         {
             string appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
             string exePath = AppDomain.CurrentDomain.BaseDirectory;
             Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            Environment.SetEnvironmentVariable("IDEVSUTIL_TOTAL_QUOTA", "5000");
             Directory.CreateDirectory(Path.Combine(root, "account", "quser", "data", "docs"));
             File.WriteAllText(Path.Combine(root, "account", "quser", "data", "docs", "a.txt"), "1234567");
             Util util = new Util(appPath, exePath);
             util.WriteintoUTF8file(appPath + "IBCOMMON\\quser\\", "quser.txt", Util.EncryptPwd("secret"), true);
 
+            // the first refresh asks the engine's quota file, the next within 5 minutes its quota
+            new BackupTray.Forms.EVSGetTrayQuota("quser", appPath, exePath).cont_GetQuota(true);
             new BackupTray.Forms.EVSGetTrayQuota("quser", appPath, exePath).cont_GetQuota(true);
 
-            string used = "";
+            string used = "", total = "";
             util.ReadUserProfile(appPath + IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBCOMMON") + "\\quser", IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBWINSERVERINI"), IDComponent.AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE"), "USPACEBYTES", ref used);
-            Assert.Equal("7", used);
+            util.ReadUserProfile(appPath + IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBCOMMON") + "\\quser", IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBWINSERVERINI"), IDComponent.AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE"), "TQUOTA", ref total);
+            Assert.Equal(new[] { "7", "5000" }, new[] { used, total });
         }
     }
 }

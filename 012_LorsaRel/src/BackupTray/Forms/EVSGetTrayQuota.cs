@@ -39,6 +39,8 @@ namespace BackupTray.Forms
         private string sPvtKey = string.Empty;
 
         private string IDRIVEAPPLICATION = string.Empty;
+        /// <summary>The output file EVSExecute named for the engine (OutputFile_GetQuota, _1, _2, ... when taken).</summary>
+        private string sOutFile_GetQuota = string.Empty;
 
         Util objUtil;
         public EVSGetTrayQuota(string sUser_Name, string sApp_Path, string sExe_Path)
@@ -131,9 +133,9 @@ namespace BackupTray.Forms
                 while (t.IsAlive);
 
                 string sOutput = String.Empty;
-                // This is read only after the worker has finished. The file name must match the
-                // "OutputFile_GetQuota" name that EVSExecute resolves.
-                if (objUtil.ReadUTF8file(sAppPath + (Util.CurrentUser(sAppPath) + "\\IDTEMP\\"), "OutputFile_GetQuota.txt", ref sOutput, 0))
+                // This is read only after the worker has finished, from the output file name
+                // that EVSExecute resolved.
+                if (objUtil.ReadUTF8file(sAppPath + (Util.CurrentUser(sAppPath) + "\\IDTEMP\\"), sOutFile_GetQuota, ref sOutput, 0))
                 {
                     if (sOutput != "")
                     {
@@ -169,7 +171,7 @@ namespace BackupTray.Forms
 
                 sFileName__Quota = "";
                 objUtil.VerifyAndReassignFileName(sAppPath, "OutputFile_GetQuota", ".txt", out sFileName__Quota);
-                string sOutFile_GetQuota = sFileName__Quota;
+                sOutFile_GetQuota = sFileName__Quota;
 
                 sFileName__Quota = "";
                 objUtil.VerifyAndReassignFileName(sAppPath, "ErrorFile_GetQuota", ".txt", out sFileName__Quota);
@@ -258,6 +260,7 @@ namespace BackupTray.Forms
                             if (sTotalQuota != "")
                             {
                                 attribs.fTotalQuota = sTotalQuota;
+                                objUtil.WriteUserProfile(sAppPath + IBCOMMON + "\\" + sUserName, IBWINSERVERINI, ELMERAIDRIVE, "TQUOTA", sTotalQuota);
                             }
                         }
                         indxTotQt = 0;
