@@ -328,7 +328,7 @@ namespace IDComponent.Utility
                 profileName = single;
                 return false;
             }
-            string tray = ResOr("StrTrayExeName", "LorsaRel.exe");
+            string tray = ResOr("StrTrayExeName", "id_tray.exe");
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tray);
             string self = Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly()?.Location ?? string.Empty);
             if (!string.Equals(self, tray, StringComparison.OrdinalIgnoreCase) && !IsExeRunning(tray, false) && File.Exists(exe))
