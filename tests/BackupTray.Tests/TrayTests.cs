@@ -179,8 +179,10 @@ namespace BackupTray.Tests
             Util util = new Util(appPath, exePath);
             util.WriteintoUTF8file(appPath + "IBCOMMON\\quser\\", "quser.txt", Util.EncryptPwd("secret"), true);
 
-            // the first refresh asks the engine's quota file, the next within 5 minutes its quota
+            // the first refresh asks the engine's quota file, the next within 5 minutes (but not
+            // within the same second, which counts as no stamp) its quota
             new BackupTray.Forms.EVSGetTrayQuota("quser", appPath, exePath).cont_GetQuota(true);
+            Thread.Sleep(1100);
             new BackupTray.Forms.EVSGetTrayQuota("quser", appPath, exePath).cont_GetQuota(true);
 
             string used = "", total = "";
