@@ -1,3 +1,4 @@
+extern alias app;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -12,7 +13,8 @@ namespace BriveDor.Tests
 {
     /// <summary>
     /// The quota and a file's version history as the main app asks the engine stand-in for them
-    /// (Quota.GetQuota after sign-in, VersionHistory for the restore screen's version list). The
+    /// (Quota.GetQuota after sign-in, VersionHistory for the restore screen's version list), and the
+    /// restore screen's search (RestoreSearch, in the built app). The
     /// account is seeded in the stand-in's layout: &lt;root&gt;/&lt;user&gt;/data and versions.
     /// </summary>
     public class QuotaVersionJobsTests : EngineAccountTests
@@ -67,6 +69,22 @@ namespace BriveDor.Tests
             Assert.False(failed);
             Assert.Equal(new[] { 1, 2 }, new[] { versions[0].Version, versions[1].Version });
             Assert.Equal(new[] { "11 bytes", "20 bytes" }, new[] { versions[0].Size, versions[1].Size });
+        }
+
+        [Fact]
+        public void RestoreSearchListsEachFileOfASharedNameOnce()
+        {
+            Stored("data/docs/report.txt", 3);
+            Stored("data/old/report.txt", 4);
+            Type signedIn = AIBackupJobTests.App.GetType("BriveDor.ViewModels.Utility.CurrentUserData");
+            signedIn.GetProperty("Username").SetValue(null, user);
+            signedIn.GetProperty("Password").SetValue(null, "secret");
+            var search = new app::BriveDor.ViewModels.Utility.RestoreSearch("report", "/", "0", 0, false, new EVSGlobals(), null, null);
+
+            search.cont_Search(false).Wait();
+
+            Assert.Equal(2, search.SearchList.Count);
+            Assert.NotEqual(search.SearchList[0].Name, search.SearchList[1].Name);
         }
     }
 }

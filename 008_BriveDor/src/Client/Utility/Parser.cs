@@ -3,9 +3,10 @@ namespace Client.Utility
     /// <summary>Reads the attributes of the engine's item lines (&lt;item fname="..." ver="..." .../&gt;).</summary>
     public partial class Parser
     {
-        /// <summary>Fills the attributes found in the line; those it lacks stay as they are.</summary>
+        /// <summary>Parses the line into fresh attributes; those it lacks stay empty.</summary>
         public void XMLParser(GlobalOperation globalOp, string line, ref AttributeDetails attributes, string type)
         {
+            attributes = new AttributeDetails();
             attributes.fName = Value(line, "fname", attributes.fName);
             attributes.fVersion = Value(line, "ver", attributes.fVersion);
             attributes.fSize = Value(line, "size", attributes.fSize);
