@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using IDComponent;
 using IDComponent.MFTEnumeration;
 using IDComponent.TCP;
+using IDComponent.Utility;
 using Xunit;
 
 namespace RemoteManage.Tests
@@ -99,8 +100,8 @@ namespace RemoteManage.Tests
 
             Run("11MySet");
 
-            Assert.Equal(new[] { docs }, ReadSet("IDBackupset_" + profile));
-            Assert.Contains("name=\"IDBackupset_" + profile + "\"", File.ReadAllText(Path.Combine(userDir, "BackupSets.xml")));
+            Assert.Equal(new[] { docs }, ReadSet("Default BackupSet_" + profile));
+            Assert.Contains("name=\"Default BackupSet_" + profile + "\"", File.ReadAllText(Path.Combine(userDir, "BackupSets.xml")));
             Assert.False(File.Exists(Path.Combine(userDir, "MySet.txt")));
         }
 
@@ -108,27 +109,37 @@ namespace RemoteManage.Tests
         public void Command3CopiesTheDefaultSetIntoTheRemoteSet()
         {
             string docs = NewFolder();
-            WriteList(Path.Combine(userDir, "IDBackupset_" + profile + ".txt"), docs);
+            WriteList(Path.Combine(userDir, "Default BackupSet_" + profile + ".txt"), docs);
 
             Run("13");
 
             Assert.Equal(new[] { docs }, ReadSet("RemoteBkset"));
         }
 
-        [Fact]
-        public void Command2WritesTheDefaultScheduleFromTheWebManagementValues()
+        private GlobalType.Scheduledval ReadSchedule()
         {
+            GlobalType.Scheduledval record = new GlobalType.Scheduledval();
+            new Util(local, local).LoadToSchedulerStruct(File.ReadAllLines(Path.Combine(local, "IBCOMMON", "schdata.txt")).Single(), ref record);
+            return record;
+        }
+
+        [Fact]
+        public void Command2SchedulesTheSetThatCommand1Wrote()
+        {
+            string docs = NewFolder();
+            WriteList(Path.Combine(userDir, "MySet.txt"), docs);
             File.WriteAllLines(Path.Combine(local, "IBCOMMON", "WebMgmtSch.ini"), new[]
             {
                 "Enabled=1", "ScheduledForDay=Mon,Wed", "Nexttransfer=12-31-2099 22:00:00", "Mailto=", "mailnoti=", "ProfileUser=" + profile, "Cutoff="
             });
 
+            Run("11MySet");
             Run("12");
 
-            string schedule = File.ReadAllText(Path.Combine(local, "IBCOMMON", "schdata.txt"));
-            Assert.Contains("Default BackupSet_" + profile, schedule);
-            Assert.Contains("Mon,Wed", schedule);
-            Assert.Contains("alice", schedule);
+            GlobalType.Scheduledval record = ReadSchedule();
+            Assert.Equal(new[] { docs }, ReadSet(record.BackupsetName));
+            Assert.Equal("Mon,Wed", record.ScheduledForDay);
+            Assert.Equal("alice", record.username);
         }
 
         [Fact]
@@ -169,10 +180,10 @@ namespace RemoteManage.Tests
                 TCPIP.Instance.MessageReceived -= handler;
             }
 
-            Assert.Equal(new[] { docs }, ReadSet("IDBackupset_" + profile));
+            Assert.Equal(new[] { docs }, ReadSet("Default BackupSet_" + profile));
             Assert.NotNull(fromMenu);
             Assert.NotNull(changed);
-            Assert.Equal("IDBackupset_" + profile, changed.BackupSetName);
+            Assert.Equal("Default BackupSet_" + profile, changed.BackupSetName);
             Assert.Equal(BackupSetChangeType.SOURCE_ADD, changed.ChangeType);
             Assert.Empty(shownMessages);
         }
@@ -187,7 +198,7 @@ namespace RemoteManage.Tests
             Run("15ctx2");
 
             Assert.Single(shownMessages);
-            Assert.Empty(ReadSet("IDBackupset_" + profile));
+            Assert.Empty(ReadSet("Default BackupSet_" + profile));
         }
         [Fact]
         public void MobileOnlyAccountIsStoppedAfterItsMessage()
@@ -199,7 +210,7 @@ namespace RemoteManage.Tests
             Run("11MySet");
 
             Assert.Single(shownMessages);
-            Assert.Empty(ReadSet("IDBackupset_" + profile));
+            Assert.Empty(ReadSet("Default BackupSet_" + profile));
             Assert.True(File.Exists(Path.Combine(userDir, "MySet.txt")));
         }
     }
