@@ -306,14 +306,16 @@ namespace IDComponent.Scheduler
             return true;
         }
 
-        /// <summary>The default backup set's record of the user, after LoadDefaultSchData.</summary>
-        public GlobalType.Scheduledval DefaultSchData { get; private set; }
-
+        /// <summary>
+        /// Loads the default backup set's schedule record of the user into the web-management
+        /// values (the reverse of WriteDefaultBkupSch); without a record "Enabled" is "0".
+        /// </summary>
         public void LoadDefaultSchData(string sUsername)
         {
             this.m_schlist = this.ReadSchList();
-            this.DefaultSchData = this.m_schlist.FirstOrDefault(s => string.Equals(s.username, sUsername, StringComparison.OrdinalIgnoreCase)
+            GlobalType.Scheduledval sch = this.m_schlist.FirstOrDefault(s => string.Equals(s.username, sUsername, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(s.BackupsetName, this.BackupsetName, StringComparison.OrdinalIgnoreCase));
+            this.WriteWebMgmtSchINI(string.IsNullOrEmpty(sch.BackupsetName) ? "0" : "1", sch.ScheduledForDay ?? string.Empty, sch.Nexttransfer ?? string.Empty, sch.Mailto ?? string.Empty, sch.mailnoti ?? string.Empty, sch.ProfileUser ?? string.Empty, string.Empty);
         }
 
         internal static bool TryParseTime(string sTime, out DateTime dtTime)

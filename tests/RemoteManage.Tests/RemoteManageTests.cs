@@ -143,6 +143,20 @@ namespace RemoteManage.Tests
         }
 
         [Fact]
+        public void Command4LoadsTheDefaultScheduleIntoTheWebManagementValues()
+        {
+            string ini = Path.Combine(local, "IBCOMMON", "WebMgmtSch.ini");
+            File.WriteAllLines(ini, new[] { "Enabled=1", "ScheduledForDay=Mon,Wed", "Nexttransfer=12-31-2099 22:00:00", "Mailto=", "mailnoti=", "ProfileUser=" + profile, "Cutoff=" });
+            Run("12");
+            File.Delete(ini);
+
+            Run("14");
+
+            Assert.Contains("ScheduledForDay=Mon,Wed", File.ReadAllLines(ini));
+            Assert.Contains("Enabled=1", File.ReadAllLines(ini));
+        }
+
+        [Fact]
         public void Command6AfterConfirmationSchedulesTheBackupNowSetImmediately()
         {
             string docs = NewFolder();
