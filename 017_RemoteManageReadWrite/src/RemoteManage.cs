@@ -602,7 +602,8 @@ namespace RemoteManageReadWrite
                 #region create sch_ini file
                 // The schedule entries are written only after the items were added. If adding
                 // fails, the method returns before this line.
-                objScheduler.WriteWebMgmtSchINI("1", "", "", "", "", "", "");
+                objScheduler.WriteWebMgmtSchINI("1", "", "", "", "", Util.CurrentUser(objUtil.APPDATA_PATH), "");
+                objScheduler.BackupsetName = BACKUPNOWSET;
                 #endregion 
                 string sDate = DateTime.Now.ToString();
                 objUtil.WriteUserProfile(objUtil.APPDATA_PATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "Frequency", "Immediate");

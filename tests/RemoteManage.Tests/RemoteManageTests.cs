@@ -165,10 +165,11 @@ namespace RemoteManage.Tests
             Run("16now1");
 
             Assert.Single(shownMessages);
-            Assert.Equal(new[] { docs }, ReadSet("IDBackupNowSet_" + profile));
-            string schedule = File.ReadAllText(Path.Combine(local, "IBCOMMON", "schdata.txt"));
-            Assert.Contains("Immediate", schedule);
-            Assert.Contains("alice", schedule);
+            GlobalType.Scheduledval record = ReadSchedule();
+            Assert.Equal(new[] { docs }, ReadSet(record.BackupsetName));
+            Assert.Equal(profile, record.ProfileUser);
+            Assert.Equal("Immediate", record.ScheduledForDay);
+            Assert.Equal("alice", record.username);
         }
 
         [Fact]
