@@ -224,6 +224,7 @@ namespace BrimeRel
                 bool isCleanUidFromRegistry = false;
                 guid = "BrimeRel";
                 ExePath = GetExePath();
+                DbReplicationManager.ManagerObj.ExePath = ExePath;
                 localPath = GetAppDataPath();
                 Utility.Util objUtil = new Utility.Util(localPath, ExePath);
                 StartNamedPipeServers();
@@ -716,7 +717,7 @@ namespace BrimeRel
             Deduplication.Indexing.LastIndexFinder objLastIndexFinder;
             try
             {
-                objLastIndexFinder = new Deduplication.Indexing.LastIndexFinder();
+                objLastIndexFinder = new Deduplication.Indexing.LastIndexFinder { ExePath = ExePath };
                 Dictionary<string, string> objLoggedInUserProfileDict = objUtil.GetLoggedInProfileUsers();
                 bool bdiscoveryrun = false;
                 foreach (KeyValuePair<string, string> user in objLoggedInUserProfileDict)
