@@ -204,11 +204,11 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void TraceTimerTrimsATraceOverFiveMegabytes()
+        public void TraceTimerTrimsTheServiceTraceOverFiveMegabytes()
         {
             string trace = Path.Combine(appPath, "IBCOMMON", Profile, "Tracefile.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(trace));
-            File.WriteAllBytes(trace, new byte[6 * 1024 * 1000]);
+            new Util(appPath, exePath, Profile).Write_Trace(new string('x', 6 * 1024 * 1000));
+            Assert.True(File.Exists(trace));
             typeof(IDBgLauncher).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, appPath);
             typeof(IDBgLauncher).GetField("ExePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, exePath);
             object launcher = Activator.CreateInstance(typeof(IDBgLauncher), true);

@@ -39,7 +39,7 @@ namespace IDComponent.Tests
         {
             util.Write_Trace("first line");
             util.Write_Trace("second line");
-            string file = Path.Combine(root, util.IBCOMMON, "tester", "trace.txt");
+            string file = Path.Combine(root, util.IBCOMMON, "tester", "Tracefile.txt");
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(2, lines.Length);
             Assert.EndsWith("] second line", lines[1]);
