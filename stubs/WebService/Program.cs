@@ -2,7 +2,8 @@
 // e-mail to user-name lookup, tokens, account (encryption) configuration, device/bucket
 // creation, adoption and renaming, the update check, two-step verification codes (sent to the
 // account's "mails" list instead of a mailbox), SSO sign-in and Google/Apple/Microsoft sign-in
-// (their provider pages are plain pages here: opening the sign-in link signs in). Accounts, buckets and app versions are
+// (their provider pages are plain pages here: opening the sign-in link signs in), and the download of the setup
+// that the update check names (/brivedor/app/<setupname>, a small text file). Accounts, buckets and app versions are
 // kept in accounts.json (next to the program, or the path given as first argument); changes are
 // written back. Plans are what the data file says; nothing here grants a licence.
 using System;
@@ -109,6 +110,12 @@ namespace WebService
                     return Token(form);
                 if (path.EndsWith("/app/getAppVersionAndSetup"))
                     return AppVersion(form["appname"]);
+                if (path.StartsWith("/brivedor/app/"))
+                {
+                    string setup = Setup(Uri.UnescapeDataString(path.Substring("/brivedor/app/".Length)));
+                    if (setup != null)
+                        return setup;
+                }
                 if (path == "/")
                     return "web service stand-in";
             }
@@ -439,6 +446,13 @@ namespace WebService
                 return JsonConvert.SerializeObject(new { version = "enter application name" });
             return app == null ? JsonConvert.SerializeObject(new { version = "no application with the given name" })
                 : JsonConvert.SerializeObject(new { version = (string)app["version"], setupname = (string)app["setupname"] });
+        }
+
+        /// <summary>The setup file an app's entry names (a small text file standing for the installer), else null.</summary>
+        private string Setup(string setupName)
+        {
+            JObject app = data["apps"].Children<JObject>().FirstOrDefault(a => string.Equals((string)a["setupname"], setupName, StringComparison.OrdinalIgnoreCase));
+            return app == null ? null : "setup stand-in: " + (string)app["name"] + " " + (string)app["version"] + Environment.NewLine;
         }
 
         private void Save()
