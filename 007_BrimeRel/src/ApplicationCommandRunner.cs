@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using IDComponent.BackupRestore;
 using IDComponent.TCP;
 using IDComponent.Utility;
@@ -52,7 +54,8 @@ namespace BrimeRel
             if (!File.Exists(sSetFile))
                 return new BackupRestoreResult(true, "Set file not found: " + sp.sBksetFile, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };
 
-            string[] arrItems = File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+            string[] arrLines = File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+            string[] arrItems = bRestore ? arrLines.Select(RestoreItemPath).ToArray() : arrLines;
             string sPassword = sp.sPassword;
             if (string.IsNullOrEmpty(sPassword))
                 objUtil.ReadEvsEncPswdPvtKey(sUser, false, ref sPassword, ref sp.sPvtKey);
@@ -64,34 +67,112 @@ namespace BrimeRel
             GlobalType.OperationTypes op = new GlobalType.OperationTypes();
             objEvs.InitializeOpStruct(bRestore ? "restore" : "backup", ref op);
             string sFilesFrom = sOp + "_TCP_FilesFrom.txt";
+            // The job stops when "3" is written to the terminate file the client named (in the app folder), as the clients' stop does.
+            string sTermFile = string.IsNullOrEmpty(sp.sCLUCloseFile) ? sOp.ToLowerInvariant() + "_term_" + sUser + ".txt" : sp.sCLUCloseFile;
+            objUtil.WriteintoUTF8file(APPPATH, sTermFile, "0", true);
+            string sTermPath = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\" + sTermFile);
+            // A restore to the original location brings each item back to its own path; version "0" is the current one.
+            string sDestination = bRestore && sp.org_loc_restore ? "/" : sp.sDestination;
             EVSAPIParameters objParams = new EVSAPIParameters();
-            objParams.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
-                sUser, sPassword, sOp + "_TCP_term.txt", sFilesFrom, "/", "OutputFile_" + sOp + "_TCP.txt", "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
-                sOp + "_TCP_Args.txt", bRestore || bAI ? sp.sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
+            objParams.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods { Trash = bRestore && sp.isTrashRestore }, new GlobalType.RenameDetail(),
+                sUser, sPassword, sTermPath, sFilesFrom, "/", "OutputFile_" + sOp + "_TCP.txt", "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
+                sOp + "_TCP_Args.txt", bRestore || bAI ? sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion == "0" ? string.Empty : sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
                 100, true, DateTime.Now.ToString("yyyyMMddHHmmss"), APPPATH, sOp, false, sp.sPortNum ?? string.Empty, sp.sBksetName ?? string.Empty, false,
                 string.Empty, string.Empty, 0, false, sProfile, false, false,
                 false, false, false, string.Empty, false, false, false);
             objUtil.Write_Trace("[TCP " + command.Command + "]: " + sOp + " of " + (sp.sBksetName ?? sSetFile) + " for " + sUser + " from " + command.Source);
 
-            bool bOk;
-            string sErrors;
+            int nFiles;
+            long nBytes;
             if (bRestore)
             {
-                string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP");
-                Directory.CreateDirectory(sTemp);
-                File.WriteAllLines(Path.Combine(sTemp, sFilesFrom), arrItems.Select(i => i.Replace('\\', '/').TrimStart('/')), new UTF8Encoding(false));
-                Directory.CreateDirectory(Util.FixPath(sp.sDestination ?? string.Empty));
-                bOk = objEvs.EVS_API_EXECUTE(objParams, false);
-                sErrors = objParams.sErrors;
+                nFiles = arrLines.Length;
+                nBytes = arrLines.Sum(RestoreItemSize);
             }
             else
+                EngineProgress.Totals(arrItems, out nFiles, out nBytes);
+            EngineProgress objProgress = new EngineProgress(sUser, sp.sBksetName, bRestore, bRestore ? OpType.RestoreBrivedor : OpType.BkpBriveDor, nFiles, nBytes);
+            objEvs.AuthListOutputReceived += objProgress.OnRecord;
+            string sJobKey = sUser + "|" + sOp;
+            runningTermFiles[sJobKey] = sTermPath;
+            bool bOk;
+            string sErrors;
+            try
             {
-                Backup objBackup = new Backup();
-                bOk = objBackup.StartBackup(objEvs, objParams, arrItems);
-                sErrors = objBackup.sErrors;
+                if (bRestore)
+                {
+                    string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP");
+                    Directory.CreateDirectory(sTemp);
+                    File.WriteAllLines(Path.Combine(sTemp, sFilesFrom), arrItems.Select(i => i.Replace('\\', '/').TrimStart('/')), new UTF8Encoding(false));
+                    Directory.CreateDirectory(Util.FixPath(sDestination ?? string.Empty));
+                    bOk = objEvs.EVS_API_EXECUTE(objParams, false);
+                    sErrors = objParams.sErrors;
+                }
+                else
+                {
+                    Backup objBackup = new Backup();
+                    bOk = objBackup.StartBackup(objEvs, objParams, arrItems);
+                    sErrors = objBackup.sErrors;
+                }
+            }
+            finally
+            {
+                string sRemoved;
+                runningTermFiles.TryRemove(sJobKey, out sRemoved);
             }
             objUtil.Write_Trace("[TCP " + command.Command + "]: " + sOp + (bOk ? " completed" : " failed: " + sErrors));
             return new BackupRestoreResult(!bOk, bOk ? string.Empty : sErrors, sp.sSessionFile, sOp, false, false, sUser, bAI) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>Terminate files of the running jobs, by "user|Backup" or "user|Restore".</summary>
+        private static readonly ConcurrentDictionary<string, string> runningTermFiles = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// The restore screens list a file as "path:size:wlib:time" (the trash as "path:size") and a folder
+        /// by its path: the engine gets the path.
+        /// </summary>
+        private static string RestoreItemPath(string sLine)
+        {
+            Match m = Regex.Match(sLine, "^(.+?)((:[^:/\\\\]*){1,3})$");
+            return m.Success && Regex.IsMatch(m.Groups[2].Value, "^:\\d+") ? m.Groups[1].Value : sLine;
+        }
+
+        private static long RestoreItemSize(string sLine)
+        {
+            string sPath = RestoreItemPath(sLine);
+            long nSize;
+            return sPath.Length < sLine.Length && long.TryParse(sLine.Substring(sPath.Length + 1).Split(':')[0], out nSize) ? nSize : 0;
+        }
+
+        /// <summary>
+        /// The clients' pause and stop of a running job, as the service hands their messages on: a
+        /// PauseCommand (main app, trays) or the tray's UPDATE_SCH_PAUSESTATUS pauses ("1") or resumes
+        /// ("0") the user's transfers, and the pause goes back to the clients; a BkpRestStopCommand
+        /// with "1" writes "3" to the terminate file of the user's running backup or restore.
+        /// </summary>
+        internal void OnClientRequest(object sender, TCPMessage message)
+        {
+            PauseCommand pause = message as PauseCommand;
+            TCPCommand command = message as TCPCommand;
+            BkpRestStopCommand stop = message as BkpRestStopCommand;
+            if (pause != null && pause.Pausetype != PauseType.PC_Sync_Pause)
+            {
+                EVSOperations.SetPaused(pause.UserName, pause.Contents == "1");
+                IDComponent.TCPIP.Instance.SendMessage(new PauseCommand(pause.Pausetype, pause.UserName, pause.Contents));
+            }
+            else if (command != null && command.Command == Commands.UPDATE_SCH_PAUSESTATUS)
+            {
+                string sUser = string.Empty;
+                Util objUtil = new Util(APPPATH, EXEPATH);
+                objUtil.ReadUserProfile(APPPATH + "IBCOMMON\\", objUtil.IBWINIDRIVEINI, objUtil.ELMERAIDRIVE, "UserName", ref sUser);
+                EVSOperations.SetPaused(sUser.Trim(), command.Contents == "1");
+            }
+            else if (stop != null && stop.Contents == "1")
+            {
+                string sTermPath;
+                if (runningTermFiles.TryGetValue(stop.UserName + "|" + (stop.IsBackup ? "Backup" : "Restore"), out sTermPath))
+                    File.WriteAllText(sTermPath, "3");
+            }
         }
 
         /// <summary>Unicode when the file starts with its byte-order mark (restore lists of remote management), else UTF-8.</summary>

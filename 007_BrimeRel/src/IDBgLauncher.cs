@@ -169,6 +169,7 @@ namespace BrimeRel
             {
                 IDComponent.TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(localPath, ExePath).Run;
                 IDComponent.TCPIP.Instance.MessageReceived += new AdvMonitor(localPath, ExePath).OnClientRequest;
+                IDComponent.TCPIP.Instance.MessageReceived += new ApplicationCommandRunner(localPath, ExePath).OnClientRequest;
                 IDComponent.TCPIP.Instance.Start();
             }
             catch (Exception Ex)
@@ -1084,7 +1085,7 @@ namespace BrimeRel
                                         // A run that took place tells the clients its result (true = failed).
                                         IDComponent.BackupRestore.Backup objRun = objScheduler.LastBackup;
                                         if (objRun != null && !ReferenceEquals(objRun, objPrevBackup))
-                                            IDComponent.TCPIP.Instance.SendMessage(new TCP.BackupRestoreResult(!string.IsNullOrEmpty(objRun.sErrors), objRun.sErrors, string.Empty, "Backup", true, false, objSchVal.username, false) { BackupSetName = objSchVal.BackupsetName });
+                                            IDComponent.TCPIP.Instance.SendMessage(new TCP.BackupRestoreResult(!string.IsNullOrEmpty(objRun.sErrors), objRun.sErrors, objScheduler.LastSessionFile, "Backup", true, false, objSchVal.username, false) { BackupSetName = objSchVal.BackupsetName });
                                     }
                                 }
                             }

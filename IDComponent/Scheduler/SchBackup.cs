@@ -39,6 +39,8 @@ namespace IDComponent.Scheduler
         public bool LastSchBackupRanToEnd { get; private set; }
         /// <summary>Result of the last scheduled backup (items missing, bytes sent, errors).</summary>
         public Backup LastBackup { get; private set; }
+        /// <summary>Session record (total, transferred, skipped, failed) of the last scheduled backup.</summary>
+        public string LastSessionFile { get; private set; }
 
         public SchBackup(string sAppPath, string sExePath)
         {
@@ -167,9 +169,14 @@ namespace IDComponent.Scheduler
         {
             this.m_schlist = this.ReadSchList();
             iSchStatus = this.m_schlist.Count > 0 ? 3 : 2;
+            // "Disable all scheduled jobs" of the trays leaves every job waiting.
+            string sDisabled = string.Empty;
+            this.objUtil.ReadUserProfile(Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\"), this.objUtil.IBWINIDRIVEINI, this.objUtil.ELMERAIDRIVE, "DisableAllSchdulers", ref sDisabled);
             DateTime dtNow = DateTime.Now;
             foreach (GlobalType.Scheduledval sch in this.m_schlist.OrderBy(s => TryParseTime(s.Nexttransfer, out DateTime d) ? d : DateTime.MaxValue))
             {
+                if (sDisabled.Trim() == "1")
+                    break;
                 if (!bIncludeRestore && string.Equals(sch.BackupsetName, "Restore ItemSet", StringComparison.OrdinalIgnoreCase))
                     continue;
                 if (bOnlyCurrentProfile && !string.IsNullOrEmpty(sch.ProfileUser) && !string.Equals(sch.ProfileUser, Environment.UserName, StringComparison.OrdinalIgnoreCase))
@@ -230,8 +237,21 @@ namespace IDComponent.Scheduler
                     EVSAPIParameters objParams = EngineJob.Params(this.sAppPath, sch.username, "SchBackup", new GlobalType.OperationTypes { backup = true }, "/", "/", "SchBackup_FilesFrom.txt", sProfile);
                     objParams.nBandwidth = nBandwidth;
                     objParams.sBackupSetName = sch.BackupsetName;
+                    // the trays stop a scheduled job with "3" in the schedule terminate file of the app folder
+                    string sTermFile = AppResource.ResourceDictionary.Resources.GetResource("scheduletermfile");
+                    this.objUtil.WriteintoUTF8file(this.sAppPath, sTermFile, "0", true);
+                    objParams.sTerminateFile = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + sTermFile);
                     EVSOperations objEvs = new EVSOperations(this.sAppPath, this.sExePath, false);
-                    bool bOk = objBackup.StartBackup(objEvs, objParams, File.ReadAllLines(sSetFile, Encoding.UTF8));
+                    string[] arrItems = File.ReadAllLines(sSetFile, Encoding.UTF8);
+                    EngineProgress.Totals(arrItems, out int nFiles, out long nBytes);
+                    EngineProgress objProgress = new EngineProgress(sch.username, sch.BackupsetName, false, TCP.OpType.OPBKP, nFiles, nBytes);
+                    objEvs.AuthListOutputReceived += objProgress.OnRecord;
+                    DateTime dtStart = DateTime.Now;
+                    bool bOk = objBackup.StartBackup(objEvs, objParams, arrItems);
+                    string sSession = "SchBackup_" + dtStart.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                    this.objUtil.WriteToXMLFile(dtStart, DateTime.Now, sch.username, sSession, objParams.objGlobal.OPER_ABORT ? 3 : bOk ? 0 : 1, nFiles, objProgress.Transferred,
+                        objProgress.Skipped, objProgress.Failed + objBackup.MissingItems.Count, "backup", "string", false, true);
+                    this.LastSessionFile = Path.Combine(sUserDir, "Session", sSession + ".xml");
                     this.LastSchBackupRanToEnd = true;
                     this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + (bOk ? " completed, " : " completed with errors (" + objBackup.sErrors + "), ") + objBackup.TotBackedupSize + " bytes");
                 }

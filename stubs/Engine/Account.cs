@@ -59,6 +59,7 @@ namespace EngineStub
             long bytes = 0;
             foreach (string item in items)
             {
+                Program.HoldWhilePaused();
                 string local = Path.IsPathRooted(item) || Regex.IsMatch(item, "^[A-Za-z]:") ? item : Path.Combine(localBase, item);
                 local = local.Replace('\\', Path.DirectorySeparatorChar);
                 string accountPath = Program.Normalize(accountBase + "/" + item);
@@ -102,6 +103,7 @@ namespace EngineStub
             int failed = 0, restored = 0;
             foreach (string item in items)
             {
+                Program.HoldWhilePaused();
                 string accountPath = item.StartsWith(accountBase, StringComparison.OrdinalIgnoreCase) && accountBase != "/"
                     ? Program.Normalize(item) : Program.Normalize(accountBase + "/" + item);
                 string relative = accountPath.Substring(Program.Normalize(accountBase).TrimEnd('/').Length).TrimStart('/');

@@ -7,6 +7,7 @@
 // Reads the arguments its callers build (also through --utf8-cmd=<file>) and writes plain
 // text or, with --xml-output, one XML record a line. The device list (--list-device) is the
 // account's buckets as the web service stand-in keeps them (its data file: IDEVSUTIL_DEVICES).
+// A transfer given --pause-file=<file> holds before each file while that file exists.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +23,7 @@ namespace EngineStub
     {
         private static bool xml;
         private static string accountRoot;
+        private static string pauseFile;
 
         private static int Main(string[] argv)
         {
@@ -73,6 +75,7 @@ namespace EngineStub
 
             Account account = new Account(Path.Combine(accountRoot, user));
             string filesFrom = Option(args, "--files-from");
+            pauseFile = Option(args, "--pause-file");
 
             if (args.Contains("--dbtype"))
             {
@@ -129,6 +132,13 @@ namespace EngineStub
                     "os", value("os"), "bucket_ctime", value("bucket_ctime"), "ip", value("ip"), "loc", value("location"), "uid", value("uid"), "bucket_type", value("bucket_type"));
             }
             return 0;
+        }
+
+        /// <summary>Holds a transfer while its pause file exists.</summary>
+        internal static void HoldWhilePaused()
+        {
+            while (!string.IsNullOrEmpty(pauseFile) && File.Exists(pauseFile))
+                System.Threading.Thread.Sleep(100);
         }
 
         internal static int Fail(int code, string message)

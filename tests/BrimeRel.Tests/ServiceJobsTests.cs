@@ -86,6 +86,32 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void DisabledSchedulerRunsNoDueJobAndAScheduledRunRecordsItsSession()
+        {
+            string setName = "Default BackupSet_" + Profile;
+            string src = Path.Combine(root, "daily");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "one");
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", User, util.GetBackupsetFilename(setName, User, false) + ".txt"), src + Environment.NewLine);
+            IDComponent.Scheduler.SchBackup sch = new IDComponent.Scheduler.SchBackup(appPath, exePath);
+            sch.WriteSchData(new GlobalType.Scheduledval { BackupsetName = setName, ProfileUser = Profile, ScheduledForDay = IDComponent.Scheduler.SchBackup.IMMEDIATE,
+                Nexttransfer = DateTime.Now.ToString(IDComponent.Scheduler.SchBackup.SCH_TIME_FORMAT, System.Globalization.CultureInfo.InvariantCulture) }, User, false, false, false);
+            GlobalType.Scheduledval due = new GlobalType.Scheduledval();
+            int status = 0;
+            // As the tray's "Disable all scheduled jobs".
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "DisableAllSchdulers", "1");
+            Assert.False(sch.LoadSchData(ref due, false, false, false, ref status));
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "DisableAllSchdulers", "0");
+            Assert.True(sch.LoadSchData(ref due, false, false, false, ref status));
+
+            // A stop left by the tray (sch_term.txt) does not end the next run.
+            File.WriteAllText(Path.Combine(appPath, "sch_term.txt"), "3");
+            sch.ExecuteSchBackup("Service", Profile, "backup", 100, false);
+            Assert.Equal(string.Empty, sch.LastBackup.sErrors);
+            Assert.Equal("1", System.Xml.Linq.XElement.Load(sch.LastSessionFile).Attribute("transferred").Value);
+        }
+
+        [Fact]
         public void BackupRequestForAMissingSetFileFails()
         {
             BackupRestoreResult result = Run(ApplicationCommands.Backup, new GlobalType.StructParams { sBksetFile = Path.Combine(root, "none.txt") }, "x");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Client.ClientEVSOperations;
 using GlobalOperation = Client.Utility.GlobalOperation;
@@ -24,9 +25,9 @@ namespace BriveDor.Tests
 {
     /// <summary>
     /// Backup now, pause, stop and restore as the main application sends them (ExecuteThread.BackupThread,
-    /// BackupGridViewModel, RestoreGridViewModel.RestoreNow): the service side here runs the job through
-    /// the engine stand-in and reports progress the way AdvMonitor does; the application parses it with
-    /// ProgressParser.
+    /// BackupGridViewModel, RestoreGridViewModel.RestoreNow), run by the service's own job runner
+    /// (ApplicationCommandRunner, joined as IDBgLauncher.CreateClient joins it) through the engine
+    /// stand-in; the application parses the progress with ProgressParser.
     /// </summary>
     public class BackupRestoreJobsTests : IDisposable
     {
@@ -34,6 +35,7 @@ namespace BriveDor.Tests
         private readonly string root = Path.Combine(Path.GetTempPath(), "brivedor-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string appPath;
         private readonly string exePath = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly BrimeRel.ApplicationCommandRunner runner;
 
         public BackupRestoreJobsTests()
         {
@@ -42,35 +44,17 @@ namespace BriveDor.Tests
             appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(appPath);
             Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            runner = new BrimeRel.ApplicationCommandRunner(Util.GetAppDataPath(), exePath);
+            TCPIP.Instance.ApplicationCommandProcessor = runner.Run;
+            TCPIP.Instance.MessageReceived += runner.OnClientRequest;
         }
 
         public void Dispose()
         {
+            TCPIP.Instance.MessageReceived -= runner.OnClientRequest;
             TCPIP.Instance.ApplicationCommandProcessor = null;
+            EVSOperations.SetPaused(User, false);
             try { Directory.Delete(root, true); } catch (IOException) { }
-        }
-
-        /// <summary>The service's job runner: backs up the set file's items and sends one progress item per file.</summary>
-        private BackupRestoreResult RunBackup(string profile, ApplicationCommand command)
-        {
-            GlobalType.StructParams sp = CommandBuilder.Parse(command.CommandLine);
-            List<string> items = File.ReadAllLines(sp.sBksetFile).ToList();
-            long total = items.Where(File.Exists).Sum(f => new FileInfo(f).Length), done = 0;
-            EVSOperations ops = new EVSOperations(sp.sAppDataPath, exePath, false);
-            ops.AuthListOutputReceived += record =>
-            {
-                Match m = Regex.Match(record, "op=\"backup\" status=\"transferred\" fname=\"([^\"]*)\" size=\"(\\d+)\"");
-                if (!m.Success)
-                    return;
-                done += long.Parse(m.Groups[2].Value);
-                string item = string.Format("<item desc=\"\" fname=\"{0}\" type=\"F\" size=\"{1}\" cumsize=\"{2}\" totrfsize=\"{3}\" trfrate=\"0\" username=\"{4}\" bkpSetName=\"{5}\"/>",
-                    m.Groups[1].Value, m.Groups[2].Value, done, total, sp.sUsername, sp.sBksetName);
-                TCPIP.Instance.SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Backup + "::" + item, OpType.BkpBriveDor, sp.sUsername, string.Empty));
-            };
-            EVSAPIParameters p = Params(sp.sOpType, sp, profile, "/", "/", "", "");
-            Backup backup = new Backup();
-            bool ok = backup.StartBackup(ops, p, items);
-            return new BackupRestoreResult(!ok, backup.sErrors, string.Empty, sp.sOpType, false, false, sp.sUsername, false);
         }
 
         private EVSAPIParameters Params(string opType, GlobalType.StructParams sp, string profile, string source, string dest, string filesFrom, string version)
@@ -84,41 +68,18 @@ namespace BriveDor.Tests
             return p;
         }
 
-        /// <summary>
-        /// The service's restore runner: the set file lists the items under sSourcePath; they go to
-        /// sDestination, or back where they came from when org_loc_restore is set; sRestoreVersion
-        /// picks an older version.
-        /// </summary>
-        private BackupRestoreResult RunRestore(string profile, ApplicationCommand command)
-        {
-            GlobalType.StructParams sp = CommandBuilder.Parse(command.CommandLine);
-            string account = "/" + sp.sSourcePath.Replace('\\', '/').TrimStart('/');
-            string dest = sp.org_loc_restore ? sp.sSourcePath : sp.sDestination;
-            Directory.CreateDirectory(Path.Combine(sp.sAppDataPath, "IDTEMP"));
-            File.Copy(sp.sBksetFile, Path.Combine(sp.sAppDataPath, "IDTEMP", "Restore_list.txt"), true);
-            EVSOperations ops = new EVSOperations(sp.sAppDataPath, exePath, false);
-            ops.AuthListOutputReceived += record =>
-            {
-                Match m = Regex.Match(record, "op=\"restore\" status=\"transferred\" fname=\"([^\"]*)\" size=\"(\\d+)\"");
-                if (m.Success)
-                    TCPIP.Instance.SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Files + "::" + string.Format("<item desc=\"\" fname=\"{0}\" type=\"F\" size=\"{1}\" cumsize=\"{1}\" totrfsize=\"{1}\" trfrate=\"0\"/>", m.Groups[1].Value, m.Groups[2].Value),
-                        OpType.RestoreBrivedor, sp.sUsername, string.Empty));
-            };
-            EVSAPIParameters p = Params("Restore", sp, profile, account, dest, "Restore_list.txt", sp.sRestoreVersion == "0" ? "" : sp.sRestoreVersion);
-            bool ok = ops.EVS_API_EXECUTE(p, false);
-            return new BackupRestoreResult(!ok, p.sErrors, string.Empty, "Restore", false, false, sp.sUsername, false);
-        }
-
         /// <summary>Backs up the set file through ExecuteThread (as BackupGridViewModel.BackupNow does) and waits for its result; returns the parsed progress.</summary>
         private List<AttributeDetails> BackupNow(string setFile, out BackupRestoreResult completed, out TaskResults executed)
         {
-            TCPIP.Instance.ApplicationCommandProcessor = RunBackup;
             var parsed = new List<AttributeDetails>();
             BackupRestoreResult done = null;
             EventHandler<ProgressResponse> onProgress = (s, e) =>
             {
-                if (e.UserName == User)
-                    lock (parsed) parsed.Add(ProgressParser.GetAttributeDetailsFromXml(e.Contents.Split(new[] { "::" }, StringSplitOptions.None), "backup"));
+                if (e.UserName != User)
+                    return;
+                lock (parsed) parsed.Add(ProgressParser.GetAttributeDetailsFromXml(e.Contents.Split(new[] { "::" }, StringSplitOptions.None), "backup"));
+                // As BackupViewModel.BackupProgressResponseReceived hands it to the backup panel.
+                ProgressViewModel.Instance.ProgressReceived(e);
             };
             EventHandler<BackupRestoreResult> onDone = (s, e) => { if (e.UserName == User) done = e; };
             TCPClientOperations.Instance.BackupProgressResponseReceived += onProgress;
@@ -156,6 +117,7 @@ namespace BriveDor.Tests
             Assert.Equal(17, progress.FileTotalTransferRate);
             Assert.Equal("DefaultBackupSet", progress.fBackUpsetName);
             Assert.EndsWith("report.txt", progress.FileName);
+            Assert.Equal("100%", ProgressViewModel.Instance.ProgressPercentage);
         }
 
         [Fact]
@@ -171,42 +133,48 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void PauseAndStopReachTheServiceAndTheProgressPanelFollows()
+        public void PauseHoldsTheRunningBackupResumeLetsItEndAndStopEndsIt()
         {
-            PauseCommand pause = null;
-            BkpRestStopCommand stop = null;
-            MessageReceivedEventHandler atService = (s, m) =>
-            {
-                if (m is PauseCommand p && p.UserName == User) { pause = p; TCPIP.Instance.SendMessage(new PauseCommand(p.Pausetype, p.UserName, p.Contents)); }
-                if (m is BkpRestStopCommand c && c.UserName == User && c.Contents == "1") stop = c;
-            };
+            string file = Path.Combine(root, "held.txt");
+            File.WriteAllText(file, "held back");
+            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
+            File.WriteAllLines(setFile, new[] { file });
+            string inAccount = Path.Combine(root, "account", User, "data", file.TrimStart('/'));
             // As BackupViewModel.PauseCommandReceived hands the service's answer to the progress panel.
             EventHandler<bool> onPause = (s, e) => ProgressViewModel.Instance.PauseCommandExecute(e);
-            TCPIP.Instance.MessageReceived += atService;
             TCPClientOperations.Instance.PauseCommandReceived += onPause;
             try
             {
                 ProgressViewModel.Instance.StartTimer();
-                // As BackupGridViewModel pauses a running backup.
+                // As BackupGridViewModel pauses and resumes a backup.
                 TCPClientOperations.Instance.SendMessage(new PauseCommand(PauseType.PauseBackup, User, "1"));
-                Assert.NotNull(Await(() => pause));
-                Assert.Equal(PauseType.PauseBackup, pause.Pausetype);
-                Assert.NotNull(Await(() => ProgressViewModel.Instance.IsBackupPaused ? pause : null));
+                Assert.NotNull(Await(() => ProgressViewModel.Instance.IsBackupPaused ? onPause : null));
+                BackupRestoreResult completed = null;
+                Task run = Task.Run(() => BackupNow(setFile, out completed, out TaskResults _));
+                Thread.Sleep(1500);
+                Assert.False(run.IsCompleted);
+                Assert.False(File.Exists(inAccount));
+                TCPClientOperations.Instance.SendMessage(new PauseCommand(PauseType.PauseBackup, User, "0"));
+                run.Wait();
+                Assert.False(completed.Result, completed.Errors);
+                Assert.True(File.Exists(inAccount));
+                Assert.False(ProgressViewModel.Instance.IsBackupPaused);
 
-                // The panel's stop: the signed-in user's backup terminate file and the service.
+                // Held again, the panel's stop (terminate file and service) ends it.
+                File.WriteAllText(file, "changed since");
+                TCPClientOperations.Instance.SendMessage(new PauseCommand(PauseType.PauseBackup, User, "1"));
+                Assert.NotNull(Await(() => ProgressViewModel.Instance.IsBackupPaused ? onPause : null));
+                run = Task.Run(() => BackupNow(setFile, out completed, out TaskResults _));
+                Thread.Sleep(1000);
                 Util util = new Util();
                 util.WriteUserProfile(util.APPDATA_PATH + util.IBCOMMON + "\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", User);
                 ProgressViewModel.Instance.StopProgressCommandExecute(null);
-                Assert.NotNull(Await(() => stop));
-                Assert.True(stop.IsBackup);
-                string term = string.Empty;
-                util.ReadUTF8file(Util.GetAppDataPath(), "backup_term_" + User + ".txt", ref term);
-                Assert.Equal("3", term.Trim());
-                Assert.False(ProgressViewModel.Instance.IsProgressBarVisible);
+                run.Wait();
+                Assert.True(completed.Result);
+                Assert.Equal("held back", File.ReadAllText(inAccount));
             }
             finally
             {
-                TCPIP.Instance.MessageReceived -= atService;
                 TCPClientOperations.Instance.PauseCommandReceived -= onPause;
             }
         }
@@ -219,11 +187,10 @@ namespace BriveDor.Tests
         }
 
         /// <summary>Restores through ExecuteThread as RestoreGridViewModel.RestoreNow does and waits for its result; returns the parsed progress.</summary>
-        private List<AttributeDetails> Restore(string sourceFolder, string name, string destination, bool original, string version)
+        private List<AttributeDetails> Restore(string line, string destination, bool original, string version, bool trash = false)
         {
             string list = Path.Combine(root, "ListViewRestoreSet.txt");
-            File.WriteAllLines(list, new[] { name });
-            TCPIP.Instance.ApplicationCommandProcessor = RunRestore;
+            File.WriteAllLines(list, new[] { line });
             var parsed = new List<AttributeDetails>();
             BackupRestoreResult completed = null;
             EventHandler<ProgressResponse> onProgress = (s, e) =>
@@ -238,8 +205,8 @@ namespace BriveDor.Tests
             {
                 // As RestoreGridViewModel.RestoreNow: stop the other job, then restore through ExecuteThread.
                 TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(User, false, "0"));
-                var op = new GlobalOperation { OpType = "Restore", OpName = "restore", sUsername = User, sPassword = "secret", sSourcePath = sourceFolder, sDestPath = destination,
-                    org_loc_restore = original, sRestoreVersion = version, sBkpsetFile = list, sLocalTemp = "IDTEMP" };
+                var op = new GlobalOperation { OpType = "Restore", OpName = "restore", sUsername = User, sPassword = "secret", sSourcePath = "/", sDestPath = destination,
+                    org_loc_restore = original, sRestoreVersion = version, isTrashRestore = trash, sBkpsetFile = list, sLocalTemp = "IDTEMP" };
                 op.sAppPath = op.sLogPath = appPath;
                 TaskResults executed = Task.Run(() => new ExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(), true)).Result;
                 Assert.True(executed.isExecuted, executed.errors);
@@ -255,7 +222,7 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void RestoreBringsAFileToAnotherFolderAndBackToItsOriginalPlace()
+        public void RestoreAsTheAppSendsItBringsAFileToAnotherFolderAndBackToItsOriginalPlace()
         {
             string folder = Path.Combine(root, "docs");
             Directory.CreateDirectory(folder);
@@ -263,14 +230,33 @@ namespace BriveDor.Tests
             File.WriteAllText(file, "dear reader");
             BackedUp(file);
 
+            // As RestoreGridViewModel: a file is "path:size:wlib:time", the current version "0".
             string other = Path.Combine(root, "restored");
-            List<AttributeDetails> progress = Restore(folder, "letter.txt", other, false, "0");
-            Assert.Equal("dear reader", File.ReadAllText(Path.Combine(other, "letter.txt")));
+            List<AttributeDetails> progress = Restore(file + ":11:0:1700000000", other, false, "0");
+            Assert.Equal("dear reader", File.ReadAllText(Path.Combine(other, file.TrimStart('/'))));
             Assert.EndsWith("letter.txt", Assert.Single(progress).FileName);
 
             File.Delete(file);
-            Restore(folder, "letter.txt", other, true, "0");
+            Restore(file + ":11:0:1700000000", other, true, "0");
             Assert.Equal("dear reader", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void RestoreFromTheTrashBringsADeletedFileBack()
+        {
+            string folder = Path.Combine(root, "bin");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "draft.txt");
+            File.WriteAllText(file, "undo me");
+            BackedUp(file);
+            Directory.CreateDirectory(Path.Combine(appPath, "IDTEMP"));
+            File.WriteAllLines(Path.Combine(appPath, "IDTEMP", "Delete_list.txt"), new[] { "draft.txt" });
+            Engine("delete", "/" + folder.TrimStart('/'), new GlobalType.SearchMethods(), "Delete_list.txt");
+            File.Delete(file);
+
+            // As the trash screen lists a file: "path:size".
+            Restore(file + ":7", Path.Combine(root, "elsewhere"), true, "0", true);
+            Assert.Equal("undo me", File.ReadAllText(file));
         }
 
         /// <summary>Runs an engine operation of the signed-in user through ExecuteThread (as RestoreSearch, VersionHistory and the delete do) and returns its records.</summary>
@@ -307,8 +293,8 @@ namespace BriveDor.Tests
             Assert.Contains(versions, v => v.Contains("ver=\"1\" size=\"11\""));
 
             string other = Path.Combine(root, "v1");
-            Restore(folder, "plan.txt", other, false, "1");
-            Assert.Equal("first draft", File.ReadAllText(Path.Combine(other, "plan.txt")));
+            Restore(file + ":11:0:0", other, false, "1");
+            Assert.Equal("first draft", File.ReadAllText(Path.Combine(other, file.TrimStart('/'))));
         }
 
         [Fact]

@@ -430,6 +430,7 @@ namespace BriveDor.ViewModels.Backup
                 }
 
                 ViewModelService.Instance.Bckuprunningforprofile = e.ProfileName;
+                ProgressViewModel.Instance.ProgressReceived(e);
 
                 if (e.OpType == IDComponent.TCP.OpType.OPBKP)
                 {

@@ -75,6 +75,17 @@ namespace BriveDor.ViewModels.Backup
             elapsedTimer.Start();
         }
 
+        /// <summary>A backup progress message of the service (BackupViewModel hands it on): the panel shows its percentage.</summary>
+        public void ProgressReceived(ProgressResponse response)
+        {
+            var details = BriveDor.ViewModels.Utility.ProgressParser.GetAttributeDetailsFromXml(response.Contents.Split(new[] { "::" }, StringSplitOptions.None), "backup");
+            if (details == null || string.IsNullOrEmpty(details.FileTotalPercentage))
+                return;
+            ProgressPercentage = details.FileTotalPercentage + "%";
+            ProgressValue = double.Parse(details.FileTotalPercentage, System.Globalization.CultureInfo.InvariantCulture);
+            IsProgressBarVisible = true;
+        }
+
         /// <summary>The service reports the backup paused (true) or resumed (false): the clock stops or goes on.</summary>
         public void PauseCommandExecute(bool paused)
         {
