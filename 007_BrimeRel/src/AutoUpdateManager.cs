@@ -76,6 +76,12 @@ namespace BrimeRel
         }
         #endregion
 
+        /// <summary>The check a client asks for (the tray's "Check for latest version").</summary>
+        internal void CheckNow()
+        {
+            AutoUpdate_TimerTick(null);
+        }
+
         /// <summary>
         /// Method to call check for new version
         /// </summary>

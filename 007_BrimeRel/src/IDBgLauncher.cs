@@ -170,12 +170,29 @@ namespace BrimeRel
                 IDComponent.TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(localPath, ExePath).Run;
                 IDComponent.TCPIP.Instance.MessageReceived += new AdvMonitor(localPath, ExePath).OnClientRequest;
                 IDComponent.TCPIP.Instance.MessageReceived += new ApplicationCommandRunner(localPath, ExePath).OnClientRequest;
+                IDComponent.TCPIP.Instance.MessageReceived += OnClientCommand;
                 IDComponent.TCPIP.Instance.Start();
             }
             catch (Exception Ex)
             {
                 throw;
             }
+        }
+
+        /// <summary>Wakes the scheduler loop (StartBackup) to read the schedule now.</summary>
+        private static readonly AutoResetEvent schCheckNow = new AutoResetEvent(false);
+
+        /// <summary>
+        /// A tray's "Check for latest version" (updateManager CHECK) runs the update check; a saved
+        /// schedule (CHECKSCHTIME) has the scheduler loop read the schedule now.
+        /// </summary>
+        private void OnClientCommand(object sender, TCP.TCPMessage message)
+        {
+            TCP.TCPCommand command = message as TCP.TCPCommand;
+            if (command != null && command.Command == TCP.Commands.updateManager && command.Contents == "CHECK" && autoUpdateManager != null)
+                ThreadPool.QueueUserWorkItem(_ => autoUpdateManager.CheckNow());
+            else if (command != null && command.Command == TCP.Commands.CHECKSCHTIME)
+                schCheckNow.Set();
         }
 
         private String GetAppDataPath()
@@ -1023,7 +1040,7 @@ namespace BrimeRel
                 string sLastImmediateSchKey = string.Empty;
                 while (true)
                 {
-                    Thread.Sleep(50000);
+                    schCheckNow.WaitOne(50000);
                     if (guid.ToLowerInvariant() == "brimerel")
                     {
                         if (objUtil.IsSchBackupMutexAvailable(APPLICATIONID, "service"))
