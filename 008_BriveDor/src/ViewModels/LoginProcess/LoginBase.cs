@@ -302,6 +302,8 @@ namespace BriveDor.ViewModels.LoginProcess
                 GlobalOperation objOperation = new GlobalOperation();
                 Client.Utility.UserDetails.GetUserDetailsObj().bLogedin = true;
                 CurrentUserData.Username = userName;
+                // The signed-in user's password, which the two-step verification calls send.
+                CurrentUserData.Password = password;
                 CurrentUserData.DeviceId = objUtil.GetDeviceInfo(userName).DeviceID;
 
                 // Must run after CurrentUserData.Username is set, because it compares that value
