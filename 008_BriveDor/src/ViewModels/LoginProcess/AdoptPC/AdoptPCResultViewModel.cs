@@ -92,6 +92,8 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
         private void RaiseCloseWindow(Window window)
         {
             CloseWindow?.Invoke(window);
+            // The computer was added or took over a location: the device step reads it back.
+            ViewModelService.Instance.IsAdoptionSuccessful = true;
             ViewModelService.Instance.IsVisualCueVisibleFromAdoptPC = true;
             ViewModelService.Instance.IsBackUpVisualCueVisible = true;
         }
