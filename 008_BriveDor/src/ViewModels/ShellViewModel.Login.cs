@@ -17,13 +17,16 @@ namespace BriveDor.ViewModels
         {
             LoginVM = new LoginViewModel(this);
             DeviceRegistration.LaunchAdoptPCWindow += OnLaunchAdoptPCWindow;
+            ViewModelService.Instance.LogoutUser += OnLoggedOff;
+            // The account remembered on this computer signs in again at start (remember me).
+            LoginVM.SignInRemembered();
         }
 
         /// <summary>
         /// A login went through: two-step verification when the account asks for it and this
-        /// computer is not trusted (TWOFA "0"), then the main view.
+        /// computer is not trusted (TWOFA "0"), then the main view. False when the code was not given.
         /// </summary>
-        internal void OnLoginCompleted(string userName, bool is2faRequired)
+        internal bool OnLoginCompleted(string userName, bool is2faRequired)
         {
             if (is2faRequired && !IsComputerTrusted(userName))
             {
@@ -33,12 +36,21 @@ namespace BriveDor.ViewModels
                     // Without the code the account stays signed out and the login screen stays.
                     Client.Utility.UserDetails.GetUserDetailsObj().bLogedin = false;
                     LoginVM.ErrorMessage = LocalizationUtility.GetLocalizationString("LBL_ERROR_2FA");
-                    return;
+                    return false;
                 }
             }
             ViewModelService.Instance.IsDisconnect = false;
             IsLoginVisible = false;
             IsBackupTabSelected = true;
+            return true;
+        }
+
+        /// <summary>Logged off (e.g. this computer was removed from the account): back at the login screen with the reason.</summary>
+        private void OnLoggedOff(bool isDeleted)
+        {
+            Client.Utility.UserDetails.GetUserDetailsObj().bLogedin = false;
+            LoginVM.ErrorMessage = ViewModelService.Instance.LogoutErrorMessage;
+            IsLoginVisible = true;
         }
 
         private bool IsComputerTrusted(string userName)
@@ -52,6 +64,7 @@ namespace BriveDor.ViewModels
         {
             AdoptPCWindowViewModel windowViewModel = new AdoptPCWindowViewModel();
             windowViewModel.DeviceIDs = deviceIDs;
+            ViewModelService.Instance.IsAdoptionSuccessful = false;
             LaunchAdoptPC?.Invoke(windowViewModel);
             return ViewModelService.Instance.IsAdoptionSuccessful;
         }

@@ -61,7 +61,9 @@ namespace BriveDor.ViewModels
         }
 
         public string[] CommandLineArgs { get; }
-        public Window ShellWindow { get; set; }
+        // Held as object so that the view model (its login and log-off logic) also loads where WPF is absent.
+        private object shellWindow;
+        public Window ShellWindow { get { return (Window)shellWindow; } set { shellWindow = value; } }
         /// <summary>Closes the user (profile) popup of the shell.</summary>
         public EventHandler CloseProfilePopup { get; set; }
         public RelayCommand SearchCommand { get; }

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Controls;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ViewModelServices;
@@ -24,6 +25,7 @@ namespace BriveDor.ViewModels.LoginProcess
         private bool isPrivateKeyVisible;
         private bool isNewPrivateKeyRequired;
         private bool isDefaultKeyChecked;
+        private bool isRememberMeChecked;
         private string selectedAccount;
 
         public LoginViewModel(ShellViewModel shell)
@@ -31,9 +33,9 @@ namespace BriveDor.ViewModels.LoginProcess
             this.shell = shell;
             LoginCommand = new RelayCommand(o => Login(UserName, Secret(o)), o => !IsBusy);
             SSOLoginCommand = new RelayCommand(o => Run(new SSOLogin(UserName)), o => !IsBusy);
-            GoogleSignInCommand = new RelayCommand(o => Run(new ThirdPartySignIn(UserName, string.Empty, false, "google")), o => !IsBusy);
-            AppleSignInCommand = new RelayCommand(o => Run(new ThirdPartySignIn(UserName, string.Empty, false, "apple")), o => !IsBusy);
-            MicrosoftSignInCommand = new RelayCommand(o => Run(new ThirdPartySignIn(UserName, string.Empty, false, "microsoft")), o => !IsBusy);
+            GoogleSignInCommand = new RelayCommand(o => Run(new ThirdPartySignIn(UserName, string.Empty, false, "0")), o => !IsBusy);
+            AppleSignInCommand = new RelayCommand(o => Run(new ThirdPartySignIn(UserName, string.Empty, false, "1")), o => !IsBusy);
+            MicrosoftSignInCommand = new RelayCommand(o => Run(new ThirdPartySignIn(UserName, string.Empty, false, "2")), o => !IsBusy);
             ContinueSignInCommand = new RelayCommand(o => ViewModelService.Instance.RaiseCancelThirdPartysignin(false));
             CancelSignInCommand = new RelayCommand(o =>
             {
@@ -41,7 +43,8 @@ namespace BriveDor.ViewModels.LoginProcess
                 ViewModelService.Instance.RaiseCancelThirdPartysignin(true);
             });
             SelectAccountCommand = new RelayCommand(o => SelectAccount(SelectedAccount), o => !string.IsNullOrEmpty(SelectedAccount));
-            SubmitPrivateKeyCommand = new RelayCommand(o => SubmitPrivateKey(Secret(o), string.Empty));
+            // The parameter is the key panel: the key box and, for a new key, its confirmation box.
+            SubmitPrivateKeyCommand = new RelayCommand(o => SubmitPrivateKey(Secret(KeyBox(o, "txtPrivateKey")), Secret(KeyBox(o, "txtConfirmPrivateKey"))));
         }
 
         public RelayCommand LoginCommand { get; }
@@ -64,11 +67,26 @@ namespace BriveDor.ViewModels.LoginProcess
         /// <summary>The account has no key yet: the user sets one (or takes the default key).</summary>
         public bool IsNewPrivateKeyRequired { get { return isNewPrivateKeyRequired; } set { SetProperty(ref isNewPrivateKeyRequired, value); } }
         public bool IsDefaultKeyChecked { get { return isDefaultKeyChecked; } set { SetProperty(ref isDefaultKeyChecked, value); } }
+        /// <summary>Remember me: the account signs in again when the program starts.</summary>
+        public bool IsRememberMeChecked { get { return isRememberMeChecked; } set { SetProperty(ref isRememberMeChecked, value); } }
 
         /// <summary>Signs in with user (or e-mail) and password.</summary>
         public Task Login(string user, string password)
         {
             return Run(new CommonLogin(user, password));
+        }
+
+        /// <summary>At start: the account remembered on this computer signs in again (auto login).</summary>
+        public Task SignInRemembered()
+        {
+            ReadWriteLoginDetails details = new ReadWriteLoginDetails();
+            string user = details.GetUserName();
+            string password = details.GetPassword(user);
+            if (details.ReadRememberMeStatus() != "1" || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
+                return Task.FromResult(0);
+            UserName = user;
+            IsRememberMeChecked = true;
+            return Run(new CommonLogin(user, password), true);
         }
 
         /// <summary>Continues a login with one of the accounts that share the e-mail address.</summary>
@@ -95,7 +113,7 @@ namespace BriveDor.ViewModels.LoginProcess
             return Start(() => login.AuthenticatePrivateKey(user, password, privateKey, confirmPrivateKey, useDefault));
         }
 
-        private Task Run(LoginBase login)
+        private Task Run(LoginBase login, bool isAutologin = false)
         {
             if (currentLogin != null)
                 Unsubscribe(currentLogin);
@@ -111,7 +129,7 @@ namespace BriveDor.ViewModels.LoginProcess
             ErrorMessage = string.Empty;
             if (!login.DoBasicValidationUICheck())
                 return Task.FromResult(0);
-            return Start(() => login.Login());
+            return Start(() => login.Login(isAutologin));
         }
 
         private void Unsubscribe(LoginBase login)
@@ -158,7 +176,7 @@ namespace BriveDor.ViewModels.LoginProcess
 
         private void OnPrivateKeyRequired(bool isNewPrivateKeyRequired, bool isPrivateKeyConfRequired, bool isSSOLogin)
         {
-            IsNewPrivateKeyRequired = isNewPrivateKeyRequired || isPrivateKeyConfRequired;
+            IsNewPrivateKeyRequired = isNewPrivateKeyRequired;
             IsPrivateKeyVisible = true;
         }
 
@@ -168,7 +186,18 @@ namespace BriveDor.ViewModels.LoginProcess
                 return;
             IsPrivateKeyVisible = false;
             IsMultiAccountVisible = false;
-            shell.OnLoginCompleted(user, is2faRequired);
+            if (!shell.OnLoginCompleted(user, is2faRequired))
+                return;
+            ReadWriteLoginDetails details = new ReadWriteLoginDetails();
+            details.WriteRememberMeStatus(IsRememberMeChecked ? "1" : "0");
+            // Signed in: first-login steps, default settings and this computer's backup location.
+            currentLogin.CommonThreadStart(details);
+        }
+
+        private static object KeyBox(object panel, string name)
+        {
+            FrameworkElement element = panel as FrameworkElement;
+            return element != null ? element.FindName(name) : null;
         }
 
         private static string Secret(object parameter)
