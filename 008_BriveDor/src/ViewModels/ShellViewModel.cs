@@ -100,6 +100,8 @@ namespace BriveDor.ViewModels
             {
                 while (webLaunch.WaitOne())
                 {
+                    // Cleared a moment later, so that a sign-in waiting on the same event sees the set too.
+                    Thread.Sleep(1000);
                     webLaunch.Reset();
                     NormalizeWindowEvent?.Invoke();
                 }
