@@ -18,7 +18,7 @@ namespace BriveDor.Tests
     public class SsoSignInTests
     {
         /// <summary>The browser's part: signs in at the link once the login has it.</summary>
-        private static void SignInAtBrowser(object login, string query)
+        internal static void SignInAtBrowser(object login, string query)
         {
             FieldInfo link = login.GetType().GetField("strServer", BindingFlags.NonPublic | BindingFlags.Instance);
             for (int i = 0; i < 300 && !((string)link.GetValue(login)).StartsWith("https://"); i++)
