@@ -118,6 +118,31 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void CompletedSignInStartsTheFirstLoginAndDeviceStep()
+        {
+            ShellViewModel shell = Start();
+            int defaultSetRequests = 0;
+            app::BriveDor.ViewModels.ViewModelServices.ViewModelService.FirstLoginHandler count = () => defaultSetRequests++;
+            app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.DefaultBackupsetCreation += count;
+            try
+            {
+                shell.LoginVM.Login("newpc-user", "newpc-pass").Wait();
+            }
+            finally
+            {
+                app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.DefaultBackupsetCreation -= count;
+            }
+
+            // LoginBase.CommonThreadStart: first login (the default backup set), then the device step.
+            // The device step itself (DeviceRegistration) reads the WPF restore view model and runs on Windows only.
+            string firstLogin = string.Empty;
+            new Util().ReadUserServerProfile("newpc-user", "FirstLogin", ref firstLogin);
+            Assert.False(shell.IsLoginVisible);
+            Assert.Equal(1, defaultSetRequests);
+            Assert.Equal("1", firstLogin);
+        }
+
+        [Fact]
         public void LogOffBringsBackTheLoginWithItsMessage()
         {
             ShellViewModel shell = Start();
