@@ -121,6 +121,8 @@ namespace BriveDor.Tests
         public void CompletedSignInStartsTheFirstLoginAndDeviceStep()
         {
             ShellViewModel shell = Start();
+            // The account's first sign-in on this computer (the data folder outlives a run).
+            new Util().WriteUserServerProfile("FirstLogin", "0", "newpc-user");
             int defaultSetRequests = 0;
             app::BriveDor.ViewModels.ViewModelServices.ViewModelService.FirstLoginHandler count = () => defaultSetRequests++;
             app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.DefaultBackupsetCreation += count;
