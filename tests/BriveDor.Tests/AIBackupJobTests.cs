@@ -1,4 +1,5 @@
 extern alias app;
+extern alias service;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,6 +79,28 @@ namespace BriveDor.Tests
             Assert.Equal("IDAIScratchBkset_" + Util.GetCurrentProfilename(), sent.BackupSetName);
             Assert.EndsWith("AI/Scratch", sp.sDestination);
             Assert.Equal(new[] { ScratchAssistant.Folder }, File.ReadAllLines(sp.sBksetFile.Replace('\\', '/')).Where(l => l != "").ToArray());
+        }
+
+        [Fact]
+        public void BackupNowBacksTheAssistantFolderUpIntoTheAccount()
+        {
+            File.WriteAllText(Path.Combine(ScratchAssistant.Folder, "settings.json"), "{\"model\":1}");
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            // The service's job runner, joined to the TCP server as IDBgLauncher joins it.
+            object runner = Activator.CreateInstance(typeof(service::BrimeRel.ServiceUtil).Assembly.GetType("BrimeRel.ApplicationCommandRunner"), util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
+            TCPIP.Instance.ApplicationCommandProcessor = (Func<string, ApplicationCommand, BackupRestoreResult>)Delegate.CreateDelegate(typeof(Func<string, ApplicationCommand, BackupRestoreResult>), runner, "Run");
+            Type model = App.GetType("BriveDor.ViewModels.AElmeRas.AElmeRaBaseViewModel");
+            object screen = Activator.CreateInstance(model, "Scratch");
+
+            ((RelayCommand)model.GetProperty("BackupNowCommand").GetValue(screen)).Execute(null);
+
+            string account = Path.Combine(root, "account", user, "data");
+            string[] uploaded = new string[0];
+            for (int i = 0; i < 400 && uploaded.Length == 0; i++, Thread.Sleep(50))
+                uploaded = Directory.Exists(account) ? Directory.GetFiles(account, "settings.json", SearchOption.AllDirectories) : uploaded;
+            string copy = Assert.Single(uploaded);
+            Assert.Contains("/AI/Scratch/", copy.Replace('\\', '/'));
+            Assert.Equal("{\"model\":1}", File.ReadAllText(copy));
         }
     }
 }
