@@ -64,10 +64,13 @@ namespace BrimeRel
             GlobalType.OperationTypes op = new GlobalType.OperationTypes();
             objEvs.InitializeOpStruct(bRestore ? "restore" : "backup", ref op);
             string sFilesFrom = sOp + "_TCP_FilesFrom.txt";
+            // The client's temp folder and output file (the engine output its log is written from), else the service's own.
+            string sTempName = string.IsNullOrEmpty(sp.sCLUTempPath) ? "IDTEMP" : sp.sCLUTempPath;
+            string sOutput = string.IsNullOrEmpty(sp.sOutputFile) ? "OutputFile_" + sOp + "_TCP.txt" : sp.sOutputFile;
             EVSAPIParameters objParams = new EVSAPIParameters();
             objParams.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail(),
-                sUser, sPassword, sOp + "_TCP_term.txt", sFilesFrom, "/", "OutputFile_" + sOp + "_TCP.txt", "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
-                sOp + "_TCP_Args.txt", bRestore || bAI ? sp.sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
+                sUser, sPassword, sOp + "_TCP_term.txt", sFilesFrom, "/", sOutput, "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
+                sOp + "_TCP_Args.txt", bRestore || bAI ? sp.sDestination : "/", sTempName, string.Empty, sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
                 100, true, DateTime.Now.ToString("yyyyMMddHHmmss"), APPPATH, sOp, false, sp.sPortNum ?? string.Empty, sp.sBksetName ?? string.Empty, false,
                 string.Empty, string.Empty, 0, false, sProfile, false, false,
                 false, false, false, string.Empty, false, false, false);
@@ -77,7 +80,7 @@ namespace BrimeRel
             string sErrors;
             if (bRestore)
             {
-                string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP");
+                string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\" + sTempName);
                 Directory.CreateDirectory(sTemp);
                 File.WriteAllLines(Path.Combine(sTemp, sFilesFrom), arrItems.Select(i => i.Replace('\\', '/').TrimStart('/')), new UTF8Encoding(false));
                 Directory.CreateDirectory(Util.FixPath(sp.sDestination ?? string.Empty));

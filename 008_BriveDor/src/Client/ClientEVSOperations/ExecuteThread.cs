@@ -17,7 +17,7 @@ namespace Client.ClientEVSOperations
     /// THREAD_ENGINE_ERROR and sEVSErrors. Each instance owns its own cancellation source, so
     /// cancelling one instance never reaches callbacks registered on another.
     /// </summary>
-    public class ExecuteThread
+    public partial class ExecuteThread
     {
         public CancellationTokenSource CancelSource => _cancelSource;
         /// <summary>
@@ -38,6 +38,12 @@ namespace Client.ClientEVSOperations
         public Task thrBackupEnum;
 
         private Util objUtil;
+        /// <summary>The backup or restore sent to the service, and when, for its log once the result is in.</summary>
+        private Client.Utility.GlobalOperation jobEngine;
+        private DateTime jobStart;
+
+        /// <summary>The log of the job the service ran (ExecuteThread.Log.cs; WriteLog is not in the test builds that compile this file).</summary>
+        partial void WriteJobLog();
         private readonly CancellationTokenSource _cancelSource = new CancellationTokenSource();
         private readonly CancellationToken _cancelToken;
 
@@ -234,6 +240,8 @@ namespace Client.ClientEVSOperations
             try
             {
                 IDComponent.BackupRestore.Backup bkp = new IDComponent.BackupRestore.Backup();
+                this.jobEngine = objEngine;
+                this.jobStart = DateTime.Now;
 
                 new Util(objEngine.sLogPath, objEngine.sEXEPath);
                 GlobalType.StructParams structParams = new GlobalType.StructParams();
@@ -245,6 +253,7 @@ namespace Client.ClientEVSOperations
                 structParams.sDestination = objEngine.sDestPath;
                 structParams.nRetryCnt = objEngine.nTotRetryCount;
                 structParams.sCLUTempPath = objEngine.sLocalTemp;
+                structParams.sOutputFile = objEngine.sOutputLog;
                 structParams.sOpType = objEngine.OpType;
                 structParams.OpName = objEngine.OpName;
                 structParams.bProxy = objEngine.GetProxyStatus();
@@ -395,6 +404,7 @@ namespace Client.ClientEVSOperations
                 {
                     BackupRestoreResult backupRestoreResult = message as BackupRestoreResult;
                     this.THREAD_ENGINE_ERROR = backupRestoreResult.Result;
+                    this.WriteJobLog();
                     this.THREAD_ENGINE_COMPLETE = true;
                     TCPClientWrapper.Instance.MessageReceived -= Instance_MessageReceived;
                     TCPServer.WriteLog("Execute Thread received backuprestoreresult");

@@ -1,0 +1,14 @@
+namespace Client.ClientEVSOperations
+{
+    public partial class ExecuteThread
+    {
+        /// <summary>
+        /// The activity log's record of a backup or restore that the service ran: WriteLog reads the
+        /// engine output that the service left in the job's temp folder (sLocalTemp, sOutputLog).
+        /// </summary>
+        partial void WriteJobLog()
+        {
+            new BriveDor.ViewModels.Utility.WriteLog().OperationWriteLog(this.objUtil, this.jobEngine, this.jobStart);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+extern alias app;
+extern alias service;
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using IDComponent;
+using IDComponent.TCP;
+using IDComponent.Utility;
+using Xunit;
+using ActivityLogViewModel = app::BriveDor.ViewModels.ActivityLog.ActivityLogViewModel;
+using AppExecuteThread = app::Client.ClientEVSOperations.ExecuteThread;
+using AppGlobalOperation = app::Client.Utility.GlobalOperation;
+
+namespace BriveDor.Tests
+{
+    /// <summary>
+    /// The activity log tab's rows: backups of the built app (ExecuteThread) run by the service's job
+    /// runner, whose logs the app writes when the result comes in.
+    /// </summary>
+    public class ActivityLogTests : EngineAccountTests
+    {
+        public ActivityLogTests() : base("log")
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(TCPClientOperationsTests).TypeHandle);
+            AIBackupJobTests.App.GetType("BriveDor.ViewModels.Utility.CurrentUserData").GetProperty("Username").SetValue(null, user);
+        }
+
+        public override void Dispose()
+        {
+            TCPIP.Instance.ApplicationCommandProcessor = null;
+            base.Dispose();
+        }
+
+        [Fact]
+        public void TwoBackupsAreListedAsTwoRuns()
+        {
+            object runner = Activator.CreateInstance(typeof(service::BrimeRel.ServiceUtil).Assembly.GetType("BrimeRel.ApplicationCommandRunner"), util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
+            TCPIP.Instance.ApplicationCommandProcessor = (Func<string, ApplicationCommand, BackupRestoreResult>)Delegate.CreateDelegate(typeof(Func<string, ApplicationCommand, BackupRestoreResult>), runner, "Run");
+            Directory.CreateDirectory(root);
+            string file = Path.Combine(root, "notes.txt");
+            File.WriteAllText(file, "first");
+            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
+            File.WriteAllLines(setFile, new[] { file });
+
+            for (int i = 0; i < 2; i++)
+            {
+                var op = new AppGlobalOperation { OpType = "Backup", OpName = "backup", sUsername = user, sPassword = "secret", sBkpsetFile = setFile, sOutputLog = "OutputFile_Backup.txt" };
+                Assert.True(Task.Run(() => new AppExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Result.isExecuted);
+            }
+
+            var log = new ActivityLogViewModel();
+            for (int i = 0; i < 200 && log.Logs.Count(r => r.FilePath != null) < 2; i++, Thread.Sleep(50))
+                log.Reload();
+            Assert.Equal(2, log.Logs.Count);
+            Assert.All(log.Logs, r => { Assert.Equal("backup", r.Operation); Assert.Equal("Success", r.Status); Assert.Equal(1, r.Files); });
+            log.OpenLast();
+            Assert.Contains("notes.txt", log.LogText);
+        }
+    }
+}
