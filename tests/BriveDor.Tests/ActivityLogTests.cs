@@ -55,7 +55,7 @@ namespace BriveDor.Tests
             for (int i = 0; i < 200 && log.Logs.Count(r => r.FilePath != null) < 2; i++, Thread.Sleep(50))
                 log.Reload();
             Assert.Equal(2, log.Logs.Count);
-            Assert.All(log.Logs, r => { Assert.Equal("backup", r.Operation); Assert.Equal("Success", r.Status); Assert.Equal(1, r.Files); });
+            Assert.All(log.Logs, r => { Assert.Equal("backup", r.Operation); Assert.Equal("DefaultBackupSet", r.BackupSetName); Assert.Equal("Success", r.Status); Assert.Equal(1, r.Files); });
             log.OpenLast();
             Assert.Contains("notes.txt", log.LogText);
         }

@@ -13,7 +13,7 @@ namespace BriveDor.ViewModels.ActivityLog
 {
     /// <summary>
     /// The activity log tab: one row per operation log that WriteLog.OperationWriteLog wrote when a
-    /// job ended (its summary IBCOMMON\&lt;user&gt;\Session\&lt;session&gt;.xml, its lines
+    /// job ended (its summary IBCOMMON\&lt;user&gt;\Session\&lt;session&gt;.xml with the set name as details, its lines
     /// IBCOMMON\&lt;profile&gt;\Session\&lt;folder&gt;\&lt;session&gt;), newest first.
     /// </summary>
     public class ActivityLogViewModel : BaseViewModel
@@ -86,6 +86,7 @@ namespace BriveDor.ViewModels.ActivityLog
             return new ActivityLogWindowDetails
             {
                 Operation = (string)session.Attribute("operation"),
+                BackupSetName = (string)session.Attribute("details"),
                 DateTime = start,
                 Duration = (end - start).ToString(@"hh\:mm\:ss"),
                 Status = status == "0" ? "Success" : status == "3" ? "Cancelled" : "Failure",

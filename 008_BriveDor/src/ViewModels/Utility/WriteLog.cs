@@ -228,7 +228,7 @@ namespace BriveDor.ViewModels.Utility
                             }
                             // The summary and the session-log registration come last, after every
                             // item and error line.
-                            objUtil.WriteToXMLFile(strSartTime, DateTime.Now, m_GlobalOp.sUsername, FileName, stat, totalcount, 0, 0, nErrorCnt, m_GlobalOp.OpType.ToLowerInvariant(), "string", false, false);
+                            objUtil.WriteToXMLFile(strSartTime, DateTime.Now, m_GlobalOp.sUsername, FileName, stat, totalcount, 0, 0, nErrorCnt, m_GlobalOp.OpType.ToLowerInvariant(), "string", false, false, objUtil.GetBackupSetName(m_GlobalOp.sUsername, m_GlobalOp.sBkpsetFile));
                             objUtil.Write_Log("\\Session\\" + foldername + "\\" + FileName, "", 5);
 
                         }
@@ -267,7 +267,7 @@ namespace BriveDor.ViewModels.Utility
                             }
                             // This path reports exactly one error, whatever the number of lines in
                             // the error file.
-                            objUtil.WriteToXMLFile(strSartTime, DateTime.Now, m_GlobalOp.sUsername, FileName, stat, totalcount, 0, 0, 1, m_GlobalOp.OpType.ToLowerInvariant(), "string", false, false);
+                            objUtil.WriteToXMLFile(strSartTime, DateTime.Now, m_GlobalOp.sUsername, FileName, stat, totalcount, 0, 0, 1, m_GlobalOp.OpType.ToLowerInvariant(), "string", false, false, objUtil.GetBackupSetName(m_GlobalOp.sUsername, m_GlobalOp.sBkpsetFile));
                             objUtil.Write_Log("\\Session\\" + foldername + "\\" + FileName, "", 5);
                             return true;
                         }
