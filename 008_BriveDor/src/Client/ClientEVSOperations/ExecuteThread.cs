@@ -42,7 +42,7 @@ namespace Client.ClientEVSOperations
         private Client.Utility.GlobalOperation jobEngine;
         private DateTime jobStart;
 
-        /// <summary>The log of the job the service ran (ExecuteThread.Log.cs; WriteLog is not in the test builds that compile this file).</summary>
+        /// <summary>Writes the log of the job the service ran (ExecuteThread.Log.cs, apart from this file as it reaches the view models' WriteLog).</summary>
         partial void WriteJobLog();
         private readonly CancellationTokenSource _cancelSource = new CancellationTokenSource();
         private readonly CancellationToken _cancelToken;
