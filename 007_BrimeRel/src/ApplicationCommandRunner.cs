@@ -67,6 +67,9 @@ namespace BrimeRel
             GlobalType.OperationTypes op = new GlobalType.OperationTypes();
             objEvs.InitializeOpStruct(bRestore ? "restore" : "backup", ref op);
             string sFilesFrom = sOp + "_TCP_FilesFrom.txt";
+            // The client's temp folder and output file (the engine output its log is written from), else the service's own.
+            string sTempName = string.IsNullOrEmpty(sp.sCLUTempPath) ? "IDTEMP" : sp.sCLUTempPath;
+            string sOutput = string.IsNullOrEmpty(sp.sOutputFile) ? "OutputFile_" + sOp + "_TCP.txt" : sp.sOutputFile;
             // The job stops when "3" is written to the terminate file the client named (in the app folder), as the clients' stop does.
             string sTermFile = string.IsNullOrEmpty(sp.sCLUCloseFile) ? sOp.ToLowerInvariant() + "_term_" + sUser + ".txt" : sp.sCLUCloseFile;
             objUtil.WriteintoUTF8file(APPPATH, sTermFile, "0", true);
@@ -75,8 +78,8 @@ namespace BrimeRel
             string sDestination = bRestore && sp.org_loc_restore ? "/" : sp.sDestination;
             EVSAPIParameters objParams = new EVSAPIParameters();
             objParams.IntialiseEVSAPIParameters(new EVSGlobals(), op, new GlobalType.SearchMethods { Trash = bRestore && sp.isTrashRestore }, new GlobalType.RenameDetail(),
-                sUser, sPassword, sTermPath, sFilesFrom, "/", "OutputFile_" + sOp + "_TCP.txt", "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
-                sOp + "_TCP_Args.txt", bRestore || bAI ? sDestination : "/", "IDTEMP", string.Empty, sp.sRestoreVersion == "0" ? string.Empty : sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
+                sUser, sPassword, sTermPath, sFilesFrom, "/", sOutput, "ErrorFile_" + sOp + "_TCP.txt", string.Empty,
+                sOp + "_TCP_Args.txt", bRestore || bAI ? sDestination : "/", sTempName, string.Empty, sp.sRestoreVersion == "0" ? string.Empty : sp.sRestoreVersion ?? string.Empty, string.Empty, 1, false,
                 100, true, DateTime.Now.ToString("yyyyMMddHHmmss"), APPPATH, sOp, false, sp.sPortNum ?? string.Empty, sp.sBksetName ?? string.Empty, false,
                 string.Empty, string.Empty, 0, false, sProfile, false, false,
                 false, false, false, string.Empty, false, false, false);
@@ -101,7 +104,7 @@ namespace BrimeRel
             {
                 if (bRestore)
                 {
-                    string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP");
+                    string sTemp = Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\" + sTempName);
                     Directory.CreateDirectory(sTemp);
                     File.WriteAllLines(Path.Combine(sTemp, sFilesFrom), arrItems.Select(i => i.Replace('\\', '/').TrimStart('/')), new UTF8Encoding(false));
                     Directory.CreateDirectory(Util.FixPath(sDestination ?? string.Empty));
