@@ -18,6 +18,9 @@ namespace BrimeRel
         /// <summary>Mailboxes in the running Office 365 backup.</summary>
         private int totalMailBox = 0;
 
+        /// <summary>The set of the image job that a client asked for, named in the job's result.</summary>
+        private string sImageSetName;
+
         /// <summary>Hands StartAdvBackup the pending command.</summary>
         private Func<string> getParameterDelegate
         {
@@ -115,7 +118,8 @@ namespace BrimeRel
         }
 
         /// <summary>
-        /// sCmdArgs: the backup folder, then one VM per "||" entry as name '\b' id. Returns true
+        /// sCmdArgs: the backup folder, then one VM per "||" entry as name '\b' id; each VM goes to
+        /// its own folder "name_id" there, where the restore screen looks for it. Returns true
         /// only when the terminate file asked to stop.
         /// </summary>
         public bool StartHyperVBackup(string strSetNo, string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
@@ -136,7 +140,7 @@ namespace BrimeRel
                         return true;
                     string[] f = sEntry.Split('\b');
                     string sError = string.Empty;
-                    new Hyperv.vmbackup().vm_backup(f[0], f.Length > 1 ? f[1] : string.Empty, sBackupFolder, ref sError, lstVMs);
+                    new Hyperv.vmbackup().vm_backup(f[0], f.Length > 1 ? f[1] : string.Empty, HyperVFolder(sBackupFolder, f), ref sError, lstVMs);
                     objUtil.Write_Trace("Hyper-V backup of " + f[0] + (string.IsNullOrEmpty(sError) ? " completed." : " failed: " + sError));
                 }
                 return IsTerminateRequested(termfile);
@@ -146,6 +150,51 @@ namespace BrimeRel
                 objUtil.Write_Trace("Error in AdvMonitor.StartHyperVBackup: " + ex.Message);
                 return false;
             }
+        }
+
+        /// <summary>The backup folder of a VM (name '\b' id) under the set's folder.</summary>
+        private static string HyperVFolder(string sBackupFolder, string[] vm)
+        {
+            return sBackupFolder.TrimEnd('\\', '/') + "\\" + IDComponent.Utility.Util.ConvertMachineNameForHyperVStatic(vm[0]) + "_" + (vm.Length > 1 ? vm[1] : string.Empty);
+        }
+
+        /// <summary>
+        /// A Hyper-V set that a client asked to back up over TCP: its VMs (name '\b' id a line, as the
+        /// Hyper-V tab saves them) go to the dispatcher as the "Hyper-V" command, into sDestination.
+        /// Each VM's Hypervbackup.ini tells whether it went well.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunHyperVJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            List<string> lstVMs = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstVMs);
+            GetCommandInfoandLunch("0\n" + sp.sDestination + "||" + string.Join("||", lstVMs) + "\nsch_term.txt\nHyper-V\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstFailed = lstVMs.Select(v => v.Split('\b')).Where(f => new Hyperv.INIFile(IDComponent.Utility.Util.FixPath(HyperVFolder(sp.sDestination, f) + "\\Hypervbackup.ini"))
+                .GetValue(f.Length > 1 ? f[1] : string.Empty, "status", string.Empty).ToLowerInvariant() != "success").Select(f => f[0]).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstVMs.Count == 0 || lstFailed.Count > 0, lstVMs.Count == 0 ? "No VM in set " + sp.sBksetName : lstFailed.Count > 0 ? "Hyper-V backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>
+        /// A VMware set that a client asked to back up over TCP: each line "ip|name|size|vmx path|backup
+        /// path|user|password (EncryptPwd)|port", as the VMware tab saves it, goes to the dispatcher as the
+        /// "VMware" command, into sDestination. Each VM's backup.ini ("ip name" folder) tells whether it went well.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunVMwareJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            List<string> lstLines = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstLines);
+            string sDest = sp.sDestination.TrimEnd('\\', '/') + "\\";
+            List<string[]> lstVMs = lstLines.Select(l => l.Split('|')).Where(f => f.Length >= 8).ToList();
+            string sArgs = string.Join("||", lstVMs.Select(f => string.Join("\b", f[0], f[5], IDComponent.Utility.Util.DecryptPwd(f[6]), f[7], f[1], f[3], string.Empty, sDest, string.Empty, f[0], "host")));
+            GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nVMware\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstFailed = lstVMs.Where(f =>
+            {
+                string sStatus = string.Empty;
+                objUtil.ReadUserProfile(sDest + f[0] + " " + f[1] + "\\", "backup.ini", f[1], "BackupStatus", ref sStatus);
+                return sStatus.ToLowerInvariant() != "success";
+            }).Select(f => f[1]).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstVMs.Count == 0 || lstFailed.Count > 0, lstVMs.Count == 0 ? "No VM with its host sign-in in set " + sp.sBksetName : lstFailed.Count > 0 ? "VMware backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
         }
 
         /// <summary>
@@ -187,6 +236,7 @@ namespace BrimeRel
                 sArgs = string.Join("||", lstVolumes.Select(v => v.Length > 1 ? v.TrimEnd('\\') : v).Select(v => sp.sDestination + (char)8 + v + (char)8 + v));
                 sTag = "DiskImage";
             }
+            sImageSetName = sp.sBksetName;
             GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term_diskimg.txt\n" + sTag + "\n" + sp.sSessionFile, ADMSTATUS_DISKIMG);
             return null;
         }
@@ -194,7 +244,8 @@ namespace BrimeRel
         /// <summary>
         /// A SQL set that a client asked to back up over TCP: its saved settings and databases go to the
         /// dispatcher as the "SQL Server" command; the job leaves each database's result in its Sqldb.ini
-        /// (LocalPath\instance\database\), from which the result is given back.
+        /// (LocalPath\instance\database\), from which the result is given back. An online set (no LocalPath)
+        /// dumps into sDestination, the folder that the caller uploads.
         /// </summary>
         internal IDComponent.TCP.BackupRestoreResult RunSQLJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
         {
@@ -202,7 +253,8 @@ namespace BrimeRel
             if (set.Count == 0)
                 return new IDComponent.TCP.BackupRestoreResult(true, "SQL set not saved: " + sp.sBksetName, sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
             string sServer = set["Server"] as string ?? string.Empty;
-            string sArgs = string.Join("\b", sServer, set["Username"], set["Password"], set["LocalPath"], set["BackupType"], string.Empty,
+            string sLocal = string.IsNullOrEmpty(set["LocalPath"] as string) ? sp.sDestination : (string)set["LocalPath"];
+            string sArgs = string.Join("\b", sServer, set["Username"], set["Password"], sLocal, set["BackupType"], string.Empty,
                 "SelectAll=" + set["SelectAll"], sp.sBksetName, sUser) + "||" + string.Join("\b", (List<string>)set["Databases"]);
             GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nSQL Server\n" + sp.sSessionFile, ADMSTATUS);
             // the job adds every database to the set when all are selected
@@ -210,7 +262,7 @@ namespace BrimeRel
             List<string> lstFailed = ((List<string>)set["Databases"]).Where(db =>
             {
                 string sStatus = string.Empty;
-                objUtil.ReadUserProfile(((string)set["LocalPath"]).TrimEnd('\\') + "\\" + sServer.Replace("\\", " ").Replace("/", " ") + "\\" + db + "\\", "Sqldb.ini", "Backup", "BackupStatus", ref sStatus);
+                objUtil.ReadUserProfile(sLocal.TrimEnd('\\') + "\\" + sServer.Replace("\\", " ").Replace("/", " ") + "\\" + db + "\\", "Sqldb.ini", "Backup", "BackupStatus", ref sStatus);
                 return sStatus != "Success";
             }).ToList();
             return new IDComponent.TCP.BackupRestoreResult(lstFailed.Count > 0, lstFailed.Count > 0 ? "SQL backup failed for: " + string.Join(", ", lstFailed) : string.Empty, sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
@@ -231,7 +283,7 @@ namespace BrimeRel
                 }
                 string sCmd = new BriveDor.DiskImageBackup.DiskBackup().PrepareDriveRestoreCommand(sImageFile, sTargetDrive);
                 objUtil.Write_Trace("Disk Image Restore Cmdline : " + sCmd);
-                ProcessStartInfo psi = new ProcessStartInfo(objUtil.EXEPATH + "\\" + IBID_DISKIMAGEBACKUPEXE, sCmd) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardError = true };
+                ProcessStartInfo psi = new ProcessStartInfo(IDComponent.Utility.Util.FixPath(objUtil.EXEPATH + "\\" + IBID_DISKIMAGEBACKUPEXE), sCmd) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardError = true };
                 using (Process p = Process.Start(psi))
                 {
                     string sError = p.StandardError.ReadToEnd();

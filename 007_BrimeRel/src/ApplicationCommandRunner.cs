@@ -34,7 +34,8 @@ namespace BrimeRel
         /// Backup: the items listed in the set file (sBksetFile) go up. Restore: the server paths
         /// listed in sBksetFile come back under sDestination. Result true means the job failed.
         /// Sets of the disk image, entire machine and system state screens go to AdvMonitor's image jobs,
-        /// SQL sets to its SQL Server job.
+        /// SQL, Hyper-V and VMware sets to its SQL Server, Hyper-V and VMware jobs; such a job without a
+        /// destination (online) makes its backup in IDTEMP\&lt;set type&gt; and that folder goes up.
         /// </summary>
         public BackupRestoreResult Run(string sProfile, ApplicationCommand command)
         {
@@ -44,15 +45,26 @@ namespace BrimeRel
             string sOp = bRestore ? "Restore" : "Backup";
             Util objUtil = new Util(APPPATH, EXEPATH, sProfile);
             BackupSetType? setType = objUtil.GetBackupsetType(sp.sBksetName ?? string.Empty, sUser);
-            if (setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState)
-                return new AdvMonitor(APPPATH, EXEPATH).RunImageJob(sUser, sp, setType.Value, bRestore);
-            if (setType == BackupSetType.SQL && !bRestore)
-                return new AdvMonitor(APPPATH, EXEPATH).RunSQLJob(sUser, sp);
+            bool bImage = setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState;
+            bool bServer = bImage || !bRestore && (setType == BackupSetType.SQL || setType == BackupSetType.HyperV || setType == BackupSetType.VMware);
+            // an online server backup (no destination) is made in a folder of its own, then uploaded below
+            string sMade = bServer && !bRestore && string.IsNullOrEmpty(sp.sDestination) ? Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP\\" + setType + "\\") : null;
+            if (sMade != null)
+                Directory.CreateDirectory(sp.sDestination = sMade);
+            if (bServer)
+            {
+                AdvMonitor objAdv = new AdvMonitor(APPPATH, EXEPATH);
+                BackupRestoreResult job = bImage ? objAdv.RunImageJob(sUser, sp, setType.Value, bRestore) : setType == BackupSetType.SQL ? objAdv.RunSQLJob(sUser, sp)
+                    : setType == BackupSetType.HyperV ? objAdv.RunHyperVJob(sUser, sp) : objAdv.RunVMwareJob(sUser, sp);
+                if (sMade == null || job != null && job.Result)
+                    return job;
+                sp.sDestination = string.Empty;
+            }
             string sSetFile = Util.FixPath(sp.sBksetFile ?? string.Empty);
-            if (!File.Exists(sSetFile))
+            if (sMade == null && !File.Exists(sSetFile))
                 return new BackupRestoreResult(true, "Set file not found: " + sp.sBksetFile, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };
 
-            string[] arrItems = File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+            string[] arrItems = sMade != null ? new[] { sMade } : File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
             string sPassword = sp.sPassword;
             if (string.IsNullOrEmpty(sPassword))
                 objUtil.ReadEvsEncPswdPvtKey(sUser, false, ref sPassword, ref sp.sPvtKey);

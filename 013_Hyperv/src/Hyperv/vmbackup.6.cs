@@ -781,7 +781,7 @@ namespace Hyperv
                                             if (pendingvhdsize.Length > 0)
                                             {
                                                 writetrace(" vhdfullsize " + key3 + " ::" + pendingvhdsize);
-                                                string params1 = "GetVirtualDiskInformation \"" + key3 + "\" " + checkready + " " + pendingvhdsize + " \"" + strDir + "\"\\changefile.txt";
+                                                string params1 = "GetVirtualDiskInformation \"" + key3 + "\" " + checkready + " " + pendingvhdsize + " \"" + strDir + "\\changefile.txt\"";
                                                 writetrace("INCbackup  GetVirtualDiskInformation commandline " + params1);
                                                 int exitcode = executeprocess((strDir + @"\hypervdisk.exe"), params1, 0);
                                                 if ((File.Exists(strDir + @"\hyperop.txt")))

@@ -566,13 +566,13 @@ namespace Hyperv
         }
 
         /// <summary>
-        /// This returns the text after the last backslash, or empty when there is none.
+        /// This returns the text after the last backslash or slash, or empty when there is none.
         /// </summary>
         public string getlastindexvhd(string vhdpath)
         {
             try
             {
-                int vst = vhdpath.LastIndexOf('\\');
+                int vst = vhdpath.LastIndexOfAny(new[] { '\\', '/' });
                 return vst >= 0 ? vhdpath.Substring(vst + 1) : string.Empty;
             }
             catch (Exception ex)

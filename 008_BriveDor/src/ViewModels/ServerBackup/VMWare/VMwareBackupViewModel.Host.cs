@@ -131,7 +131,8 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
 
         /// <summary>
         /// Asks the service to back up the ticked VMs of the signed-in host; the set holds one line
-        /// per VM, "ip|name|size|vmx path|backup path", as GetVMwareBackupsetContent reads it back.
+        /// per VM, "ip|name|size|vmx path|backup path", as GetVMwareBackupsetContent reads it back, then
+        /// the host's sign-in that the service's VMware job needs: "|user|password (EncryptPwd)|port".
         /// A local backup without a drive, or nothing ticked, is refused.
         /// </summary>
         public bool BackupNow()
@@ -141,7 +142,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                 ObjUtil.Write_UITrace("VMwareBackupViewModel.BackupNow: no VM ticked or no destination drive chosen");
                 return false;
             }
-            List<string> items = CheckedVMs.Select(vm => string.Join("|", hostIP, vm, string.Empty, string.Empty, BackupDestination)).ToList();
+            List<string> items = CheckedVMs.Select(vm => string.Join("|", hostIP, vm, string.Empty, string.Empty, BackupDestination, hostUser, Util.EncryptPwd(hostPassword), hostPort)).ToList();
             IsProgressTabVisible = StartBackup(BackupSetName, BackupSetType.VMware, items);
             return IsProgressTabVisible;
         }
