@@ -37,6 +37,7 @@ namespace BrimeRel
               
                 string strLVMStatus = string.Empty;
                 bool bIsBackupOk = false;
+                string sFailReason = "Disk Image Backup failed: no volume was imaged.";
                 string sSessionTime = string.Empty;
                 string sUserName = string.Empty;
 
@@ -237,6 +238,7 @@ namespace BrimeRel
                             // A generic reason is used when the trace is missing, empty or has no
                             // matching line.
                             if (String.IsNullOrEmpty(reason)) { reason = "Reason: A disk read / write error occurred."; }
+                            sFailReason = "Disk Image Backup of " + strDriveLetter + " to " + strDestinationPath + " failed. " + reason;
                             objUtil.Write_Log(sSessionTime, "Disk Image Backup of " + strDriveLetter + " " + (bVSSFoldersCreated ? "" : "drive") + " to " + strDestinationPath + " failed. " + reason, (int)Util._MESSAGELOCATION.MessageInFile);
                         }
                         else 
@@ -275,7 +277,7 @@ namespace BrimeRel
                         objUtil.Write_Trace("Error in AdvMonitor.StartDiskImageBackup: ex3" + exd.ToString());
                     }
                 }
-                IDComponent.TCPIP.Instance.SendMessage(new BackupRestoreResult(bIsBackupOk, "", "", bVSSFoldersCreated ? OpType.ImageBackup.ToString() : OpType.CopyMethodBackUp.ToString(), false, false, sUserName, false) { ProfileName = Util.GetCurrentProfilename() });
+                IDComponent.TCPIP.Instance.SendMessage(new BackupRestoreResult(!bIsBackupOk, bIsBackupOk ? "" : sFailReason, "", bVSSFoldersCreated ? OpType.ImageBackup.ToString() : OpType.CopyMethodBackUp.ToString(), false, false, sUserName, false) { ProfileName = Util.GetCurrentProfilename(), BackupSetName = sImageSetName });
                 // Only the Hours, Minutes and Seconds parts are shown, so a run of a day or more
                 // loses the days.
                 string TotalTimeElaplsed = string.Format("{0:00}:{1:00}:{2:00}", IDComponent.BackupRestore.DiskImageBackup.TotalTimeElaplsed.Hours, IDComponent.BackupRestore.DiskImageBackup.TotalTimeElaplsed.Minutes, IDComponent.BackupRestore.DiskImageBackup.TotalTimeElaplsed.Seconds);

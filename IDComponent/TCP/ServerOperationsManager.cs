@@ -113,7 +113,7 @@ namespace IDComponent.TCP
             OperationStarted(userName, profileName, "backup");
             try
             {
-                ProcessStartInfo info = new ProcessStartInfo(lines[1].Trim().Trim('"'), lines[2])
+                ProcessStartInfo info = new ProcessStartInfo(Utility.Util.FixPath(lines[1].Trim().Trim('"')), lines[2])
                 {
                     UseShellExecute = false,
                     CreateNoWindow = true

@@ -26,5 +26,13 @@ namespace IxteZo.Tests
             Assert.Equal(@"\\.\PHYSICALDRIVE10", rows[1].DiskDeviceId);
             Assert.Equal(3072, model.GetRequiredSizeHDD(rows));
         }
+
+        [Fact]
+        public void VolumeListWithoutTheServiceKeepsEachDriveWhereTheVolumeNameQueryFails()
+        {
+            // no service here, so the list is read locally; kernel32's volume-name query can't be made
+            var model = new DiskImageBackupModel(new Util(Path.GetTempPath(), string.Empty));
+            Assert.Contains(model.GetDriveImageDetails().Result, d => d.Name == "/");
+        }
     }
 }

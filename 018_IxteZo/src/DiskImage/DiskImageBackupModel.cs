@@ -286,8 +286,11 @@ namespace IxteZo.DiskImage
                     strGUID = string.Empty;
                     // The 50-character buffer holds a volume GUID path. When the API call fails,
                     // the GUID is taken from the mountvol output line just before the matching
-                    // mount point.
-                    if (GetVolumeNameForVolumeMountPoint(d.ToString(), Buffer, 50))
+                    // mount point. Where kernel32 can't be loaded the call counts as failed.
+                    bool bVolumeName;
+                    try { bVolumeName = GetVolumeNameForVolumeMountPoint(d.ToString(), Buffer, 50); }
+                    catch (Exception) { bVolumeName = false; }
+                    if (bVolumeName)
                     {
                         strGUID = Buffer.ToString().Trim();
                     }
