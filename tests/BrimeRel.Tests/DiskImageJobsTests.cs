@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.TCP;
 using IDComponent.Utility;
@@ -80,6 +81,35 @@ namespace BrimeRel.Tests
             variables.Add("SystemDrive");
 
             Assert.True(File.Exists(BackUpSet("IDMachineBkset", BackupSetType.IDMachineBkset, "S:")));
+        }
+
+        [Fact]
+        public void OnlineImageIsMadeThenUploadedAndItsResultNamesTheSet()
+        {
+            Volume('V', "a.txt", "volume data");
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            variables.Add("IDEVSUTIL_ACCOUNT_ROOT");
+            util.WriteBackupSetXML("IDDiskImageBkset", User, BackupSetType.DiskImage);
+            util.WriteBackupSetContent("IDDiskImageBkset", User, new List<string> { "V:\\" }, 0, false, false);
+            List<BackupRestoreResult> sent = new List<BackupRestoreResult>();
+            TCPServer.Port = Loopback.FreePort();
+            TCPIP.Instance.Start();
+            MessageReceivedEventHandler client = (sender, message) => { lock (sent) if (message is BackupRestoreResult r) sent.Add(r); };
+            TCPClientWrapper.Instance.MessageReceived += client;
+            try
+            {
+                TCPClientWrapper.Instance.StartClientConnection();
+                BackupRestoreResult uploaded = Request(ApplicationCommands.StartBackupSet, new GlobalType.StructParams { sBksetName = "IDDiskImageBkset", sBksetFile = "-", sPassword = "secret" });
+                Assert.False(uploaded.Result, uploaded.Errors);
+                Assert.Single(Directory.GetFiles(Path.Combine(root, "account"), "DiskImage[V].img", SearchOption.AllDirectories));
+                BackupRestoreResult made = Poll.Await(() => { lock (sent) return sent.Find(r => r.BackupSetName == "IDDiskImageBkset"); });
+                Assert.False(made.Result, made.Errors);
+            }
+            finally
+            {
+                TCPClientWrapper.Instance.MessageReceived -= client;
+                TCPIP.Instance.Stop();
+            }
         }
 
         [Fact]

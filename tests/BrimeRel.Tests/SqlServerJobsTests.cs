@@ -131,6 +131,19 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void OnlineSqlSetIsDumpedAndTheDumpLandsInTheAccount()
+        {
+            // the SQL tab's default: no local path, no destination
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            string setName = Constants.SQL_BKPSET + "(" + Source + ")";
+            Assert.True(util.WriteSQLBackupsetContent(User, setName, Source, "sa", "Secret1", string.Empty, "inc", false, new List<string> { "Sales" }));
+            GlobalType.StructParams sp = new GlobalType.StructParams { sUsername = User, sBksetName = setName, sBksetFile = "-" };
+            BackupRestoreResult result = new ApplicationCommandRunner(appPath, exePath).Run(Profile, new ApplicationCommand("MAINUI", ApplicationCommands.StartBackupSet, new CommandBuilder(sp).ToString(), 1, User, setName));
+            Assert.False(result.Result, result.Errors);
+            Assert.Single(Directory.GetFiles(Path.Combine(root, "account"), "[Sales].dmp", SearchOption.AllDirectories));
+        }
+
+        [Fact]
         public void WrongPasswordFailsTheBackupThroughTheErrorFile()
         {
             Assert.Equal("Failure", Backup("wrong"));
