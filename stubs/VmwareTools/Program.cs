@@ -8,7 +8,11 @@
 //   restore: -restore -host H -user U -password P -vm moref=M -offset O -size S -SplitSize N
 //            [-split] -dumplocal SRC "[ds] vm/disk.vmdk"
 //            writes split files (SRC a folder, with -split) at O + n*N, or the file SRC at O.
-//   clone:   -clone FILE -host H -user U -password P "[ds] vm/disk.vmdk"   writes FILE into the disk.
+//   clone:   -clone FILE -host H -user U -password P [-vm moref=M -thumb T] "[ds] vm/disk.vmdk"
+//            writes FILE into the disk and, when done, inc_stat.txt beside itself (the restore
+//            screen's sign of a restored disk); P may come encrypted (Util.EncryptVmwarePassWord),
+//            which IDComponent.dll of the program folder (the tool's parent folder) reads back.
+// Also shipped as vmdisk6.5.exe, the name the restore screen runs for hosts 6.5 and later.
 // It writes "success" or "failure" to status.txt beside itself and stops when cancelled.txt
 // appears there; these files are named the way the callers build them (program folder + "\bin\"
 // + name), which on Windows is the plain path.
@@ -61,7 +65,7 @@ namespace VmwareTools
             try
             {
                 StandInHost host = new StandInHost(options["-host"]);
-                if (options["-user"] != host.Setting("user", "") || options["-password"] != host.Setting("password", ""))
+                if (options["-user"] != host.Setting("user", "") || options["-password"] != host.Setting("password", "") && Decrypted(options["-password"]) != host.Setting("password", ""))
                 {
                     return Fail("Cannot complete login due to an incorrect user name or password.");
                 }
@@ -84,6 +88,10 @@ namespace VmwareTools
                 if (code == 0)
                 {
                     File.WriteAllText(WorkFile("status.txt"), "success");
+                    if (options.ContainsKey("-clone"))
+                    {
+                        File.WriteAllText(WorkFile("inc_stat.txt"), "success");
+                    }
                 }
                 return code;
             }
@@ -91,6 +99,25 @@ namespace VmwareTools
             {
                 return Fail(e.Message);
             }
+        }
+
+        /// <summary>The password as the main app encrypts it, read back by its own IDComponent (from the program folder).</summary>
+        static string Decrypted(string password)
+        {
+            string programFolder = Path.GetDirectoryName(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location));
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string file = Path.Combine(programFolder, new System.Reflection.AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? System.Reflection.Assembly.LoadFrom(file) : null;
+            };
+            return DecryptWithIDComponent(password);
+        }
+
+        // apart, so that IDComponent is loaded only once the resolver above is in place
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static string DecryptWithIDComponent(string password)
+        {
+            return IDComponent.Utility.Util.DecryptContent(password);
         }
 
         static bool Cancelled()

@@ -379,7 +379,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                             
                             try
                             {
-                                ShellExeVMRestore(executablepath, strcmdlineargs_display, VMVersion, vmSize, nTotalSizeRestored, i64vmprogress, swStopWatch, nCompletedFiles, nRemainingFiles);
+                                ShellExeVMRestore(executablepath, strcmdlineargs, VMVersion, vmSize, nTotalSizeRestored, i64vmprogress, swStopWatch, nCompletedFiles, nRemainingFiles);
 
 
                                 if (File.Exists(strExePath + "psd.txt") == true)
