@@ -198,6 +198,31 @@ namespace BrimeRel
         }
 
         /// <summary>
+        /// An Exchange database set that a client asked to back up over TCP: its databases ("storage
+        /// group\database" a line, as the Exchange tab saves them) go, listed in IBCOMMON\ExchBackupList.txt,
+        /// to the dispatcher as the "Exchange Server" command, into sDestination. There the job leaves
+        /// ExchBackupINI.ini (server, VSS_NOSPLIT, the databases), which the restore screen reads.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunExchangeJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            List<string> lstDbs = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstDbs);
+            string sList = IDComponent.Utility.Util.FixPath(strLocalPath + IBCOMMON + "\\ExchBackupList.txt");
+            File.WriteAllLines(sList, lstDbs);
+            GetCommandInfoandLunch(sList + "\n" + sp.sDestination + "\nsch_term.txt\nExchange Server\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstNames = lstDbs.Select(d => d.Split('\\', '/').Last()).ToList();
+            List<string> lstFailed = lstNames.Where(d => !File.Exists(IDComponent.Utility.Util.FixPath(sp.sDestination.TrimEnd('\\', '/') + "\\" + d + ".edb"))).ToList();
+            if (lstDbs.Count > 0 && lstFailed.Count == 0)
+            {
+                objUtil.WriteUserProfile(sp.sDestination, "ExchBackupINI.ini", "Microsoft Exchange Server", "SNAME", Environment.MachineName);
+                objUtil.WriteUserProfile(sp.sDestination, "ExchBackupINI.ini", "EXCHDB_BACKUP", "VSS_NOSPLIT", "yes");
+                objUtil.WriteUserProfile(sp.sDestination, "ExchBackupINI.ini", "BACKEDUP Databases", "DB", string.Join("#", lstNames));
+            }
+            return new IDComponent.TCP.BackupRestoreResult(lstDbs.Count == 0 || lstFailed.Count > 0, lstDbs.Count == 0 ? "No database in set " + sp.sBksetName : lstFailed.Count > 0 ? "Exchange backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>
         /// System (machine) backup: an image of the operating system volume into the destination
         /// given in sCmdArgs, through StartDiskImageBackup.
         /// </summary>

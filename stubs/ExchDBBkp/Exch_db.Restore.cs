@@ -17,9 +17,7 @@ namespace ExchDBBkp
         /// </summary>
         public void ExchangeRestore(string backupPath, string restoreListFile, string recoveryDbName, string recoverDName, string movePath, bool isRedirect)
         {
-            string sHost = Environment.GetEnvironmentVariable("EXCHANGE_HOST_DIR");
-            if (string.IsNullOrEmpty(sHost))
-                sHost = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExchangeHost");
+            string sHost = HostDir();
             backupPath = Local(backupPath);
             foreach (string sEntry in File.ReadAllText(Local(restoreListFile)).Split(new[] { '\b', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -31,6 +29,13 @@ namespace ExchDBBkp
                 string sTarget = isRedirect ? Path.Combine(string.IsNullOrEmpty(movePath) ? Path.GetDirectoryName(sStore) : Local(movePath), recoveryDbName + ".edb") : sStore;
                 File.Copy(sBackup, sTarget, true);
             }
+        }
+
+        /// <summary>The stand-in Exchange host's folder.</summary>
+        private static string HostDir()
+        {
+            string sHost = Environment.GetEnvironmentVariable("EXCHANGE_HOST_DIR");
+            return string.IsNullOrEmpty(sHost) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExchangeHost") : sHost;
         }
 
         /// <summary>The callers build Windows paths; elsewhere they become this platform's.</summary>

@@ -1327,7 +1327,7 @@ namespace BriveDor.ViewModels.ServerBackup
                 {
 
                 }
-                Process ExchangeProcess = Process.Start(new ProcessStartInfo(Executepath, sCmdLine) { UseShellExecute = false, ErrorDialog = false, CreateNoWindow = true, RedirectStandardOutput = true });
+                Process ExchangeProcess = Process.Start(new ProcessStartInfo(Util.FixPath(Executepath.Trim('"')), sCmdLine) { UseShellExecute = false, ErrorDialog = false, CreateNoWindow = true, RedirectStandardOutput = true });
                 StreamReader sOut = ExchangeProcess.StandardOutput;
                 do
                 {
@@ -1349,9 +1349,9 @@ namespace BriveDor.ViewModels.ServerBackup
                     }
                 } while (ExchangeProcess.HasExited != true);
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-
+                Log("MSExchangeServer", ex.Message, "ExecuteShellforSQlExchange");
             }
         }
         public void WriteExchangeStatus(string Path, string Content)
