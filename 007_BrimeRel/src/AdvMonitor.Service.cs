@@ -222,6 +222,49 @@ namespace BrimeRel
                 sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
         }
 
+        /// <summary>The administrator and tenant id that the main app's Office 365 login page left in IBCOMMON (user.txt, tenant.txt).</summary>
+        private void ReadOffice365Login(out string sAdmin, out string sTenant)
+        {
+            string sFolder = IDComponent.Utility.Util.FixPath(strLocalPath + IBCOMMON + "\\");
+            sAdmin = File.Exists(sFolder + "user.txt") ? File.ReadAllText(sFolder + "user.txt").Trim() : string.Empty;
+            sTenant = File.Exists(sFolder + "tenant.txt") ? File.ReadAllText(sFolder + "tenant.txt").Trim() : string.Empty;
+        }
+
+        /// <summary>The signed-in tenant's mailboxes (office365lib, as the administrator with the tenant id); none when the sign-in fails.</summary>
+        private List<string> ListOffice365MailBoxes()
+        {
+            string sAdmin, sTenant, sError = string.Empty;
+            ReadOffice365Login(out sAdmin, out sTenant);
+            List<string> lstMailBoxes = string.IsNullOrEmpty(sAdmin) ? new List<string>() : new office365lib.office365bkp().ListMailboxSMTP(sAdmin, sAdmin, sTenant, ref sError);
+            if (lstMailBoxes.Count == 0)
+                objUtil.Write_Trace("AdvMonitor.ListOffice365MailBoxes: no mailbox for " + sAdmin + ": " + sError);
+            return lstMailBoxes;
+        }
+
+        /// <summary>
+        /// An Office 365 set that a client asked to back up over TCP: its mailboxes (one a line, as the backup
+        /// tab saves them) go to the dispatcher as the "Office 365" command, signed in as the login page's
+        /// administrator with "tenant=&lt;id&gt;", into sDestination. Each mailbox's backup.ini tells whether it went well.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunOffice365Job(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            string sAdmin, sTenant;
+            ReadOffice365Login(out sAdmin, out sTenant);
+            List<string> lstMailBoxes = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstMailBoxes);
+            string sArgs = string.Join("\b", "0", sAdmin, "tenant=" + sTenant, sp.sDestination, string.Empty, sp.sBksetName, string.Empty) + "||" + string.Join("\b", lstMailBoxes);
+            GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nOffice 365\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstFailed = lstMailBoxes.Where(m =>
+            {
+                string sSuccess = string.Empty;
+                string[] parts = m.Split('@');
+                objUtil.ReadUserProfile(sp.sDestination.TrimEnd('\\', '/') + "\\" + parts.Last() + "\\" + parts[0] + "\\", "backup.ini", "Backup", "Success", ref sSuccess);
+                return sSuccess != "true";
+            }).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstMailBoxes.Count == 0 || lstFailed.Count > 0, lstMailBoxes.Count == 0 ? "No mailbox in set " + sp.sBksetName : lstFailed.Count > 0 ? "Office 365 backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
         /// <summary>
         /// System (machine) backup: an image of the operating system volume into the destination
         /// given in sCmdArgs, through StartDiskImageBackup.

@@ -34,7 +34,7 @@ namespace BrimeRel
         /// Backup: the items listed in the set file (sBksetFile) go up. Restore: the server paths
         /// listed in sBksetFile come back under sDestination. Result true means the job failed.
         /// Sets of the disk image, entire machine and system state screens go to AdvMonitor's image jobs,
-        /// SQL, Hyper-V, VMware and Exchange database sets to its jobs for them; such a job without a
+        /// SQL, Hyper-V, VMware, Exchange database and Office 365 sets to its jobs for them; such a job without a
         /// destination (online) makes its backup in IDTEMP\&lt;set type&gt; and that folder goes up.
         /// </summary>
         public BackupRestoreResult Run(string sProfile, ApplicationCommand command)
@@ -48,7 +48,7 @@ namespace BrimeRel
             bool bImage = setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState;
             // Exchange sets of the database tab; the brick-level (mailbox) sets have no backup job
             bool bExchange = setType == BackupSetType.Exchange && (sp.sBksetName ?? string.Empty).StartsWith(Constants.EXCH_BKPSET);
-            bool bServer = bImage || !bRestore && (setType == BackupSetType.SQL || setType == BackupSetType.HyperV || setType == BackupSetType.VMware || bExchange);
+            bool bServer = bImage || !bRestore && (setType == BackupSetType.SQL || setType == BackupSetType.HyperV || setType == BackupSetType.VMware || setType == BackupSetType.Office365 || bExchange);
             // an online server backup (no destination) is made in a folder of its own, then uploaded below
             string sMade = bServer && !bRestore && string.IsNullOrEmpty(sp.sDestination) ? Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP\\" + setType + "\\") : null;
             if (sMade != null)
@@ -57,7 +57,8 @@ namespace BrimeRel
             {
                 AdvMonitor objAdv = new AdvMonitor(APPPATH, EXEPATH);
                 BackupRestoreResult job = bImage ? objAdv.RunImageJob(sUser, sp, setType.Value, bRestore) : setType == BackupSetType.SQL ? objAdv.RunSQLJob(sUser, sp)
-                    : setType == BackupSetType.HyperV ? objAdv.RunHyperVJob(sUser, sp) : bExchange ? objAdv.RunExchangeJob(sUser, sp) : objAdv.RunVMwareJob(sUser, sp);
+                    : setType == BackupSetType.HyperV ? objAdv.RunHyperVJob(sUser, sp) : bExchange ? objAdv.RunExchangeJob(sUser, sp)
+                    : setType == BackupSetType.Office365 ? objAdv.RunOffice365Job(sUser, sp) : objAdv.RunVMwareJob(sUser, sp);
                 if (sMade == null || job != null && job.Result)
                     return job;
                 sp.sDestination = string.Empty;

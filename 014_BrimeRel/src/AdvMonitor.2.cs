@@ -673,7 +673,9 @@ namespace BrimeRel
         /// The service's handler of client requests: a SQLLoginCommand gets the GetDatabaseList
         /// answer (no databases means the sign-in failed), a DiskImageList the GET_DRIVE_LIST answer;
         /// a HyperVRestoreCommand starts the Hyper-V restore program it names, as that user's restore;
-        /// a SQLParseDMP gets the dump's details (GetDMPDetails), a SQL_RESTORE command restores the listed dumps.
+        /// a SQLParseDMP gets the dump's details (GetDMPDetails), a SQL_RESTORE command restores the listed dumps;
+        /// an Office365LoginCommand (the login page's, after it left user.txt and tenant.txt) gets the tenant's
+        /// mailboxes (GetOffice365MailBoxList).
         /// </summary>
         internal void OnClientRequest(object sender, IDComponent.TCP.TCPMessage message)
         {
@@ -719,6 +721,11 @@ namespace BrimeRel
                         IDComponent.TCP.ServerOperationsManager.Instance.OperationEnded(account, "restore");
                     }
                 });
+            }
+            else if (message is IDComponent.TCP.Office365LoginCommand)
+            {
+                List<string> mailboxes = ListOffice365MailBoxes();
+                response = new IDComponent.TCP.AdvanceBackupResponse(IDComponent.TCP.AdvanceCommands.GetOffice365MailBoxList, mailboxes.Count > 0, mailboxes);
             }
             else if (message is IDComponent.TCP.SQLParseDMP)
             {

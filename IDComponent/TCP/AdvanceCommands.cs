@@ -6,6 +6,7 @@ namespace IDComponent.TCP
         GetDatabaseList,
         GetDMPDetails,
         ProductKeyValidation,
-        GET_DRIVE_LIST
+        GET_DRIVE_LIST,
+        GetOffice365MailBoxList
     }
 }

@@ -3,7 +3,9 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using BrimeRel;
+using System.Collections.Generic;
 using IDComponent.AppResource;
+using IDComponent.TCP;
 using IDComponent.Utility;
 using Xunit;
 
@@ -59,6 +61,27 @@ namespace BrimeRel.Tests
             Assert.Equal(string.Empty, Backup("Secret1", backupPath));          // no tenant: refused before any mailbox
             Assert.Equal("false", Backup("tenant=wrong", backupPath));         // EWS refuses the sign-in
             Assert.Equal("true", Backup("tenant=Secret1", backupPath));
+            Assert.True(File.Exists(Util.FixPath(backupPath + "\\contoso.test\\user1\\user1.ofl")));
+        }
+
+        [Fact]
+        public void LoginCommandGetsTheMailboxesAndTheTabsSetIsBackedUpWithThatSignIn()
+        {
+            // the administrator signs in to its own mailbox; as the login page leaves it and the tenant, then sends its command
+            Directory.CreateDirectory(Path.Combine(root, "store", "mailboxes", Admin, "Inbox"));
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", "user.txt"), Admin);
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", "tenant.txt"), "Secret1");
+            AdvanceBackupResponse listed = ServiceRepliesTests.Ask(new Office365LoginCommand("", "", string.Empty), AdvanceCommands.GetOffice365MailBoxList, appPath);
+            Assert.True(listed.IsSuccess);
+            Assert.Contains("user1@contoso.test", (List<string>)listed.Response);
+
+            // as Office365BackupViewModel.BackupNow saves and sends the ticked mailbox
+            string setName = Constants.OFFICE365_BKPSET + "[Local]", backupPath = Path.Combine(root, "bkp");
+            util.WriteBackupSetXML(setName, "tester", BackupSetType.Office365);
+            util.WriteBackupSetContent(setName, "tester", new List<string> { "user1@contoso.test" }, 0, false, false);
+            GlobalType.StructParams sp = new GlobalType.StructParams { sUsername = "tester", sBksetName = setName, sBksetFile = "-", sDestination = backupPath };
+            BackupRestoreResult result = new ApplicationCommandRunner(appPath, exePath).Run("prof", new ApplicationCommand("MAINUI", ApplicationCommands.StartBackupSet, new CommandBuilder(sp).ToString(), 1, "tester", setName));
+            Assert.False(result.Result, result.Errors);
             Assert.True(File.Exists(Util.FixPath(backupPath + "\\contoso.test\\user1\\user1.ofl")));
         }
     }

@@ -16,14 +16,14 @@ namespace BrimeRel.Tests
     /// </summary>
     public class ServiceRepliesTests
     {
-        internal static AdvanceBackupResponse Ask(TCPMessage request, AdvanceCommands command)
+        internal static AdvanceBackupResponse Ask(TCPMessage request, AdvanceCommands command, string appPath = null)
         {
             string exePath = AppDomain.CurrentDomain.BaseDirectory;
             ResourceDictionary.Resources.FilePath = Path.Combine(exePath, ResourceDictionary.ResourceFileName);
             ResourceDictionary.Resources.LoadResources(1);
             TCPServer.Port = Loopback.FreePort();
             TCPIP.Instance.Start();
-            MessageReceivedEventHandler service = new AdvMonitor(Path.GetTempPath(), exePath).OnClientRequest;
+            MessageReceivedEventHandler service = new AdvMonitor(appPath ?? Path.GetTempPath(), exePath).OnClientRequest;
             AdvanceBackupResponse received = null;
             MessageReceivedEventHandler client = (sender, message) =>
             {

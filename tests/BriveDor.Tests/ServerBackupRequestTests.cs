@@ -52,6 +52,21 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void Office365TabListsTheServicesMailboxesAndSendsTheTickedOne()
+        {
+            var office = new BriveDor.ViewModels.ServerBackup.Office365.Office365BackupViewModel();
+            office.OnServiceMessage(null, new AdvanceBackupResponse(AdvanceCommands.GetOffice365MailBoxList, true, new System.Collections.Generic.List<string> { "a@contoso.test", "b@contoso.test" }));
+            Assert.Equal(2, office.Office365MailBoxes.Count);
+            Assert.False(office.BackupNow());
+
+            office.Office365MailBoxes[1].IsSelected = true;
+            GlobalType.StructParams sp = CommandBuilder.Parse(Capture(() => office.BackupNow()).CommandLine);
+            Assert.Equal(Constants.OFFICE365_BKPSET, sp.sBksetName);
+            Assert.Equal(BackupSetType.Office365, new Util().GetBackupsetType(sp.sBksetName, sp.sUsername));
+            Assert.Contains("b@contoso.test", File.ReadAllText(Util.FixPath(sp.sBksetFile)));
+        }
+
+        [Fact]
         public void EntireMachineLocalBackupNeedsADriveAndGoesToIt()
         {
             var selection = new OnlineLocalCloudDriveSelectionViewModel(null);
