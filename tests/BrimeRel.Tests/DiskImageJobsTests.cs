@@ -99,6 +99,7 @@ namespace BrimeRel.Tests
             try
             {
                 TCPClientWrapper.Instance.StartClientConnection();
+                Assert.NotNull(Poll.Await(() => TCPClientWrapper.Instance.IsConnected ? "connected" : null));
                 BackupRestoreResult uploaded = Request(ApplicationCommands.StartBackupSet, new GlobalType.StructParams { sBksetName = "IDDiskImageBkset", sBksetFile = "-", sPassword = "secret" });
                 Assert.False(uploaded.Result, uploaded.Errors);
                 Assert.Single(Directory.GetFiles(Path.Combine(root, "account"), "DiskImage[V].img", SearchOption.AllDirectories));
