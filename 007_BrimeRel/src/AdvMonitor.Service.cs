@@ -18,6 +18,9 @@ namespace BrimeRel
         /// <summary>Mailboxes in the running Office 365 backup.</summary>
         private int totalMailBox = 0;
 
+        /// <summary>The set of the image job that a client asked for, named in the job's result.</summary>
+        private string sImageSetName;
+
         /// <summary>Hands StartAdvBackup the pending command.</summary>
         private Func<string> getParameterDelegate
         {
@@ -115,7 +118,8 @@ namespace BrimeRel
         }
 
         /// <summary>
-        /// sCmdArgs: the backup folder, then one VM per "||" entry as name '\b' id. Returns true
+        /// sCmdArgs: the backup folder, then one VM per "||" entry as name '\b' id; each VM goes to
+        /// its own folder "name_id" there, where the restore screen looks for it. Returns true
         /// only when the terminate file asked to stop.
         /// </summary>
         public bool StartHyperVBackup(string strSetNo, string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
@@ -136,7 +140,7 @@ namespace BrimeRel
                         return true;
                     string[] f = sEntry.Split('\b');
                     string sError = string.Empty;
-                    new Hyperv.vmbackup().vm_backup(f[0], f.Length > 1 ? f[1] : string.Empty, sBackupFolder, ref sError, lstVMs);
+                    new Hyperv.vmbackup().vm_backup(f[0], f.Length > 1 ? f[1] : string.Empty, HyperVFolder(sBackupFolder, f), ref sError, lstVMs);
                     objUtil.Write_Trace("Hyper-V backup of " + f[0] + (string.IsNullOrEmpty(sError) ? " completed." : " failed: " + sError));
                 }
                 return IsTerminateRequested(termfile);
@@ -146,6 +150,119 @@ namespace BrimeRel
                 objUtil.Write_Trace("Error in AdvMonitor.StartHyperVBackup: " + ex.Message);
                 return false;
             }
+        }
+
+        /// <summary>The backup folder of a VM (name '\b' id) under the set's folder.</summary>
+        private static string HyperVFolder(string sBackupFolder, string[] vm)
+        {
+            return sBackupFolder.TrimEnd('\\', '/') + "\\" + IDComponent.Utility.Util.ConvertMachineNameForHyperVStatic(vm[0]) + "_" + (vm.Length > 1 ? vm[1] : string.Empty);
+        }
+
+        /// <summary>
+        /// A Hyper-V set that a client asked to back up over TCP: its VMs (name '\b' id a line, as the
+        /// Hyper-V tab saves them) go to the dispatcher as the "Hyper-V" command, into sDestination.
+        /// Each VM's Hypervbackup.ini tells whether it went well.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunHyperVJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            List<string> lstVMs = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstVMs);
+            GetCommandInfoandLunch("0\n" + sp.sDestination + "||" + string.Join("||", lstVMs) + "\nsch_term.txt\nHyper-V\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstFailed = lstVMs.Select(v => v.Split('\b')).Where(f => new Hyperv.INIFile(IDComponent.Utility.Util.FixPath(HyperVFolder(sp.sDestination, f) + "\\Hypervbackup.ini"))
+                .GetValue(f.Length > 1 ? f[1] : string.Empty, "status", string.Empty).ToLowerInvariant() != "success").Select(f => f[0]).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstVMs.Count == 0 || lstFailed.Count > 0, lstVMs.Count == 0 ? "No VM in set " + sp.sBksetName : lstFailed.Count > 0 ? "Hyper-V backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>
+        /// A VMware set that a client asked to back up over TCP: each line "ip|name|size|vmx path|backup
+        /// path|user|password (EncryptPwd)|port", as the VMware tab saves it, goes to the dispatcher as the
+        /// "VMware" command, into sDestination. Each VM's backup.ini ("ip name" folder) tells whether it went well.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunVMwareJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            List<string> lstLines = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstLines);
+            string sDest = sp.sDestination.TrimEnd('\\', '/') + "\\";
+            List<string[]> lstVMs = lstLines.Select(l => l.Split('|')).Where(f => f.Length >= 8).ToList();
+            string sArgs = string.Join("||", lstVMs.Select(f => string.Join("\b", f[0], f[5], IDComponent.Utility.Util.DecryptPwd(f[6]), f[7], f[1], f[3], string.Empty, sDest, string.Empty, f[0], "host")));
+            GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nVMware\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstFailed = lstVMs.Where(f =>
+            {
+                string sStatus = string.Empty;
+                objUtil.ReadUserProfile(sDest + f[0] + " " + f[1] + "\\", "backup.ini", f[1], "BackupStatus", ref sStatus);
+                return sStatus.ToLowerInvariant() != "success";
+            }).Select(f => f[1]).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstVMs.Count == 0 || lstFailed.Count > 0, lstVMs.Count == 0 ? "No VM with its host sign-in in set " + sp.sBksetName : lstFailed.Count > 0 ? "VMware backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>
+        /// An Exchange database set that a client asked to back up over TCP: its databases ("storage
+        /// group\database" a line, as the Exchange tab saves them) go, listed in IBCOMMON\ExchBackupList.txt,
+        /// to the dispatcher as the "Exchange Server" command, into sDestination. There the job leaves
+        /// ExchBackupINI.ini (server, VSS_NOSPLIT, the databases), which the restore screen reads.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunExchangeJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            List<string> lstDbs = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstDbs);
+            string sList = IDComponent.Utility.Util.FixPath(strLocalPath + IBCOMMON + "\\ExchBackupList.txt");
+            File.WriteAllLines(sList, lstDbs);
+            GetCommandInfoandLunch(sList + "\n" + sp.sDestination + "\nsch_term.txt\nExchange Server\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstNames = lstDbs.Select(d => d.Split('\\', '/').Last()).ToList();
+            List<string> lstFailed = lstNames.Where(d => !File.Exists(IDComponent.Utility.Util.FixPath(sp.sDestination.TrimEnd('\\', '/') + "\\" + d + ".edb"))).ToList();
+            if (lstDbs.Count > 0 && lstFailed.Count == 0)
+            {
+                objUtil.WriteUserProfile(sp.sDestination, "ExchBackupINI.ini", "Microsoft Exchange Server", "SNAME", Environment.MachineName);
+                objUtil.WriteUserProfile(sp.sDestination, "ExchBackupINI.ini", "EXCHDB_BACKUP", "VSS_NOSPLIT", "yes");
+                objUtil.WriteUserProfile(sp.sDestination, "ExchBackupINI.ini", "BACKEDUP Databases", "DB", string.Join("#", lstNames));
+            }
+            return new IDComponent.TCP.BackupRestoreResult(lstDbs.Count == 0 || lstFailed.Count > 0, lstDbs.Count == 0 ? "No database in set " + sp.sBksetName : lstFailed.Count > 0 ? "Exchange backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
+        }
+
+        /// <summary>The administrator and tenant id that the main app's Office 365 login page left in IBCOMMON (user.txt, tenant.txt).</summary>
+        private void ReadOffice365Login(out string sAdmin, out string sTenant)
+        {
+            string sFolder = IDComponent.Utility.Util.FixPath(strLocalPath + IBCOMMON + "\\");
+            sAdmin = File.Exists(sFolder + "user.txt") ? File.ReadAllText(sFolder + "user.txt").Trim() : string.Empty;
+            sTenant = File.Exists(sFolder + "tenant.txt") ? File.ReadAllText(sFolder + "tenant.txt").Trim() : string.Empty;
+        }
+
+        /// <summary>The signed-in tenant's mailboxes (office365lib, as the administrator with the tenant id); none when the sign-in fails.</summary>
+        private List<string> ListOffice365MailBoxes()
+        {
+            string sAdmin, sTenant, sError = string.Empty;
+            ReadOffice365Login(out sAdmin, out sTenant);
+            List<string> lstMailBoxes = string.IsNullOrEmpty(sAdmin) ? new List<string>() : new office365lib.office365bkp().ListMailboxSMTP(sAdmin, sAdmin, sTenant, ref sError);
+            if (lstMailBoxes.Count == 0)
+                objUtil.Write_Trace("AdvMonitor.ListOffice365MailBoxes: no mailbox for " + sAdmin + ": " + sError);
+            return lstMailBoxes;
+        }
+
+        /// <summary>
+        /// An Office 365 set that a client asked to back up over TCP: its mailboxes (one a line, as the backup
+        /// tab saves them) go to the dispatcher as the "Office 365" command, signed in as the login page's
+        /// administrator with "tenant=&lt;id&gt;", into sDestination. Each mailbox's backup.ini tells whether it went well.
+        /// </summary>
+        internal IDComponent.TCP.BackupRestoreResult RunOffice365Job(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
+        {
+            string sAdmin, sTenant;
+            ReadOffice365Login(out sAdmin, out sTenant);
+            List<string> lstMailBoxes = null;
+            objUtil.ReadBackupSetContent(sp.sBksetName, sUser, ref lstMailBoxes);
+            string sArgs = string.Join("\b", "0", sAdmin, "tenant=" + sTenant, sp.sDestination, string.Empty, sp.sBksetName, string.Empty) + "||" + string.Join("\b", lstMailBoxes);
+            GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nOffice 365\n" + sp.sSessionFile, ADMSTATUS);
+            List<string> lstFailed = lstMailBoxes.Where(m =>
+            {
+                string sSuccess = string.Empty;
+                string[] parts = m.Split('@');
+                objUtil.ReadUserProfile(sp.sDestination.TrimEnd('\\', '/') + "\\" + parts.Last() + "\\" + parts[0] + "\\", "backup.ini", "Backup", "Success", ref sSuccess);
+                return sSuccess != "true";
+            }).ToList();
+            return new IDComponent.TCP.BackupRestoreResult(lstMailBoxes.Count == 0 || lstFailed.Count > 0, lstMailBoxes.Count == 0 ? "No mailbox in set " + sp.sBksetName : lstFailed.Count > 0 ? "Office 365 backup failed for: " + string.Join(", ", lstFailed) : string.Empty,
+                sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
         }
 
         /// <summary>
@@ -187,6 +304,7 @@ namespace BrimeRel
                 sArgs = string.Join("||", lstVolumes.Select(v => v.Length > 1 ? v.TrimEnd('\\') : v).Select(v => sp.sDestination + (char)8 + v + (char)8 + v));
                 sTag = "DiskImage";
             }
+            sImageSetName = sp.sBksetName;
             GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term_diskimg.txt\n" + sTag + "\n" + sp.sSessionFile, ADMSTATUS_DISKIMG);
             return null;
         }
@@ -194,7 +312,8 @@ namespace BrimeRel
         /// <summary>
         /// A SQL set that a client asked to back up over TCP: its saved settings and databases go to the
         /// dispatcher as the "SQL Server" command; the job leaves each database's result in its Sqldb.ini
-        /// (LocalPath\instance\database\), from which the result is given back.
+        /// (LocalPath\instance\database\), from which the result is given back. An online set (no LocalPath)
+        /// dumps into sDestination, the folder that the caller uploads.
         /// </summary>
         internal IDComponent.TCP.BackupRestoreResult RunSQLJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp)
         {
@@ -202,7 +321,8 @@ namespace BrimeRel
             if (set.Count == 0)
                 return new IDComponent.TCP.BackupRestoreResult(true, "SQL set not saved: " + sp.sBksetName, sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
             string sServer = set["Server"] as string ?? string.Empty;
-            string sArgs = string.Join("\b", sServer, set["Username"], set["Password"], set["LocalPath"], set["BackupType"], string.Empty,
+            string sLocal = string.IsNullOrEmpty(set["LocalPath"] as string) ? sp.sDestination : (string)set["LocalPath"];
+            string sArgs = string.Join("\b", sServer, set["Username"], set["Password"], sLocal, set["BackupType"], string.Empty,
                 "SelectAll=" + set["SelectAll"], sp.sBksetName, sUser) + "||" + string.Join("\b", (List<string>)set["Databases"]);
             GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term.txt\nSQL Server\n" + sp.sSessionFile, ADMSTATUS);
             // the job adds every database to the set when all are selected
@@ -210,7 +330,7 @@ namespace BrimeRel
             List<string> lstFailed = ((List<string>)set["Databases"]).Where(db =>
             {
                 string sStatus = string.Empty;
-                objUtil.ReadUserProfile(((string)set["LocalPath"]).TrimEnd('\\') + "\\" + sServer.Replace("\\", " ").Replace("/", " ") + "\\" + db + "\\", "Sqldb.ini", "Backup", "BackupStatus", ref sStatus);
+                objUtil.ReadUserProfile(sLocal.TrimEnd('\\') + "\\" + sServer.Replace("\\", " ").Replace("/", " ") + "\\" + db + "\\", "Sqldb.ini", "Backup", "BackupStatus", ref sStatus);
                 return sStatus != "Success";
             }).ToList();
             return new IDComponent.TCP.BackupRestoreResult(lstFailed.Count > 0, lstFailed.Count > 0 ? "SQL backup failed for: " + string.Join(", ", lstFailed) : string.Empty, sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName };
@@ -231,7 +351,7 @@ namespace BrimeRel
                 }
                 string sCmd = new BriveDor.DiskImageBackup.DiskBackup().PrepareDriveRestoreCommand(sImageFile, sTargetDrive);
                 objUtil.Write_Trace("Disk Image Restore Cmdline : " + sCmd);
-                ProcessStartInfo psi = new ProcessStartInfo(objUtil.EXEPATH + "\\" + IBID_DISKIMAGEBACKUPEXE, sCmd) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardError = true };
+                ProcessStartInfo psi = new ProcessStartInfo(IDComponent.Utility.Util.FixPath(objUtil.EXEPATH + "\\" + IBID_DISKIMAGEBACKUPEXE), sCmd) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardError = true };
                 using (Process p = Process.Start(psi))
                 {
                     string sError = p.StandardError.ReadToEnd();

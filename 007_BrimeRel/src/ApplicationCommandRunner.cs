@@ -36,7 +36,8 @@ namespace BrimeRel
         /// Backup: the items listed in the set file (sBksetFile) go up. Restore: the server paths
         /// listed in sBksetFile come back under sDestination. Result true means the job failed.
         /// Sets of the disk image, entire machine and system state screens go to AdvMonitor's image jobs,
-        /// SQL sets to its SQL Server job.
+        /// SQL, Hyper-V, VMware, Exchange database and Office 365 sets to its jobs for them; such a job without a
+        /// destination (online) makes its backup in IDTEMP\&lt;set type&gt; and that folder goes up.
         /// </summary>
         public BackupRestoreResult Run(string sProfile, ApplicationCommand command)
         {
@@ -46,15 +47,29 @@ namespace BrimeRel
             string sOp = bRestore ? "Restore" : "Backup";
             Util objUtil = new Util(APPPATH, EXEPATH, sProfile);
             BackupSetType? setType = objUtil.GetBackupsetType(sp.sBksetName ?? string.Empty, sUser);
-            if (setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState)
-                return new AdvMonitor(APPPATH, EXEPATH).RunImageJob(sUser, sp, setType.Value, bRestore);
-            if (setType == BackupSetType.SQL && !bRestore)
-                return new AdvMonitor(APPPATH, EXEPATH).RunSQLJob(sUser, sp);
+            bool bImage = setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState;
+            // Exchange sets of the database tab; the brick-level (mailbox) sets have no backup job
+            bool bExchange = setType == BackupSetType.Exchange && (sp.sBksetName ?? string.Empty).StartsWith(Constants.EXCH_BKPSET);
+            bool bServer = bImage || !bRestore && (setType == BackupSetType.SQL || setType == BackupSetType.HyperV || setType == BackupSetType.VMware || setType == BackupSetType.Office365 || bExchange);
+            // an online server backup (no destination) is made in a folder of its own, then uploaded below
+            string sMade = bServer && !bRestore && string.IsNullOrEmpty(sp.sDestination) ? Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP\\" + setType + "\\") : null;
+            if (sMade != null)
+                Directory.CreateDirectory(sp.sDestination = sMade);
+            if (bServer)
+            {
+                AdvMonitor objAdv = new AdvMonitor(APPPATH, EXEPATH);
+                BackupRestoreResult job = bImage ? objAdv.RunImageJob(sUser, sp, setType.Value, bRestore) : setType == BackupSetType.SQL ? objAdv.RunSQLJob(sUser, sp)
+                    : setType == BackupSetType.HyperV ? objAdv.RunHyperVJob(sUser, sp) : bExchange ? objAdv.RunExchangeJob(sUser, sp)
+                    : setType == BackupSetType.Office365 ? objAdv.RunOffice365Job(sUser, sp) : objAdv.RunVMwareJob(sUser, sp);
+                if (sMade == null || job != null && job.Result)
+                    return job;
+                sp.sDestination = string.Empty;
+            }
             string sSetFile = Util.FixPath(sp.sBksetFile ?? string.Empty);
-            if (!File.Exists(sSetFile))
+            if (sMade == null && !File.Exists(sSetFile))
                 return new BackupRestoreResult(true, "Set file not found: " + sp.sBksetFile, sp.sSessionFile, sOp, false, false, sUser, false) { BackupSetName = sp.sBksetName };
 
-            string[] arrLines = File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+            string[] arrLines = sMade != null ? new[] { sMade } : File.ReadAllLines(sSetFile, DetectEncoding(sSetFile)).Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
             string[] arrItems = bRestore ? arrLines.Select(RestoreItemPath).ToArray() : arrLines;
             string sPassword = sp.sPassword;
             if (string.IsNullOrEmpty(sPassword))
