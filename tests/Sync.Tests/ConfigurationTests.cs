@@ -8,7 +8,7 @@ namespace Sync.Tests
     public class ConfigurationTests
     {
         // The sync files live under the folder named in IBLocalAppPath.txt beside the running program.
-        private static string PrepareAccount(string user)
+        internal static string PrepareAccount(string user)
         {
             string root = Path.Combine(Path.GetTempPath(), "synctest_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(root);
