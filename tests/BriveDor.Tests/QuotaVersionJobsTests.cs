@@ -1,11 +1,14 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Text;
 using System.Threading;
+using BriveDor.ViewModels.Cloud_Drive;
 using BriveDor.ViewModels.EVSOperations;
 using IDComponent.BackupRestore;
 using IDComponent.Utility;
 using IxteZo.RestoreModel;
+using Sync;
 using Xunit;
 
 namespace BriveDor.Tests
@@ -47,6 +50,22 @@ namespace BriveDor.Tests
             Stored("versions/docs/plan.txt/1", 262144);
             Assert.Equal("512 KB of 1 MB used", quota.GetQuota(true).Result.Replace(".00", ""));
             Assert.Equal("50%", quota.QuotaPercentage);
+        }
+
+        [Fact]
+        public void CloudDriveQuotaShowsTheEngineFigures()
+        {
+            Stored("data/docs/plan.txt", 262144);
+            // 011 finds its data folder and the engine (utils.exe) beside the program, here the test host
+            File.WriteAllText(PathEngine.GetApplicationPath() + @"\IBLocalAppPath.txt", root + "/app/", Encoding.Unicode);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "utils.exe"), Path.Combine(PathEngine.GetApplicationPath(), "utils.exe"), true);
+            string config = PathEngine.GetSyncConfigFullFilePath(user);
+            Directory.CreateDirectory(root + "/app");
+            UserSettingsReaderWriter.SetConfigurationValue(config, ConfigurationKey.SUserId, user);
+            UserSettingsReaderWriter.SetConfigurationValue(config, ConfigurationKey.EncodedPassword, "secret");
+            UserSettingsReaderWriter.SetConfigurationValue(config, ConfigurationKey.SyncServerDNS, "evs.example");
+
+            Assert.Equal("256 KB of 1 MB used", new CloudDriveQuota().SetQuota().Replace(".00", ""));
         }
 
         [Fact]
