@@ -29,7 +29,7 @@ namespace BrimeRel.Tests
                 AdvanceBackupResponse signedIn = ServiceRepliesTests.Ask(new SQLLoginCommand("sa", "Secret1", dataSource), AdvanceCommands.GetDatabaseList);
                 Assert.True(signedIn.IsSuccess);
                 Assert.Equal(new[] { "Sales" }, signedIn.SimpleDBList);
-                Assert.Equal((3 * 8192).ToString(), ((List<DatabaseDetail>)signedIn.Response).Single().Size);
+                Assert.Equal("24", ((List<DatabaseDetail>)signedIn.Response).Single().Size);   // KB
 
                 AdvanceBackupResponse refused = ServiceRepliesTests.Ask(new SQLLoginCommand("sa", "wrong", dataSource), AdvanceCommands.GetDatabaseList);
                 Assert.False(refused.IsSuccess);

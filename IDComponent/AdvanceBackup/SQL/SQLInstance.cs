@@ -9,7 +9,7 @@ namespace IDComponent.AdvanceBackup.SQL
 {
     /// <summary>
     /// A SQL Server instance as the service reads it: GetDatabaseFromDLL lists its databases into
-    /// the output file (one "name|size" a line) or writes the failure into the error file;
+    /// the output file (one "name|size in KB" a line, as the SQL screen shows it) or writes the failure into the error file;
     /// GetDatabaseList reads the output file back.
     /// </summary>
     public class SQLInstance
@@ -53,7 +53,7 @@ namespace IDComponent.AdvanceBackup.SQL
                     con.Open();
                     using (SqlDataReader r = cmd.ExecuteReader())
                         while (r.Read())
-                            lines.Add(r.GetString(0) + "|" + r.GetValue(1));
+                            lines.Add(r.GetString(0) + "|" + Convert.ToInt64(r.GetValue(1)) / 1024);
                 }
                 File.WriteAllLines(PathOf(OutputLog), lines);
             }
