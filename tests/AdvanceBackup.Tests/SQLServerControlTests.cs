@@ -27,6 +27,14 @@ namespace AdvanceBackup.Tests
             {
                 if (message is PauseCommand pause)
                     received.Contents = pause.Pausetype + ":" + pause.Contents;
+                if (message is TCPCommand command && command.Command == Commands.ExecCommand)
+                    received.Contents = command.Contents;
+                if (message is SQLParseDMP parse)
+                    TCPIP.Instance.SendMessage(new AdvanceBackupResponse(AdvanceCommands.GetDMPDetails, true, new DMPDetails
+                    {
+                        sDMPName = parse.DMPFile, sRstDataBaseName = "[sales]", sDMPDataPath = @"C:\Data\sales.mdf", sDMPLogPath = @"C:\Data\sales_log.ldf",
+                        sRstDataPath = Path.GetTempPath() + "sales.mdf", sRstLogPath = Path.GetTempPath() + "sales_log.ldf"
+                    }));
                 if (message is SQLLoginCommand login)
                 {
                     received.UserName = login.UserName;
@@ -102,6 +110,74 @@ namespace AdvanceBackup.Tests
                 for (int i = 0; i < 50 && login.Contents == string.Empty; i++)
                     System.Threading.Thread.Sleep(50);
                 Assert.Equal("PauseLocalBackup:1", login.Contents);
+            }
+        }
+
+        [Fact]
+        public void RestoresTheDumpsOfTheChosenFolderThroughTheService()
+        {
+            SQLLoginCommand service = StartService();
+            string appData = Path.Combine(Path.GetTempPath(), "sqltest_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string dumps = Path.Combine(appData, IDComponent.Utility.Constants.SQL_BKP_FOLDER);
+            int folderDialogs = 0;
+            Directory.CreateDirectory(dumps);
+            File.WriteAllText(Path.Combine(dumps, "[sales].dmp"), "dump");
+            var details = new AppDetails { AppDataPath = appData, ExePath = appData, UserName = "alice" };
+
+            using (var host = new Form())
+            using (var control = new SQLServerControl { ApplicationDetails = details })
+            using (var timer = new Timer { Interval = 100 })
+            {
+                // Plays the user: signs in, then picks the dump folder in the folder dialog.
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (open is SQLLogin sqlLogin && sqlLogin.Visible && sqlLogin.Controls.Find("btnLogin", true).Single().Enabled)
+                        {
+                            sqlLogin.Controls.Find("txtServer", true).Single().Text = Server;
+                            sqlLogin.Controls.Find("txtUser", true).Single().Text = "sa";
+                            ((Button)sqlLogin.Controls.Find("btnLogin", true).Single()).PerformClick();
+                        }
+                        else if (open is LocalFolderBrowseDialog browse && browse.Visible && browse.Tag == null)
+                        {
+                            // the folder as the dialog gives it here (its DirectoryInfo's full name); asked again: refused
+                            browse.Tag = ++folderDialogs;
+                            if (folderDialogs > 1)
+                            {
+                                browse.Close();
+                                continue;
+                            }
+                            var tree = (TreeView)browse.Controls.Find("trvLocalReeview", true).Single();
+                            tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                            typeof(SystemBrowseDialog).GetField("folder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(browse, new DirectoryInfo(dumps));
+                            ((Button)browse.Controls.Find("btnOK", true).Single()).PerformClick();
+                        }
+                        else if (open is MessageBoxForm box)
+                            box.Close();
+                    }
+                };
+                timer.Start();
+                host.Controls.Add(control);
+                host.Show();
+
+                Assert.True(control.Launch(false, false));
+                var list = ((ListViewControl)control.Controls.Find("lvwRstDatabases", true).Single()).m_ListViewControl;
+                for (int i = 0; i < 100 && list.Items.Count == 0; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+                Assert.EndsWith("[sales].dmp", list.Items.Cast<ListViewItem>().Single().Text);
+
+                var restore = (CustomButton)control.Controls.Find("btnRestore", true).Single();
+                restore.PerformClick();   // opens the restore details
+                restore.PerformClick();   // starts the restore
+                for (int i = 0; i < 50 && service.Contents == string.Empty; i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.StartsWith("SQL_RESTORE::alice::", service.Contents);
+                using (Stream stream = File.OpenRead(IDComponent.Utility.Util.FixPath(service.Contents.Substring("SQL_RESTORE::alice::".Length))))
+                    Assert.Equal("[sales]", ((List<DMPDetails>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream)).Single().sRstDataBaseName);
             }
         }
     }

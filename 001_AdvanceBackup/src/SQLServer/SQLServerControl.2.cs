@@ -281,7 +281,7 @@ namespace AdvanceBackup.SQLServer
                                         return false;
                                     }
                                 }
-                                while (dmpBackupPath.Substring(dmpBackupPath.LastIndexOf("\\") + 1) != Constants.SQL_BKP_FOLDER);
+                                while (dmpBackupPath.Substring(dmpBackupPath.LastIndexOfAny(new[] { '\\', '/' }) + 1) != Constants.SQL_BKP_FOLDER);
                             }
                             catch { }
                             #endregion

@@ -289,7 +289,7 @@ namespace AdvanceBackup.SQLServer
                                     }
                                     if (dmpdetails.sRstDataPath != null)
                                     {
-                                        string BackupFileName = (dmpdetails.sRstDataPath).Substring(0, dmpdetails.sRstDataPath.LastIndexOf('\\'));
+                                        string BackupFileName = (dmpdetails.sRstDataPath).Substring(0, dmpdetails.sRstDataPath.LastIndexOfAny(new[] { '\\', '/' }));
                                         // A bare drive such as "C:" gets a trailing backslash so
                                         // that Directory.Exists checks the drive root.
                                         if (BackupFileName.Trim().Length == 2)
@@ -305,7 +305,7 @@ namespace AdvanceBackup.SQLServer
                                     }
                                     if (dmpdetails.sRstLogPath != null)
                                     {
-                                        string BackupFileName = (dmpdetails.sRstLogPath).Substring(0, dmpdetails.sRstLogPath.LastIndexOf('\\'));
+                                        string BackupFileName = (dmpdetails.sRstLogPath).Substring(0, dmpdetails.sRstLogPath.LastIndexOfAny(new[] { '\\', '/' }));
                                         if (BackupFileName.Trim().Length == 2)
                                             BackupFileName += "\\";
                                         if (Directory.Exists(BackupFileName))

@@ -140,6 +140,8 @@ namespace AdvanceBackup.SQLServer
             this.lblTopMessage = new Label { Name = "lblTopMessage" };
             this.lblTopMessage.Text = "Select the databases to back up";
             this.lblTopMessage.AutoSize = true;
+            // shown by the first Restore click (btnRestore_Click), which the second click then finds visible
+            this.lblTopMessage.Visible = false;
             this.pnlProgress = new BufferedPanel { Name = "pnlProgress" };
             this.flow_DiskImgProg_TimeEstimated = new FlowLayoutPanel { Name = "flow_DiskImgProg_TimeEstimated" };
             this.flow_DiskImgProg_TimeEstimated.AutoSize = true;
@@ -277,10 +279,10 @@ namespace AdvanceBackup.SQLServer
             this.pnlProgressRestore.Visible = false;
 
             this.Controls.AddRange(new Control[] { this.pnlSqlServer });
-            this.pnlSqlServer.Controls.AddRange(new Control[] { this.pnlSqlRestore, this.pnlSqlBackup });
+            this.pnlSqlServer.Controls.AddRange(new Control[] { this.lblTopMessage, this.pnlSqlRestore, this.pnlSqlBackup });
             this.tableLayoutPanel1.Controls.AddRange(new Control[] { this.txtRstLogFileName, this.txtLogFileName, this.txtDatabaseName, this.txtRstDataFileName, this.txtDataFileName, this.LBLTXNLOGLOC, this.LBLDATAFILELOC, this.LBLDATAFILE, this.LBLDBNAME, this.LBLFILENAME, this.LBLRESTOREDBDETAILS, this.LBLDBFILEDETAILS, this.lblDMPFileName, this.LBLLOGFILE, this.btnDataBrowse, this.btnLogBrowse });
             this.pnlSqlRestore.Controls.AddRange(new Control[] { this.LBLSELDBFILE, this.lvwRstDatabases, this.bufferedPanel1, this.tableLayoutPanel1, this.bufferedPanel2, this.lblRestoreProgress, this.btnRestore, this.BTNVIEWERRORLOG, this.btnBrowseDMP, this.pnlProgressRestore });
-            this.pnlSqlBackup.Controls.AddRange(new Control[] { this.lblBkpSizeValue, this.lvwBkpDatabases, this.txtBackupDest, this.lblSQLLocalBkpPath, this.lblBkpSize, this.lblInfo, this.pnlBackupOptions, this.btnSqlBkpSchNow, this.btnSaveBkpset, this.btnDeleteBkpset, this.btnBrowsePath, this.bufferedFlowLayoutPanel1, this.lblTotalSize, this.pnlBackupType, this.lblTopMessage, this.pnlProgress, this.pnlDestinationLocation });
+            this.pnlSqlBackup.Controls.AddRange(new Control[] { this.lblBkpSizeValue, this.lvwBkpDatabases, this.txtBackupDest, this.lblSQLLocalBkpPath, this.lblBkpSize, this.lblInfo, this.pnlBackupOptions, this.btnSqlBkpSchNow, this.btnSaveBkpset, this.btnDeleteBkpset, this.btnBrowsePath, this.bufferedFlowLayoutPanel1, this.lblTotalSize, this.pnlBackupType, this.pnlProgress, this.pnlDestinationLocation });
             this.pnlBackupOptions.Controls.AddRange(new Control[] { this.rbBothBackup, this.rbLocalBkp, this.rbOnlineBkp, this.pictOnlineBkpHelp, this.pictLocalBkpHelp, this.cmbLocalEncrypt });
             this.pnlBackupType.Controls.AddRange(new Control[] { this.lblBkpType, this.rbDiff, this.rbInc, this.pictIncHelp, this.pictDiffHelp });
             this.pnlProgress.Controls.AddRange(new Control[] { this.flow_DiskImgProg_TimeEstimated, this.flow_DiskImgProg_TimeElapsed, this.flow_DiskImgProg_CompletedFiles, this.flow_DiskImgProg_RemainingFiles, this.lblDiskImgBkpProg, this.lblDiskImgFilePath, this.pictpauseresume, this.btnStop, this.progressBarBkp, this.lblBkpProgressPerc_BkpCtrl });
