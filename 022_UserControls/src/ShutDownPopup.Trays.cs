@@ -8,7 +8,7 @@ namespace UserControls
     /// </summary>
     public class ShutDownPopup : Form
     {
-        private readonly Label lblMessage = new Label { Name = "lblMessage", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Text = "MSG_SHUTDOWN_JOB_RUNNING" };
+        private readonly Label lblMessage = new Label { Name = "lblMessage", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Text = Utility.LocalizationUtility.GetLocalizedMessage("MSG_SHUTDOWN_JOB_RUNNING") };
 
         public ShutDownPopup()
         {
