@@ -277,7 +277,12 @@ namespace BrimeRel
                         objUtil.Write_Trace("Error in AdvMonitor.StartDiskImageBackup: ex3" + exd.ToString());
                     }
                 }
-                IDComponent.TCPIP.Instance.SendMessage(new BackupRestoreResult(!bIsBackupOk, bIsBackupOk ? "" : sFailReason, "", bVSSFoldersCreated ? OpType.ImageBackup.ToString() : OpType.CopyMethodBackUp.ToString(), false, false, sUserName, false) { ProfileName = Util.GetCurrentProfilename(), BackupSetName = sImageSetName });
+                BackupRestoreResult objResult = new BackupRestoreResult(!bIsBackupOk, bIsBackupOk ? "" : sFailReason, "", bVSSFoldersCreated ? OpType.ImageBackup.ToString() : OpType.CopyMethodBackUp.ToString(), false, false, sUserName, false) { ProfileName = Util.GetCurrentProfilename(), BackupSetName = sImageSetName };
+                // an online job's result waits for its upload (RunImageJob), so the client gets one result
+                if (onlineImageResult != null)
+                    onlineImageResult = objResult;
+                else
+                    IDComponent.TCPIP.Instance.SendMessage(objResult);
                 // Only the Hours, Minutes and Seconds parts are shown, so a run of a day or more
                 // loses the days.
                 string TotalTimeElaplsed = string.Format("{0:00}:{1:00}:{2:00}", IDComponent.BackupRestore.DiskImageBackup.TotalTimeElaplsed.Hours, IDComponent.BackupRestore.DiskImageBackup.TotalTimeElaplsed.Minutes, IDComponent.BackupRestore.DiskImageBackup.TotalTimeElaplsed.Seconds);

@@ -21,6 +21,9 @@ namespace BrimeRel
         /// <summary>The set of the image job that a client asked for, named in the job's result.</summary>
         private string sImageSetName;
 
+        /// <summary>Set while an online image job runs: the job's result is kept here, not sent, for the upload that follows.</summary>
+        private IDComponent.TCP.BackupRestoreResult onlineImageResult;
+
         /// <summary>Hands StartAdvBackup the pending command.</summary>
         private Func<string> getParameterDelegate
         {
@@ -283,10 +286,11 @@ namespace BrimeRel
         /// state screens send StartBackupSet / START_RESTORE naming a set of that type. A backup goes
         /// to the advanced-backup dispatcher as its command file would: the set's volumes (disk image)
         /// or the system volume (entire machine, system state) to sDestination; the dispatcher writes
-        /// the disk image status file and the job sends its own result, so null is returned. A
+        /// the disk image status file and the job sends its own result, so null is returned; an online
+        /// job (bOnline) gives its result back instead, for the caller's upload to follow. A
         /// restore writes the image sSourcePath back onto the volume sDestination.
         /// </summary>
-        internal IDComponent.TCP.BackupRestoreResult RunImageJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp, IDComponent.Utility.BackupSetType setType, bool bRestore)
+        internal IDComponent.TCP.BackupRestoreResult RunImageJob(string sUser, IDComponent.Utility.GlobalType.StructParams sp, IDComponent.Utility.BackupSetType setType, bool bRestore, bool bOnline)
         {
             if (bRestore)
             {
@@ -305,8 +309,9 @@ namespace BrimeRel
                 sTag = "DiskImage";
             }
             sImageSetName = sp.sBksetName;
+            onlineImageResult = bOnline ? new IDComponent.TCP.BackupRestoreResult(true, "The image job of set " + sp.sBksetName + " did not run.", sp.sSessionFile, "Backup", false, false, sUser, false) { BackupSetName = sp.sBksetName } : null;
             GetCommandInfoandLunch("0\n" + sArgs + "\nsch_term_diskimg.txt\n" + sTag + "\n" + sp.sSessionFile, ADMSTATUS_DISKIMG);
-            return null;
+            return onlineImageResult;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace BrimeRel
             if (bServer)
             {
                 AdvMonitor objAdv = new AdvMonitor(APPPATH, EXEPATH);
-                BackupRestoreResult job = bImage ? objAdv.RunImageJob(sUser, sp, setType.Value, bRestore) : setType == BackupSetType.SQL ? objAdv.RunSQLJob(sUser, sp)
+                BackupRestoreResult job = bImage ? objAdv.RunImageJob(sUser, sp, setType.Value, bRestore, sMade != null) : setType == BackupSetType.SQL ? objAdv.RunSQLJob(sUser, sp)
                     : setType == BackupSetType.HyperV ? objAdv.RunHyperVJob(sUser, sp) : bExchange ? objAdv.RunExchangeJob(sUser, sp)
                     : setType == BackupSetType.Office365 ? objAdv.RunOffice365Job(sUser, sp) : objAdv.RunVMwareJob(sUser, sp);
                 if (sMade == null || job != null && job.Result)

@@ -225,6 +225,16 @@ namespace IDComponent.Scheduler
             this.SaveSchList(sch.recordno);
             try
             {
+                BackupSetType? setType = this.objUtil.GetBackupsetType(sch.BackupsetName, sch.username);
+                if (setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState)
+                {
+                    // an image set goes to the service's job runner as the image screens' request does (no destination:
+                    // made, then uploaded), which sends its result to the clients
+                    TCPIP.Instance.ProcessApplicationCommands(sProfile, new TCP.ApplicationCommand("Scheduler", TCP.ApplicationCommands.StartBackupSet,
+                        new CommandBuilder(new GlobalType.StructParams { sUsername = sch.username, sBksetName = sch.BackupsetName }).ToString(), System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName));
+                    this.LastSchBackupRanToEnd = true;
+                    return;
+                }
                 Backup objBackup = new Backup();
                 this.LastBackup = objBackup;
                 if (!File.Exists(sSetFile))

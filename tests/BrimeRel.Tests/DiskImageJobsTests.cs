@@ -84,15 +84,23 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void OnlineImageIsMadeThenUploadedAndItsResultNamesTheSet()
+        public void ScheduledOnlineImageIsMadeThenUploadedWithOneResultNamingTheSet()
         {
             Volume('V', "a.txt", "volume data");
             Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
             variables.Add("IDEVSUTIL_ACCOUNT_ROOT");
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", User, User + ".txt"), "secret", Encoding.Unicode);
             util.WriteBackupSetXML("IDDiskImageBkset", User, BackupSetType.DiskImage);
             util.WriteBackupSetContent("IDDiskImageBkset", User, new List<string> { "V:\\" }, 0, false, false);
+            IDComponent.Scheduler.SchBackup sch = new IDComponent.Scheduler.SchBackup(appPath, exePath);
+            sch.WriteSchData(new GlobalType.Scheduledval { BackupsetName = "IDDiskImageBkset", ScheduledForDay = IDComponent.Scheduler.SchBackup.IMMEDIATE }, User, false, false, false);
+            GlobalType.Scheduledval due = new GlobalType.Scheduledval();
+            int status = 0;
+            Assert.True(sch.LoadSchData(ref due, false, false, false, ref status));
             List<BackupRestoreResult> sent = new List<BackupRestoreResult>();
             TCPServer.Port = Loopback.FreePort();
+            // the job runner, joined as IDBgLauncher.CreateClient joins it
+            TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(appPath, exePath).Run;
             TCPIP.Instance.Start();
             MessageReceivedEventHandler client = (sender, message) => { lock (sent) if (message is BackupRestoreResult r) sent.Add(r); };
             TCPClientWrapper.Instance.MessageReceived += client;
@@ -100,15 +108,16 @@ namespace BrimeRel.Tests
             {
                 TCPClientWrapper.Instance.StartClientConnection();
                 Assert.NotNull(Poll.Await(() => TCPClientWrapper.Instance.IsConnected ? "connected" : null));
-                BackupRestoreResult uploaded = Request(ApplicationCommands.StartBackupSet, new GlobalType.StructParams { sBksetName = "IDDiskImageBkset", sBksetFile = "-", sPassword = "secret" });
-                Assert.False(uploaded.Result, uploaded.Errors);
+                sch.ExecuteSchBackup("Service", Profile, "backup", 100, false);
                 Assert.Single(Directory.GetFiles(Path.Combine(root, "account"), "DiskImage[V].img", SearchOption.AllDirectories));
-                BackupRestoreResult made = Poll.Await(() => { lock (sent) return sent.Find(r => r.BackupSetName == "IDDiskImageBkset"); });
-                Assert.False(made.Result, made.Errors);
+                BackupRestoreResult result = Poll.Await(() => { lock (sent) return sent.Find(r => r.BackupSetName == "IDDiskImageBkset"); });
+                Assert.False(result.Result, result.Errors);
+                lock (sent) Assert.Single(sent);
             }
             finally
             {
                 TCPClientWrapper.Instance.MessageReceived -= client;
+                TCPIP.Instance.ApplicationCommandProcessor = null;
                 TCPIP.Instance.Stop();
             }
         }
