@@ -137,31 +137,6 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void ExchangeDatabaseSetOfTheTabIsBackedUpWithTheListTheRestoreReads()
-        {
-            string store = Path.Combine(root, "exchange", "First Storage Group", "Mailbox"), dest = Path.Combine(root, "exchbkp");
-            Directory.CreateDirectory(store);
-            File.WriteAllText(Path.Combine(store, "MailboxDB.edb"), "mail store");
-            Environment.SetEnvironmentVariable("EXCHANGE_HOST_DIR", Path.Combine(root, "exchange"));
-            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "ExchVersion", "2010");
-            // as ExchangeServerBackupViewModel.BackupNow saves and sends it
-            util.WriteBackupSetXML(Constants.EXCH_BKPSET, User, BackupSetType.Exchange);
-            util.WriteBackupSetContent(Constants.EXCH_BKPSET, User, new List<string> { "First Storage Group\\MailboxDB" }, 0, false, false);
-            try
-            {
-                BackupRestoreResult result = Run(ApplicationCommands.StartBackupSet, new GlobalType.StructParams { sBksetName = Constants.EXCH_BKPSET, sBksetFile = "-", sDestination = dest }, Constants.EXCH_BKPSET);
-                Assert.False(result.Result, result.Errors);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("EXCHANGE_HOST_DIR", null);
-            }
-            Assert.Equal("mail store", File.ReadAllText(Path.Combine(dest, "MailboxDB.edb")));
-            Assert.Equal("yes", Util.ReadIniValue(Path.Combine(dest, "ExchBackupINI.ini"), "EXCHDB_BACKUP", "VSS_NOSPLIT"));
-            Assert.Equal("MailboxDB", Util.ReadIniValue(Path.Combine(dest, "ExchBackupINI.ini"), "BACKEDUP Databases", "DB"));
-        }
-
-        [Fact]
         public void RemoteSettingsMessageChangesTheIni()
         {
             CloudManagement cloud = new CloudManagement(appPath, exePath);

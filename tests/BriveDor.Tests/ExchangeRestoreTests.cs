@@ -1,17 +1,19 @@
 extern alias app;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using app::BriveDor.ViewModels.ServerBackup.ExchangeServer;
+using IDComponent.TCP;
 using IDComponent.Utility;
 using Xunit;
 
 namespace BriveDor.Tests
 {
     /// <summary>
-    /// The Exchange database restore tab (ExchangeServerRestoreViewModel → MSExchangeServer.ExchangeRestore):
-    /// the backup folder's ExchBackupINI.ini lists what can be restored, and the ticked database goes
-    /// back over the store of the Exchange host stand-in (EXCHANGE_HOST_DIR).
+    /// The Exchange database restore tab (ExchangeServerRestoreViewModel → MSExchangeServer.ExchangeRestore) on a
+    /// backup that the service's Exchange job made: the backup folder's ExchBackupINI.ini lists what can be restored,
+    /// and the ticked database goes back over the store of the Exchange host stand-in (EXCHANGE_HOST_DIR).
     /// </summary>
     public class ExchangeRestoreTests : IDisposable
     {
@@ -24,25 +26,28 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void BackedUpDatabasesAreListedAndTheTickedOneIsRestored()
+        public void DatabaseBackedUpThroughTheServiceIsListedAndTheTickedOneIsRestored()
         {
-            string host = Path.Combine(root, "host", "First Storage Group", "Mailbox"), backup = Path.Combine(root, "backup");
+            string host = Path.Combine(root, "host", "First Storage Group", "Mailbox"), backup = Path.Combine(root, "backup"), appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(host);
-            Directory.CreateDirectory(backup);
-            File.WriteAllText(Path.Combine(host, "MailboxDB.edb"), "damaged");
-            File.WriteAllText(Path.Combine(backup, "MailboxDB.edb"), "backed up");
+            File.WriteAllText(Path.Combine(host, "MailboxDB.edb"), "backed up");
             Environment.SetEnvironmentVariable("EXCHANGE_HOST_DIR", Path.Combine(root, "host"));
-            Util util = new Util();
-            util.WriteUserProfile(backup, ExchangeServerRestoreViewModel.EXCHBACKUPINI, "Microsoft Exchange Server", "SNAME", "EX1");
-            util.WriteUserProfile(backup, ExchangeServerRestoreViewModel.EXCHBACKUPINI, "EXCHDB_BACKUP", "VSS_NOSPLIT", "yes");
-            util.WriteUserProfile(backup, ExchangeServerRestoreViewModel.EXCHBACKUPINI, "BACKEDUP Databases", "DB", "MailboxDB#PublicDB");
+            // the database tab's set, as ExchangeServerBackupViewModel.BackupNow saves and sends it, run by the service's job runner
+            Util util = new Util(appPath, AppDomain.CurrentDomain.BaseDirectory);
+            util.WriteUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "ExchVersion", "2010");
+            util.WriteBackupSetXML(Constants.EXCH_BKPSET, "tester", BackupSetType.Exchange);
+            util.WriteBackupSetContent(Constants.EXCH_BKPSET, "tester", new List<string> { "First Storage Group\\MailboxDB" }, 0, false, false);
+            BackupRestoreResult result = new BrimeRel.ApplicationCommandRunner(appPath, AppDomain.CurrentDomain.BaseDirectory).Run(string.Empty, new ApplicationCommand("MAINUI", ApplicationCommands.StartBackupSet,
+                new CommandBuilder(new GlobalType.StructParams { sUsername = "tester", sBksetName = Constants.EXCH_BKPSET, sBksetFile = "-", sDestination = backup }).ToString(), 1, "tester", Constants.EXCH_BKPSET));
+            Assert.False(result.Result, result.Errors);
+            File.WriteAllText(Path.Combine(host, "MailboxDB.edb"), "damaged");
 
             ExchangeServerRestoreViewModel vm = new ExchangeServerRestoreViewModel();
             vm.RestoreFolder = backup;
 
             var server = Assert.Single(vm.BackedUpDatabases);
-            Assert.Equal("EX1", server.Name);
-            Assert.Equal(new[] { "MailboxDB", "PublicDB" }, server.Children.Select(d => d.Name));
+            Assert.Equal(Environment.MachineName, server.Name);
+            Assert.Equal(new[] { "MailboxDB" }, server.Children.Select(d => d.Name));
             Assert.False(vm.RestoreNow());
 
             server.Children[0].IsChecked = true;
