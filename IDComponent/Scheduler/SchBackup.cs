@@ -226,12 +226,17 @@ namespace IDComponent.Scheduler
             try
             {
                 BackupSetType? setType = this.objUtil.GetBackupsetType(sch.BackupsetName, sch.username);
-                if (setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState)
+                if (setType == BackupSetType.DiskImage || setType == BackupSetType.IDMachineBkset || setType == BackupSetType.SystemState || setType == BackupSetType.SQL
+                    || setType == BackupSetType.HyperV || setType == BackupSetType.VMware || setType == BackupSetType.Exchange || setType == BackupSetType.Office365)
                 {
-                    // an image set goes to the service's job runner as the image screens' request does (no destination:
-                    // made, then uploaded), which sends its result to the clients
+                    // a server set goes to the service's job runner as its tab's request does, to the destination the set
+                    // keeps (SQL: its local path, VMware: its VMs' backup path); none: made, then uploaded. The runner
+                    // sends its result to the clients
+                    string sDest = setType == BackupSetType.SQL ? this.objUtil.GetSQLBackupsetContent(sch.username, sch.BackupsetName)["LocalPath"] as string
+                        : setType == BackupSetType.VMware ? this.objUtil.GetVMwareBackupsetContent(sch.username, sch.BackupsetName).Select(v => v.VMServerDetails.BackupPath).FirstOrDefault() : null;
                     TCPIP.Instance.ProcessApplicationCommands(sProfile, new TCP.ApplicationCommand("Scheduler", TCP.ApplicationCommands.StartBackupSet,
-                        new CommandBuilder(new GlobalType.StructParams { sUsername = sch.username, sBksetName = sch.BackupsetName }).ToString(), System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName));
+                        new CommandBuilder(new GlobalType.StructParams { sUsername = sch.username, sBksetName = sch.BackupsetName, sBksetFile = sSetFile, sDestination = sDest ?? string.Empty }).ToString(),
+                        System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName));
                     this.LastSchBackupRanToEnd = true;
                     return;
                 }

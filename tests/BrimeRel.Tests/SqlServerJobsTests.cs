@@ -131,6 +131,29 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void ScheduledSqlSetIsDumpedToTheLocalPathItKeeps()
+        {
+            string setName = Constants.SQL_BKPSET + "(" + Source + ")[Local]";
+            Assert.True(util.WriteSQLBackupsetContent(User, setName, Source, "sa", "Secret1", bkp, "inc", false, new List<string> { "Sales" }));
+            IDComponent.Scheduler.SchBackup sch = new IDComponent.Scheduler.SchBackup(appPath, exePath);
+            sch.WriteSchData(new GlobalType.Scheduledval { BackupsetName = setName, ScheduledForDay = IDComponent.Scheduler.SchBackup.IMMEDIATE }, User, false, false, false);
+            GlobalType.Scheduledval due = new GlobalType.Scheduledval();
+            int status = 0;
+            Assert.True(sch.LoadSchData(ref due, false, false, false, ref status));
+            // the job runner, joined as IDBgLauncher.CreateClient joins it
+            TCPIP.Instance.ApplicationCommandProcessor = new ApplicationCommandRunner(appPath, exePath).Run;
+            try
+            {
+                sch.ExecuteSchBackup("Service", Profile, "backup", 100, false);
+            }
+            finally
+            {
+                TCPIP.Instance.ApplicationCommandProcessor = null;
+            }
+            Assert.True(File.Exists(Util.FixPath(bkp + "\\" + Source + "\\Sales\\[Sales].dmp")));
+        }
+
+        [Fact]
         public void OnlineSqlSetIsDumpedAndTheDumpLandsInTheAccount()
         {
             // the SQL tab's default: no local path, no destination
