@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Security;
-using System.Text.RegularExpressions;
 using IDComponent.TCP;
 
 namespace IDComponent.BackupRestore
@@ -86,8 +85,7 @@ namespace IDComponent.BackupRestore
 
         private static string Attribute(string sRecord, string sName)
         {
-            Match m = Regex.Match(sRecord, "\\s" + sName + "=\"([^\"]*)\"");
-            return m.Success ? System.Net.WebUtility.HtmlDecode(m.Groups[1].Value) : string.Empty;
+            return System.Net.WebUtility.HtmlDecode(Utility.Util.GetAttributeValue(" " + sName + "=\"", sRecord));
         }
     }
 }
