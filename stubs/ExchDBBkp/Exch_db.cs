@@ -1,7 +1,6 @@
 // Stands in for the Exchange database backup library (ExchDBBkp.Exch_db): there is no Exchange
 // server here, so the backup copies the database file(s) named in the backup file into the temp location;
 // a database given by name ("SG\DB" or "DB") is the store of that name on the stand-in Exchange host.
-using System;
 using System.IO;
 using System.Linq;
 

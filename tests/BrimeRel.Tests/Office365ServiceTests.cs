@@ -1,9 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
 using BrimeRel;
-using System.Collections.Generic;
 using IDComponent.AppResource;
 using IDComponent.TCP;
 using IDComponent.Utility;

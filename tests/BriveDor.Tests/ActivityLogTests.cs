@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using IDComponent;
-using IDComponent.TCP;
 using IDComponent.Utility;
 using Xunit;
 using ActivityLogViewModel = app::BriveDor.ViewModels.ActivityLog.ActivityLogViewModel;
