@@ -18,7 +18,6 @@ namespace BriveDor.ViewModels.ActivityLog
     /// </summary>
     public class ActivityLogViewModel : BaseViewModel
     {
-        private readonly Util objUtil = new Util();
         private ActivityLogWindowDetails selectedLog;
         private string logText = string.Empty;
 
@@ -48,9 +47,9 @@ namespace BriveDor.ViewModels.ActivityLog
             try
             {
                 Logs.Clear();
-                string common = Util.FixPath(objUtil.APPDATA_PATH + objUtil.IBCOMMON + "\\");
+                string common = Util.FixPath(ObjUtil.APPDATA_PATH + ObjUtil.IBCOMMON + "\\");
                 string summaries = Path.Combine(common, CurrentUserData.Username ?? string.Empty, "Session");
-                string lines = Path.Combine(common, Util.CurrentUser(objUtil.APPDATA_PATH), "Session");
+                string lines = Path.Combine(common, Util.CurrentUser(ObjUtil.APPDATA_PATH), "Session");
                 if (string.IsNullOrEmpty(CurrentUserData.Username) || !Directory.Exists(summaries))
                     return;
                 var rows = Directory.GetFiles(summaries, "*.xml").Select(f => Row(f, lines)).Where(r => r != null).OrderByDescending(r => r.DateTime);
@@ -59,7 +58,7 @@ namespace BriveDor.ViewModels.ActivityLog
             }
             catch (Exception ex)
             {
-                objUtil.Write_UITrace("Error in ActivityLogViewModel.Reload: " + ex.Message);
+                ObjUtil.Write_UITrace("Error in ActivityLogViewModel.Reload: " + ex.Message);
             }
         }
 
