@@ -51,6 +51,17 @@ namespace AdvanceBackup.Tests
             return received;
         }
 
+        /// <summary>Plays the user in the control's SQL sign-in dialog: server, user, sign in. False for another form.</summary>
+        private static bool SignIn(Form open)
+        {
+            if (!(open is SQLLogin sqlLogin && sqlLogin.Visible && sqlLogin.Controls.Find("btnLogin", true).Single().Enabled))
+                return false;
+            sqlLogin.Controls.Find("txtServer", true).Single().Text = Server;
+            sqlLogin.Controls.Find("txtUser", true).Single().Text = "sa";
+            ((Button)sqlLogin.Controls.Find("btnLogin", true).Single()).PerformClick();
+            return true;
+        }
+
         [Fact]
         public void ShowsTheServiceDatabaseListAndHandsOverOnlyAChosenSelection()
         {
@@ -69,13 +80,9 @@ namespace AdvanceBackup.Tests
                 {
                     foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (open is SQLLogin sqlLogin && sqlLogin.Visible && sqlLogin.Controls.Find("btnLogin", true).Single().Enabled)
-                        {
-                            sqlLogin.Controls.Find("txtServer", true).Single().Text = Server;
-                            sqlLogin.Controls.Find("txtUser", true).Single().Text = "sa";
-                            ((Button)sqlLogin.Controls.Find("btnLogin", true).Single()).PerformClick();
-                        }
-                        else if (open is MessageBoxForm box)
+                        if (SignIn(open))
+                            continue;
+                        if (open is MessageBoxForm box)
                         {
                             dialogs.Add(box.Text + box.Message);
                             box.Close();
@@ -133,13 +140,9 @@ namespace AdvanceBackup.Tests
                 {
                     foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (open is SQLLogin sqlLogin && sqlLogin.Visible && sqlLogin.Controls.Find("btnLogin", true).Single().Enabled)
-                        {
-                            sqlLogin.Controls.Find("txtServer", true).Single().Text = Server;
-                            sqlLogin.Controls.Find("txtUser", true).Single().Text = "sa";
-                            ((Button)sqlLogin.Controls.Find("btnLogin", true).Single()).PerformClick();
-                        }
-                        else if (open is LocalFolderBrowseDialog browse && browse.Visible && browse.Tag == null)
+                        if (SignIn(open))
+                            continue;
+                        if (open is LocalFolderBrowseDialog browse && browse.Visible && browse.Tag == null)
                         {
                             // the folder as the dialog gives it here (its DirectoryInfo's full name); asked again: refused
                             browse.Tag = ++folderDialogs;
