@@ -22,7 +22,7 @@ namespace BriveDor.Tests
     public class ShellLoginTests
     {
         /// <summary>The shell as the program starts it; unless kept, no account is remembered from an earlier test.</summary>
-        private static ShellViewModel Start(bool keepRemembered = false)
+        internal static ShellViewModel Start(bool keepRemembered = false)
         {
             Assert.NotNull(LoginTests.started);
             if (!keepRemembered)
@@ -61,6 +61,34 @@ namespace BriveDor.Tests
             finally
             {
                 Start();
+            }
+        }
+
+        [Fact]
+        public void ActivityLogStartOpensTheActivityLogOnThatSetsRows()
+        {
+            var service = app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance;
+            // What App.OnStartup makes of the start argument "activitylogWork".
+            service.IsSchedulerLaunchedFromTray = true;
+            service.ActivityLogsSelectedBackupsetName = "Work";
+            try
+            {
+                ShellViewModel shell = Start();
+                shell.LoginVM.Login("remember-user", "remember-pass").Wait();
+                Assert.True(shell.IsActivityLogTabSelected);
+
+                // Two runs' summaries, as WriteLog writes them when a job ends.
+                Util util = new Util();
+                util.WriteToXMLFile(DateTime.Now, DateTime.Now, "remember-user", "work-run", 0, 1, 1, 0, 0, "backup", details: "Work");
+                util.WriteToXMLFile(DateTime.Now, DateTime.Now, "remember-user", "home-run", 0, 1, 1, 0, 0, "backup", details: "Home");
+                var log = new app::BriveDor.ViewModels.ActivityLog.ActivityLogViewModel();
+                log.Reload();
+                Assert.Equal(new[] { "Work" }, log.Logs.Select(r => r.BackupSetName).Distinct().ToArray());
+            }
+            finally
+            {
+                service.IsSchedulerLaunchedFromTray = false;
+                service.ActivityLogsSelectedBackupsetName = null;
             }
         }
 

@@ -41,7 +41,16 @@ namespace BriveDor.ViewModels
             }
             ViewModelService.Instance.IsDisconnect = false;
             IsLoginVisible = false;
-            IsBackupTabSelected = true;
+            // The tab the start argument named (App.OnStartup: settings, scheduler, activitylog<set>), else the backup tab.
+            ViewModelService service = ViewModelService.Instance;
+            if (service.IsSettingsLaunchedFromTray)
+                IsSettingsTabSelected = true;
+            else if (service.ActivityLogsSelectedBackupsetName != null)
+                IsActivityLogTabSelected = true;
+            else if (service.IsSchedulerLaunchedFromTray)
+                IsSchedulerTabSelected = true;
+            else
+                IsBackupTabSelected = true;
             return true;
         }
 

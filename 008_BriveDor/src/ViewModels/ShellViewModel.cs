@@ -34,6 +34,9 @@ namespace BriveDor.ViewModels
         private bool isRestoreTabSelected;
         private bool isServerPopupVisible;
         private bool isAElmeRaGridVisible;
+        private bool isSchedulerTabSelected;
+        private bool isSettingsTabSelected;
+        private bool isActivityLogTabSelected;
         private string searchText = string.Empty;
 
         private ShellViewModel(string[] args)
@@ -46,6 +49,8 @@ namespace BriveDor.ViewModels
                 if (e.PropertyName == nameof(ViewModelService.LoginScreenVisible) && ViewModelService.Instance.LoginScreenVisible)
                     IsLoginVisible = true;
             };
+            // A Schedule button (ViewModelService.SetSchedulerVisibility) shows the scheduler tab.
+            ViewModelService.Instance.SchedulerVisibilityChanged += (isVisible, backupSetName, fromBackupGrid) => IsSchedulerTabSelected = isVisible;
             ListenForWebLaunch();
         }
 
@@ -73,6 +78,9 @@ namespace BriveDor.ViewModels
         public bool IsRestoreTabSelected { get { return isRestoreTabSelected; } set { SetProperty(ref isRestoreTabSelected, value); } }
         public bool IsServerPopupVisible { get { return isServerPopupVisible; } set { SetProperty(ref isServerPopupVisible, value); } }
         public bool IsAElmeRaGridVisible { get { return isAElmeRaGridVisible; } set { SetProperty(ref isAElmeRaGridVisible, value); } }
+        public bool IsSchedulerTabSelected { get { return isSchedulerTabSelected; } set { SetProperty(ref isSchedulerTabSelected, value); } }
+        public bool IsSettingsTabSelected { get { return isSettingsTabSelected; } set { SetProperty(ref isSettingsTabSelected, value); } }
+        public bool IsActivityLogTabSelected { get { return isActivityLogTabSelected; } set { SetProperty(ref isActivityLogTabSelected, value); } }
         public string SearchText { get { return searchText; } set { SetProperty(ref searchText, value); } }
         public int TaskBarProgressState { get; set; }
         public int BackupPercentage { get; set; }

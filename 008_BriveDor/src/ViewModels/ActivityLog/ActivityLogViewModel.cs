@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using BriveDor.ViewModels.Utility;
+using BriveDor.ViewModels.ViewModelServices;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.BaseViewModels;
 using IxteZo.ActivityLog;
@@ -52,7 +53,9 @@ namespace BriveDor.ViewModels.ActivityLog
                 string lines = Path.Combine(common, Util.CurrentUser(ObjUtil.APPDATA_PATH), "Session");
                 if (string.IsNullOrEmpty(CurrentUserData.Username) || !Directory.Exists(summaries))
                     return;
-                var rows = Directory.GetFiles(summaries, "*.xml").Select(f => Row(f, lines)).Where(r => r != null).OrderByDescending(r => r.DateTime);
+                // Started for one set (App.OnStartup: activitylog<set>): only that set's rows.
+                string setName = ViewModelService.Instance.ActivityLogsSelectedBackupsetName;
+                var rows = Directory.GetFiles(summaries, "*.xml").Select(f => Row(f, lines)).Where(r => r != null && (string.IsNullOrEmpty(setName) || string.Equals(r.BackupSetName, setName, StringComparison.OrdinalIgnoreCase))).OrderByDescending(r => r.DateTime);
                 foreach (ActivityLogWindowDetails row in rows)
                     Logs.Add(row);
             }
