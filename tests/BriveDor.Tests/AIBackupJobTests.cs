@@ -81,6 +81,22 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void ScheduleOpensTheSchedulerTabOnTheAssistantSet()
+        {
+            app::BriveDor.ViewModels.ShellViewModel shell = ShellLoginTests.Start();
+            var scheduler = new app::BriveDor.ViewModels.Scheduler.SchedulerViewModel();
+            Type model = App.GetType("BriveDor.ViewModels.AElmeRas.AElmeRaBaseViewModel");
+            object screen = Activator.CreateInstance(model, "Scratch");
+
+            ((RelayCommand)model.GetProperty("ScheduleCommand").GetValue(screen)).Execute(null);
+
+            string set = "IDAIScratchBkset_" + Util.GetCurrentProfilename();
+            Assert.True(shell.IsSchedulerTabSelected);
+            Assert.Equal(set, scheduler.SelectedBackupSet);
+            Assert.Contains(set, scheduler.BackupSets);
+        }
+
+        [Fact]
         public void BackupNowBacksTheAssistantFolderUpIntoTheAccount()
         {
             File.WriteAllText(Path.Combine(ScratchAssistant.Folder, "settings.json"), "{\"model\":1}");

@@ -48,6 +48,7 @@ namespace BriveDor.ViewModels.Scheduler
             SaveChangesCommand = new RelayCommand(o => SaveChanges());
             RefreshCommand = new RelayCommand(o => LoadBackupSets());
             LoadBackupSets();
+            ViewModelServices.ViewModelService.Instance.SchedulerVisibilityChanged += OnSchedulerVisibilityChanged;
         }
 
         public string SelectedBackupSet
@@ -76,6 +77,20 @@ namespace BriveDor.ViewModels.Scheduler
             foreach (string set in sets)
                 BackupSets.Add(set);
             SelectedBackupSet = BackupSets.Contains(SelectedBackupSet) ? SelectedBackupSet : BackupSets[0];
+        }
+
+        /// <summary>
+        /// A Schedule button opened the scheduler on its set (ViewModelService.SetSchedulerVisibility):
+        /// that set is chosen, and listed also when it is not an online set (an AI set, a server set).
+        /// </summary>
+        private void OnSchedulerVisibilityChanged(bool isVisible, string backupSetName, bool fromBackupGrid)
+        {
+            if (!isVisible)
+                return;
+            LoadBackupSets();
+            if (!BackupSets.Contains(backupSetName))
+                BackupSets.Add(backupSetName);
+            SelectedBackupSet = backupSetName;
         }
 
         /// <summary>Shows the saved schedule of the selected set (none: schedule off, no day ticked).</summary>
