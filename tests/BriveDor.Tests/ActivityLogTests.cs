@@ -57,5 +57,31 @@ namespace BriveDor.Tests
             log.OpenLast();
             Assert.Contains("notes.txt", log.LogText);
         }
+
+        [Fact]
+        public void BackupOfOnlyAMissingFileIsNotListedWithTheLastJobsFiles()
+        {
+            var runner = new BrimeRel.ApplicationCommandRunner(util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
+            TCPIP.Instance.ApplicationCommandProcessor = runner.Run;
+            Directory.CreateDirectory(root);
+            string file = Path.Combine(root, "notes.txt");
+            File.WriteAllText(file, "first");
+            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
+            File.WriteAllLines(setFile, new[] { file });
+            string missingSet = Path.Combine(root, "MissingSet.txt");
+            File.WriteAllLines(missingSet, new[] { Path.Combine(root, "gone.txt") });
+
+            // The same output file for both, as the backup screen names it.
+            foreach (string set in new[] { setFile, missingSet })
+            {
+                var op = new AppGlobalOperation { OpType = "Backup", OpName = "backup", sUsername = user, sPassword = "secret", sBkpsetFile = set, sOutputLog = "OutputFile_Backup.txt" };
+                Task.Run(() => new AppExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Wait();
+            }
+
+            var log = new ActivityLogViewModel();
+            for (int i = 0; i < 60 && log.Logs.Count(r => r.FilePath != null) < 2; i++, Thread.Sleep(50))
+                log.Reload();
+            Assert.Equal("DefaultBackupSet", Assert.Single(log.Logs).BackupSetName);
+        }
     }
 }

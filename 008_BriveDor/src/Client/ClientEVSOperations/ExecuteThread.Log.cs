@@ -4,11 +4,12 @@ namespace Client.ClientEVSOperations
     {
         /// <summary>
         /// The activity log's record of a backup or restore that the service ran: WriteLog reads the
-        /// engine output that the service left in the job's temp folder (sLocalTemp, sOutputLog).
+        /// engine output that the service left in the job's temp folder (sLocalTemp, sOutputLog) and
+        /// is given the job's result (a failed job is logged as failed).
         /// </summary>
         partial void WriteJobLog()
         {
-            new BriveDor.ViewModels.Utility.WriteLog().OperationWriteLog(this.objUtil, this.jobEngine, this.jobStart);
+            new BriveDor.ViewModels.Utility.WriteLog().OperationWriteLog(this.objUtil, this.jobEngine, this.jobStart, isFailed: this.THREAD_ENGINE_ERROR);
         }
     }
 }

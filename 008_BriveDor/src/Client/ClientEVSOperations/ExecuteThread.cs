@@ -242,6 +242,8 @@ namespace Client.ClientEVSOperations
                 IDComponent.BackupRestore.Backup bkp = new IDComponent.BackupRestore.Backup();
                 this.jobEngine = objEngine;
                 this.jobStart = DateTime.Now;
+                // The log is written from this job's output only: an earlier job's output is removed first.
+                Util.DeleteFileEx(objEngine.sAppPath + objEngine.sLocalTemp + "\\" + objEngine.sOutputLog);
 
                 new Util(objEngine.sLogPath, objEngine.sEXEPath);
                 GlobalType.StructParams structParams = new GlobalType.StructParams();

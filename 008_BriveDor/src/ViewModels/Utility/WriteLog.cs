@@ -36,7 +36,7 @@ namespace BriveDor.ViewModels.Utility
         /// Returns false when the output log cannot be read or is empty, when no timestamp file was
         /// made, or when there are fewer than two lines and no delete error file.
         /// </summary>
-        public bool OperationWriteLog(Util objUtil, GlobalOperation m_GlobalOp, DateTime strSartTime, Dictionary<string, string> deviceIDList = null, Dictionary<string, string> serverRootIDList = null)
+        public bool OperationWriteLog(Util objUtil, GlobalOperation m_GlobalOp, DateTime strSartTime, Dictionary<string, string> deviceIDList = null, Dictionary<string, string> serverRootIDList = null, bool isFailed = false)
         {
             string sPrgLine = "";
             string section = "";
@@ -53,7 +53,8 @@ namespace BriveDor.ViewModels.Utility
             long totalcount = 0;
             int count, nErrorCnt;
             bool bStatus = false;
-            int stat = (int)IDComponent.Utility.Util.OpertionStatus.ST_SUCCESS;
+            // A job that failed (isFailed, its result) is logged as failed.
+            int stat = isFailed ? (int)IDComponent.Utility.Util.OpertionStatus.ST_FAILURE : (int)IDComponent.Utility.Util.OpertionStatus.ST_SUCCESS;
             int processedItems;
             try
             {
