@@ -59,7 +59,7 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void BackupOfOnlyAMissingFileIsNotListedWithTheLastJobsFiles()
+        public void BackupOfOnlyAMissingFileIsListedAsFailedWithItsOwnLog()
         {
             var runner = new BrimeRel.ApplicationCommandRunner(util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
             TCPIP.Instance.ApplicationCommandProcessor = runner.Run;
@@ -81,7 +81,10 @@ namespace BriveDor.Tests
             var log = new ActivityLogViewModel();
             for (int i = 0; i < 60 && log.Logs.Count(r => r.FilePath != null) < 2; i++, Thread.Sleep(50))
                 log.Reload();
-            Assert.Equal("DefaultBackupSet", Assert.Single(log.Logs).BackupSetName);
+            log.SelectedLog = log.Logs.Single(r => r.BackupSetName == "MissingSet");
+            Assert.Equal("Failure", log.SelectedLog.Status);
+            Assert.Contains("No items to back up", log.LogText);
+            Assert.DoesNotContain("notes.txt", log.LogText);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Client.ClientEVSOperations
         private DateTime jobStart;
 
         /// <summary>Writes the log of the job the service ran (ExecuteThread.Log.cs, apart from this file as it reaches the view models' WriteLog).</summary>
-        partial void WriteJobLog();
+        partial void WriteJobLog(string errors);
         private readonly CancellationTokenSource _cancelSource = new CancellationTokenSource();
         private readonly CancellationToken _cancelToken;
 
@@ -406,7 +406,7 @@ namespace Client.ClientEVSOperations
                 {
                     BackupRestoreResult backupRestoreResult = message as BackupRestoreResult;
                     this.THREAD_ENGINE_ERROR = backupRestoreResult.Result;
-                    this.WriteJobLog();
+                    this.WriteJobLog(backupRestoreResult.Errors);
                     this.THREAD_ENGINE_COMPLETE = true;
                     TCPClientWrapper.Instance.MessageReceived -= Instance_MessageReceived;
                     TCPServer.WriteLog("Execute Thread received backuprestoreresult");

@@ -33,10 +33,10 @@ namespace BriveDor.ViewModels.Utility
         }
         private bool IsReindexComplete = true;
         /// <summary>
-        /// Returns false when the output log cannot be read or is empty, when no timestamp file was
+        /// Returns false when the output log cannot be read or is empty (unless the job failed), when no timestamp file was
         /// made, or when there are fewer than two lines and no delete error file.
         /// </summary>
-        public bool OperationWriteLog(Util objUtil, GlobalOperation m_GlobalOp, DateTime strSartTime, Dictionary<string, string> deviceIDList = null, Dictionary<string, string> serverRootIDList = null, bool isFailed = false)
+        public bool OperationWriteLog(Util objUtil, GlobalOperation m_GlobalOp, DateTime strSartTime, Dictionary<string, string> deviceIDList = null, Dictionary<string, string> serverRootIDList = null, string failure = null)
         {
             string sPrgLine = "";
             string section = "";
@@ -53,8 +53,8 @@ namespace BriveDor.ViewModels.Utility
             long totalcount = 0;
             int count, nErrorCnt;
             bool bStatus = false;
-            // A job that failed (isFailed, its result) is logged as failed.
-            int stat = isFailed ? (int)IDComponent.Utility.Util.OpertionStatus.ST_FAILURE : (int)IDComponent.Utility.Util.OpertionStatus.ST_SUCCESS;
+            // A job that failed (failure holds its errors) is logged as failed.
+            int stat = failure != null ? (int)IDComponent.Utility.Util.OpertionStatus.ST_FAILURE : (int)IDComponent.Utility.Util.OpertionStatus.ST_SUCCESS;
             int processedItems;
             try
             {
@@ -277,6 +277,15 @@ namespace BriveDor.ViewModels.Utility
                             return false;
                         }
                     }
+                }
+                else if (failure != null && bStatus)
+                {
+                    // A job that failed before the engine wrote any output gets its row, with its errors.
+                    CreateHeader(m_GlobalOp, objUtil, FileName, sXMLFileName, strSartTime);
+                    objUtil.File_WriteAppend(m_GlobalOp.sAppPath + "\\" + IBCOMMON + "\\" + IDComponent.Utility.Util.CurrentUser(m_GlobalOp.sAppPath) + "\\Session\\" + foldername + "\\", FileName, failure, true, true, 2, Encoding.Unicode);
+                    objUtil.WriteToXMLFile(strSartTime, DateTime.Now, m_GlobalOp.sUsername, FileName, stat, totalcount, 0, 0, 1, m_GlobalOp.OpType.ToLowerInvariant(), "string", false, false, objUtil.GetBackupSetName(m_GlobalOp.sUsername, m_GlobalOp.sBkpsetFile));
+                    objUtil.Write_Log("\\Session\\" + foldername + "\\" + FileName, "", 5);
+                    return true;
                 }
                 else
                 {
