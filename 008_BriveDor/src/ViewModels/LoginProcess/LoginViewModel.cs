@@ -82,8 +82,8 @@ namespace BriveDor.ViewModels.LoginProcess
             ReadWriteLoginDetails details = new ReadWriteLoginDetails();
             string user = details.GetUserName();
             string password = details.GetPassword(user);
-            // SSO and Google accounts keep a one-time secret, not a password: they sign in at the provider again.
-            if (details.ReadRememberMeStatus() != "1" || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password) || details.IsSSOAccount(user) || details.IsGoogleAccount(user))
+            // SSO, Google, Apple and Microsoft accounts keep a one-time secret, not a password: they sign in at the provider again.
+            if (details.ReadRememberMeStatus() != "1" || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password) || details.IsSSOAccount(user) || details.IsGoogleAccount(user) || details.IsAppleOrMicrosoftAccount(user))
                 return Task.FromResult(0);
             UserName = user;
             IsRememberMeChecked = true;

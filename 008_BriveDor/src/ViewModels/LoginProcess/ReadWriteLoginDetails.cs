@@ -400,6 +400,27 @@ namespace BriveDor.ViewModels.LoginProcess
             return sIsGoogleAccount == "1";
         }
 
+        /// <summary>
+        /// this method returns whether the user has signed in with an Apple or Microsoft account
+        /// </summary>
+        /// <param name="userName"></param>
+        /// <returns></returns>
+        internal bool IsAppleOrMicrosoftAccount(string userName)
+        {
+            string sIsAppleAccount = "";
+            string sIsMicrosoftAccount = "";
+            try
+            {
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + @"\" + userName.Trim() + @"\", IBWINSERVERINI, ELMERAIDRIVE, "ISAPPLEACCOUNT", ref sIsAppleAccount);
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + @"\" + userName.Trim() + @"\", IBWINSERVERINI, ELMERAIDRIVE, "ISMICROSOFTACCOUNT", ref sIsMicrosoftAccount);
+            }
+            catch (Exception ex)
+            {
+                objUtil.Write_UITrace("Error in ReadWriteLoginDetails.IsAppleOrMicrosoftAccount: " + ex.Message);
+            }
+            return sIsAppleAccount == "1" || sIsMicrosoftAccount == "1";
+        }
+
         internal string GetPassword(string userName)
         {
             string result = string.Empty;
