@@ -49,7 +49,9 @@ namespace BriveDor.ViewModels
         private void OnLoggedOff(bool isDeleted)
         {
             Client.Utility.UserDetails.GetUserDetailsObj().bLogedin = false;
-            LoginVM.ErrorMessage = ViewModelService.Instance.LogoutErrorMessage;
+            string message = ViewModelService.Instance.LogoutErrorMessage;
+            // A cancelled account's log-off passes the code "5" with the user: the cancelled-account text names it.
+            LoginVM.ErrorMessage = message == "5" ? Util.GetMsg(LocalizationUtility.GetLocalizedMessage("MSG_UNABLE_CON_ACCT_CANCEL"), ViewModelService.Instance.LogoutUserName) : message;
             IsLoginVisible = true;
         }
 
