@@ -420,9 +420,7 @@ namespace BackupTray
 
         private void mnuHelp_Click(object sender, EventArgs e)
         {
-            string link = ResourceDictionary.Resources.GetResource("HelpLink");
-            if (link.Length > 0)
-                Util.OpenHelpUrl(link);
+            Util.OpenHelpUrl(Util.HelpURL);
         }
 
         private void mnuReferral_Click(object sender, EventArgs e)
