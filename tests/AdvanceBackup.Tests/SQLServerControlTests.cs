@@ -172,6 +172,9 @@ namespace AdvanceBackup.Tests
                     System.Threading.Thread.Sleep(50);
                 }
                 Assert.EndsWith("[sales].dmp", list.Items.Cast<ListViewItem>().Single().Text);
+                // choosing the row shows its dump's file name and its database name for editing, which the restore takes
+                list.Items[0].Selected = true;
+                Assert.Equal("[sales].dmp", control.Controls.Find("lblDMPFileName", true).Single().Text);
 
                 var restore = (CustomButton)control.Controls.Find("btnRestore", true).Single();
                 restore.PerformClick();   // opens the restore details
@@ -180,7 +183,7 @@ namespace AdvanceBackup.Tests
                     System.Threading.Thread.Sleep(50);
                 Assert.StartsWith("SQL_RESTORE::alice::", service.Contents);
                 using (Stream stream = File.OpenRead(IDComponent.Utility.Util.FixPath(service.Contents.Substring("SQL_RESTORE::alice::".Length))))
-                    Assert.Equal("[sales]", ((List<DMPDetails>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream)).Single().sRstDataBaseName);
+                    Assert.Equal("sales", ((List<DMPDetails>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream)).Single().sRstDataBaseName);
             }
         }
     }

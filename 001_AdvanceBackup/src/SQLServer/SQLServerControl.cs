@@ -345,7 +345,7 @@ namespace AdvanceBackup.SQLServer
                     // Keeps only the folder part of the stored file path, e.g. "E:\Data\db.mdf"
                     // becomes "E:\Data". A file in a drive root, "E:\db.mdf", cuts to "E:", and
                     // the backslash is added back so the box shows the root "E:\".
-                    txtRstDataFileName.Text = sRstDataPath.Substring(0, sRstDataPath.LastIndexOf('\\'));
+                    txtRstDataFileName.Text = sRstDataPath.Substring(0, sRstDataPath.LastIndexOfAny(new[] { '\\', '/' }));
                     if (txtRstDataFileName.Text.Trim().Length == 2)
                         txtRstDataFileName.Text += "\\";
                 }
@@ -355,7 +355,7 @@ namespace AdvanceBackup.SQLServer
                 }
                 if (!string.IsNullOrEmpty(sRstLogPath))
                 {
-                    txtRstLogFileName.Text = sRstLogPath.Substring(0, sRstLogPath.LastIndexOf('\\'));
+                    txtRstLogFileName.Text = sRstLogPath.Substring(0, sRstLogPath.LastIndexOfAny(new[] { '\\', '/' }));
                     if (txtRstLogFileName.Text.Trim().Length == 2)
                         txtRstLogFileName.Text += "\\";
                 }
@@ -363,9 +363,9 @@ namespace AdvanceBackup.SQLServer
                 {
                     txtRstLogFileName.Text = string.Empty;
                 }
-                // Shows only the file name after the last backslash. A name with no backslash
+                // Shows only the file name after the last separator. A name with no separator
                 // gives index -1 + 1 = 0, so the whole string is kept.
-                lblDMPFileName.Text = sDMPName.Substring(sDMPName.LastIndexOf("\\") + 1);
+                lblDMPFileName.Text = sDMPName.Substring(sDMPName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
                 // Remembered so that save, revert and remove act on the row that was loaded.
                 selectedIndex = lvwRstDatabases.m_ListViewControl.SelectedIndices[0];
