@@ -58,8 +58,9 @@ namespace WebService
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
-                    // The listener may already have answered (e.g. 411 for a POST without length).
-                    try { context.Response.StatusCode = 500; } catch (ObjectDisposedException) { }
+                    // The listener may already have answered (e.g. 411 for a POST without length), or the
+                    // headers went out before the client closed the connection mid-answer.
+                    try { context.Response.StatusCode = 500; } catch (InvalidOperationException) { }
                 }
                 try { context.Response.Close(); } catch (ObjectDisposedException) { }
             }
