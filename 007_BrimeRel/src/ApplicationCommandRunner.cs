@@ -103,10 +103,7 @@ namespace BrimeRel
             int nFiles;
             long nBytes;
             if (bRestore)
-            {
-                nFiles = arrLines.Length;
-                nBytes = arrLines.Sum(RestoreItemSize);
-            }
+                RestoreTotals(objEvs, objParams, arrLines, out nFiles, out nBytes);
             else
                 EngineProgress.Totals(arrItems, out nFiles, out nBytes);
             EngineProgress objProgress = new EngineProgress(sUser, sp.sBksetName, bRestore, bRestore ? OpType.RestoreBrivedor : OpType.BkpBriveDor, nFiles, nBytes);
@@ -160,6 +157,43 @@ namespace BrimeRel
             string sPath = RestoreItemPath(sLine);
             long nSize;
             return sPath.Length < sLine.Length && long.TryParse(sLine.Substring(sPath.Length + 1).Split(':')[0], out nSize) ? nSize : 0;
+        }
+
+        /// <summary>
+        /// Files and bytes of a restore's items, as EngineProgress.Totals counts a backup's: a file line carries its
+        /// size; a folder (its path alone) holds the files and bytes that the engine's folder size call reports for it
+        /// in the account (the restore's own parameters, given the folder size operation and the folder).
+        /// </summary>
+        private static void RestoreTotals(EVSOperations objEvs, EVSAPIParameters objParams, string[] arrLines, out int nFiles, out long nBytes)
+        {
+            nFiles = 0;
+            nBytes = 0;
+            GlobalType.OperationTypes opRestore = objParams.strucOptType;
+            string sSource = objParams.sSourcePath;
+            objEvs.InitializeOpStruct("getfoldersize", ref objParams.strucOptType);
+            int nItemFiles = 0;
+            long nItemBytes = 0;
+            EVSOperations.AuthListOutputHandler onSize = sRecord =>
+            {
+                if (Util.GetAttributeValue(" op=\"", sRecord) != "foldersize")
+                    return;
+                long.TryParse(Util.GetAttributeValue(" size=\"", sRecord), out nItemBytes);
+                int.TryParse(Util.GetAttributeValue(" files_count=\"", sRecord), out nItemFiles);
+            };
+            objEvs.AuthListOutputReceived += onSize;
+            foreach (string sLine in arrLines)
+            {
+                nItemFiles = 1;
+                nItemBytes = RestoreItemSize(sLine);
+                objParams.sSourcePath = RestoreItemPath(sLine);
+                if (objParams.sSourcePath == sLine)
+                    objEvs.EVS_API_EXECUTE(objParams, false);
+                nFiles += nItemFiles;
+                nBytes += nItemBytes;
+            }
+            objEvs.AuthListOutputReceived -= onSize;
+            objParams.strucOptType = opRestore;
+            objParams.sSourcePath = sSource;
         }
 
         /// <summary>

@@ -259,6 +259,24 @@ namespace BriveDor.Tests
             Assert.Equal("undo me", File.ReadAllText(file));
         }
 
+        [Fact]
+        public void RestoreOfAFileAndAFolderCountsTheFolderFilesInItsTotals()
+        {
+            string file = Path.Combine(root, "note.txt");
+            File.WriteAllText(file, "four");
+            string folder = Path.Combine(root, "album");
+            Directory.CreateDirectory(folder);
+            for (int i = 0; i < 3; i++)
+                File.WriteAllText(Path.Combine(folder, i + ".jpg"), new string('x', 1000));
+            BackedUp(file);
+            BackedUp(folder);
+
+            // As RestoreGridViewModel lists them: the file "path:size:wlib:time", the folder its path alone.
+            List<AttributeDetails> progress = Restore(file + ":4:0:1700000000" + Environment.NewLine + folder, Path.Combine(root, "restored"), false, "0");
+            Assert.All(progress, p => Assert.Equal(3004, p.FileTotalTransferRate));
+            Assert.Equal(new[] { "0", "33", "66", "100" }, progress.Select(p => p.FileTotalPercentage));
+        }
+
         /// <summary>Runs an engine operation of the signed-in user through ExecuteThread (as RestoreSearch, VersionHistory and the delete do) and returns its records.</summary>
         private List<string> Engine(string opType, string sourcePath, GlobalType.SearchMethods search, string filesFrom = "")
         {

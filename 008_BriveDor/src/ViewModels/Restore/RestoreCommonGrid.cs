@@ -112,6 +112,7 @@ namespace BriveDor.ViewModels.Restore {
                     RestoreViewModelService.Instance.PreviousVersionViewClosed += UncheckSelectedItems;
                 }
                 RestoreViewModelService.Instance.IsAnyItemCheckedEventRaised += Instance_IsAnyItemCheckedEventRaised;
+                TCPWork();
             } catch (Exception ex) {
                 ObjUtil.Write_Trace("RestoreCommonGrid.RestoreCommonGrid " + ex.Message);
             }
