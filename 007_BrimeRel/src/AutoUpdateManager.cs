@@ -76,16 +76,16 @@ namespace BrimeRel
         }
         #endregion
 
-        /// <summary>The check a client asks for (the tray's "Check for latest version").</summary>
+        /// <summary>The check a client asks for (the tray's "Check for latest version"): it asks the update server each time.</summary>
         internal void CheckNow()
         {
-            AutoUpdate_TimerTick(null);
+            AutoUpdateCall(true);
         }
 
         /// <summary>
         /// Method to call check for new version
         /// </summary>
-        private void AutoUpdateCall()
+        private void AutoUpdateCall(bool isUserCheck = false)
         {
             try
             {
@@ -113,9 +113,9 @@ namespace BrimeRel
 
                 DateTime currentDate = objUtil.GetDate(objUtil.FormatDate());
 
-                // This allows at most one check per calendar day. A stored date that is the same
-                // as today, or later, skips the check.
-                if (!string.IsNullOrEmpty(strpreviousCheckDate) && currentDate.Date <= previousCheckDate.Date)
+                // The timer checks at most once per calendar day: a stored date that is the same
+                // as today, or later, skips its check. A client's check always goes ahead.
+                if (!isUserCheck && !string.IsNullOrEmpty(strpreviousCheckDate) && currentDate.Date <= previousCheckDate.Date)
                 {
                     objUtil.Write_Software_Update_Trace(String.Format("Auto update software skipped: strpreviousCheckDate = {0} previousCheckDate = {1} currentDate = {2}",
                         strpreviousCheckDate, previousCheckDate.Date.ToString(), currentDate.Date.ToString()));

@@ -124,6 +124,30 @@ namespace BackupTray.Tests
         }
 
         [Fact]
+        public void ScheduledJobOfTheServiceEndsTheTraysProgress()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "tray-sch-" + Guid.NewGuid().ToString("N")), appPath = Path.Combine(root, "app") + Path.DirectorySeparatorChar;
+            string userDir = Path.Combine(appPath, "IBCOMMON", "schuser");
+            Directory.CreateDirectory(userDir);
+            File.WriteAllText(Path.Combine(userDir, "schuser.txt"), "secret", System.Text.Encoding.Unicode);
+            File.WriteAllText(Path.Combine(root, "a.txt"), "one");
+            File.WriteAllText(Path.Combine(userDir, "Daily.txt"), Path.Combine(root, "a.txt"));
+            IDComponent.Scheduler.SchBackup sch = new IDComponent.Scheduler.SchBackup(appPath, AppDomain.CurrentDomain.BaseDirectory);
+            sch.WriteSchData(new GlobalType.Scheduledval { BackupsetName = "Daily", ScheduledForDay = IDComponent.Scheduler.SchBackup.IMMEDIATE }, "schuser", false, false, false);
+            GlobalType.Scheduledval due = new GlobalType.Scheduledval();
+            int status = 0;
+            Assert.True(sch.LoadSchData(ref due, false, false, false, ref status));
+            Assert.NotNull(Await(() => TCPClientWrapper.Instance.IsConnected ? "up" : null));
+            frmbkpProgress progress = (frmbkpProgress)fx.Field(fx.Tray, "frmProgress");
+            fx.Call(fx.Tray, "ShowSchProgress");
+
+            sch.ExecuteSchBackup("Service", "", "backup", 100, false);
+            var cached = (System.Collections.Generic.Dictionary<string, string>)fx.Field(fx.Tray, "IniParams");
+            Assert.NotNull(Await(() => !fx.Ui(() => progress.Visible) && cached["SCHJOBSTARTED"] == "0" ? "ended" : null));
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        [Fact]
         public void ProxyPanelSavesAManualProxy()
         {
             Util util = new Util(Util.GetLocalPath(), string.Empty);

@@ -147,7 +147,7 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
-        public void UpdateCheckAsksTheServerAtMostOnceADay()
+        public void UpdateTimerAsksTheServerOnceADayAClientsCheckEachTime()
         {
             string host = ResourceDictionary.Resources.GetResource("UpdateServer");
             int requests = 0;
@@ -175,11 +175,14 @@ namespace BrimeRel.Tests
 
                 AutoUpdateManager manager = new AutoUpdateManager(appPath, exePath);
                 MethodInfo check = typeof(AutoUpdateManager).GetMethod("AutoUpdateCall", BindingFlags.NonPublic | BindingFlags.Instance);
-                check.Invoke(manager, null);
-                check.Invoke(manager, null);
+                check.Invoke(manager, new object[] { false });
+                check.Invoke(manager, new object[] { false });
+                Assert.Equal(1, requests);
+                // as the tray's "Check for latest version" (updateManager CHECK)
+                manager.CheckNow();
                 listener.Stop();
             }
-            Assert.Equal(1, requests);
+            Assert.Equal(2, requests);
             string checkedOn = string.Empty;
             util.ReadUserProfile(appPath + "IBCOMMON\\", "ibwin.ini", "ELMERAIDRIVE", "VersionCheckDate", ref checkedOn);
             Assert.Equal(util.FormatDate(), checkedOn);

@@ -42,5 +42,21 @@ namespace LorsaRel.Tests
                 TCPIP.Instance.MessageReceived -= handler;
             }
         }
+
+        [Fact]
+        public void PauseIsEnabledInTheMenuWhileAScheduledJobRuns()
+        {
+            TrayViewModelService service = TrayViewModelService.Instance;
+            LorsaRel.ViewModels.TrayViewModel tray = new LorsaRel.ViewModels.TrayViewModel("tester");
+            // as at the tray's start: the pause item not shown yet
+            service.UpdateScheduledPauseVisible = false;
+            Assert.NotNull(Await(() => TCPClientWrapper.Instance.IsConnected ? "up" : null));
+            // a transfer of a running scheduled job, as the service sends the engine's records
+            TCPIP.Instance.SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Backup + "::<item desc=\"\" fname=\"a.txt\" type=\"F\" size=\"5\" cumsize=\"5\" totrfsize=\"10\" totpers=\"50\" username=\"tester\" bkpSetName=\"Default BackupSet_prof\"/>", OpType.OPBKP, "tester", string.Empty));
+            Assert.NotNull(Await(() => service.SchedulerHelper.IniParams.TryGetValue("SCHJOBSTARTED", out string v) && v == "1" ? v : null));
+
+            tray.ContextMenuOpen.Execute(null);
+            Assert.True(service.UpdateScheduledPauseVisible && service.UpdateSchPauseEnable);
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace BackupTray
             attribs.fTottrfrate = Value(item, "totrfsize", attribs.fTottrfrate);
             attribs.fTrfrate = Value(item, "trfrate", attribs.fTrfrate);
             attribs.fUserName = Value(item, "username", attribs.fUserName);
-            attribs.fBackUpsetName = Value(item, "bkset", attribs.fBackUpsetName);
+            attribs.fBackUpsetName = Value(item, "bkpSetName", attribs.fBackUpsetName);
             attribs.fBkupstart = Value(item, "bkupstart", attribs.fBkupstart);
             return true;
         }
