@@ -631,7 +631,7 @@ namespace BrimeRel
             {
                 Process healthcheckprocess = new Process();
                 ProcessStartInfo healthcheckprocessinfo = new ProcessStartInfo();
-                healthcheckprocessinfo.FileName = ExePath + "id_healthcheck.exe";
+                healthcheckprocessinfo.FileName = Utility.Util.FixPath(ExePath + "id_healthcheck.exe");
                 string exearg = "delete_scheduleforautoupdate";
                 healthcheckprocessinfo.Arguments = exearg;
                 healthcheckprocess.StartInfo = healthcheckprocessinfo;
