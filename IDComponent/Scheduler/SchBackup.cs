@@ -267,9 +267,10 @@ namespace IDComponent.Scheduler
                     this.objUtil.WriteToXMLFile(dtStart, DateTime.Now, sch.username, sSession, objParams.objGlobal.OPER_ABORT ? 3 : bOk ? 0 : 1, nFiles, objProgress.Transferred,
                         objProgress.Skipped, objProgress.Failed + objBackup.MissingItems.Count, "backup", "string", false, true);
                     this.LastSessionFile = Path.Combine(sUserDir, "Session", sSession + ".xml");
-                    // the trays' summary of the run, its counts named as in the session record
+                    // the trays' end of the run: its counts, named as in the session record, then "stop"
                     TCPIP.Instance.SendMessage(new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.BACKUP_SUMMARY + string.Format(CultureInfo.InvariantCulture, "::<item total=\"{0}\" transferred=\"{1}\" skipped=\"{2}\" failed=\"{3}\"/>",
                         nFiles, objProgress.Transferred, objProgress.Skipped, objProgress.Failed + objBackup.MissingItems.Count), TCP.OpType.OPBKP, sch.username, string.Empty));
+                    TCPIP.Instance.SendMessage(new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.Backup + "::stop", TCP.OpType.OPBKP, sch.username, string.Empty));
                     this.LastSchBackupRanToEnd = true;
                     this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + (bOk ? " completed, " : " completed with errors (" + objBackup.sErrors + "), ") + objBackup.TotBackedupSize + " bytes");
                 }
@@ -293,8 +294,6 @@ namespace IDComponent.Scheduler
                 }
                 this.SaveSchList();
                 this.m_dueSch = new GlobalType.Scheduledval();
-                // the trays end the scheduled job's progress on "stop"
-                TCPIP.Instance.SendMessage(new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.Backup + "::stop", TCP.OpType.OPBKP, sch.username, string.Empty));
             }
         }
 
