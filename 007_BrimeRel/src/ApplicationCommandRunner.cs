@@ -51,8 +51,10 @@ namespace BrimeRel
             // Exchange sets of the database tab; the brick-level (mailbox) sets have no backup job
             bool bExchange = setType == BackupSetType.Exchange && (sp.sBksetName ?? string.Empty).StartsWith(Constants.EXCH_BKPSET);
             bool bServer = bImage || !bRestore && (setType == BackupSetType.SQL || setType == BackupSetType.HyperV || setType == BackupSetType.VMware || setType == BackupSetType.Office365 || bExchange);
-            // an online server backup (no destination) is made in a folder of its own, then uploaded below
+            // an online server backup (no destination) is made in a folder of its own, emptied first, then uploaded below
             string sMade = bServer && !bRestore && string.IsNullOrEmpty(sp.sDestination) ? Util.FixPath(APPPATH.TrimEnd('\\', '/') + "\\IDTEMP\\" + setType + "\\") : null;
+            if (sMade != null && Directory.Exists(sMade))
+                Directory.Delete(sMade, true);
             if (sMade != null)
                 Directory.CreateDirectory(sp.sDestination = sMade);
             if (bServer)

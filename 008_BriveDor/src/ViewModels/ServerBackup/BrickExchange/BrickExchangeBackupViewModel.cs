@@ -69,7 +69,7 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
                 if (ExchangeBrickLevelBackupData == null)
                     return;
                 List<string> content = null;
-                ObjUtil.ReadBackupSetContent(BackupSetName, Util.CurrentUser(ObjUtil.APPDATA_PATH), ref content);
+                ObjUtil.ReadBackupSetContent(BackupSetName, SignedInUserName, ref content);
                 foreach (ExchangeBrickLevelModel node in ExchangeBrickLevelBackupData.SelectMany(r => r.Descendants()).Where(n => n.Parent != null))
                 {
                     if (content.Contains(node.FullPath, StringComparer.OrdinalIgnoreCase))

@@ -209,7 +209,7 @@ namespace BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup
                 return false;
             }
             ObjUtil.WriteUserProfile(Util.JoinPath(ObjUtil.APPDATA_PATH, ObjUtil.IBCOMMON), ObjUtil.IBWINIDRIVEINI, ObjUtil.ELMERAIDRIVE, "DiskImageOpType", selectedTabIndex == 2 ? "BackupHDD" : "Backup");
-            return ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), DriveImageSetName, BackupSetType.DiskImage,
+            return ServerBackupViewModel.Instance.StartServerBackup(SignedInUserName, DriveImageSetName, BackupSetType.DiskImage,
                 volumes, IsLocalBackupOnly ? BackupPath : string.Empty);
         }
     }

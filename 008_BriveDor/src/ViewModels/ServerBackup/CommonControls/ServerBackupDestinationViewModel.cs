@@ -113,7 +113,7 @@ namespace BriveDor.ViewModels.ServerBackup.CommonControls
 
         /// <summary>Asks the service to back up items, in the set setName, to BackupDestination (empty: online); false where it can't be sent.</summary>
         protected bool StartBackup(string setName, BackupSetType setType, List<string> items) =>
-            ServerBackupViewModel.Instance.StartServerBackup(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, setType, items, BackupDestination);
+            ServerBackupViewModel.Instance.StartServerBackup(SignedInUserName, setName, setType, items, BackupDestination);
 
         /// <summary>False (and noted in the trace) for a local or express backup that has no drive yet.</summary>
         protected bool HasDestination()

@@ -5,7 +5,7 @@ using IDComponent.TCP;
 
 namespace BriveDor.ViewModels.ServerBackup.Hyperv
 {
-    /// <summary>The service's progress and end of a Hyper-V backup, handed on by the backup screen (BackupViewModel).</summary>
+    /// <summary>The service's progress of a Hyper-V backup, handed on by the backup screen (BackupViewModel), and its end, heard from Backup Now on.</summary>
     public partial class HyperVBackupViewModel
     {
         /// <summary>Progress of this user's Hyper-V backup: the progress panel shows.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BriveDor.ViewModels.ServerBackup.CommonControls;
+using BriveDor.ViewModels.TCP;
 using IDComponent.AdvanceBackup.HyperV;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
@@ -86,6 +87,9 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                 return false;
             }
             string setName = HyperVSetName + BackupSetSuffix;
+            // the tab hears its job's end, also of a local job that sends no progress before it
+            TCPClientOperations.Instance.BackupCompletedMessageReceived -= BackupCompletedMessageReceived;
+            TCPClientOperations.Instance.BackupCompletedMessageReceived += BackupCompletedMessageReceived;
             IsProgressTabVisible = StartBackup(setName, BackupSetType.HyperV, vms);
             // The side columns give way to the progress panel while the backup runs.
             RaiseChangeLeftGridSize(IsProgressTabVisible);

@@ -82,7 +82,7 @@ namespace BriveDor.ViewModels.ServerBackup.SQLServer
             // the set as the service's SQL job reads it: the signed-in server, the destination as its
             // local path and an incremental backup (the tab offers no other type)
             SqlServerControlViewModel login = SqlServerControlViewModel.Instance;
-            if (!ObjUtil.WriteSQLBackupsetContent(Util.CurrentUser(ObjUtil.APPDATA_PATH), setName, host, login.UserName, login.Password,
+            if (!ObjUtil.WriteSQLBackupsetContent(SignedInUserName, setName, host, login.UserName, login.Password,
                 BackupDestination, "inc", IsAllChecked, _CheckedSqlDatabases.ToList()))
                 return false;
             IsProgressTabVisible = StartBackup(setName, BackupSetType.SQL, _CheckedSqlDatabases.ToList());

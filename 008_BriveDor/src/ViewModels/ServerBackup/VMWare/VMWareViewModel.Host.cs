@@ -28,7 +28,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             BackupRestoreResult result = message as BackupRestoreResult;
             if (result != null && result.BackupSetName == VMwareBackupVM.BackupSetName)
             {
-                ObjUtil.Write_UITrace("VMware backup of " + result.BackupSetName + " ended: " + (result.Result ? "success" : result.Errors));
+                ObjUtil.Write_UITrace("VMware backup of " + result.BackupSetName + " ended: " + (result.Result ? result.Errors : "success"));
                 VMwareBackupVM.IsProgressTabVisible = false;
             }
         }

@@ -99,7 +99,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
             }
             try
             {
-                CheckedVMs.AddRange(ObjUtil.GetVMwareBackupsetContent(Util.CurrentUser(ObjUtil.APPDATA_PATH), BackupSetName)
+                CheckedVMs.AddRange(ObjUtil.GetVMwareBackupsetContent(SignedInUserName, BackupSetName)
                     .Where(v => v.VMIP == hostIP && HostVirtualMachines.ContainsKey(v.VMName)).Select(v => v.VMName));
             }
             catch (Exception ex)
