@@ -115,6 +115,9 @@ namespace IDComponent
                 {
                     result.BackupSetName = command.BackupSetName;
                 }
+                // a scheduled server set's end reaches the trays as a scheduled backup's does ("stop"), before its result
+                if (command.Source == "Scheduler")
+                    SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Backup + "::stop", OpType.OPBKP, command.UserName, string.Empty));
                 SendMessage(result);
             }
         }

@@ -109,7 +109,7 @@ namespace BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup
                 ObjUtil.WriteUserProfile(IniFolder, ObjUtil.IBWINIDRIVEINI, ObjUtil.ELMERAIDRIVE, "DiskImageOpType", restoreType == RestoreType.OSSystemImage ? "RestoreHDD" : "Restore");
                 ObjUtil.WriteUserProfile(IniFolder, ObjUtil.IBWINIDRIVEINI, ObjUtil.ELMERAIDRIVE, "DiskImageRestoreImagePath", RestoreImagePath);
                 GlobalType.StructParams sp = new GlobalType.StructParams();
-                sp.sUsername = Util.CurrentUser(ObjUtil.APPDATA_PATH);
+                sp.sUsername = SignedInUserName;
                 sp.sBksetName = DriveImageBackupVieModel.DriveImageSetName;
                 sp.sSourcePath = RestoreImagePath;
                 sp.sDestination = RestoreDrive.Name;
