@@ -4,7 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using BriveDor.ViewModels.BaseViewModels;
 using BriveDor.ViewModels.ViewModelServices;
+using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
+using IDUserControlLib.ViewModels.Utility;
 
 namespace BriveDor.ViewModels.LoginProcess
 {
@@ -157,7 +159,8 @@ namespace BriveDor.ViewModels.LoginProcess
 
         private void OnError(string message, string user)
         {
-            ErrorMessage = message;
+            // A cancelled account's code "5" shows the cancelled-account text, as its log-off does.
+            ErrorMessage = message == "5" ? Util.GetMsg(LocalizationUtility.GetLocalizedMessage("MSG_UNABLE_CON_ACCT_CANCEL"), string.IsNullOrEmpty(user) ? UserName : user) : message;
             if (currentLogin is CommonLogin)
                 currentLogin.CheckforRetryCount();
         }
