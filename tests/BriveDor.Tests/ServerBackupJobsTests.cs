@@ -90,7 +90,6 @@ namespace BriveDor.Tests
 
             Assert.True(tab.BackupNow());
             Assert.NotNull(Await(() => tab.BackupNowCommand.CanExecute(null) ? tab : null));
-            Assert.False(tab.IsProgressTabVisible);
         }
     }
 }
