@@ -90,6 +90,8 @@ namespace BriveDor.Tests
 
             Assert.True(tab.BackupNow());
             Assert.NotNull(Await(() => tab.BackupNowCommand.CanExecute(null) ? tab : null));
+            // the tab is the app's one instance: back to online for the other tests
+            tab.ConfigureOnlineBackupControls(new OnlineLocalCloudDriveSelectionViewModel(null), EventArgs.Empty);
         }
     }
 }
