@@ -118,7 +118,7 @@ namespace BrimeRel.Tests
             {
                 TCPClientWrapper.Instance.MessageReceived -= client;
                 TCPIP.Instance.ApplicationCommandProcessor = null;
-                TCPIP.Instance.Stop();
+                ServiceRepliesTests.StopService();
             }
         }
 

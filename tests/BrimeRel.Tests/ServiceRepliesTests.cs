@@ -43,8 +43,16 @@ namespace BrimeRel.Tests
             {
                 TCPClientWrapper.Instance.MessageReceived -= client;
                 TCPIP.Instance.MessageReceived -= service;
-                TCPIP.Instance.Stop();
+                StopService();
             }
+        }
+
+        /// <summary>Stops the service's side and waits until the client has seen its link close, so that the next test's message does not go down the closed link.</summary>
+        internal static void StopService()
+        {
+            TCPIP.Instance.Stop();
+            for (int i = 0; i < 100 && TCPClientWrapper.Instance.IsConnected; i++)
+                Thread.Sleep(50);
         }
 
         [Fact]

@@ -110,7 +110,7 @@ namespace BrimeRel.Tests
             {
                 TCPClientWrapper.Instance.MessageReceived -= client;
                 TCPIP.Instance.MessageReceived -= service;
-                TCPIP.Instance.Stop();
+                ServiceRepliesTests.StopService();
             }
             AdvanceBackupResponse listed = ServiceRepliesTests.Ask(new SQLLoginCommand("sa", "Secret1", Source), AdvanceCommands.GetDatabaseList);
             Assert.Equal(new[] { "Sales", "SalesCopy" }, listed.SimpleDBList.OrderBy(n => n));
