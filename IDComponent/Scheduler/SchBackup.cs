@@ -231,12 +231,12 @@ namespace IDComponent.Scheduler
                 {
                     // a server set goes to the service's job runner as its tab's request does, to the destination the set
                     // keeps (SQL: its local path, VMware: its VMs' backup path); none: made, then uploaded. The runner
-                    // sends its result to the clients
+                    // sends its result to the clients, after the trays' "stop" record
                     string sDest = setType == BackupSetType.SQL ? this.objUtil.GetSQLBackupsetContent(sch.username, sch.BackupsetName)["LocalPath"] as string
                         : setType == BackupSetType.VMware ? this.objUtil.GetVMwareBackupsetContent(sch.username, sch.BackupsetName).Select(v => v.VMServerDetails.BackupPath).FirstOrDefault() : null;
                     TCPIP.Instance.ProcessApplicationCommands(sProfile, new TCP.ApplicationCommand("Scheduler", TCP.ApplicationCommands.StartBackupSet,
                         new CommandBuilder(new GlobalType.StructParams { sUsername = sch.username, sBksetName = sch.BackupsetName, sBksetFile = sSetFile, sDestination = sDest ?? string.Empty }).ToString(),
-                        System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName));
+                        System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName), StopRecord(sch.username));
                     this.LastSchBackupRanToEnd = true;
                     return;
                 }
@@ -270,7 +270,7 @@ namespace IDComponent.Scheduler
                     // the trays' end of the run: its counts, named as in the session record, then "stop"
                     TCPIP.Instance.SendMessage(new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.BACKUP_SUMMARY + string.Format(CultureInfo.InvariantCulture, "::<item total=\"{0}\" transferred=\"{1}\" skipped=\"{2}\" failed=\"{3}\"/>",
                         nFiles, objProgress.Transferred, objProgress.Skipped, objProgress.Failed + objBackup.MissingItems.Count), TCP.OpType.OPBKP, sch.username, string.Empty));
-                    TCPIP.Instance.SendMessage(new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.Backup + "::stop", TCP.OpType.OPBKP, sch.username, string.Empty));
+                    TCPIP.Instance.SendMessage(StopRecord(sch.username));
                     this.LastSchBackupRanToEnd = true;
                     this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + (bOk ? " completed, " : " completed with errors (" + objBackup.sErrors + "), ") + objBackup.TotBackedupSize + " bytes");
                 }
@@ -295,6 +295,12 @@ namespace IDComponent.Scheduler
                 this.SaveSchList();
                 this.m_dueSch = new GlobalType.Scheduledval();
             }
+        }
+
+        /// <summary>The record that ends a scheduled run for the trays: "stop".</summary>
+        private static TCP.ProgressResponse StopRecord(string sUser)
+        {
+            return new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.Backup + "::stop", TCP.OpType.OPBKP, sUser, string.Empty);
         }
 
         private string WebMgmtSchFile

@@ -79,9 +79,9 @@ namespace IDComponent
 
         /// <summary>
         /// Runs the job of an application command through <see cref="ApplicationCommandProcessor"/>
-        /// and sends its result to the profile's clients.
+        /// and sends its result to the profile's clients, after beforeResult where one is given.
         /// </summary>
-        public void ProcessApplicationCommands(string profileName, ApplicationCommand command)
+        public void ProcessApplicationCommands(string profileName, ApplicationCommand command, TCPMessage beforeResult = null)
         {
             string operation = IsRestore(command.Command) ? "restore" : "backup";
             ServerOperationsManager.Instance.OperationStarted(command.UserName, profileName, operation);
@@ -115,9 +115,8 @@ namespace IDComponent
                 {
                     result.BackupSetName = command.BackupSetName;
                 }
-                // a scheduled server set's end reaches the trays as a scheduled backup's does ("stop"), before its result
-                if (command.Source == "Scheduler")
-                    SendMessage(new ProgressResponse(string.Empty, (int)ProgressType.Backup + "::stop", OpType.OPBKP, command.UserName, string.Empty));
+                if (beforeResult != null)
+                    SendMessage(beforeResult);
                 SendMessage(result);
             }
         }

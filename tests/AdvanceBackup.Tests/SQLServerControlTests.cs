@@ -62,6 +62,22 @@ namespace AdvanceBackup.Tests
             return true;
         }
 
+        /// <summary>Plays the user in the dialogs the control opens: signs in, and hands every other open form to other.</summary>
+        private static Timer PlayUser(Action<Form> other)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (!SignIn(open))
+                        other(open);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
         [Fact]
         public void ShowsTheServiceDatabaseListAndHandsOverOnlyAChosenSelection()
         {
@@ -73,23 +89,15 @@ namespace AdvanceBackup.Tests
 
             using (var host = new Form())
             using (var control = new SQLServerControl { ApplicationDetails = details })
-            using (var timer = new Timer { Interval = 100 })
+            using (PlayUser(open =>
             {
-                // Plays the user in the dialogs the control opens.
-                timer.Tick += (s, e) =>
+                if (open is MessageBoxForm box)
                 {
-                    foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (SignIn(open))
-                            continue;
-                        if (open is MessageBoxForm box)
-                        {
-                            dialogs.Add(box.Text + box.Message);
-                            box.Close();
-                        }
-                    }
-                };
-                timer.Start();
+                    dialogs.Add(box.Text + box.Message);
+                    box.Close();
+                }
+            }))
+            {
                 host.Controls.Add(control);
                 host.Show();
 
@@ -133,34 +141,27 @@ namespace AdvanceBackup.Tests
 
             using (var host = new Form())
             using (var control = new SQLServerControl { ApplicationDetails = details })
-            using (var timer = new Timer { Interval = 100 })
+            // Plays the user: signs in, then picks the dump folder in the folder dialog.
+            using (PlayUser(open =>
             {
-                // Plays the user: signs in, then picks the dump folder in the folder dialog.
-                timer.Tick += (s, e) =>
+                if (open is LocalFolderBrowseDialog browse && browse.Visible && browse.Tag == null)
                 {
-                    foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                    // the folder as the dialog gives it here (its DirectoryInfo's full name); asked again: refused
+                    browse.Tag = ++folderDialogs;
+                    if (folderDialogs > 1)
                     {
-                        if (SignIn(open))
-                            continue;
-                        if (open is LocalFolderBrowseDialog browse && browse.Visible && browse.Tag == null)
-                        {
-                            // the folder as the dialog gives it here (its DirectoryInfo's full name); asked again: refused
-                            browse.Tag = ++folderDialogs;
-                            if (folderDialogs > 1)
-                            {
-                                browse.Close();
-                                continue;
-                            }
-                            var tree = (TreeView)browse.Controls.Find("trvLocalReeview", true).Single();
-                            tree.SelectedNode = tree.Nodes[0].Nodes[0];
-                            typeof(SystemBrowseDialog).GetField("folder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(browse, new DirectoryInfo(dumps));
-                            ((Button)browse.Controls.Find("btnOK", true).Single()).PerformClick();
-                        }
-                        else if (open is MessageBoxForm box)
-                            box.Close();
+                        browse.Close();
+                        return;
                     }
-                };
-                timer.Start();
+                    var tree = (TreeView)browse.Controls.Find("trvLocalReeview", true).Single();
+                    tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                    typeof(SystemBrowseDialog).GetField("folder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(browse, new DirectoryInfo(dumps));
+                    ((Button)browse.Controls.Find("btnOK", true).Single()).PerformClick();
+                }
+                else if (open is MessageBoxForm box)
+                    box.Close();
+            }))
+            {
                 host.Controls.Add(control);
                 host.Show();
 

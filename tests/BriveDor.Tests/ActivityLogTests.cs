@@ -32,8 +32,8 @@ namespace BriveDor.Tests
             base.Dispose();
         }
 
-        [Fact]
-        public void TwoBackupsAreListedAsTwoRuns()
+        /// <summary>The set file DefaultBackupSet.txt, naming notes.txt, in a fresh root; the service's own job runner takes the jobs.</summary>
+        private string DefaultSet()
         {
             var runner = new BrimeRel.ApplicationCommandRunner(util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
             TCPIP.Instance.ApplicationCommandProcessor = runner.Run;
@@ -42,16 +42,29 @@ namespace BriveDor.Tests
             File.WriteAllText(file, "first");
             string setFile = Path.Combine(root, "DefaultBackupSet.txt");
             File.WriteAllLines(setFile, new[] { file });
+            return setFile;
+        }
 
-            for (int i = 0; i < 2; i++)
+        /// <summary>Backs up each set as the backup screen does (the same output file for each), then reads the log until it lists the runs; executed: whether each job ran.</summary>
+        private ActivityLogViewModel BackUp(out bool[] executed, params string[] setFiles)
+        {
+            executed = setFiles.Select(set =>
             {
-                var op = new AppGlobalOperation { OpType = "Backup", OpName = "backup", sUsername = user, sPassword = "secret", sBkpsetFile = setFile, sOutputLog = "OutputFile_Backup.txt" };
-                Assert.True(Task.Run(() => new AppExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Result.isExecuted);
-            }
-
+                var op = new AppGlobalOperation { OpType = "Backup", OpName = "backup", sUsername = user, sPassword = "secret", sBkpsetFile = set, sOutputLog = "OutputFile_Backup.txt" };
+                return Task.Run(() => new AppExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Result.isExecuted;
+            }).ToArray();
             var log = new ActivityLogViewModel();
-            for (int i = 0; i < 200 && log.Logs.Count(r => r.FilePath != null) < 2; i++, Thread.Sleep(50))
+            for (int i = 0; i < 200 && log.Logs.Count(r => r.FilePath != null) < setFiles.Length; i++, Thread.Sleep(50))
                 log.Reload();
+            return log;
+        }
+
+        [Fact]
+        public void TwoBackupsAreListedAsTwoRuns()
+        {
+            string setFile = DefaultSet();
+            var log = BackUp(out bool[] executed, setFile, setFile);
+            Assert.All(executed, Assert.True);
             Assert.Equal(2, log.Logs.Count);
             Assert.All(log.Logs, r => { Assert.Equal("backup", r.Operation); Assert.Equal("DefaultBackupSet", r.BackupSetName); Assert.Equal("Success", r.Status); Assert.Equal(1, r.Files); });
             log.OpenLast();
@@ -61,26 +74,11 @@ namespace BriveDor.Tests
         [Fact]
         public void BackupOfOnlyAMissingFileIsListedAsFailedWithItsOwnLog()
         {
-            var runner = new BrimeRel.ApplicationCommandRunner(util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
-            TCPIP.Instance.ApplicationCommandProcessor = runner.Run;
-            Directory.CreateDirectory(root);
-            string file = Path.Combine(root, "notes.txt");
-            File.WriteAllText(file, "first");
-            string setFile = Path.Combine(root, "DefaultBackupSet.txt");
-            File.WriteAllLines(setFile, new[] { file });
+            string setFile = DefaultSet();
             string missingSet = Path.Combine(root, "MissingSet.txt");
             File.WriteAllLines(missingSet, new[] { Path.Combine(root, "gone.txt") });
 
-            // The same output file for both, as the backup screen names it.
-            foreach (string set in new[] { setFile, missingSet })
-            {
-                var op = new AppGlobalOperation { OpType = "Backup", OpName = "backup", sUsername = user, sPassword = "secret", sBkpsetFile = set, sOutputLog = "OutputFile_Backup.txt" };
-                Task.Run(() => new AppExecuteThread().ThreadInterfaceAsync(op, new GlobalType.SearchMethods(), new GlobalType.RenameDetail())).Wait();
-            }
-
-            var log = new ActivityLogViewModel();
-            for (int i = 0; i < 60 && log.Logs.Count(r => r.FilePath != null) < 2; i++, Thread.Sleep(50))
-                log.Reload();
+            var log = BackUp(out _, setFile, missingSet);
             log.SelectedLog = log.Logs.Single(r => r.BackupSetName == "MissingSet");
             Assert.Equal("Failure", log.SelectedLog.Status);
             Assert.Contains("No items to back up", log.LogText);
