@@ -173,6 +173,7 @@ namespace AdvanceBackup.Tests
                     System.Threading.Thread.Sleep(50);
                 }
                 Assert.EndsWith("[sales].dmp", list.Items.Cast<ListViewItem>().Single().Text);
+                Assert.Equal("[sales].dmp", control.Controls.Find("lblDMPFileName", true).Single().Text);
                 // choosing the row shows its dump's file name and its database name for editing, which the restore takes
                 list.Items[0].Selected = true;
                 Assert.Equal("[sales].dmp", control.Controls.Find("lblDMPFileName", true).Single().Text);
@@ -185,6 +186,17 @@ namespace AdvanceBackup.Tests
                 Assert.StartsWith("SQL_RESTORE::alice::", service.Contents);
                 using (Stream stream = File.OpenRead(IDComponent.Utility.Util.FixPath(service.Contents.Substring("SQL_RESTORE::alice::".Length))))
                     Assert.Equal("sales", ((List<DMPDetails>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream)).Single().sRstDataBaseName);
+
+                // the service reports the restore done: its status, the dump list and Restore are shown again for a next restore
+                TCPIP.Instance.SendMessage(new AdvanceBackupResponse(AdvanceCommands.ProductKeyValidation, true, null));
+                var status = control.Controls.Find("lblRestoreProgress", true).Single();
+                for (int i = 0; i < 100 && !restore.Visible; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+                Assert.Equal(UserControls.Utility.LocalizationUtility.GetLocalizedMessage("RESTORE_SUCCESS"), status.Text);
+                Assert.True(status.Visible && list.Visible && restore.Visible && restore.Enabled);
             }
         }
     }

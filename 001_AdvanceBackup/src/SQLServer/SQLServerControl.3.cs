@@ -277,7 +277,7 @@ namespace AdvanceBackup.SQLServer
                                     dmpDetailsList.Add(dmpdetails);
                                     if (!string.IsNullOrEmpty(dmpdetails.sDMPName))
                                     {
-                                        lblDMPFileName.Text = dmpdetails.sDMPName.Substring(dmpdetails.sDMPName.LastIndexOf("\\") + 1);
+                                        lblDMPFileName.Text = dmpdetails.sDMPName.Substring(dmpdetails.sDMPName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                                     }
                                     txtDataFileName.Text = dmpdetails.sDMPDataPath;
                                     txtLogFileName.Text = dmpdetails.sDMPLogPath;

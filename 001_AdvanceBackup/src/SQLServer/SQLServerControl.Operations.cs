@@ -93,13 +93,15 @@ namespace AdvanceBackup.SQLServer
         }
 
         /// <summary>
-        /// The service finished the restore: the screen is unlocked and the resume marker dropped.
+        /// The service finished the restore: the screen is unlocked, the panel's status, dump list
+        /// and Restore button are shown again and the resume marker dropped.
         /// </summary>
         private void bgWorkerRestore_RunWorkerCompleted()
         {
             IsRestoreInProgress = false;
             EnableDisableCtrl(true);
             pnlProgressRestore.Visible = false;
+            lblRestoreProgress.Visible = lvwRstDatabases.Visible = btnRestore.Visible = true;
             lblRestoreProgress.Text = LocalizationUtility.GetLocalizedMessage("RESTORE_SUCCESS");
             Util.DeleteFileEx(ApplicationDetails.AppDataPath + IBCOMMON + "\\sqlrst.txt");
         }
