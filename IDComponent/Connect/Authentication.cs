@@ -84,7 +84,9 @@ namespace IDComponent.Connect
                 errorMessage = string.Empty;
                 return true;
             }
-            errorMessage = desc.Length > 0 ? desc : "MSG_UNABLE_TO_CONNECT";
+            // A refusal without a description (a cancelled or expired account: its ACCSTATUS is stored)
+            // leaves the message empty; an answer that is no login result is unable to connect.
+            errorMessage = message.Length > 0 ? desc : "MSG_UNABLE_TO_CONNECT";
             return false;
         }
     }

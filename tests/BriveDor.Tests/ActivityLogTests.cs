@@ -81,6 +81,7 @@ namespace BriveDor.Tests
             var log = BackUp(out _, setFile, missingSet);
             log.SelectedLog = log.Logs.Single(r => r.BackupSetName == "MissingSet");
             Assert.Equal("Failure", log.SelectedLog.Status);
+            Assert.Equal(0, log.SelectedLog.Files);
             Assert.Contains("No items to back up", log.LogText);
             Assert.DoesNotContain("notes.txt", log.LogText);
         }

@@ -32,6 +32,17 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void CancelledAccountIsToldItIsCancelled()
+        {
+            Assert.NotNull(LoginTests.started);
+            LoginViewModel login = new LoginViewModel(null);
+
+            login.Login("cancelled-user", "cancelled-pass").Wait();
+
+            Assert.Equal(Util.GetMsg(LocalizationUtility.GetLocalizedMessage("MSG_UNABLE_CON_ACCT_CANCEL"), "cancelled-user"), login.ErrorMessage);
+        }
+
+        [Fact]
         public void AccountsSharingTheEmailAreOfferedAndTheChosenOneSignsIn()
         {
             Assert.NotNull(LoginTests.started);

@@ -47,6 +47,8 @@ namespace BriveDor.Tests
         public void RememberedAccountIsSignedInAgainAtStart()
         {
             ShellViewModel first = Start();
+            // The account signed in with Apple once: a password sign-in is not taken for Apple's at the next start.
+            new Util().WriteUserServerProfile("ISAPPLEACCOUNT", "1", "remember-user");
             first.LoginVM.IsRememberMeChecked = true;
             first.LoginVM.Login("remember-user", "remember-pass").Wait();
             Assert.False(first.IsLoginVisible);
@@ -84,6 +86,9 @@ namespace BriveDor.Tests
                 var log = new app::BriveDor.ViewModels.ActivityLog.ActivityLogViewModel();
                 log.Reload();
                 Assert.Equal(new[] { "Work" }, log.Logs.Select(r => r.BackupSetName).Distinct().ToArray());
+                // The filter is that start's: the next reload (e.g. after a Backup Now of another set) lists every set.
+                log.Reload();
+                Assert.Contains("Home", log.Logs.Select(r => r.BackupSetName));
             }
             finally
             {

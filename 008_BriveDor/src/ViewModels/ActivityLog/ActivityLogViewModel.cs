@@ -53,8 +53,10 @@ namespace BriveDor.ViewModels.ActivityLog
                 string lines = Path.Combine(common, Util.CurrentUser(ObjUtil.APPDATA_PATH), "Session");
                 if (string.IsNullOrEmpty(CurrentUserData.Username) || !Directory.Exists(summaries))
                     return;
-                // Started for one set (App.OnStartup: activitylog<set>): only that set's rows.
+                // Started for one set (App.OnStartup: activitylog<set>): only that set's rows, in the log
+                // that start opened; later reloads list every set's.
                 string setName = ViewModelService.Instance.ActivityLogsSelectedBackupsetName;
+                ViewModelService.Instance.ActivityLogsSelectedBackupsetName = null;
                 var rows = Directory.GetFiles(summaries, "*.xml").Select(f => Row(f, lines)).Where(r => r != null && (string.IsNullOrEmpty(setName) || string.Equals(r.BackupSetName, setName, StringComparison.OrdinalIgnoreCase))).OrderByDescending(r => r.DateTime);
                 foreach (ActivityLogWindowDetails row in rows)
                     Logs.Add(row);

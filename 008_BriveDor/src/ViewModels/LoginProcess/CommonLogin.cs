@@ -194,8 +194,9 @@ namespace BriveDor.ViewModels.LoginProcess
                 bool isMultiUser = false;
 
                 string ssoAccount = "0";
-                // The account is recorded as not using single sign-on before anything else runs.
-                this.objUtil.WriteUserProfile(this.AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI,ELMERAIDRIVE, "ISSSOACCOUNT", ssoAccount);
+                // The account is recorded as not using single sign-on (nor Apple, Microsoft or Google sign-in) before anything else runs.
+                foreach (string account in new[] { "ISSSOACCOUNT", "ISAPPLEACCOUNT", "ISMICROSOFTACCOUNT", "ISGOOGLEACCOUNT" })
+                    this.objUtil.WriteUserProfile(this.AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI,ELMERAIDRIVE, account, ssoAccount);
 
                 objUtil.Write_UITrace("Started Login Authentication for IsNormalLogin");
 

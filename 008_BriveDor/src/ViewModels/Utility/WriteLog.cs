@@ -280,9 +280,10 @@ namespace BriveDor.ViewModels.Utility
                 }
                 else if (failure != null && bStatus)
                 {
-                    // A job that failed before the engine wrote any output gets its row, with its errors.
+                    // A job that failed before the engine wrote any output gets its row, with its errors
+                    // bracketed as the header lines, so that the row does not count them as files.
                     CreateHeader(m_GlobalOp, objUtil, FileName, sXMLFileName, strSartTime);
-                    objUtil.File_WriteAppend(m_GlobalOp.sAppPath + "\\" + IBCOMMON + "\\" + IDComponent.Utility.Util.CurrentUser(m_GlobalOp.sAppPath) + "\\Session\\" + foldername + "\\", FileName, failure, true, true, 2, Encoding.Unicode);
+                    objUtil.File_WriteAppend(m_GlobalOp.sAppPath + "\\" + IBCOMMON + "\\" + IDComponent.Utility.Util.CurrentUser(m_GlobalOp.sAppPath) + "\\Session\\" + foldername + "\\", FileName, string.Concat(failure.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => "[" + l + "]" + Environment.NewLine)), true, false, 2, Encoding.Unicode);
                     objUtil.WriteToXMLFile(strSartTime, DateTime.Now, m_GlobalOp.sUsername, FileName, stat, totalcount, 0, 0, 1, m_GlobalOp.OpType.ToLowerInvariant(), "string", false, false, objUtil.GetBackupSetName(m_GlobalOp.sUsername, m_GlobalOp.sBkpsetFile));
                     objUtil.Write_Log("\\Session\\" + foldername + "\\" + FileName, "", 5);
                     return true;
