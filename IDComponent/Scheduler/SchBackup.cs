@@ -231,12 +231,12 @@ namespace IDComponent.Scheduler
                 {
                     // a server set goes to the service's job runner as its tab's request does, to the destination the set
                     // keeps (SQL: its local path, VMware: its VMs' backup path); none: made, then uploaded. The runner
-                    // sends its result to the clients, after the trays' "stop" record
+                    // sends its result, marked scheduled, to the clients, after the trays' "stop" record
                     string sDest = setType == BackupSetType.SQL ? this.objUtil.GetSQLBackupsetContent(sch.username, sch.BackupsetName)["LocalPath"] as string
                         : setType == BackupSetType.VMware ? this.objUtil.GetVMwareBackupsetContent(sch.username, sch.BackupsetName).Select(v => v.VMServerDetails.BackupPath).FirstOrDefault() : null;
                     TCPIP.Instance.ProcessApplicationCommands(sProfile, new TCP.ApplicationCommand("Scheduler", TCP.ApplicationCommands.StartBackupSet,
                         new CommandBuilder(new GlobalType.StructParams { sUsername = sch.username, sBksetName = sch.BackupsetName, sBksetFile = sSetFile, sDestination = sDest ?? string.Empty }).ToString(),
-                        System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName), StopRecord(sch.username));
+                        System.Diagnostics.Process.GetCurrentProcess().Id, sch.username, sch.BackupsetName), StopRecord(sch.username), true);
                     this.LastSchBackupRanToEnd = true;
                     return;
                 }
@@ -249,7 +249,11 @@ namespace IDComponent.Scheduler
                 }
                 else
                 {
-                    EVSAPIParameters objParams = EngineJob.Params(this.sAppPath, sch.username, "SchBackup", new GlobalType.OperationTypes { backup = true }, "/", "/", "SchBackup_FilesFrom.txt", sProfile);
+                    // an AI assistant's set goes to its folder ("AI/<name>") under the device's, as its screen's Backup Now sends it
+                    string sProvider = setType == BackupSetType.AI ? AiAssistantPathScanner.GetRegisteredProviderNames().FirstOrDefault(p => sch.BackupsetName.StartsWith(AiAssistantPathScanner.GetBackupSetName(p) + "_", StringComparison.OrdinalIgnoreCase)) : null;
+                    string sEncryption = string.Empty;
+                    string sDest = sProvider == null ? "/" : this.objUtil.BuildBackupDestination(sch.username, false, ref sEncryption, this.objUtil.GetCompName(sch.username), string.Empty) + AiAssistantPathScanner.GetBackupDestination(sProvider);
+                    EVSAPIParameters objParams = EngineJob.Params(this.sAppPath, sch.username, "SchBackup", new GlobalType.OperationTypes { backup = true }, "/", sDest, "SchBackup_FilesFrom.txt", sProfile);
                     objParams.nBandwidth = nBandwidth;
                     objParams.sBackupSetName = sch.BackupsetName;
                     // the trays stop a scheduled job with "3" in the schedule terminate file of the app folder
@@ -261,11 +265,16 @@ namespace IDComponent.Scheduler
                     EngineProgress.Totals(arrItems, out int nFiles, out long nBytes);
                     EngineProgress objProgress = new EngineProgress(sch.username, sch.BackupsetName, false, TCP.OpType.OPBKP, nFiles, nBytes);
                     objEvs.AuthListOutputReceived += objProgress.OnRecord;
+                    List<string> lstLines = new List<string>();
+                    objEvs.AuthListOutputReceived += r => { string f = Util.GetAttributeValue(" fname=\"", r); if (f.Length > 0) lstLines.Add(f); };
                     DateTime dtStart = DateTime.Now;
                     bool bOk = objBackup.StartBackup(objEvs, objParams, arrItems);
                     string sSession = "SchBackup_" + dtStart.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                     this.objUtil.WriteToXMLFile(dtStart, DateTime.Now, sch.username, sSession, objParams.objGlobal.OPER_ABORT ? 3 : bOk ? 0 : 1, nFiles, objProgress.Transferred,
-                        objProgress.Skipped, objProgress.Failed + objBackup.MissingItems.Count, "backup", "string", false, true);
+                        objProgress.Skipped, objProgress.Failed + objBackup.MissingItems.Count, "backup", "string", false, true, sch.BackupsetName);
+                    // the job's item lines, where the main app's jobs write theirs (WriteLog)
+                    this.objUtil.File_WriteAppend(Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + Util.CurrentUser(this.sAppPath) + "\\Session\\Others\\"), sSession,
+                        string.Join(Environment.NewLine, lstLines), false, true, 1, Encoding.Unicode);
                     this.LastSessionFile = Path.Combine(sUserDir, "Session", sSession + ".xml");
                     // the trays' end of the run: its counts, named as in the session record, then "stop"
                     TCPIP.Instance.SendMessage(new TCP.ProgressResponse(string.Empty, (int)TCP.ProgressType.BACKUP_SUMMARY + string.Format(CultureInfo.InvariantCulture, "::<item total=\"{0}\" transferred=\"{1}\" skipped=\"{2}\" failed=\"{3}\"/>",

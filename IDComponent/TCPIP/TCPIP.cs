@@ -79,9 +79,10 @@ namespace IDComponent
 
         /// <summary>
         /// Runs the job of an application command through <see cref="ApplicationCommandProcessor"/>
-        /// and sends its result to the profile's clients, after beforeResult where one is given.
+        /// and sends its result to the profile's clients, after beforeResult where one is given;
+        /// isSchedule marks the result as a scheduled run's.
         /// </summary>
-        public void ProcessApplicationCommands(string profileName, ApplicationCommand command, TCPMessage beforeResult = null)
+        public void ProcessApplicationCommands(string profileName, ApplicationCommand command, TCPMessage beforeResult = null, bool isSchedule = false)
         {
             string operation = IsRestore(command.Command) ? "restore" : "backup";
             ServerOperationsManager.Instance.OperationStarted(command.UserName, profileName, operation);
@@ -111,6 +112,7 @@ namespace IDComponent
             {
                 result.ProfileName = profileName;
                 result.IsProfileSpecific = true;
+                result.IsSchedule |= isSchedule;
                 if (string.IsNullOrEmpty(result.BackupSetName))
                 {
                     result.BackupSetName = command.BackupSetName;

@@ -112,6 +112,7 @@ namespace BrimeRel.Tests
                 Assert.Single(Directory.GetFiles(Path.Combine(root, "account"), "DiskImage[V].img", SearchOption.AllDirectories));
                 BackupRestoreResult result = Poll.Await(() => { lock (sent) return sent.Find(r => r.BackupSetName == "IDDiskImageBkset"); });
                 Assert.False(result.Result, result.Errors);
+                Assert.True(result.IsSchedule);
                 lock (sent) Assert.Single(sent);
             }
             finally

@@ -117,5 +117,35 @@ namespace BriveDor.Tests
             Assert.Contains("/AI/Scratch/", copy.Replace('\\', '/'));
             Assert.Equal("{\"model\":1}", File.ReadAllText(copy));
         }
+
+        [Fact]
+        public void ScheduledSetLandsInTheAssistantFolderAndItsRunIsListedUnderItsSetName()
+        {
+            File.WriteAllText(Path.Combine(ScratchAssistant.Folder, "settings.json"), "{\"model\":2}");
+            Environment.SetEnvironmentVariable("IDEVSUTIL_ACCOUNT_ROOT", Path.Combine(root, "account"));
+            Type model = App.GetType("BriveDor.ViewModels.AElmeRas.AElmeRaBaseViewModel");
+            ((RelayCommand)model.GetProperty("ScheduleCommand").GetValue(Activator.CreateInstance(model, "Scratch"))).Execute(null);
+            string set = "IDAIScratchBkset_" + Util.GetCurrentProfilename();
+            util.WriteFile(util.APPDATA_PATH + util.IBCOMMON + "\\" + user, user + ".txt", "secret", System.Text.Encoding.Unicode);
+            // the service's scheduler runs the set as its record falls due
+            var sch = new IDComponent.Scheduler.SchBackup(util.APPDATA_PATH, AppDomain.CurrentDomain.BaseDirectory);
+            sch.WriteSchData(new GlobalType.Scheduledval { BackupsetName = set, ScheduledForDay = IDComponent.Scheduler.SchBackup.IMMEDIATE }, user, false, false, false);
+            GlobalType.Scheduledval due = new GlobalType.Scheduledval();
+            int status = 0;
+            Assert.True(sch.LoadSchData(ref due, false, false, false, ref status));
+            sch.ExecuteSchBackup("Service", Util.GetCurrentProfilename(), "backup", 100, false);
+
+            string copy = Assert.Single(Directory.GetFiles(Path.Combine(root, "account", user, "data"), "settings.json", SearchOption.AllDirectories));
+            Assert.Contains("/AI/Scratch/", copy.Replace('\\', '/'));
+            // as the app started with "activitylog<set>"
+            app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.ActivityLogsSelectedBackupsetName = set;
+            var log = new app::BriveDor.ViewModels.ActivityLog.ActivityLogViewModel();
+            log.Reload();
+            app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.ActivityLogsSelectedBackupsetName = null;
+            var row = Assert.Single(log.Logs);
+            Assert.Equal(1, row.Files);
+            log.OpenLast();
+            Assert.Contains("settings.json", log.LogText);
+        }
     }
 }
