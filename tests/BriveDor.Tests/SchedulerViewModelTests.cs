@@ -82,6 +82,18 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void SetTheOnlineGridSavedIsListedAndKeptAfterRefresh()
+        {
+            // As the online BackupGridViewModel saves the user's set.
+            new Util(appPath, appPath).WriteBackupSetXML("Docs", "fay", BackupSetType.Backup);
+            SchedulerViewModel vm = NewViewModel("fay");
+            Assert.Equal(new[] { "Docs" }, vm.BackupSets);
+            vm.RefreshCommand.Execute(null);
+            Assert.Equal(new[] { "Docs" }, vm.BackupSets);
+            Assert.Equal("Docs", vm.SelectedBackupSet);
+        }
+
+        [Fact]
         public void ScheduleWithoutDayOrEmailNotificationWithoutAddressIsNotSaved()
         {
             SchedulerViewModel vm = NewViewModel("erin");

@@ -88,8 +88,14 @@ namespace BriveDor.Tests
             tab.SetVMChecked(vmid, true);
             tab.ConfigureLocalCloudDriveControls(new OnlineLocalCloudDriveSelectionViewModel(null) { LocalBackupDestination = Path.Combine(root, "dest") }, EventArgs.Empty);
 
+            bool? collapsed = null;
+            Action<bool> onColumns = c => collapsed = c;
+            tab.ChangeLeftGridSize += onColumns;
             Assert.True(tab.BackupNow());
             Assert.NotNull(Await(() => tab.BackupNowCommand.CanExecute(null) ? tab : null));
+            tab.ChangeLeftGridSize -= onColumns;
+            // the side columns are back with the result
+            Assert.False(collapsed);
             // the tab is the app's one instance: back to online for the other tests
             tab.ConfigureOnlineBackupControls(new OnlineLocalCloudDriveSelectionViewModel(null), EventArgs.Empty);
         }

@@ -743,6 +743,11 @@ namespace BriveDor.ViewModels.Restore {
 
         private void ParseProgressMessage(ProgressResponse response) {
             try {
+                // Only the records of this screen's own restore are taken, as OnRestoreCompleted
+                // does.
+                if(!ViewModelService.Instance.IsRestoreInProgress) {
+                    return;
+                }
                 // The progress message is a "::"-separated list handed to the parser.
                 string[] responses = response.Contents.Split(new string[] { "::" }, StringSplitOptions.None);
                 AttributeDetails fAttributes = ProgressParser.GetAttributeDetailsFromXml(responses, "restore");

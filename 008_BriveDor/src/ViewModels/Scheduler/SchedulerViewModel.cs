@@ -70,7 +70,7 @@ namespace BriveDor.ViewModels.Scheduler
         public void LoadBackupSets()
         {
             List<string> sets = new List<string>();
-            ObjUtil.ReadXMLBackupset(SignedInUserName, ref sets, (int)BackupSetType.Online);
+            ObjUtil.ReadXMLBackupset(SignedInUserName, ref sets, (int)BackupSetType.Backup);
             if (sets.Count == 0)
                 sets.Add("Default BackupSet_" + Util.StripSpecialChars(Util.GetCurrentProfilename()));
             BackupSets.Clear();

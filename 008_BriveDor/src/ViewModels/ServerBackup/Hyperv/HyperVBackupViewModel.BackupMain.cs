@@ -19,7 +19,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             IsProgressTabVisible = true;
         }
 
-        /// <summary>The service ended this user's Hyper-V backup: the tab stops listening and the progress panel hides.</summary>
+        /// <summary>The service ended this user's Hyper-V backup: the tab stops listening, the progress panel hides and the side columns come back.</summary>
         public void BackupCompletedMessageReceived(object sender, BackupRestoreResult e)
         {
             if (e == null || e.Errors == "BKP_UNDERWAY" || e.IsCDP || string.Compare(e.UserName, CurrentUserData.Username, true) != 0
@@ -29,6 +29,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
             TCPClientOperations.Instance.BackupCompletedMessageReceived -= BackupCompletedMessageReceived;
             IsHypervBackupProgressSubScribed = false;
             ViewModelService.Instance.IsBackupInProgress = false;
+            RaiseChangeLeftGridSize(false);
             IsProgressTabVisible = false;
         }
     }

@@ -40,7 +40,8 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += this.viewModel.ConfigureLocalCloudDriveControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += this.viewModel.ConfigureBackupLocation;
 
-            viewModel.ChangeLeftGridSize += SSViewModel_ChangeLeftGridSize;
+            // The job's result, which brings the columns back, arrives on the service connection's thread.
+            viewModel.ChangeLeftGridSize += collapse => this.Dispatcher.BeginInvoke(new Action(() => SSViewModel_ChangeLeftGridSize(collapse)));
             // While a backup's progress tab is visible, the saved selection is re-applied so a
             // rebuilt view shows the running target. Any value other than "Express" or "Local"
             // falls back to online.
