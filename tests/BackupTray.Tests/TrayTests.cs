@@ -144,6 +144,9 @@ namespace BackupTray.Tests
             sch.ExecuteSchBackup("Service", "", "backup", 100, false);
             var cached = (System.Collections.Generic.Dictionary<string, string>)fx.Field(fx.Tray, "IniParams");
             Assert.NotNull(Await(() => !fx.Ui(() => progress.Visible) && cached["SCHJOBSTARTED"] == "0" ? "ended" : null));
+            // the job's end record brings its summary notice, not the tray's one-day timer
+            DesktopNotify notice = (DesktopNotify)fx.Field(fx.Tray, "frmNotifyBackupStatus");
+            Assert.NotNull(Await(() => fx.Ui(() => notice.Visible) ? "shown" : null));
             try { Directory.Delete(root, true); } catch (IOException) { }
         }
 

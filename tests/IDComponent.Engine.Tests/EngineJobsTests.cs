@@ -206,9 +206,13 @@ namespace IDComponent.Engine.Tests
         public void ArchiveCleanupRemovesFilesGoneFromComputerWithinItsShare()
         {
             this.WriteSet("Any");
-            string gone = this.SourceFile("old.txt", "o");
-            this.BackupFiles(gone, this.SourceFile("keep1.txt", "k"), this.SourceFile("keep2.txt", "k"));
+            string gone = this.SourceFile("old.txt", "o"), made = Path.Combine(this.appPath, "IDTEMP", "Exchange", "MailboxDB1.edb");
+            Directory.CreateDirectory(Path.GetDirectoryName(made));
+            File.WriteAllText(made, "db");
+            this.BackupFiles(gone, made, this.SourceFile("keep1.txt", "k"), this.SourceFile("keep2.txt", "k"));
             File.Delete(gone);
+            // an earlier online server backup, uploaded from the service's IDTEMP\<set type>, which is emptied before each job
+            Directory.Delete(Path.GetDirectoryName(made), true);
             Util util = new Util(this.appPath, this.exePath);
             string userFolder = Path.Combine(this.appPath, "IBCOMMON", User) + Path.DirectorySeparatorChar;
             util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "AUTOARCHIVE", "1");
@@ -224,6 +228,7 @@ namespace IDComponent.Engine.Tests
             List<string> left = this.Run(this.Params("authlist", this.Account(this.source)));
             Assert.Equal(2, left.Count);
             Assert.DoesNotContain(left, r => r.Contains("old.txt"));
+            Assert.Single(this.Run(this.Params("authlist", this.Account(Path.GetDirectoryName(made)))));
         }
 
         [Fact]

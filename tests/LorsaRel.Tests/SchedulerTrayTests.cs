@@ -20,6 +20,7 @@ namespace LorsaRel.Tests
         public void PauseThenResumeOfTheScheduledJobReachTheService()
         {
             SchedulerTrayHelper helper = TrayViewModelService.Instance.SchedulerHelper;
+            LorsaRel.ViewModels.TrayViewModel tray = new LorsaRel.ViewModels.TrayViewModel("tester");
             TCPCommand received = null;
             MessageReceivedEventHandler handler = (s, m) => { if (m is TCPCommand c && c.Command == Commands.UPDATE_SCH_PAUSESTATUS) received = c; };
             TCPIP.Instance.MessageReceived += handler;
@@ -32,6 +33,8 @@ namespace LorsaRel.Tests
                 Assert.NotNull(Await(() => received));
                 Assert.Equal("1", received.Contents);
                 Assert.Equal("1", helper.IniParams["PauseStatus"]);
+                // paused: Pause off, Resume on, and the one menu item stays enabled to resume
+                Assert.True(tray.SchPauseResumeEnabled && !tray.SchPauseEnabled);
 
                 helper.PauseResumeScheduledJobs();
                 Assert.Equal("0", helper.IniParams["PauseStatus"]);

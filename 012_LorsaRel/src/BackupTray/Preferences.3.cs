@@ -94,7 +94,7 @@ namespace BackupTray
 			try
 			{
 				// If the main window is not found by title, or its executable is not running, the
-				// GUI is started with the "schtab" argument; otherwise the existing window is
+				// GUI is started with the "scheduler" argument; otherwise the existing window is
 				// restored and brought forward instead of starting a second copy.
 				int lpWindowName = FindWindow(null, ELMERAIDRIVE + "®");
 				if (lpWindowName == 0 || !Util.IsExeRunning(BRIVEDOR_GUI_EXE_NAME, false))
@@ -103,7 +103,7 @@ namespace BackupTray
 					// nothing.
 					if (File.Exists(FILEPATHNAME + BRIVEDOR_GUI_EXE_NAME))
 					{
-						Process.Start(FILEPATHNAME + BRIVEDOR_GUI_EXE_NAME, "schtab");
+						Process.Start(FILEPATHNAME + BRIVEDOR_GUI_EXE_NAME, "scheduler");
 					}
 					return;
 				}

@@ -141,7 +141,7 @@ namespace BackupTray
                 {
                     AddToIniParams("SCHJOBSTARTED", "0");
                     lorsaRelToolTipText = string.Empty;
-                    Invoke(new MethodInvoker(() => { frmProgress.ResetTimer(); frmProgress.Hide(); }));
+                    Invoke(new MethodInvoker(() => { frmProgress.ResetTimer(); frmProgress.Hide(); timer_NotificMsg_Tick(this, EventArgs.Empty); }));
                     return;
                 }
                 AttributeDetails attribs = new AttributeDetails { fUserName = response.UserName ?? string.Empty };
@@ -504,7 +504,7 @@ namespace BackupTray
             frmProgress.BringToFront();
         }
 
-        /// <summary>Every tick: refreshes the cached state; when a job has just ended, shows its summary.</summary>
+        /// <summary>On the job's end record ("stop") and every tick: when a job has just ended, refreshes the quota and shows its summary.</summary>
         private void timer_NotificMsg_Tick(object sender, EventArgs e)
         {
             if (!bSummaryPending || CheckforSchduleBackupStatus())

@@ -79,11 +79,13 @@ namespace IDComponent.Utility.AutoSync
                 && dtLast.AddDays(nDays) > DateTime.Now)
                 return;
 
+            // the service's own temp uploads (online server backups made in IDTEMP\<set type>, emptied before each job) stay
+            string sTemp = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\IDTEMP\\");
             EVSAPIParameters objList = EngineJob.Params(this.sAppPath, sUser, "ArchiveList", new GlobalType.OperationTypes { reindex = true }, "/", string.Empty, string.Empty);
             List<string> files = EngineJob.Run(this.sAppPath, this.sExePath, objList)
                 .Where(r => r.Contains("restype=\"F\""))
                 .Select(r => Regex.Match(r, "fname=\"([^\"]*)\"").Groups[1].Value.Replace("&amp;", "&"))
-                .Where(f => !f.StartsWith("/.trash/")).ToList();
+                .Where(f => !f.StartsWith("/.trash/") && !LocalPathOf(f).StartsWith(sTemp, StringComparison.OrdinalIgnoreCase)).ToList();
             List<string> gone = files.Where(f => !File.Exists(LocalPathOf(f))).ToList();
             this.objUtil.WriteUserProfile(sUserFolder, this.objUtil.IBWINSERVERINI, this.objUtil.ELMERAIDRIVE, "LASTARCHIVE", DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
             if (gone.Count == 0)
