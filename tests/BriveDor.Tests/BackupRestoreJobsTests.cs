@@ -1,3 +1,4 @@
+extern alias app;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -239,6 +240,23 @@ namespace BriveDor.Tests
             File.Delete(file);
             Restore(file + ":11:0:1700000000", other, true, "0");
             Assert.Equal("dear reader", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void RestoreStartedElsewhereLeavesTheRestoreScreenAbleToStartItsOwn()
+        {
+            string file = Path.Combine(root, "elsewhere.txt");
+            File.WriteAllText(file, "ai");
+            BackedUp(file);
+            // The restore screen listens from its construction (TCPWork, its last step, which the WPF
+            // types of RestoreViewModelService keep it from reaching under Mono).
+            var screen = new app::BriveDor.ViewModels.Restore.RestoreCommonGrid(new Util(appPath, exePath), null, app::BriveDor.ViewModels.Utility.AuthListType.OnlineTreeview);
+            screen.GetType().GetMethod("TCPWork", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, null);
+
+            // As an AI screen restores: through ExecuteThread, the restore screen's flag left false.
+            Assert.NotEmpty(Restore(file + ":2:0:1700000000", Path.Combine(root, "ai"), false, "0"));
+            // Its Restore Now starts a restore (an empty percentage) instead of only showing the panel.
+            Assert.True(string.IsNullOrEmpty(screen.ProgressPercentage) && !screen.IsProgressBarVisible);
         }
 
         [Fact]
