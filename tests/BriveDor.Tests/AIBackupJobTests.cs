@@ -141,7 +141,6 @@ namespace BriveDor.Tests
             app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.ActivityLogsSelectedBackupsetName = set;
             var log = new app::BriveDor.ViewModels.ActivityLog.ActivityLogViewModel();
             log.Reload();
-            app::BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.ActivityLogsSelectedBackupsetName = null;
             var row = Assert.Single(log.Logs);
             Assert.Equal(1, row.Files);
             log.OpenLast();
