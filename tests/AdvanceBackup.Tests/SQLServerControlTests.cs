@@ -197,6 +197,13 @@ namespace AdvanceBackup.Tests
                 }
                 Assert.Equal(UserControls.Utility.LocalizationUtility.GetLocalizedMessage("RESTORE_SUCCESS"), status.Text);
                 Assert.True(status.Visible && list.Visible && restore.Visible && restore.Enabled);
+                Assert.Equal("Restore", restore.Text);
+
+                // the next click opens a new edit session: the finished status is cleared and the dump-file and restore-to boxes shown
+                restore.PerformClick();
+                Assert.Equal(string.Empty, status.Text);
+                Assert.Equal("Back", restore.Text);
+                Assert.True(control.Controls.Find("tableLayoutPanel1", true).Single().Visible);
             }
         }
     }

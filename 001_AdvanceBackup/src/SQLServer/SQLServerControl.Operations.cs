@@ -94,7 +94,9 @@ namespace AdvanceBackup.SQLServer
 
         /// <summary>
         /// The service finished the restore: the screen is unlocked, the panel's status, dump list
-        /// and Restore button are shown again and the resume marker dropped.
+        /// and Restore button are shown again, the top message hidden and the button relabelled
+        /// "Restore" as when the screen opens (so its next click opens a new edit session), and
+        /// the resume marker dropped.
         /// </summary>
         private void bgWorkerRestore_RunWorkerCompleted()
         {
@@ -102,6 +104,8 @@ namespace AdvanceBackup.SQLServer
             EnableDisableCtrl(true);
             pnlProgressRestore.Visible = false;
             lblRestoreProgress.Visible = lvwRstDatabases.Visible = btnRestore.Visible = true;
+            lblTopMessage.Visible = false;
+            btnRestore.Text = "Restore";
             lblRestoreProgress.Text = LocalizationUtility.GetLocalizedMessage("RESTORE_SUCCESS");
             Util.DeleteFileEx(ApplicationDetails.AppDataPath + IBCOMMON + "\\sqlrst.txt");
         }
