@@ -1,5 +1,7 @@
 extern alias app;
+using System.IO;
 using app::BriveDor.ViewModels.LoginProcess;
+using IDComponent.AppResource;
 using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Utility;
 using Xunit;
@@ -32,7 +34,7 @@ namespace BriveDor.Tests
         }
 
         [Fact]
-        public void CancelledAccountIsToldItIsCancelled()
+        public void CancelledAccountIsToldItIsCancelledAndAnUnreachableServiceIsToldSo()
         {
             Assert.NotNull(LoginTests.started);
             LoginViewModel login = new LoginViewModel(null);
@@ -40,6 +42,22 @@ namespace BriveDor.Tests
             login.Login("cancelled-user", "cancelled-pass").Wait();
 
             Assert.Equal(Util.GetMsg(LocalizationUtility.GetLocalizedMessage("MSG_UNABLE_CON_ACCT_CANCEL"), "cancelled-user"), login.ErrorMessage);
+
+            // The same sign-in with the web service's host pointing where nothing listens.
+            string shipped = ResourceDictionary.Resources.FilePath, unreachable = Path.Combine(Path.GetTempPath(), "brivedor-unreachable-" + ResourceDictionary.ResourceFileName);
+            File.WriteAllText(unreachable, File.ReadAllText(shipped).Replace("127.0.0.1:8081", "127.0.0.1:" + Loopback.FreePort()));
+            ResourceDictionary.Resources.FilePath = unreachable;
+            ResourceDictionary.Resources.LoadResources();
+            try
+            {
+                login.Login("cancelled-user", "cancelled-pass").Wait();
+            }
+            finally
+            {
+                ResourceDictionary.Resources.FilePath = shipped;
+                ResourceDictionary.Resources.LoadResources();
+            }
+            Assert.Equal(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"), login.ErrorMessage);
         }
 
         [Fact]

@@ -104,9 +104,10 @@ namespace BriveDor.ViewModels.LoginProcess
                     }
                     else if (this.ErrorMsgFromServer.Equals("sendfailure"))
                     {
-                        // For "sendfailure", the user's "_chk" file is deleted. The raw message is
-                        // still raised without being localized.
+                        // For "sendfailure", the user's "_chk" file is deleted and the no-connection
+                        // text is raised.
                         Util.Delete(false, this.GlobalOp.sAppPath + IBCOMMON + "\\" + userName + "\\" + userName + "_chk");
+                        this.ErrorMsgFromServer = LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION");
                     }
                     else
                     {
