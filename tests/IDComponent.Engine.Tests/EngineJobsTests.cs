@@ -213,6 +213,12 @@ namespace IDComponent.Engine.Tests
             File.Delete(gone);
             // an earlier online server backup, uploaded from the service's IDTEMP\<set type>, which is emptied before each job
             Directory.Delete(Path.GetDirectoryName(made), true);
+            // an AI assistant's uploads, in the device's "AI/Claude" folder as its Backup Now and the scheduler send them
+            AiAssistantProviderBootstrapper.RegisterAll();
+            string aiKept = this.SourceFile("settings.json", "{}"), aiGone = this.SourceFile("history.jsonl", "h");
+            EVSAPIParameters ai = this.Params("Backup", destPath: "/D1/AI/Claude");
+            Assert.True(new Backup().StartBackup(new EVSOperations(this.appPath, this.exePath, false), ai, new[] { aiKept, aiGone }), ai.sErrors);
+            File.Delete(aiGone);
             Util util = new Util(this.appPath, this.exePath);
             string userFolder = Path.Combine(this.appPath, "IBCOMMON", User) + Path.DirectorySeparatorChar;
             util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "AUTOARCHIVE", "1");
@@ -222,13 +228,14 @@ namespace IDComponent.Engine.Tests
             cleanup.AutoArchiveCleanup("brimerel");
             Assert.Equal(3, this.Run(this.Params("authlist", this.Account(this.source))).Count);
 
-            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "ARCHIVEPER", "50");
+            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "ARCHIVEPER", "60");
             util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "LASTARCHIVE", "");
             cleanup.AutoArchiveCleanup("brimerel");
             List<string> left = this.Run(this.Params("authlist", this.Account(this.source)));
             Assert.Equal(2, left.Count);
             Assert.DoesNotContain(left, r => r.Contains("old.txt"));
             Assert.Single(this.Run(this.Params("authlist", this.Account(Path.GetDirectoryName(made)))));
+            Assert.Contains("settings.json", Assert.Single(this.Run(this.Params("authlist", "/D1/AI/Claude" + this.Account(this.source)))));
         }
 
         [Fact]

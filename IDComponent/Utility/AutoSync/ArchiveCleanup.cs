@@ -58,10 +58,20 @@ namespace IDComponent.Utility.AutoSync
         }
 
         /// <summary>
-        /// Account path ("/C/dir/file" or "/home/file") back to the local path it was taken from.
+        /// Account path ("/C/dir/file" or "/home/file") back to the local path it was taken from; an AI
+        /// assistant's upload ("/&lt;device&gt;/AI/&lt;name&gt;/C/dir/file") was taken from the path below its folder.
         /// </summary>
         private static string LocalPathOf(string sAccountPath)
         {
+            foreach (string sName in AiAssistantPathScanner.GetRegisteredProviderNames())
+            {
+                Match a = Regex.Match(sAccountPath, "^/[^/]+/" + Regex.Escape(AiAssistantPathScanner.GetBackupDestination(sName)) + "(/.*)$", RegexOptions.IgnoreCase);
+                if (a.Success)
+                {
+                    sAccountPath = a.Groups[1].Value;
+                    break;
+                }
+            }
             Match m = Regex.Match(sAccountPath, "^/([A-Za-z])/(.*)$");
             if (Path.DirectorySeparatorChar == '\\' && m.Success)
                 return m.Groups[1].Value + ":\\" + m.Groups[2].Value.Replace('/', '\\');
