@@ -142,9 +142,10 @@ namespace BriveDor.Tests
             object login = Poll.Await(() => current.GetValue(shell.LoginVM) as ThirdPartySignIn);
             // The provider's page: apple-user has only Apple linked.
             SsoSignInTests.SignInAtBrowser(login, "?username=apple-user");
-            EventWaitHandle.OpenExisting("Global\\" + ClientConstants.APPGUID + Util.StripSpecialChars(Environment.UserName) + "WebLaunch").Set();
+            EventWaitHandle webLaunch = EventWaitHandle.OpenExisting("Global\\" + ClientConstants.APPGUID + Util.StripSpecialChars(Environment.UserName) + "WebLaunch");
 
-            Assert.True(WaitFor(() => !shell.IsLoginVisible));
+            // Signalled until the sign-in ends: ThirdPartySignIn clears the event after opening the link, then waits.
+            Assert.True(WaitFor(() => webLaunch.Set() && !shell.IsLoginVisible));
             string apple = string.Empty;
             new Util().ReadUserServerProfile("apple-user", "ISAPPLEACCOUNT", ref apple);
             Assert.Equal("1", apple);

@@ -48,14 +48,22 @@ namespace BriveDor.Tests
             ThirdPartySignIn login = new ThirdPartySignIn(string.Empty, string.Empty, false, "0");
             bool keyAsked = false;
             login.LoginPrivateKeyRequired += (isNew, configure, sso) => keyAsked = isNew;
+            bool ended = false;
             new Thread(() =>
             {
                 SignInAtBrowser(login, "?username=sso-user");
-                // The provider's page starts the app again with /WebLaunch; App.OnStartup signals this.
-                EventWaitHandle.OpenExisting("Global\\" + ClientConstants.APPGUID + Util.StripSpecialChars(Environment.UserName) + "WebLaunch").Set();
+                // The provider's page starts the app again with /WebLaunch; App.OnStartup signals this. Signalled until
+                // the sign-in ends: ThirdPartySignIn clears the event after opening the link, then waits.
+                EventWaitHandle webLaunch = EventWaitHandle.OpenExisting("Global\\" + ClientConstants.APPGUID + Util.StripSpecialChars(Environment.UserName) + "WebLaunch");
+                while (!Volatile.Read(ref ended))
+                {
+                    webLaunch.Set();
+                    Thread.Sleep(50);
+                }
             }) { IsBackground = true }.Start();
 
             login.Login();
+            Volatile.Write(ref ended, true);
 
             Assert.True(keyAsked);
             string google = string.Empty;
