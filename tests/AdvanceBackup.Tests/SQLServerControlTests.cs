@@ -203,7 +203,13 @@ namespace AdvanceBackup.Tests
                 restore.PerformClick();
                 Assert.Equal(string.Empty, status.Text);
                 Assert.Equal("Back", restore.Text);
-                Assert.True(control.Controls.Find("tableLayoutPanel1", true).Single().Visible);
+                var table = (TableLayoutPanel)control.Controls.Find("tableLayoutPanel1", true).Single();
+                Assert.True(table.Visible);
+                // the database-name box stands inside the table, on its label's row; the list's label shows its text, not its key
+                Control databaseName = control.Controls.Find("txtDatabaseName", true).Single();
+                Assert.True(table.ClientRectangle.Contains(databaseName.Bounds));
+                Assert.Equal(table.GetPositionFromControl(control.Controls.Find("LBLDBNAME", true).Single()).Row, table.GetPositionFromControl(databaseName).Row);
+                Assert.NotEqual("LBLSELDBFILE", control.Controls.Find("LBLSELDBFILE", true).Single().Text);
             }
         }
     }

@@ -45,7 +45,7 @@ namespace AdvanceBackup.SQLServer
             this.LBLDBFILEDETAILS.Text = "Dump file";
             this.LBLDBFILEDETAILS.AutoSize = true;
             this.LBLSELDBFILE = new Label { Name = "LBLSELDBFILE" };
-            this.LBLSELDBFILE.Text = "LBLSELDBFILE";
+            this.LBLSELDBFILE.Text = UserControls.Utility.LocalizationUtility.GetLocalizationString("LBLSELDBFILE");
             this.LBLSELDBFILE.AutoSize = true;
             this.pnlSqlBackup = new Panel { Name = "pnlSqlBackup" };
             this.lblBkpSizeValue = new Label { Name = "lblBkpSizeValue" };
@@ -280,7 +280,22 @@ namespace AdvanceBackup.SQLServer
 
             this.Controls.AddRange(new Control[] { this.pnlSqlServer });
             this.pnlSqlServer.Controls.AddRange(new Control[] { this.lblTopMessage, this.pnlSqlRestore, this.pnlSqlBackup });
-            this.tableLayoutPanel1.Controls.AddRange(new Control[] { this.txtRstLogFileName, this.txtLogFileName, this.txtDatabaseName, this.txtRstDataFileName, this.txtDataFileName, this.LBLTXNLOGLOC, this.LBLDATAFILELOC, this.LBLDATAFILE, this.LBLDBNAME, this.LBLFILENAME, this.LBLRESTOREDBDETAILS, this.LBLDBFILEDETAILS, this.lblDMPFileName, this.LBLLOGFILE, this.btnDataBrowse, this.btnLogBrowse });
+            this.tableLayoutPanel1.Controls.Add(this.LBLDBFILEDETAILS, 0, 0);
+            this.tableLayoutPanel1.Controls.Add(this.LBLFILENAME, 0, 1);
+            this.tableLayoutPanel1.Controls.Add(this.lblDMPFileName, 1, 1);
+            this.tableLayoutPanel1.Controls.Add(this.LBLDATAFILE, 0, 2);
+            this.tableLayoutPanel1.Controls.Add(this.txtDataFileName, 1, 2);
+            this.tableLayoutPanel1.Controls.Add(this.LBLLOGFILE, 0, 3);
+            this.tableLayoutPanel1.Controls.Add(this.txtLogFileName, 1, 3);
+            this.tableLayoutPanel1.Controls.Add(this.LBLRESTOREDBDETAILS, 0, 4);
+            this.tableLayoutPanel1.Controls.Add(this.LBLDBNAME, 0, 5);
+            this.tableLayoutPanel1.Controls.Add(this.txtDatabaseName, 1, 5);
+            this.tableLayoutPanel1.Controls.Add(this.LBLDATAFILELOC, 0, 6);
+            this.tableLayoutPanel1.Controls.Add(this.txtRstDataFileName, 1, 6);
+            this.tableLayoutPanel1.Controls.Add(this.btnDataBrowse, 2, 6);
+            this.tableLayoutPanel1.Controls.Add(this.LBLTXNLOGLOC, 0, 7);
+            this.tableLayoutPanel1.Controls.Add(this.txtRstLogFileName, 1, 7);
+            this.tableLayoutPanel1.Controls.Add(this.btnLogBrowse, 2, 7);
             this.pnlSqlRestore.Controls.AddRange(new Control[] { this.LBLSELDBFILE, this.lvwRstDatabases, this.bufferedPanel1, this.tableLayoutPanel1, this.bufferedPanel2, this.lblRestoreProgress, this.btnRestore, this.BTNVIEWERRORLOG, this.btnBrowseDMP, this.pnlProgressRestore });
             this.pnlSqlBackup.Controls.AddRange(new Control[] { this.lblBkpSizeValue, this.lvwBkpDatabases, this.txtBackupDest, this.lblSQLLocalBkpPath, this.lblBkpSize, this.lblInfo, this.pnlBackupOptions, this.btnSqlBkpSchNow, this.btnSaveBkpset, this.btnDeleteBkpset, this.btnBrowsePath, this.bufferedFlowLayoutPanel1, this.lblTotalSize, this.pnlBackupType, this.pnlProgress, this.pnlDestinationLocation });
             this.pnlBackupOptions.Controls.AddRange(new Control[] { this.rbBothBackup, this.rbLocalBkp, this.rbOnlineBkp, this.pictOnlineBkpHelp, this.pictLocalBkpHelp, this.cmbLocalEncrypt });
