@@ -218,6 +218,7 @@ namespace IDComponent.Scheduler
             if (!string.IsNullOrEmpty(sch.ProfileUser) && !string.IsNullOrEmpty(sProfile) && !string.Equals(sch.ProfileUser, sProfile, StringComparison.OrdinalIgnoreCase))
                 return;
             this.LastSchBackupRanToEnd = false;
+            this.LastSessionFile = null;
             string sUserDir = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\" + IBCOMMON + "\\" + sch.username + "\\");
             string sSetFile = Path.Combine(sUserDir, this.objUtil.GetBackupsetFilename(sch.BackupsetName, sch.username, false) + ".txt");
             this.objUtil.Write_Scheduler_Trace("[Schedule Backup]: " + sch.BackupsetName + " started by " + sCaller + " (" + sOpType + ")");

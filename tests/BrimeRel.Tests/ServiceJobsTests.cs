@@ -109,6 +109,15 @@ namespace BrimeRel.Tests
             sch.ExecuteSchBackup("Service", Profile, "backup", 100, false);
             Assert.Equal(string.Empty, sch.LastBackup.sErrors);
             Assert.Equal("1", System.Xml.Linq.XElement.Load(sch.LastSessionFile).Attribute("transferred").Value);
+
+            // A run whose set file is gone fails and names no session record (the service's result takes LastSessionFile).
+            File.Delete(Path.Combine(appPath, "IBCOMMON", User, util.GetBackupsetFilename(setName, User, false) + ".txt"));
+            sch.WriteSchData(new GlobalType.Scheduledval { BackupsetName = setName, ProfileUser = Profile, ScheduledForDay = IDComponent.Scheduler.SchBackup.IMMEDIATE,
+                Nexttransfer = DateTime.Now.ToString(IDComponent.Scheduler.SchBackup.SCH_TIME_FORMAT, System.Globalization.CultureInfo.InvariantCulture) }, User, false, false, false);
+            Assert.True(sch.LoadSchData(ref due, false, false, false, ref status));
+            sch.ExecuteSchBackup("Service", Profile, "backup", 100, false);
+            Assert.StartsWith("Backup set file not found", sch.LastBackup.sErrors);
+            Assert.Null(sch.LastSessionFile);
         }
 
         [Fact]
