@@ -221,6 +221,13 @@ namespace IDComponent.Engine.Tests
             File.Delete(aiGone);
             Util util = new Util(this.appPath, this.exePath);
             string userFolder = Path.Combine(this.appPath, "IBCOMMON", User) + Path.DirectorySeparatorChar;
+            util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "ServerRoot", "D1");
+            // an ordinary backup of a local "AI/Claude" folder one level below the root (as C:\AI\Claude, uploaded as /C/AI/Claude)
+            string own = Path.Combine(Path.GetPathRoot(this.root), this.root.Split(Path.DirectorySeparatorChar)[1], "AI", "Claude", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(own);
+            string ownKept = Path.Combine(own, "keep.txt");
+            File.WriteAllText(ownKept, "k");
+            this.BackupFiles(ownKept);
             util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "AUTOARCHIVE", "1");
             util.WriteUserProfile(userFolder, util.IBWINSERVERINI, util.ELMERAIDRIVE, "ARCHIVEPER", "10");
             ArchiveCleanup cleanup = new ArchiveCleanup(this.appPath, this.exePath, "1");
@@ -236,6 +243,8 @@ namespace IDComponent.Engine.Tests
             Assert.DoesNotContain(left, r => r.Contains("old.txt"));
             Assert.Single(this.Run(this.Params("authlist", this.Account(Path.GetDirectoryName(made)))));
             Assert.Contains("settings.json", Assert.Single(this.Run(this.Params("authlist", "/D1/AI/Claude" + this.Account(this.source)))));
+            Assert.Contains("keep.txt", Assert.Single(this.Run(this.Params("authlist", this.Account(own)))));
+            Directory.Delete(own, true);
         }
 
         [Fact]

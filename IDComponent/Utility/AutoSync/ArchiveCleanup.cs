@@ -61,11 +61,11 @@ namespace IDComponent.Utility.AutoSync
         /// Account path ("/C/dir/file" or "/home/file") back to the local path it was taken from; an AI
         /// assistant's upload ("/&lt;device&gt;/AI/&lt;name&gt;/C/dir/file") was taken from the path below its folder.
         /// </summary>
-        private static string LocalPathOf(string sAccountPath)
+        private static string LocalPathOf(string sAccountPath, string sDevice)
         {
             foreach (string sName in AiAssistantPathScanner.GetRegisteredProviderNames())
             {
-                Match a = Regex.Match(sAccountPath, "^/[^/]+/" + Regex.Escape(AiAssistantPathScanner.GetBackupDestination(sName)) + "(/.*)$", RegexOptions.IgnoreCase);
+                Match a = Regex.Match(sAccountPath, "^" + Regex.Escape(sDevice + AiAssistantPathScanner.GetBackupDestination(sName)) + "(/.*)$", RegexOptions.IgnoreCase);
                 if (a.Success)
                 {
                     sAccountPath = a.Groups[1].Value;
@@ -91,12 +91,14 @@ namespace IDComponent.Utility.AutoSync
 
             // the service's own temp uploads (online server backups made in IDTEMP\<set type>, emptied before each job) stay
             string sTemp = Util.FixPath(this.sAppPath.TrimEnd('\\', '/') + "\\IDTEMP\\");
+            string sEncryption = string.Empty;
+            string sDevice = this.objUtil.BuildBackupDestination(sUser, false, ref sEncryption, this.objUtil.GetCompName(sUser), string.Empty);
             EVSAPIParameters objList = EngineJob.Params(this.sAppPath, sUser, "ArchiveList", new GlobalType.OperationTypes { reindex = true }, "/", string.Empty, string.Empty);
             List<string> files = EngineJob.Run(this.sAppPath, this.sExePath, objList)
                 .Where(r => r.Contains("restype=\"F\""))
                 .Select(r => Regex.Match(r, "fname=\"([^\"]*)\"").Groups[1].Value.Replace("&amp;", "&"))
-                .Where(f => !f.StartsWith("/.trash/") && !LocalPathOf(f).StartsWith(sTemp, StringComparison.OrdinalIgnoreCase)).ToList();
-            List<string> gone = files.Where(f => !File.Exists(LocalPathOf(f))).ToList();
+                .Where(f => !f.StartsWith("/.trash/") && !LocalPathOf(f, sDevice).StartsWith(sTemp, StringComparison.OrdinalIgnoreCase)).ToList();
+            List<string> gone = files.Where(f => !File.Exists(LocalPathOf(f, sDevice))).ToList();
             this.objUtil.WriteUserProfile(sUserFolder, this.objUtil.IBWINSERVERINI, this.objUtil.ELMERAIDRIVE, "LASTARCHIVE", DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
             if (gone.Count == 0)
                 return;
