@@ -467,14 +467,23 @@ namespace AdvanceBackup.SQLServer
                 this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
 
                 // Waits on the UI thread until the message handler sets bTcpRespRecvd, pumping
-                // messages every 500 ms so the reply can be handled. There is no timeout, so this
-                // returns only after a reply is received.
+                // messages every 500 ms so the reply can be handled. The wait also ends if the
+                // service stops first or gives no reply within two minutes, and the saved details
+                // are then treated as not loaded.
                 bTcpRespRecvd = false;
+                bLoginWaitAborted = false;
+                DateTime replyDeadline = DateTime.Now.AddMinutes(2);
                 do
                 {
                     System.Windows.Forms.Application.DoEvents();
                     Thread.Sleep(500);
-                } while (bTcpRespRecvd == false);
+                } while (bTcpRespRecvd == false && !bLoginWaitAborted && DateTime.Now < replyDeadline);
+
+                if (!bTcpRespRecvd)
+                {
+                    this.Cursor = System.Windows.Forms.Cursors.Default;
+                    return false;
+                }
 
                 databaseList = Databases;
 
@@ -702,6 +711,8 @@ namespace AdvanceBackup.SQLServer
 
         #region Form Events
 
+        private volatile bool bLoginWaitAborted = false;
+
         /// <summary>
         /// Event handler for "SQLLogin Stop Service Polling" event.
         /// </summary>
@@ -720,6 +731,7 @@ namespace AdvanceBackup.SQLServer
         /// </summary>
         private void Instance_ServerStopped(object sender, EventArgs e)
         {
+            bLoginWaitAborted = true;
             EnableDisableCtrl(true);
             lblRestoreProgress.Visible = false;
             pnlProgressRestore.Visible = false;
