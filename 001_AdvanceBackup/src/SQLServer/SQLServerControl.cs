@@ -966,10 +966,10 @@ namespace AdvanceBackup.SQLServer
                     foreach (ListViewItem lst in lvwRstDatabases.m_ListViewControl.Items)
                     {
                         lst.Text = dmpDetailsList[lst.Index].sDMPName;
-                        lst.SubItems[0].Text = dmpDetailsList[lst.Index].sRstDataBaseName;
                     }
                     // Selecting the first row reloads the detail boxes that were just cleared.
-                    lvwRstDatabases.m_ListViewControl.Items[0].Selected = true;
+                    if (lvwRstDatabases.m_ListViewControl.Items.Count > 0)
+                        lvwRstDatabases.m_ListViewControl.Items[0].Selected = true;
                     isindexchanged = false;
                 }
             }
