@@ -63,7 +63,7 @@ namespace VmwareBackup
                                 {
                                     writetrace("Vim25Api.VirtualDisk vd is null, please check");
                                 }
-                                VirtualDiskFlatVer2BackingInfo diskInfo = (VirtualDiskFlatVer2BackingInfo)backing;
+                                VirtualDiskFlatVer2BackingInfo diskInfo = backing as VirtualDiskFlatVer2BackingInfo;
                                 if (diskInfo != null)
                                 {
                                     DiskInfoForEvs newdisk = new DiskInfoForEvs();
@@ -471,7 +471,7 @@ namespace VmwareBackup
                     if (vmdatacentername != null)
                     {
                         string pathstring = "";
-                        pathstring = " -vm \"" + vmxpath + "?" + "dcPath=" + vmdatacentername + "&" + "dsname" + datastorename + "\"";
+                        pathstring = " -vm \"" + vmxpath + "?" + "dcPath=" + vmdatacentername + "&" + "dsname=" + datastorename + "\"";
                         
                         if (!generateCompleteSplit)
                         {
@@ -657,14 +657,15 @@ namespace VmwareBackup
                 long startoffset = 0;
                 DiskChangeInfo diskinfo = null;
                 modifiedDataSize = 0;
+                nochangesFound = true;
                 do
                 {
                     diskinfo = _Service.QueryChangedDiskAreas(vmDiskData.entityreference, vmDiskData.snapshotreference, diskKey, startoffset, previousCbtId);
-                    if (diskinfo.changedArea == null)
+                    if (diskinfo.changedArea == null || diskinfo.changedArea.Length == 0)
                     {
-                        writetrace("no changes found for disk key::" + diskKey.ToString());
-                        nochangesFound = true;
-                        break;
+                        writetrace("no changes found for disk key::" + diskKey.ToString() + " in range starting at::" + diskinfo.startOffset.ToString());
+                        startoffset = diskinfo.startOffset + diskinfo.length;
+                        continue;
                     }
                     writetrace("new Incremental operation totallength" + ((long)diskinfo.changedArea.Length).ToString());
                     writetrace("start sector::" + diskinfo.startOffset.ToString());
