@@ -470,7 +470,7 @@ namespace VmwareBackup
 
         /// <summary>
         /// Builds an add-and-create spec for one new flat disk. diskSize is in bytes and is rounded
-        /// up to whole KB. number serves as both the device key and the SCSI unit number.
+        /// up to whole KB. number serves as the SCSI unit number and sets a negative temporary device key.
         /// </summary>
         public Vim25Api.VirtualDeviceConfigSpec createVirtualDisk_splitBackup(String volName, int diskCtlrKey, Vim25Api.ManagedObjectReference datastoreRef, long diskSize,string vmdkname,int number)
         {
@@ -492,7 +492,7 @@ namespace VmwareBackup
                 diskfileBacking.fileName = volformat+" " + vmdkname;
                 diskfileBacking.diskMode = "persistent";
 
-                disk.key = number;
+                disk.key = -(number + 1);
                 disk.controllerKey = diskCtlrKey;
                 disk.unitNumber = number;
 
@@ -874,7 +874,7 @@ namespace VmwareBackup
                     nic.addressType = "generated";
 
                     nic.backing = nicBacking;
-                    nic.key = 4;
+                    nic.key = 5;
                     nic.connectable = nicconnectInfo;
 
 		    nicSpec2.device=nic;
@@ -894,7 +894,7 @@ namespace VmwareBackup
                     nicconnectInfo.startConnected = true;
                     nicconnectInfo.startConnected = true;
                     usbcontroller.connectable=nicconnectInfo;
-                    usbcontroller.key=4;
+                    usbcontroller.key=6;
                     usbcontroller.device = new Int32[1];
 
 		    usbcontrollerspec.device=usbcontroller;
@@ -960,15 +960,22 @@ namespace VmwareBackup
 		}
                 deviceConfigSpec.Add(floppySpec);
 
+                if (networkAdapter != null)
+                {
                 deviceConfigSpec.Add(nicSpec1);
+                if (network_adapter1.Length >1)
+                {
+                    deviceConfigSpec.Add(nicSpec2);
+                }
 
 		deviceConfigSpec.Add(usbcontrollerspec);
 
                 deviceConfigSpec.Add(videocontrollerspec);
+                }
 
 		// HD audio is added only for the 6.5, 6.7, 7.0 and 8.0 prefixes. Any other version,
 		// including one whose first three characters are "10.", gets no audio device.
-		if(vmcompat=="6.5" || vmcompat=="6.7" || vmcompat=="7.0" || vmcompat=="8.0")
+		if(networkAdapter != null && (vmcompat=="6.5" || vmcompat=="6.7" || vmcompat=="7.0" || vmcompat=="8.0"))
 	        {
 			writetrace("Adding hdaudio card ");
 			deviceConfigSpec.Add(audiocontrollerspec);
