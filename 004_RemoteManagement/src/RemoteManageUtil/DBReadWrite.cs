@@ -184,6 +184,7 @@ namespace RemoteManagement.RemoteManageUtil
                 RemoteLog.Write_Trace("DB request: " + uid + "   ::   " + Util.ConvertToBase64(data));
 
                 DBResult result;
+                bool tokenrefreshed = false;
                 UpdateServerTimeisCalledFrom weishinser = UpdateServerTimeisCalledFrom.DBWebsock;
                 do
                 {
@@ -199,13 +200,14 @@ namespace RemoteManagement.RemoteManageUtil
                     }
                     // "4009" is the text both transports put in Data on an authentication failure.
                     // Without a subscriber it counts as an ordinary failure.
-                    if (result.Data != null && result.Data.ToString() == "4009" && UpdateWebsockServerToken != null)
+                    if (result.Data != null && result.Data.ToString() == "4009" && UpdateWebsockServerToken != null && !tokenrefreshed)
                     {
                         RemoteLog.Write_Trace("Retry call from  DBWrite: " + request.table.ToString());
                         request.token = UpdateWebsockServerToken(weishinser);
-                        // Set to 1 so the decrement below brings it to 0. The loop then ends after
-                        // this attempt, with the new token stored on the request.
-                        retrycount = 1;
+                        tokenrefreshed = true;
+                        // Set to 2 so the decrement below brings it to 1. The loop then sends the
+                        // request once more, with the new token stored on the request.
+                        retrycount = 2;
                     }
                     retrycount--;
                     if (!result.Status)
