@@ -105,7 +105,10 @@ namespace RemoteManagement.RemoteManageUtil
         public void stop()
         {
             if (timer_servertime != null)
+            {
                 timer_servertime.Dispose();
+                timer_servertime = null;
+            }
         }
 
         public bool StartServerTime(string serverIP, string portno, bool IsWebsock=false)
