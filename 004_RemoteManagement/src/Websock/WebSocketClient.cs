@@ -501,10 +501,13 @@ namespace RemoteManagement.Websock
                     if (er.Reason.ToLowerInvariant().Trim() == "user authentication failed" || er.Code == 4009)
                     {
                         RemoteLog.Write_Trace("Remote failed in websock. Waiting for 2 mins");
+                        bool restart = isRestartRequired;
+                        isRestartRequired = false;
                         Thread.Sleep(2 * 60 * 1000);
 
                         if (UpdateWebsockServerToken != null)
                             UpdateWebsockServerToken(Username, Profilename, UpdateServerTimeisCalledFrom.DBWebsock);       
+                        isRestartRequired = restart && !stop;
                     }
                 }
                 else
