@@ -166,6 +166,10 @@ namespace TaskScheduler
                     objTrigger.StartBoundary = DateTime.Now.AddMinutes(30).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
 
                 }
+                else
+                {
+                    objTrigger.StartBoundary = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+                }
             }
             catch (Exception ex)
             {
