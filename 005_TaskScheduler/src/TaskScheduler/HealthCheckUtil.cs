@@ -74,7 +74,7 @@ namespace TaskScheduler
                 if (File.Exists(sFolderPath + sFileName))
                 {
                     uint sSize = 0;
-                    sSize = GetPrivateProfileString(section, sKey, "", sMachineID, MAX_PATH_LEN, sFolderPath + sFileName);
+                    sSize = GetPrivateProfileString(section, sKey, "", sMachineID, (uint)sMachineID.Capacity, sFolderPath + sFileName);
                     outData = sMachineID.ToString();
                     outData.Substring(0, (int)sSize);
 
