@@ -609,9 +609,10 @@ namespace BrimeRel
                         {
                             bitLockedVol = true;
                             objUtil.Write_Trace(drivename[0] + " is a bit locked drive,  skipping backup for this  drive of disk " + disknumbers);
-                            // Recorded even though the volume is skipped, so the next partition's
-                            // disk-change test compares against this disk.
-                            tempdiskindex = disknumbers;
+                            // Recorded only while no Disk element is open, so an open element keeps
+                            // its own disk number for the next partition's disk-change test.
+                            if (disk == null)
+                                tempdiskindex = disknumbers;
 
                             // A locked boot volume stops the whole scan. isOsDriveLocked is set
                             // and an empty string is returned at once, discarding volumes already
