@@ -242,7 +242,7 @@ namespace BrimeRel
                             // For Hyper-V the first line may hold the set number and set name
                             // joined by a backspace character. When both parts are present they
                             // replace the values parsed above.
-                            string[] strLogName = sRegex[0].Split(new char[] { '\b' }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] strLogName = sRegex[0].TrimEnd(new char[] { '\r', '\n' }).Split(new char[] { '\b' }, StringSplitOptions.RemoveEmptyEntries);
                             if (strLogName.Length > 1)
                             {
                                 strSetNo = strLogName[0];
