@@ -146,7 +146,10 @@ namespace BrimeRel
                 {
                     source = arrCmdParams[0].TrimEnd('\r', '\n');
                     jobId = arrCmdParams[1].TrimEnd('\r', '\n');
-                    ExchName = arrCmdParams[2].TrimEnd('\r', '\n');
+                    if (arrCmdParams.Length >= 3)
+                    {
+                        ExchName = arrCmdParams[2].TrimEnd('\r', '\n');
+                    }
 
                     if (arrCmdParams.Length >= 4)
                     {
