@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -497,6 +498,7 @@ namespace BrimeRel
                     objUtil.WriteUserProfile(backuppath + "\\" + sDomainName + "\\" + sMailboxDir + "\\", "backup.ini", "Backup", "Success", string.Empty);
 
                     password = pwd;
+                    bsuccess = false;
                     // The backup runs on its own thread so that this thread can report progress
                     // and check for cancel every 2 seconds. bsuccess is set from inside the lambda
                     // and is read only after the wait loop ends.
@@ -703,7 +705,7 @@ namespace BrimeRel
                     progressXml = "<item desc=\"" + "Office365 backup" + "\" fname=\""
                                                         + "NoName" + "\" totpers=\"" + progressValue
                                                         + "\" telapse=\"" + elapsedTime + "\" tleft=\"" + estimatedTime +
-                                                        "\"completedfiles=\"" + Convert.ToString(backedupMailBoxes)
+                                                        "\" completedfiles=\"" + Convert.ToString(backedupMailBoxes)
                                                         + "\" remainingfiles=\"" + Convert.ToString(totalMailBoxes) + "\"/>";
 
                     // The message body is the numeric progress type followed by "::" and the XML
@@ -807,7 +809,7 @@ namespace BrimeRel
                         string temp = winOsVersion.Substring(0, winOsVersion.LastIndexOf('.'));
                         try
                         {
-                            oSVersion = Convert.ToDouble(temp);
+                            oSVersion = Convert.ToDouble(temp, CultureInfo.InvariantCulture);
                         }
                         catch (Exception ex)
                         {
@@ -816,7 +818,7 @@ namespace BrimeRel
                             // version such as "6.1.7601.1" therefore still yields "6.1".
                             int ind = winOsVersion.IndexOf('.', winOsVersion.IndexOf('.') + 1);
                             temp = winOsVersion.Substring(0, ind);
-                            oSVersion = Convert.ToDouble(temp);
+                            oSVersion = Convert.ToDouble(temp, CultureInfo.InvariantCulture);
                         }
                     }
                     string OSBuildNumber = (string)osObject.Properties["BuildNumber"].Value;
