@@ -175,7 +175,7 @@ namespace BrimeRel
             }
             catch (Exception Ex)
             {
-                throw;
+                new Utility.Util(localPath, ExePath).Write_Trace("Error in CreateClient->" + Ex.ToString());
             }
         }
 
