@@ -94,9 +94,9 @@ namespace BrimeRel.RemoteManage
 
                 #endregion
 
-                // Built before sProfileUser is set below, so it receives the struct's default
-                // profile value.
-                objUtil = new Utility.Util(APPPATH, EXEPATH, objSP.sProfileUser);
+                // Built with the requested profile name, the same value sProfileUser takes
+                // below.
+                objUtil = new Utility.Util(APPPATH, EXEPATH, requestdetails.ProfileName);
 
                 //Term_Aborttype = 3 if overlapping found
                 if (Utility.Util.IsBackupRunning(requestdetails.Username))
