@@ -94,8 +94,8 @@ namespace BrimeRel.RemoteManage
                         case "restore":
                         case "lrestore":
                             {
-                                returnmsg = "<item cmd=\"ok\"/>";
                                 this.ParseRestoresetData(requestdetails, strcmd.ToLowerInvariant() == "lrestore", IsWebsock);
+                                returnmsg = "<item cmd=\"ok\"/>";
                                 TCPIP.Instance.SendMessage(new RemoteManageRestoreCommand(requestdetails.username, requestdetails.profilename, true, "restorecmd") { ProfileName = requestdetails.profilename, IsProfileSpecific = true });
                                 break;
                             }
@@ -164,8 +164,8 @@ namespace BrimeRel.RemoteManage
                     case RemoteManagement.RemoteManageUtil.ChannelType.Restore_Run:
                     case RemoteManagement.RemoteManageUtil.ChannelType.LocalRestore:
                         {
-                            returnmsg = "success";
                             this.ParseRestoresetData(requestdetails, requestdetails.channeltype == RemoteManagement.RemoteManageUtil.ChannelType.LocalRestore, true);
+                            returnmsg = "success";
                             TCPIP.Instance.SendMessage(new RemoteManageRestoreCommand(requestdetails.username, requestdetails.profilename, true, "restorecmd") { ProfileName = requestdetails.profilename, IsProfileSpecific = true });
                             break;
                         }
@@ -404,7 +404,11 @@ namespace BrimeRel.RemoteManage
                );
                 thread.Start();
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("RM restore error: " + ex.Message);
+                throw;
+            }
         }
     }
 }
