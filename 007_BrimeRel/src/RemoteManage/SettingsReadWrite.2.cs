@@ -352,10 +352,10 @@ namespace BrimeRel.RemoteManage
                 string allSettingsLockStatus = util.GetRemoteManageLockSettings(username);
                 foreach (KeyValuePair<string, string> entry in SettingsMap)
                 {
-                    // This is a plain substring test. "cmb_cdp" also matches text that only
-                    // contains "cmb_cdpDelay", so the value is then looked up by the exact prefix
-                    // cmb_cdp=".
-                    if (data.Contains(entry.Key))
+                    // This tests for the exact prefix key=", the same prefix the value is then
+                    // looked up by, so "cmb_cdp" does not match text that only contains
+                    // "cmb_cdpDelay".
+                    if (data.Contains(entry.Key + "=\""))
                     {
                         String settingsval = entry.Key;
                         String realsettingsval = SettingsMap[settingsval];
