@@ -327,11 +327,10 @@ namespace BrimeRel.RemoteManage
 
                 foreach (KeyValuePair<string, string> kvp in SettingsMap)
                 {
-                    // This is a plain substring test. A key that is a prefix of another, such as
-                    // chk_cdp and chk_cdpDelay, counts as present when only the longer one
-                    // appears. The written value is then whatever GetAttributeValue returns for
-                    // key="".
-                    if (data.Contains(kvp.Key))
+                    // This is a plain substring test on the key followed by =". A key that is a
+                    // prefix of another, such as chk_cdp and chk_cdpDelay, does not count as
+                    // present when only the longer one appears.
+                    if (data.Contains(kvp.Key + "=\""))
                     {
                         string key = kvp.Key;
                         string value = SettingsMap[key];
