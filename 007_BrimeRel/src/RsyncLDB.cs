@@ -37,6 +37,7 @@ namespace BrimeRel
                 {
                     MonitorLDBRecreation();
                 });
+                tRsyncLDB.IsBackground = true;
                 tRsyncLDB.Start();
 
             }
@@ -54,13 +55,20 @@ namespace BrimeRel
             IDComponent.Utility.RSyncLDB.UtilLDB obj = new IDComponent.Utility.RSyncLDB.UtilLDB(APPPATH, EXEPATH);
             // Runs once before the loop so the first restore check already sees the reset entries.
             ResetLDBCreation(obj);
-            // No exit condition and no catch here; an exception from AutoRsyncLDBRestore ends this
-            // thread and monitoring stops.
+            // No exit condition; an exception from AutoRsyncLDBRestore is traced and the loop
+            // continues.
             while (true)
             {
                 // Sleeping first means the first restore check happens 10 seconds after start.
                 System.Threading.Thread.Sleep(10000);
-                obj.AutoRsyncLDBRestore(GUID);
+                try
+                {
+                    obj.AutoRsyncLDBRestore(GUID);
+                }
+                catch (System.Exception ex)
+                {
+                    objUtil.Write_Trace("ERROR MonitorLDBRecreation:" + ex.ToString());
+                }
             }
         }
 
