@@ -305,6 +305,8 @@ namespace Client.ClientEVSOperations
             catch (Exception execp)
             {
                 objUtil.Write_UITrace("Error in ExecuteThread.ThreadMethod: " + execp.Message.ToString());
+                THREAD_ENGINE_ERROR = true;
+                THREAD_ENGINE_COMPLETE = true;
 
             }
         }
@@ -474,6 +476,8 @@ namespace Client.ClientEVSOperations
             catch (Exception execp)
             {
                 objUtil.Write_UITrace("Error in ExecuteThread.BackupThread: " + execp.Message.ToString());
+                THREAD_ENGINE_ERROR = true;
+                THREAD_ENGINE_COMPLETE = true;
             }
 
         }
