@@ -71,6 +71,7 @@ namespace Client.ClientEVSOperations
                 // completion and return at once.
                 this.THREAD_ENGINE_COMPLETE = false;
                 this.THREAD_ENGINE_ERROR = false;
+                this.sEVSErrors = string.Empty;
                 EVSGlobals EVSGlobal = new EVSGlobals();
                 switch (objEngine.OpType)
                 {
@@ -228,6 +229,8 @@ namespace Client.ClientEVSOperations
             catch (Exception ex)
             {
                 this.objUtil.Write_UITrace("Error in ExecuteThread.ThreadMethod: " + ex.Message.ToString());
+                this.THREAD_ENGINE_ERROR = true;
+                this.THREAD_ENGINE_COMPLETE = true;
             }
 
         }
@@ -379,6 +382,8 @@ namespace Client.ClientEVSOperations
             catch (Exception ex)
             {
                 this.objUtil.Write_UITrace("Error in ExecuteThread.BackupThread: " + ex.Message.ToString());
+                this.THREAD_ENGINE_ERROR = true;
+                this.THREAD_ENGINE_COMPLETE = true;
             }
 
         }
