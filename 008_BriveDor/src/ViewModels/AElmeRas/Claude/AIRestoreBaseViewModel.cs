@@ -309,6 +309,11 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
             {
                 return;
             }
+            if (RestoreDeviceList == null)
+            {
+                thisPC = languageThisPc;
+                return;
+            }
             foreach (var item in RestoreDeviceList.Where(d => d.NickName.Contains(thisPC)).ToList())
             {
                 int index = RestoreDeviceList.IndexOf(item);
@@ -620,7 +625,11 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
         {
             // Only one profile listing runs at a time. The flag is cleared in
             // Authlist_AuthlistCompleted.
-            if (isAuthlistInProgress) return;
+            if (isAuthlistInProgress)
+            {
+                authListPending = true;
+                return;
+            }
             if (SelectedMachine == null) return;
             try
             {
@@ -698,6 +707,12 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
         {
             SetLoading(false);
             isAuthlistInProgress = false;
+            if (authListPending && isScreenVisible)
+            {
+                authListPending = false;
+                GetAuthList();
+                return;
+            }
             if (RestoreProfiles.Count > 0)
             {
                 // Selecting the first profile also starts its size calculation through the
@@ -887,6 +902,8 @@ namespace BriveDor.ViewModels.AElmeRas.Claude
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in RestoreGridViewModel.DeleteProfile: " + ex.Message.ToString());
+                ViewModelService.Instance.IsRestoreDeleteInProgress = false;
+                SetLoading(false);
             }
         }
 
