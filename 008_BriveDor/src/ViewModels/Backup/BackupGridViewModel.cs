@@ -745,7 +745,7 @@ namespace BriveDor.ViewModels.Backup
 
                     // A due time of 0 runs the timer callback at once and then every 30 seconds.
                     // Each stats message restarts that cycle.
-                    backupsetTimer.Change(0, 30000);
+                    backupsetTimer?.Change(0, 30000);
                     // Only TCP updates recheck every path on disk first. Calls made with false
                     // skip straight to applying the stats.
                     if (isTCPUpdate) UpdatePathCollection();
