@@ -160,11 +160,11 @@ namespace BriveDor.ViewModels.Backup
             {
                 if (IsLocalBackupSet)
                 {
-                    RaisePropertyChanged(LocalBackupDestination);
+                    RaisePropertyChanged("LocalBackupDestination");
                 }
                 else if (IsExpressBackupSet)
                 {
-                    RaisePropertyChanged(ExpressBackupDestination);
+                    RaisePropertyChanged("ExpressBackupDestination");
                 }
             }
             catch (Exception ex)
