@@ -323,8 +323,10 @@ namespace BriveDor.ViewModels.FolderSelection
                 return;
 
             }
-            catch
+            catch (Exception ex)
             {
+                ar.IsSuccess = false;
+                ObjUtil.Write_UITrace("Error in SyncBrowserViewModel.GetAuthList " + ex.ToString());
                 return;
             }
             finally
