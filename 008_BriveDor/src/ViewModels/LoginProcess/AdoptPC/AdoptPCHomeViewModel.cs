@@ -142,6 +142,7 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
         private BucketCreationError CreateNewLocation(string name)
         {
             BucketCreationError error = BucketCreationError.Success;
+            bool created = false;
             try
             {
                 BucketManagement objBM = new BucketManagement(Environment.UserName);
@@ -150,6 +151,7 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
 
                 if (objBM.CreateNewBucket_API(GlobalOp.sUsername, name, sos, GlobalOp.sprofilename, out objBI, out error))
                 {
+                    created = true;
                     // The stored name and the nickname sent over TCP are the trimmed, upper-cased
                     // form, only after the bucket call reports success.
                     ObjUtil.SetCompName(GlobalOp.sUsername, name.Trim().ToUpperInvariant(), false);
@@ -165,6 +167,8 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in AdoptPCHomeViewModel.CreateNewLocation " + ex.Message.ToString());
+                if (!created && error == BucketCreationError.Success)
+                    error = BucketCreationError.CreateBucketFailed;
             }
             return error;
         }
