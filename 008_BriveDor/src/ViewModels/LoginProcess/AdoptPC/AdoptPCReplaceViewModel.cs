@@ -174,9 +174,8 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
             }
         }
         /// <summary>
-        /// Asks the server to take over the chosen device for this computer. Returns None if an
-        /// exception is caught before the call sets an error, so a local failure is reported as
-        /// success.
+        /// Asks the server to take over the chosen device for this computer. Returns OperationFailed
+        /// if an exception is caught, so a local failure is reported as an error.
         /// </summary>
         private BucketCreationError AdoptPCLocation(BucketInfo bucketInfo, out BucketInfo bucketInfoResponse)
         {
@@ -191,6 +190,7 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in AdoptPCReplaceViewModel.AdoptPCLocation " + ex.Message.ToString());
+                bucketError = BucketCreationError.OperationFailed;
             }
             return bucketError;
         }
