@@ -4,6 +4,7 @@ using IDComponent.Utility;
 using IDUserControlLib.ViewModels.Commands;
 using IxteZo.AdoptPC;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using BriveDor.ViewModels.BaseViewModels;
 
@@ -158,7 +159,7 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
                             OS = Util.GetOperatingSystem(),
                             CreationTime = device.BucketCreationTime,
                             IPAddress = device.IpAddress,
-                            Location = device.Location.Split(new string[] { ">>>" }, StringSplitOptions.RemoveEmptyEntries)[0],
+                            Location = device.Location.Split(new string[] { ">>>" }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? string.Empty,
                             UID = device.UID
                         };
                     // The pull-data screen is offered only when the location is known, is not "na"
@@ -215,8 +216,8 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
         }
 
         /// <summary>
-        /// Same server adoption call as the replace screen. A caught exception returns None, which
-        /// is reported as success.
+        /// Same server adoption call as the replace screen. A caught exception returns
+        /// OperationFailed.
         /// </summary>
         private BucketCreationError AdoptPCLocation(BucketInfo bucketInfo, out BucketInfo bucketInfoResponse)
         {
@@ -231,6 +232,7 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in AdoptPCViewModel.AdoptPCLocation " + ex.Message.ToString());
+                bucketError = BucketCreationError.OperationFailed;
             }
             return bucketError;
         }
