@@ -58,6 +58,7 @@ namespace BriveDor.ViewModels.LoginProcess
         string outResponse = string.Empty;
         string strServer = string.Empty;
         private bool skipMultiAccountCheck = false;
+        private string previousUserName = string.Empty;
 
         #endregion
         
@@ -853,6 +854,14 @@ namespace BriveDor.ViewModels.LoginProcess
                             return;
                         }
                     }
+                    else
+                    {
+                        if (LoginErrorMessageReceived != null)
+                        {
+                            LoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
+                        }
+                        return;
+                    }
                 }
                 else
                 {
@@ -1023,6 +1032,8 @@ namespace BriveDor.ViewModels.LoginProcess
                 objUtil.WriteUserServerProfile("KEYSTATUS", "SET", userName.Trim());
                 objUtil.WriteUserServerProfile("KEYTYPE", keyType, userName.Trim());
 
+                previousUserName = string.Empty;
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref previousUserName);
                 objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", userName);
                 objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", userName);
 
@@ -1075,7 +1086,7 @@ namespace BriveDor.ViewModels.LoginProcess
             string username1 = string.Empty;
             try
             {
-                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref username1);
+                username1 = previousUserName;
 
                 if (UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.BackupWin)
                 {
