@@ -43,6 +43,7 @@ namespace BriveDor.ViewModels.LoginProcess
         private Util objUtil;
         private DateTime currentTime;
         private bool skipMultiAccountCheck;
+        private string previousUserName = string.Empty;
 
         /// <summary>
         /// Class constructor. Initializes components and sets the values of required variables.
@@ -823,7 +824,10 @@ namespace BriveDor.ViewModels.LoginProcess
                                 bReturn = objAuth.Cont_login(userName.Trim(), password, IsProxyRequired, ref strErrMsg, ref objSyncLoginOutData, "AppLogin", false);
 
                             }
-                            bReturn = true;
+                            else
+                            {
+                                bReturn = true;
+                            }
                         }
                         else
                         {
@@ -833,6 +837,11 @@ namespace BriveDor.ViewModels.LoginProcess
                             LoginErrorMessageReceived(szMsg);
                             return;
                         }
+                    }
+                    else
+                    {
+                        LoginErrorMessageReceived?.Invoke(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
+                        return;
                     }
                 }
                 else
@@ -981,6 +990,9 @@ namespace BriveDor.ViewModels.LoginProcess
                 objUtil.WriteUserServerProfile("KEYSTATUS", "SET", userName.Trim());
                 objUtil.WriteUserServerProfile("KEYTYPE", keyType, userName.Trim());
 
+                previousUserName = string.Empty;
+                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref previousUserName);
+
                 objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", userName);
                 objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", userName);
                 objUtil.WriteFile(AppPath + IBCOMMON + "\\" + userName.Trim() + "\\", userName.Trim() + ".txt", IDComponent.Utility.Util.EncryptPwd(password), Encoding.Unicode, false);
@@ -1034,14 +1046,14 @@ namespace BriveDor.ViewModels.LoginProcess
 
             try
             {
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref strPreviousUserName);
+                strPreviousUserName = previousUserName;
 
                 if (Client.Utility.UserDetails.IDRIVEAPPLICATION == (int)Client.Utility.IDRIVEAPP.BRIVEDOR)
                 {
                     #region key setting
                     if (!string.IsNullOrEmpty(PrivateKey))
                     {
-                        string privateKey = PrivateKey.Equals("DEFAULT", StringComparison.CurrentCultureIgnoreCase) ? Sync.ConfigurationValue.Default.ToString() : PrivateKey;
+                        string privateKey = (PrivateKey.Equals("DEFAULT", StringComparison.CurrentCultureIgnoreCase) || PrivateKey.Equals("DEFAULTACCOUNT", StringComparison.CurrentCultureIgnoreCase)) ? Sync.ConfigurationValue.Default.ToString() : PrivateKey;
                         string confPath = Sync.PathEngine.GetSyncConfigFullFilePath(Username);
                         if (string.IsNullOrEmpty(confPath))
                         {
