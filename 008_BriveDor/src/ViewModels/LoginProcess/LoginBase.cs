@@ -892,6 +892,7 @@ namespace BriveDor.ViewModels.LoginProcess
                     {
                         message = "4";
                         LoginErrorMessageReceived(message);
+                        return;
                     }
                     else
                     {
