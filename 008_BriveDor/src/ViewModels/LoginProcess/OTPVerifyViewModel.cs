@@ -182,6 +182,11 @@ namespace BriveDor.ViewModels.LoginProcess
         {
             isResendAsMail = true;
             IsMobileIdRequested = false;
+            if (IsBarCodeIdRequested)
+            {
+                IsBarCodeIdRequested = false;
+                dispatcher.Tick += Dispatcher_Tick;
+            }
             ResendLinkCommand(null);
             IsMailIdRequested = true;
         }
