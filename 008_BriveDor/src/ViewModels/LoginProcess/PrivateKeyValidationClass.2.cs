@@ -150,7 +150,7 @@ namespace BriveDor.ViewModels.LoginProcess
             {
                 objUtil.Write_UITrace("Error in PrivateKeyValidationClass.AssignPrivateKey: " + ex.Message.ToString());
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -264,6 +264,8 @@ namespace BriveDor.ViewModels.LoginProcess
                     string quotaServer = string.Empty, quotaServerIp = "";
                     objUtil.ReadServerProfile(ServPath.sLogPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref quotaServer);
                     objUtil.ReadServerProfile(ServPath.sLogPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref quotaServerIp);
+                    if (!string.IsNullOrEmpty(dataCenter) && dataCenter.ToUpper().ToString() == "PRIVATECLOUD")
+                        quotaServer = server;
                     httpconnectobj.ExecutePostWithIP(quotaServer, quotaServerIp, resource, postData, isSecure, "POST", out serverresponse, "application/x-www-form-urlencoded");
 
                     string msg;
