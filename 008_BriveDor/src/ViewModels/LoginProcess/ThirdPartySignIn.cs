@@ -173,13 +173,13 @@ namespace BriveDor.ViewModels.LoginProcess
                             default:
                                 break;
                         }
-                        objUtil.Write_UITrace("[" + this.thirdPartyType.ToString() + "] ThirdPartySignIn.SetUserDetails call after assigning private key for account");
-                        SetUserDetails(true);
-                        RaiseLoginSuccessEvent(UserName, Password, status, true);
-                        // Clears a pending web-unlink flag once the third-party login completes.
-                        if (isEmailWebUnLinked == "1")
-                            objUtil.WriteUserProfile(ViewModels.Utility.CurrentUserData.AppPath + IBCOMMON + "\\" + ViewModels.Utility.CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "WebUnlink", "0");
                     }
+                    objUtil.Write_UITrace("[" + this.thirdPartyType.ToString() + "] ThirdPartySignIn.SetUserDetails call after assigning private key for account");
+                    SetUserDetails(true);
+                    RaiseLoginSuccessEvent(UserName, Password, status, true);
+                    // Clears a pending web-unlink flag once the third-party login completes.
+                    if (isEmailWebUnLinked == "1")
+                        objUtil.WriteUserProfile(ViewModels.Utility.CurrentUserData.AppPath + IBCOMMON + "\\" + ViewModels.Utility.CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "WebUnlink", "0");
                 }
             }
             catch (Exception ex)
@@ -277,7 +277,7 @@ namespace BriveDor.ViewModels.LoginProcess
                             }
                             else
                             {
-                                objHttps.ExecutePost(strServer, @"", postBody, false, "POST", out outResponse, "application/json");
+                                objHttps.ExecutePost(strServer, @"", postBody, bProxy, "POST", out outResponse, "application/json");
                                 if (IsLoginSuccess(outResponse, out tempUserName, out tempPass))
                                 {
                                     objUtil.Write_UITrace("[" + this.thirdPartyType.ToString() + "] ThirdPartySignIn Login Success");
@@ -290,7 +290,7 @@ namespace BriveDor.ViewModels.LoginProcess
                             {
                                 // Errors while deleting the token are only traced, so they cannot
                                 // change the sign-in result.
-                                objHttps.ExecutePost(strServer, @"", sPostDelToken, false, "POST", out outDeleteTokenResponse, "application/json");
+                                objHttps.ExecutePost(strServer, @"", sPostDelToken, bProxy, "POST", out outDeleteTokenResponse, "application/json");
                                 objUtil.Write_UITrace("[" + this.thirdPartyType.ToString() + "] ThirdPartySignIn token Delete: " + outDeleteTokenResponse);
                             }
                             catch (Exception ex)
