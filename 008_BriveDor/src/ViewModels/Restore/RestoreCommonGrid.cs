@@ -548,6 +548,21 @@ namespace BriveDor.ViewModels.Restore {
             IsVersionVisible = false;
             object ob = new object();
             CloseVersionViewCOmmandExecute(ob);
+            try {
+                if(RestoreViewModelService.Instance.RestoreVM.restoreType == AuthListType.SnaphotTreeview) {
+                    RestoreViewModelService.Instance.RestoreVM.RestoreTreeVM.IsCircularProgressVisible = false;
+                    RestoreViewModelService.Instance.RestoreVM.RestoreTreeVM.IsTreeLoading = false;
+                } else {
+                    RestoreViewModelService.Instance.RestoreVM.RestoreOnlineTreeVM.IsCircularProgressVisible = false;
+                    RestoreViewModelService.Instance.RestoreVM.RestoreOnlineTreeVM.IsTreeLoading = false;
+                }
+                if(ViewModelService.Instance.authlistType == AuthListType.TrashTreeview && !UtilDedup.Instance.IsDedupServer) {
+                    RestoreViewModelService.Instance.RestoreVM.RestoreTreeVM.IsTreeLoading = false;
+                }
+            } catch(Exception ex) {
+                ObjUtil.Write_Trace("RestoreCommonGrid.RestoreCommonGrid_VersionLoadCompletedWitherror " + ex.Message.ToString());
+            }
+            SetRestoreGridVisible();
         }
 
         /// <summary>
@@ -695,6 +710,8 @@ namespace BriveDor.ViewModels.Restore {
                             _Version = null;
                             ViewModelService.Instance.IsRestoreInProgress = false;
                             ObjUtil.Write_UITrace("Error in RestoreCommonGrid.RestoreNow: " + ex.Message.ToString());
+                            RestoreViewModelService.Instance.RestoreVM.IsRestoreGridEnabled = true;
+                            SetRestoreGridVisible();
                         }
                     } else {
                         SetProgressBarGridVisible();
