@@ -110,7 +110,6 @@ namespace BriveDor.ViewModels.Restore
             // A name made only of whitespace is ignored before any state changes.
             if (string.IsNullOrEmpty(ContextMenuNonDedupRenameText.Trim()))
                 return;
-            IsTreeLoading = true;
             IsContextMenuOpen = false;
             EVSGlobals objData = new EVSGlobals();
             GlobalOperation objOper = new GlobalOperation();
@@ -180,6 +179,7 @@ namespace BriveDor.ViewModels.Restore
                         // The node to rename is taken from the online tree's selection, not from
                         // this grid's tree.
                         TreeNode AuthListnode = treeLists.SelectedNode;
+                        IsTreeLoading = true;
                          await Task.Run(() =>
                         {
                             Noderename.cont_Rename(AuthListnode);
@@ -350,7 +350,7 @@ namespace BriveDor.ViewModels.Restore
 
                 IsTreeLoading = false;
             }
-            catch (Exception ex) { ObjUtil.Write_UITrace("Error in RestoreGridViewModel.CalculateFolderSize: " + ex.Message.ToString()); }
+            catch (Exception ex) { IsTreeLoading = false; ObjUtil.Write_UITrace("Error in RestoreGridViewModel.CalculateFolderSize: " + ex.Message.ToString()); }
         }
         public void RefreshCommandExecute(object obj)
         {
@@ -395,7 +395,7 @@ namespace BriveDor.ViewModels.Restore
                     // this replace the root shows up as "\" rather than "/".
                     checkedItems = RestoreViewModelService.Instance.RestoreVM.RestoreExpressTreeVM._treeList.CheckedNodes.Select(x => x.Tag.FullPath.Replace('/', '\\'))
                .ToList();
-                    checkedItems = checkedItems.Where(x => !x.Equals("/")).Distinct().ToList();
+                    checkedItems = checkedItems.Where(x => !x.Equals("/") && !x.Equals("\\")).Distinct().ToList();
                     // A lone root selection is returned as an empty list, so the whole tree is
                     // never sent for deletion.
                     if (checkedItems.Count == 1 && checkedItems[0] == "\\")
@@ -462,10 +462,11 @@ namespace BriveDor.ViewModels.Restore
                 // The sort must come first: a parent sorts before its own descendants, so
                 // lstfolders[0] is never inside another remaining path.
                 lstfolders.Sort(StringComparer.InvariantCultureIgnoreCase);
-                Allitems.Add(lstfolders[0]);
+                string topFolder = lstfolders[0];
+                Allitems.Add(topFolder);
                 // The prefix test also removes lstfolders[0] itself, so the list always shrinks
                 // and the recursion ends.
-                lstfolders.RemoveAll(u => u.StartsWith(lstfolders[0]));
+                lstfolders.RemoveAll(u => u == topFolder || u.StartsWith(topFolder.TrimEnd('/', '\\') + "/") || u.StartsWith(topFolder.TrimEnd('/', '\\') + "\\"));
                 if (lstfolders.Count >= 1)
                 {
                     RemoveSubFoders(Allitems, lstfolders);
