@@ -140,7 +140,6 @@ namespace BriveDor.ViewModels.Restore
                 return;
             }
 
-            IsTreeLoading = true;
             IsContextMenuOpen = false;
             EVSGlobals obj = new EVSGlobals();
             GlobalOperation ops = new GlobalOperation();
@@ -192,14 +191,15 @@ namespace BriveDor.ViewModels.Restore
                             }
                         }
 
+                        IsTreeLoading = true;
                         EVSRename Noderename;
                         Noderename = new EVSRename(ref _treeList, ContextMenuNonDedupRenameText.Trim(),(RestoreType == AuthListType.LocalTreeview));
                         System.Windows.Forms.Application.DoEvents();
                         TreeList objTree = RestoreViewModelService.Instance.RestoreVM.RestoreOnlineTreeVM._treeList;
-                        var nodeSelected = objTree.SelectedNode;
+                        var nodeSelected = selectedTreeNode;
 
-                        // The rename runs off the UI thread against the node selected in the
-                        // online tree view model, not necessarily this view's own selection.
+                        // The rename runs off the UI thread against the node selected in this
+                        // view.
                         await Task.Run(() =>
                         {
                             Noderename.cont_Rename(nodeSelected);
@@ -375,6 +375,7 @@ namespace BriveDor.ViewModels.Restore
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in RestoreGridViewModel.CalculateFolderSize: " + ex.Message.ToString());
+                IsTreeLoading = false;
             }
         }
         #endregion
@@ -433,7 +434,7 @@ namespace BriveDor.ViewModels.Restore
                 {
                     lstBkSetData = (from x in RestoreViewModelService.Instance.RestoreVM.RestoreExpressTreeVM._treeList.CheckedNodes
                                     select x.Tag.FullPath.Replace('/', '\\') into z
-                                    where !z.Equals(@"/")
+                                    where !z.Equals(@"\")
                                     select z).Distinct().ToList();
 
                     lstBkSetData = lstBkSetData.Where(x => !x.Equals("/")).Distinct().ToList();
