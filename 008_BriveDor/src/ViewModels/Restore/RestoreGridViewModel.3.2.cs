@@ -167,11 +167,11 @@ namespace BriveDor.ViewModels.Restore
                             IsNonDedupRenameToVisible = true;
                         }
                     }
-                    // The case-insensitive "backup_nightly" check runs last, so it overrides the
+                    // The case-insensitive "backup_nightly" check runs last, and it keeps the
                     // product-type rule above for non-dedup servers outside the local trees.
                     if (currentSelectedNodeDetails.Name.ToLowerInvariant().IndexOf("backup_nightly", 0) == -1)
                     {
-                        if (!UtilDedup.Instance.IsDedupServer && RestoreType != AuthListType.WimlibLocalTreeview && RestoreType != AuthListType.LocalTreeview)
+                        if (!UtilDedup.Instance.IsDedupServer && RestoreType != AuthListType.WimlibLocalTreeview && RestoreType != AuthListType.LocalTreeview && UserDetails.IDRIVEAPPLICATION != (int)BriveDor.ViewModels.Models.Enums.ProductType.ElmeRaWin && UserDetails.IDRIVEAPPLICATION != (int)BriveDor.ViewModels.Models.Enums.ProductType.IVaultWin)
                             IsNonDedupRenameToVisible = true;
                     }
                     else
