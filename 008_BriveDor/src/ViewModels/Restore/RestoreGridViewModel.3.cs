@@ -169,7 +169,8 @@ namespace BriveDor.ViewModels.Restore
                     if (SelectedItem.Name.ToLowerInvariant().IndexOf("backup_nightly", 0) == -1)
                     {
                         if (!(UtilDedup.Instance.IsDedupServer) &&
-                            RestoreType != AuthListType.WimlibLocalTreeview && RestoreType != AuthListType.LocalTreeview)
+                            RestoreType != AuthListType.WimlibLocalTreeview && RestoreType != AuthListType.LocalTreeview
+                            && UserDetails.IDRIVEAPPLICATION != (int)Application.TalviVel && UserDetails.IDRIVEAPPLICATION != (int)Application.DriveImage)
                         {
                             IsNonDedupRenameToVisible = true;
                         }
@@ -229,9 +230,9 @@ namespace BriveDor.ViewModels.Restore
                             IsNonDedupRestoreVersionsVisible = !(UtilDedup.Instance.IsDedupServer);
                         }
                     }
-                    // This overwrites the rename choice made above from the folder name. On a
-                    // non-dedup server outside local trees and optimized trash, rename ends up
-                    // true here.
+                    // This can overwrite the rename choice made above from the folder name. On a
+                    // non-dedup server outside local trees and optimized trash, rename follows
+                    // the folder-name choice here.
                     if(ViewModelService.Instance.authlistType == AuthListType.LocalTreeview 
                         || ViewModelService.Instance.authlistType == AuthListType.WimlibLocalTreeview)
                     {
@@ -247,7 +248,7 @@ namespace BriveDor.ViewModels.Restore
                         }
                         else
                         {
-                            IsNonDedupRenameToVisible = true;
+                            IsNonDedupRenameToVisible = SelectedItem.Name != "My account" && SelectedItem.Name != "My Device" && SelectedItem.Name.ToLowerInvariant() != "encrypted_data" && SelectedItem.Name.ToLowerInvariant().IndexOf("backup_nightly", 0) == -1;
                         }
                     }
                     else
