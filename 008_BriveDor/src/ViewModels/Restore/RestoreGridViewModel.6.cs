@@ -359,10 +359,8 @@ namespace BriveDor.ViewModels.Restore
 
                         foreach (string checkedItem in selectedItems)
                         {
-                            // Checked tree nodes are split by whether the path has an extension,
-                            // so a folder named with a dot is sent as a file and an extensionless
-                            // file as a folder.
-                            if (!Path.HasExtension(checkedItem))
+                            // Checked tree nodes are split by the resource type of their node.
+                            if (!_treeList.CheckedNodes.Any(n => n.Tag.FullPath == checkedItem && n.Tag.ResType.Equals(TreeDetails.ResourceType.File)))
                             {
                                 lstFolders.Add(checkedItem);
                             }
@@ -558,6 +556,8 @@ namespace BriveDor.ViewModels.Restore
             }
             catch (Exception ex)
             {
+                ViewModelService.Instance.IsRestoreDeleteInProgress = false;
+                RestoreViewModelService.Instance.RestoreVM.IsRestoreOptionEnabled = true;
                 ObjUtil.Write_UITrace("Error in RestoreGridViewModel.HeaderGrid_IsRestoreDeleteSelectedEvent: " + ex.Message.ToString());
             }
         }
@@ -605,6 +605,11 @@ namespace BriveDor.ViewModels.Restore
                     if (string.IsNullOrEmpty(searctext))
                         searctext = ContextMenuSearchText;
                     ViewModelService.Instance.ContextMenuSearch(searctext, ContextMenuSearchPath);
+                }
+                else
+                {
+                    IsSearchInProgress = false;
+                    IsCircularProgressVisible = false;
                 }
             }
             catch (Exception ex)
