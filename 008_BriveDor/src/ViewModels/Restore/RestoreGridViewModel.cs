@@ -591,6 +591,8 @@ namespace BriveDor.ViewModels.Restore
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in RestoreGridViewModel.HeaderGrid_IsRestoreDeleteSelectedEvent: " + ex.Message.ToString());
+                ViewModelService.Instance.IsRestoreDeleteInProgress = false;
+                RestoreViewModelService.Instance.RestoreVM.IsRestoreOptionEnabled = true;
             }
         }
 
