@@ -223,6 +223,9 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in BrickExchangeControlViewModel.ExchangeBrickLevelBackupCommandExecute: " + ex.Message.ToString());
+                BrickExchangeBackupVM.IsCircularProgressVisible = false;
+                isBrickExchangeServerBackupTabChecked = false;
+                RaisePropertyChanged(nameof(IsBrickExchangeServerBackupTabChecked));
             }
         }
 
@@ -306,6 +309,8 @@ namespace BriveDor.ViewModels.ServerBackup.BrickExchange
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in BrickExchangeControlViewModel.ExchangeBrickLevelRestoreCommandExecute: " + ex.Message.ToString());
+                BrickExchangeRestoreVM.IsCircularProgressVisible = false;
+                MessageBox.Show(ex.Message);
             }
         }
         #endregion
