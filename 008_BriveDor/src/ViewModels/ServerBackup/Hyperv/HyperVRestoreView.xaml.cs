@@ -337,7 +337,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
 
             // Once you've got a valid path (or chosen HyperVManager mode),
             // you can proceed to the next step
-            if (IsHyperManagerRestoreSelected)
+            if (IsHyperManagerRestoreSelected || IsVirtualDiskRestoreSelected)
                 return true;
 
             return false;
@@ -761,6 +761,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                 parentWindow.IsEnabled = false;
                 _hypervPopupWindow = popupWindow;
                 popupWindow.ShowDialog();
+                parentWindow.IsEnabled = true;
             }
         }
         /// <summary>
