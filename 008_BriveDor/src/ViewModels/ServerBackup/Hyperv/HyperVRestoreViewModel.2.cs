@@ -74,6 +74,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                         // UNC "\\srv\share" becomes "\\srv\share\Sets\Backup".
                         strSourceVMFile = strUNCPath + strSourceVMFile.Substring(2);
                         ObjUtil.Write_Trace("HyperVRestore UNC Path - Old: " + strSourceVMFile);
+                        bool bAuthFailed = false;
 
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
@@ -92,6 +93,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             if (!(objNetworkAuth.DataContext as MapDriveAuthWindowViewModel).Result)
                             {
                                 ObjUtil.Write_Trace("result " + (objNetworkAuth.DataContext as MapDriveAuthWindowViewModel).Result);
+                                bAuthFailed = true;
                                 return;
                             }
                             // When the credential dialog returns a different UNC path, it replaces
@@ -99,6 +101,8 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             if (!string.IsNullOrEmpty((objNetworkAuth.DataContext as MapDriveAuthWindowViewModel).UNCPath) && (objNetworkAuth.DataContext as MapDriveAuthWindowViewModel).UNCPath != strUNCPath)
                                 strSourceVMFile = strSourceVMFile.Replace(strUNCPath, (objNetworkAuth.DataContext as MapDriveAuthWindowViewModel).UNCPath);
                         }));
+                        if (bAuthFailed)
+                            return;
                         ObjUtil.Write_Trace("HyperVRestore UNC Path: After update: " + strSourceVMFile);
                         strBackupDirPath = strSourceVMFile;
                     }
