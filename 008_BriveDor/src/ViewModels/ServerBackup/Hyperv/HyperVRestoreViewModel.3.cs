@@ -72,6 +72,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                 // "\\server\share\Backups".
                                 strSourceVMFile = strUNCPath + strSourceVMFile.Substring(2);
                                 ObjUtil.Write_Trace("HyperVRestore UNC Path - Old: " + strSourceVMFile);
+                                bool bMapDriveDeclined = false;
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow objMapDriveAuth = new IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow(sDestDriveLetter, strUNCPath, true);
@@ -91,9 +92,9 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                     {
                                         ObjUtil.Write_Trace("result " + objMapDriveResult.Result.ToString());
                                         // This return leaves only the dispatched action, not
-                                        // DoWork. If the drive dialog is declined, the restore
-                                        // goes on using strSourceVMFile as already built from
-                                        // strUNCPath.
+                                        // DoWork. The flag set here makes DoWork return after
+                                        // the dispatched action finishes.
+                                        bMapDriveDeclined = true;
                                         return;
                                     }
                                     // Replaces only the network prefix when the dialog returns a
@@ -104,6 +105,10 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                         strSourceVMFile = strSourceVMFile.Replace(strUNCPath, objMapDriveResult.UNCPath);
                                     }
                                 }));
+                                if (bMapDriveDeclined)
+                                {
+                                    return;
+                                }
                                 ObjUtil.Write_Trace("HyperVRestore UNC Path: After update: " + strSourceVMFile);
                                 strSourceVMFolder = strSourceVMFile;
                             }
@@ -228,7 +233,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             ObjUtil.Write_Trace("Restore ini file exists" + strSourceVMFolder + @"\" + vmBackupInfo.Name + @"\backup.ini");
                             try
                             {
-                                vmBackupInfo.VMID = ObjUtil.ReadIniFile(strSourceVMFolder + @"\" + IDComponent.Utility.Util.ConvertMachineNameForHyperVStatic(vmBackupInfo.Name) + @"\backup.ini", vmBackupInfo.Name, "GUID");
+                                vmBackupInfo.VMID = ObjUtil.ReadIniFile(strDestination + @"\" + IDComponent.Utility.Util.ConvertMachineNameForHyperVStatic(vmBackupInfo.Name) + @"\backup.ini", vmBackupInfo.Name, "GUID");
                             }
                             catch (Exception GUIDRerror)
                             {
