@@ -167,12 +167,12 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                         // restarts for each file. A value lower than the previous
                                         // poll is taken as the start of a new file, and the
                                         // earlier count is carried into totalFileSize.
-                                        totalFileSize = totalFileSize + previousfilesize + totalFileSize_tmp;
+                                        totalFileSize = totalFileSize + previousfilesize;
                                         previousfilesize = totalFileSize_tmp;
                                     }
                                     if (totalFileSize > 0)
                                     {
-                                        dwHyperCurrentRestoreSize = totalFileSize = dwHyperCurrentRestoreSize + totalFileSize + totalFileSize_tmp - previousfilesize;
+                                        dwHyperCurrentRestoreSize = dwHyperCurrentRestoreSize + totalFileSize + totalFileSize_tmp;
                                     }
                                     else
                                     {
