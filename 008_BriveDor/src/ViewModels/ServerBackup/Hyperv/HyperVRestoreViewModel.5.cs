@@ -88,6 +88,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     if (ViewModelService.Instance.IsRestoreInProgress)
                     {
                         BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizationString("MSG_POPUP_RST_UNABLE_RESTORE"), PopupType.INFORMATION_MESSAGE, WindowType.NON_MODAL);
+                        IsHyperVRestoreButtonEnabled = true;
                         return;
                     }
                     string msgSelectMachineHyp = string.Format(LocalizationUtility.GetLocalizationString("MSG_SEL_MACHINE_HYPERV_RESTORE"), Constants.HYPV_BKP_FOLDER);
@@ -99,12 +100,14 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                         if (!hyperVMList.Any())
                         {
                             BriveDorMessageBoxForm.Show(msgSelectMachineHyp, PopupType.INFORMATION_MESSAGE, WindowType.NON_MODAL);
+                            IsHyperVRestoreButtonEnabled = true;
                             return;
                         }
 
                         // Check for partial VM selection before proceeding
                         if (CheckForPartialHyperVDataSelection(hyperVMList))
                         {
+                            IsHyperVRestoreButtonEnabled = true;
                             return;
                         }
 
@@ -219,6 +222,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     if (ViewModelService.Instance.IsRestoreInProgress)
                     {
                         BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizationString("MSG_POPUP_RST_UNABLE_RESTORE"), PopupType.INFORMATION_MESSAGE, WindowType.NON_MODAL);
+                        IsHyperVRestoreButtonEnabled = true;
                         return;
                     }
                     string msgSelectFolderHyp = string.Format(LocalizationUtility.GetLocalizationString("MSG_SEL_HYPERV_FOLDER_RESTORE"), Constants.HYPV_BKP_FOLDER);
@@ -229,6 +233,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                         if (!restoreSets.Any())
                         {
                             BriveDorMessageBoxForm.Show(msgSelectFolderHyp, PopupType.INFORMATION_MESSAGE, WindowType.NON_MODAL);
+                            IsHyperVRestoreButtonEnabled = true;
                             return;
                         }
                     }
@@ -240,6 +245,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     if (string.IsNullOrWhiteSpace(RestoreDiskPath))
                     {
                         BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizationString("MSG_HYPERV_SEL_DEST_AS_DISK"), PopupType.INFORMATION_MESSAGE, WindowType.NON_MODAL);
+                        IsHyperVRestoreButtonEnabled = true;
                         return;
                     }
                     if (File.Exists(filepath1HyperV))
@@ -434,13 +440,13 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                     // alone.
                                     if (value < prev)
                                     {
-                                        prevtotalProdInKB = prevtotalProdInKB + prev + value;
+                                        prevtotalProdInKB = prevtotalProdInKB + prev;
                                         prev = value;
                                     }
 
                                     if (prevtotalProdInKB > 0)
                                     {
-                                        restoredData = prevtotalProdInKB = restoredData + prevtotalProdInKB + value - prev;
+                                        restoredData = restoredData + prevtotalProdInKB + value;
                                     }
                                     else
                                     {
@@ -509,7 +515,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             // backup folder are added to the value in the size file, and the sum
                             // is written back. The file therefore accumulates across machines:
                             // 10000 recorded plus a 4000-byte disk writes 14000.
-                            string vmDir = string.Format(@"{0}\{1}", strBackupDirPath, vmInfo.Name);
+                            string vmDir = string.Format(@"{0}\{1}", strBackupDirPath, Util.ConvertMachineNameForHyperVStatic(vmInfo.Name));
                             if (File.Exists(hyperVTotalBkpSizeFile))
                             {
                                 using (StreamReader sr = new StreamReader(hyperVTotalBkpSizeFile))
