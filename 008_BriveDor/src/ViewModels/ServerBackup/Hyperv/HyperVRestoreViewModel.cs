@@ -311,7 +311,16 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     ownerWindow.IsEnabled = false;
                 }
 
-                if (treeWindow.ShowDialog() == true)
+                bool? dialogResult;
+                try
+                {
+                    dialogResult = treeWindow.ShowDialog();
+                }
+                finally
+                {
+                    if (ownerWindow != null) ownerWindow.IsEnabled = true;
+                }
+                if (dialogResult == true)
                 {                    
                     // Only a folder node is accepted; any other selection leaves RestoreDiskPath
                     // unchanged.
