@@ -292,7 +292,7 @@ namespace BriveDor.ViewModels.ServerBackup
                     if (sStoragepath[i] != System.String.Empty)
                     {
                         int nindex = sStoragepath[i].IndexOf("\\");
-                        SGName = sStoragepath[i].Substring(0, nindex);
+                        SGName = nindex >= 0 ? sStoragepath[i].Substring(0, nindex) : sStoragepath[i];
                         List<string> m_enumFiles = new System.Collections.Generic.List<string>();
                         GetFolderSizeitems(m_Folderpath, "*.*", false, ref m_enumFiles);
                         objUtil.Write_Trace("File List : " + String.Join("+", m_enumFiles.ToArray()) + "\r\nApp data path : " + AppPath);
@@ -783,10 +783,11 @@ namespace BriveDor.ViewModels.ServerBackup
         {
             try
             {
-                // Standard output is redirected but never read. The loop waits for exit by polling
-                // every millisecond.
+                // Standard output is redirected and read to the end. The loop then waits for exit
+                // by polling every millisecond.
                 Process SqlProcess = Process.Start(new ProcessStartInfo(Executepath, sCmdLine) { UseShellExecute = false, ErrorDialog = false, CreateNoWindow = true, RedirectStandardOutput = true });
                 StreamReader sOut = SqlProcess.StandardOutput;
+                sOut.ReadToEnd();
                 do
                 {
                     System.Threading.Thread.Sleep(1);
@@ -1243,10 +1244,9 @@ namespace BriveDor.ViewModels.ServerBackup
                             System.Threading.Thread.Sleep(10);
                             ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2013_EXE), RestoreArgs);
                         }
-                        // This check is separate from the 2013 check above. When the version is
-                        // "2013", this condition is false, so the else branch also runs the brick
-                        // executable with the same RestoreArgs after the 2013 executable finishes.
-                        if (sVersion == "2010")
+                        // This check is chained to the 2013 check above, so the else branch runs
+                        // the brick executable only when the version is neither 2013 nor 2010.
+                        else if (sVersion == "2010")
                         {
                             ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2010_EXE), "InitiateBkRs");
                             System.Threading.Thread.Sleep(10);
@@ -1329,6 +1329,7 @@ namespace BriveDor.ViewModels.ServerBackup
                 }
                 Process ExchangeProcess = Process.Start(new ProcessStartInfo(Util.FixPath(Executepath.Trim('"')), sCmdLine) { UseShellExecute = false, ErrorDialog = false, CreateNoWindow = true, RedirectStandardOutput = true });
                 StreamReader sOut = ExchangeProcess.StandardOutput;
+                new Thread(() => sOut.ReadToEnd()) { IsBackground = true }.Start();
                 do
                 {
 
