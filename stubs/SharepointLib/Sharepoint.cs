@@ -67,7 +67,7 @@ namespace SharepointLib
 
         /// <summary>
         /// Puts a backed-up node (and what is below it) back in its place in the farm (the restore
-        /// screen passes the chosen site as both node and destination); a list lands in the site
+        /// screen passes the backed-up node and the chosen live site); a list lands in the site
         /// named by destination.
         /// </summary>
         public void RestoreSPData(string backupFolder, string destination, string sourceParent, SPNode node, string xmlData)

@@ -364,19 +364,19 @@ namespace BriveDor.ViewModels.ServerBackup.MS_SharePoint
                 string strXMLData = string.Empty;
                 SPNode restoreSourceNode = null;
                 string strRestDestination = string.Empty;
-                if (OnlineSelectedSharePointWebsite != null)
+                if (LocalSelectedSharePointWebsite != null)
                 {
-                    if (OnlineSelectedSharePointWebsite.Tag != null && OnlineSelectedSharePointWebsite.Tag is SPNode)
+                    if (LocalSelectedSharePointWebsite.Tag != null && LocalSelectedSharePointWebsite.Tag is SPNode)
                     {
-                        // The restore source node and its parent are taken from the online
-                        // selection, not the backed-up one. For a List node, the parent and an XML
+                        // The restore source node and its parent are taken from the backed-up
+                        // selection. For a List node, the parent and an XML
                         // path are rebuilt by walking up the model.
-                        restoreSourceNode = OnlineSelectedSharePointWebsite.Tag as SPNode;
+                        restoreSourceNode = LocalSelectedSharePointWebsite.Tag as SPNode;
                         strRestSourceParent = restoreSourceNode?.Text;
                         if (restoreSourceNode.Type == SPNodeType.List)
                         {
-                            strRestSourceParent = MSSharePointModel.GetRecursiveParent(OnlineSelectedSharePointWebsite);
-                            strXMLData = MSSharePointModel.GetRecursivePath(OnlineSelectedSharePointWebsite);
+                            strRestSourceParent = MSSharePointModel.GetRecursiveParent(LocalSelectedSharePointWebsite);
+                            strXMLData = MSSharePointModel.GetRecursivePath(LocalSelectedSharePointWebsite);
                         }
                     }
                 }
@@ -397,13 +397,11 @@ namespace BriveDor.ViewModels.ServerBackup.MS_SharePoint
                     objSharePoint.RestoreSPData(MsSharePointServerRestoreTempPath, strRestDestination, strRestSourceParent, restoreSourceNode, strXMLData);
                 }).ContinueWith(task =>
                 {
-                    // When the restore throws, the return skips the reset, so the button stays
-                    // disabled and the progress stays visible until the server-stopped event or
-                    // ResetControls.
+                    // When the restore throws, the error is logged and the controls are still
+                    // reset below.
                     if (task.Exception != null)
                     {
-                        ObjUtil.Write_UITrace("Error in MSSharePointServerRestoreViewModel.MSSharePointServerRestoreNowCommandExecute()");
-                        return;
+                        ObjUtil.Write_UITrace("Error in MSSharePointServerRestoreViewModel.MSSharePointServerRestoreNowCommandExecute()" + task.Exception.ToString());
                     }
                     ViewModelService.Instance.ServerRestoreStartStopStatus(false, "");
                     IsMsSharePointServerRestoreProgressVisible = false;
