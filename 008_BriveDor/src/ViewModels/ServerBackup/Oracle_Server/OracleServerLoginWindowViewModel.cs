@@ -312,9 +312,9 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
             {
                 Mouse.OverrideCursor = null;
             }
-            // Reached only after an exception. The empty string tells the caller the login
-            // succeeded even though the connection threw.
-            return string.Empty;
+            // Reached only after an exception. The generic login error is returned so the
+            // caller treats the attempt as failed.
+            return String.Format(LocalizationUtility.GetLocalizedMessage("MSG_ORC_LOGIN_ERROR"), OracleServerLoginHostAddress);
         }
     }
 }
