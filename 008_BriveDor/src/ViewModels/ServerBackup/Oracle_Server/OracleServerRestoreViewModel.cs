@@ -202,16 +202,16 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
                 OracleRestoreProgressControlInstance.ProgressPercent = "99%";
                 // Deletes the oracle_restore.txt marker written at the start of DoWork.
                 Util.DeleteFileEx(AppPath + IBCOMMON + "\\oracle_restore.txt");
-                // The completion message and the reset of the buttons and progress flags run only
-                // when no Oracle error text was recorded.
-                if (string.IsNullOrEmpty(sOracleError))
-                {
-                    ViewModelService.Instance.ServerRestoreStartStopStatus(false, "");
-                    IsProgressTabVisible = false;
+                // The completion message is shown only when no Oracle error text was recorded and
+                // the run did not fail; the buttons and progress flags are reset either way.
+                ViewModelService.Instance.ServerRestoreStartStopStatus(false, "");
+                IsProgressTabVisible = false;
+                if (string.IsNullOrEmpty(sOracleError) && !OracleRestoreFailed)
                     uiContext.Send(x => BriveDorMessageBoxForm.Show(string.Format(LocalizationUtility.GetLocalizedMessage("MSG_ORC_RESTORECOMPLETED"), Util.ProductName)), null);
-                    IsOracleServerRestoreProgressVisible = false;
-                    IsRestoreNowButtonEnabled = true;
-                }
+                else
+                    uiContext.Send(x => BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizedMessage("MSG_ORC_RESTOREFAILED")), null);
+                IsOracleServerRestoreProgressVisible = false;
+                IsRestoreNowButtonEnabled = true;
             }
             catch (Exception ex)
             {
@@ -310,15 +310,15 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
 
                     if (!wnd.ShowDialog().GetValueOrDefault())
                     {
-                        // On cancel the current value of selectedFolder is returned. This can be a
-                        // folder chosen in an earlier pass.
+                        // On cancel the current value of selectedFolder is returned. This is the
+                        // folder accepted by an earlier browse, if any.
                         return selectedFolder;
                     }
-                    // selectedFolder is assigned before the network, name and empty checks run.
-                    Backdir = selectedFolder = (wnd.CustomTree.treeView.SelectedItem as IDUserControlLib.ViewModels.FolderSelection.DirectoryNodeViewModel)?.FullPath;
+                    // The chosen folder is returned only after the network, name and empty checks pass.
+                    Backdir = (wnd.CustomTree.treeView.SelectedItem as IDUserControlLib.ViewModels.FolderSelection.DirectoryNodeViewModel)?.FullPath;
 
                     if (string.IsNullOrWhiteSpace(Backdir))
-                        return selectedFolder;
+                        return Backdir;
 
                     // check UNC/network path and block if network
                     if (IsNetworkOrUNCPath(Backdir))
@@ -350,7 +350,7 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
 
                 } while (Backdir2 != Constants.ORACLE_BACKUP_FOLDER);
 
-                return selectedFolder;
+                return Backdir;
             }
             catch (Exception ex)
             {
@@ -406,6 +406,7 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
                 OracleRestoreLogList = new List<string>();
                 OracleRestoreStartTime = DateTime.Now.ToLocalTime();
                 OracleRestoreFailed = false;
+                sOracleError = string.Empty;
                 // The argument is always true here, so DoWork takes the complete-recovery branch.
                 // The incomplete-recovery call and its RMAN retry run only when a false argument
                 // is passed.
