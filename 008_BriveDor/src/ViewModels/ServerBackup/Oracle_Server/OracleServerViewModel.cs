@@ -775,6 +775,7 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
                         OracleBackupProgressInstance.IsRemainingFilesVisible = true;
                         OracleBackupProgressInstance.IsElapsedTimeVisible = true;
                         OracleBackupProgressInstance.IsPauseVisible = true;
+                        BriveDor.ViewModels.ViewModelServices.BackupViewModelService.Instance.IsBackupPaused -= Instance_IsBackupPaused;
                         BriveDor.ViewModels.ViewModelServices.BackupViewModelService.Instance.IsBackupPaused += Instance_IsBackupPaused;
 
                         string strIsSchBkp = string.Empty;
