@@ -474,7 +474,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                 ObservableCollection<VMWareVirtualMachinesModel> tempObjectList = new ObservableCollection<VMWareVirtualMachinesModel>();
                 foreach (KeyValuePair<string, List<VmwareBackup.VmwareStreamingClient.VirtualMachineInfo>> keyvalue in VMwDictDataCenter)
                 {
-                    VMWareVirtualMachinesModel dataCenterNode = new VMWareVirtualMachinesModel(tempHostList[iLocation], string.Empty, string.Empty);
+                    VMWareVirtualMachinesModel dataCenterNode = new VMWareVirtualMachinesModel(keyvalue.Key, string.Empty, string.Empty);
 
                     #region Group Host by Data Store
                     VMwDictVCenter.Clear();
