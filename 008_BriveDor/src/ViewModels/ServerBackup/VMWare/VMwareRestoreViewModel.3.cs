@@ -264,7 +264,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                             TCPClientWrapper.Instance.MessageReceived -= new MessageReceivedEventHandler(Instance_MessageReceived);
                             // Without the toolkit no disk can be restored, so the whole restore
                             // stops here and the user is alerted. An exception in the download
-                            // block is only traced, and the restore then goes on.
+                            // block is traced, and the restore stops there as well.
                             if (!bVDDKDownLoadSuccess)
                             {
                                 ObjUtil.Write_Trace("VMwareControl.bgVMwRestore_DoWork: Unable to Download or Unzip VDDK from service()");                            
@@ -275,6 +275,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         catch (Exception ex)
                         {
                             ObjUtil.Write_Trace("Error in VMwareControl.bgVMwRestore_DoWork: Unable to Download or Unzip VDDK from service(). Reason: " + ex.ToString());
+                            return;
                         }
                     }
                 }
@@ -353,11 +354,10 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                 }
                 catch { }
                 Dictionary<string, string> dictVMFileNameAndName = new Dictionary<string, string>();
-                // This one table is shared by all machines and keeps the entries from earlier
-                // ones, because it is never cleared.
+                // This one table is shared by all machines and is cleared at the start of each
+                // machine.
                 OrderedDictionary scsicontrollers = new OrderedDictionary();
-                // k is declared outside the loop, so it is not reset for each machine. Controller
-                // indexes read for later machines continue from where the earlier ones stopped.
+                // k is declared outside the loop and is reset to 0 for each machine.
                 int k = 0;
                 Dictionary<string, string> diskTypes = new Dictionary<string, string>();
                 // One failing machine is caught and traced inside the loop, so the remaining
@@ -370,6 +370,8 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         new_vmname = string.Empty;
                         error_create = string.Empty;
                         poweron = string.Empty;
+                        scsicontrollers.Clear();
+                        k = 0;
 
                         restoredVMInfo = new Hashtable();
                         List<string> lstvmdkPath = new List<string>();
@@ -387,9 +389,10 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         // The saved settings folder is the backup set folder plus the entry with
                         // its last backslash turned into a space.
                         string vmpath = detailVMPath + Path.DirectorySeparatorChar + ReplaceLastOccurrence(vmNameDetail, "\\", " ") + Path.DirectorySeparatorChar;//reading config ini on source path
-                        // vmSize adds up across machines, so each machine is created with the
-                        // total size of all machines processed so far.
-                        vmSize = vmSize + ObjUtil.GetVMLocalSize(vmpath);
+                        // vmSize adds up across machines for the overall restore, while each
+                        // machine is created with its own size.
+                        long vmLocalSize = ObjUtil.GetVMLocalSize(vmpath);
+                        vmSize = vmSize + vmLocalSize;
                         ObjUtil.GetUpdatedVmdkDetailsList(vmpath, ref lstVmDeskDetailsNew);
                         string guestId = string.Empty;                        
                         ObjUtil.ReadUserProfile(vmpath + "\\", "backup.ini", tempVMName, "guestid", ref guestId);
@@ -490,7 +493,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                                             + " videoGraphicsMemoryBool: " + videoGraphicsMemoryBool
                                             + " video3dSupportBool:" + graphicsMemoryBool
                                             + " video3dRender:" + video3dRenderStr + " video3GraphicsMemoryBool:" + video3DSupportBool);                       
-                        OrderedDictionary sCSIControllers = PrepareHashTable(vmSize,
+                        OrderedDictionary sCSIControllers = PrepareHashTable(vmLocalSize,
                                                                 guestId,
                                                                 memorySizeInInt,                                                                
                                                                 scsicontrollers,
