@@ -458,6 +458,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         else
                         {
                             IDUserControlLib.ViewModels.MessageBoxServices.BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizationString("VMWARE_VMDK_NOT_FOUND") + "\n" + szCloneSnap, PopupType.ERROR_ALERT, WindowType.SINGLEBUTTON, false);
+                            bVMRestore = false;
                         }
                         string file = System.IO.Path.Combine(Util.GetAppDataPath(), "IBCOMMON", "bkupini_" + originalvmName + ".txt");
                         RestoreBackupIni(file, SelectedBackupPathWithVMFolder);
@@ -465,6 +466,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                     catch (Exception exp)
                     {
                         ObjUtil.Write_Trace("[DoVMwareRestore] : " + exp.Message.ToString());
+                        bVMRestore = false;
                     }
 
                     if (bVMRestore)
