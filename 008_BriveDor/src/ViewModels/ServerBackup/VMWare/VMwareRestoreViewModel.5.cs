@@ -718,12 +718,13 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         }
                         Parentmodel.Initialize();
                         // When a data center node is passed, every server node is added under it
-                        // and that node is added to the tree again for each server.
+                        // and that node is added to the tree only once.
                         if (datacenternode != null)
                         {
                             datacenternode.Children.Add(Parentmodel);
                             datacenternode.Initialize();
-                            VMWareTreeRestoreData.Add(datacenternode);
+                            if (!VMWareTreeRestoreData.Contains(datacenternode))
+                                VMWareTreeRestoreData.Add(datacenternode);
                         }
                         else
                         {
