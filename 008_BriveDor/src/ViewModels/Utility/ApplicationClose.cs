@@ -262,10 +262,10 @@ namespace BriveDor.ViewModels.Utility
 
                     // The mode line decides which worker executables are ended below; if the file
                     // was empty or missing, Mode stays empty and the vmdisk branch is taken.
-                    Mode = valuesVMWare[0];
+                    Mode = valuesVMWare.Length > 0 ? valuesVMWare[0] : string.Empty;
 
 
-                    if (valuesVMWare.Length >= 2)
+                    if (valuesVMWare.Length >= 3)
                     {
                         // The VMware cancel file holds the mode on line 0, start ticks on line 1,
                         // the session id on line 2, and log lines after that; the first two lines
@@ -611,10 +611,9 @@ namespace BriveDor.ViewModels.Utility
                 }
                 else if (!GetOperationStatus.IsMTOComplete)
                 {
-                    // In the put-back and snapshot branches a "Yes" answer returns false and keeps
-                    // the app open, while "No" stops the operations. This is the reverse of the
-                    // delete branch above.
-                    if (BriveDorMessageBoxForm.ShowYesNoDialog(LocalizationUtility.GetLocalizedMessage("MSG_STOPPUTBACK"), PopupType.Question))
+                    // In the put-back and snapshot branches, as in the delete branch above, a "No"
+                    // answer returns false and keeps the app open, while "Yes" stops the operations.
+                    if (!BriveDorMessageBoxForm.ShowYesNoDialog(LocalizationUtility.GetLocalizedMessage("MSG_STOPPUTBACK"), PopupType.Question))
                     {
                         return (false);
                     }
@@ -633,7 +632,7 @@ namespace BriveDor.ViewModels.Utility
                 }
                 else if (!GetOperationStatus.IsSnapshotsComplete)
                 {
-                    if (BriveDorMessageBoxForm.ShowYesNoDialog(LocalizationUtility.GetLocalizedMessage("MSG_STOPSNAPSHOT"), PopupType.Question))
+                    if (!BriveDorMessageBoxForm.ShowYesNoDialog(LocalizationUtility.GetLocalizedMessage("MSG_STOPSNAPSHOT"), PopupType.Question))
                     {
                         return (false);
                     }
