@@ -379,7 +379,7 @@ namespace BriveDor.ViewModels.Utility
         {
             foreach (NonDedupFileInfo non in NonDedupTrashItems)
             {
-                non.SelectedTrashItem = true;
+                non.SelectedTrashItem = isSelectAllChecked;
             }
         }
         private string FormatSize(string bytes)
@@ -431,15 +431,19 @@ namespace BriveDor.ViewModels.Utility
                 }
             }
 
-            // A page left short is rebuilt from the full list. A page that is still full only
-            // needs its counters refreshed.
+            // A page left short is rebuilt from the full list. A page that is still full is
+            // rebuilt too, since rows before it may have moved.
             if (CurrentPageItems.Count < PageSize)
             {
+                if (CurrentPageNumber > TotalPagesNumber)
+                {
+                    CurrentPageNumber = TotalPagesNumber;
+                }
                 ShowPagingCollection();
             }
             else
             {
-                CalculatePagenationCount();
+                ShowPagingCollection();
             }
         }
 
@@ -463,7 +467,7 @@ namespace BriveDor.ViewModels.Utility
             // Forward slashes in the name are shown as backslashes.
             node.FileName = details.Name.Replace("/","\\");
             node.FullPath = details.FullPath;
-            node.IsFolder = !details.ResType.Equals(Tree.TreeDetails.ResourceType.FOLDER);            
+            node.IsFolder = details.ResType.Equals(Tree.TreeDetails.ResourceType.FOLDER);            
             node.FileSize = details.Size;
             node.FormattedFileSize = FormatSize(details.Size);
             node.FilesCount = details.Version;
