@@ -138,9 +138,10 @@ namespace BriveDor.ViewModels.Utility
 
         public void RemoveRange(List<T> collection)
         {
-             // Except is a set operation. It drops every occurrence of the given items and also
-             // collapses the remaining duplicates to one. The field then points at a new list.
-             items = items.Except(collection).ToList();
+             // Drops every occurrence of the given items and keeps the remaining duplicates.
+             // The field then points at a new list.
+             HashSet<T> toRemove = new HashSet<T>(collection);
+             items = items.Where(i => !toRemove.Contains(i)).ToList();
              // Fires for any non-empty argument, even if none of its items were present.
              if (collection.Count > 0 && ItemRangeRemoved != null)
              {
