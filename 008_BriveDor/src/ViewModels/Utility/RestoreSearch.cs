@@ -413,6 +413,7 @@ namespace BriveDor.ViewModels.Utility
             string strOpOutputFile = string.Empty;
             try
             {
+                SearchList = new ObservableCollection<SearchResultModel>();
                 strOpOutputFile = GlobalOp.sAppPath + GlobalOp.sLocalTemp + "\\" + GlobalOp.sOutputLog;
                 limit = strucSearch.nMaxLimit;
                 pos = strucSearch.nStartVal;
@@ -461,6 +462,9 @@ namespace BriveDor.ViewModels.Utility
                                     if (flag)
                                         flag = false;
                                     AddingItemsToListView(objAttrib, objUtil);
+                                    var searchObj = CreateSearchObj(objAttrib);
+                                    if (searchObj != null)
+                                        SearchList.Add(searchObj);
                                     count = count + 1;
                                 }
                             }
