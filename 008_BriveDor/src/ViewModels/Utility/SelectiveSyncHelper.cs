@@ -149,8 +149,8 @@ namespace BriveDor.ViewModels.Utility
         private void PopulateUnSelectedFoldersToWriteToXml(Dictionary<string, string> unselectedSyncFolders)
         {
 
-            // An old entry is carried over with value "2" only when its key contains none of the
-            // new keys. Because this is a substring test, "/a/b/" is dropped when "/a/" is
+            // An old entry is carried over with value "2" only when its key starts with none of the
+            // new keys. Because this is a prefix test, "/a/b/" is dropped when "/a/" is
             // present.
             foreach (KeyValuePair<string, string> kvp in SelectiveSyncUnselectedFolders.Except(unselectedSyncFolders))
             {
@@ -159,7 +159,7 @@ namespace BriveDor.ViewModels.Utility
                     bool isParentAdded = true;
                     foreach (string value in unselectedSyncFolders.Keys)
                     {
-                        if (kvp.Key.Contains(value))
+                        if (kvp.Key.StartsWith(value, StringComparison.Ordinal))
                         {
                             isParentAdded = false;
                             break;
