@@ -413,6 +413,7 @@ namespace BriveDor.ViewModels.Utility
                 string idevsDbPath = "";
                 objUtil.ReadUTF8file((m_GlobalOp.sAppPath + m_GlobalOp.sLocalTemp + "\\"), m_GlobalOp.sOutputLog, ref sPrgCopy, 0);
                 Util.CreateTimeStampFile(ref FileName);
+                Util.CreateXMLTimeStampFile(FileName, ref sXMLFileName);
                 bool isSyncUser = false;
                 objUtil.Write_Trace("Entered in WriteLog");
                 if (UserDetails.GetUserDetailsObj().bIsRsyncUser)
