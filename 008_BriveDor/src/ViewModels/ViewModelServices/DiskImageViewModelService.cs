@@ -210,8 +210,8 @@ namespace BriveDor.ViewModels.ViewModelServices
 
                 if (string.IsNullOrEmpty(ExistingFileText))
                 {
-                    // Reads and deletes use sAppPath, but writes go to sLogPath.
-                    ObjUtil.WriteFile_Append(GlobalOp.sLogPath + IBCOMMON + "\\", "IDMappedDrives.txt", strXML, UnicodeEncoding.Unicode, false);
+                    // Reads, deletes and writes all use sAppPath.
+                    ObjUtil.WriteFile_Append(GlobalOp.sAppPath + IBCOMMON + "\\", "IDMappedDrives.txt", strXML, UnicodeEncoding.Unicode, false);
                     return true;
                 }
 
@@ -258,7 +258,7 @@ namespace BriveDor.ViewModels.ViewModelServices
                             xmlReaderDocument.Close();
                             xmlReaderDocument = null;
 
-                            ObjUtil.WriteFile_Append(GlobalOp.sLogPath + IBCOMMON + "\\", "IDMappedDrives.txt", sFileEntries + Environment.NewLine, UnicodeEncoding.Unicode, false);
+                            ObjUtil.WriteFile_Append(GlobalOp.sAppPath + IBCOMMON + "\\", "IDMappedDrives.txt", sFileEntries + Environment.NewLine, UnicodeEncoding.Unicode, false);
                         }
                     }
                     catch
@@ -269,7 +269,7 @@ namespace BriveDor.ViewModels.ViewModelServices
                 // When no existing line matched the drive, the new entry is appended at the end.
                 if (!driveFound)
                 {
-                    ObjUtil.WriteFile_Append(GlobalOp.sLogPath + IBCOMMON + "\\", "IDMappedDrives.txt", strXML + Environment.NewLine, UnicodeEncoding.Unicode, false);
+                    ObjUtil.WriteFile_Append(GlobalOp.sAppPath + IBCOMMON + "\\", "IDMappedDrives.txt", strXML + Environment.NewLine, UnicodeEncoding.Unicode, false);
                 }
 
                 return true;
