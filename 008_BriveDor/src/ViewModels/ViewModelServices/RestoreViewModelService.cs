@@ -667,8 +667,8 @@ namespace BriveDor.ViewModels.ViewModelServices
                 }
                 else if (restoreType.Equals(AuthListType.WimlibLocalTreeview))
                 {
-                    this.RestoreVM.RestoreExpressTreeVM.IsSearchInProgress = false;
-                    this.RestoreVM.RestoreExpressTreeVM.IsSearchListViewEnabled = false;
+                    this.RestoreVM.RestoreWimlibLocalTreeVM.IsSearchInProgress = false;
+                    this.RestoreVM.RestoreWimlibLocalTreeVM.IsSearchListViewEnabled = false;
                     await this.RestoreVM.RestoreWimlibLocalTreeVM.RestoreNow(restoreLocation, isRestoreToOrigChecked);
                 }
                 else
