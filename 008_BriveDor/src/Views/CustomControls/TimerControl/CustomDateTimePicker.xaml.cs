@@ -394,7 +394,7 @@ namespace BriveDor.Views.CustomControls.TimerControl
                         intVal = 0;
                     }
                     //Stop at the minimum value
-                    if (intVal > (MinDateValue - 1))
+                    if (intVal > (MinDateValue + 1))
                     {
                         //Decrement counter and update text box value.
                         txtDateSnp.Text = Convert.ToString(intVal - 1);
@@ -411,7 +411,7 @@ namespace BriveDor.Views.CustomControls.TimerControl
                         intVal = 0;
                     }
                     //Stop at the minimum value
-                    if (intVal > (MinMonthValue - 1))
+                    if (intVal > (MinMonthValue + 1))
                     {
                         //Decrement counter and update text box value.
                         txtMonthSnp.Text = Convert.ToString(intVal - 1);
