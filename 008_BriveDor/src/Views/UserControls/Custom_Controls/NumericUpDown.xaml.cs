@@ -150,7 +150,10 @@ namespace BriveDor.Views.UserControls.Custom_Controls
         /// </summary>
         private void Instance_ShowSavedMessage()
         {
-            var dValue = System.Convert.ToDecimal(txtNum.Text);
+            if (!decimal.TryParse(txtNum.Text, out decimal dValue))
+            {
+                return;
+            }
             if (dValue != SavedValue)
             {
                 SavedValue = dValue;
