@@ -363,6 +363,11 @@ namespace BriveDor.Views.UserControls.Custom_Controls
                         newNumber = e.Key - Key.NumPad0;
                         //numpad
                     }
+                    else
+                    {
+                        e.Handled = true;
+                        return;
+                    }
 
                     if (senderBox.Text.Substring(0, 1).Equals("0"))
                     {
