@@ -353,6 +353,8 @@ namespace BriveDor.Views.UserControls.Custom_Controls
                             keyvalue = (e.Key - Key.D0);
                         else if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
                             keyvalue = (e.Key - Key.NumPad0);
+                        else
+                            return;
 
                         if (textbox.Text.Substring(0, 1).Equals("0"))
                             sholder = textbox.Text.Substring(textbox.Text.Length - 1);
