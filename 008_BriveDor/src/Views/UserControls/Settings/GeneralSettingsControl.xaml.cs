@@ -164,8 +164,9 @@ namespace BriveDor.Views.UserControls.Settings
                     return;
                 }
 
-                string filteredPaste = clipboardText.Length > maxLength
-                    ? clipboardText.Substring(0, maxLength) : clipboardText;
+                string allowedPaste = new string(clipboardText.Where(i => char.IsLetterOrDigit(i) || char.IsControl(i) || i == '_' || i == '-').ToArray());
+                string filteredPaste = allowedPaste.Length > maxLength
+                    ? allowedPaste.Substring(0, maxLength) : allowedPaste;
 
                 target.Text = textAfterRemoval.Insert(selectionStart, filteredPaste);
                 target.CaretIndex = selectionStart + filteredPaste.Length;
