@@ -14,7 +14,7 @@ namespace BriveDor.Views.UserControls.Settings
             set { this.SetValue(IsMappedDrivesRequiredProperty, value); }
         }
         public static readonly DependencyProperty IsMappedDrivesRequiredProperty = DependencyProperty.Register(
-      "IsMappedDrivesRequired", typeof(bool), typeof(MappedDriveControl), new FrameworkPropertyMetadata(false));
+      "IsMappedDrivesRequired", typeof(bool), typeof(SettingsMainControl), new FrameworkPropertyMetadata(false));
 
         public SettingsMainControl()
         {
