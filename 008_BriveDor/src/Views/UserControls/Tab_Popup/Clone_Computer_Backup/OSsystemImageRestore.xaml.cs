@@ -24,6 +24,9 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
             }
             this.DataContext = CCBackupViewModel.Instance.systemImageRestoreVieModel;
             ((DriveImageRestoreVieModel)this.DataContext).NetworkDriveDetailsSeletedRaise += new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+            DriveImageRestoreVieModel restoreVm = (DriveImageRestoreVieModel)this.DataContext;
+            this.Loaded += (s, args) => { restoreVm.NetworkDriveDetailsSeletedRaise -= DiskImageBackupUI_NetworkDriveDetailsSeletedRaise; restoreVm.NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise; };
+            this.Unloaded += (s, args) => restoreVm.NetworkDriveDetailsSeletedRaise -= DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
         }
         /// <summary>
         /// Returns the status from the credentials dialog, or false when showing it throws. The
