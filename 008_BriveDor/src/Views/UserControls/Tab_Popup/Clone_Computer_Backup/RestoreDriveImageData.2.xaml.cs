@@ -26,6 +26,17 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
             this.DataContext = CCBackupViewModel.Instance.driveImageRestoreVieModel;
 
             ((DriveImageRestoreVieModel)this.DataContext).NetworkDriveDetailsSeletedRaise += new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+
+            DriveImageRestoreVieModel restoreVieModel = (DriveImageRestoreVieModel)this.DataContext;
+            this.Loaded += (s, e) =>
+            {
+                restoreVieModel.NetworkDriveDetailsSeletedRaise -= new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+                restoreVieModel.NetworkDriveDetailsSeletedRaise += new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+            };
+            this.Unloaded += (s, e) =>
+            {
+                restoreVieModel.NetworkDriveDetailsSeletedRaise -= new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+            };
         }
 
 
