@@ -25,7 +25,10 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
             }
             DataContext = CCBackupViewModel.Instance.driveImageRestoreVieModel;
 
-            (DataContext as DriveImageRestoreVieModel).NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
+            DriveImageRestoreVieModel restoreViewModel = DataContext as DriveImageRestoreVieModel;
+            restoreViewModel.NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
+            Loaded += (s, e) => { restoreViewModel.NetworkDriveDetailsSeletedRaise -= DiskImageBackupUI_NetworkDriveDetailsSeletedRaise; restoreViewModel.NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise; };
+            Unloaded += (s, e) => restoreViewModel.NetworkDriveDetailsSeletedRaise -= DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
         }
 
         /// <summary>
