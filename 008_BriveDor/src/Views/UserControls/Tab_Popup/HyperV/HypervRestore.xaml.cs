@@ -250,11 +250,14 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
                 if (selectedNode != null)
                 {
                     var treeDetails = selectedNode.Tag as TreeControls.Tree.TreeDetails;
-                    Drivewatcher.objDragItem = treeDetails;
-                    Drivewatcher.CreateFileWatchers();
-                    // Cleared only once a selected node was handed over; with no selection the
+                    // Cleared only once a selected node is found; with no selection the
                     // drag flag stays set.
                     bIsDragDropRestore = false;
+                    if (Drivewatcher != null)
+                    {
+                        Drivewatcher.objDragItem = treeDetails;
+                        Drivewatcher.CreateFileWatchers();
+                    }
                 }
             }
             catch (Exception ex)
