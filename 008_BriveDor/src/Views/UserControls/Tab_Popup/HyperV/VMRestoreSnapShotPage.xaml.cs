@@ -34,7 +34,17 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
         /// <param name="e"></param>
         private void RestoreSnapShotPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            (this.DataContext as VmSnapShotViewModel).OpenSnapShotWindowEvent += this.RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            VmSnapShotViewModel oldViewModel = e.OldValue as VmSnapShotViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.OpenSnapShotWindowEvent -= this.RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            }
+
+            VmSnapShotViewModel newViewModel = e.NewValue as VmSnapShotViewModel;
+            if (newViewModel != null)
+            {
+                newViewModel.OpenSnapShotWindowEvent += this.RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            }
         }
 
         /// <summary>
