@@ -60,6 +60,12 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
         {
             try
             {
+                // Every way of closing re-enables the owner that the page disabled before ShowDialog.
+                if (this.Owner != null)
+                {
+                    this.Owner.IsEnabled = true;
+                }
+
                 // Any close without a submit, such as Escape or the system close, marks the view
                 // model as cancelled.
                 if (!confirm)
