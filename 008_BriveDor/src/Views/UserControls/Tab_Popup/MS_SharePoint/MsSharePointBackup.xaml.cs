@@ -16,6 +16,7 @@ namespace BriveDor.Views.UserControls.Tab_Popup.MS_SharePoint
     public partial class MsSharePointBackup : UserControl
     {
         private MSSharePointServerBackupViewModel viewModel;
+        private bool driveSelectionHandlersDetached;
 
         public MsSharePointBackup()
         {
@@ -33,6 +34,21 @@ namespace BriveDor.Views.UserControls.Tab_Popup.MS_SharePoint
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += this.viewModel.ConfigureBackupLocation;
 
             viewModel.ChangeLeftGridSize += ViewModel_ChangeLeftGridSize;
+            this.Loaded += UserControl_Loaded;
+        }
+
+        /// <summary>
+        /// Attaches the four drive selection handlers again when the control is loaded after an unload.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!driveSelectionHandlersDetached)
+                return;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked += this.viewModel.ConfigureOnlineBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked += this.viewModel.ConfigureBrivedorExpressBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += this.viewModel.ConfigureLocalCloudBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += this.viewModel.ConfigureBackupLocation;
+            driveSelectionHandlersDetached = false;
         }
 
         /// <summary>
@@ -73,6 +89,7 @@ namespace BriveDor.Views.UserControls.Tab_Popup.MS_SharePoint
                 onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked -= this.viewModel.ConfigureBrivedorExpressBackupControls;
                 onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= this.viewModel.ConfigureLocalCloudBackupControls;
                 onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged -= this.viewModel.ConfigureBackupLocation;
+                driveSelectionHandlersDetached = true;
             }
             catch (Exception ex)
             {
