@@ -36,6 +36,31 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Office365
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += office365BackupViewModel.ConfigureLocalCloudDriveBackupControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += office365BackupViewModel.ConfigureEncryptedBackupLocation;
             office365BackupViewModel.ChangeLeftGridSize += Office365BackupViewModel_ChangeLeftGridSize1;
+            Loaded += Office365Backup_Loaded;
+        }
+
+        /// <summary>
+        /// Reattaches the four drive-selection handlers after the control is loaded again.
+        /// Detaching first keeps each handler attached only once.
+        /// </summary>
+        private void Office365Backup_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var vm = onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM;
+                vm.OnlineCloudDriveChecked -= office365BackupViewModel.ConfigureOnlineBackupControls;
+                vm.ExpressCloudDriveChecked -= office365BackupViewModel.ConfigureBrivedorExpressBackupControls;
+                vm.LocalCloudDriveChecked -= office365BackupViewModel.ConfigureLocalCloudDriveBackupControls;
+                vm.BackupLocationChanged -= office365BackupViewModel.ConfigureEncryptedBackupLocation;
+                vm.OnlineCloudDriveChecked += office365BackupViewModel.ConfigureOnlineBackupControls;
+                vm.ExpressCloudDriveChecked += office365BackupViewModel.ConfigureBrivedorExpressBackupControls;
+                vm.LocalCloudDriveChecked += office365BackupViewModel.ConfigureLocalCloudDriveBackupControls;
+                vm.BackupLocationChanged += office365BackupViewModel.ConfigureEncryptedBackupLocation;
+            }
+            catch (Exception ex)
+            {
+                office365BackupViewModel.ObjUtil.Write_UITrace("Exception inside Office365Backup.Office365Backup_Loaded" + ex.ToString());
+            }
         }
 
         /// <summary>
