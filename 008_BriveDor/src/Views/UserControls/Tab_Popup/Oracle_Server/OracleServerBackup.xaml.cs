@@ -32,6 +32,31 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += oracleServerViewModel.ConfigureLocalCloudDriveControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += oracleServerViewModel.ConfigureDriveLocation;
             oracleServerViewModel.ChangeLeftGridSize += OracleServerViewModel_ChangeLeftGridSize;
+            Loaded += OracleServerBackup_Loaded;
+        }
+
+        /// <summary>
+        /// Adds the four drive-selection handlers again when the control is loaded after an unload,
+        /// removing any existing ones first so each is attached once.
+        /// </summary>
+        private void OracleServerBackup_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var driveSelectionVM = onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM;
+                driveSelectionVM.OnlineCloudDriveChecked -= oracleServerViewModel.ConfigureOnlineBackupControls;
+                driveSelectionVM.ExpressCloudDriveChecked -= oracleServerViewModel.ConfigureExpressCloudDriveControls;
+                driveSelectionVM.LocalCloudDriveChecked -= oracleServerViewModel.ConfigureLocalCloudDriveControls;
+                driveSelectionVM.BackupLocationChanged -= oracleServerViewModel.ConfigureDriveLocation;
+                driveSelectionVM.OnlineCloudDriveChecked += oracleServerViewModel.ConfigureOnlineBackupControls;
+                driveSelectionVM.ExpressCloudDriveChecked += oracleServerViewModel.ConfigureExpressCloudDriveControls;
+                driveSelectionVM.LocalCloudDriveChecked += oracleServerViewModel.ConfigureLocalCloudDriveControls;
+                driveSelectionVM.BackupLocationChanged += oracleServerViewModel.ConfigureDriveLocation;
+            }
+            catch (Exception ex)
+            {
+                oracleServerViewModel.ObjUtil.Write_UITrace("Exception inside OracleServerBackup.OracleServerBackup_Loaded" + ex.ToString());
+            }
         }
 
         /// <summary>
