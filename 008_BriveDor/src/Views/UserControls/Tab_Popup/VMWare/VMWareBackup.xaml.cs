@@ -38,6 +38,7 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
             this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += this.viewModel.ConfigureBackupLocation;
 
             this.viewModel.ChangeLeftGridSize += this.SSViewModel_ChangeLeftGridSize;
+            this.Loaded += this.VMWareBackup_Loaded;
             // Restores the destination only while the progress tab is visible.
             // CurrentOnlineLocalCloudDriveSelection must be non-null here: "Express" and "Local"
             // map to their flags, and any other value falls back to online.
@@ -98,6 +99,16 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
 
             this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked -= this.viewModel.ConfigureOnlinebackupControls;
             this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= this.viewModel.ConfigureLocalCloudbackupControls;
+            this.viewModel.AddChildrenToTreeView -= this.SubscribeTreeEvent;
+            this.viewModel.ChangeLeftGridSize -= this.SSViewModel_ChangeLeftGridSize;
+        }
+
+        private void VMWareBackup_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.viewModel.AddChildrenToTreeView -= this.SubscribeTreeEvent;
+            this.viewModel.AddChildrenToTreeView += this.SubscribeTreeEvent;
+            this.viewModel.ChangeLeftGridSize -= this.SSViewModel_ChangeLeftGridSize;
+            this.viewModel.ChangeLeftGridSize += this.SSViewModel_ChangeLeftGridSize;
         }
 
         /// <summary>
