@@ -76,6 +76,7 @@ namespace BriveDor.Views.Windows.Restore
         {
           RestoretoOriginalViewModel viewModel = (RestoretoOriginalViewModel)this.DataContext;
           viewModel.Restore = true;
+          this.Close();
           Keyboard.ClearFocus();
         }
         //Cancel functionlity can be acheived by pressing Alt+C or Escape
