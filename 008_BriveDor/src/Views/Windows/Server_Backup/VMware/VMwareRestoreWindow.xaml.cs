@@ -59,7 +59,7 @@ namespace BriveDor.Views.Windows.Server_Backup.VMware
 
         private void vmOverwriteCheckbox_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            var viewModel = this.DataContext as VMWareViewModel;
+            var viewModel = vmwareViewModel;
             if (viewModel != null)
             {
                 foreach (var vm in viewModel.SelectedVMs)
@@ -71,7 +71,7 @@ namespace BriveDor.Views.Windows.Server_Backup.VMware
 
         private void vmOverwriteCheckbox_Unchecked(object sender, System.Windows.RoutedEventArgs e)
         {
-            var viewModel = this.DataContext as VMWareViewModel;
+            var viewModel = vmwareViewModel;
             if (viewModel != null)
             {
                 foreach (var vm in viewModel.SelectedVMs)
