@@ -59,7 +59,7 @@ namespace BriveDor.Views.Windows
                 }
                 else if ((Keyboard.IsKeyDown(Key.System)) && (Keyboard.IsKeyDown(Key.S)) || e.Key == Key.Escape)
                 {
-                    (this.DataContext as ArchiveCleanupViewModel).ArchiveCleanupNowCommand.Execute(null);
+                    this.Close();
                     Keyboard.ClearFocus();
                 }
                 // Every key release is marked handled, including keys that match no branch.
