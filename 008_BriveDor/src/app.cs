@@ -155,6 +155,7 @@ namespace BriveDor
                             IDComponent.Utility.IDLogger.WriteTrace("Exception in Program.cs " + ex.ToString() + System.Environment.NewLine);
                         }
                     }
+                    this.Shutdown();
                     return;
                 }
             }
