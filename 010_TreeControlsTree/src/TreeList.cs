@@ -586,7 +586,7 @@ namespace TreeControls.Tree
 
                     node.ChildrenSource = children as INotifyCollectionChanged;
                     var tempchildren = new List<TreeNode>();
-                    foreach (TreeDetails tag in children)
+                    foreach (TreeDetails tag in children ?? Enumerable.Empty<TreeDetails>())
                     {
                         var newNode = new TreeNode(this, tag);
                         newNode.HasChildren = HasChildren(newNode);
@@ -712,7 +712,7 @@ namespace TreeControls.Tree
                 }
                 parent.ChildrenSource = children as INotifyCollectionChanged;
                 var tempchildren = new List<TreeNode>();
-                foreach (TreeNode newNode in children)
+                foreach (TreeNode newNode in children ?? new List<TreeNode>())
                 {
                     newNode.HasChildren = HasChildren(newNode);
                     tempchildren.Add(newNode);
@@ -741,7 +741,7 @@ namespace TreeControls.Tree
                 }
 
 
-                if (children.Count == 1 && parent.Tag == null)
+                if (children?.Count == 1 && parent.Tag == null)
                 {
                     GetChildren(parent.Children.FirstOrDefault());
                 }
@@ -774,7 +774,7 @@ namespace TreeControls.Tree
                     var index = Rows.IndexOf(node) + 1;
                     node.ChildrenSource = children as INotifyCollectionChanged;
                     var tempchildren = new List<TreeNode>();
-                    foreach (TreeDetails tag in children)
+                    foreach (TreeDetails tag in children ?? new List<TreeDetails>())
                     {
                         if (tag.ResType != TreeDetails.ResourceType.File)//To have only folders in treeview for syncing
                         {
