@@ -90,6 +90,7 @@ namespace Sync
 
                 proInfo = null;
 
+                evsProcess.WaitForExit();
                 string tempReadLineCopy = tempOutPutReadLine;
                 tempOutPutReadLine = "";
                 return tempReadLineCopy;
@@ -170,6 +171,7 @@ namespace Sync
 
                 proInfo = null;
 
+                evsProcess.WaitForExit();
                 string tempOutPutReadLine = VersionDownloadErorOutput;
                 VersionDownloadErorOutput = "";
 
