@@ -161,7 +161,7 @@ namespace Sync
                             int read = process.StandardOutput.ReadBlock(buffer, 0, buffer.Length);
                             if (read > 0)
                             {
-                                string chunk = new string(buffer, 0, read).Trim();
+                                string chunk = new string(buffer, 0, read);
                                 outputBuilder.Append(chunk.Replace("connection established", ""));
                             }
 
@@ -275,7 +275,7 @@ namespace Sync
             if (System.Environment.OSVersion.Version >= Win7Version)
             {
                 sCommand =
-                string.Format("--acl --xml-output --encode --auth-list --folder --proxy={5} --port={6} --pvt-key=\"{0}\" --password-file=\"{1}\" \"{2}\"@{3}::{4}",
+                string.Format("--acl --xml-output --encode --auth-list --folder --proxy={5} --port={6} --pvt-key=\"{0}\" --password-file=\"{1}\" \"{2}\"@{3}::\"{4}\"",
                 sEncryptionKey,
                 sPassword,
                 sUserName,
@@ -287,7 +287,7 @@ namespace Sync
             else
             {
                 sCommand =
-                string.Format("--xml-output --encode --auth-list --folder --proxy={5} --port={6} --pvt-key=\"{0}\" --password-file=\"{1}\" \"{2}\"@{3}::{4}",
+                string.Format("--xml-output --encode --auth-list --folder --proxy={5} --port={6} --pvt-key=\"{0}\" --password-file=\"{1}\" \"{2}\"@{3}::\"{4}\"",
                 sEncryptionKey,
                 sPassword,
                 sUserName,
