@@ -91,7 +91,7 @@ namespace Sync
             LASTINPUTINFO info = new LASTINPUTINFO();
             info.cbSize = Convert.ToUInt32(Marshal.SizeOf(info));
             GetLastInputInfo(ref info);
-            return (Convert.ToUInt32(Environment.TickCount) - info.dwTime);
+            return unchecked((uint)Environment.TickCount - info.dwTime);
         }
 
         public struct LASTINPUTINFO
