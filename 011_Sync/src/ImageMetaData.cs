@@ -67,6 +67,10 @@ namespace Sync
             if (secondsDenominator != 0 || secondsNumerator != 0)
                 latitude += (double)secondsNumerator / secondsDenominator / 3600;
 
+            int refIndex = Array.IndexOf(targetImg.PropertyIdList, 1);
+            if (refIndex != -1 && targetImg.PropertyItems[refIndex].Value.Length > 0 && targetImg.PropertyItems[refIndex].Value[0] == (byte)'S')
+                latitude = -latitude;
+
             return latitude.ToString().Trim('\0');
         }
 
@@ -94,6 +98,10 @@ namespace Sync
 
             if (secondsDenominator != 0 || secondsNumerator != 0)
                 longitude += (double)secondsNumerator / secondsDenominator / 3600;
+
+            int refIndex = Array.IndexOf(targetImg.PropertyIdList, 3);
+            if (refIndex != -1 && targetImg.PropertyItems[refIndex].Value.Length > 0 && targetImg.PropertyItems[refIndex].Value[0] == (byte)'W')
+                longitude = -longitude;
 
             return longitude.ToString().Trim('\0');
         }
