@@ -633,17 +633,19 @@ namespace Sync
                             // change, while the write lock is held.
                             EnsureUnicodeConfigMarker(config, true);
 
+                            bool keySet = false;
                             if (config != null && config.AppSettings != null && config.AppSettings.Settings != null)
                             {
                                 // Remove followed by Add replaces any existing value; calling Add
                                 // alone on an existing key would append to its value instead.
                                 config.AppSettings.Settings.Remove(KeyTobeModified);
                                 config.AppSettings.Settings.Add(KeyTobeModified, ValueOftheKey);
-                                writeSuccess = true;
+                                keySet = true;
                             }
 
                             config.Save(ConfigurationSaveMode.Modified);
                             ConfigurationManager.RefreshSection("AppSettings");
+                            writeSuccess = keySet;
 
                             // Only create backup after successful config write; then merge into cache (skip re-read).
                             if (writeSuccess)
@@ -819,13 +821,12 @@ namespace Sync
                 return;
             }
 
-            // The write lock is held for the whole retry loop, and the loop below has no attempt
-            // limit. It only exits by completing a write.
+            // The write lock is held for the whole retry loop, which makes at most 5 attempts.
             _configLock.EnterWriteLock();
             try
             {
-                // Retry until the write succeeds
-                while (true)
+                // Retry until the write succeeds or the attempts run out
+                for (int writeAttempt = 0; writeAttempt < 5; writeAttempt++)
                 {
                     try
                     {
@@ -834,7 +835,7 @@ namespace Sync
 
                         // ItemList must not be null, because it is enumerated here. An exception
                         // at this point is swallowed by the general catch, and the loop retries
-                        // without end.
+                        // until its attempts run out.
                         foreach (var key in ItemList.Keys)
                         {
                             config.AppSettings.Settings.Remove(key);
@@ -842,7 +843,7 @@ namespace Sync
                         }
                         config.Save(ConfigurationSaveMode.Modified);
                         ConfigurationManager.RefreshSection("AppSettings");
-                        UpdateCacheFromDictionary(Configurationfilepath, ItemList);
+                        UpdateCacheFromConfig(Configurationfilepath, config);
                         ConfigLog.Write(TraceWriter.TraceType.INFORMATION, string.Format("[Config] WRITE (dictionary, to CONFIG FILE). Process: {0}, File: {1}, KeysCount: {2}, Reason: wrote all keys to disk, cache fully replaced with dictionary",
                             GetProcessInfo(), Path.GetFileName(Configurationfilepath), ItemList?.Count ?? 0));
                         configFileMap = null;
@@ -851,8 +852,7 @@ namespace Sync
                         string backupFilePath = Configurationfilepath + ".bak";
                         int loopcount = 0;
                         // The old backup is deleted before the fresh copy is made. Both loops
-                        // retry without a delay and without a limit; logging starts only after 100
-                        // failures.
+                        // retry every 10 ms and give up after 100 failures, which are logged.
                         while (File.Exists(backupFilePath))
                         {
                             try
@@ -866,7 +866,9 @@ namespace Sync
                                 if (loopcount >= 100)
                                 {
                                     ConfigLog.Write(TraceWriter.TraceType.FAILURE, "###  Backup file deletion failed for  : " + (Path.GetFileName(Configurationfilepath)) + " Loop: " + loopcount.ToString() + Environment.NewLine + "Exception: " + ex.Message + Environment.NewLine + ex.StackTrace);
+                                    break;
                                 }
+                                Thread.Sleep(10);
                             }
                         }
 
@@ -884,7 +886,9 @@ namespace Sync
                                 if (loopcount >= 100)
                                 {
                                     ConfigLog.Write(TraceWriter.TraceType.FAILURE, "###Backup file write failed for : " + Path.GetFileName(Configurationfilepath) + " Loop: " + loopcount.ToString() + Environment.NewLine + "Exception: " + ex.Message + Environment.NewLine + ex.StackTrace);
+                                    break;
                                 }
+                                Thread.Sleep(10);
                             }
                         }
 
@@ -916,7 +920,9 @@ namespace Sync
                                     if (loopcount >= 100)
                                     {
                                         ConfigLog.Write(TraceWriter.TraceType.FAILURE, "### Backup file Retrieving failed during Copy  : " + (Path.GetFileName(Configurationfilepath)) + " Loop: " + loopcount.ToString() + Environment.NewLine + "Exception: " + ex.Message + Environment.NewLine + ex.StackTrace);
+                                        break;
                                     }
+                                    Thread.Sleep(10);
                                 }
                             }
                         }
