@@ -346,6 +346,7 @@ namespace Sync
         [ThreadStatic]
         private static int _enforcePinningDepth;
         private static readonly object CallbackLock = new object();
+        private static readonly object FetchLock = new object();
 
         /// <summary>
         /// When no pins can be obtained, returns false without installing the callback. On true,
@@ -372,7 +373,11 @@ namespace Sync
                 if (cached != null && cached.Hashes != null && cached.Hashes.Count > 0)
                     return true;
 
-                bool fetched = FetchAndCachePins(configPath);
+                bool fetched;
+                lock (FetchLock)
+                {
+                    fetched = FetchAndCachePins(configPath);
+                }
                 if (!fetched)
                 {
                     TraceWriter.Write(
