@@ -158,8 +158,8 @@ public class SelectiveSyncReaderWriter
         ExeConfigurationFileMap file = new ExeConfigurationFileMap();
         file.ExeConfigFilename = configFile;
         bool x = true;
-        // Loops until the remove and save both succeed; every failure, such as a locked or corrupt
-        // file, waits 10 ms, pumps the UI message queue and tries again, so a file that never
+        // Loops until the remove and save both succeed; every failure, such as a locked file,
+        // waits 10 ms, pumps the UI message queue and tries again, so a file that never
         // opens keeps the caller here.
         while (x)
         {
@@ -179,7 +179,7 @@ public class SelectiveSyncReaderWriter
             {
                 // A config file whose XML has no root element cannot be opened, so it is deleted
                 // and the next pass works on a fresh file; the server list itself is never deleted
-                // here, so this branch only logs and retries for it.
+                // here, so for it this branch logs and returns, leaving the file as it is.
                 if (cfg.Message.Contains("Root element is missing"))
                 {
                     try
@@ -188,6 +188,11 @@ public class SelectiveSyncReaderWriter
                         {
                             File.Delete(configFile);
                             ConfigLog.Write(TraceWriter.TraceType.INFORMATION, "### Root element is missing exception in RemoveSingleEntryFromServerXML.Path is : " + configFile);
+                        }
+                        else
+                        {
+                            ConfigLog.Write(TraceWriter.TraceType.FAILURE, "### Root element is missing in RemoveSingleEntryFromServerXML, entry not removed. Path is : " + configFile);
+                            return;
                         }
                     }
                     catch (Exception)
