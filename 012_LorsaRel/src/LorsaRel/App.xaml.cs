@@ -131,6 +131,7 @@ namespace LorsaRel
                                 IDUserControlLib.ViewModels.MessageBoxServices.BriveDorMessageBoxForm.Show(IDComponent.Utility.Util.GetMsg(message, IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT"), profile, IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT"), IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizedMessage("ELMERAIDRIVE_MESSAGEBOX_TEXT")), PopupType.Information, WindowType.Normal);
                             }
                             // Returning with no StartupUri means no window is created.
+                            Application.Current.Shutdown();
                             return;
                         }
 
