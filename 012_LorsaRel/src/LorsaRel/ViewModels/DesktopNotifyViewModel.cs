@@ -2160,7 +2160,7 @@ namespace LorsaRel.ViewModels
                 {
                     linkvis = value;
                 }
-                RaisePropertyChanged("linkvisibility");
+                RaisePropertyChanged(nameof(LinkVisibility));
             }
         }
 
