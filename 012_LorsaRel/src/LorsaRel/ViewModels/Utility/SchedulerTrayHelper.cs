@@ -1000,7 +1000,7 @@ namespace LorsaRel.ViewModels.Utility
             }
             else
             {
-                if (TrayViewModelService.Instance.UpdateEnableWebAccess || TrayViewModelService.Instance.UpdateEnableWebAccess)
+                if (TrayViewModelService.Instance.UpdateEnableWebAccess || TrayViewModelService.Instance.UpdateDisableWebAccess)
                 {
                     string bRemoteManage = "";
                     objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + sUserName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "RemoteManage", ref bRemoteManage);
