@@ -1373,7 +1373,9 @@ namespace LorsaRel.ViewModels.Utility
                             // The second field carries JSON text, and the value of its "id" member
                             // picks the action. 1201 and 1203 mark the user as logged out; 1204
                             // and any other value change nothing.
-                            switch (messages[1].Trim().Substring(messages[1].IndexOf("\"id\":"), messages[1].IndexOf(",")).Replace("\"id\":", string.Empty))
+                            string idJson = messages[1].Trim();
+                            int idStart = idJson.IndexOf("\"id\":");
+                            switch (idJson.Substring(idStart, idJson.IndexOf(",", idStart) - idStart).Replace("\"id\":", string.Empty).Trim())
                             {
                                 case "1204":
                                     break;
