@@ -117,6 +117,7 @@ namespace LorsaRel.Views
 
         LorsaRel.ViewModels.TrayViewModel vm;
         bool isDoubleClick;
+        int pendingLeftClicks;
 
         #endregion
 
@@ -149,15 +150,20 @@ namespace LorsaRel.Views
                     // flag stops the single-click command. The continuation runs on the UI
                     // context, so the flag and the command are used on the UI thread. With no
                     // double-click handler, every click runs after 500 ms.
+                    pendingLeftClicks++;
                     Task.Delay(500).ContinueWith(t =>
                     {
+                        pendingLeftClicks--;
                         if (!isDoubleClick)
                         {
                             trayViewModel.TrayLeftMouseUpCommand.Execute(null);
                         }
-                        // The flag is cleared either way, so the next single click is not
-                        // suppressed.
-                        isDoubleClick = false;
+                        // The flag is cleared once no click is still waiting, so the next single
+                        // click is not suppressed.
+                        if (pendingLeftClicks == 0)
+                        {
+                            isDoubleClick = false;
+                        }
                     }, TaskScheduler.FromCurrentSynchronizationContext()); ;
 #pragma warning restore CS4014
                 };
