@@ -201,7 +201,7 @@ namespace ClassLibrary1
                                             // ElementName is matched exactly and case-sensitively.
                                             // Because the try wraps the whole loop, an exception
                                             // on one disk skips the remaining disks of this VM.
-                                            ManagementObject[] vhds = devicess.Where(device => device["ElementName"].ToString().Equals("Hard Disk Image")).ToArray();
+                                            ManagementObject[] vhds = devicess.Where(dev => dev["ElementName"].ToString().Equals("Hard Disk Image")).ToArray();
                                             int count = vhds.Count();
                                             for (int i = 0; i < count; i++)
                                             {
@@ -239,7 +239,7 @@ namespace ClassLibrary1
                                     {
                                         try
                                         {
-                                            ManagementObject[] vhds = devices.Where(device => device["ElementName"].ToString().Equals("Hard Disk Image")).ToArray();
+                                            ManagementObject[] vhds = devices.Where(dev => dev["ElementName"].ToString().Equals("Hard Disk Image")).ToArray();
                                             int count = vhds.Count();
                                             for (int i = 0; i < count; i++)
                                             {
