@@ -393,9 +393,9 @@ namespace Hyperv
         //TWO SETP - First
         public bool Get_netorkadaptererror(string backupfolder, string vmid, string vmanme, string path, string vhdsource, string vhddestination, string VirtualMachinePath, ref string error )
         {
-            // found starts true and is never set false, so this returns true on every path,
-            // including exceptions and a cancelled run. The string 33012 only adds a trace line.
-            bool found = true;
+            // found starts false and is set true only when an incompatibility carries the value
+            // 33012, so exceptions and a cancelled run return false unless it was already seen.
+            bool found = false;
             try
             {
                 writetrace("Entered Get_netorkadaptererror ");
@@ -462,7 +462,7 @@ namespace Hyperv
                         foreach (var outputItem in outputCollection)
                         {
                             // The cast throws if Incompatibilities is not an object array. The
-                            // outer catch logs it and the method still returns true.
+                            // outer catch logs it and the method returns found as it stood.
                             foreach (var t in (object[])outputItem.Properties["Incompatibilities"].Value)
                             {
 
