@@ -406,6 +406,9 @@ namespace Hyperv
                                             dibImageExeCommon.Verb = "runas";
                                             dibImageExeCommon.RedirectStandardOutput = true;
                                             CopyProgressFallback prog = new CopyProgressFallback(iblocalpath + "\\IBCOMMON\\HypervProgress.txt", folder_name + "\\" + lastindexvhd);
+                                            // Cleared before the copy so the check after it reads only this copy's result.
+                                            if (System.IO.File.Exists(exepath + "\\hyperop.txt"))
+                                                System.IO.File.Delete(exepath + "\\hyperop.txt");
                                             System.Diagnostics.Process HvReplicaProcHandle = System.Diagnostics.Process.Start(dibImageExeCommon);
                                             // Polls once a second until the copy exits. On cancel
                                             // the process is killed and the loop still waits for
