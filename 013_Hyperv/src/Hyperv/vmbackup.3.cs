@@ -60,17 +60,20 @@ namespace Hyperv
                     {
                         string vhdFileName = Path.GetFileNameWithoutExtension(diskSpec.Key);
                         // The new disk keeps the source file's base name with a .vhdx extension.
-                        // Two sources with the same base name in different folders would map to
-                        // the same path.
+                        // A numeric suffix is added when that path is already mapped to another source.
                         string vhdPath = Path.Combine(vhdFolder, $"{vhdFileName}.vhdx");
+                        for (int n = 1; mappedDisk.ContainsValue(vhdPath); n++)
+                            vhdPath = Path.Combine(vhdFolder, $"{vhdFileName}_{n}.vhdx");
 
                         // Create VHDX
                         ps.Commands.Clear();
+                        ps.Streams.Error.Clear();
                         ps.AddCommand("New-VHD")
                             .AddParameter("Path", vhdPath)
                             .AddParameter("SizeBytes", diskSpec.Value)
                             .AddParameter("Dynamic", true);
                         ps.Invoke();
+                        if (ps.Streams.Error.Count > 0) return null;
 
                         // Attach to VM
                         ps.Commands.Clear();
@@ -78,6 +81,7 @@ namespace Hyperv
                             .AddParameter("VMName", vmName)
                             .AddParameter("Path", vhdPath);
                         ps.Invoke();
+                        if (ps.Streams.Error.Count > 0) return null;
                         // Add throws on a duplicate key, which the catch turns into null even
                         // though the VM and its disks already exist.
                         mappedDisk.Add(diskSpec.Key, vhdPath);
@@ -108,6 +112,8 @@ namespace Hyperv
                 {
                     queuedSplits.Clear();
                     processedSplits.Clear();
+                    while (splitFiles.TryDequeue(out SplitItem _)) { }
+                    newSplitEvent.Reset();
                 }
 
                 writetrace($"Starting restore of VM {vmName} from {splitDumpPath} to {destVhdxPath}");
