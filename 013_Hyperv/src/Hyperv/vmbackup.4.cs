@@ -74,7 +74,7 @@ namespace Hyperv
                 string vmidtemp = "";
 
                 int gen = 1;
-                int memory = 1073741824;
+                long memory = 1073741824;
 
                 string snamegen = readini(inipath, vmid, "Generation", "");
                 string mmemory = readini(inipath, vmid, "MemoryStartup", "");
@@ -86,9 +86,8 @@ namespace Hyperv
 
                 if (mmemory.Length > 0)
                 {
-                    // The startup memory is read as Int32, so values above about 2 GB make Convert
-                    // throw, the catch logs it and the method returns false.
-                    memory = Convert.ToInt32(mmemory);
+                    // The startup memory is read as Int64 so that sizes of several gigabytes fit.
+                    memory = Convert.ToInt64(mmemory);
                 }
 
                 // The tick count suffix makes the temporary name unique among machines created on
@@ -225,7 +224,7 @@ namespace Hyperv
                         // The second pass reports a duplicate when a key's file name also appears
                         // among the child values, which means one disk is both a parent and a
                         // child.
-                        string patharr1 = getlastindexvhd(entry.Key.ToString());
+                        string patharr1 = getlastindexvhd(entry.Key.ToString().ToLower());
                         if (tempchk.ContainsKey(patharr1))
                         {
                             return_value = true;
