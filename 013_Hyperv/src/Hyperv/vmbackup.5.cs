@@ -252,9 +252,11 @@ namespace Hyperv
                     {
                         writetrace("Backup of disk failed due to freespace, skipping the backup");
                         writetrace("Backup of disk failed due to freespace of drive" + backupfolder.Substring(0,3)+"::"+Convert.ToString(freespace_drive));
-                        // Clearing final_export only stops the "before" snapshot list from being
-                        // taken below. The Exportstatus written above keeps its value.
+                        // The backup ends here with a failure status. The Exportstatus written
+                        // above keeps its value.
                         final_export = false;
+                        writeini(summaryfile_path, vmid, "status", "failure");
+                        return;
                     }
                 }
 
@@ -495,6 +497,18 @@ namespace Hyperv
                             startInfo.RedirectStandardOutput = true;
 
                             Process procexecute;
+
+                            if (File.Exists(exefilepath + "\\hyperop.txt"))
+                            {
+                                try
+                                {
+                                    File.Delete(exefilepath + "\\hyperop.txt");
+                                }
+                                catch (Exception e1)
+                                {
+                                    writetrace("error in deleting hyperop.txt file " + e1.ToString());
+                                }
+                            }
 
                             procexecute = Process.Start(startInfo);
 
