@@ -258,12 +258,15 @@ namespace Hyperv
                         bool hassnapshot = false;
                         string duplicate_parent = "";
                         long temp_backupsize = 0;
-                        long backupsize = 0;
+                        long backupsize = setsize;
 
                         StreamReader sizereader1 = null;
-                        // This read is not guarded locally. A missing file goes to the outer catch
-                        // and ends the machine's backup.
-                        sizereader1 = new StreamReader(ibLocalPath + "\\IBCOMMON\\HypervTotalSize.txt");
+                        // The stored total is read when the file exists. Otherwise the size
+                        // computed above is kept.
+                        if (File.Exists(ibLocalPath + "\\IBCOMMON\\HypervTotalSize.txt"))
+                        {
+                            sizereader1 = new StreamReader(ibLocalPath + "\\IBCOMMON\\HypervTotalSize.txt");
+                        }
                         if (sizereader1 != null)
                         {
                             backupsize = Convert.ToInt64(sizereader1.ReadLine());
@@ -305,8 +308,8 @@ namespace Hyperv
                             string key2 = element.Value.ToString();
                             if (key2.EndsWith(ch_6.ToString()))
                             {
-                                key2.TrimEnd(ch_6);
-                                key2.TrimStart(ch_6);
+                                key2 = key2.TrimEnd(ch_6);
+                                key2 = key2.TrimStart(ch_6);
                             }
                             if (key1 != key2)
                             {
@@ -379,6 +382,10 @@ namespace Hyperv
                                 all_backupdisk = backup_disk + ch_6.ToString() + all_backupdisk;
                                 new_vhd = new_vhd + ch_6.ToString() + backup_disk;
                                 writetrace("New ParamsExe:: " + params1);
+                                if ((File.Exists(strDir + @"\hyperop.txt")))
+                                {
+                                    File.Delete(strDir + @"\hyperop.txt");
+                                }
                                 Process ps = System.Diagnostics.Process.Start(new ProcessStartInfo(strDir + @"\hypervdisk.exe", params1)
                                 {
                                     UseShellExecute = false, ErrorDialog = false, CreateNoWindow = true, Verb = "runas", RedirectStandardOutput = true
@@ -507,7 +514,7 @@ namespace Hyperv
                                         if ((File.Exists(strDir + @"\hyperguid.txt")))
                                         {
                                             string recentid = File.ReadAllText(strDir + @"\hyperguid.txt");
-                                            toatbl.Add(path_list[i], recentid);
+                                            toatbl[path_list[i]] = recentid;
                                         }
                                     }
                                     else
@@ -739,8 +746,8 @@ namespace Hyperv
                                     string key2 = element.Value.ToString();
                                     if (key2.EndsWith(ch_6.ToString()))
                                     {
-                                        key2.TrimEnd(ch_6);
-                                        key2.TrimStart(ch_6);
+                                        key2 = key2.TrimEnd(ch_6);
+                                        key2 = key2.TrimStart(ch_6);
                                     }
                                     if (key1 != key2)
                                     {
@@ -884,7 +891,7 @@ namespace Hyperv
                                                         {
                                                             string recentid = File.ReadAllText(strDir + @"\hyperguid.txt");
                                                             writetrace("INCbackup   GetVirtualDiskInformation guid  " + recentid);
-                                                            toatbl.Add(key3, recentid);
+                                                            toatbl[key3] = recentid;
                                                         }
                                                     }
                                                     else
