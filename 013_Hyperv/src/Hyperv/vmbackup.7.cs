@@ -110,9 +110,9 @@ namespace Hyperv
                     int chunkcounter = 0;
                     // This caps the copy at the disk's end so the last chunk does not write past
                     // capacity. For example, a 1,800 MiB disk with chunk 3 at 1,536 MiB gives
-                    // min(512, 264) MiB. If Capacity could not be read, diskCapacity stays 0, this
-                    // goes negative, and the read length below becomes zero or negative.
-                    minBytestoRead = Math.Min(BYTES_PER_GB, diskCapacity - offset);
+                    // min(512, 264) MiB. If Capacity could not be read, diskCapacity stays 0 and
+                    // the full split size is used.
+                    minBytestoRead = diskCapacity > 0 ? Math.Min(BYTES_PER_GB, diskCapacity - offset) : BYTES_PER_GB;
                     writetrace($"[MergeSplitFileIntoHyperVDisk] : Merging Split File: {sourceFilePath} into Virtual Disk: {destinationFilePath} at Offset: {offset}, Bytes to Merge: {minBytestoRead}");
                     long totalRemainingBytes = minBytestoRead;
                     using (Stream sourceStream = File.Open(sourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -689,6 +689,7 @@ namespace Hyperv
 
                 using (var process = Process.Start(startInfo))
                 {
+                    process.BeginOutputReadLine();
                     string localPath = get_iblocalpath();
                     long totalSize = 0;
 
@@ -794,6 +795,7 @@ namespace Hyperv
 
                 using (var process = Process.Start(startInfo))
                 {
+                    process.BeginOutputReadLine();
                     do
                     {
                         Thread.Sleep(100);
