@@ -491,6 +491,7 @@ namespace Hyperv
         public bool attachidescscicontroller(string backupfolder, string inipath, string new_vid, string vmid, string copyfolder, string vmname)
         {
             bool success = false;
+            bool attachfailed = false;
             try
             {
                 writetrace("Entered attachidescscicontroller");
@@ -498,7 +499,7 @@ namespace Hyperv
                 if (!string.IsNullOrEmpty(controlellers))
                 {
                     // Controller ids are separated by '#'; empty ids are skipped. success ends up
-                    // holding the result of the last controller attached.
+                    // false if any controller attach failed.
                     foreach (var controller_id in controlellers.Split(new[] { '#' }).Where(c => !string.IsNullOrEmpty(c)))
                     {
                         var attcd = readini(inipath, "Attach_disk", controller_id, "").Replace(":", "");
@@ -552,7 +553,8 @@ namespace Hyperv
                             }
                             // The disk is attached from the restore folder, not from the backup
                             // folder.
-                            success = attach_IDE_CONTROLLER(new_vid, controller_id, copyfolder + "\\" + attcd);
+                            success = attach_IDE_CONTROLLER(new_vid, controller_id, copyfolder + "\\" + attcd) && !attachfailed;
+                            attachfailed = !success;
                         }
                     }
                 }
@@ -808,6 +810,7 @@ namespace Hyperv
             var success = false;
             Hashtable map_id = new Hashtable();
             bool overallmergesucess = false;
+            bool mergefailed = false;
             try
             {
                 writetrace("Enetered Multiple_disk_child_merge");
@@ -965,7 +968,7 @@ namespace Hyperv
                                             if (sucess)
                                             {
 
-                                                overallmergesucess = true;
+                                                overallmergesucess = !mergefailed;
                                                  writetrace("Entered Merge_vhds success");
                                                 // Adding a controller id that is already in
                                                 // map_controler throws; the catch below then returns
@@ -977,6 +980,7 @@ namespace Hyperv
                                             {
                                                  writetrace("Entered Merge_vhds failure");
                                                 overallmergesucess = false;
+                                                mergefailed = true;
                                              
                                             }
                                         }
@@ -1006,13 +1010,14 @@ namespace Hyperv
                                             if (sucess)
                                             {
                                                 writetrace("Entered Merge_vhds true :");
-                                                overallmergesucess = true;
+                                                overallmergesucess = !mergefailed;
                                                 map_controler.Add(controlid[p], parent);
                                             }
                                             else
                                             {
                                                 writetrace("Entered Merge_vhds false :");
                                                 overallmergesucess = false;
+                                                mergefailed = true;
                                     
                                             }
                                         }
@@ -1024,8 +1029,8 @@ namespace Hyperv
                     }
 
                 }
-                // This value is the result of the last controller merged; it stays false when no
-                // controller qualified for a merge.
+                // This value is true only when every controller merged succeeded; it stays false
+                // when no controller qualified for a merge.
                 return overallmergesucess;
             }
             catch (Exception f)
