@@ -487,7 +487,7 @@ namespace BrimeRel
 
 
                 //Will only remove the Net Use connection here at the end of the backup process.
-                if (strDiskImgDestPath.StartsWith(@"\\") && erroCode != ErrorCodes.MapedDriveAcessError)
+                if (!string.IsNullOrEmpty(driveletter) && erroCode != ErrorCodes.MapedDriveAcessError)
                 {
                     string sNetUseError = string.Empty;
                     if (objUtil.CheckNetUse_Delete(driveletter, ref sNetUseError, ""))
