@@ -311,6 +311,11 @@ namespace RemoteManageReadWrite
             return (this.objUtil.GetUNCPath(newlyAddedDrivePath).StartsWith(@"\\") || this.objUtil.IsRemovableDrive(newlyAddedDrivePath));
         }
 
+        private static bool IsSameOrUnderPath(string path, string folder)
+        {
+            return path.Equals(folder) || path.StartsWith(folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal);
+        }
+
         private bool AddContextMenuItemsToBackupSet(string sTempContextBkSetName)
         {
             try
@@ -414,10 +419,9 @@ namespace RemoteManageReadWrite
                                     {
                                         if (!string.IsNullOrEmpty(bkpsetTemp))
                                         {
-                                            // The containment test is a plain substring match, not
-                                            // a path-prefix match. For example, "C:\A" also
-                                            // matches "C:\AB".
-                                            if (bkpsetTemp.Contains(temp))
+                                            // The containment test is a path-prefix match. For
+                                            // example, "C:\A" matches "C:\A\B" but not "C:\AB".
+                                            if (IsSameOrUnderPath(bkpsetTemp, temp))
                                             {
                                                 if (bkpsetTemp.Equals(temp))
                                                     break;
@@ -439,7 +443,7 @@ namespace RemoteManageReadWrite
                                                 // contain the new folder, and stops at the end of
                                                 // the list. For example, for new "C:\A" with
                                                 // ["C:\A\x", "C:\A\y", "C:\B"] at i=0, fCount is 2.
-                                                while (bkpitemcomp.Contains(temp))
+                                                while (IsSameOrUnderPath(bkpitemcomp, temp))
                                                 {
                                                     fCount++;
                                                     if (i + fCount >= bkpsetcount) break;
@@ -454,7 +458,7 @@ namespace RemoteManageReadWrite
 
                                                 break;
                                             }
-                                            else if (temp.Contains(bkpsetTemp) && (File.GetAttributes(bkpsetTemp) & FileAttributes.Directory) == FileAttributes.Directory)
+                                            else if (IsSameOrUnderPath(temp, bkpsetTemp) && (File.GetAttributes(bkpsetTemp) & FileAttributes.Directory) == FileAttributes.Directory)
                                             {
                                                 break;
                                             }
