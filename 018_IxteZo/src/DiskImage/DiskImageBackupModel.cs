@@ -342,10 +342,10 @@ namespace IxteZo.DiskImage
                 };
 
                 proc.Start();
-                proc.WaitForExit();
-                // Reading the output only after WaitForExit relies on the output fitting in the
+                // The output is read to the end before waiting, so its size is not limited by the
                 // pipe buffer.
                 op = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
                 proc.Close();
                 proc.Dispose();
                 string[] seperators = { "\r\n" };
