@@ -119,7 +119,7 @@ namespace DraleVio
                     completeText = completeText.Substring(delimitPos + delimiter.Length);
                     seqCount++;
                 }
-                if (splitPosition == 0)
+                if (splitPosition == 0 || splitPosition == seqCount)
                 {
                     return completeText;
                 }
