@@ -175,6 +175,7 @@ namespace NtfsReaderSample
                     return;
                 }
 
+                DateTime statusStamp = File.GetLastWriteTimeUtc(statusPath);
                 Stopwatch stopWatch1 = new Stopwatch();
                 if (param3.Equals("UPDATE"))
                 {
@@ -210,7 +211,8 @@ namespace NtfsReaderSample
 
                 }
 
-                File.WriteAllText(statusPath, "SUCCESS");
+                if (File.GetLastWriteTimeUtc(statusPath) == statusStamp || !File.ReadAllText(statusPath).Equals("FAILURE"))
+                    File.WriteAllText(statusPath, "SUCCESS");
 
                 util.Write_SystemBkpRestrTrace("NtfsReader: Exited", Util.Operation.None);
                 Thread.Sleep(500);
