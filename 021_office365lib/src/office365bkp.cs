@@ -525,10 +525,10 @@ namespace office365lib
 
                 }
 
-                // When processing reaches this line, the only errors in the certificate chain are
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
-                return true;
+                // When processing reaches this line, the certificate chain still has errors, such as
+                // untrusted root errors for self-signed certificates. These certificates are not
+                // trusted, so return false.
+                return false;
             }
             else
             {
@@ -1133,7 +1133,7 @@ namespace office365lib
                 try { if (task.StartDate != null) { DateTime t1 = Convert.ToDateTime(task.StartDate); tasktxt += t1.ToString(); } tasktxt += "</startdate>"; } catch (Exception) { tasktxt += "</startdate>"; }
                 try { if (task.DueDate != null) { tasktxt += "<duedate>"; DateTime t2 = Convert.ToDateTime(task.DueDate); tasktxt += t2.ToString() + "</duedate>"; } } catch (Exception) { tasktxt += "</duedate>"; }
 
-                string tasksubject = task.Subject; tasktxt += "<subject>" + tasksubject + "</subject>";
+                string tasksubject = SecurityElement.Escape(task.Subject); tasktxt += "<subject>" + tasksubject + "</subject>";
                 try { tasktxt += "<txtbody>"; string t12 = task.Body.ToString();
                 string item64 = Base64Encode(t12); ;
 tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>"; }
@@ -1883,10 +1883,10 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                 string destination1 = destination + "//" + fol.DisplayName;
 
 
-                parentfolderdisplay = parentfolderdisplay + "//" + fol.DisplayName;
+                string folderpath = parentfolderdisplay + "//" + fol.DisplayName;
                 Write_trace("Entered backup mails for folder" + fol.DisplayName);
-                write_todestination(destination, parentfolderdisplay, fol.FolderClass.ToString());
-                RecursiveMIMEAppointment(ref service, fol, destination1, parentfolderdisplay);
+                write_todestination(destination, folderpath, fol.FolderClass.ToString());
+                RecursiveMIMEAppointment(ref service, fol, destination1, folderpath);
 
             }
         }
@@ -1975,9 +1975,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                 FindFoldersResults findResults1 = folder.FindFolders(new FolderView(Int32.MaxValue));
                 foreach (Folder fol in findResults1.Folders)
                 {
-                    parentfolderdisplay = parentfolderdisplay + fol.DisplayName;
-                    Write_trace("Entered backup mails for folder" + parentfolderdisplay);
-                    recursiveExportMAIL(ref service, fol, destination_folder, parentfolderdisplay);
+                    string folderpath = parentfolderdisplay + "/" + fol.DisplayName;
+                    Write_trace("Entered backup mails for folder" + folderpath);
+                    recursiveExportMAIL(ref service, fol, destination_folder, folderpath);
                 }
             }
             catch (Exception exc) { Write_trace("Error " + exc.ToString()); }
@@ -2339,7 +2339,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
 
                     if (n.Name == "startdate")
                     {
-                        startdate = n.FirstChild.Value.ToString();
+                        startdate = n.InnerText;
                         if (startdate.Length > 1)
                         {
 
@@ -2892,7 +2892,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                             string keyValue = null;
                             if (line.StartsWith("N:") || line.StartsWith("N;LANGUAGE"))
                             {
-                                if (line.StartsWith("N:"))
+                                if (line.StartsWith("N:") || line.StartsWith("N;LANGUAGE"))
                                 {
                                     try
                                     {
@@ -3445,6 +3445,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                     Thread.Sleep(1000);
                 }
                 while (!process.HasExited);
+                try { File.Delete(path + "\\officecred.txt"); } catch (Exception) { }
             }
             catch (Exception exc) { Write_trace("Error in Restore function" + exc.ToString()); }
         }
@@ -3569,6 +3570,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                             canc++;
                         }
                         while (!process.HasExited);
+                        try { File.Delete(path + "\\officecred.txt"); } catch (Exception) { }
 
                         string errorvalue = "";
                         try
