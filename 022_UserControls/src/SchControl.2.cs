@@ -599,12 +599,19 @@ namespace UserControls
 									// prior value is then restored.
 									bool sLftFlag = m_LoadFlag;
 									m_LoadFlag = true;
-									Sch_Filldata(ref m_schstruct);
-									cstbtnSaveChanges_Click(null, null);
-									m_LoadFlag = sLftFlag;
+									try
+									{
+										Sch_Filldata(ref m_schstruct);
+										cstbtnSaveChanges_Click(null, null);
+									}
+									finally
+									{
+										m_LoadFlag = sLftFlag;
+									}
 								}
-								catch (Exception)
+								catch (Exception ex)
 								{
+									Write_Trace("Sch_list_lv_Click: " + ex.Message);
 								}
 							}
 						}
