@@ -894,6 +894,7 @@ namespace UserControls
         {
             try
             {
+                DateTime shownTime = GetTime();
                 if (sysTimeFormat == timeFormat.h12)
                 {
                     meridienLabel.Show();
@@ -904,10 +905,9 @@ namespace UserControls
                 }
                 curTimeFormat = sysTimeFormat;
 
-                // GetTime reads the hour using the old curTimeFormat. This works only because the
-                // meridien label's visibility is switched first, while the label text still holds
-                // the old values.
-                SetTime(GetTime());
+                // GetTime reads the hour using the old curTimeFormat, before the format is
+                // switched, while the label text still holds the old values.
+                SetTime(shownTime);
                 ChangeHour(true, 0);
             }
             catch { }
