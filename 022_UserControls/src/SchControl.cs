@@ -230,7 +230,7 @@ namespace UserControls
                             return;
                     // Only prompt when the list view is shown, or when the running record is this
                     // panel's own set and user. Otherwise fall through to the plain rebuild.
-                    if (Sch_list_lv.Visible || ((m_schstruct.BackupsetName).ToLowerInvariant() == sCurrBksetName.ToLowerInvariant() && CurrentSchUsername().ToLowerInvariant() == m_schstruct.username))
+                    if (Sch_list_lv.Visible || ((m_schstruct.BackupsetName).ToLowerInvariant() == sCurrBksetName.ToLowerInvariant() && string.Equals(CurrentSchUsername(), m_schstruct.username, StringComparison.OrdinalIgnoreCase)))
                     {
                         weekdayDescrcode(GetDayChkBoxCaption());
                         if (chkImmediate_schctrl.Checked)
