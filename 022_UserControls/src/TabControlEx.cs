@@ -685,10 +685,10 @@ namespace UserControls
                 this.graphics = e.Graphics;
 
                 // Draw Top Part
-                System.Drawing.Rectangle rect = GetTabRect(TabPages.Count / 2);
+                System.Drawing.Rectangle rect = TabPages.Count > 0 ? GetTabRect(TabPages.Count / 2) : Rectangle.Empty;
 
                 // The blue side panel is sized from the bottom of the middle tab (Count / 2); with
-                // no pages GetTabRect(0) is asked for an index that does not exist. The width
+                // no pages an empty rectangle stands in for it. The width
                 // stops 5 pixels short of HeaderWidth.
                 Rectangle topRectangle = new Rectangle(0, 0, HeaderWidth - 5, this.Height - rect.Bottom);
                 // The height is Height minus rect.Bottom, so it can be zero or negative when the
