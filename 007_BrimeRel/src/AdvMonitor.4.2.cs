@@ -148,10 +148,11 @@ namespace BrimeRel
                     //Reading parameters from backup_set.ini file
                     strSetNo = sRegex[0].TrimEnd(new char[] {'\r', '\n'});
                     strSetName = sRegex[1].TrimEnd(new char[] {'\r', '\n'});
-                    // This reads index 2 while the guard above only ensures two entries. With
-                    // exactly two lines it throws, and the catch below logs it, so no backup
-                    // starts.
-                    strBackupType = sRegex[2].TrimEnd(new char[] {'\r', '\n'});                    
+                    // With exactly two lines there is no backup type, which stays empty.
+                    if (sRegex.Length >= 3)
+                    {
+                        strBackupType = sRegex[2].TrimEnd(new char[] {'\r', '\n'});
+                    }
 
                     // With only three lines there is no application tag, so the generic advanced
                     // process is launched instead.
