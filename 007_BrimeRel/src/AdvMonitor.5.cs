@@ -228,7 +228,7 @@ namespace BrimeRel
                             {
                                 vssBackup = arrCmdParams[4];
                             }
-                            string[] sHyperVjobid = arrCmdParams[0].Split(new char[] { '\b' }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] sHyperVjobid = arrCmdParams[0].TrimEnd('\r', '\n').Split(new char[] { '\b' }, StringSplitOptions.RemoveEmptyEntries);
                             if (sHyperVjobid.Length > 1)
                             {
                                 source = sHyperVjobid[0];
