@@ -460,6 +460,7 @@ namespace BrimeRel
                     // The tenant ID is put back because the select-all branch may have left an
                     // access token in password.
                     password = sTenantID;
+                    bsuccess = false;
                     // The backup runs on its own thread so this thread can poll progress and the
                     // cancel file every 2 seconds.
                     var ThreadEws = new Thread(() => { bsuccess = objOffice365.DobackupEWS(username, password, sMailBox, backuppath + "\\" + sDomainName + "\\" + sMailboxDir + "\\" + sFileName); });
@@ -632,7 +633,7 @@ namespace BrimeRel
                         // remainingfiles gets totalMailBoxes, which the caller reduces after each
                         // finished mailbox.
                         string strFileDetail = string.Format("<item desc=\"{0}\" fname=\"{1}\" totpers=\"{2}\" telapse=\"{3}\" tleft=\"{4}\"" +
-                             "completedfiles=\"{5}\" remainingfiles=\"{6}\"/>",
+                             " completedfiles=\"{5}\" remainingfiles=\"{6}\"/>",
                              "Office365 backup", "NoName", intPercent,
                              strswElapsedTime,
                              estimatedTimeVMware, Convert.ToString(backedupMailBoxes), Convert.ToString(totalMailBoxes));
