@@ -82,7 +82,7 @@ namespace BrimeRel.RemoteManage
                     }
                 }
 
-                objUtil = new Util(APPPATH, EXEPATH, structParam.sProfileUser);
+                objUtil = new Util(APPPATH, EXEPATH, requestdetails.ProfileName);
                 //check cdp stage
                 if (Util.IsBackupRunning(requestdetails.Username))
                 {
