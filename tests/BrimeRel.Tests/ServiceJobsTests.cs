@@ -254,6 +254,29 @@ namespace BrimeRel.Tests
             Assert.False(File.Exists(trace));
         }
         [Fact]
+        public void ServiceGoesOnWhenItsTcpPortIsTaken()
+        {
+            System.Net.Sockets.TcpListener taken = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            taken.Start();
+            FieldInfo handlers = typeof(IDComponent.TCPIP).GetField("MessageReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+            object before = handlers.GetValue(IDComponent.TCPIP.Instance);
+            try
+            {
+                TCPServer.Port = ((IPEndPoint)taken.LocalEndpoint).Port;
+                typeof(IDBgLauncher).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, appPath);
+                typeof(IDBgLauncher).GetField("ExePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, exePath);
+                object launcher = Activator.CreateInstance(typeof(IDBgLauncher), true);
+                // the service runs this on a thread of its own, where an exception out of it ends the service
+                typeof(IDBgLauncher).GetMethod("CreateClient", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(launcher, null);
+            }
+            finally
+            {
+                handlers.SetValue(IDComponent.TCPIP.Instance, before);
+                IDComponent.TCPIP.Instance.ApplicationCommandProcessor = null;
+                taken.Stop();
+            }
+        }
+        [Fact]
         public void RemoteBackupMessageBecomesABackupCommandForTheJobRunner()
         {
             ApplicationCommand received = null;
