@@ -65,6 +65,17 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void MailboxBackupProgressIsWellFormedXml()
+        {
+            // as the backup library leaves its progress: items done, items in all
+            File.WriteAllText(Path.Combine(appPath, "IBCOMMON", "Office365Progress.txt"), "1,2");
+            typeof(AdvMonitor).GetMethod("CalculateOffice365BackupProgress", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new AdvMonitor(appPath, exePath), new object[] { "tester", System.Diagnostics.Stopwatch.StartNew(), 0, 1, ProgressType.Backup });
+            System.Xml.Linq.XElement item = System.Xml.Linq.XElement.Parse(File.ReadAllText(Path.Combine(appPath, "IBCOMMON", "Office365Progress_ui.txt")));
+            Assert.Equal("0", (string)item.Attribute("completedfiles"));
+        }
+
+        [Fact]
         public void LoginCommandGetsTheMailboxesAndTheTabsSetIsBackedUpWithThatSignIn()
         {
             // the administrator signs in to its own mailbox; as the login page leaves it and the tenant, then sends its command
