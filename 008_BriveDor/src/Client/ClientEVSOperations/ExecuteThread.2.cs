@@ -86,6 +86,7 @@ namespace Client.ClientEVSOperations
             {
                 THREAD_ENGINE_COMPLETE = false;
                 THREAD_ENGINE_ERROR = false;
+                sEVSErrors = string.Empty;
 
                 IDComponent.Utility.EVSGlobals Instance = new IDComponent.Utility.EVSGlobals();
 
@@ -453,6 +454,8 @@ namespace Client.ClientEVSOperations
                 // The serialized command line sent to the main window is built from objParams as
                 // it stands at this point. Any field set after this line is not included.
                 sInProgress = (new IDComponent.Utility.CommandBuilder(objParams)).ToString();
+                IDComponent.TCP.TCPClientWrapper.Instance.MessageReceived += Instance_MessageReceived;
+                IDComponent.TCP.TCPClientWrapper.Instance.ServerStopped += Instance_ServerStopped;
 
                 if (objParams.sOpType == "Backup")
                 {
