@@ -261,6 +261,7 @@ namespace BriveDor.ViewModels.LoginProcess.AdoptPC
             catch (Exception ex)
             {
                 ObjUtil.Write_UITrace("Error in AdoptPCViewModel.CreateNewLocation " + ex.Message.ToString());
+                bucketError = BucketCreationError.OperationFailed;
             }
             return bucketError;
         }
