@@ -1092,7 +1092,7 @@ namespace BriveDor.ViewModels.LoginProcess
                 {
                     if (!string.IsNullOrEmpty(CurrentUserData.PrivateKey))
                     {
-                        var privateKey = (CurrentUserData.PrivateKey.Equals("DEFAULT", StringComparison.CurrentCultureIgnoreCase)) ? Sync.ConfigurationValue.DefaultEncryptionType.ToString() : CurrentUserData.PrivateKey;
+                        var privateKey = (CurrentUserData.PrivateKey.Equals("DEFAULT", StringComparison.CurrentCultureIgnoreCase) || CurrentUserData.PrivateKey.Equals("DEFAULTACCOUNT", StringComparison.CurrentCultureIgnoreCase)) ? Sync.ConfigurationValue.DefaultEncryptionType.ToString() : CurrentUserData.PrivateKey;
                         string defaultValue =PathEngine.GetSyncConfigFullFilePath(CurrentUserData.Username) ; 
                        
                         if (string.IsNullOrEmpty(defaultValue))
