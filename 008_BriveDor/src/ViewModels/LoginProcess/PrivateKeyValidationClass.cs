@@ -174,8 +174,8 @@ namespace BriveDor.ViewModels.LoginProcess
                 objUtil.Write_UITrace("Error in PrivateKeyValidationClass.AssignPrivateKey: " + ex.Message.ToString());
             }
             // Reached when KEYSTATUS is "set" but KEYTYPE is neither private nor default, and
-            // after a logged exception. Both cases return true with PrivateKey unchanged.
-            return true;
+            // after a logged exception. Both cases return false with PrivateKey unchanged.
+            return false;
         }
 
         /// <summary>
@@ -290,8 +290,9 @@ namespace BriveDor.ViewModels.LoginProcess
                     string sURL = "/evs/configureAccount?";
                     // The final path is "/sc/evs/configureAccount?".
                     sURL = "/sc" + sURL;
-                    objUtil.ReadServerProfile(obj.sLogPath + IBCOMMON + "\\", this.IBWINSERVERINI,
-                                              this.ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref sServerAddr);
+                    if (!string.Equals(qserver_name_ip, "PRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
+                        objUtil.ReadServerProfile(obj.sLogPath + IBCOMMON + "\\", this.IBWINSERVERINI,
+                                                  this.ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref sServerAddr);
                     objUtil.ReadServerProfile(obj.sLogPath + IBCOMMON + "\\", this.IBWINSERVERINI,
                                               this.ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref resF_Content);
                     // The body is the form string built above, each value URL-encoded to match
