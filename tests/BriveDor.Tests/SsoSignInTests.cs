@@ -70,5 +70,33 @@ namespace BriveDor.Tests
             new Util().ReadUserServerProfile("sso-user", "ISGOOGLEACCOUNT", ref google);
             Assert.Equal("1", google);
         }
+
+        [Fact]
+        public void GoogleSignInOfAnAccountUsedWithAllThreeProvidersCompletes()
+        {
+            // Signed in with Google before, and flagged for Apple and Microsoft as well.
+            GoogleSignInExchangesItsSessionWhenASecondStartHandsOver();
+            new Util().WriteUserServerProfile("ISAPPLEACCOUNT", "1", "sso-user");
+            new Util().WriteUserServerProfile("ISMICROSOFTACCOUNT", "1", "sso-user");
+            ThirdPartySignIn login = new ThirdPartySignIn(string.Empty, string.Empty, false, "0");
+            bool completed = false;
+            login.LoginCompleted += (ok, user, password, twoFA) => completed = ok;
+            bool ended = false;
+            new Thread(() =>
+            {
+                SignInAtBrowser(login, "?username=sso-user");
+                EventWaitHandle webLaunch = EventWaitHandle.OpenExisting("Global\\" + ClientConstants.APPGUID + Util.StripSpecialChars(Environment.UserName) + "WebLaunch");
+                while (!Volatile.Read(ref ended))
+                {
+                    webLaunch.Set();
+                    Thread.Sleep(50);
+                }
+            }) { IsBackground = true }.Start();
+
+            login.Login();
+            Volatile.Write(ref ended, true);
+
+            Assert.True(completed);
+        }
     }
 }
