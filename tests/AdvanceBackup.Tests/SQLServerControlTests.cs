@@ -212,5 +212,55 @@ namespace AdvanceBackup.Tests
                 Assert.NotEqual("LBLSELDBFILE", control.Controls.Find("LBLSELDBFILE", true).Single().Text);
             }
         }
+
+        [Fact]
+        public void DeletingADumpRowKeepsTheOtherRowsFileNameAndSize()
+        {
+            StartService();
+            string appData = Path.Combine(Path.GetTempPath(), "sqltest_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string dumps = Path.Combine(appData, IDComponent.Utility.Constants.SQL_BKP_FOLDER);
+            Directory.CreateDirectory(dumps);
+            File.WriteAllText(Path.Combine(dumps, "[sales].dmp"), "dump");
+            File.WriteAllText(Path.Combine(dumps, "[stock].dmp"), "dump");
+            var details = new AppDetails { AppDataPath = appData, ExePath = appData, UserName = "alice" };
+
+            using (var host = new Form())
+            using (var control = new SQLServerControl { ApplicationDetails = details })
+            using (PlayUser(open =>
+            {
+                if (open is LocalFolderBrowseDialog browse && browse.Visible && browse.Tag == null)
+                {
+                    browse.Tag = 1;
+                    var tree = (TreeView)browse.Controls.Find("trvLocalReeview", true).Single();
+                    tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                    typeof(SystemBrowseDialog).GetField("folder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(browse, new DirectoryInfo(dumps));
+                    ((Button)browse.Controls.Find("btnOK", true).Single()).PerformClick();
+                }
+                else if (open is MessageBoxForm box)
+                    box.Close();
+            }))
+            {
+                host.Controls.Add(control);
+                host.Show();
+
+                Assert.True(control.Launch(false, false));
+                var list = ((ListViewControl)control.Controls.Find("lvwRstDatabases", true).Single()).m_ListViewControl;
+                // until both dumps are listed and no more rows come in
+                for (int i = 0, seen = -1; i < 50 && (list.Items.Count < 2 || list.Items.Count != seen); i++)
+                {
+                    seen = list.Items.Count;
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(200);
+                }
+                Func<string[]> rows = () => list.Items.Cast<ListViewItem>().Select(r => r.Text + "|" + r.SubItems[1].Text).ToArray();
+                string[] kept = rows().Skip(1).ToArray();
+                Assert.NotEmpty(kept);
+
+                // the user deletes the first row with the Delete key: the other rows still show their dump file and size
+                list.Items[0].Selected = true;
+                typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(list, new object[] { new KeyEventArgs(Keys.Delete) });
+                Assert.Equal(kept, rows());
+            }
+        }
     }
 }
