@@ -140,6 +140,18 @@ namespace RemoteManagement.Tests
             Assert.True(write.Status);
             DBResult read = DBReadWrite.Instance.ProcessRequest("127.0.0.1", port, "settings", who, null, ChannelType.settings, "token", DBChannelType.read);
             Assert.Equal("1", (string)JObject.Parse((string)read.Data)["chk_cdp"]);
+
+            // a refused (stale) token is renewed through the handler and the request sent again with the new one
+            DBReadWrite.websockservertokenupdate renew = from => "token";
+            DBReadWrite.Instance.UpdateWebsockServerToken += renew;
+            try
+            {
+                Assert.True(DBReadWrite.Instance.ProcessRequest("127.0.0.1", port, "settings", who, new { chk_cdp = "2" }, ChannelType.settings, "").Status);
+            }
+            finally
+            {
+                DBReadWrite.Instance.UpdateWebsockServerToken -= renew;
+            }
         }
 
         [Fact]
