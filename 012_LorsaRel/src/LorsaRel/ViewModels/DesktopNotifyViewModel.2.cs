@@ -1914,7 +1914,7 @@ namespace LorsaRel.ViewModels
                 {
                     linkvis = value;
                 }
-                this.RaisePropertyChanged("linkvisibility");
+                this.RaisePropertyChanged(nameof(LinkVisibility));
             }
         }
 
