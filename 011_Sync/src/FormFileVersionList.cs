@@ -107,7 +107,7 @@ namespace Sync
             string port = UserSettingsReaderWriter.GetConfigurationValue(configPath, ConfigurationKey.EVSPort);
             if (port == ConfigurationKey.NoFileorKey.ToString())
                 port = "443";
-            string command = string.Format("--xml-output --encode {0} --proxy={1} --port={2} --pvt-key=\"{3}\" --password-file=\"{4}\" \"{5}\"@{6}::{7}",
+            string command = string.Format("--xml-output --encode {0} --proxy={1} --port={2} --pvt-key=\"{3}\" --password-file=\"{4}\" \"{5}\"@{6}::\"{7}\"",
                 operation, EVSAPI.MakeProxyString(configPath), port, key, pwd, user, server, remotePath);
             return target == null ? command : command + " \"" + target + "\"";
         }
