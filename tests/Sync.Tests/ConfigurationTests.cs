@@ -30,6 +30,11 @@ namespace Sync.Tests
             Assert.Equal("s3cret", UserSettingsReaderWriter.GetConfigurationValue(config, ConfigurationKey.Password));
             Assert.NotEqual("s3cret", MainReaderWriterofConfigurationFiles.Read(config, ConfigurationKey.Password.ToString()));
             Assert.Equal(ConfigurationKey.NoFileorKey.ToString(), UserSettingsReaderWriter.GetConfigurationValue(config, ConfigurationKey.EVSPort));
+
+            // a dictionary write of other keys keeps the settings already in the file
+            new MainReaderWriterofConfigurationFiles().WriteDictionary(config, new System.Collections.Generic.SortedDictionary<string, string> { { ConfigurationKey.EVSPort.ToString(), "443" } });
+            Assert.Equal("443", UserSettingsReaderWriter.GetConfigurationValue(config, ConfigurationKey.EVSPort));
+            Assert.Equal("/home/alice/Sync", UserSettingsReaderWriter.GetConfigurationValue(config, ConfigurationKey.SYNCROOT));
         }
 
         [Fact]
