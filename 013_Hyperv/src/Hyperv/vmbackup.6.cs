@@ -390,6 +390,7 @@ namespace Hyperv
                                 {
                                     UseShellExecute = false, ErrorDialog = false, CreateNoWindow = true, Verb = "runas", RedirectStandardOutput = true
                                 });
+                                ps.BeginOutputReadLine();
                                 // The tool's window is hidden and its state is polled once a
                                 // second until it exits. On cancel the process is killed, but the
                                 // loop still waits for HasExited before going on.
