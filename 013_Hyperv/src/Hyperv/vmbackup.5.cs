@@ -386,8 +386,8 @@ namespace Hyperv
                         string parentpath = entry.Value.ToString();
                         if (parentpath.EndsWith(ch_6.ToString()))
                         {
-                            parentpath.TrimEnd(ch_6);
-                            parentpath.TrimStart(ch_6);
+                            parentpath = parentpath.TrimEnd(ch_6);
+                            parentpath = parentpath.TrimStart(ch_6);
                         }
 
                         // A value that differs from the key is a parent chain. Every non-empty
@@ -646,9 +646,9 @@ namespace Hyperv
                                     if (File.Exists(exefilepath + "\\hyperguid.txt"))
                                     {
                                         string boby = File.ReadAllText(exefilepath + "\\hyperguid.txt");
-                                        // Adds with the path as key; a repeated path throws and
-                                        // ends the backup through the outer catch.
-                                        changevalue.Add(PathTOProcess[i], boby);
+                                        // Sets with the path as key; a repeated path keeps the
+                                        // latest ID.
+                                        changevalue[PathTOProcess[i]] = boby;
                                     }
                                 }
                                 else
@@ -914,8 +914,8 @@ namespace Hyperv
 
                             if (vhdpath1.EndsWith(ch_6.ToString()))
                             {
-                                vhdpath1.TrimEnd(ch_6);
-                                vhdpath1.TrimStart(ch_6);
+                                vhdpath1 = vhdpath1.TrimEnd(ch_6);
+                                vhdpath1 = vhdpath1.TrimStart(ch_6);
                             }
 
                             if (diskpath != vhdpath1)
@@ -1118,7 +1118,7 @@ namespace Hyperv
                                                 {
                                                     string body = File.ReadAllText(exefilepath + "\\hyperguid.txt");
                                                     writetrace("INCbackup   GetVirtualDiskInformation guid  " + body);
-                                                    changevalue.Add(pathValue, body);
+                                                    changevalue[pathValue] = body;
                                                 }
 
                                                 HyperVSplit.Instance.isSplitGenerationCompleted = true;
