@@ -511,6 +511,7 @@ namespace Hyperv
                             }
 
                             procexecute = Process.Start(startInfo);
+                            procexecute.BeginOutputReadLine();
 
                             // Polls once a second until the tool exits. A cancel kills the tool,
                             // and the loop ends once the kill has taken effect.
