@@ -324,7 +324,7 @@ namespace Hyperv
                                         string value = p_entry.Value.ToString();
                                         if (value.EndsWith(ch_6.ToString()))
                                         {
-                                            value.TrimEnd(ch_6);value.TrimStart(ch_6);
+                                            value = value.TrimEnd(ch_6);value = value.TrimStart(ch_6);
                                         }
                                         // Empty pieces from Split, such as the one after a
                                         // trailing ch_6, are skipped. childfound still becomes
@@ -544,10 +544,8 @@ namespace Hyperv
                                                     if (System.IO.File.Exists(exepath + "\\hyperguid.txt"))
                                                     {
                                                         string guid = System.IO.File.ReadAllText(exepath + "\\hyperguid.txt");
-                                                        // Hashtable.Add throws if the same disk path comes
-                                                        // twice, which ends the method through the outer
-                                                        // catch.
-                                                        totalsnapvhds.Add(vhds[v], guid);
+                                                        // A disk path that comes twice keeps the latest ID.
+                                                        totalsnapvhds[vhds[v]] = guid;
                                                     }
                                                     
                                                 }
@@ -803,8 +801,8 @@ namespace Hyperv
                                             string value = p_entry.Value.ToString();
                                             if (value.EndsWith(ch_6.ToString()))
                                             {
-                                                value.TrimEnd(ch_6);
-                                                value.TrimStart(ch_6);
+                                                value = value.TrimEnd(ch_6);
+                                                value = value.TrimStart(ch_6);
                                             }
                                             if (path != value)
                                             {
@@ -949,7 +947,7 @@ namespace Hyperv
                                                             {
                                                                 string guid = System.IO.File.ReadAllText(exepath + "\\hyperguid.txt");
                                                                 writetrace ("INCbackup   GetVirtualDiskInformation guid  "+guid);
-                                                                totalsnapvhds.Add(vhxd, guid);
+                                                                totalsnapvhds[vhxd] = guid;
                                                             }
 
                                                         }
