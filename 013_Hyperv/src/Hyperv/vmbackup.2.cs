@@ -410,6 +410,7 @@ namespace Hyperv
                                             if (System.IO.File.Exists(exepath + "\\hyperop.txt"))
                                                 System.IO.File.Delete(exepath + "\\hyperop.txt");
                                             System.Diagnostics.Process HvReplicaProcHandle = System.Diagnostics.Process.Start(dibImageExeCommon);
+                                            HvReplicaProcHandle.BeginOutputReadLine();
                                             // Polls once a second until the copy exits. On cancel
                                             // the process is killed and the loop still waits for
                                             // HasExited. Kill errors are ignored, since the
