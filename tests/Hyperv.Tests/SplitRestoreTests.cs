@@ -36,6 +36,27 @@ public class SplitRestoreTests
     }
 
     [Fact]
+    public void RestoreVmRetriedAfterAMissingDiskRestoresEachSplitOnce()
+    {
+        string dump = NewDir();
+        string dest = Path.Combine(NewDir(), "disk.vhdx");
+        for (int i = 0; i < 3; i++)
+        {
+            File.WriteAllBytes(Path.Combine(dump, "disk_" + i + ".vhdx"), Enumerable.Repeat((byte)(i + 1), 1024).ToArray());
+        }
+        var vm = new vmbackup();
+        Assert.ThrowsAny<System.Exception>(() => vm.RestoreVm(dump, "vm1", dest, 3, 1024));
+        File.WriteAllBytes(dest, new byte[3 * 1024]);
+
+        vm.RestoreVm(dump, "vm1", dest, 3, 1024);
+
+        Assert.Equal(3, File.ReadAllBytes(dest)[3 * 1024 - 1]);
+        Assert.Empty(Directory.GetFiles(dump));
+        Directory.Delete(dump, true);
+        Directory.Delete(Path.GetDirectoryName(dest), true);
+    }
+
+    [Fact]
     public void MergeSplitIntoVhdPlacesChunkAndRefusesOtherFormats()
     {
         string dir = NewDir();
