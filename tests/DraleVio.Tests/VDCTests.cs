@@ -35,4 +35,12 @@ public class VDCTests
         Assert.Equal(SpaceCheckResult.NoSpaceAvailable, VDCUtilities.IsBackupSizeAllowed(dir, long.MaxValue));
         Assert.Equal(ErrorCodes.InvalidPath, VDCUtilities.CheckFolderPermission(Path.Combine(dir, "no-such-dir-vdc")));
     }
+
+    [Fact]
+    public void EachFieldOfADelimitedStringIsFoundByItsPosition()
+    {
+        Assert.Equal("a", VDCUtilities.GetSubStringByDelimiter("a::b::c", "::", 1));
+        Assert.Equal("b", VDCUtilities.GetSubStringByDelimiter("a::b::c", "::", 2));
+        Assert.Equal("c", VDCUtilities.GetSubStringByDelimiter("a::b::c", "::", 3));
+    }
 }
