@@ -107,6 +107,20 @@ namespace NtfsReaderSample.Tests
             Assert.StartsWith("No bitmap data available for the drive:Y.", File.ReadAllText(status + "_error.txt"));
         }
 
+        [Fact]
+        public void UpdateAclWithoutTheDatabaseInTheArchiveReportsFailure()
+        {
+            using (var zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("IDMetadata_db.dat_NTFS", string.Empty);
+                zip.Save(Path.Combine(_root, "db", "IDMetadata.dat"));
+            }
+
+            Run("UPDATEACL", _image + "#X", "X");
+
+            Assert.Equal("FAILURE", File.ReadAllText(Path.Combine(_root, "log", "ntfsReaderSyncComplete.txt")));
+        }
+
         [Theory]
         [InlineData("PROCESSBITMAPERROR", "ntfsReaderProcessError.txt", null, new string[0])]
         [InlineData("UPDATEACL", "ntfsReaderSyncComplete.txt", "IDMetadata_db.dat", new[] { @"X:\ D 1", @"X:\docs D 1", @"X:\docs\a.txt F 1 5", @"X:\gone.txt F 1 3" })]
