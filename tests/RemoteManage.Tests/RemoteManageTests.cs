@@ -204,6 +204,20 @@ namespace RemoteManage.Tests
         }
 
         [Fact]
+        public void Command5FolderReplacesOnlyTheEntriesUnderIt()
+        {
+            string folder = Path.Combine(local, "dataA"), sibling = folder + "B", inside = Path.Combine(folder, "sub");
+            Directory.CreateDirectory(inside);
+            Directory.CreateDirectory(sibling);
+            WriteList(Path.Combine(userDir, "Default BackupSet_" + profile + ".txt"), inside, sibling);
+            WriteList(Path.Combine(userDir, "ContextMenu", "ctx3.txt"), "Default BackupSet", folder);
+
+            Run("15ctx3");
+
+            Assert.Equal(new[] { folder, sibling }, ReadSet("Default BackupSet_" + profile).OrderBy(p => p));
+        }
+
+        [Fact]
         public void Command5IsRefusedWhenTheAdminLockedTheSetting()
         {
             string docs = NewFolder();
