@@ -176,9 +176,8 @@ namespace BriveDor.ViewModels.Restore
 
                         TreeList treeLists = RestoreViewModelService.Instance.RestoreVM.RestoreOnlineTreeVM._treeList;
 
-                        // The node to rename is taken from the online tree's selection, not from
-                        // this grid's tree.
-                        TreeNode AuthListnode = treeLists.SelectedNode;
+                        // The node to rename is this grid's own selection.
+                        TreeNode AuthListnode = Node;
                         IsTreeLoading = true;
                          await Task.Run(() =>
                         {
