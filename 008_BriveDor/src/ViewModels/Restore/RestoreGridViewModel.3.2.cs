@@ -227,9 +227,9 @@ namespace BriveDor.ViewModels.Restore
                         IsNonDedupRenameToVisible = false;
                         IsNonDedupRestoreVersionsVisible = false;
                     }
-                    // This block overwrites the per-name rename decision above. As a result, in
-                    // non-local trees on non-dedup servers rename becomes true for every non-file
-                    // node, unless it is the trash tree with an optimized DB.
+                    // This block can overwrite the per-name rename decision above. In non-local
+                    // trees on non-dedup servers rename follows the folder-name choice, unless it
+                    // is the trash tree with an optimized DB.
                     if (ViewModelService.Instance.authlistType == AuthListType.LocalTreeview || ViewModelService.Instance.authlistType == AuthListType.WimlibLocalTreeview)
                     {
                         IsNonDedupRenameToVisible = false;
@@ -243,7 +243,7 @@ namespace BriveDor.ViewModels.Restore
                         }
                         else
                         {
-                            IsNonDedupRenameToVisible = true;
+                            IsNonDedupRenameToVisible = currentSelectedNodeDetails.Name != "My account" && currentSelectedNodeDetails.Name != "My Device" && currentSelectedNodeDetails.Name.ToLowerInvariant() != "encrypted_data" && currentSelectedNodeDetails.Name.ToLowerInvariant().IndexOf("backup_nightly", 0) == -1;
                         }
                     }
                     else
