@@ -388,10 +388,8 @@ namespace BriveDor.ViewModels.Restore
                         lstPaths = this.RemoveDuplicates(lstPaths);
                         foreach (string path in lstPaths)
                         {
-                            // A path counts as a folder only when it has no extension.
-                            // "\Docs\a.txt" goes to filePaths, and "\Docs\Reports" goes to
-                            // folderPaths.
-                            if (!Path.HasExtension(path))
+                            // A path counts as a folder unless its checked node is a file.
+                            if (!_treeList.CheckedNodes.Any(n => n.Tag.FullPath == path && n.Tag.ResType.Equals(TreeDetails.ResourceType.File)))
                             {
                                 folderPaths.Add(path);
                                 continue;
@@ -654,6 +652,11 @@ namespace BriveDor.ViewModels.Restore
                     {
                         ViewModelService.Instance.ContextMenuSearch(contextMenuSearchText, ContextMenuSearchPath);
                     }
+                }
+                else
+                {
+                    IsSearchInProgress = false;
+                    IsCircularProgressVisible = false;
                 }
             }
             catch (Exception ex)
