@@ -104,6 +104,19 @@ namespace BriveDor.Tests
 
             Assert.Equal(2, search.SearchList.Count);
             Assert.NotEqual(search.SearchList[0].Name, search.SearchList[1].Name);
+
+            // An rsync account whose database is not marked valid reads the engine's output line by line.
+            signedIn.GetProperty("IsRsyncUser").SetValue(null, true);
+            try
+            {
+                var rsync = new app::BriveDor.ViewModels.Utility.RestoreSearch("report", "/", "0", 0, false, new EVSGlobals(), null, null);
+                rsync.cont_Search(false).Wait();
+                Assert.Equal(2, rsync.SearchList?.Count);
+            }
+            finally
+            {
+                signedIn.GetProperty("IsRsyncUser").SetValue(null, false);
+            }
         }
     }
 }
