@@ -247,9 +247,12 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
                 if (selNode != null)
                 {
                     TreeDetails detail = (TreeDetails)selNode.Tag;
-                    Drivewatcher.objDragItem = detail;
-                    Drivewatcher.CreateFileWatchers();
                     bIsDragDropRestore = false;
+                    if (Drivewatcher != null)
+                    {
+                        Drivewatcher.objDragItem = detail;
+                        Drivewatcher.CreateFileWatchers();
+                    }
                 }
             }
             catch (Exception ex)
