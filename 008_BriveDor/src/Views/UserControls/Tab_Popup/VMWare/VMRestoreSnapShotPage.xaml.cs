@@ -21,12 +21,22 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
         }
 
         /// <summary>
-        /// DataContext must be a non-null VmSnapShotViewModel when this runs, or the cast or the
-        /// subscription throws.
+        /// Moves the handler from the old view model to the new one; a null context or one of
+        /// another type gets none.
         /// </summary>
         private void RestoreSnapShotPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ((VmSnapShotViewModel)this.DataContext).OpenSnapShotWindowEvent += RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            VmSnapShotViewModel oldViewModel = e.OldValue as VmSnapShotViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.OpenSnapShotWindowEvent -= RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            }
+
+            VmSnapShotViewModel newViewModel = e.NewValue as VmSnapShotViewModel;
+            if (newViewModel != null)
+            {
+                newViewModel.OpenSnapShotWindowEvent += RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            }
         }
 
         /// <summary>
