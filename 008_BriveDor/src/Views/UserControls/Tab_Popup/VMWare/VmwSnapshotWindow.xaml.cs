@@ -50,6 +50,12 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
         {
             try
             {
+                // Every way of closing re-enables the owner that the page disabled before ShowDialog.
+                if (this.Owner != null)
+                {
+                    this.Owner.IsEnabled = true;
+                }
+
                 if (!confirm)
                 {
                     var snapshotViewModel = this.DataContext as VmSnapShotViewModel;
