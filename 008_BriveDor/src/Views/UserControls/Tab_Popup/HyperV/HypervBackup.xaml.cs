@@ -63,6 +63,7 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
             // The handler is added with handledEventsToo set to true, so drags the header thumb
             // already handled still reach the minimum-width check.
             this._tree1.AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(ColumnHeader_DragDelta), true);
+            this.Loaded += UserControl_Loaded;
         }
 
         /// <summary>
@@ -98,6 +99,18 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked -= this.viewModel.ConfigureOnlineCloudDriveBackupControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked -= this.viewModel.ConfigureBrivedorExpressBackupControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= this.viewModel.ConfigureLocalCloudDriveControls;
+        }
+
+        /// <summary>
+        /// Attaches again the three target handlers after an unload; removing them first keeps
+        /// each attached once.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            UserControl_Unloaded(sender, e);
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked += this.viewModel.ConfigureOnlineCloudDriveBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked += this.viewModel.ConfigureBrivedorExpressBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += this.viewModel.ConfigureLocalCloudDriveControls;
         }
 
         private void SubscribeTreeEvent()
