@@ -58,6 +58,7 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Sql_Server
                     viewModel.OnlineLocalCloudDriveSelectionVM.IsOnlineCloudBackup = true;
                 }
             }
+            this.Loaded += UserControl_Loaded;
         }
 
         private void SSViewModel_ChangeLeftGridSize(bool obj)
@@ -89,6 +90,16 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Sql_Server
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked -= viewModel.ConfigureOnlineCloudBackupControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= viewModel.ConfigureLocalCloudBackupControls;
             onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked -= viewModel.ConfigureBrivedorExpressCloudBackupControls;
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Attaches again the handlers that an unload detached; removing them first keeps each
+            // attached once.
+            UserControl_Unloaded(sender, e);
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked += viewModel.ConfigureOnlineCloudBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += viewModel.ConfigureLocalCloudBackupControls;
+            onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked += viewModel.ConfigureBrivedorExpressCloudBackupControls;
         }
         #endregion
     }
