@@ -109,6 +109,10 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
             this.viewModel.AddChildrenToTreeView += this.SubscribeTreeEvent;
             this.viewModel.ChangeLeftGridSize -= this.SSViewModel_ChangeLeftGridSize;
             this.viewModel.ChangeLeftGridSize += this.SSViewModel_ChangeLeftGridSize;
+            this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked -= this.viewModel.ConfigureOnlinebackupControls;
+            this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked += this.viewModel.ConfigureOnlinebackupControls;
+            this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= this.viewModel.ConfigureLocalCloudbackupControls;
+            this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += this.viewModel.ConfigureLocalCloudbackupControls;
         }
 
         /// <summary>
