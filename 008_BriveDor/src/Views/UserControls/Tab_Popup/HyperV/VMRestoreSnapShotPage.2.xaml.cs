@@ -35,12 +35,22 @@ namespace BriveDor.Views.UserControls.Tab_Popup.HyperV
         #region Private Methods
 
         /// <summary>
-        /// Each DataContext change adds another handler to the new view model; the cast throws if
-        /// the context is null or of another type.
+        /// Moves the handler from the old view model to the new one; a null context or one of
+        /// another type gets none.
         /// </summary>
         private void RestoreSnapShotPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ((VmSnapShotViewModel)this.DataContext).OpenSnapShotWindowEvent += RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            VmSnapShotViewModel oldViewModel = e.OldValue as VmSnapShotViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.OpenSnapShotWindowEvent -= RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            }
+
+            VmSnapShotViewModel newViewModel = e.NewValue as VmSnapShotViewModel;
+            if (newViewModel != null)
+            {
+                newViewModel.OpenSnapShotWindowEvent += RestoreOnlineMainPage_OpenSnapShotWindowEvent;
+            }
         }
 
         /// <summary>
