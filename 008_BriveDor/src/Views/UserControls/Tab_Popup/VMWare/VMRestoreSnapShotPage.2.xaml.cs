@@ -24,12 +24,22 @@ namespace BriveDor.Views.UserControls.Tab_Popup.VMWare
         }
 
         /// <summary>
-        /// Each DataContext change adds another handler to the new view model; the cast throws if
-        /// the context is not a VmSnapShotViewModel.
+        /// Moves the handler from the old view model to the new one; a null context or one of
+        /// another type gets none.
         /// </summary>
         private void RestoreSnapShotPage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ((VmSnapShotViewModel)this.DataContext).OpenSnapShotWindowEvent += new VmSnapShotViewModel.OpenSnapShotWindow(this.RestoreOnlineMainPage_OpenSnapShotWindowEvent);
+            VmSnapShotViewModel oldViewModel = e.OldValue as VmSnapShotViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.OpenSnapShotWindowEvent -= new VmSnapShotViewModel.OpenSnapShotWindow(this.RestoreOnlineMainPage_OpenSnapShotWindowEvent);
+            }
+
+            VmSnapShotViewModel newViewModel = e.NewValue as VmSnapShotViewModel;
+            if (newViewModel != null)
+            {
+                newViewModel.OpenSnapShotWindowEvent += new VmSnapShotViewModel.OpenSnapShotWindow(this.RestoreOnlineMainPage_OpenSnapShotWindowEvent);
+            }
         }
 
         /// <summary>
