@@ -233,7 +233,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             // .vhdx and .avhdx files in the VM folder. The suffix test is
                             // case-sensitive, so ".VHDX" is not counted.
                             long lTotalSize = 0;
-                            string strDir = strBackupDirPath + "\\" + vmInfo.Name + "_" + vmInfo.VMID;
+                            string strDir = strBackupDirPath + "\\" + Util.ConvertMachineNameForHyperVStatic(vmInfo.Name) + "_" + vmInfo.VMID;
                             if (File.Exists(strHypvSizeFile))
                             {
                                 using (StreamReader srrhsf = new StreamReader(strHypvSizeFile))
