@@ -473,6 +473,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                         // "\\srv\share\Data".
                         strSourceVMFile = strUNCPath + strSourceVMFile.Substring(2);
                         ObjUtil.Write_Trace("HyperVRestore UNC Path - Old: " + strSourceVMFile);
+                        bool bAuthFailed = false;
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
                             IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow obj = new IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow(sDestDriveLetter, strUNCPath, true);
@@ -486,11 +487,12 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             obj.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                             obj.ShowDialog();
                             var authViewModel = (IDUserControlLib.ViewModels.Folder_Selection.MapDriveAuthWindowViewModel)obj.DataContext;
-                            // This return leaves only the dispatcher lambda. The restore still
-                            // goes ahead with the UNC path that was built before the dialog.
+                            // This return leaves only the dispatcher lambda. The flag set here
+                            // makes DoWork return after it.
                             if (!authViewModel.Result)
                             {
                                 ObjUtil.Write_Trace("result " + authViewModel.Result);
+                                bAuthFailed = true;
                                 return;
                             }
                             else
@@ -503,6 +505,8 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                 }
                             }
                         }));
+                        if (bAuthFailed)
+                            return;
                         ObjUtil.Write_Trace("HyperVRestore UNC Path: After update: " + strSourceVMFile);
                         strBackupDirPath = strSourceVMFile;
                     }
