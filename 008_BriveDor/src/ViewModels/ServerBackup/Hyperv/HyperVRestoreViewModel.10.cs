@@ -957,20 +957,20 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                 // drops below the previous reading, the count has started again,
                                 // and the earlier value is folded into nTotalBytesRestored. For
                                 // example, with pre=800, parsed=100 and total=0, this gives
-                                // total=900 and pre=100.
+                                // total=800 and pre=100.
                                 if (nParsedBytesDone < nPreBytesRestored)
                                 {
-                                    nTotalBytesRestored = nTotalBytesRestored + nPreBytesRestored + nParsedBytesDone;
+                                    nTotalBytesRestored = nTotalBytesRestored + nPreBytesRestored;
                                     nPreBytesRestored = nParsedBytesDone;
                                 }
                                 // Once a reset has been seen, the shown value is the size file's
-                                // base plus the accumulated total plus the growth since the last
-                                // reading, and the total keeps that sum. Before any reset, it is
-                                // simply the base plus the current reading. For example, with base
-                                // 0, total 900, parsed 100 and pre 100, the result is 900.
+                                // base plus the accumulated total plus the current reading.
+                                // Before any reset, it is simply the base plus the current
+                                // reading. For example, with base 0, total 800 and parsed 100,
+                                // the result is 900.
                                 if (nTotalBytesRestored > 0)
                                 {
-                                    bytesDoneAlready = nTotalBytesRestored = bytesDoneAlready + nTotalBytesRestored + nParsedBytesDone - nPreBytesRestored;
+                                    bytesDoneAlready = bytesDoneAlready + nTotalBytesRestored + nParsedBytesDone;
                                 }
                                 else
                                 {
@@ -1019,7 +1019,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             // succeeds adds its .vhdx/.avhdx sizes to it, and the progress loop
                             // for the next VM uses that sum as its base.
                             long dRestoredSize = 0;
-                            string vmPath = string.Format(@"{0}\{1}_{2}", strBackupDirPath, vmInfo.Name, vmInfo.VMID);
+                            string vmPath = string.Format(@"{0}\{1}_{2}", strBackupDirPath, Util.ConvertMachineNameForHyperVStatic(vmInfo.Name), vmInfo.VMID);
                             if (File.Exists(HyperVRestoreTotalSizeFile))
                             {
                                 using (StreamReader reader1 = new StreamReader(HyperVRestoreTotalSizeFile))
