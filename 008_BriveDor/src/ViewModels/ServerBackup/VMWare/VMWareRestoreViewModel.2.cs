@@ -116,6 +116,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                     catch (Exception Ex)
                     {
                         ObjUtil.Write_Trace("Error in VMwareControl.bgVMwRestore_DoWork: Unable to Download or Unzip VDDK from service(). Reason: " + Ex.ToString());
+                        return;
                     }
                 }
 
