@@ -472,6 +472,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                     // The flag is reset for each group so that a failure reflects only this VM's
                     // uploads.
                     VmwareSplit.Instance.isSplitConsumptionFailed = false;//reset splitfailure before starting restore vmdkfiles
+                    bool bVmdkMissing = false;
                     if ( start != -1 )
                     {
                         string afterBracket = vmRefName.Substring( start + 1 ).Trim();
@@ -615,6 +616,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         else
                         {
                             BriveDorMessageBoxForm.Show(LocalizationUtility.GetLocalizationString("VMWARE_VMDK_NOT_FOUND") + "\n" + disk, PopupType.information, WindowType.Normal, false);
+                            bVmdkMissing = true;
                         }
                     }
 
@@ -651,7 +653,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         }                       
                     }
 
-                    if ( !VmwareSplit.Instance.isSplitConsumptionFailed )
+                    if ( !VmwareSplit.Instance.isSplitConsumptionFailed && !bVmdkMissing )
                     {
                         objUtil.WriteTrace("[VMWARETRACEBGEXPRESS] : VM Restored Successfully: "+ extractedPath);
                         VmwarerestoreVMSuccess.Add( extractedPath );
