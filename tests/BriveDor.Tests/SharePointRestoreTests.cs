@@ -52,5 +52,35 @@ namespace BriveDor.Tests
             Assert.True(vm.IsRestoreButtonEnabled);
             Assert.Equal("backed up", File.ReadAllText(Path.Combine(farm, "http_intranet", "http_hr", "Documents")));
         }
+
+        [Fact]
+        public void BackedUpSiteChosenIsTheOneRestoredNotTheLiveSiteChosen()
+        {
+            string farm = Path.Combine(root, "farm"), set = Path.Combine(root, "IBSharePointBkset");
+            foreach (string site in new[] { "http_hr", "http_it" })
+            {
+                Directory.CreateDirectory(Path.Combine(farm, "http_intranet", site));
+                File.WriteAllText(Path.Combine(farm, "http_intranet", site, "Documents"), "live");
+                Directory.CreateDirectory(Path.Combine(set, "http_intranet", site));
+                File.WriteAllText(Path.Combine(set, "http_intranet", site, "Documents"), site + " backed up");
+            }
+            File.WriteAllText(Path.Combine(set, MSSharePointServerRestoreViewModel.SPBKPINI), "WebApplication|http_intranet\nSite|http_intranet/http_hr\nSite|http_intranet/http_it\n");
+            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", farm);
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+
+            MSSharePointServerRestoreViewModel vm = new MSSharePointServerRestoreViewModel();
+            vm.MsSharePointServerRestoreTempPath = set;
+            var backedUp = MSSharePointModel.MSSharePointDataLoad(vm.SharepointInstance.ParseBackupData(set + "\\" + MSSharePointServerRestoreViewModel.SPBKPINI));
+            vm.LocalSelectedSharePointWebsite = backedUp.Single().Children.Single(s => s.Name == "http_hr");
+            vm.OnlineSelectedSharePointWebsite = vm.OnlineSharePointWebsite.Single().Children.Single(s => s.Name == "http_it");
+            vm.MSSharePointServerRestore.Execute(null);
+            for (int i = 0; i < 100 && !vm.IsRestoreButtonEnabled; i++)
+                Thread.Sleep(50);
+
+            Assert.True(vm.IsRestoreButtonEnabled);
+            string[] restored = Directory.GetFiles(farm, "*", SearchOption.AllDirectories).Select(File.ReadAllText).ToArray();
+            Assert.Contains("http_hr backed up", restored);
+            Assert.DoesNotContain("http_it backed up", restored);
+        }
     }
 }
