@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using app::BriveDor.ViewModels.ServerBackup.ExchangeServer;
 using IDComponent.TCP;
 using IDComponent.Utility;
@@ -53,6 +54,14 @@ namespace BriveDor.Tests
             server.Children[0].IsChecked = true;
             Assert.True(vm.RestoreNow());
             Assert.Equal("backed up", File.ReadAllText(Path.Combine(host, "MailboxDB.edb")));
+        }
+
+        [Fact]
+        public void HelperThatPrintsMoreThanThePipeHoldsIsWaitedOutToItsEnd()
+        {
+            // the helper's output is redirected: one that prints past the pipe's buffer must still end
+            Task run = Task.Run(() => app::BriveDor.ViewModels.ServerBackup.MSExchangeServer.ShellExecuteforSQlExchange("/bin/sh", "-c \"seq 1 100000\""));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(60)));
         }
     }
 }
