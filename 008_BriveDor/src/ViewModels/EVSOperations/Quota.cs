@@ -443,10 +443,10 @@ namespace BriveDor.ViewModels.EVSOperations
 
 							if (!ObjUtil.CheckforMobileOnlyAcc(GlobalOp.sUsername))
 							{
-								double ddddd = Convert.ToDouble(strQuotaUsed);
+								double dUsed = Convert.ToDouble(strQuotaUsed);
 								if (strCDPEnabled == "true")
 								{
-									if (ddddd > 0)
+									if (dUsed > 0)
 									{
 										if (Client.Utility.UserDetails.GetUserDetailsObj().bIsRsyncUser)
 										{
@@ -469,7 +469,7 @@ namespace BriveDor.ViewModels.EVSOperations
 								else
 								{
 
-									if (ddddd > 0)
+									if (dUsed > 0)
 									{
 										strResourceValue = LocalizationUtility.GetLocalizationString("MSG_OF_USED");
 										// Falls back to the built-in text when the localized
