@@ -98,8 +98,7 @@ namespace BriveDor.ViewModels.EVSOperations
 					}
 					else
 					{
-						string text = m_VersionPath.Trim('\\');
-						sPath = text;
+						sPath = m_VersionPath.Trim('\\');
 					}
 					m_GlobalOp.sDestPath = objUtil.GetPortablePath(m_GlobalOp.sAppPath) + m_GlobalOp.sUsername + "\\" + sPath + "\\";
 					m_GlobalOp.nPortable = UserDetails.IDRIVEAPPLICATION;
