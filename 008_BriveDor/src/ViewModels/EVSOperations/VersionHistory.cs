@@ -90,11 +90,11 @@ namespace BriveDor.ViewModels.EVSOperations
 					m_VersionPath = m_VersionPath.Replace('/', '\\');
 					// Searching from index 1 skips a leading backslash, so the first segment is
 					// found even when the path starts with one.
-					int num2 = m_VersionPath.IndexOf('\\', 1);
+					int firstSeparator = m_VersionPath.IndexOf('\\', 1);
 					string sPath;
-					if (num2 > 0)
+					if (firstSeparator > 0)
 					{
-						sPath = m_VersionPath.Substring(0, num2).Trim('\\');
+						sPath = m_VersionPath.Substring(0, firstSeparator).Trim('\\');
 					}
 					else
 					{
@@ -107,17 +107,17 @@ namespace BriveDor.ViewModels.EVSOperations
 					// the path to its stored form.
 					if (string.IsNullOrEmpty(sAPP_PATH) || sAPP_PATH.Equals("1"))
 					{
-						int num3 = -1;
+						int lastSeparator = -1;
 						objLDBOPer = PortableEVSLDBOPerations.GetPortableLDBObject(m_GlobalOp.sAppPath, m_GlobalOp.sEXEPath, Util.CurrentUser(m_GlobalOp.sAppPath), objUtil.GetPortableDrive(objUtil.APPDATA_PATH));
 						strucSearch.delete = true;
 						// delete and nMaxLimit are set only for this search and reset below, so
 						// the version request that follows does not inherit them.
 						strucSearch.nMaxLimit = 3L;
-						num3 = m_VersionPath.LastIndexOf("\\");
-						if (num3 >= 0)
+						lastSeparator = m_VersionPath.LastIndexOf("\\");
+						if (lastSeparator >= 0)
 						{
-							sProData = m_VersionPath.Substring(num3 + 1);
-							sAPP_PATH = m_VersionPath.Substring(0, num3 + 1);
+							sProData = m_VersionPath.Substring(lastSeparator + 1);
+							sAPP_PATH = m_VersionPath.Substring(0, lastSeparator + 1);
 							sAPP_PATH = Util.ConvertToUnixPath(sAPP_PATH);
 						}
 						// The database search runs on its own thread while this thread pumps
