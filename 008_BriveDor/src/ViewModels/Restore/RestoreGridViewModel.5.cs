@@ -310,16 +310,16 @@ namespace BriveDor.ViewModels.Restore
                     // two segments are needed, or the indexing throws and the restore never
                     // starts.
                     string[] driveLabel = globalOperationObject.sDestPath.Trim(new char[] { '\\' }).Split(new char[] { '\\' });
-                    string str7 = string.Concat("\\\\", driveLabel[0], "\\", driveLabel[1]);
+                    string uncShare = string.Concat("\\\\", driveLabel[0], "\\", driveLabel[1]);
                     // Stored credentials are looked up for the full share first, then for the
                     // server name alone. If neither is found, the connection is tried with null
                     // credentials.
-                    MapDriveUNCInfo infoForrest = this.ObjUtil.ReadMapInformation("", str7, false, false);
+                    MapDriveUNCInfo infoForrest = this.ObjUtil.ReadMapInformation("", uncShare, false, false);
                     if (infoForrest == null)
                     {
                         infoForrest = this.ObjUtil.ReadMapInformation("", driveLabel[0], false, false);
                     }
-                    this.ObjUtil.CheckNetUseCommand(str7, (infoForrest != null ? infoForrest.UserName : null), (infoForrest != null ? infoForrest.Password : null), ref ConnectedSuccessfuly, ref returnErrorString, "", false);
+                    this.ObjUtil.CheckNetUseCommand(uncShare, (infoForrest != null ? infoForrest.UserName : null), (infoForrest != null ? infoForrest.Password : null), ref ConnectedSuccessfuly, ref returnErrorString, "", false);
                 }
                 // A stop command is sent before the new restore thread is registered and run.
                 TCPClientOperations.Instance.SendMessage(new BkpRestStopCommand(globalOperationObject.sUsername, false, "0"));
