@@ -490,24 +490,24 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                 if (File.Exists(_common_path + @"\hypvrest.txt"))
                 {
                     Util.DeleteFileEx(_common_path + @"\HypervProgress.txt");
-                    string value2 = string.Empty;
+                    string restoreResult = string.Empty;
                     try
                     {
-                        value2 = File.ReadAllText(_common_path + @"\hypvrest.txt");
+                        restoreResult = File.ReadAllText(_common_path + @"\hypvrest.txt");
                     }
                     catch (Exception e)
                     {
                         ObjUtil.Write_UITrace("Error in HyperVRestoreViewModel.RestoreHyperV: " + e.Message.ToString());
                     }
-                    if (!string.IsNullOrEmpty(value2))
+                    if (!string.IsNullOrEmpty(restoreResult))
                     {
-                        ObjUtil.Write_Trace(_common_path + @"\hypvrest.txt File content is: " + value2);
+                        ObjUtil.Write_Trace(_common_path + @"\hypvrest.txt File content is: " + restoreResult);
                         // These are substring matches in this order, so text holding both
                         // "success" and "failed" counts as success. Failures are read as
                         // "failed::reason". For example, "failed::turned on" gives the power-off
                         // message, any other reason is quoted, and a bare "failed" becomes a
                         // configuration error.
-                        if (value2.Trim().IndexOf("success", StringComparison.OrdinalIgnoreCase) >= 0)
+                        if (restoreResult.Trim().IndexOf("success", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             bHyperVRestoreSuccess = true;
                             long restoredSizeForSucss = 0;
@@ -534,9 +534,9 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                             }
                             SecureFile.WriteAllText(hyperVTotalBkpSizeFile, restoredSizeForSucss.ToString());
                         }
-                        else if (value2.Trim().IndexOf("failed", StringComparison.OrdinalIgnoreCase) >= 0)
+                        else if (restoreResult.Trim().IndexOf("failed", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
-                            string[] failedmessages = value2.Trim().Split(new string[] { "::" }, StringSplitOptions.None);
+                            string[] failedmessages = restoreResult.Trim().Split(new string[] { "::" }, StringSplitOptions.None);
                             if (failedmessages.Count() > 1)
                             {
                                 if (String.Equals(failedmessages[1].Trim(), "turned on", StringComparison.OrdinalIgnoreCase))
@@ -557,7 +557,7 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                                 HyperVstrRestoreErrorMsg = vmInfo.Name + ": Failed due to configuration error.";
                             }
                         }
-                        else if (value2.Trim().IndexOf("cancelled", StringComparison.OrdinalIgnoreCase) >= 0)
+                        else if (restoreResult.Trim().IndexOf("cancelled", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             bHyperVRestoreSuccess = false;
                             HyperVstrRestoreErrorMsg = "Restore operation has been cancelled.";
