@@ -421,8 +421,8 @@ namespace BriveDor.ViewModels.Restore
                     // progress.
                     ViewModelServices.ViewModelService.Instance.RestoreProgressValue = ProgressValue;
                     // Normalizes forward slashes to Windows separators before formatting.
-                    string str1 = fAttributes.FileName.Replace("/", "\\");
-                    FileInProgress = ViewModels.Utility.ViewModelUtility.FormatFileName(str1) + ((string.IsNullOrEmpty(fAttributes.FileSize)) ? string.Empty : (" [" + fAttributes.FileSize + "]"));
+                    string windowsFileName = fAttributes.FileName.Replace("/", "\\");
+                    FileInProgress = ViewModels.Utility.ViewModelUtility.FormatFileName(windowsFileName) + ((string.IsNullOrEmpty(fAttributes.FileSize)) ? string.Empty : (" [" + fAttributes.FileSize + "]"));
                     EstimatedTimeLeft = fAttributes.FileTotalLeft;
                     // Compares against the exact strings including the trailing space, so image
                     // restores keep their previous file counts.
@@ -484,8 +484,8 @@ namespace BriveDor.ViewModels.Restore
 
                 if (!string.IsNullOrEmpty(fAttributes.FileName))
                 {
-                    var str1 = fAttributes.FileName.Replace("/", "\\");
-                    ViewModels.ServerBackup.VMWare.VMWareViewModel.Instance.VMwareRestoreVM.VmwareRestoreProgressInstance.FileName = ViewModels.Utility.ViewModelUtility.FormatFileName(str1);
+                    var windowsFileName = fAttributes.FileName.Replace("/", "\\");
+                    ViewModels.ServerBackup.VMWare.VMWareViewModel.Instance.VMwareRestoreVM.VmwareRestoreProgressInstance.FileName = ViewModels.Utility.ViewModelUtility.FormatFileName(windowsFileName);
                 }
                 ViewModels.ServerBackup.VMWare.VMWareViewModel.Instance.VMwareRestoreVM.VmwareRestoreProgressInstance.IsProgressPercentVisible = true;
                 ViewModels.ServerBackup.VMWare.VMWareViewModel.Instance.VMwareRestoreVM.VmwareRestoreProgressInstance.IsElapsedTimeVisible = true;
