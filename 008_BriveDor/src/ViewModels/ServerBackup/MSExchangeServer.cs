@@ -399,14 +399,14 @@ namespace BriveDor.ViewModels.ServerBackup
                                             if (Sch_Status == "cdoexmOffline" || Sch_Status == "")
                                             {
                                                 string checkDBName = StoreNa[n] + "\\" + ExArray[k];
-                                                string str1 = string.Empty;
+                                                string epInfoPrefix = string.Empty;
                                                 if (EpInfo.Length > selectednodepath.Length)
                                                 {
-                                                    str1 = EpInfo.Substring(0, selectednodepath.Length);
+                                                    epInfoPrefix = EpInfo.Substring(0, selectednodepath.Length);
                                                 }
                                                 // db_name keeps one entry per selected node, so
                                                 // dbcount advances only once for each node.
-                                                if ((selectednodepath == checkDBName || str1 == selectednodepath) && db_name[selectednodepath] == null)
+                                                if ((selectednodepath == checkDBName || epInfoPrefix == selectednodepath) && db_name[selectednodepath] == null)
                                                 {
                                                     db_name.Add(selectednodepath, selectednodepath);
                                                     dbcount = dbcount + 1;
