@@ -230,15 +230,13 @@ namespace BriveDor.ViewModels.Utility
 
         internal static IDComponent.Utility.DeviceInfo GetDeviceInfo()
         {
-            IDComponent.Utility.DeviceInfo devInfo = IdComponentUtility.GetDeviceInfo(CurrentUserData.Username);
-            return devInfo;
+            return IdComponentUtility.GetDeviceInfo(CurrentUserData.Username);
         }
 
         internal static string GetBackupSetFileName(string BackupSetName)
         {
             // Plain concatenation: APPDATA_PATH and IBCOMMON must supply their own separators.
-            string backupSetfilename = IdComponentUtility.APPDATA_PATH + IdComponentUtility.IBCOMMON + "\\" + CurrentUserData.Username + "\\" + IdComponentUtility.GetBackupsetFilename(BackupSetName, CurrentUserData.Username, false);
-            return backupSetfilename;
+            return IdComponentUtility.APPDATA_PATH + IdComponentUtility.IBCOMMON + "\\" + CurrentUserData.Username + "\\" + IdComponentUtility.GetBackupsetFilename(BackupSetName, CurrentUserData.Username, false);
         }
 
         internal static void WriteRestoreSetData(List<string> restoreContent, string fileName)
@@ -250,14 +248,12 @@ namespace BriveDor.ViewModels.Utility
 
         internal static string GetStreamingFilePath(string filename)
         {
-            string streamingPath = IdComponentUtility.APPDATA_PATH + IdComponentUtility.IBCOMMON + "\\" + CurrentUserData.Username + "\\" + filename;
-            return streamingPath;
+            return IdComponentUtility.APPDATA_PATH + IdComponentUtility.IBCOMMON + "\\" + CurrentUserData.Username + "\\" + filename;
         }
 
         internal static string GetRestoreSetDataFileName(string RestoreFileName)
         {
-            string backupSetfilename = IdComponentUtility.APPDATA_PATH + IdComponentUtility.IBCOMMON + "\\" + CurrentUserData.Username + "\\" + RestoreFileName + ".txt";
-            return backupSetfilename;
+            return IdComponentUtility.APPDATA_PATH + IdComponentUtility.IBCOMMON + "\\" + CurrentUserData.Username + "\\" + RestoreFileName + ".txt";
         }
 
         internal static Dictionary<string, DriveType> DrivesInfo
@@ -555,8 +551,7 @@ namespace BriveDor.ViewModels.Utility
                     objUtil.SaveWifiDetails(mapDetails);
                 }
                 // Display text has the form "Name [Z]".
-                DriveDetails driveD = new DriveDetails(string.Format("{0} [{1}]", drivedetails.DisplayName, mappingDrive[0].ToString()), mappingDrive, DriveConnectionType.NASDevice);
-                return driveD;
+                return new DriveDetails(string.Format("{0} [{1}]", drivedetails.DisplayName, mappingDrive[0].ToString()), mappingDrive, DriveConnectionType.NASDevice);
             }
             catch (Exception ex)
             {
@@ -715,8 +710,7 @@ namespace BriveDor.ViewModels.Utility
                 objUtil.SaveMapDriveDetails(mapDetails);
                 mapDetails.LocalPath = drivedetails.DisplayName;
                 objUtil.SaveWifiDetails(mapDetails);
-                DriveDetails driveD = new DriveDetails(string.Format("{0} [{1}]", drivedetails.DisplayName, mappingDrive[0].ToString()), mappingDrive, DriveConnectionType.NASDevice);
-                return driveD;
+                return new DriveDetails(string.Format("{0} [{1}]", drivedetails.DisplayName, mappingDrive[0].ToString()), mappingDrive, DriveConnectionType.NASDevice);
             }
             catch (Exception ex)
             {
