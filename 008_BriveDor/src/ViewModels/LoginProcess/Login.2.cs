@@ -265,7 +265,7 @@ namespace BriveDor.ViewModels.LoginProcess
                     return false;
                 }
 
-                strResponse = strResponse.Trim(new char[] { (char)(byte)10, (char)(byte)13 });
+                strResponse = strResponse.Trim(new char[] { '\n', '\r' });
                 strServer = Util.GetJsonAttribValue("result", "token_url", strResponse);
                 if (!string.IsNullOrEmpty(strServer))
                 {
