@@ -1053,7 +1053,7 @@ namespace BriveDor.ViewModels.Backup
                 ObjUtil.GetLastBackupStatus(CurrentUserData.Username, out nQuota, out nStatus);
                 // A zero value means no backup has been recorded. The time is cleared, and
                 // IsSuccess keeps its previous value.
-                if (nQuota != (decimal)0)
+                if (nQuota != 0)
                 {
                     string m_LastBackupTime = string.Empty;
                     m_LastBackupTime = Convert.ToDouble(nQuota).ToString();
