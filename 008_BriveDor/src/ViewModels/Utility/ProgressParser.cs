@@ -237,22 +237,22 @@ namespace BriveDor.ViewModels.Utility
                 else if (iBytes >= (1048576) && iBytes < (1073741824))
                 {
                     dblSByte = iBytes / (double)(1024);
-                    dblSByte = dblSByte / (double)(1024);
+                    dblSByte = dblSByte / 1024;
                     return String.Format("{0:0.00} {1}", dblSByte, Suffix[2]);
                 }
                 else if (iBytes >= (1073741824) && iBytes < (1099511627776))
                 {
                     dblSByte = iBytes / (double)(1024);
-                    dblSByte = dblSByte / (double)(1024);
-                    dblSByte = dblSByte / (double)(1024);
+                    dblSByte = dblSByte / 1024;
+                    dblSByte = dblSByte / 1024;
                     return String.Format("{0:0.00} {1}", dblSByte, Suffix[3]);
                 }
                 else if (iBytes >= (1099511627776))
                 {
                     dblSByte = iBytes / (double)(1024);
-                    dblSByte = dblSByte / (double)(1024);
-                    dblSByte = dblSByte / (double)(1024);
-                    dblSByte = dblSByte / (double)(1024);
+                    dblSByte = dblSByte / 1024;
+                    dblSByte = dblSByte / 1024;
+                    dblSByte = dblSByte / 1024;
                     return String.Format("{0:0.00} {1}", dblSByte, Suffix[4]);
                 }
                 else
