@@ -199,12 +199,12 @@ namespace IxteZo.RestoreModel
                     // keeps the size even when Size ignored it.
                     this._version = version;
                     this._origSize = size;
-                    DateTime MalayaDate = DateTime.UtcNow;
+                    DateTime modifiedDate = DateTime.UtcNow;
                     // This re-parses the already reformatted Modified text. If it fails,
                     // ConvertedDate becomes the current time, not an unknown date.
-                    if (DateTime.TryParse(this.Modified, out MalayaDate))
+                    if (DateTime.TryParse(this.Modified, out modifiedDate))
                     {
-                        this.ConvertedDate = MalayaDate.ToUniversalTime();
+                        this.ConvertedDate = modifiedDate.ToUniversalTime();
                     }
                     else
                     {
