@@ -992,24 +992,24 @@ namespace BriveDor.ViewModels.LoginProcess
         /// <returns></returns>
         internal string GetUserName()
         {
-            string output1 = string.Empty;
-            string output2 = string.Empty;
+            string emailUserName = string.Empty;
+            string profileUserName = string.Empty;
             try
             {
-                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", ref output1);
-                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref output2);
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", ref emailUserName);
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref profileUserName);
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in Login.GetUserName: " + ex.Message.ToString());
             }
-            if (!string.IsNullOrEmpty(output1))
+            if (!string.IsNullOrEmpty(emailUserName))
             {
-                return output1;
+                return emailUserName;
             }
             else
             {
-                return output2;
+                return profileUserName;
             }
         }
 
