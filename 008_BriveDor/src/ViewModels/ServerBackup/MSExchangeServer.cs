@@ -835,11 +835,11 @@ namespace BriveDor.ViewModels.ServerBackup
                             return false;
                         }
 
-                        string XYZ = "";
+                        string serverNameBuffer = "";
                         // The server name buffer is pre-sized to 600 spaces. Its length sets how
                         // many characters the native GetServerName call receives to write the name
                         // into.
-                        XYZ = XYZ.PadLeft(600, Convert.ToChar(" "));
+                        serverNameBuffer = serverNameBuffer.PadLeft(600, Convert.ToChar(" "));
 
                         IntPtr InPt = new IntPtr(0);
                         int n = 0;
@@ -849,11 +849,11 @@ namespace BriveDor.ViewModels.ServerBackup
 
                         // The registered-apps buffer is 3000 characters long. String2 is still
                         // empty at this point, so the padding comes from this call alone.
-                        string XYZ2 = String2.PadLeft(3000, Convert.ToChar(" "));
+                        string appsBuffer = String2.PadLeft(3000, Convert.ToChar(" "));
 
 
-                        sServer = XYZ;
-                        sBuffer = XYZ2;
+                        sServer = serverNameBuffer;
+                        sBuffer = appsBuffer;
 
                         // Only lExchVer == 1 reads the tree through the native API. Any other
                         // nonzero version logs nothing here and still returns true.
@@ -965,8 +965,8 @@ namespace BriveDor.ViewModels.ServerBackup
                             return false;
                         }
 
-                        string XYZ = "";
-                        XYZ = XYZ.PadLeft(600, Convert.ToChar(" "));
+                        string serverNameBuffer = "";
+                        serverNameBuffer = serverNameBuffer.PadLeft(600, Convert.ToChar(" "));
 
                         IntPtr InPt = new IntPtr(0);
                         int n = 0;
@@ -974,11 +974,11 @@ namespace BriveDor.ViewModels.ServerBackup
                         string String2 = "";
                         String2.PadLeft(600, Convert.ToChar(" "));
 
-                        string XYZ2 = String2.PadLeft(3000, Convert.ToChar(" "));
+                        string appsBuffer = String2.PadLeft(3000, Convert.ToChar(" "));
 
 
-                        sServer = XYZ;
-                        sBuffer = XYZ2;
+                        sServer = serverNameBuffer;
+                        sBuffer = appsBuffer;
 
                         if (lExchVer == 1)
                         {
