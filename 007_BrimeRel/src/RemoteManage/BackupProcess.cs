@@ -1,22 +1,19 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Diagnostics;
-using System.Threading;
+using System.Text;
+using IDComponent;
 using IDComponent.AppResource;
-using IDComponent.Utility;
-using IDComponent.TCP;
-using RemoteManagement;
+using AppResource = IDComponent.AppResource;
+using TCP = IDComponent.TCP;
+using Utility = IDComponent.Utility;
 
 namespace BrimeRel.RemoteManage
 {
-    /// <summary>
-    /// Starts a backup requested through remote management: it gathers settings, credentials and
-    /// the destination into StructParams, then hands the built command to the desktop application.
-    /// </summary>
     class BackupProcess
     {
-        Util objUtil;
+        Utility.Util objUtil;
         string APPPATH = string.Empty;
         string EXEPATH = string.Empty;
         string IBWINSERVERINI = string.Empty;
@@ -26,207 +23,238 @@ namespace BrimeRel.RemoteManage
         string OPENFILEPATH = string.Empty;
         string APPID = string.Empty;
         string BACKUP_LOCATION = string.Empty;
-        /// <summary>
-        /// Resource values are read once here and reused to build every profile and file path
-        /// below.
-        /// </summary>
         public BackupProcess(string apppath, string exepath)
         {
-            this.APPPATH = apppath;
-            this.EXEPATH = exepath;
-            objUtil = new Util(APPPATH, EXEPATH);
-            IBWINSERVERINI = ResourceDictionary.Resources.GetResource("IBWINSERVERINI");
-            IBWINIDRIVEINI = ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI");
-            ELMERAIDRIVE = ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
-            IBCOMMON = ResourceDictionary.Resources.GetResource("IBCOMMON");
-            this.OPENFILEPATH = ResourceDictionary.Resources.GetResource("openfilepath");
-            this.APPID = ResourceDictionary.Resources.GetResource("Id");
-            this.BACKUP_LOCATION = ResourceDictionary.Resources.GetResource("BackupLocation");
+            APPPATH = apppath;
+            EXEPATH = exepath;
+            objUtil = new Utility.Util(apppath, exepath);
+            IBWINSERVERINI = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.IBWINSERVERINI);
+            IBWINIDRIVEINI = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.IBWINIDRIVEINI);
+            ELMERAIDRIVE = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.ELMERAIDRIVE);
+            IBCOMMON = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.IBCOMMON);
+            OPENFILEPATH = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.openfilepath);
+            APPID = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.Id);
+            BACKUP_LOCATION = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.BackupLocation);
         }
 
         /// <summary>
-        /// Any exception ends the method without sending a command, and the caller receives no
-        /// error.
+        /// Builds backup parameters from the request and the per-user settings, then hands the
+        /// command to the main UI over TCP on a new thread; every exception is swallowed.
         /// </summary>
-        public void StartBackup(RemoteManageUtil.WebManageDataDetails requestdetails, bool isWebSock = false)
+        public void StartBackup(RemoteManagement.RemoteManageUtil.WebManageDataDetails requestdetails, bool isWebSock = false)
         {
-            GlobalType.StructParams structParam = new GlobalType.StructParams();
-            string password = string.Empty;
-            string privatekey = string.Empty;
-            string backupsetname = string.Empty;
-            string sessionfile = string.Empty;
-            string DedupDestiFileName = string.Empty;
-            string input = string.Empty;
+            Utility.GlobalType.StructParams objSP = new Utility.GlobalType.StructParams();
+            string sEncPassword = string.Empty;
+            string sPvtKey = string.Empty;
+            string sBkSetName = string.Empty;
+            string tfilepath = string.Empty;
+            string lpath = string.Empty;
+            string destinationPath1 = string.Empty;
+
             try
             {
-                string request = requestdetails.Data;
-                string[] strings = request.Split(new char[] { '\r', '\n' });
-                string firstLine = strings.FirstOrDefault();
-                // A WebSocket request carries only the set name in Data; other requests carry a
-                // backupsetname="..." attribute on the first line.
-                backupsetname = isWebSock ? requestdetails.Data : Util.GetAttributeValue("backupsetname=\"", firstLine);
-                structParam.sUsername = requestdetails.Username;
+                StringBuilder objDestination = new StringBuilder();                
 
-                structParam.IsDedupServer = IDComponent.Utility.UtilDedup.Instance.IsDedupServerUser(requestdetails.Username);
-                if (structParam.IsDedupServer)
+                // The username becomes a folder name in later paths, so names with invalid file
+                // name characters, "." or ".." are rejected.
+                if (!IsSinglePathSegment(requestdetails.Username))
                 {
-                    // Express sets use the device's ServerRoot as the dedup device id, and all
-                    // other sets use its DeviceID.
-                    if (backupsetname.ToLowerInvariant().StartsWith("expressbackupset_"))
+                    return;
+                }
+
+                // Only the first line of the request data is parsed for the backup set name.
+                string[] arrLines = requestdetails.Data.Split('\r', '\n');
+                string data = arrLines.FirstOrDefault();
+
+                // Web socket requests carry the bare set name; other requests carry it as a
+                // backupsetname="..." attribute.
+                if (!isWebSock)
+                    sBkSetName = Utility.Util.GetAttributeValue("backupsetname=\"", data);
+                else
+                    sBkSetName = requestdetails.Data;
+
+                objSP.sUsername = requestdetails.Username;
+
+                #region Dedup
+
+                objSP.IsDedupServer = Utility.UtilDedup.Instance.IsDedupServerUser(requestdetails.Username);
+                if (objSP.IsDedupServer)
+                {
+                    // Express sets use the device's server root as the id; all others use the
+                    // device id.
+                    if (sBkSetName.ToLowerInvariant().StartsWith("expressbackupset_"))
                     {
-                        structParam.deviceId = objUtil.GetDeviceInfo(requestdetails.Username).ServerRoot;
+                        objSP.deviceId = objUtil.GetDeviceInfo(requestdetails.Username).ServerRoot;
                     }
                     else
                     {
-                        structParam.deviceId = objUtil.GetDeviceInfo(requestdetails.Username).DeviceID;
+                        objSP.deviceId = objUtil.GetDeviceInfo(requestdetails.Username).DeviceID;
                     }
                 }
 
-                objUtil = new Util(APPPATH, EXEPATH, requestdetails.ProfileName);
-                //check cdp stage
-                if (Util.IsBackupRunning(requestdetails.Username))
+                #endregion
+
+                // Built with the requested profile name, the same value sProfileUser takes
+                // below.
+                objUtil = new Utility.Util(APPPATH, EXEPATH, requestdetails.ProfileName);
+
+                //Term_Aborttype = 3 if overlapping found
+                if (Utility.Util.IsBackupRunning(requestdetails.Username))
                 {
-                    string cdp_stage = "";
-                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "backuptype", ref cdp_stage);
-                    // If a CDP backup is under way, the schedule term file and abort reason are
-                    // written before the new backup is set up.
-                    if (cdp_stage == "CDP_UNDERWAY")
+                    var sBackupType = string.Empty;
+                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "backuptype", ref sBackupType);
+                    // Only a running continuous protection backup is marked for end with "3" and
+                    // abort reason "36"; the new backup still goes on.
+                    if (sBackupType == "CDP_UNDERWAY")
                     {
-                        string __termfile = ResourceDictionary.Resources.GetResource("scheduletermfile");
-                        objUtil.WriteintoUTF8file(APPPATH, __termfile, "3", true);
+                        var ScheduleTermFile = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.scheduletermfile);
+                        objUtil.WriteintoUTF8file(APPPATH, ScheduleTermFile, "3", true);
                         objUtil.WriteAbortReason("schbackup", "36");
                     }
                 }
+                    string tcpComparePath = objUtil.GetCompName(objSP.sUsername);
+                tfilepath = objUtil.BuildBackupDestination(objSP.sUsername, false, ref destinationPath1, tcpComparePath, "");
+                objSP.sDestination = tfilepath;
+                objUtil.ReadEvsEncPswdPvtKey(requestdetails.Username, false, ref sEncPassword, ref sPvtKey);
 
-                string compname = objUtil.GetCompName(structParam.sUsername);
-                string destiFolderName = objUtil.BuildBackupDestination(structParam.sUsername, false, ref DedupDestiFileName, compname, "");
-
-                structParam.sDestination = destiFolderName;
-                // For express and local sets, the password and key read here are replaced later by
-                // the decrypted per-user files.
-                objUtil.ReadEvsEncPswdPvtKey(requestdetails.Username, false, ref password, ref privatekey);
-
-                structParam.sBksetName = backupsetname;
-                structParam.sPassword = password;
-                structParam.sPvtKey = privatekey;
-                structParam.sProfileUser = requestdetails.ProfileName;
-                structParam.sOpType = "Backup";
-                structParam.OpName = "backup";
-                structParam.sArgsFile = "BackupArgs.txt";
-                structParam.sOutputFile = "OutputFile_Backup.txt";
-                structParam.sErrorFile = "ErrorFile_Backup.txt";
-                structParam.sPortNum = "443";
-                structParam.bProxy = objUtil.GetProxyStatus();
-                structParam.bRsync = false;
+                #region Construct GUID
+                
+                objSP.sBksetName = sBkSetName;
+                objSP.sPassword = sEncPassword;
+                objSP.sPvtKey = sPvtKey;
+                objSP.sProfileUser = requestdetails.ProfileName;
+                objSP.sOpType = "Backup";
+                objSP.OpName = "backup";
+                objSP.sArgsFile = "BackupArgs.txt";
+                objSP.sOutputFile = "OutputFile_Backup.txt";
+                objSP.sErrorFile = "ErrorFile_Backup.txt";
+                objSP.sPortNum = "443";
+                objSP.bProxy = objUtil.GetProxyStatus();
+                objSP.bRsync = false;
                 objUtil.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "BKPSUMMARYMSG", "1");
-                // With an empty set name, none of the set-specific fields below are assigned.
-                if (!string.IsNullOrEmpty(backupsetname))
+                #endregion
+                if (!string.IsNullOrEmpty(sBkSetName))
                 {
-                    string isMultiEngine = string.Empty;
-                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "MULTIENGINE", ref isMultiEngine);
-                    // A missing or empty MULTIENGINE value counts as enabled; only a value other
-                    // than "1" turns it off.
-                    structParam.bMultiEngine = (string.IsNullOrEmpty(isMultiEngine) || isMultiEngine == "1");
-                    if (backupsetname.ToLowerInvariant().StartsWith("expressbackupset_") || backupsetname.ToLowerInvariant().StartsWith("localbackupset_"))
+                    string bMultiEngineData = string.Empty;
+                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "MULTIENGINE", ref bMultiEngineData);
+
+                    // A missing or empty setting counts as on; only a value other than "1" turns
+                    // it off.
+                    objSP.bMultiEngine = (string.IsNullOrEmpty(bMultiEngineData) || bMultiEngineData == "1");
+
+                    if (sBkSetName.ToLowerInvariant().StartsWith("expressbackupset_") || sBkSetName.ToLowerInvariant().StartsWith("localbackupset_"))
                     {
-                        //check for pwd file
-                        objUtil.Read_File(APPPATH + IBCOMMON + "\\" + requestdetails.Username.Trim() + "\\", requestdetails.Username.Trim() + ".txt", ref structParam.sPassword);
-                        structParam.sPassword = Util.DecryptPwd(structParam.sPassword);
-                        string _pvtKey = ResourceDictionary.Resources.GetResource("PvtKeyFile");
-                        objUtil.Read_File(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", _pvtKey, ref structParam.sPvtKey);
-                        structParam.sPvtKey = Util.DecryptPwd(structParam.sPvtKey);
-                        // Exactly one of these flags is true: express sets are local backups and
-                        // localbackupset_ sets are wimlib backups.
-                        structParam.bIsLocalBackup = backupsetname.ToLowerInvariant().StartsWith("expressbackupset_");
-                        structParam.bIsWimlibBackup = backupsetname.ToLowerInvariant().StartsWith("localbackupset_");
-                        // This term file name matches the one reset to "0" further down.
-                        structParam.sCLUCloseFile = "Localbackup_term_" + structParam.sUsername + ".txt";
-                        structParam.sBWFile = "LocalBackup_BW_" + structParam.sUsername + ".txt";
-                        structParam.nRetryCnt = 26;
-                        structParam.sCLUTempPath = structParam.sProfileUser + "\\LocalBackupTemp";
-                        structParam.sPortablePath = GetPortablePath(backupsetname) + requestdetails.Username + "\\";
-                        structParam.sDestination = GetPortablePath(backupsetname) + (backupsetname.ToLowerInvariant().StartsWith("localbackupset_") ? "Local\\" : "") + requestdetails.Username + destiFolderName;
-                        // Forward slashes from destiFolderName are normalised to Windows
-                        // separators.
-                        structParam.sDestination = structParam.sDestination.Replace("/", "\\");
-                        if (structParam.IsDedupServer)
+                        objUtil.Read_File(APPPATH + IBCOMMON + "\\" + requestdetails.Username.Trim() + "\\", requestdetails.Username.Trim() + ".txt", ref objSP.sPassword);
+                        objSP.sPassword = Utility.Util.DecryptPwd(objSP.sPassword);
+                        string CLUPvtKeyFile = AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.PvtKeyFile);
+                        objUtil.Read_File(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", CLUPvtKeyFile, ref objSP.sPvtKey);
+                        objSP.sPvtKey = Utility.Util.DecryptPwd(objSP.sPvtKey);
+                        // Express sets count as local backups and local sets as wimlib backups;
+                        // exactly one is true in this branch.
+                        objSP.bIsLocalBackup = sBkSetName.ToLowerInvariant().StartsWith("expressbackupset_");
+                        objSP.bIsWimlibBackup = sBkSetName.ToLowerInvariant().StartsWith("localbackupset_");
+                        objSP.sCLUCloseFile = "Localbackup_term_" + objSP.sUsername + ".txt";
+                        objSP.sBWFile = "LocalBackup_BW_" + objSP.sUsername + ".txt";
+                        // Local and express sets get 26 retries, cloud sets get 20.
+                        objSP.nRetryCnt = 26;
+                        objSP.sCLUTempPath = requestdetails.ProfileName + "\\LocalBackupTemp";                       
+
+                        objSP.sPortablePath = GetPortablePath(sBkSetName) + requestdetails.Username + "\\";
+                        // Local sets add a "Local\" folder; for portable path "E:\ElmeRaLocal\"
+                        // and user "bob", the result starts "E:\ElmeRaLocal\Local\bob".
+                        objSP.sDestination = GetPortablePath(sBkSetName) + (sBkSetName.ToLowerInvariant().StartsWith("localbackupset_") ? "Local\\" : "") + requestdetails.Username + tfilepath;
+                        // Forward slashes from the built destination are turned into backslashes
+                        // for a Windows path.
+                        objSP.sDestination = objSP.sDestination.Replace("/", "\\");
+
+                        #region Dedup
+
+
+                        if (objSP.IsDedupServer)
                         {
-                            structParam.sDestination += structParam.deviceId + "\\";
+                            objSP.sDestination += objSP.deviceId + "\\";
                         }
+                        #endregion
                     }
                     else
                     {
-                        structParam.bIsLocalBackup = false;
-                        structParam.sCLUCloseFile = "backup_term_" + requestdetails.Username + ".txt";
-                        structParam.sBWFile = "Backup_BW_" + requestdetails.Username + ".txt";
-                        structParam.nRetryCnt = 20;
-                        structParam.sCLUTempPath = structParam.sProfileUser + "\\BackupTemp";
-                        // The MIRROR setting is read only when the app Id is "4"; every other app
-                        // always uses mirrored transfer.
+                        objSP.bIsLocalBackup = false;
+                        objSP.sCLUCloseFile = "backup_term_" + requestdetails.Username + ".txt";
+                        objSP.sBWFile = "Backup_BW_" + requestdetails.Username + ".txt";
+                        objSP.nRetryCnt = 20;
+                        objSP.sCLUTempPath = requestdetails.ProfileName + "\\BackupTemp";
+
                         if (APPID == "4")
                         {
-                            string isMirrorEnabled = string.Empty;
-                            objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "MIRROR", ref isMirrorEnabled);
-                            // A MIRROR value of "0" replaces the destination with the path stored
-                            // in the BackupLocation file.
-                            if (isMirrorEnabled.Trim() == "0")
+                            string dataValue = string.Empty;
+                            objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "MIRROR", ref dataValue);
+
+                            // With mirroring off the destination becomes the saved backup
+                            // location, replacing the built one.
+                            if (dataValue.Trim() == "0")
                             {
-                                structParam.bNoMirrorTrf = true;
-                                string backup_location = string.Empty;
-                                objUtil.Read_File(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", BACKUP_LOCATION, ref backup_location);
-                                structParam.sNoMirrorPath = backup_location;
-                                structParam.sDestination = backup_location;
+                                objSP.bNoMirrorTrf = true;
+                                string bkpLocation = string.Empty;
+                                objUtil.Read_File(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", BACKUP_LOCATION, ref bkpLocation);
+                                objSP.sNoMirrorPath = bkpLocation;
+                                objSP.sDestination = bkpLocation;
                             }
                             else
                             {
-                                structParam.bNoMirrorTrf = false;
+                                objSP.bNoMirrorTrf = false;
                             }
                         }
                         else
                         {
-                            structParam.bNoMirrorTrf = false;
+                            objSP.bNoMirrorTrf = false;
                         }
                     }
                 }
-                // Both stop flags are reset for every set type, so a "stop" value left over from
-                // an earlier run is cleared before the new command starts.
+
+                // Both end flags are reset to "0" for every start, whatever the set type, so a
+                // stale end request cannot stop this run.
                 objUtil.WriteintoUTF8file(APPPATH, "Localbackup_term_" + requestdetails.Username + ".txt", "0", true);
                 objUtil.WriteintoUTF8file(APPPATH, "backup_term_" + requestdetails.Username + ".txt", "0", true);
-                string VSSTempLoc = string.Empty;
-                objUtil.Read_File_Line(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", OPENFILEPATH, ref VSSTempLoc);
-                // With no open-file path configured, VSS temp data goes under the app data path.
-                if (!string.IsNullOrEmpty(VSSTempLoc))
+
+                lpath = string.Empty;
+                objUtil.Read_File_Line(APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\", OPENFILEPATH, ref lpath);
+                // VSS temp data goes to the configured open-file path, or the app data folder when
+                // none is set.
+                if (!string.IsNullOrEmpty(lpath))
                 {
-                    structParam.sVSSTemp = VSSTempLoc;
+                    objSP.sVSSTemp = lpath;
                 }
                 else
                 {
-                    structParam.sVSSTemp = APPPATH;
+                    objSP.sVSSTemp = APPPATH;
                 }
-                //For session file creation
-                Util.CreateTimeStampFile(ref sessionfile);
-                structParam.sSessionFile = sessionfile;
 
-                structParam.sSourcePath = "/";
-                structParam.sAppDataPath = APPPATH;
-                structParam.sExePath = EXEPATH;
+                string timestamp = string.Empty;
+                Utility.Util.CreateTimeStampFile(ref timestamp);
 
-                // short.Parse throws if the Id resource is not a valid int16, and the outer catch
-                // then stops the backup from starting.
-                structParam.nAppID = short.Parse(Util.ConvertToType("int16", ResourceDictionary.Resources.GetResource("Id")));
-                structParam.sBksetFile = APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\" + objUtil.GetBackupsetFilename(backupsetname, requestdetails.Username, false) + ".txt";
-                structParam.sCuttoffTime = "";
-                structParam.sRestoreVersion = "0";
-                structParam.org_loc_restore = false;
+                objSP.sSessionFile = timestamp;
+                objSP.sSourcePath = "/";
+                objSP.sAppDataPath = APPPATH;
+                objSP.sExePath = EXEPATH;
+                // Throws on a non-numeric application id; the outer catch then drops the backup
+                // silently.
+                objSP.nAppID = Int16.Parse(Utility.Util.ConvertToType("int16", AppResource.ResourceDictionary.Resources.GetResource(CResourceKey.Id)));
+                objSP.sBksetFile = APPPATH + IBCOMMON + "\\" + requestdetails.Username + "\\" + objUtil.GetBackupsetFilename(sBkSetName, requestdetails.Username, false) + ".txt";
+                objSP.sCuttoffTime = "";
+                objSP.sRestoreVersion = "0";
+                objSP.org_loc_restore = false;
+                Utility.CommandBuilder oCMD = new Utility.CommandBuilder(objSP);
 
-                CommandBuilder objCmdBuilder = new CommandBuilder(structParam);
-                input = objCmdBuilder.ToString();
+                string sInput = oCMD.ToString();
 
-                // The command is sent on a separate thread, so StartBackup returns without waiting
-                // for the desktop application.
-                Thread backupThread = new Thread(() => IDComponent.TCPIP.Instance.ProcessApplicationCommands(requestdetails.ProfileName,
-                    new ApplicationCommand("MAINUI", ApplicationCommands.BACKUP_OPERATION, input, Process.GetCurrentProcess().Id, structParam.sBksetName)));
-                backupThread.Start();
+                // Sent on a separate thread so the caller does not wait for the main UI to take
+                // the command.
+                System.Threading.Thread tBackupStart = new System.Threading.Thread(() =>
+                {
+                    IDComponent.TCPIP.Instance.ProcessApplicationCommands(requestdetails.ProfileName, new TCP.ApplicationCommand("MAINUI", TCP.ApplicationCommands.Backup, sInput, System.Diagnostics.Process.GetCurrentProcess().Id, objSP.sBksetName));
+                });
+
+                tBackupStart.Start();
             }
             catch (Exception)
             {
@@ -234,53 +262,75 @@ namespace BrimeRel.RemoteManage
         }
 
         /// <summary>
-        /// Returns the portable backup root, for example "E:\ElmeRaLocal\". It returns an empty
-        /// string on any failure, and the destination then starts at the user name.
+        /// IsSinglePathSegment.
+        /// </summary>
+        private static bool IsSinglePathSegment(string name)
+        {
+            // Empty or null names are allowed, so the caller's paths simply lose the user segment.
+            if (string.IsNullOrEmpty(name))
+                return true;
+            string trimmed = name.Trim();
+            // Checks the untrimmed name for invalid characters but compares the trimmed one, so "
+            // .. " is also rejected.
+            return name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && trimmed != "." && trimmed != "..";
+        }
+
+        /// <summary>
+        /// GetPortablePath.
         /// </summary>
         private string GetPortablePath(string backupsetName)
         {
-            string getPortableTypeandName = string.Empty;
-            string strDrive = string.Empty;
-            string getPath = string.Empty;
-            string DrivePath = string.Empty;
+            string sCLUPortableNameDriveType = string.Empty;
+            string sCLUPortableDrive = string.Empty;
+            string sPort = string.Empty;
+            string sPortablePath = string.Empty;
             try
             {
-                // This uses Contains, while the caller uses StartsWith, so a set name with the
-                // prefix later in the name also reads the LocalPortable keys.
+                // Contains, not StartsWith, picks the local drive settings; every other set name
+                // uses the portable drive.
                 if (backupsetName.ToLowerInvariant().Contains("localbackupset_"))
                 {
-                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableDrive", ref strDrive);
-                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableNameAndType", ref getPortableTypeandName);
+                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableDrive", ref sCLUPortableDrive);
+                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalPortableNameAndType", ref sCLUPortableNameDriveType);
                 }
                 else
                 {
-                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableDrive", ref strDrive);
-                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableNameAndType", ref getPortableTypeandName);
+                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableDrive", ref sCLUPortableDrive);
+                    objUtil.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PortableNameAndType", ref sCLUPortableNameDriveType);
                 }
-                DriveDetails __driveDetails = DriveDetails.ParseDriveString(strDrive, getPortableTypeandName);
-                // The root folder is BriveDorLocal only when ELMERAIDRIVE equals "brivedor",
-                // ignoring case.
+                Utility.DriveDetails drive = Utility.DriveDetails.ParseDriveString(sCLUPortableDrive, sCLUPortableNameDriveType);
+
+                // The folder name follows the resource value: "brivedor", in any case, gives
+                // "BriveDorLocal" and all others give "ElmeRaLocal".
                 if (ELMERAIDRIVE.ToLowerInvariant() == "brivedor")
                 {
-                    DrivePath = "BriveDorLocal";
+                    sPort = "BriveDorLocal";
                 }
                 else
                 {
-                    DrivePath = "ElmeRaLocal";
+                    sPort = "ElmeRaLocal";
                 }
-                if (__driveDetails.DriveConnectionType == DriveConnectionType.Network)
+
+                if (drive.DriveConnectionType == Utility.DriveConnectionType.Network)
                 {
-                    // Backslashes are trimmed from the drive path first, so "E" and "\E\" both
-                    // become "E:\".
-                    getPath = string.Format("{0}:\\{1}\\", __driveDetails.Path.Trim('\\'), DrivePath);
+                    // For drive path "E" this gives "E:\ElmeRaLocal\"; both forms append ":"
+                    // after the trimmed drive path.
+                    sPortablePath = string.Format(@"{0}:\{1}\", drive.Path.Trim('\\'), sPort);
                 }
                 else
                 {
-                    getPath = __driveDetails.Path.Trim('\\') + ":\\" + DrivePath + "\\";
+                    sPortablePath = drive.Path.Trim('\\') + @":\" + sPort + @"\";
                 }
-                return getPath;
+
+                return sPortablePath;
             }
-            catch (Exception) { return ""; }
+            catch (Exception)
+            {
+                // On error an empty prefix is returned, so the destination falls back to a
+                // relative path under the username.
+                return "";
+            }
+
         }
     }
 }

@@ -1,107 +1,104 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using IDComponent.Utility;
 using System.Linq;
-using RemoteManagement.RemoteManageUtil;
+using System.IO;
+using System.Text;
+using System.Security;
+using System.Management;
+using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using IDComponent.BackupRestore;
-using IDComponent.TCP;
-using IDComponent.AppResource;
-
 
 namespace BrimeRel.RemoteManage
 {
     /// <summary>
-    /// Maps console setting keys to local configuration entries and writes or reads them.
-    /// SettingsMap takes a console key to a local key, and INIType takes that local key to where it
-    /// is stored. Every SettingsMap value needs an INIType entry. Without one, INIType[value]
-    /// throws, the outer catch ends the whole loop, and the keys after it are neither written nor
-    /// read.
+    /// Maps remote setting names (UI control names such as "chk_cdp") to INI keys, and each INI key
+    /// to where it is stored. It writes incoming settings into those stores and reads them back as
+    /// an XML attribute string or as JSON.
     /// </summary>
     class SettingsReadWrite
     {
+        private String APPPATH = String.Empty;
+        private String EXEPATH = String.Empty;
+        private String IBWINSERVERINI = String.Empty;
+        private String IBWINIDRIVEINI = String.Empty;
+        private String ELMERAIDRIVE = String.Empty;
+        private String IBCOMMON = String.Empty;
+        private String OPENFILEPATH = String.Empty;
+        private string APPID = String.Empty;
+        private string BACKUP_LOCATION = String.Empty;
 
-        Dictionary<string, string> SettingsMap;
-        Dictionary<string, INIWriteType> INIType;
-
-
-        string APPPATH = string.Empty;
-        string EXEPATH = string.Empty;
-        string IBWINSERVERINI = string.Empty;
-        string IBWINIDRIVEINI = string.Empty;
-        string ELMERAIDRIVE = string.Empty;
-        string IBCOMMON = string.Empty;
-        string OPENFILEPATH = string.Empty;
-        string APPID = string.Empty;
-        string BACKUP_LOCATION = string.Empty;
-
+        Dictionary<String, String> SettingsMap;
         /// <summary>
-        /// Common is the shared drive INI under the ELMERAIDRIVE name. Server is the per-user
-        /// server INI. AUTOPAUSE uses the same shared INI but passes this member's name,
-        /// "AUTOPAUSE", in place of ELMERAIDRIVE, so renaming the member changes where those
-        /// values are written and read. File values are handled key by key.
+        /// Every value in SettingsMap must have an entry here. The read and write loops index this
+        /// dictionary directly, and a missing key throws, which ends the whole loop in its catch.
         /// </summary>
+        Dictionary<String, INIWriteType> INIType;
         enum INIWriteType
         {
-            Common,
-            Server,
-            AUTOPAUSE,
-            File
+            Common, Server, AUTOPAUSE, File
         }
 
-
+        /// <summary>
+        /// The resource lookups must run before LoadSettingsMap and before any read or write,
+        /// because every path below is built from them.
+        /// </summary>
         public SettingsReadWrite(string apppath, string exepath)
         {
             APPPATH = apppath;
             EXEPATH = exepath;
-
-            IBWINSERVERINI = ResourceDictionary.Resources.GetResource("IBWINSERVERINI");
-            IBWINIDRIVEINI = ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI");
-            ELMERAIDRIVE = ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
-            IBCOMMON = ResourceDictionary.Resources.GetResource("IBCOMMON");
-            OPENFILEPATH = ResourceDictionary.Resources.GetResource("openfilepath");
+            IBWINSERVERINI = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBWINSERVERINI");
+            IBWINIDRIVEINI = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBWINIDRIVEINI");
+            ELMERAIDRIVE = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("ELMERAIDRIVE");
+            IBCOMMON = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBCOMMON");
+            OPENFILEPATH = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("openfilepath");
             SettingsMap = new Dictionary<string, string>();
             INIType = new Dictionary<string, INIWriteType>();
-            APPID = ResourceDictionary.Resources.GetResource("Id");
-            BACKUP_LOCATION = ResourceDictionary.Resources.GetResource("BackupLocation");
-            // This must run after both dictionaries are created, because it only adds to them.
+            APPID = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("Id");
+            BACKUP_LOCATION = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("BackupLocation");
+
             LoadSettingsMap();
         }
 
         /// <summary>
-        /// Dictionary.Add throws on a duplicate key. The empty catch hides that, and every entry
-        /// after the duplicate is left out of both maps. Keep keys unique. Console keys are matched
-        /// case-sensitively.
+        /// Keys must stay unique. Dictionary.Add throws on a duplicate, and the empty catch would
+        /// then leave both maps only partly filled, with no log entry.
         /// </summary>
         private void LoadSettingsMap()
         {
             try
             {
+                //CDP
                 SettingsMap.Add("chk_cdp", "CDPCHECKED");
                 SettingsMap.Add("cmb_cdp", "CDPFREQ");
+
+                //Alert Server
                 SettingsMap.Add("cmb_7dayalert", "NoofDays");
                 SettingsMap.Add("chk_7dayalert", "SchAlert");
+
+                //Power
                 SettingsMap.Add("chk_pwroff", "SHUTDOWN");
                 SettingsMap.Add("chk_wake", "SLEEPMODE");
                 SettingsMap.Add("chk_asksave", "RESTORELOC");
-
                 SettingsMap.Add("stop_schedule_backup_val", "Power");
                 SettingsMap.Add("stop_schedule_backup", "ConsiderBatteryLevel");
-                SettingsMap.Add("chk_blockprf", "SingleProfile");
 
+                //Backup Settings
+                SettingsMap.Add("chk_blockprf", "SingleProfile");
                 SettingsMap.Add("chk_update", "AutoUpdateStatus");
+
+                //Auto Pause
                 SettingsMap.Add("chk_autopause", "AUTOPAUSECHECK");
                 SettingsMap.Add("slide_pcuse", "BANDWIDTHPAUSE");
                 SettingsMap.Add("slide_pcnotuse", "PCNOTINUSE");
 
-
+                //Throttle bandwidth
                 SettingsMap.Add("slide_throttle", "BANDWIDTH");
+
+                //File Preferences
                 SettingsMap.Add("lst_exclude", "Exclude");
                 SettingsMap.Add("lst_partexclude", "PropExclude");
                 SettingsMap.Add("txt_mpc", "MPCName");
-
-
                 SettingsMap.Add("fail_val", "FailPercentValue");
                 SettingsMap.Add("ignore_accesserr", "IGNOREPROTECTIONERRORS");
                 SettingsMap.Add("chk_cdpDelay", "AUTO_BKP_ENABLED");
@@ -109,545 +106,584 @@ namespace BrimeRel.RemoteManage
                 SettingsMap.Add("verify_bkset", "VerifySelectionDuration");
                 SettingsMap.Add("notify_missing", "FailPercentForMissing");
                 SettingsMap.Add("missing_val", "FailPercentValueForMissing");
+
+                //Backup Configuration
                 SettingsMap.Add("chk_multiupld", "MULTIENGINE");
                 SettingsMap.Add("check_opnbkp", "USEVSS");
-                SettingsMap.Add("chk_noti", "MSPALERTBLOCK");
+                SettingsMap.Add("chk_noti", "MSPALERTBLOCK");//mw
                 SettingsMap.Add("chk_optcpu", "DEDUPCHECKED");
                 SettingsMap.Add("slide_cputhrottle", "CPUTHROTTLE");
+
                 SettingsMap.Add("retain_val", "MAX_LOCAL_BACKUP_SESSIONS");
 
+                //Common
                 INIType.Add("CDPCHECKED", INIWriteType.Common);
                 INIType.Add("CDPFREQ", INIWriteType.Common);
+                //Server
                 INIType.Add("SchAlert", INIWriteType.Server);
+
+                //Common
                 INIType.Add("ConsiderBatteryLevel", INIWriteType.Common);
                 INIType.Add("Power", INIWriteType.Common);
                 INIType.Add("SHUTDOWN", INIWriteType.Common);
                 INIType.Add("SLEEPMODE", INIWriteType.Common);
+               
                 INIType.Add("RESTORELOC", INIWriteType.Common);
                 INIType.Add("SingleProfile", INIWriteType.Common);
+
+                //Server
                 INIType.Add("NoofDays", INIWriteType.Server);
+                //Common
                 INIType.Add("AutoUpdateStatus", INIWriteType.Common);
+
+                //AutoPause
                 INIType.Add("AUTOPAUSECHECK", INIWriteType.Common);
                 INIType.Add("PCNOTINUSE", INIWriteType.AUTOPAUSE);
                 INIType.Add("BANDWIDTHPAUSE", INIWriteType.AUTOPAUSE);
+
+                //Common
                 INIType.Add("BANDWIDTH", INIWriteType.Common);
+
+
+                //File
                 INIType.Add("Exclude", INIWriteType.File);
                 INIType.Add("PropExclude", INIWriteType.File);
                 INIType.Add("MAX_LOCAL_BACKUP_SESSIONS", INIWriteType.File);
                 INIType.Add("MPCName", INIWriteType.File);
-                INIType.Add("FailPercentValue", INIWriteType.Server);
+                
+                //common
                 INIType.Add("IGNOREPROTECTIONERRORS", INIWriteType.Common);
+                //Server
+                INIType.Add("FailPercentValue", INIWriteType.Server);
                 INIType.Add("AUTO_BKP_ENABLED", INIWriteType.Server);
                 INIType.Add("AUTO_BKP_INTERVAL", INIWriteType.Server);
                 INIType.Add("VerifySelectionDuration", INIWriteType.Server);
                 INIType.Add("FailPercentForMissing", INIWriteType.Server);
                 INIType.Add("FailPercentValueForMissing", INIWriteType.Server);
+
+                //Common
                 INIType.Add("MULTIENGINE", INIWriteType.Common);
                 INIType.Add("USEVSS", INIWriteType.Common);
-                INIType.Add("MSPALERTBLOCK", INIWriteType.Server);
+                
+                INIType.Add("MSPALERTBLOCK", INIWriteType.Server);//mw
+
+                //Server
                 INIType.Add("DEDUPCHECKED", INIWriteType.Server);
                 INIType.Add("CPUTHROTTLE", INIWriteType.Common);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-
             }
         }
 
+        /// <summary>
+        /// Applies a remote settings dictionary keyed by control name. Locked settings are skipped
+        /// unless the call comes from the master channel. A failure in one setting ends the loop,
+        /// so the settings after it are not applied.
+        /// </summary>
         internal void WriteJsontoINI(Dictionary<string, string> settings, string username, string profileName, bool bCallfromMasterChannel, bool isPropExclude, bool isAdoption)
         {
-            // A new Util is made for each call, bound to the given profile, so profile-relative
-            // paths follow the caller.
-            Util utilObj = new Util(APPPATH, EXEPATH, profileName);
-
+            IDComponent.Utility.Util util = new IDComponent.Utility.Util(APPPATH, EXEPATH, profileName);
+            
             try
             {
+                // A null or empty dictionary changes nothing.
                 if (settings == null || settings.Count == 0)
                 {
                     return;
                 }
 
-                string strLock = utilObj.GetRemoteManageLockSettings(username);
-
-                // Only keys found in SettingsMap are acted on. Others are ignored without a log
-                // entry.
-                foreach (KeyValuePair<string, string> kvp in settings.ToList())
+                string allSettingsLockStatus = util.GetRemoteManageLockSettings(username);
+                // ToList iterates over a snapshot of the pairs taken before the loop starts.
+                foreach (var settingkey in settings.ToList())
                 {
-                    // Empty values are skipped so a blank console field leaves the stored value
-                    // alone. lst_partexclude is the exception, so an empty partial-exclude list
-                    // still reaches WriteExcludeItems.
-                    if (string.IsNullOrEmpty(kvp.Value) && kvp.Key.ToLowerInvariant() != "lst_partexclude")
+                    // Empty values are ignored, so a blank field cannot wipe a stored value. The
+                    // exception is lst_partexclude: an empty partial-exclusion list still goes
+                    // through, so it can clear that list.
+                    if (string.IsNullOrEmpty(settingkey.Value) && settingkey.Key.ToLowerInvariant() != "lst_partexclude")
                     {
                         continue;
                     }
 
-                    if (SettingsMap.ContainsKey(kvp.Key))
+                    if (SettingsMap.ContainsKey(settingkey.Key))
                     {
-                        string key = kvp.Key;
-                        string value = SettingsMap[key];
-                        string newVal = settings[key].ToString();
+                        String settingsval = settingkey.Key;
+                        String realsettingsval = SettingsMap[settingsval];
+                        String val = settings[settingsval].ToString();
 
-
-                        // Master-channel calls skip the lock check, so they can overwrite settings
-                        // an administrator has locked.
-                        if (bCallfromMasterChannel == false)
+                        //check for lock
+                        if (!bCallfromMasterChannel && RemoteManagement.RemoteManageUtil.RemoteUtil.LockBitInfo.ContainsKey(settingsval))
                         {
-                            if (RemoteUtil.LockBitInfo.ContainsKey(key))
-                            {
-                                // The string returned here replaces strLock, and each later key is
-                                // checked against it. A '1' at this key's position means the key
-                                // is locked and is skipped.
-                                strLock = RemoteUtil.CheckLockBitIndex(strLock, key);
-                                int location = RemoteUtil.LockBitInfo[key];
-                                if (strLock[location] == '1')
-                                    continue;
-                            }
+                            // CheckLockBitIndex's result is reassigned before indexing. The index
+                            // for this setting is then read from the returned string rather than
+                            // the original one.
+                            allSettingsLockStatus = RemoteManagement.RemoteManageUtil.RemoteUtil.CheckLockBitIndex(
+                                allSettingsLockStatus, settingsval);
 
+                            if (allSettingsLockStatus[RemoteManagement.RemoteManageUtil.RemoteUtil.LockBitInfo[settingsval]] == '1')
+                            {
+                                continue;
+                            }
                         }
 
-                        // "0" clears SingleProfile and "1" stores this profile's name. Any other
-                        // value is stored as sent.
-                        if (value.ToLowerInvariant() == "singleprofile")
+                        // The wire value is a flag, but the INI holds a profile name. "0" is
+                        // stored as empty and "1" as the current profile name. Any other value is
+                        // stored unchanged.
+                        if (realsettingsval.ToLowerInvariant() == "singleprofile")
                         {
-                            if (newVal == "0")
+                            if (val == "0")
                             {
-                                newVal = string.Empty;
+                                val = string.Empty;
                             }
-                            else if (newVal == "1")
+                            else if (val == "1")
                             {
-                                newVal = profileName;
+                                val = profileName;
                             }
-                            utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "SingleProfile", newVal);
+                            util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "SingleProfile", val);
                         }
-                        else if (key.ToLowerInvariant() == "writeintofile")
+                        else if (settingsval.ToLowerInvariant() == "writeintofile")
                         {
-                            if (value == "txt_openfile")
+                            if (realsettingsval == "txt_openfile")
                             {
-                                utilObj.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", OPENFILEPATH, newVal, System.Text.Encoding.Unicode, false);
+                                util.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", OPENFILEPATH, val, Encoding.Unicode, false);
                             }
                         }
-                        else if (INIType[value] == INIWriteType.File)
+                        else if (INIType[realsettingsval] == INIWriteType.File)
                         {
-                            // Partial excludes are not written during adoption. Full excludes are
-                            // always written.
-                            if ((value.ToLowerInvariant() == "exclude") || (value.ToLowerInvariant() == "propexclude" && !isAdoption))
+                            //logic for writing exclude list and mpcname
+                            if (realsettingsval.ToLowerInvariant() == "exclude" ||
+                                (realsettingsval.ToLowerInvariant() == "propexclude" && !isAdoption))
                             {
-                                utilObj.WriteExcludeItems(false, newVal.Trim(), bCallfromMasterChannel, isPropExclude, isAdoption);
+                                // Passing false as the first argument marks this as the JSON path.
+                                // WritetoINI passes true and an inverted master-channel flag.
+                                util.WriteExcludeItems(false, val.Trim(), bCallfromMasterChannel, isPropExclude, isAdoption);
                             }
-                            else if (value == "MAX_LOCAL_BACKUP_SESSIONS")
+                            else if (realsettingsval == "MAX_LOCAL_BACKUP_SESSIONS")
                             {
-                                utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, value, newVal.Trim());
+                                util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, realsettingsval, val.Trim());
                             }
-                            else if (value.ToLowerInvariant() == "mpcname")
+                            else if (realsettingsval.ToLowerInvariant() == "mpcname" && !String.IsNullOrEmpty(val.Trim()))
                             {
-                                // A blank or whitespace-only name is ignored. Otherwise the
-                                // trimmed, upper-cased name goes to IBMPC.txt, the computer name,
-                                // the server, the local DB XML and, for APPID "1" dedup users, the
-                                // bucket. If one of these throws, the later ones are not done.
-                                if (!string.IsNullOrEmpty(newVal.Trim()))
+                                util.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", "IBMPC.txt", val.Trim().ToUpper(), Encoding.Unicode, false);
+                                util.SetCompName(username, val.Trim().ToUpper(), true);
+                                IDComponent.TCP.ServerOperationsManager.Instance.UpdateMPCName(profileName, val.Trim().ToUpper());
+
+                                string targetPath = util.GetPortablePath(util.APPDATA_PATH, IDComponent.Utility.BackupSetType.FileSystem) + username + "\\";
+                                util.UpdateMPCNameInLocalDBXML(util.GetDeviceInfo(username).ServerRoot, targetPath, username, val.Trim().ToUpper());
+
+                                // The bucket copy of the name is updated only when the resource Id
+                                // is "1" and the user is a dedup-server user. Its result is logged
+                                // only.
+                                if (APPID == "1" && IDComponent.Utility.UtilDedup.Instance.IsDedupServerUser(username))
                                 {
-                                    utilObj.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", "IBMPC.txt", newVal.Trim().ToUpperInvariant(), System.Text.Encoding.Unicode, false);
-                                    utilObj.SetCompName(username, newVal.Trim().ToUpperInvariant(), true);
-                                    ServerOperationsManager.Instance.UpdateMPCName(profileName, newVal.Trim().ToUpperInvariant());
-                                    string temp = utilObj.GetPortablePath(utilObj.APPDATA_PATH, BackupSetType.LatestBackupset) + username + "\\";
-                                    utilObj.UpdateMPCNameInLocalDBXML(utilObj.GetDeviceInfo(username).ServerRoot, temp, username, newVal.Trim().ToUpperInvariant());
-                                    if (APPID == "1" && UtilDedup.Instance.IsDedupServerUser(username))
-                                    {
-                                        BucketCreationError CreationError = new BucketCreationError();
-                                        bool updateStatus = new BucketManagement(profileName).UpdateMPCName(username, newVal.Trim().ToUpperInvariant(), ref CreationError);
-                                        RemoteLog.Write_Trace("RM NickUpdate-Status : " + updateStatus);
-                                    }
+                                    IDComponent.BackupRestore.BucketManagement bucket = new IDComponent.BackupRestore.BucketManagement(profileName);
+                                    IDComponent.BackupRestore.BucketCreationError bucketErr = IDComponent.BackupRestore.BucketCreationError.NONE;
+                                    bool updateStatus = bucket.UpdateMPCName(username, val.Trim().ToUpper(), out bucketErr);
+                                    RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("RM NickUpdate-Status : " + updateStatus);
                                 }
-                            }
-                        }
-                        else if (INIType[value] == INIWriteType.Common)
-                        {
-                            if (value == "BANDWIDTHTHROT")
-                                value = "BANDWIDTH";
 
-                            // A failed write is only logged, and the loop goes on with the next
-                            // key.
-                            if (utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, value, newVal) == false)
-                            {
-                                RemoteLog.Write_Trace("Failed to write to INI for " + value + "::" + newVal);
                             }
                         }
-                        else if (INIType[value] == INIWriteType.Server)
+                        else if (INIType[realsettingsval] == INIWriteType.Common)
                         {
-                            // The console and the stored DEDUPCHECKED value are inverted: empty or
-                            // "1" is stored as "0" and anything else as "1". The read in
-                            // ConvertAllINIvalueToJson applies the same mapping, so a console "1"
-                            // is stored as "0" and reads back as "1". Change both places together.
-                            if (value.ToLowerInvariant() == "DEDUPCHECKED".ToLowerInvariant())
-                                newVal = (string.IsNullOrEmpty(newVal) || (newVal == "1")) ? "0" : "1";
+                            if (realsettingsval == "BANDWIDTHTHROT")
+                                realsettingsval = "BANDWIDTH";
 
-                            if (utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, value, newVal) == false)
+                            // Common keys live in the shared INI directly under the common folder,
+                            // so every user on the machine sees them.
+                            if (!util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, realsettingsval, val))
                             {
-                                RemoteLog.Write_Trace("Failed to write to INI for " + value + "::" + newVal);
+                                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("Failed to write to INI for " + realsettingsval + "::" + val);
                             }
                         }
-                        else if (INIType[value] == INIWriteType.AUTOPAUSE)
+                        else if (INIType[realsettingsval] == INIWriteType.Server)
                         {
-                            if (utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), value, newVal) == false)
+                            // DEDUPCHECKED is stored inverted. Empty or "1" is written as "0", and
+                            // any other value is written as "1". ConvertAllINIvalueToJson applies
+                            // the same inversion on read, so the value round-trips.
+                            if (realsettingsval.ToLowerInvariant() == "DEDUPCHECKED".ToLowerInvariant())
                             {
-                                RemoteLog.Write_Trace("Failed to write to INI for " + value + "::" + newVal);
+                                val = (String.IsNullOrEmpty(val) || val == "1") ? "0" : "1";
+                            }
+
+                            // Server keys are per user. They go to the server INI inside the
+                            // user's own folder.
+                            if (!util.WriteUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, realsettingsval, val))
+                            {
+                                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("Failed to write to INI for " + realsettingsval + "::" + val);
+                            }
+                        }
+                        else if (INIType[realsettingsval] == INIWriteType.AUTOPAUSE)
+                        {
+                            // Auto-pause values use the section named by the enum text "AUTOPAUSE"
+                            // rather than the ELMERAIDRIVE section.
+                            if (!util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), realsettingsval, val))
+                            {
+                                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("Failed to write to INI for " + realsettingsval + "::" + val);
                             }
                         }
 
-                        // Runs after each mapped key that was not skipped. With about thirty keys
-                        // sent, this adds up to roughly 1.5 seconds.
-                        System.Threading.Thread.Sleep(50);
+                        //Sleep needed
+                        Thread.Sleep(50);
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                // Any exception stops the remaining keys. Values already written stay written.
-                RemoteLog.Write_Trace("WritetoINI: " + e.Message);
+                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("WritetoINI: " + ex.Message);
             }
         }
 
         /// <summary>
-        /// Same mapping as WriteJsontoINI, but it reads values out of an attribute string. It does
-        /// not skip empty values, and write results are not checked.
+        /// XML-attribute variant of WriteJsontoINI. Here the map drives the loop, not the input.
+        /// Empty values are not filtered out, and write results are not checked.
         /// </summary>
-        public void WritetoINI(string data, string username, string profilename, bool bCallfromMasterChannel, bool isPropExclude)
+        public void WritetoINI(String data, string username, string profilename, bool bCallfromMasterChannel = false, bool isPropExclude = false)
         {
-            Util utilObj = new Util(APPPATH, EXEPATH, profilename);
+            IDComponent.Utility.Util util = new IDComponent.Utility.Util(APPPATH, EXEPATH, profilename);
 
             try
             {
-                if (string.IsNullOrEmpty(data))
+                if (String.IsNullOrEmpty(data))
                 {
                     return;
                 }
 
-
-                string strLock = utilObj.GetRemoteManageLockSettings(username);
-
-                foreach (KeyValuePair<string, string> kvp in SettingsMap)
+                string allSettingsLockStatus = util.GetRemoteManageLockSettings(username);
+                foreach (KeyValuePair<string, string> entry in SettingsMap)
                 {
-                    // This is a plain substring test on the key followed by =". A key that is a
-                    // prefix of another, such as chk_cdp and chk_cdpDelay, does not count as
-                    // present when only the longer one appears.
-                    if (data.Contains(kvp.Key + "=\""))
+                    // This tests for the exact prefix key=", the same prefix the value is then
+                    // looked up by, so "cmb_cdp" does not match text that only contains
+                    // "cmb_cdpDelay".
+                    if (data.Contains(entry.Key + "=\""))
                     {
-                        string key = kvp.Key;
-                        string value = SettingsMap[key];
-                        string newVal = Util.GetAttributeValue(key + "=\"", data);
+                        String settingsval = entry.Key;
+                        String realsettingsval = SettingsMap[settingsval];
+                        String val = IDComponent.Utility.Util.GetAttributeValue(settingsval + "=\"", data);
 
-                        if (bCallfromMasterChannel == false)
+
+                        //check for lock
+                        if (!bCallfromMasterChannel && RemoteManagement.RemoteManageUtil.RemoteUtil.LockBitInfo.ContainsKey(settingsval))
                         {
-                            if (RemoteUtil.LockBitInfo.ContainsKey(key))
-                            {
-                                strLock = RemoteUtil.CheckLockBitIndex(strLock, key);
-                                int location = RemoteUtil.LockBitInfo[key];
-                                if (strLock[location] == '1')
-                                    continue;
-                            }
+                            allSettingsLockStatus = RemoteManagement.RemoteManageUtil.RemoteUtil.CheckLockBitIndex(
+                                allSettingsLockStatus, settingsval);
 
+                            // A '1' at this setting's lock-bit position means the administrator
+                            // locked it, so it is left untouched.
+                            if (allSettingsLockStatus[RemoteManagement.RemoteManageUtil.RemoteUtil.LockBitInfo[settingsval]] == '1')
+                            {
+                                continue;
+                            }
                         }
 
-                        if (value.ToLowerInvariant() == "singleprofile")
+                        // "0" clears the single-profile entry, and "1" stores this profile's name,
+                        // the same as in the JSON path.
+                        if (realsettingsval.ToLowerInvariant() == "singleprofile")
                         {
-                            if (newVal == "0")
+                            if (val == "0")
                             {
-                                newVal = string.Empty;
+                                val = string.Empty;
                             }
-                            else if (newVal == "1")
+                            else if (val == "1")
                             {
-                                newVal = profilename;
+                                val = profilename;
                             }
-                            utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "SingleProfile", newVal);
+                            util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "SingleProfile", val);
                         }
-                        else if (key.ToLowerInvariant() == "writeintofile")
+                        else if (settingsval.ToLowerInvariant() == "writeintofile")
                         {
-                            if (value == "txt_openfile")
+                            if (realsettingsval == "txt_openfile")
                             {
-                                utilObj.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", OPENFILEPATH, newVal, System.Text.Encoding.Unicode, false);
+                                util.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", OPENFILEPATH, val, Encoding.Unicode, false);
                             }
+                            continue;
                         }
-                        else if (INIType[value] == INIWriteType.File)
+                        else if (INIType[realsettingsval] == INIWriteType.File)
                         {
-                            if (value.ToLowerInvariant() == "exclude" || value.ToLowerInvariant() == "propexclude")
+                            //logic for writing exclude list and mpcname 
+                            if (realsettingsval.ToLowerInvariant() == "exclude" ||
+                                realsettingsval.ToLowerInvariant() == "propexclude")
                             {
-                                // Here the first argument is true and the third is the inverse of
-                                // bCallfromMasterChannel. Adoption is always false, and partial
-                                // excludes are written without an adoption check.
-                                utilObj.WriteExcludeItems(true, newVal.Trim(), !bCallfromMasterChannel, isPropExclude, false);
+                                util.WriteExcludeItems(true, val.Trim(), !bCallfromMasterChannel, isPropExclude, false);
                             }
-                            else if (value.ToLowerInvariant() == "mpcname")
+                            else if (realsettingsval.ToLowerInvariant() == "mpcname" && !String.IsNullOrEmpty(val.Trim()))
                             {
-                                if (!string.IsNullOrEmpty(newVal.Trim()))
+                                util.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", "IBMPC.txt", val.Trim().ToUpper(), Encoding.Unicode, false);
+                                util.SetCompName(username, val.Trim().ToUpper(), true);
+                                IDComponent.TCP.ServerOperationsManager.Instance.UpdateMPCName(profilename, val.Trim().ToUpper());
+
+                                string targetPath = util.GetPortablePath(util.APPDATA_PATH, IDComponent.Utility.BackupSetType.FileSystem) + username + "\\";
+                                util.UpdateMPCNameInLocalDBXML(util.GetDeviceInfo(username).ServerRoot, targetPath, username, val.Trim().ToUpper());
+
+                                if (APPID == "1" && IDComponent.Utility.UtilDedup.Instance.IsDedupServerUser(username))
                                 {
-                                    utilObj.WriteFile(APPPATH + IBCOMMON + "\\" + username + "\\", @"IBMPC.txt", newVal.Trim().ToUpperInvariant(), System.Text.Encoding.Unicode, false);
-                                    utilObj.SetCompName(username, newVal.Trim().ToUpperInvariant(), true);
-                                    ServerOperationsManager.Instance.UpdateMPCName(profilename, newVal.Trim().ToUpperInvariant());
-                                    string temp = utilObj.GetPortablePath(utilObj.APPDATA_PATH, BackupSetType.LatestBackupset) + username + "\\";
-                                    utilObj.UpdateMPCNameInLocalDBXML(utilObj.GetDeviceInfo(username).ServerRoot, temp, username, newVal.Trim().ToUpperInvariant());
-                                    if (APPID == "1" && UtilDedup.Instance.IsDedupServerUser(username))
-                                    {
-                                        BucketCreationError CreationError = new BucketCreationError();
-                                        bool updateStatus = new BucketManagement(profilename).UpdateMPCName(username, newVal.Trim().ToUpperInvariant(), ref CreationError);
-                                        RemoteLog.Write_Trace("RM NickUpdate-Status : " + updateStatus);
-                                    }
+                                    IDComponent.BackupRestore.BucketManagement bucket = new IDComponent.BackupRestore.BucketManagement(profilename);
+                                    IDComponent.BackupRestore.BucketCreationError bucketErr = IDComponent.BackupRestore.BucketCreationError.NONE;
+                                    bool updateStatus = bucket.UpdateMPCName(username, val.Trim().ToUpper(), out bucketErr);
+                                    RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("RM NickUpdate-Status : " + updateStatus);
                                 }
+
                             }
                         }
-                        else if (INIType[value] == INIWriteType.Common)
+                        else if (INIType[realsettingsval] == INIWriteType.Common)
                         {
-                            if (value == "BANDWIDTHTHROT")
-                                value = "BANDWIDTH";
+                            if (realsettingsval == "BANDWIDTHTHROT")
+                                realsettingsval = "BANDWIDTH";
 
-                            utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, value, newVal);
+                            util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, realsettingsval, val);
                         }
-                        else if (INIType[value] == INIWriteType.Server)
+                        else if (INIType[realsettingsval] == INIWriteType.Server)
                         {
-                            utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, value, newVal);
+                            util.WriteUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, realsettingsval, val);
                         }
-                        else if (INIType[value] == INIWriteType.AUTOPAUSE)
+                        else if (INIType[realsettingsval] == INIWriteType.AUTOPAUSE)
                         {
-                            utilObj.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), value, newVal);
+                            util.WriteUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), realsettingsval, val);
                         }
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                RemoteLog.Write_Trace("WritetoINI: " + e.Message);
+                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("WritetoINI: " + ex.Message);
             }
         }
 
-
         /// <summary>
-        /// Builds one element of the form &lt;item  key="value" .../&gt;, in SettingsMap order.
-        /// Only the exclude value is escaped. On an exception, the text built so far is returned
-        /// without the closing "/&gt;".
+        /// Builds a single element such as &lt;item chk_cdp="1" cmb_cdp="15" .../&gt; from the
+        /// current stores. If an exception occurs, the partial string is returned without the
+        /// closing "/&gt;".
         /// </summary>
-        public string ReadAllINIvalue(string username, string profilename)
+        public String ReadAllINIvalue(string username, string profilename)
         {
-            string retval = "<item ";
-            Util utilObj = new Util(APPPATH, EXEPATH, profilename);
-
+            String alldata = "<item ";
+            IDComponent.Utility.Util util = new IDComponent.Utility.Util(APPPATH, EXEPATH, profilename);
+            
             try
             {
-                foreach (KeyValuePair<string, string> kvp in SettingsMap)
+                foreach (KeyValuePair<string, string> entry in SettingsMap)
                 {
-                    string key = kvp.Key;
-                    string newVal = string.Empty;
-                    string value = kvp.Value;
-                    if (INIType[value] == INIWriteType.Common)
+                    string val = string.Empty;
+                    String inikey = entry.Value;
+                    if (INIType[inikey] == INIWriteType.Common)
                     {
-                        if (value == "BANDWIDTHTHROT")
-                            value = "BANDWIDTH";
-
-                        utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, value, ref newVal);
-
-                        if (value.ToLowerInvariant() == "singleprofile")
+                        if (inikey == "BANDWIDTHTHROT")
+                            inikey = "BANDWIDTH";
+                        util.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, inikey, ref val);
+                        // The INI value is a list of profile names joined by "<<". With
+                        // "Home<<work" and profile "WORK", the result is "1", because matching
+                        // ignores case. An empty or non-matching list gives "0".
+                        if (inikey.ToLowerInvariant() == "singleprofile")
                         {
-                            // SingleProfile may hold several names separated by "<<". The setting
-                            // reads as "1" only when one of them equals this profile name,
-                            // ignoring case. For example, "Work<<Home" read for profile "home"
-                            // gives "1".
-                            string[] array = newVal.Split(new string[] { "<<" }, StringSplitOptions.RemoveEmptyEntries);
-                            newVal = "0";
-                            if (array.Length > 0)
+                            String[] ibnamelist = val.Split(new String[] { "<<" }, StringSplitOptions.RemoveEmptyEntries);
+
+                            val = "0";
+                            if (ibnamelist.Length > 0)
                             {
-                                foreach (string val in array)
+                                foreach (var ibname in ibnamelist)
                                 {
-                                    if (val.ToLowerInvariant() == profilename.ToLowerInvariant())
+                                    if (ibname.ToLowerInvariant() == profilename.ToLowerInvariant())
                                     {
-                                        newVal = "1";
+                                        val = "1";
                                         break;
                                     }
                                 }
                             }
                         }
+
                     }
-                    else if (INIType[value] == INIWriteType.Server)
+                    else if (INIType[inikey] == INIWriteType.Server)
                     {
-                        utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, value, ref newVal);
+                        util.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, inikey, ref val);
                     }
-                    else if (INIType[value] == INIWriteType.AUTOPAUSE)
+                    else if (INIType[inikey] == INIWriteType.AUTOPAUSE)
                     {
-                        utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), value, ref newVal);
+                        util.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), inikey, ref val);
                     }
-                    else if (INIType[value] == INIWriteType.File)
+                    else if (INIType[inikey] == INIWriteType.File)
                     {
-                        if (value.ToLowerInvariant() == "exclude")
+                        if (inikey.ToLowerInvariant() == "exclude")
                         {
-                            // With no ExcludeItems.json yet, the default exclude folders for the
-                            // profile are reported instead.
-                            if (!File.Exists(APPPATH + IBCOMMON + "\\" + "ExcludeItems.json"))
+                            // With no ExcludeItems.json in the common folder, the default exclude
+                            // folders for the profile are reported instead.
+                            if (System.IO.File.Exists(APPPATH + IBCOMMON + "\\ExcludeItems.json") == false)
                             {
-                                newVal = utilObj.GetDefaultExcludeFolders_RM(profilename);
+                                val = util.GetDefaultExcludeFolders_RM(profilename);
                             }
                             else
                             {
-                                newVal = utilObj.ReadExcludeItemsForPolling();
+                                val = util.ReadExcludeItemsForPolling();
                             }
-
-                            // "&" must be replaced first. Done second, it would turn "&apos;" into
-                            // "&amp;apos;".
-                            newVal = newVal.Replace("&", "&amp;");
-                            newVal = newVal.Replace("'", "&apos;");
-
+                            // "&" must be escaped before "'". Otherwise the "&" in "&apos;" would
+                            // be escaped again. For example, A&B's becomes A&amp;B&apos;s.
+                            val = val.Replace("&", "&amp;");
+                            val = val.Replace("'", "&apos;");
                         }
-                        else if (value.ToLowerInvariant() == "propexclude")
+                        else if (inikey.ToLowerInvariant() == "mpcname")
                         {
-                            // PropExclude is never reported, so no attribute is emitted for
-                            // lst_partexclude.
-                            continue;
-                        }
-                        else if (value.ToLowerInvariant() == "mpcname")
-                        {
-                            // For APPID "4", a MIRROR value of "0" reports the content of the
-                            // BACKUP_LOCATION file in place of the computer name.
+                            // When the resource Id is "4" and the user's MIRROR value is "0", the
+                            // name is read from the backup-location file. Otherwise the computer
+                            // name is used.
                             if (APPID == "4")
                             {
-                                string mirrorVal = string.Empty;
-                                utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "MIRROR", ref mirrorVal);
-                                if (mirrorVal.Trim() == "0")
+                                string temporaryOfflinePath = string.Empty;
+                                util.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "MIRROR", ref temporaryOfflinePath);
+                                if (temporaryOfflinePath.Trim() == "0")
                                 {
-                                    utilObj.Read_File(APPPATH + IBCOMMON + "\\" + username + "\\", BACKUP_LOCATION, ref newVal);
+                                    util.Read_File(APPPATH + IBCOMMON + "\\" + username + "\\", BACKUP_LOCATION, ref val);
                                 }
                                 else
                                 {
-                                    newVal = utilObj.GetCompName(username);
+                                    val = util.GetCompName(username);
                                 }
                             }
                             else
                             {
-                                newVal = utilObj.GetCompName(username);
+                                val = util.GetCompName(username);
                             }
+                        }
+                        else if (inikey.ToLowerInvariant() == "propexclude")
+                        {
+                            // The partial-exclusion list is never reported. continue skips the
+                            // attribute entirely.
+                            continue;
                         }
                     }
 
-                    retval = retval + string.Format(" {0}=\"{1}\"", kvp.Key, newVal);
+                    alldata += String.Format(" {0}=\"{1}\"", entry.Key, val);
                 }
+                alldata += "/>";
 
-                retval += @"/>";
 
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                RemoteLog.Write_Trace("ReadAllINIvalue: " + e.Message);
+                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("ReadAllINIvalue: " + ex.Message);
             }
 
-            return retval;
+            return alldata;
         }
 
-
+        #region [json converters]
         /// <summary>
-        /// Same reads as ReadAllINIvalue, returned as a JSON object with one property per console
-        /// key plus dbversion. Exclude items come from ReadExcludeItemsForWebsock and are not
-        /// escaped here, since the JSON serializer does that.
+        /// JSON counterpart of ReadAllINIvalue. It uses the same stores, plus the DEDUPCHECKED
+        /// inversion, a dbversion entry and the CPU-throttle rule. If an exception occurs, the
+        /// entries gathered so far are still returned.
         /// </summary>
         public JObject ConvertAllINIvalueToJson(string username, string profilename)
         {
-            IDictionary<string, string> kvpCollection = new Dictionary<string, string>();
-            Util utilObj = new Util(APPPATH, EXEPATH, profilename);
-            string cpu_thro_bit = string.Empty;
+            IDictionary<String, String> alldata = new Dictionary<String, String>();
+            IDComponent.Utility.Util util = new IDComponent.Utility.Util(APPPATH, EXEPATH, profilename);
+            String val1 = string.Empty;
             try
             {
-                foreach (KeyValuePair<string, string> kvp in SettingsMap)
+                foreach (KeyValuePair<string, string> entry in SettingsMap)
                 {
-                    string key = kvp.Key;
-                    string newVal = string.Empty;
-                    string value = kvp.Value;
-                    if (INIType[value] == INIWriteType.Common)
+                    String val = string.Empty;
+                    String inikey = entry.Value;
+                    if (INIType[inikey] == INIWriteType.Common)
                     {
-                        if (value == "BANDWIDTHTHROT")
-                            value = "BANDWIDTH";
-
-                        utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, value, ref newVal);
-
-                        if (value.ToLowerInvariant() == "singleprofile")
+                        if (inikey == "BANDWIDTHTHROT")
+                            inikey = "BANDWIDTH";
+                        util.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, inikey, ref val);
+                        if (inikey.ToLowerInvariant() == "singleprofile")
                         {
-                            string[] array = newVal.Split(new string[] { "<<" }, StringSplitOptions.RemoveEmptyEntries);
-                            newVal = "0";
-                            if (array.Length > 0)
+                            String[] ibnamelist = val.Split(new String[] { "<<" }, StringSplitOptions.RemoveEmptyEntries);
+
+                            val = "0";
+                            if (ibnamelist.Length > 0)
                             {
-                                foreach (string val in array)
+                                foreach (var ibname in ibnamelist)
                                 {
-                                    if (val.ToLowerInvariant() == profilename.ToLowerInvariant())
+                                    if (ibname.ToLowerInvariant() == profilename.ToLowerInvariant())
                                     {
-                                        newVal = "1";
+                                        val = "1";
                                         break;
                                     }
                                 }
                             }
                         }
+
                     }
-                    else if (INIType[value] == INIWriteType.Server)
+                    else if (INIType[inikey] == INIWriteType.Server)
                     {
-                        utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, value, ref newVal);
-                        if (value.ToLowerInvariant() == "DEDUPCHECKED".ToLowerInvariant())
-                            newVal = (string.IsNullOrEmpty(newVal) || (newVal == "1")) ? "0" : "1";
-                    }
-                    else if (INIType[value] == INIWriteType.AUTOPAUSE)
-                    {
-                        utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), value, ref newVal);
-                    }
-                    else if (INIType[value] == INIWriteType.File)
-                    {
-                        if (value.ToLowerInvariant() == "exclude")
+                        util.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, inikey, ref val);
+                        // This reverses the inversion applied on write. A stored "0" reads as "1",
+                        // and a stored "1" or an empty value reads as "0".
+                        if (inikey.ToLowerInvariant() == "DEDUPCHECKED".ToLowerInvariant())
                         {
-                            newVal = utilObj.ReadExcludeItemsForWebsock();
+                            val = (String.IsNullOrEmpty(val) || val == "1") ? "0" : "1";
                         }
-                        else if (value.ToUpperInvariant() == "MAX_LOCAL_BACKUP_SESSIONS")
+                    }
+                    else if (INIType[inikey] == INIWriteType.AUTOPAUSE)
+                    {
+                        util.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, INIWriteType.AUTOPAUSE.ToString(), inikey, ref val);
+                    }
+                    else if (INIType[inikey] == INIWriteType.File)
+                    {
+                        if (inikey.ToLowerInvariant() == "exclude")
                         {
-                            utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "MAX_LOCAL_BACKUP_SESSIONS", ref newVal);
+                            // Exclusions come from the websocket-format reader here, not the
+                            // polling reader that the XML output uses.
+                            val = util.ReadExcludeItemsForWebsock();
                         }
-                        else if (value.ToLowerInvariant() == "mpcname")
+                        else if (inikey.ToUpperInvariant() == "MAX_LOCAL_BACKUP_SESSIONS")
+                        {
+                            // The session limit is read from the common INI, which is where
+                            // WriteJsontoINI stores it.
+                            util.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "MAX_LOCAL_BACKUP_SESSIONS", ref val);
+                        }
+                        else if (inikey.ToLowerInvariant() == "mpcname")
                         {
                             if (APPID == "4")
                             {
-                                string mirrorVal = string.Empty;
-                                utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "MIRROR", ref mirrorVal);
-                                if (mirrorVal.Trim() == "0")
+                                string temporaryOfflinePath = string.Empty;
+                                util.ReadUserProfile(APPPATH + IBCOMMON + "\\" + username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "MIRROR", ref temporaryOfflinePath);
+                                if (temporaryOfflinePath.Trim() == "0")
                                 {
-                                    utilObj.Read_File(APPPATH + IBCOMMON + "\\" + username + "\\", BACKUP_LOCATION, ref newVal);
+                                    util.Read_File(APPPATH + IBCOMMON + "\\" + username + "\\", BACKUP_LOCATION, ref val);
                                 }
                                 else
                                 {
-                                    newVal = utilObj.GetCompName(username);
+                                    val = util.GetCompName(username);
                                 }
                             }
                             else
                             {
-                                newVal = utilObj.GetCompName(username);
+                                val = util.GetCompName(username);
                             }
                         }
-                        else if (value.ToLowerInvariant() == "propexclude")
+                        else if (inikey.ToLowerInvariant() == "propexclude")
                         {
+                            // The partial-exclusion list is left out of the JSON as well.
                             continue;
                         }
                     }
-
-                    // Add throws on a repeated key. That cannot happen while SettingsMap keys are
-                    // unique and none is "dbversion".
-                    kvpCollection.Add(new KeyValuePair<string, string>(kvp.Key, newVal));
+                    alldata.Add(entry.Key, val);
+                }
+                // This must come after the loop. No SettingsMap key is "dbversion", so Add cannot
+                // collide.
+                alldata.Add("dbversion", "1.0.1");
+                //Read the ISCPUTHROTTLE setting from ini and clear the CPU throttle value when it is off
+               
+                util.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "ISCPUTHROTTLE", ref val1);
+                // The indexer, not Add, is used because slide_cputhrottle was already added in the
+                // loop. Only an exact "0" blanks it. A missing ISCPUTHROTTLE value leaves it as
+                // read.
+                if (val1 == "0")
+                {
+                    alldata["slide_cputhrottle"] = string.Empty;
                 }
 
-                kvpCollection.Add(new KeyValuePair<string, string>("dbversion", "1.0.1"));
-
-                utilObj.ReadUserProfile(APPPATH + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "ISCPUTHROTTLE", ref cpu_thro_bit);
-                // When ISCPUTHROTTLE is "0", the CPU throttle is reported as empty. The indexer
-                // also adds the key if the loop did not.
-                if (cpu_thro_bit == "0")
-                    kvpCollection["slide_cputhrottle"] = string.Empty;
             }
-
-
-            catch (Exception e)
+            catch (Exception ex)
             {
-                // On an exception, the object is built from whatever was collected. It may lack
-                // dbversion and later keys.
-                RemoteLog.Write_Trace("ReadAllINIvalue: " + e.Message);
+                RemoteManagement.RemoteManageUtil.RemoteLog.Write_Trace("ReadAllINIvalue: " + ex.Message);
             }
 
-            return JObject.FromObject(kvpCollection);
+            return JObject.FromObject(alldata);
         }
+        #endregion
+
     }
 }
