@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace BackupTray
 {
-    /// <summary>The controls that InitializeComponent (Preferences.7.cs) creates.</summary>
+    /// <summary>The controls that InitializeComponent (Preferences.InitializeComponent.cs) creates.</summary>
     public partial class Preferences
     {
         private System.ComponentModel.IContainer components = null;
