@@ -1,92 +1,101 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using BriveDor.ViewModels.Utility;
+using BriveDor.ViewModels.TCP;
+using Client.Utility;
+using System.Web;
+using IDComponent;
+using IDComponent.AppResource;
+using IDComponent.Connect;
+using IDComponent.Utility;
+using IDComponent.TCP;
+using Sync;
+using IDComponent.LDB;
+using System.Collections.ObjectModel;
+using IDUserControlLib.ViewModels.Utility;
+
 namespace BriveDor.ViewModels.LoginProcess
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Collections.ObjectModel;
-    using System.Threading;
-    using BriveDor.ViewModels.Utility;
-    using BriveDor.ViewModels.TCP;
-    using IDComponent.TCP;
-    using IDComponent.LDB;
-    using IDComponent.Utility;
-    using IDComponent.Connect;
-    using IDComponent.AppResource;
-    using IDUserControlLib.ViewModels.Utility;
-    using System.Web;
-    using CsharpAes;
-    using Newtonsoft.Json.Linq;
-    using System.Text;
-    using System.IO;
-
-    using static BriveDor.ViewModels.Utility.CurrentUserData;
-    using static IDComponent.Utility.Util;
-    using static IDComponent.Connect.HttpConnect;
-    using static IDComponent.Connect.Authentication;
-
     class Login
-    {
-        private Client.Utility.GlobalOperation GlobalOp;
-        private string AppPath = string.Empty;
-        private string ExePath = string.Empty;
-        private string ProfileName = string.Empty;
-        private string IBWINSERVERINI = string.Empty;
-        private string IBWINIDRIVEINI = string.Empty;
-        private string ELMERAIDRIVE = string.Empty;
-        private string IBCOMMON = string.Empty;
-        private string PVTKEY = string.Empty;
-        private string IDREGPATH = string.Empty;
+    {      
 
-        private string outResponse = string.Empty;
-        private string strServer = string.Empty;
-        private HttpConnect objHttps;
-        private Util objUtil;
-        private DateTime currentTime;
-        private bool skipMultiAccountCheck;
+        #region Delegates For Login Callback
+        public delegate void LoginCompletedHandler(bool loginStatus, string userName, string passWord);
+        public delegate void LoginErrorHandler(string errorMessage);
+        public delegate void MultiUserAccountHandler(ObservableCollection<string> multiUserList, string notification);
+        public delegate void LoginStatusHandler(bool loginStatus, string userName, string passWord);
+        public delegate void LoginPrivateKeyHandler(bool IsNewPrivateKeyRequired, bool IsPrivateKeyConfRequired = false);
+        #endregion
+
+        #region Class Objects and Variables
+
+        Client.Utility.GlobalOperation GlobalOp = null;
+        IDComponent.Connect.HttpConnect objHttps = null;
+        IDComponent.Utility.Util objUtil = null;
+
+        public event LoginCompletedHandler LoginCompleted;
+        public event LoginErrorHandler LoginErrorMessageReceived;
+        public event MultiUserAccountHandler MultiUserAccountsReceived;
+        public event LoginStatusHandler LoginStatusReceived;
+        public event LoginPrivateKeyHandler LoginPrivateKeyRequired;
+
+        string AppPath = string.Empty;
+        string ExePath = string.Empty;
+        string ProfileName = string.Empty;
+
+        string IBWINSERVERINI = string.Empty;
+        string IBWINIDRIVEINI = string.Empty;
+        string ELMERAIDRIVE = string.Empty;
+        string IBCOMMON = string.Empty;
+        string PVTKEY = string.Empty;
+        string IDREGPATH = string.Empty;
+        DateTime currentTime;
+        string outResponse = string.Empty;
+        string strServer = string.Empty;
+        private bool skipMultiAccountCheck = false;
         private string previousUserName = string.Empty;
 
-        /// <summary>
-        /// Class constructor. Initializes components and sets the values of required variables.
-        /// </summary>
+        #endregion
+        
+        #region Constructor
+
+        //Initializes login class
         internal Login()
         {
             InitializeLogin();
         }
 
-        /// <summary>
-        /// Initializes the common operations/variables to be performed in either login cases.
-        /// </summary>
         private void InitializeLogin()
         {
             AppPath = CurrentUserData.AppPath;
             ExePath = CurrentUserData.ExePath;
             ProfileName = CurrentUserData.ProfileName;
-            GlobalOp = new Client.Utility.GlobalOperation();
-
-            objHttps = new HttpConnect(GlobalOp.sLogPath, GlobalOp.sEXEPath);
-            IBWINSERVERINI  = ClientConstants.IBWINSERVERINI;
-            IBWINIDRIVEINI  = ClientConstants.IBWINIDRIVEINI;
-            ELMERAIDRIVE   = ClientConstants.ELMERAIDRIVE;
-            IBCOMMON        = "IBCOMMON";
-            PVTKEY          = ClientConstants.PVTKEY;
-            IDREGPATH       = ClientConstants.IDREGPATH;
-
-            objUtil = new Util(AppPath, ExePath, ProfileName);
+            GlobalOp = new GlobalOperation();
+            objHttps = new IDComponent.Connect.HttpConnect(GlobalOp.sLogPath, GlobalOp.sEXEPath);
+            IBWINSERVERINI = ClientConstants.IBWINSERVERINI;
+            IBWINIDRIVEINI = ClientConstants.IBWINIDRIVEINI;
+            ELMERAIDRIVE = ClientConstants.ELMERAIDRIVE;
+            IBCOMMON = "IBCOMMON";
+            PVTKEY = ClientConstants.PVTKEY;
+            IDREGPATH = ClientConstants.IDREGPATH;
+            objUtil = new IDComponent.Utility.Util(AppPath, ExePath, ProfileName);
         }
+        #endregion
 
-        /// <summary>
-        /// Attempts automatic login if "Remember Me" option is checked.
-        /// </summary>
-        /// <param name="IsRememberMeChecked">Remember Me flag.</param>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password>Password.</param>
+        #region Public Methods
+
         public void AutoLogin(bool IsRememberMeChecked, string userName, string password)
         {
             try
             {
                 if (IsRememberMeChecked && !string.IsNullOrEmpty(userName.Trim()) && !string.IsNullOrEmpty(password))
                 {
-                    LoginNow(false, userName, password);  
+                    LoginNow(false, userName, password);
                 }
             }
             catch (Exception ex)
@@ -95,29 +104,12 @@ namespace BriveDor.ViewModels.LoginProcess
             }
         }
 
-        public delegate void LoginCompletedHandler(bool loginStatus, string userName, string passWord);
-        public delegate void LoginErrorHandler(string errorMessage);
-        public delegate void MultiUserAccountHandler(ObservableCollection<string> multiUserList, string notification);
-        public delegate void LoginStatusHandler(bool loginStatus, string userName, string passWord);
-        public delegate void LoginPrivateKeyHandler(bool IsNewPrivateKeyRequired, bool IsPrivateKeyConfRequired = false);
-        
-        public event LoginCompletedHandler LoginCompleted;
-        public event LoginErrorHandler LoginErrorMessageReceived;
-        public event MultiUserAccountHandler MultiUserAccountsReceived;
-        public event LoginStatusHandler LoginStatusReceived;
-        public event LoginPrivateKeyHandler LoginPrivateKeyRequired;
-
-        /// <summary>
-        /// Initiates login to proceed.
-        /// Performs Basic credentials validation and goes though login scenario as per the authentication type selected.
-        /// </summary>
-        /// <param name="isSSO">SSO flag.</param>
-        /// <param name="uname">UserName/ Email text.</param>
-        /// <param name="pwd>Password.</param>
+        //Actual Login starts
         public void LoginNow(bool isSSO, string uname, string pwd)
         {
             try
             {
+                // validate credentials
                 if (BasicCredentialValidation(uname, pwd, isSSO))
                 {
                     if (isSSO)
@@ -127,7 +119,7 @@ namespace BriveDor.ViewModels.LoginProcess
                     else
                     {
                         NormalLoginAuthentication(uname, pwd);
-                    }                   
+                    }
                 }
             }
             catch (Exception ex)
@@ -136,74 +128,71 @@ namespace BriveDor.ViewModels.LoginProcess
             }
         }
 
+
         /// <summary>
-        /// Checks whether user has entered the login credentials correctly 
-        /// and notifies the UI with appropriate warning messages.
+        /// To validate user credentials
+        /// NormalLoginAuthentication & SSOAuthentication
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password>Password.</param>
-        /// <param name="isSSO">SSO flag.</param>
-        /// <returns>Returns the status of basic credentials validation.</returns>
+        /// <param name="userName"></param>
+        /// <param name="password"></param>
+        /// <param name="isSSO"></param>
+        /// <returns></returns>
         private bool BasicCredentialValidation(string userName, string password, bool isSSO)
         {
-            string strErrorMessage = string.Empty;
+            string errorMsg = string.Empty;
             try
             {
                 if (isSSO)
                 {
                     if (string.IsNullOrEmpty(userName))
                     {
-                        //notify here with the message stating to enter username/ email address
-                        strErrorMessage = string.Format(LocalizationUtility.GetLocalizedMessage("MSG_ENTER_UNAME_EMAIL"), Util.ProductName, ResourceDictionary.Resources.GetResource("Server"));
-                    }                   
+                        errorMsg = string.Format(LocalizationUtility.GetLocalizedMessage("MSG_ENTER_UNAME_EMAIL"), Util.ProductName, ResourceDictionary.Resources.GetResource("Server"));
+                    }
                 }
                 else
                 {
+                    //Handle invalid credential errors
                     if (string.IsNullOrEmpty(userName) && string.IsNullOrEmpty(password))
-                    {
-                        //notify here with the message stating to enter username/ email address and password
-                        strErrorMessage = "Username/ Email address and Password can not be empty.";
-                    }
+                        errorMsg = "Username/ Email address and Password can not be empty.";
                     else if (string.IsNullOrEmpty(userName))
-                    {
-                        //notify here with the message stating to enter username/ email address
-                        strErrorMessage = "Username / Email address can not be empty.";
-                    }
+                        errorMsg = "Username / Email address can not be empty.";
                     else if (string.IsNullOrEmpty(password))
-                    {
-                        //notify here with the message stating to enter password
-                        strErrorMessage = "Password can not be empty.";
-                    }
+                        errorMsg = "Password can not be empty.";
                 }
             }
             catch (Exception ex)
             {
-                strErrorMessage = ex.Message;
+                errorMsg = ex.Message;
                 objUtil.Write_UITrace("Error in Login.BasicCredentialValidation: " + ex.Message.ToString());
             }
-
-            if (!string.IsNullOrEmpty(strErrorMessage))
+            if (!string.IsNullOrEmpty(errorMsg))
             {
-                LoginErrorMessageReceived?.Invoke(strErrorMessage);
+                // authentication errors returned          
+                if (this.LoginErrorMessageReceived != null)
+                {
+                    this.LoginErrorMessageReceived(errorMsg);
+                }
                 return false;
             }
+            //Authentication 
             return true;
         }
-        
+
         /// <summary>
-        /// Attempts SSO authentication and checks whether the user has selected correct authentication type.
+        /// To handle SSO Authentication
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
+        /// <param name="userName"></param>
         private void SSOAuthentication(string userName)
         {
             try
             {
-                string szPassword = string.Empty;
-                if (CheckSSOAccount(userName, ref szPassword) && !string.IsNullOrEmpty(szPassword))
+                //Insert check if mailid has SSO account's
+                string outToken = string.Empty;
+                if (CheckSSOAccount(userName, ref outToken) && !string.IsNullOrEmpty(outToken))
                 {
-                    objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ISSSOACCOUNT", "1");
+                    objUtil.WriteUserProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ISSSOACCOUNT", "1");
                     objUtil.Write_UITrace("SSOAuthentication - updated as SSO account type");
-                    DoServerValidation(userName, szPassword);
+                    DoServerValidation(userName, outToken);
                 }
             }
             catch (Exception ex)
@@ -213,28 +202,27 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Attempts normal login authentication and checks whether the user has selected correct authentication type.
+        /// To hanlde Normal Login Authentication
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password">Password.</param>
+        /// <param name="userName"></param>
+        /// <param name="password"></param>
         private void NormalLoginAuthentication(string userName, string password)
         {
             try
             {
-                string accountType = string.Empty;
-                bool IsValidUser = false;
-
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ISSSOACCOUNT", ref accountType);
-                if (accountType != "1" && !skipMultiAccountCheck)
+                string outIsSSO = string.Empty;
+                bool IsMultiCheckSuccess = false;
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ISSSOACCOUNT", ref outIsSSO);
+                if (outIsSSO != "1" && !skipMultiAccountCheck)
                 {
-                    IsValidUser = ConnectServerForMultiUserAccount(userName);
+                    IsMultiCheckSuccess = ConnectServerForMultiUserAccount(userName);
                 }
                 else
                 {
-                    IsValidUser = true;
+                    IsMultiCheckSuccess = true;
                 }
-
-                if (IsValidUser)
+                // if account exist proceed for server validation
+                if (IsMultiCheckSuccess)
                 {
                     DoServerValidation(userName, password);
                 }
@@ -246,68 +234,68 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Checks the SSO account through server call and fetches the password.
+        /// To check SSO account
         /// </summary>
-        /// <param name="username">UserName/ Email text.</param>
-        /// <param name="ssoPwd">SSO Password.</param>
+        /// <param name="username"></param>
+        /// <param name="ssoPwd"></param>
+        /// <returns></returns>
         private bool CheckSSOAccount(string username, ref string ssoPwd)
         {
             try
             {
-                string strOut = string.Empty;
-                string strPst = string.Empty;
-                bool IsCGIBased = false;
+                string sPostData = string.Empty;
+                string strResponse = string.Empty, sHost = string.Empty, strRes = string.Empty, requestUrl = string.Empty;
+                bool bProxyStatus = false;
 
-                HttpConnect objHttp = new HttpConnect(string.Empty, AppPath);
-                                
-                strServer = "www.backupservice.example";
+                IDComponent.Connect.HttpConnect ssoHttpConnect = new IDComponent.Connect.HttpConnect(string.Empty, CurrentUserData.AppPath);
 
-                strPst = "/sso/token?username=" + HttpUtility.UrlEncode(username.Trim()) + "&auth=" + HttpUtility.UrlEncode(Encrypt128(username.Trim(), "<SSO_AES_KEY>", "<SSO_AES_IV>")) + "&from=desktop";
+                // http request
+                strServer = "www.brivedor.example";
+                sPostData = "/sso/token?username=" + HttpUtility.UrlEncode(username.Trim()) +
+                            "&auth=" + HttpUtility.UrlEncode(this.Encrypt128(username.Trim(), "SSO-KEY-16-CHARS", "SSO-IV--16-CHARS")) +
+                            "&from=desktop";
 
-                bool Result = objHttp.ExecutePost(strServer, strPst, string.Empty, IsCGIBased, "GET", out strOut, "application/x-www-form-urlencoded", false);
-
-                if (!Result)
+                if (!ssoHttpConnect.ExecutePost(strServer, sPostData, string.Empty, bProxyStatus, "GET", out strResponse, "application/x-www-form-urlencoded"))
                 {
-                    if (!string.IsNullOrEmpty(strOut))
+                    if (!string.IsNullOrEmpty(strResponse))
                     {
-                        CheckForError(strOut);
+                        CheckForError(strResponse);
                     }
                     objUtil.Write_UITrace("[result1] : Empty or Error");
                     return false;
                 }
 
-                strOut = strOut.Trim(new char[] { '\n', '\r' });
-                strServer = Util.GetJsonAttribValue("result", "token_url", strOut);
-
+                strResponse = strResponse.Trim(new char[] { '\n', '\r' });
+                strServer = Util.GetJsonAttribValue("result", "token_url", strResponse);
                 if (!string.IsNullOrEmpty(strServer))
                 {
-                    objUtil.Write_UITrace("[result1] : " + EncryptContent(strServer));
-
-                    OpenServerUrl(strServer);
-
-                    Thread.Sleep(3000);
+                    objUtil.Write_UITrace("[result1] : " + Util.EncryptContent(strServer));
+                    Util.OpenServerUrl(strServer);
+                    Thread.Sleep(3000);// give some time
 
                     currentTime = DateTime.Now;
 
                     AutoResetEvent autoResetEvent = new AutoResetEvent(false);
-                    Timer stateTimer = new Timer(CheckStatus, autoResetEvent, 0, 5000);
+                    Timer timer = new Timer(new TimerCallback(CheckStatus), autoResetEvent, 0, 5000);
+
                     autoResetEvent.WaitOne();
-                    stateTimer.Dispose();
+                    timer.Dispose();
 
-                    Thread.Sleep(1500);
-
+                    Thread.Sleep(1500); // give some time
                     if (!string.IsNullOrEmpty(outResponse))
                     {
                         ssoPwd = Util.GetJsonAttribValue("result", "secret", outResponse);
-
                         if (string.IsNullOrEmpty(ssoPwd))
                         {
                             CheckForError(outResponse);
                             return false;
                         }
+                        else
+                        {
+                            objUtil.Write_UITrace("[pass] : Received");
+                            return true;
+                        }
 
-                        objUtil.Write_UITrace("[pass] : received");
-                        return true;
                     }
                     else
                     {
@@ -316,10 +304,9 @@ namespace BriveDor.ViewModels.LoginProcess
                 }
                 else
                 {
-                    CheckForError(strOut);
+                    CheckForError(strResponse);
                     return false;
                 }
-
             }
             catch (Exception ex)
             {
@@ -330,30 +317,29 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// AES encryption method.
+        /// To encrypt SSO password
         /// </summary>
-        /// <param name="Plaintext">Plaintext.</param>
-        /// <param name="Password">Password.</param>
-        /// <param name="Iv">Iv value.</param>
+        /// <param name="Plaintext"></param>
+        /// <param name="Password"></param>
+        /// <param name="Iv"></param>
+        /// <returns></returns>
         public string Encrypt128(string Plaintext, string Password, string Iv)
         {
-            var sa = new SimpleAes(Encoding.UTF8.GetBytes(Password), Encoding.UTF8.GetBytes(Iv));
-            var encryptedBytes = sa.Encrypt(Plaintext);
-            return Convert.ToBase64String(encryptedBytes);
+            return Convert.ToBase64String(new SimpleAes(Encoding.UTF8.GetBytes(Password), Encoding.UTF8.GetBytes(Iv)).Encrypt(Plaintext));
         }
 
         /// <summary>
-        /// Check for error message and read appropriate message from the error response.
+        /// To handle SSO error'ness
         /// </summary>
-        /// <param name="strOut">Error response.</param>
+        /// <param name="strOut"></param>
         private void CheckForError(string strOut)
         {
             try
             {
-                string strMessage = Util.GetJsonAttribValue("message", strOut);
-                if (!string.IsNullOrEmpty(strMessage))
+                string errorMessage = Util.GetJsonAttribValue("message", strOut);
+                if (!string.IsNullOrEmpty(errorMessage))
                 {
-                    LoginErrorMessageReceived(strMessage);
+                    this.LoginErrorMessageReceived(errorMessage);
                 }
             }
             catch (Exception ex)
@@ -363,88 +349,93 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// SSO callback response handler.
+        /// To get sso response status
         /// </summary>
-        /// <param name="stateInfo">State.</param>
-        public void CheckStatus(object stateInfo)
+        /// <param name="stateInfo"></param>
+        public void CheckStatus(Object stateInfo)
         {
             try
             {
-                AutoResetEvent autoResetEvent = (AutoResetEvent)stateInfo;
-               
-                HttpConnect objHttp = new HttpConnect(string.Empty, AppPath);
-
+                var autoEvent = (AutoResetEvent)stateInfo;
+                IDComponent.Connect.HttpConnect httpconnect = new IDComponent.Connect.HttpConnect(string.Empty, CurrentUserData.AppPath);
                 strServer = strServer.Replace("https://", string.Empty);
-
-                objHttp.ExecutePost(strServer, string.Empty, string.Empty, false, "POST", out outResponse, "application/x-www-form-urlencoded", false);
-                
+                httpconnect.ExecutePost(strServer, string.Empty, string.Empty, false, "POST", out outResponse, "application/x-www-form-urlencoded");
                 if (CheckErrorCode400(outResponse))
                 {
-                    autoResetEvent.Set();
+                    autoEvent.Set();
+                }
+                if (!string.IsNullOrEmpty(outResponse))
+                {
+                    if (outResponse.ToLowerInvariant().Contains("secret"))
+                    {
+                        autoEvent.Set();
+                    }
                 }
 
-                if (!string.IsNullOrEmpty(outResponse) && outResponse.ToLowerInvariant().Contains("secret"))
+                DateTime afterFiveMinutes = currentTime.AddMinutes(2);
+                if (DateTime.Now >= afterFiveMinutes)
                 {
-                    autoResetEvent.Set();
-                }
-
-                DateTime varTime = currentTime.AddMinutes(2);
-
-                if (System.DateTime.Now >= varTime)
-                {
-                    autoResetEvent.Set();
+                    autoEvent.Set();
                 }
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in Login.CheckStatus: " + ex.Message.ToString());
             }
-
         }
 
         /// <summary>
-        /// Checks error code 400.
+        /// To check SSO error code
         /// </summary>
-        /// <param name="outResponse">Response.</param>
+        /// <param name="outResponse"></param>
+        /// <returns></returns>
         private bool CheckErrorCode400(string outResponse)
         {
+            bool bSuccess = false;
             try
             {
-                string result = Util.GetJsonAttribValue("error_code", outResponse);
-                return !string.IsNullOrEmpty(result) && result != "0";
+                string strErrorCode = string.Empty;
+                strErrorCode = Util.GetJsonAttribValue("error_code", outResponse);
+                if (!string.IsNullOrEmpty(strErrorCode))
+                {
+                    if (strErrorCode != "0")
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in Login.CheckErrorCode400: " + ex.Message.ToString());
-                return false;
             }
+            return bSuccess;
         }
 
         /// <summary>
-        /// Performs login authentication with server to check credentials.
+        /// To handle server validation
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password">Password.</param>
+        /// <param name="userName"></param>
+        /// <param name="password"></param>
         private void DoServerValidation(string userName, string password)
         {
             try
             {
-                
-                bool LoginState = false;
-                string strErrMsg = string.Empty;
-
-                Authentication objAuth = new Authentication(GlobalOp.sLogPath, GlobalOp.sEXEPath); ;
-                SyncLoginOutData objSyncLoginOutData = new SyncLoginOutData();
-                bool IsProxyRequired = GlobalOp.GetProxyStatus();
-
-                LoginState = objAuth.Cont_login(userName, password, IsProxyRequired, ref strErrMsg, ref objSyncLoginOutData, "AppLogin", false);
-                if (LoginState)
+                string result = string.Empty;
+                Authentication auth = new Authentication(GlobalOp.sLogPath, GlobalOp.sEXEPath);
+                SyncLoginOutData output = new SyncLoginOutData();
+                bool bProxySettings = GlobalOp.GetProxyStatus();
+                bool bSucceeded = auth.Cont_login(userName, password, bProxySettings, ref result, ref output, "AppLogin");
+                if (bSucceeded)
                 {
-                    AssignPrivateKey(userName, password, LoginState);
+                    AssignPrivateKey(userName, password, bSucceeded);// checks for private key set or not
                 }
                 else
                 {
-                    ValidateUserDetails(userName, password, LoginState);
+                    ValidateUserDetails(userName, password, bSucceeded);
                 }
             }
             catch (Exception ex)
@@ -454,63 +445,54 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Performs validations on the user account, according to the application configuration file.
+        /// To validate server side user detail
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="pwd">Password.</param>
-        /// <param name="loginState">Login authentication state.</param>
+        /// <param name="userName"></param>
+        /// <param name="pwd"></param>
+        /// <param name="loginState"></param>
         private void ValidateUserDetails(string userName, string pwd, bool loginState)
         {
             try
             {
-                string strAcciptStatus = string.Empty;
-                string strIsSubAccBlck = string.Empty;
-                string strErrorMsg = string.Empty;
+                string accountStatus = string.Empty;
+                string blockStatus = string.Empty;
+                string errorMessage = string.Empty;
+                objUtil.ReadUserProfile(GlobalOp.sLogPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ACCSTATUS", ref accountStatus);
+                objUtil.ReadUserProfile(GlobalOp.sLogPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ACCBLOCKED", ref blockStatus);
 
-                objUtil.ReadUserProfile(GlobalOp.sLogPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ACCSTATUS", ref strAcciptStatus);
-                objUtil.ReadUserProfile(GlobalOp.sLogPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ACCBLOCKED", ref strIsSubAccBlck);
-
-                if (strAcciptStatus == "C")
+                if (accountStatus == "C")//user account is cancelled
+                    errorMessage = "MSG_UNABLE_CON_ACCT_CANCEL";
+                else if (accountStatus == "E")//user account is expired
+                    errorMessage = "MSG_UNABLE_CON_ACCT_EXPIRE";
+                else if (accountStatus == "M")//user account is under maintenance
+                    errorMessage = "MSG_UNABLE_CON_ACCT_UNDER_MAINT";
+                else if (blockStatus.ToLowerInvariant() == "y")//sub account is blocked
+                    errorMessage = "MSG_UNABLE_CON_SUB_ACCT_BLOCKED";
+                else if (UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.BackupWin || UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.ExploreWin) //Only for Backup and Explore
                 {
-                    strErrorMsg = "MSG_UNABLE_CON_ACCT_CANCEL";
-                }
-                else if (strAcciptStatus == "E")
-                {
-                    strErrorMsg = "MSG_UNABLE_CON_ACCT_EXPIRE";
-                }
-                else if (strAcciptStatus == "M")
-                {
-                    strErrorMsg = "MSG_UNABLE_CON_ACCT_UNDER_MAINT";
-                }
-                else if (strIsSubAccBlck.ToLowerInvariant() == "y")
-                {
-                    strErrorMsg = "MSG_UNABLE_CON_SUB_ACCT_BLOCKED";
-                }
-                else if (Client.Utility.UserDetails.IDRIVEAPPLICATION == ((int)Client.Utility.IDRIVEAPP.BRIVEDOR) || Client.Utility.UserDetails.IDRIVEAPPLICATION == ((int)Client.Utility.IDRIVEAPP.ELMERA))
-                {
-                    string strOldIDUser = string.Empty;
-                    objUtil.ReadUserProfile(GlobalOp.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "OLDIDRIVEUSER", ref strOldIDUser);
-                    if (strOldIDUser == "1")
-                    {
-                        strErrorMsg = "MSG_ACCT_CREATED_PRIOR_DOWNLOAD";
-                    }
-                    else if (strOldIDUser == "2")
-                    {
-                        strErrorMsg = "MSG_ACCT_CREATED_PRIOR";
-                    }
-                    else if (strOldIDUser == "3")
-                    {
-                        strErrorMsg = "MSG_ACCT_CREATED_PRIOR_DOWNLOAD_IDMAC";
-                    }
+                    objUtil.ReadUserProfile(GlobalOp.sLogPath + this.IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "OLDIDRIVEUSER", ref accountStatus);
+                    if (accountStatus == "1")
+                        errorMessage = "MSG_ACCT_CREATED_PRIOR_DOWNLOAD";
+                    else if (accountStatus == "2")
+                        errorMessage = "MSG_ACCT_CREATED_PRIOR";
+                    else if (accountStatus == "3")
+                        errorMessage = "MSG_ACCT_CREATED_PRIOR_DOWNLOAD_IDMAC";
                     else
                     {
-                        LoginCompleted?.Invoke(loginState, userName, pwd);
+                        if (LoginCompleted != null)
+                        {
+                            this.LoginCompleted(loginState, userName, pwd);
+                        }
                         return;
                     }
                 }
 
-                strErrorMsg = LocalizationUtility.GetLocalizedMessage(strErrorMsg);
-                LoginErrorMessageReceived(GetMsg(strErrorMsg, userName));
+                //Login siliently and update respective error message as popup
+                // will be staying in the current page itself
+                if (LoginErrorMessageReceived != null)
+                {
+                    this.LoginErrorMessageReceived(Util.GetMsg(LocalizationUtility.GetLocalizedMessage(errorMessage), userName));
+                }
             }
             catch (Exception ex)
             {
@@ -519,25 +501,27 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Queries the server to check whether the email address entered during login is associated to multiple accounts.
+        /// To connect to server to check multi account
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <returns>Returns false, if the email address/ username is not associated with any account or is associated with multiple accounts.</returns>
+        /// <param name="userName"></param>
+        /// <returns></returns>
         private bool ConnectServerForMultiUserAccount(string userName)
         {
             try
             {
-                if (userName.Contains('@'))
+                // Connect server only if mailid is passed
+                // Handling login with username case
+                if (userName.Contains("@"))
                 {
-                    string strResult = string.Empty;
-                    bool IsProxyRequired = GlobalOp.GetProxyStatus();
-
+                    string strMailUserName = string.Empty;
+                    bool bProxyStatus = GlobalOp.GetProxyStatus();
                     objHttps.IsAutoLogin = false;
-                    objHttps.ExecutePost(ResourceDictionary.Resources.GetResource("ServerName"), ResourceDictionary.Resources.GetResource("CGIPath"),
-                                        ResourceDictionary.Resources.GetResource("CGIParam") + HttpUtility.UrlEncode(userName.Trim()),
-                                        IsProxyRequired, "POST", out strResult, "application/x-www-form-urlencoded", false);
+                    objHttps.ExecutePost(ResourceDictionary.Resources.GetResource("ServerName"),
+                            ResourceDictionary.Resources.GetResource("CGIPath"),
+                            ResourceDictionary.Resources.GetResource("CGIParam") + HttpUtility.UrlEncode(userName.Trim()),
+                            bProxyStatus, "POST", out strMailUserName, "application/x-www-form-urlencoded");
 
-                    return CheckForMultiUsers(userName, strResult);
+                    return CheckForMultiUsers(userName, strMailUserName);
                 }
             }
             catch (Exception ex)
@@ -548,167 +532,205 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Checks whether the email address entered during login is associated to multiple accounts.
+        /// To check for multiple user account
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="strMailUserName">Server response with email address/ username associated accounts.</param>
-        /// <returns>Returns false, if the email address/ username is associated with multiple accounts.</returns>
+        /// <param name="userName"></param>
+        /// <param name="strMailUserName"></param>
+        /// <returns></returns>
         private bool CheckForMultiUsers(string userName, string strMailUserName)
         {
-            string strError = string.Empty;
+            string strMessage = string.Empty;
             try
             {
                 if (string.IsNullOrEmpty(strMailUserName))
                 {
                     return true;
                 }
-
-                if (strMailUserName.IndexOf("sendfailure", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (strMailUserName.ToLower().Contains("sendfailure"))
                 {
                     return true;
                 }
-
-                if (strMailUserName.IndexOf("invalid characters in email", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (strMailUserName.ToLower().Contains("invalid characters in email"))
                 {
-                    LoginErrorMessageReceived?.Invoke("Email address contains invalid characters.");
+                    if (LoginErrorMessageReceived != null)
+                    {
+                        this.LoginErrorMessageReceived("Email address contains invalid characters.");
+                    }
                     return false;
                 }
-
                 strMailUserName = strMailUserName.Replace("\n", "").Trim();
                 strMailUserName = strMailUserName.Replace("\r", "").Trim();
-
-                if (strMailUserName.StartsWith("an unknown error occurred", StringComparison.OrdinalIgnoreCase))
+                if (strMailUserName.ToLower().StartsWith("an unknown error occurred"))
                 {
-                    LoginErrorMessageReceived?.Invoke(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
+                    if (this.LoginErrorMessageReceived != null)
+                    {
+                        this.LoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
+                    }
                     return false;
                 }
-                else if (strMailUserName.StartsWith("error: ", StringComparison.OrdinalIgnoreCase) || strMailUserName.Trim().IndexOf("not found", StringComparison.OrdinalIgnoreCase) >= 0
-                    || strMailUserName.Trim().IndexOf("too many rows", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (strMailUserName.ToLower().StartsWith("error: ") ||
+                    strMailUserName.Trim().ToLower().Contains("not found") ||
+                    strMailUserName.Trim().ToLower().Contains("too many rows"))
                 {
-                    if (strMailUserName.Trim().IndexOf("not found", StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (strMailUserName.Trim().ToLower().Contains("not found"))
                     {
                         strMailUserName = string.Empty;
-                        strError = @"Unable to connect to the server. Ensure that you have an account associated with this email address/username.";
+                        strMessage = "Unable to connect to the server. Ensure that you have an account associated with this email address/username.";
                     }
-                    else if (strMailUserName.Trim().IndexOf("too many rows", StringComparison.OrdinalIgnoreCase) >= 0)
+                    else if (strMailUserName.Trim().ToLower().Contains("too many rows"))
                     {
                         strMailUserName = string.Empty;
-                        strError = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
+                        strMessage = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
                     }
                     else
                     {
-                        strError = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
+                        strMessage = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
                     }
                 }
-                else if ((!string.IsNullOrEmpty(strMailUserName) && strMailUserName.StartsWith("Success:", StringComparison.OrdinalIgnoreCase) && (Client.Utility.UserDetails.IDRIVEAPPLICATION == (int)Client.Utility.IDRIVEAPP.SOS || Client.Utility.UserDetails.IDRIVEAPPLICATION == (int)Client.Utility.IDRIVEAPP.ERISTORSAFE))
-                    || (!string.IsNullOrEmpty(strMailUserName) && (Client.Utility.UserDetails.IDRIVEAPPLICATION == (int)Client.Utility.IDRIVEAPP.BRIVEDOR || Client.Utility.UserDetails.IDRIVEAPPLICATION == (int)Client.Utility.IDRIVEAPP.ELMERA)))
+                else if (
+                    (!string.IsNullOrEmpty(strMailUserName)
+                        && strMailUserName.ToLower().StartsWith("success:")
+                        && (UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.SyncWin || UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.MAPIWin))
+                    || (!string.IsNullOrEmpty(strMailUserName) && (UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.BackupWin || UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.ExploreWin)))
                 {
                     strMailUserName = strMailUserName.Replace("Success:", "");
                     strMailUserName = strMailUserName.Trim();
-
-                    List<string> listMultiUserName = strMailUserName.Split(new string[] { "\r", "\n", " " }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-
-                    if (listMultiUserName.Count > 1 && strMailUserName.IndexOf("invalid characters in email", StringComparison.OrdinalIgnoreCase) < 0)
+                    char[] delimiterChars = { '\r', '\n', ' ' };
+                    List<string> uNameList = strMailUserName.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    if (uNameList.Count > 1 && !strMailUserName.ToLower().Contains("invalid characters in email"))
                     {
-                        listMultiUserName = listMultiUserName.Where(x => x.ToLowerInvariant().Contains("active")).ToList<string>();
-                        if (listMultiUserName.Any())
+                        uNameList = uNameList.Where(x => x.ToLowerInvariant().Contains("active")).ToList();
+                        if (uNameList.Any())
                         {
-                            listMultiUserName = listMultiUserName.Select(x => x.Replace(":Active", "")).ToList<string>();
+                            uNameList = uNameList.Select(x => x.Replace(":Active", "")).ToList();
 
-                            ObservableCollection<string> objMultiUserNames = new ObservableCollection<string>();
+                            var multiUserList = new ObservableCollection<string>();
+                            foreach (var uname in uNameList)
+                            {
+                                multiUserList.Add(uname);
+                            }
 
-                            foreach (string s in listMultiUserName)
-                                objMultiUserNames.Add(s);
-
-                            MultiUserAccountsReceived?.Invoke(objMultiUserNames, "There are many accounts associated with this mail id");
-
-                            skipMultiAccountCheck = true; // avoids the multi-account server call on the next login attempt.
+                            if (MultiUserAccountsReceived != null)
+                            {
+                                MultiUserAccountsReceived(multiUserList, "There are many accounts associated with this mail id");
+                            }
+                            skipMultiAccountCheck = true;
                             return false;
                         }
                     }
-                    else if (strMailUserName.IndexOf(":active", StringComparison.OrdinalIgnoreCase) >= 0)
+                    else
                     {
-                        userName = strMailUserName.ToLowerInvariant().Replace(":active", "");
-                    }
-                    else if (strMailUserName.IndexOf(":cancel", StringComparison.OrdinalIgnoreCase) >= 0)
-                    {
-                        strError = GetMsg(LocalizationUtility.GetLocalizedMessage("MSG_UNABLE_CON_ACCT_CANCEL"), strMailUserName.ToLowerInvariant().Replace(":cancel", ""));
+                        if (strMailUserName.ToLower().Contains(":active"))
+                        {
+                            userName = strMailUserName.ToLower().Replace(":active", "");
+                        }
+
+                        else if (strMailUserName.ToLower().Contains(":cancel"))
+                        {
+                            strMessage = Util.GetMsg(LocalizationUtility.GetLocalizedMessage("MSG_UNABLE_CON_ACCT_CANCEL"), strMailUserName.ToLower().Replace(":cancel", ""));
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
-                strError = ex.Message;
+                strMessage = ex.Message;
                 objUtil.Write_UITrace("Error in Login.CheckForMultiUsers: " + ex.Message.ToString());
             }
-
-            if (!string.IsNullOrEmpty(strError))
+            if (!string.IsNullOrEmpty(strMessage))
             {
-                LoginErrorMessageReceived?.Invoke(strError);
+                if (LoginErrorMessageReceived != null)
+                {
+                    this.LoginErrorMessageReceived(strMessage);
+                }
                 return false;
             }
             return true;
         }
 
         /// <summary>
-        /// Check whether the account is configured or not and initiates the corresponding actions
-        /// upon which the UI elements will be updated accordingly.
+        /// To assign private combir key
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password">Password.</param>
-        /// <param name="loginState">Login authentication state.</param>
+        /// <param name="userName"></param>
+        /// <param name="password"></param>
+        /// <param name="loginState"></param>
         private void AssignPrivateKey(string userName, string password, bool loginState)
         {
-            string keyType = string.Empty;
-            string keyStatus = string.Empty;
-            string strPrivateKey = string.Empty;
-
+            string privateKeyType = string.Empty;
+            string Keystatus = string.Empty;
+            string privateKey = string.Empty;
             try
             {
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "KEYSTATUS", ref keyStatus);
-
-                if (!string.IsNullOrEmpty(keyStatus) && string.Equals(keyStatus.Trim(), "set", StringComparison.OrdinalIgnoreCase))
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "KEYSTATUS", ref Keystatus);
+                if (!string.IsNullOrEmpty(Keystatus) && Keystatus.Trim().ToLower() == "set")
                 {
-                    objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "KEYTYPE", ref keyType);
-
-                    if (string.Equals(keyType.Trim(), "private", StringComparison.OrdinalIgnoreCase))
+                    objUtil.ReadUserProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "KEYTYPE", ref privateKeyType);
+                    if (privateKeyType.Trim().ToLower() == "private")
                     {
-                        strPrivateKey = GetPrivateKey(userName);
-                        if (string.IsNullOrEmpty(strPrivateKey))
+                        privateKey = GetPrivateKey(userName);
+                        if (string.IsNullOrEmpty(privateKey))
                         {
-                            LoginPrivateKeyRequired?.Invoke(false);
+                            if (this.LoginPrivateKeyRequired != null)
+                            {
+                                this.LoginPrivateKeyRequired(false);
+                            }
                         }
                         else
                         {
-                            SetUserDetails(userName, password, strPrivateKey, keyType);                            
-                            LoginCompleted?.Invoke(loginState, userName, password);
-                            LoginStatusReceived?.Invoke(loginState, userName, password);
-                        }                        
+                            SetUserDetails(userName, password, privateKey, privateKeyType);
+
+                            if (LoginCompleted != null)
+                            {
+                                this.LoginCompleted(loginState, userName, password);
+                            }
+
+                            if (this.LoginStatusReceived != null)
+                            {
+                                this.LoginStatusReceived(loginState, userName, password);
+                            }
+                        }
                     }
-                    else if (string.Equals(keyType.Trim(), "default", StringComparison.OrdinalIgnoreCase))
+                    else if (privateKeyType.Trim().ToLower() == "default")
                     {
-                        strPrivateKey = "DEFAULTACCOUNT";
-                        SetUserDetails(userName, password, strPrivateKey, keyType);                        
-                        LoginCompleted?.Invoke(loginState, userName, password);
-                        LoginStatusReceived?.Invoke(loginState, userName, password);
-                    }                    
+                        privateKey = "DEFAULTACCOUNT";
+                        SetUserDetails(userName, password, privateKey, privateKeyType);
+
+                        if (LoginCompleted != null)
+                        {
+                            this.LoginCompleted(loginState, userName, password);
+                        }
+
+                        if (this.LoginStatusReceived != null)
+                        {
+                            this.LoginStatusReceived(loginState, userName, password);
+                        }
+                    }
                 }
-                else if (string.Equals(keyStatus.Trim(), "not set", StringComparison.OrdinalIgnoreCase))
+                else if (Keystatus.Trim().ToLower() == "not set".ToLower())
                 {
-                    string strSubAccEncFlag = string.Empty;
-                    objUtil.ReadUserProfile(GlobalOp.sLogPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "SUBACC_ENC_FLAG", ref strSubAccEncFlag);
-                    if (string.Equals(strSubAccEncFlag, "y", StringComparison.OrdinalIgnoreCase))
+                    string sEncFlag = string.Empty;
+                    objUtil.ReadUserProfile(GlobalOp.sLogPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "SUBACC_ENC_FLAG", ref sEncFlag);
+                    if (sEncFlag.ToLower() == "y")
                     {
-                        LoginPrivateKeyRequired?.Invoke(false, true);
+                        if (this.LoginPrivateKeyRequired != null)
+                        {
+                            this.LoginPrivateKeyRequired(false, true);
+                        }
                     }
                     else
                     {
-                        LoginPrivateKeyRequired?.Invoke(true);
+                        if (this.LoginPrivateKeyRequired != null)
+                        {
+                            this.LoginPrivateKeyRequired(true);
+                        }
                     }
                 }
                 else
                 {
-                    LoginPrivateKeyRequired?.Invoke(true);
+                    if (this.LoginPrivateKeyRequired != null)
+                    {
+                        this.LoginPrivateKeyRequired(true);
+                    }
                 }
             }
             catch (Exception ex)
@@ -718,35 +740,33 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Retrieves the private key.
+        /// To read private key from file/registry
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <returns>Returns the private key if already set.</returns>
+        /// <param name="userName"></param>
+        /// <returns></returns>
         public string GetPrivateKey(string userName)
         {
-            string strPrivateKey = string.Empty;
+            string privateKey = string.Empty;
             try
             {
-                if (File.Exists(GlobalOp.sLogPath + IBCOMMON + "\\" + userName + "\\" + PVTKEY))
+                if (System.IO.File.Exists(GlobalOp.sLogPath + IBCOMMON + "\\" + userName + "\\" + PVTKEY))
                 {
-                    objUtil.Read_File(AppPath + IBCOMMON + "\\" + userName + "\\", PVTKEY, ref strPrivateKey);
-                    strPrivateKey = DecryptPwd(strPrivateKey);
+                    this.objUtil.Read_File(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", PVTKEY, ref privateKey);
+                    privateKey = Util.DecryptPwd(privateKey);
                 }
                 else
                 {
-                    object oResult = null;
-
-                    oResult = ReadFromRegistry("HKEY_CURRENT_USER", "Software\\" + IDREGPATH, userName.Trim() + "encw");
-                    if (oResult == null)
+                    System.Object regKey = null;
+                    regKey = Util.ReadFromRegistry("HKEY_CURRENT_USER", @"Software\" + IDREGPATH, userName.Trim() + "encw");
+                    if (regKey == null)
                     {
-                        oResult = ReadFromRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw");
+                        regKey = Util.ReadFromRegistry("HKEY_LOCAL_MACHINE", @"SOFTWARE\" + IDREGPATH, userName.Trim() + "encw");
                     }
-
-                    if (oResult != null)
+                    if (regKey != null)
                     {
-                        strPrivateKey = oResult.ToString();
-                        strPrivateKey = DecryptPwd(strPrivateKey);
-                        oResult = null;
+                        privateKey = regKey.ToString();
+                        privateKey = Util.DecryptPwd(privateKey);
+                        regKey = null;//clearing the key after use
                     }
                 }
             }
@@ -754,105 +774,112 @@ namespace BriveDor.ViewModels.LoginProcess
             {
                 objUtil.Write_UITrace("Error in Login.GetPrivateKey: " + ex.Message.ToString());
             }
-            return strPrivateKey;
+            return privateKey;
         }
 
         /// <summary>
-        /// To configure or confirm config account if private key configuration is required
+        /// To authenticate private combinations
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password">Password.</param>
-        /// <param name="privateKey">Private key.</param>
-        /// <param name="confrimPrivateKey">Confirmation private key.</param>
+        /// <param name="userName"></param>
+        /// <param name="password"></param>
+        /// <param name="privateKey"></param>
+        /// <param name="confrimPrivateKey"></param>
+        /// <param name="IsDefaultPvyKeyChecked"></param>
         internal void AuthenticatePrivateKey(string userName, string password, string privateKey, string confrimPrivateKey = null, bool IsDefaultPvyKeyChecked = false)
         {
             try
             {
-                bool bReturn = false;
-                string sConftype = string.Empty, strInput = string.Empty, strResult = string.Empty, strWebServerIP = string.Empty;
-                HttpConnect objHttps = new HttpConnect(GlobalOp.sLogPath, GlobalOp.sEXEPath);
+                bool bAuthStatus = false;
+                string pvtKeyType = string.Empty;
+                HttpConnect objHttpConnect = new HttpConnect(GlobalOp.sLogPath, GlobalOp.sEXEPath);
 
                 if (!string.IsNullOrEmpty(confrimPrivateKey))
                 {
-                    strInput = "uid=" + HttpUtility.UrlEncode(userName.Trim()) + "&pwd=" + HttpUtility.UrlEncode(password);
+                    var configureAccountData = "uid=" + HttpUtility.UrlEncode(userName.Trim()) + "&pwd=" + HttpUtility.UrlEncode(password);
+                    configureAccountData = IsDefaultPvyKeyChecked ? configureAccountData + "&enctype=default" : configureAccountData +
+                        "&enctype=private&pvtkey=" + HttpUtility.UrlEncode(privateKey.Trim());
 
-                    strInput = (IsDefaultPvyKeyChecked) ? strInput + "&enctype=default" : strInput + "&enctype=private&pvtkey=" + HttpUtility.UrlEncode(privateKey.Trim());
+                    string sHost = string.Empty, sDataCenter = string.Empty, sWebPort = string.Empty, sConfigOutput = string.Empty;
 
-                    string sDataCenter = string.Empty, strWebPort = string.Empty;
+                    objUtil.ReadServerProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref sHost);
+                    objUtil.ReadUserProfile(CurrentUserData.AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref sDataCenter);
 
-                    objUtil.ReadServerProfile(AppPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref strWebServerIP);
-
-                    objUtil.ReadUserProfile(AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref sDataCenter);
-
-                    if (!string.IsNullOrEmpty(sDataCenter) && string.Equals(sDataCenter, "PRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
+                    if (!string.IsNullOrEmpty(sDataCenter) && sDataCenter.ToUpper() == "PRIVATECLOUD")
                     {
+                        //Check for LOCALPRIVATECLOUD
                         string sDataCenterType = string.Empty;
-
-                        objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DATACENTERTYPE", ref sDataCenterType);
-
-                        if (!string.IsNullOrEmpty(sDataCenterType) && string.Equals(sDataCenterType, "LOCALPRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
+                        objUtil.ReadUserProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DATACENTERTYPE", ref sDataCenterType);
+                        if (!string.IsNullOrEmpty(sDataCenterType) && sDataCenterType.ToUpper() == "LOCALPRIVATECLOUD")
                         {
-                            objUtil.ReadServerProfile(AppPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref strWebServerIP);
+                            objUtil.ReadServerProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref sHost);
+
                         }
-                        objUtil.ReadServerProfile(AppPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WEBPORT", userName.Trim(), password, ref strWebPort);
-
-                        if (!string.IsNullOrEmpty(strWebPort))
+                        objUtil.ReadServerProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WEBPORT", userName.Trim(), password, ref sWebPort);
+                        if (!string.IsNullOrEmpty(sWebPort))
                         {
-                            strWebServerIP = strWebServerIP + ":" + strWebPort;
+                            sHost = sHost + ":" + sWebPort;
                         }
                     }
 
-                    bool IsProxyRequired = GlobalOp.GetProxyStatus();
-                    objHttps.ExecutePost(strWebServerIP, "/evs/" + "configureAccount?", strInput, IsProxyRequired, "POST", out strResult, "application/x-www-form-urlencoded", false);
+                    bool bProxyStatus = GlobalOp.GetProxyStatus();
+                    objHttpConnect.ExecutePost(sHost, "/evs/configureAccount?", configureAccountData, bProxyStatus, "POST", out sConfigOutput, "application/x-www-form-urlencoded");
 
-                    string szMessage = string.Empty;
-                    if (ConfigInfoParsing(strResult, out szMessage, true))
+                    var sStatus = string.Empty;
+                    if (ConfigInfoParsing(sConfigOutput, out sStatus, true))
                     {
-                        if (!string.IsNullOrEmpty(szMessage) && szMessage == "SUCCESS")
+                        if (!string.IsNullOrEmpty(sStatus) && sStatus == "SUCCESS")
                         {
-                            sConftype = (IsDefaultPvyKeyChecked) ? "DEFAULT" : "PRIVATE";
-
-                            string dataCenter = string.Empty;
-                            objUtil.ReadUserProfile(AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref dataCenter);
+                            pvtKeyType = IsDefaultPvyKeyChecked ? "DEFAULT" : "PRIVATE";
                             
-                            if (!string.IsNullOrEmpty(sDataCenter) && string.Equals(sDataCenter, "PRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
+                            string sDataCenter1 = string.Empty;
+                            objUtil.ReadUserProfile(CurrentUserData.AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref sDataCenter1);
+                            if (!string.IsNullOrEmpty(sDataCenter) && sDataCenter.ToUpper() == "PRIVATECLOUD")
                             {
-                                string strErrMsg = string.Empty;
-                                Authentication objAuth = new Authentication(GlobalOp.sLogPath, GlobalOp.sEXEPath); ;
-                                SyncLoginOutData objSyncLoginOutData = new SyncLoginOutData();                               
-                                
-                                bReturn = objAuth.Cont_login(userName.Trim(), password, IsProxyRequired, ref strErrMsg, ref objSyncLoginOutData, "AppLogin", false);
-
+                                IDComponent.Connect.Authentication objAuth = new IDComponent.Connect.Authentication(GlobalOp.sLogPath, GlobalOp.sEXEPath);
+                                var result = string.Empty;
+                                var output = new SyncLoginOutData();
+                                bAuthStatus = objAuth.Cont_login(userName.Trim(), password, bProxyStatus, ref result, ref output, "AppLogin");
+                                //private cloud should need authentication
                             }
                             else
                             {
-                                bReturn = true;
+                                bAuthStatus = true;
                             }
                         }
                         else
                         {
-                            string szMsg = Util.GetAttributeValue("desc=\"", strResult);
-
-                            szMsg = (string.IsNullOrEmpty(szMsg)) ? LocalizationUtility.GetLocalizationString("MSG_ACCT_ALREADY_CONFIGURED") : szMsg.ToLowerInvariant();
-                            LoginErrorMessageReceived(szMsg);
+                            string errorDescription = Util.GetAttributeValue("desc=\"", sConfigOutput);
+                            errorDescription = string.IsNullOrEmpty(errorDescription) ? LocalizationUtility.GetLocalizationString("MSG_ACCT_ALREADY_CONFIGURED") : errorDescription.ToLowerInvariant();
+                            LoginErrorMessageReceived(errorDescription);
                             return;
                         }
                     }
                     else
                     {
-                        LoginErrorMessageReceived?.Invoke(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
+                        if (LoginErrorMessageReceived != null)
+                        {
+                            LoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
+                        }
                         return;
                     }
                 }
                 else
                 {
-                    bReturn = true;
+                    bAuthStatus = true;
                 }
 
-                SetUserDetails(userName, password, privateKey, sConftype);
+                SetUserDetails(userName, password, privateKey, pvtKeyType);
 
-                LoginCompleted?.Invoke(bReturn, userName, password);
-                LoginStatusReceived?.Invoke(bReturn, userName, password);
+                //Proceed with Login
+                if (LoginCompleted != null)
+                {
+                    this.LoginCompleted(bAuthStatus, userName, password);
+                }
+
+                if (this.LoginStatusReceived != null)
+                {
+                    this.LoginStatusReceived(bAuthStatus, userName, password);
+                }
             }
             catch (Exception ex)
             {
@@ -861,51 +888,60 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Retrieves value of specified attribute from the XML response.
+        /// To handle config info parsing
         /// </summary>
-        /// <param name="sXMLResponse">XML response.</param>
-        /// <param name="sMessage">Attribute value.</param>
-        /// <param name="isConfig">Identifies the response type.</param>
-        /// <returns>Returns true if attribute retrieval is successful. Returns false if an error occurs while parsing/
-        /// If required specified attribute is empty or not found.</returns>
-        private bool ConfigInfoParsing(string sXMLResponse, out string sMessage, bool isConfig)
+        /// <param name="sXMLResponse"></param>
+        /// <param name="sMessage"></param>
+        /// <param name="bConfig"></param>
+        /// <returns></returns>
+        private bool ConfigInfoParsing(string sXMLResponse, out string sMessage, bool bConfig)
         {
+            sMessage = string.Empty;
             try
             {
-                sMessage = string.Empty;
-
-                sMessage = IDComponent.Utility.Util.GetAttributeValue("message=\"", sXMLResponse);
-
+                sMessage = Util.GetAttributeValue("message=\"", sXMLResponse);
                 if (string.IsNullOrEmpty(sMessage))
-                    return false;
-
-                if (string.IsNullOrEmpty(IDComponent.Utility.Util.GetAttributeValue("desc=\"", sXMLResponse)))
                 {
                     return false;
                 }
-                if (sMessage == "SUCCESS" && !isConfig)
+
+                var sDescription = Util.GetAttributeValue("desc=\"", sXMLResponse);
+                if (string.IsNullOrEmpty(sDescription))
                 {
-                    if (string.IsNullOrEmpty(IDComponent.Utility.Util.GetAttributeValue("configstatus=\"", sXMLResponse)))
+                    return false;
+                }
+
+                if (sMessage == "SUCCESS" && !bConfig)
+                {
+                    //configstatus=
+                    var key = Util.GetAttributeValue("configstatus=\"", sXMLResponse);
+                    if (string.IsNullOrEmpty(key))
                     {
                         return false;
                     }
                 }
 
-                if (!isConfig)
+                if (!bConfig)
                 {
-                    if (string.IsNullOrEmpty(IDComponent.Utility.Util.GetAttributeValue("configtype=\"", sXMLResponse)))
+                    //configtype=
+                    if (string.IsNullOrEmpty(Util.GetAttributeValue("configtype=\"", sXMLResponse)))
                     {
                         return false;
                     }
-                    if (string.IsNullOrEmpty(IDComponent.Utility.Util.GetAttributeValue("webserver=\"", sXMLResponse)))
+
+                    //webserver=
+                    if (string.IsNullOrEmpty(Util.GetAttributeValue("webserver=\"", sXMLResponse)))
                     {
                         return false;
                     }
-                    if (string.IsNullOrEmpty(IDComponent.Utility.Util.GetAttributeValue("appserver=\"", sXMLResponse)))
+
+                    //appserver=
+                    if (string.IsNullOrEmpty(Util.GetAttributeValue("appserver=\"", sXMLResponse)))
                     {
                         return false;
                     }
                 }
+
                 return true;
             }
             catch (Exception ex)
@@ -917,9 +953,9 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Writes the value of remember me into ini file.
+        /// To write remember me status
         /// </summary>
-        /// <param name="rememberState">Remember Me flag.</param>
+        /// <param name="rememberState"></param>
         internal void WriteRememberMeStatus(string rememberState)
         {
             try
@@ -933,77 +969,81 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Reads ini file to check whther "Remember Me" is enabled or not.
+        /// To read remember me status
         /// </summary>
-        /// <returns>Reads the value of remember me from ini file and returns the value.</returns>
+        /// <returns></returns>
         internal string ReadRememberMeStatus()
         {
-            string readStatus = string.Empty;
+            string state = string.Empty;
             try
             {
-                objUtil.ReadUserProfile(GlobalOp.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "StatusKey", ref readStatus);
+                objUtil.ReadUserProfile(GlobalOp.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "StatusKey", ref state);
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in Login.ReadRememberMeStatus: " + ex.Message.ToString());
             }
-            return readStatus;
+            return state;
         }
 
+        /// <summary>
+        /// To get user name
+        /// </summary>
+        /// <returns></returns>
         internal string GetUserName()
         {
-            string strEmailUsername = string.Empty;
-            string strUsername = string.Empty;
-
+            string emailUserName = string.Empty;
+            string profileUserName = string.Empty;
             try
             {
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", ref strEmailUsername);
-
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref strUsername);
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", ref emailUserName);
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref profileUserName);
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in Login.GetUserName: " + ex.Message.ToString());
             }
-
-            return (!string.IsNullOrEmpty(strEmailUsername) ? strEmailUsername : strUsername);
+            if (!string.IsNullOrEmpty(emailUserName))
+            {
+                return emailUserName;
+            }
+            else
+            {
+                return profileUserName;
+            }
         }
 
         /// <summary>
-        /// Sets the required user details upon a successful login.
+        /// Assign private key as per user account's
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="password">Password.</param>
-        /// <param name="privateKey">Private key.</param>
-        /// <param name="keyType">Key type.</param>
+        /// <param name="userName"></param>
+        /// <param name="privateKey"></param>
+        /// <param name="keyType"></param>
         private void SetUserDetails(string userName, string password, string privateKey, string keyType)
         {
             try
             {
-                Username = userName;
-                PrivateKey = privateKey;
-                DeviceId = objUtil.GetDeviceInfo(userName).DeviceID;
-
-                objUtil.WriteFile(AppPath + IBCOMMON + "\\" + userName.Trim(), PVTKEY, IDComponent.Utility.Util.EncryptPwd(privateKey.Trim()), Encoding.Unicode, false);
-                WriteIntoRegistry("HKEY_CURRENT_USER", "SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw", IDComponent.Utility.Util.EncryptPwd(privateKey.Trim()), "String");
-                WriteIntoRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw", IDComponent.Utility.Util.EncryptPwd(privateKey.Trim()), "String");
+                CurrentUserData.Username = userName;
+                CurrentUserData.PrivateKey = privateKey;
+                CurrentUserData.DeviceId = this.objUtil.GetDeviceInfo(userName).DeviceID;
+                objUtil.WriteFile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName.Trim(), PVTKEY, Util.EncryptPwd(privateKey.Trim()), Encoding.Unicode, false);
+                Util.WriteIntoRegistry("HKEY_CURRENT_USER", @"SOFTWARE\" + IDREGPATH, userName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
+                Util.WriteIntoRegistry("HKEY_LOCAL_MACHINE", @"SOFTWARE\" + IDREGPATH, userName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
                 objUtil.WriteUserServerProfile("KEYSTATUS", "SET", userName.Trim());
                 objUtil.WriteUserServerProfile("KEYTYPE", keyType, userName.Trim());
 
                 previousUserName = string.Empty;
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref previousUserName);
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", ref previousUserName);
+                objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", userName);
+                objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", userName);
 
-                objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "EmailUserName", userName);
-                objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "UserName", userName);
-                objUtil.WriteFile(AppPath + IBCOMMON + "\\" + userName.Trim() + "\\", userName.Trim() + ".txt", IDComponent.Utility.Util.EncryptPwd(password), Encoding.Unicode, false);
-
-                string firstLogin = string.Empty;
-                objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "FirstLogin", ref firstLogin);
-                string writeValue = (string.IsNullOrEmpty(firstLogin) && firstLogin != "1") ? "1" : "0";
-                objUtil.WriteUserServerProfile("FirstLogin", writeValue, userName.Trim());
-
+                objUtil.WriteFile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName.Trim() + "\\", userName.Trim() + ".txt", Util.EncryptPwd(password), Encoding.Unicode, false);
+                //*** Retrieving 1st login to donot prompt with "no file selected for restore message" if preference file doesn't exist
+                var firstLogin = string.Empty; //first login for the dashboard - after successful login //from continue login 
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + this.IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "FirstLogin", ref firstLogin);
+                string loginStatus = string.IsNullOrEmpty(firstLogin) && firstLogin != "1" ? "1" : "0";
+                objUtil.WriteUserServerProfile("FirstLogin", loginStatus, userName.Trim());
                 PostLoginActions(userName, password);
-
                 SetSyncSettings();
             }
             catch (Exception ex)
@@ -1013,90 +1053,84 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// Performs actions after Login.
+        /// To set post login actions
         /// </summary>
-        /// <param name="userName">UserName/ Email text.</param>
-        /// <param name="Password">PassWord.</param>
+        /// <param name="userName"></param>
+        /// <param name="Password"></param>
+
         private void PostLoginActions(string userName, string Password)
         {
             try
             {
                 skipMultiAccountCheck = false;
-
                 ManageDBWrapper.Instance.AddDBManager(IDComponent.Utility.Util.StripSpecialChars(IDComponent.Utility.Util.GetCurrentProfilename()), userName);
-                
-                objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "MultiPC", "1");
-                objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalDBVer", "1");
 
-                WriteIntoRegistry("HKEY_CURRENT_USER", "SOFTWARE\\" + IDREGPATH, "CurrLogin", userName.Trim(), "String");
-                WriteIntoRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, "CurrLogin", userName.Trim(), "String");                                
+                objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "MultiPC", "1");
+                objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "LocalDBVer", "1");
+                Util.WriteIntoRegistry("HKEY_CURRENT_USER", @"SOFTWARE\" + IDREGPATH, "CurrLogin", userName.Trim(), "String");
+                Util.WriteIntoRegistry("HKEY_LOCAL_MACHINE", @"SOFTWARE\" + IDREGPATH, "CurrLogin", userName.Trim(), "String");
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in Login.PostLoginActions: " + ex.Message.ToString());
             }
         }
-               
+
         /// <summary>
-        /// Sets/ Resets Sync and its configuration settings.
+        /// To set sync setting
         /// </summary>
+        /// 
+
         private void SetSyncSettings()
         {
-            string strPreviousUserName = string.Empty;
-
+            string username1 = string.Empty;
             try
             {
-                strPreviousUserName = previousUserName;
+                username1 = previousUserName;
 
-                if (Client.Utility.UserDetails.IDRIVEAPPLICATION == (int)Client.Utility.IDRIVEAPP.BRIVEDOR)
+                if (UserDetails.IDRIVEAPPLICATION == (int)MainWindowNameEnum.BackupWin)
                 {
-                    #region key setting
-                    if (!string.IsNullOrEmpty(PrivateKey))
+                    if (!string.IsNullOrEmpty(CurrentUserData.PrivateKey))
                     {
-                        string privateKey = (PrivateKey.Equals("DEFAULT", StringComparison.CurrentCultureIgnoreCase) || PrivateKey.Equals("DEFAULTACCOUNT", StringComparison.CurrentCultureIgnoreCase)) ? Sync.ConfigurationValue.Default.ToString() : PrivateKey;
-                        string confPath = Sync.PathEngine.GetSyncConfigFullFilePath(Username);
-                        if (string.IsNullOrEmpty(confPath))
+                        var privateKey = (CurrentUserData.PrivateKey.Equals("DEFAULT", StringComparison.CurrentCultureIgnoreCase) || CurrentUserData.PrivateKey.Equals("DEFAULTACCOUNT", StringComparison.CurrentCultureIgnoreCase)) ? Sync.ConfigurationValue.DefaultEncryptionType.ToString() : CurrentUserData.PrivateKey;
+                        string defaultValue =PathEngine.GetSyncConfigFullFilePath(CurrentUserData.Username) ; 
+                       
+                        if (string.IsNullOrEmpty(defaultValue))
                         {
-                            confPath = AppPath + IBCOMMON + "\\" + Username + "\\" + Util.SyncConfigFile(AppPath);
+                            defaultValue = CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\" + Util.SyncConfigFile(CurrentUserData.AppPath);
                         }
-                        Sync.UserSettingsReaderWriter.SetConfigurationValue(confPath, Sync.ConfigurationKey.EncryptionPassphrase, privateKey);
+                        ////*** Setting Private Key in IBSyncConfig.ini
+                        UserSettingsReaderWriter.SetConfigurationValue(defaultValue, ConfigurationKey.EncryptionType, privateKey);
                     }
-                    #endregion
-                    
-                    #region check gallery media and disable sync backup
-                    string LICENSE = string.Empty;
-                    string PLAN = string.Empty;
-                    objUtil.ReadUserServerProfile(Username, "LICENSE", ref LICENSE);
-                    objUtil.ReadUserServerProfile(Username, "PLAN", ref PLAN);
-                    if (LICENSE.ToLowerInvariant() == "brivedor-photos" && PLAN.ToLowerInvariant() == "unpaid")
+
+                    //*** Check License and sync should be desaibled only for Photos
+                    string license = string.Empty;
+                    objUtil.ReadUserServerProfile(CurrentUserData.Username, "LICENSE", ref license);
+                    if (license.ToLowerInvariant() == "brivedor-photos")
                     {
-                        objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\" + Username + "\\", IBWINSERVERINI, "Sync", "HasSyncAccount", "0");
-                        objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\" + Username + "\\", IBWINSERVERINI, "Sync", "SyncEnabled", "0");
-                        objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, "Sync", "RestartSync", "0");
+                        //*** As sync should not be enabled.. SETTING SYNC PROFILE VALUES TO 0 -- REQ
+                        objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "HasSyncAccount", "0");
+                        objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "SyncEnabled", "0");
+                        objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, "Sync", "RestartSync", "0");
                         return;
                     }
-                    #endregion
 
-                    #region enable/disable sync copy flag
-
-                    if (!string.IsNullOrEmpty(Username) && (string.Compare(strPreviousUserName, Username, true) != 0))
+                    if (!string.IsNullOrEmpty(CurrentUserData.Username) && String.Compare(username1, CurrentUserData.Username, true) != 0)
                     {
-                        objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, "Sync", "RestartSync", "1");
-                        TCPClientOperations.Instance.SendMessage(new TCPCommand(Commands.SYNC_SERVICE_RESTART, "1"));
-                    }                    
-
-                    string strSyncPwdReset = string.Empty;
-                    objUtil.ReadUserProfile(AppPath + IBCOMMON + "\\" + Username + "\\", IBWINSERVERINI, "Sync", "SyncPasswordReset", ref strSyncPwdReset);
-                    if (strSyncPwdReset == "1")
-                    {
-                        Sync.UserSettingsReaderWriter.SetConfigurationValue(AppPath + IBCOMMON + "\\" + Username + "\\" + Util.SyncConfigFile(AppPath), Sync.ConfigurationKey.SyncPassword, string.Empty);
-                        objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\" + Username + "\\", IBWINSERVERINI, "Sync", "SyncEnabled", "1");
-                        objUtil.WriteUserProfile(AppPath + IBCOMMON + "\\" + Username + "\\", IBWINSERVERINI, "Sync", "SyncPasswordReset", "0");
-                        TCPClientOperations.Instance.SendMessage(new TCPCommand(Commands.DISABLE_SYNC_COPY, "0"));
+                        objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINIDRIVEINI, "Sync", "RestartSync", "1");
+                        TCPClientOperations.Instance.SendMessage(new IDComponent.TCP.TCPCommand(Commands.updateManager, "1"));
                     }
 
-                    #endregion
-
+                    //* after login only we are resetting the flag
+                    string isReset = string.Empty;
+                    objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "SyncPasswordReset", ref isReset);
+                    if (isReset == "1")
+                    {
+                        UserSettingsReaderWriter.SetConfigurationValue(CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\" + Util.SyncConfigFile(CurrentUserData.AppPath), ConfigurationKey.SchedulePassword, string.Empty);
+                        objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "SyncEnabled", "1");
+                        objUtil.WriteUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + CurrentUserData.Username + "\\", IBWINSERVERINI, "Sync", "SyncPasswordReset", "0");
+                        TCPClientOperations.Instance.SendMessage(new IDComponent.TCP.TCPCommand(Commands.ScheduleSync, "0"));
+                    }
                 }
             }
             catch (Exception ex)
@@ -1104,5 +1138,6 @@ namespace BriveDor.ViewModels.LoginProcess
                 objUtil.Write_UITrace("Error in Login.SetSyncSettings: " + ex.Message.ToString());
             }
         }
+        #endregion
     }
 }

@@ -1,16 +1,18 @@
-using IDComponent.Utility;
 using System;
+using IDComponent.AppResource;
+using IDComponent.Utility;
+using BriveDor.ViewModels.Utility;
+using BriveDor.ViewModels.ViewModelServices;
+using IDUserControlLib.ViewModels.Utility;
 
 namespace BriveDor.ViewModels.LoginProcess
 {
     /// <summary>
-    /// Signs the client out for one LogOffAccountReason. It picks the message to show, clears the
-    /// stored device settings and leaves a per-reason marker in the user's profile file.
+    /// Handles forced logoff of this computer from the account; builds its own path and profile
+    /// helpers from the current user data when constructed.
     /// </summary>
     internal class Logout
     {
-        public static event ShowPvtEncViewHandler ShowPvtKeyView;
-
         private string AppPath = string.Empty;
         private string ExePath = string.Empty;
         private string ProfileName = string.Empty;
@@ -18,131 +20,134 @@ namespace BriveDor.ViewModels.LoginProcess
         private string IBWINIDRIVEINI = string.Empty;
         private string ELMERAIDRIVE = string.Empty;
         private string IBCOMMON = string.Empty;
+
+        public static event ShowPvtEncViewHandler? ShowPvtKeyView;
+
         private Client.Utility.GlobalOperation GlobalOp;
         private Util objUtil;
 
+        public enum LogOffAccountReason
+        {
+            DashboardDelete = 0,
+            CloudDelete = 1,
+            ComputerAdopted = 2,
+            DeleteOrAdopted = 3,
+            ComputerAdoptCancelled = 4,
+            AccountCANCELLED = 5
+        }
 
-        /// <summary>
-        /// Util is built from the current user's paths as they are when the object is made. Paths
-        /// used during logout come from a fresh GlobalOperation instead.
-        /// </summary>
         public Logout()
         {
-            AppPath = Utility.CurrentUserData.AppPath;
-            ExePath = Utility.CurrentUserData.ExePath;
-            ProfileName = Utility.CurrentUserData.ProfileName;
-            IBWINSERVERINI = Utility.ClientConstants.IBWINSERVERINI;
-            IBWINIDRIVEINI = Utility.ClientConstants.IBWINIDRIVEINI;
-            ELMERAIDRIVE = Utility.ClientConstants.ELMERAIDRIVE;
+            AppPath = CurrentUserData.AppPath;
+            ExePath = CurrentUserData.ExePath;
+            ProfileName = CurrentUserData.ProfileName;
+            IBWINSERVERINI = ClientConstants.IBWINSERVERINI;
+            IBWINIDRIVEINI = ClientConstants.IBWINIDRIVEINI;
+            ELMERAIDRIVE = ClientConstants.ELMERAIDRIVE;
             IBCOMMON = "IBCOMMON";
+
             GlobalOp = new Client.Utility.GlobalOperation();
             objUtil = new Util(AppPath, ExePath, ProfileName);
         }
 
+        /// <summary>
+        /// Defaults to DeleteOrAdopted, which keeps the initial dedup-dependent message and only
+        /// clears DeviceId and ServerRoot.
+        /// </summary>
         public void LogOffFromAccount(LogOffAccountReason reason = LogOffAccountReason.DeleteOrAdopted)
         {
             try
             {
-                // Every reason starts with this key. Only ComputerAdoptCancelled and
-                // AccountCANCELLED replace it below.
-                string strLogOffMessage = IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizationString(UtilDedup.Instance.IsDedupServerUser(Utility.CurrentUserData.Username)? "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG": "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG_NON_DEDUP");
-                var dm = new Client.Utility.GlobalOperation();
+                string? error = LocalizationUtility.GetLocalizationString(UtilDedup.Instance.IsDedupServerUser(CurrentUserData.Username) ? "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG" : "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG_NON_DEDUP");
+                var gOp = new Client.Utility.GlobalOperation();
+
+
+                // Only the two delete reasons remove the local user profile info; adoption and
+                // cancellation leave it in place.
                 if (reason == LogOffAccountReason.CloudDelete || reason == LogOffAccountReason.DashboardDelete)
                 {
-                    strLogOffMessage = IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizationString(UtilDedup.Instance.IsDedupServerUser(Utility.CurrentUserData.Username) ? "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG" : "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG_NON_DEDUP");
-                    // These two reasons delete the profile info here. DeleteOrAdopted deletes it
-                    // only after the settings below are written.
-                    DeleteComputerUtil.DeleteUserProfileInfo(dm.sUsername, dm.sprofilename, true);
+                    error = LocalizationUtility.GetLocalizationString(UtilDedup.Instance.IsDedupServerUser(CurrentUserData.Username) ? "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG" : "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG_NON_DEDUP");
+                    DeleteComputerUtil.DeleteUserProfileInfo(gOp.sUsername, gOp.sprofilename, true);
                 }
                 else if (reason == LogOffAccountReason.ComputerAdopted)
                 {
-                    strLogOffMessage = IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizationString(UtilDedup.Instance.IsDedupServerUser(Utility.CurrentUserData.Username)? "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG":"DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG_NON_DEDUP");
+                    error = LocalizationUtility.GetLocalizationString(UtilDedup.Instance.IsDedupServerUser(CurrentUserData.Username) ? "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG" : "DELETE_ADOPT_ENCKEY_CHANGE_COMPUTER_LOGGOFF_MSG_NON_DEDUP");
                 }
                 else if (reason == LogOffAccountReason.ComputerAdoptCancelled)
                 {
-                    // Case where Computer was deleted, but later moved to different account(cancel CAI  in case of dedup, then we should not show any log off message)
-                    strLogOffMessage = string.Empty;
+                    // An empty message is passed on for a cancelled adoption, so the logout error
+                    // text is blank in that case.
+                    error = string.Empty;
                 }
                 else if (reason == LogOffAccountReason.AccountCANCELLED)
                 {
-                    // The literal "5" is passed on as the message. MultiUserValidation uses the
-                    // same value for a cancelled account.
-                    strLogOffMessage = "5";
+                    // "5" is a code, not display text; the AccountCANCELLED branch below is the
+                    // only one that passes the username along with it.
+                    error = "5"; // Account cancelled
                 }
-                objUtil.Write_UITrace("Machine logged out. Reason: " + strLogOffMessage);
-                BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.IsCreateSyncShortcut = false;
-                // Traced a second time by enum name, because the message is empty for
-                // ComputerAdoptCancelled.
-                objUtil.Write_UITrace("Machine logged out. Reason: "+ reason.ToString());
-                // DashboardDelete keeps DeviceId and ServerRoot. Every other reason marks a
-                // disconnect and blanks both.
+
+                objUtil.Write_UITrace("Machine logged out. Reason: " + error);
+                ViewModelService.Instance.IsCreateSyncShortcut = false;
+                objUtil.Write_UITrace("Machine logged out. Reason: " + reason.ToString());
+                // A dashboard delete only raises its own flag; every other reason marks a
+                // disconnect and blanks DeviceId and ServerRoot in the profile.
                 if (reason == LogOffAccountReason.DashboardDelete)
                 {
-                    BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.IsDashBoardDelete = true;
+                    ViewModelService.Instance.IsDashBoardDelete = true;
                 }
                 else
                 {
-                    BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.IsDisconnect = true;
-                    objUtil.WriteUserProfile(dm.sAppPath + IBCOMMON + "\\" + dm.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DeviceId", string.Empty);
-                    objUtil.WriteUserProfile(dm.sAppPath + IBCOMMON + "\\" + dm.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ServerRoot", string.Empty);
+                    ViewModelService.Instance.IsDisconnect = true;
+                    // Profile folder is sAppPath + "IBCOMMON\" + username + "\", the same path
+                    // every write in this method uses.
+                    objUtil.WriteUserProfile(gOp.sAppPath + IBCOMMON + "\\" + gOp.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "DeviceId", string.Empty);
+                    objUtil.WriteUserProfile(gOp.sAppPath + IBCOMMON + "\\" + gOp.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "ServerRoot", string.Empty);
                     objUtil.Write_Trace("Machine logged out. DeviceID/Serverroot values empty");
                 }
-                // Only a cancelled account passes the username along with the message.
-                if (reason == LogOffAccountReason.AccountCANCELLED)
-                    BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.SetLogoutErrorMessage(strLogOffMessage, dm.sUsername);
-                else
-                    BriveDor.ViewModels.ViewModelServices.ViewModelService.Instance.SetLogoutErrorMessage(strLogOffMessage, string.Empty);
 
-                //delete user info incase of delete/adopted only.
-                if (reason == LogOffAccountReason.DeleteOrAdopted)
+                if (reason == LogOffAccountReason.AccountCANCELLED)
                 {
-                    DeleteComputerUtil.DeleteUserProfileInfo(dm.sUsername, dm.sprofilename, true);
+                    ViewModelService.Instance.SetLogoutErrorMessage(error, gOp.sUsername);
                 }
-                //flag as AdoptLogout
+                else
+                {
+                    ViewModelService.Instance.SetLogoutErrorMessage(error, string.Empty);
+                }
+
+                // These markers are written after the logout message is set, one per reason;
+                // DashboardDelete and DeleteOrAdopted write none.
                 if (reason == LogOffAccountReason.ComputerAdopted)
                 {
-                    // Each reason writes at most one marker. DashboardDelete, DeleteOrAdopted and
-                    // AccountCANCELLED write none.
-                    objUtil.WriteUserProfile(dm.sAppPath + IBCOMMON + "\\" + dm.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "AdoptLogout", "1");
+                    objUtil.WriteUserProfile(gOp.sAppPath + IBCOMMON + "\\" + gOp.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "AdoptLogout", "1");
                 }
                 else if (reason == LogOffAccountReason.CloudDelete)
                 {
-                    objUtil.WriteUserProfile(dm.sAppPath + IBCOMMON + "\\" + dm.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "IS_DELETE_NOTIF_PENDING", "1");
+                    // Only a cloud delete leaves a pending delete notification; a dashboard delete
+                    // does not set this flag.
+                    objUtil.WriteUserProfile(gOp.sAppPath + IBCOMMON + "\\" + gOp.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "IS_DELETE_NOTIF_PENDING", "1");
                 }
                 else if (reason == LogOffAccountReason.ComputerAdoptCancelled)
                 {
-                    objUtil.WriteUserProfile(dm.sAppPath + IBCOMMON + "\\" + dm.sUsername + "\\", IBWINSERVERINI, ELMERAIDRIVE, "IsComputerDeleted", "0");
+                    objUtil.WriteUserProfile(gOp.sAppPath + IBCOMMON + "\\" + gOp.sUsername + "\\", IBWINSERVERINI,ELMERAIDRIVE, "IsComputerDeleted", "0");
                     objUtil.Write_Trace("Machine logged out. Reason: You have been logged out as this computer adoption is canceled by user.");
                 }
+                ViewModelService.Instance.RaisePostLogout();
+
+               
+
             }
             catch (Exception ex)
             {
-                // Failures are only traced. The caller gets no signal, and steps after the failing
-                // one are skipped.
                 objUtil.Write_UITrace("Error in Logout.LogOffFromAccount: " + ex.Message);
             }
         }
 
-        /// <summary>
-        /// Members take implicit values 0 to 5 in declaration order. Traces use the name.
-        /// </summary>
-        public enum LogOffAccountReason
-        {
-            DashboardDelete,
-            CloudDelete,
-            ComputerAdopted,
-            DeleteOrAdopted,
-            ComputerAdoptCancelled,
-            AccountCANCELLED
-        }
-
-        /// <summary>
-        /// Raises the static event for all subscribers. It does nothing when none are attached.
-        /// </summary>
         public void RaiseShowPvtKeyView()
         {
-            ShowPvtKeyView?.Invoke();
+            if(ShowPvtKeyView != null)
+            {
+                ShowPvtKeyView();
+            }
         }
-
     }
 }

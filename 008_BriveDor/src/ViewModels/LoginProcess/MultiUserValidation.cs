@@ -1,25 +1,24 @@
-using Client.Utility;
-using IDComponent;
 using IDComponent.AppResource;
 using IDComponent.Connect;
 using IDComponent.Utility;
-using IDUserControlLib.ViewModels.Utility;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Web;
+using IDUserControlLib.ViewModels.Utility;
 
 namespace BriveDor.ViewModels.LoginProcess
 {
     /// <summary>
-    /// Asks the server which accounts share an e-mail login and decides whether login may go on.
+    /// Asks the server which accounts an email address belongs to and reports the outcome through
+    /// the LoginBase it was built with.
     /// </summary>
     public class MultiUserValidation
     {
-        public delegate void MultiUserAccountHandler(ObservableCollection<string> multiUserList, string notification);
-        public event MultiUserAccountHandler MultiUserAccountsReceived;
+        public bool skipMultiAccountCheck = false;
 
-        public bool skipMultiAccountCheck = false;//this variable should not be cleared until user signs out.
+        public delegate void MultiUserAccountHandler(ObservableCollection<string> multiUserList, string notification);
+        public event MultiUserAccountHandler? MultiUserAccountsReceived;
+
         private LoginBase loginBaseobj;
         private Util objUtil;
 
@@ -30,29 +29,32 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         /// <summary>
-        /// True lets login continue. False means an error was raised or an account choice is being
-        /// shown.
+        /// Returns true when login may go on; false means an error or an account list has already
+        /// been raised on the LoginBase.
         /// </summary>
-        public bool CheckIfMultiuserAccount(string userName, HttpConnect objHttps, GlobalOperation GlobalOP)
+        public bool CheckIfMultiuserAccount(string userName, HttpConnect objHttps, Client.Utility.GlobalOperation GlobalOP)
         {
             return ConnectServerForMultiUserAccount(userName, objHttps, GlobalOP);
         }
 
-        private bool ConnectServerForMultiUserAccount(string userName, HttpConnect objHttps, GlobalOperation GlobalOp)
+        private bool ConnectServerForMultiUserAccount(string userName, HttpConnect objHttps, Client.Utility.GlobalOperation GlobalOp)
         {
             try
             {
                 objUtil.Write_UITrace("Connecting to server for MultiUserAccount check");
-                // Names without '@' skip the server query and are allowed.
+                // Only inputs holding '@' are looked up; any other name, and any exception, falls
+                // through to true.
                 if (userName.Contains('@'))
                 {
                     string strMailUserName = string.Empty;
-                    bool blnProxyStatus = GlobalOp.GetProxyStatus();
-
+                    bool isProxyEnable = GlobalOp.GetProxyStatus();
                     objHttps.IsAutoLogin = false;
-                    // The trimmed name is URL-encoded and appended to the CGI parameter. The raw
-                    // reply comes back in strMailUserName.
-                    objHttps.ExecutePost(ResourceDictionary.Resources.GetResource("ServerName"), ResourceDictionary.Resources.GetResource("CGIPath"), ResourceDictionary.Resources.GetResource("CGIParam") + HttpUtility.UrlEncode(userName.Trim()), blnProxyStatus, "POST", out strMailUserName, "application/x-www-form-urlencoded", false);
+
+                    // The address is trimmed and URL-encoded before being appended to the
+                    // configured request parameter.
+                    objHttps.ExecutePost(ResourceDictionary.Resources.GetResource("ServerName"), ResourceDictionary.Resources.GetResource("CGIPath"), ResourceDictionary.Resources.GetResource("CGIParam") + System.Web.HttpUtility.UrlEncode(userName.Trim()), isProxyEnable,
+                        "POST", out strMailUserName, "application/x-www-form-urlencoded");
+
                     return CheckForMultiUsers(userName, strMailUserName);
                 }
             }
@@ -60,96 +62,105 @@ namespace BriveDor.ViewModels.LoginProcess
             {
                 objUtil.Write_UITrace("Error in MultiUserValidation.ConnectServerForMultiUserAccount: " + ex.Message.ToString());
             }
-            // Reached for non-e-mail names or after an exception. Either way, login continues.
             return true;
         }
 
+        /// <summary>
+        /// Interprets the raw server reply; empty replies and send failures are treated as no
+        /// multi-account case so login is not blocked.
+        /// </summary>
         private bool CheckForMultiUsers(string userName, string strMailUserName)
         {
-            string errMsg = string.Empty;
+            string error = string.Empty;
             try
             {
-                // An empty reply or a send failure does not block login.
                 if (string.IsNullOrEmpty(strMailUserName))
+                {
                     return true;
-                if (strMailUserName.IndexOf("sendfailure", StringComparison.OrdinalIgnoreCase) >= 0)
+                }
+
+                if (strMailUserName.ToLower().Contains("sendfailure"))
+                {
                     return true;
-                // Line breaks are removed here, so the split below separates entries only on
-                // spaces.
+                }
+
+                // Line breaks are stripped before the prefix checks below so a leading newline
+                // cannot hide "error: " or "success:".
                 strMailUserName = strMailUserName.Replace("\n", "").Trim();
                 strMailUserName = strMailUserName.Replace("\r", "").Trim();
-                if (strMailUserName.StartsWith("an unknown error occurred", StringComparison.OrdinalIgnoreCase))
+
+                if (strMailUserName.ToLower().StartsWith("an unknown error occurred"))
                 {
                     loginBaseobj.OnLoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_NO_CONNECTION"));
                     return false;
                 }
-
-                // "not found" gives the unable-to-connect message. "too many rows" and any other
-                // "error: " reply give the multiple-accounts message.
-                if (strMailUserName.StartsWith("error: ", StringComparison.OrdinalIgnoreCase) || strMailUserName.Trim().IndexOf("not found", StringComparison.OrdinalIgnoreCase) >= 0
-                    || strMailUserName.Trim().IndexOf("too many rows", StringComparison.OrdinalIgnoreCase) >= 0)
+                else if (strMailUserName.ToLower().StartsWith("error: ") || strMailUserName.Trim().ToLower().Contains("not found") || strMailUserName.Trim().ToLower().Contains("too many rows"))
                 {
-                    if (strMailUserName.Trim().IndexOf("not found", StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (strMailUserName.Trim().ToLower().Contains("not found"))
                     {
                         strMailUserName = string.Empty;
-                        errMsg = MKeys.MSG_UNABLE_TO_CONNECT;
+                        error = MKeys.MSG_UNABLE_TO_CONNECT;
                     }
-                    else if (strMailUserName.Trim().IndexOf("too many rows", StringComparison.OrdinalIgnoreCase) >= 0)
+                    else if (strMailUserName.Trim().ToLower().Contains("too many rows"))
                     {
                         strMailUserName = string.Empty;
-                        errMsg = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
+                        error = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
                     }
                     else
                     {
-                        errMsg = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
+                        error = LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL");
                     }
                 }
-                else if ((!string.IsNullOrEmpty(strMailUserName) && strMailUserName.StartsWith("success:", StringComparison.OrdinalIgnoreCase) && (UserDetails.IDRIVEAPPLICATION == IDRIVEAPPLICATION_ID.DEVICE_RECOVERY_APP || UserDetails.IDRIVEAPPLICATION == IDRIVEAPPLICATION_ID.BRIVEDOR_APP))
-                    || (!string.IsNullOrEmpty(strMailUserName) && (UserDetails.IDRIVEAPPLICATION == IDRIVEAPPLICATION_ID.ELMERA_APP|| UserDetails.IDRIVEAPPLICATION == IDRIVEAPPLICATION_ID.IBARRACUDA_APP)))
+                else if ((!String.IsNullOrEmpty(strMailUserName) && strMailUserName.ToLower().StartsWith("success:")) &&
+                    (Client.Utility.UserDetails.IDRIVEAPPLICATION == 4 || Client.Utility.UserDetails.IDRIVEAPPLICATION == 3)
+                    || (!String.IsNullOrEmpty(strMailUserName) &&
+                    (Client.Utility.UserDetails.IDRIVEAPPLICATION == 1 || Client.Utility.UserDetails.IDRIVEAPPLICATION == 2)))
                 {
-                    // DEVICE_RECOVERY and BRIVEDOR replies need a "success:" prefix. ELMERA and
-                    // IBARRACUDA accept any non-error reply.
                     strMailUserName = strMailUserName.Replace("Success:", "");
                     strMailUserName = strMailUserName.Trim();
-                    string[] stringSeparators = new string[] { "\r", "\n", " " };
-                    // Example: "Success: u1:Active u2:Cancel" splits to ["u1:Active",
-                    // "u2:Cancel"], and the filter keeps ["u1:Active"].
-                    var listAccounts = strMailUserName.Split(stringSeparators, StringSplitOptions.RemoveEmptyEntries).ToList();
-                    listAccounts = listAccounts.Where(x => x.ToLowerInvariant().Contains("active")).ToList(); // remove inactive users;
 
-                    if (listAccounts.Count > 1 && strMailUserName.IndexOf("invalid characters in email", StringComparison.OrdinalIgnoreCase)<0)
+                    char[] delimiters = new char[] { '\r', '\n', ' ' };
+                    var words = strMailUserName.Split(delimiters, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    // Only tokens containing "active" remain, e.g. "a:Active b:Cancel c:Active"
+                    // leaves two entries, which counts as several accounts.
+                    words = words.Where(x => x.ToLowerInvariant().Contains("active")).ToList();
+
+                    // With two or more active entries the user must pick one, so this returns
+                    // false and later checks are skipped.
+                    if (words.Count > 1 && !strMailUserName.ToLower().Contains("invalid characters in email"))
                     {
-                        if (listAccounts.Any())
+                        if (words.Any())
                         {
-                            // "u1:Active" becomes "u1" for display.
-                            listAccounts = listAccounts.Select(x => x.Replace(":Active", "")).ToList();
-                            var observableaccounts = new ObservableCollection<string>();
-                            foreach (var account in listAccounts)
+                            words = (from x in words
+                                     select x.Replace(":Active", "")).ToList();
+                            var infoData = new ObservableCollection<string>();
+                            foreach (var word in words)
                             {
-                                observableaccounts.Add(account);
+                                infoData.Add(word);
                             }
-                            loginBaseobj.OnMultiAccReceived(observableaccounts, LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL"));
-                            // Nothing in this class resets the flag.
+
+                            loginBaseobj.OnMultiAccReceived(infoData, LocalizationUtility.GetLocalizedMessage("MSG_MULTIPLE_ACCT_ASS_EMAIL"));
                             skipMultiAccountCheck = true;
-                            return false;// indicate as error to show the view
+                            return false;
                         }
                     }
                     else
                     {
-                        // With no entries left, this index throws. The catch below traces it and
-                        // login is allowed.
-                        strMailUserName = listAccounts[0];
-                        if (strMailUserName.IndexOf(":active", StringComparison.OrdinalIgnoreCase) >= 0)
+                        // Reached with zero or one active entry; with zero words[0] throws and the
+                        // catch only logs it, so the method returns true.
+                        strMailUserName = words[0];
+                        if (strMailUserName.ToLower().Contains(":active"))
                         {
-                            // Example: "User1:Active" becomes "user1". Login is retried under that
-                            // name with the password already entered.
-                            userName = strMailUserName.ToLowerInvariant().Replace(":active", "");
-                            ((BriveDor.ViewModels.LoginProcess.CommonLogin)loginBaseobj).UpdateUserNameForMultiAccLogin(userName, loginBaseobj.GetPassword());
-
+                            // A single active account replaces the typed email as the login name,
+                            // lower-cased, keeping the password already entered.
+                            userName = strMailUserName.ToLower().Replace(":active", "");
+                            ((CommonLogin)loginBaseobj).UpdateUserNameForMultiAccLogin(userName, loginBaseobj.GetPassword());
                         }
-                        else if (strMailUserName.IndexOf(":cancel", StringComparison.OrdinalIgnoreCase) >= 0)
+                        else if (strMailUserName.ToLower().Contains(":cancel"))
                         {
-                            errMsg = "5";
+                            // A cancelled account reuses code "5", the same value Logout passes
+                            // for a cancelled account.
+                            error = "5";
                         }
                     }
                 }
@@ -158,13 +169,16 @@ namespace BriveDor.ViewModels.LoginProcess
             {
                 objUtil.Write_UITrace("Error in MultiUserValidation.CheckForMultiUsers: " + ex.Message.ToString());
             }
-            // An error message set before an exception is still reported.
-            if (!string.IsNullOrEmpty(errMsg))
+
+            // Any error collected above, including one set before an exception, is reported and
+            // stops the login.
+            if (!string.IsNullOrEmpty(error))
             {
-                loginBaseobj.OnLoginErrorMessageReceived(errMsg);
-                return false;// indicate error to stop the application from starting
+                loginBaseobj.OnLoginErrorMessageReceived(error);
+                return false;
             }
-            return true; //Login to be allowed of no error message received.
+
+            return true;
         }
     }
 }

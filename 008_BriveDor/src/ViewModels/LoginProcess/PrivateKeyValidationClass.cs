@@ -1,45 +1,32 @@
+#region Name Space
 using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
-using System.Windows;
-using Client.Utility;
-using IDComponent;
+using BriveDor.ViewModels.Utility;
+using BriveDor.ViewModels.EVSOperations;
+using IDComponent.AppResource;
 using IDComponent.Connect;
 using IDComponent.Utility;
-using BriveDor.ViewModels.EVSOperations;
-using BriveDor.ViewModels.Utility;
 using IDUserControlLib.ViewModels.Utility;
-using Microsoft.Win32;
-using TreeControls;
+using Client.Utility;
+using IDComponent.Crypto;
+#endregion
 
 namespace BriveDor.ViewModels.LoginProcess
 {
-    /// <summary>
-    /// Decides which private key a login uses and records it. The key is the literal
-    /// "DEFAULTACCOUNT" for default-key accounts, or a user key kept encrypted in a file under
-    /// IBCOMMON\&lt;user&gt;\ and in the registry value "&lt;user&gt;encw".
-    /// </summary>
     public class PrivateKeyValidationClass
     {
-        #region "Constructor Variables"
+        #region Class Veriables
         protected string IBWINSERVERINI = string.Empty;
         protected string IBWINIDRIVEINI = string.Empty;
         protected string ELMERAIDRIVE = string.Empty;
         protected string IBCOMMON = string.Empty;
         private string PVTKEY = string.Empty;
         private string IDREGPATH = string.Empty;
-        #endregion
-        #region "Delegate"
-        public delegate void LoginPrivateKeyHandler(bool IsNewPrivateKeyRequired, bool IsPrivateKeyConfRequired = false);
-        public event LoginPrivateKeyHandler LoginPrivateKeyRequired;
-        #endregion
-
-        #region "Public Variables"
 
         private string privateKey;
-
         public string PrivateKey
         {
             get
@@ -53,7 +40,6 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         private bool isprivateKeyConfigurationRequired;
-
         public bool IsprivateKeyConfigurationRequired
         {
             get
@@ -67,7 +53,6 @@ namespace BriveDor.ViewModels.LoginProcess
         }
 
         private bool isNewPrivateKeyRequired;
-
         public bool IsNewPrivateKeyRequired
         {
             get
@@ -79,79 +64,70 @@ namespace BriveDor.ViewModels.LoginProcess
                 isNewPrivateKeyRequired = value;
             }
         }
-        #endregion
 
-        private LoginBase loginBaseObj;
+        public delegate void LoginPrivateKeyHandler(bool IsNewPrivateKeyRequired,bool IsPrivateKeyConfRequired = false);
+        public event LoginPrivateKeyHandler LoginPrivateKeyRequired;
+
+        private LoginBase loginBaseObj = null;
         private Util objUtil;
 
+        #endregion
+
+        #region Constructor
         public PrivateKeyValidationClass(LoginBase LoginBaseObj)
         {
             IBWINSERVERINI = ClientConstants.IBWINSERVERINI;
             IBWINIDRIVEINI = ClientConstants.IBWINIDRIVEINI;
             ELMERAIDRIVE = ClientConstants.ELMERAIDRIVE;
-            // Folder name inside every per-user path built here, e.g. AppPath +
-            // "IBCOMMON\\alice\\".
             IBCOMMON = "IBCOMMON";
             PVTKEY = ClientConstants.PVTKEY;
             IDREGPATH = ClientConstants.IDREGPATH;
+
             loginBaseObj = LoginBaseObj;
             objUtil = loginBaseObj.objUtil;
         }
+        #endregion
 
-        /// <summary>
-        /// Returns true only when a key is known and stored in PrivateKey. On false,
-        /// IsNewPrivateKeyRequired and IsprivateKeyConfigurationRequired tell the caller what to
-        /// ask for.
-        /// </summary>
+        #region Login Private Key
         public bool AssignPrivateKey(string userName, string password, bool loginState)
         {
-            string enctype = string.Empty;
-            string message = string.Empty;
-            string privateKeyStr = string.Empty;
-
-            GlobalOperation obj = new GlobalOperation();
+            string keyType = string.Empty;
+            string keyStatus = string.Empty;
+            string pkey = string.Empty;
+            GlobalOperation OpObj = new GlobalOperation();
             try
             {
-                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", this.IBWINSERVERINI,
-                                        this.ELMERAIDRIVE, "KEYSTATUS", ref message);
-                // KEYSTATUS "set" means the server already has a key. "not set" means the account
-                // still needs one. The match ignores case and surrounding spaces.
-                if (!string.IsNullOrEmpty(message) && string.Equals(message.Trim(), "set", StringComparison.OrdinalIgnoreCase))
+                objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "KEYSTATUS", ref keyStatus);
+                if (!String.IsNullOrEmpty(keyStatus) && (keyStatus.Trim().ToLower() == "set"))
                 {
-                    objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", this.IBWINSERVERINI,
-                                            this.ELMERAIDRIVE, "KEYTYPE", ref enctype);
-                    if (string.Equals(enctype.Trim(), "private", StringComparison.OrdinalIgnoreCase))
+                    objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "KEYTYPE", ref keyType);
+                    if (keyType.Trim().ToLower() == "private")
                     {
-                        privateKeyStr = GetPrivateKey(userName);
-                        // The account uses a private key but this machine has none stored, so the
-                        // user must enter the existing key rather than create a new one.
-                        if (string.IsNullOrEmpty(privateKeyStr))
+                        pkey = GetPrivateKey(userName);
+                        if (string.IsNullOrEmpty(pkey))
                         {
                             IsNewPrivateKeyRequired = false;
                             IsprivateKeyConfigurationRequired = true;
                             return false;
                         }
-                        PrivateKey = privateKeyStr;
-                        return true;
+                        else
+                        {
+                            PrivateKey = pkey;
+                            return true;
+                        }
                     }
-                    else if (string.Equals(enctype.Trim(), "default", StringComparison.OrdinalIgnoreCase))
+                    else if (keyType.Trim().ToLower() == "default")
                     {
-                        // Default-key accounts carry this fixed marker instead of a real key.
-                        // AuthenticatePrivateKey sets the same value.
-                        privateKeyStr = "DEFAULTACCOUNT";
-                        PrivateKey = privateKeyStr;
+                        pkey = "DEFAULTACCOUNT";
+                        PrivateKey = pkey;
                         return true;
                     }
                 }
-                else if (string.Equals(message.Trim(), "not set", StringComparison.OrdinalIgnoreCase))
+                else if (keyStatus.Trim().ToLower() == ("not set").ToLower())
                 {
-                    string SubacntenvFlag = string.Empty;
-                    objUtil.ReadUserProfile(obj.sLogPath + IBCOMMON + "\\" + userName + "\\", this.IBWINSERVERINI,
-                                       this.ELMERAIDRIVE, "SUBACC_ENC_FLAG", ref SubacntenvFlag);
-                    // A sub-account with the encryption flag "y" needs both a new key and the
-                    // configuration step. Any other value, including empty, asks only for a new
-                    // key.
-                    if (string.Equals(SubacntenvFlag, "y", StringComparison.OrdinalIgnoreCase))
+                    string flag = string.Empty;
+                    objUtil.ReadUserProfile(OpObj.sLogPath + IBCOMMON + "\\" + userName + "\\", IBWINSERVERINI, ELMERAIDRIVE, "SUBACC_ENC_FLAG", ref flag);
+                    if (flag.ToLower() == "y")
                     {
                         IsNewPrivateKeyRequired = true;
                         IsprivateKeyConfigurationRequired = true;
@@ -163,6 +139,7 @@ namespace BriveDor.ViewModels.LoginProcess
                         return false;
                     }
                 }
+
                 else
                 {
                     isNewPrivateKeyRequired = true;
@@ -173,49 +150,61 @@ namespace BriveDor.ViewModels.LoginProcess
             {
                 objUtil.Write_UITrace("Error in PrivateKeyValidationClass.AssignPrivateKey: " + ex.Message.ToString());
             }
-            // Reached when KEYSTATUS is "set" but KEYTYPE is neither private nor default, and
-            // after a logged exception. Both cases return false with PrivateKey unchanged.
             return false;
         }
 
         /// <summary>
-        /// With bConfig true, only non-empty message and desc attributes are required. With false,
-        /// configtype, webserver and appserver are also required, and configstatus as well when
-        /// message is SUCCESS.
+        /// To parse config/info content
         /// </summary>
+        /// <param name="SXMLResponse">Response</param>
+        /// <returns></returns>
         private bool ConfigInfoParsing(string sXMLResponse, out string sMessage, bool bConfig)
         {
             try
             {
                 sMessage = string.Empty;
-                string sConftype = string.Empty;
-                string sDeskey = string.Empty;
-                string sWebserver = string.Empty;
-                string sAppserver = string.Empty;
-                string sConfigStatus = string.Empty;
+                string strconfigtype = string.Empty,
+                         strConfigNodeid = string.Empty,
+                           strWebserver = string.Empty,
+                              strAppserver = string.Empty,
+                               sConfigStatus = string.Empty,
+                               sDesc = string.Empty;
 
                 sMessage = Util.GetAttributeValue("message=\"", sXMLResponse);
                 if (string.IsNullOrEmpty(sMessage))
                     return false;
 
-                if (string.IsNullOrEmpty(Util.GetAttributeValue("desc=\"", sXMLResponse)))
+                sDesc = Util.GetAttributeValue("desc=\"", sXMLResponse);
+                if (string.IsNullOrEmpty(sDesc))
                     return false;
 
-                if ((sMessage == "SUCCESS") && (!bConfig) && string.IsNullOrEmpty(Util.GetAttributeValue("configstatus=\"", sXMLResponse)))
-                    return false;
+                if (sMessage == "SUCCESS")
+                {
+                    if (!bConfig)
+                    {
+                        sConfigStatus = Util.GetAttributeValue("configstatus=\"", sXMLResponse);
+                        if (string.IsNullOrEmpty(sConfigStatus))
+                            return false;
+                    }
+                }
 
                 if (!bConfig)
                 {
-                    if (string.IsNullOrEmpty(Util.GetAttributeValue("configtype=\"", sXMLResponse)))
+                    strconfigtype = Util.GetAttributeValue("configtype=\"", sXMLResponse);
+                    if (string.IsNullOrEmpty(strconfigtype))
                         return false;
 
-                    if (string.IsNullOrEmpty(Util.GetAttributeValue("webserver=\"", sXMLResponse)))
+                    strWebserver = Util.GetAttributeValue("webserver=\"", sXMLResponse);
+                    if (string.IsNullOrEmpty(strWebserver))
                         return false;
 
-                    if (string.IsNullOrEmpty(Util.GetAttributeValue("appserver=\"", sXMLResponse)))
+                    strAppserver = Util.GetAttributeValue("appserver=\"", sXMLResponse);
+                    if (string.IsNullOrEmpty(strAppserver))
                         return false;
                 }
+
                 return true;
+
             }
             catch (Exception ex)
             {
@@ -223,218 +212,174 @@ namespace BriveDor.ViewModels.LoginProcess
                 sMessage = string.Empty;
                 return false;
             }
-
         }
-
         /// <summary>
-        /// Has two paths. With a confirm key or the default box checked, the key is registered with
-        /// the server. Otherwise the given key is saved locally and quota is checked.
+        /// To Authenticate Private Key
         /// </summary>
-        internal bool AuthenticatePrivateKey(string userName, string password, string privateKey, string confrimPrivateKey = null,
-            bool IsDefaultPvyKeyChecked = false)
+        /// <param name="strUserName"></param>
+        /// <param name="strPassword"></param>
+        /// <param name="strprivateKey"></param>
+        /// <param name="strconfrimPrivateKey"></param>
+        /// <returns></returns>
+        internal bool AuthenticatePrivateKey(string userName, string password, string privateKey, string confrimPrivateKey = null, bool IsDefaultPvyKeyChecked = false)
         {
-            bool loginState = false;
             try
             {
-                GlobalOperation obj = new GlobalOperation();
-                bool bOpResult = false;
-                string ConfigConfirm = string.Empty;
-                HttpConnect httpCon = new HttpConnect(obj.sLogPath, obj.sEXEPath);
-                // Both operands are plain bools, so the non-short-circuit | gives the same result
-                // as ||.
-                if (!string.IsNullOrEmpty(confrimPrivateKey) | IsDefaultPvyKeyChecked)
+                GlobalOperation ServPath = new GlobalOperation();
+                bool result = false;
+
+                string serverresponse = string.Empty;
+                HttpConnect httpconnectobj = new HttpConnect(ServPath.sLogPath, ServPath.sEXEPath);
+                if (!string.IsNullOrEmpty(confrimPrivateKey) || IsDefaultPvyKeyChecked)
                 {
-                    string sParam = "uid=" + HttpUtility.UrlEncode(userName.Trim()) + "&pwd=" + HttpUtility.UrlEncode(password);
+                    string postData = "uid=" + HttpUtility.UrlEncode(userName.Trim()) + "&pwd=" + HttpUtility.UrlEncode(password);
+
                     if (IsDefaultPvyKeyChecked)
-                    {
-                        sParam += "&enctype=default";
-                    }
+                        postData += "&enctype=default";
                     else
+                        postData += "&enctype=private&pvtkey=" + HttpUtility.UrlEncode(privateKey.Trim());
+
+                    string server = string.Empty, authenticationCode = string.Empty, dataCenterType = string.Empty, field = string.Empty, certPath = "";
+                    objUtil.ReadServerProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref server);
+                    string dataCenter = string.Empty;
+                    objUtil.ReadUserProfile((CurrentUserData.AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\"), IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref dataCenter);
+
+                    if (!string.IsNullOrEmpty(dataCenter) && dataCenter.ToUpper().ToString() == "PRIVATECLOUD")
                     {
-                        // The private key is trimmed before sending, as it is when saved in
-                        // PrivateKeySettings, so the server and the local copy hold the same text.
-                        sParam += "&enctype=private&pvtkey=" + HttpUtility.UrlEncode(privateKey.Trim());
-                    }
-                    string sServerAddr = string.Empty;
-                    string sWebport = string.Empty;
-                    string qserver_name_ip = string.Empty;
-                    string sResPonse = string.Empty;
-                    string resF_Content = "";
-                    objUtil.ReadServerProfile(CurrentUserData.AppPath + IBCOMMON + "\\",
-                            IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref sServerAddr);
-
-                    objUtil.ReadUserProfile(CurrentUserData.AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\",
-                        IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref qserver_name_ip);
-
-                    if (!string.IsNullOrEmpty(qserver_name_ip) && string.Equals(qserver_name_ip, "PRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
-                    {
-                        string datacenter_type = string.Empty;
-                        objUtil.ReadUserProfile(CurrentUserData.AppPath + IBCOMMON + "\\" + userName.Trim() + "\\",
-                                      IBWINSERVERINI, ELMERAIDRIVE, "DATACENTERTYPE", ref datacenter_type);
-
-                        if (!string.IsNullOrEmpty(datacenter_type) && string.Equals(datacenter_type, "LOCALPRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
+                        objUtil.ReadUserProfile((CurrentUserData.AppPath + IBCOMMON + "\\" + userName.Trim() + "\\"), IBWINSERVERINI, ELMERAIDRIVE, "DATACENTERTYPE", ref dataCenterType);
+                        if (!string.IsNullOrEmpty(dataCenterType) && dataCenterType.ToUpper().ToString() == ("LOCALPRIVATECLOUD"))
                         {
-                            objUtil.ReadServerProfile(CurrentUserData.AppPath + IBCOMMON + "\\",
-                                            IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref sServerAddr);
+                            objUtil.ReadServerProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref server);
                         }
-
-                        objUtil.ReadServerProfile(CurrentUserData.AppPath + IBCOMMON + "\\",
-                                            IBWINSERVERINI, ELMERAIDRIVE, "WEBPORT", userName.Trim(), password, ref sWebport);
-                        if (!string.IsNullOrEmpty(sWebport))
+                        objUtil.ReadServerProfile(CurrentUserData.AppPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "WEBPORT", userName.Trim(), password, ref field);
+                        if (!string.IsNullOrEmpty(field))
                         {
-                            sServerAddr = sServerAddr + ":" + sWebport;
+                            server = server + ":" + field;
                         }
                     }
 
-                    bool bProxy = obj.GetProxyStatus();
-                    string sURL = "/evs/configureAccount?";
-                    // The final path is "/sc/evs/configureAccount?".
-                    sURL = "/sc" + sURL;
-                    if (!string.Equals(qserver_name_ip, "PRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
-                        objUtil.ReadServerProfile(obj.sLogPath + IBCOMMON + "\\", this.IBWINSERVERINI,
-                                                  this.ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref sServerAddr);
-                    objUtil.ReadServerProfile(obj.sLogPath + IBCOMMON + "\\", this.IBWINSERVERINI,
-                                              this.ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref resF_Content);
-                    // The body is the form string built above, each value URL-encoded to match
-                    // this content type.
-                    httpCon.ExecutePost(sServerAddr, sURL, sParam, bProxy, "POST", out sResPonse, "application/x-www-form-urlencoded", false);
+                    bool isSecure = ServPath.GetProxyStatus();
+                    string resource = "/evs/configureAccount?";
+                    resource = "/sc" + resource;
+                    string quotaServer = string.Empty, quotaServerIp = "";
+                    objUtil.ReadServerProfile(ServPath.sLogPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref quotaServer);
+                    objUtil.ReadServerProfile(ServPath.sLogPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref quotaServerIp);
+                    if (!string.IsNullOrEmpty(dataCenter) && dataCenter.ToUpper().ToString() == "PRIVATECLOUD")
+                        quotaServer = server;
+                    httpconnectobj.ExecutePostWithIP(quotaServer, quotaServerIp, resource, postData, isSecure, "POST", out serverresponse, "application/x-www-form-urlencoded");
 
-                    string sConfigMessage = string.Empty;
-                    if (ConfigInfoParsing(sResPonse, out sConfigMessage, true))
+                    string msg;
+                    if (ConfigInfoParsing(serverresponse, out msg, bConfig: true))
                     {
-                        if (!string.IsNullOrEmpty(sConfigMessage) && (sConfigMessage == "SUCCESS"))
+                        if (!string.IsNullOrEmpty(msg) && msg == "SUCCESS")
                         {
-                            if (IsDefaultPvyKeyChecked)
-                            {                                
-                                privateKey = "DEFAULTACCOUNT";
-                            }
+                            privateKey = IsDefaultPvyKeyChecked ? "DEFAULTACCOUNT" : privateKey;
 
-                            string CheckDataCenterType = string.Empty;
-                            objUtil.ReadUserProfile(CurrentUserData.AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\",
-                                IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref CheckDataCenterType);
+                            string destServer = string.Empty;
+                            objUtil.ReadUserProfile((CurrentUserData.AppPath + "\\" + IBCOMMON + "\\" + userName.Trim() + "\\"), IBWINSERVERINI, ELMERAIDRIVE, "DATACENTER", ref destServer);
 
-                            // The re-login runs only for PRIVATECLOUD accounts. For all others
-                            // loginState stays false, so PrivateKeySettings is skipped.
-                            if (!string.IsNullOrEmpty(qserver_name_ip) && string.Equals(qserver_name_ip, "PRIVATECLOUD", StringComparison.OrdinalIgnoreCase))
+                            bool loginStatus = false;
+                            if (!string.IsNullOrEmpty(dataCenter) && dataCenter.ToUpper().ToString() == "PRIVATECLOUD")  
                             {
-                                Authentication objAuth = new Authentication(obj.sLogPath, obj.sEXEPath);
-                                SyncLoginOutData objLoginData = new SyncLoginOutData();
-                                string sMessageError = string.Empty;
-                                loginState = objAuth.Cont_login(userName.Trim(), password, bProxy, ref sMessageError, ref objLoginData, "AppLogin", false);
+                                Authentication authenticationObj = new IDComponent.Connect.Authentication(ServPath.sLogPath, ServPath.sEXEPath);
+
+                                SyncLoginOutData sSyncLoginObj = new SyncLoginOutData();
+                                string strRetoldurl = string.Empty;
+                                loginStatus = authenticationObj.Cont_login(userName.Trim(), password, isSecure, ref strRetoldurl, ref sSyncLoginObj, "AppLogin");
                             }
 
-                            if (loginState)
-                            {
-                                bOpResult = true;
-                                this.PrivateKeySettings(privateKey, userName, IsDefaultPvyKeyChecked);
-                            }
-                            // Any SUCCESS response returns true, whether or not the re-login ran
-                            // or succeeded.
-                            bOpResult = true;
-                            this.PrivateKey = privateKey;
-                            return bOpResult;
+                            if (loginStatus)
+                                PrivateKeySettings(privateKey, userName, IsDefaultPvyKeyChecked);
+                            result = true;
                         }
                         else
                         {
-                            string sepdateResMsg = Util.GetAttributeValue("desc=\"", sResPonse);
-                            // The server's desc text is shown in lower case. The localized message
-                            // is used when desc is missing.
-                            sepdateResMsg = string.IsNullOrEmpty(sepdateResMsg) ? LocalizationUtility.GetLocalizedMessage("MSG_UNABLESETPVTKEY") : sepdateResMsg.ToLowerInvariant();
-                            loginBaseObj.OnLoginErrorMessageReceived(sepdateResMsg);
+                            string desc = Util.GetAttributeValue("desc=\"", serverresponse);
+                            desc = string.IsNullOrEmpty(desc) ? LocalizationUtility.GetLocalizedMessage("MSG_UNABLESETPVTKEY") : desc.ToLowerInvariant();
+                            loginBaseObj.OnLoginErrorMessageReceived(desc);
                             return false;
                         }
+
                     }
+
                     else
                     {
                         loginBaseObj.OnLoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_UNABLESETPVTKEY"));
                         return false;
                     }
-
                 }
-                // From here on the key was entered without confirmation, i.e. an existing key is
-                // being checked.
-                GlobalOperation Obj = new GlobalOperation();
-
-                // An empty key skips saving, so CurrentUserData.Username keeps whatever value it
-                // had before this call. The dedup and attempt lookups below use that value.
-                if (privateKey != "")
-                {
-                    string svalue = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("PvtKeyFile");
-                    this.PrivateKey = privateKey;
-                    CurrentUserData.PrivateKey = privateKey;
-                    CurrentUserData.Username = userName.Trim();
-                    CurrentUserData.Password = password;
-                    // Both the key and the password are stored through EncryptPwd. The key file
-                    // name comes from the "PvtKeyFile" resource, the password file is
-                    // "<user>.txt", and the key also goes to HKCU "<user>encw".
-                    objUtil.WriteFile(Obj.sLogPath + IBCOMMON + "\\" + userName.Trim() + "\\", svalue, Util.EncryptPwd(privateKey), Encoding.Unicode, false);
-                    Util.WriteIntoRegistry("HKEY_CURRENT_USER", "SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw", Util.EncryptPwd(privateKey), "String");
-                    objUtil.WriteFile(Obj.sLogPath + IBCOMMON + "\\" + userName.Trim() + "\\", userName.Trim() + ".txt", Util.EncryptPwd(password), Encoding.Unicode, false);
-
-                    EncodeCredentials enc = new EncodeCredentials();
-                    enc.EVSEncode();
-                }
-                #region DeduplicationChecking
-
-                string IsDedupServer = string.Empty;
-                objUtil.ReadUserProfile(IDComponent.Utility.Util.GetLocalPath() + IBCOMMON + "\\" + CurrentUserData.Username + "\\",
-                                           IBWINSERVERINI, ELMERAIDRIVE, "IsDedupServer", ref IsDedupServer);
-                // Only the exact string "1" enables dedup. Empty or any other value disables it.
-                if (IsDedupServer == "1")
-                {
-                    UtilDedup.Instance.IsDedupServer = true;
-                }
+                //if encrypted with DEFAULT/PRIVATE
                 else
                 {
-                    UtilDedup.Instance.IsDedupServer = false;
-                }
-                #endregion
-
-                Task<bool> t1 = CheckForQuota();
-                // Blocks this call until the quota request finishes. Result is false when quota
-                // returned "Refresh Quota" or the check threw.
-                t1.Wait();
-                bool _isDedupAcc = t1.Result;
-                if (!_isDedupAcc)
-                {
-                    string ptry_cnt = string.Empty;
-                    objUtil.ReadUserProfile(obj.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE,
-                                            "PTRY_" + CurrentUserData.Username, ref ptry_cnt);
-                    // The too-many-attempts message is shown only when the stored count is exactly
-                    // "10". The cleanup below runs either way.
-                    if (ptry_cnt == "10")
+                    GlobalOperation MainPath = new GlobalOperation();
+                    if (privateKey != "")
                     {
-                        loginBaseObj.OnLoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_TOO_MANY_ATTEMPTS"));
+                        string pvtKey = ResourceDictionary.Resources.GetResource("PvtKeyFile");
+                        PrivateKey = privateKey;
+                        CurrentUserData.PrivateKey = privateKey;
+                        CurrentUserData.Username = userName.Trim();
+                        CurrentUserData.Password = password;
+                        objUtil.WriteFile(MainPath.sLogPath + IBCOMMON + "\\" + userName.Trim() + "\\", pvtKey, Util.EncryptPwd(privateKey), System.Text.Encoding.Unicode, false);
+                        Util.WriteIntoRegistry("HKEY_CURRENT_USER", "SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw", Util.EncryptPwd(privateKey), "String");
+                        objUtil.WriteFile(MainPath.sLogPath + IBCOMMON + "\\" + userName.Trim() + "\\", userName.Trim() + ".txt", Util.EncryptPwd(password), System.Text.Encoding.Unicode, false);
+                        EncodeCredentials objEncodeCredentials = new EncodeCredentials();
+                        objEncodeCredentials.EVSEncode();
+
                     }
-                    // On a failed quota check, the encrypted file and the HKCU "<user>encw" value
-                    // are removed before returning false.
-                    objUtil.DeleteEncFile(userName.Trim());
-                    Util.DeleteValueFromRegistry("SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw", (RegistryKey)null);
-                    return false;
+
+                    string dedupServer = string.Empty;
+
+                    objUtil.ReadUserProfile(Util.GetLocalPath() + IBCOMMON + "\\" + CurrentUserData.Username + "\\", IBWINSERVERINI, ELMERAIDRIVE, "IsDedupServer", ref dedupServer);
+                    if (dedupServer == "1")
+                    {                        
+                        UtilDedup.Instance.IsDedupServer = true;
+                    }
+                    else
+                    {
+                        UtilDedup.Instance.IsDedupServer = false;                        
+                    }
+
+                    Task<bool> task = CheckForQuota();
+                    task.Wait();
+                    if (!task.Result)
+                    {
+
+                        string techFlag = string.Empty;
+
+                        objUtil.ReadUserProfile(MainPath.sLogPath + IBCOMMON + "\\", IBWINIDRIVEINI, ELMERAIDRIVE, "PTRY_" + CurrentUserData.Username, ref techFlag);
+                        if (techFlag == "10")
+                        {
+                            loginBaseObj.OnLoginErrorMessageReceived(LocalizationUtility.GetLocalizedMessage("MSG_TOO_MANY_ATTEMPTS"));
+                        }
+                        objUtil.DeleteEncFile(userName.Trim());
+                        Util.DeleteValueFromRegistry(("SOFTWARE\\" + IDREGPATH), (userName.Trim() + "encw"));
+                        return false;
+                    }
+
+
                 }
+
+                PrivateKey = privateKey;
+                return true;
+
             }
             catch (Exception ex)
             {
                 objUtil.Write_UITrace("Error in PrivateKeyValidationClass.AuthenticatePrivateKey: " + ex.Message.ToString());
                 return false;
             }
-            // Reached only after a passed quota check. PrivateKey then holds the key as given,
-            // untrimmed.
-            this.PrivateKey = privateKey;
-            return true;
+
         }
 
         private async Task<bool> CheckForQuota()
         {
             try
             {
-                Quota quotaObj = new Quota();
-                string quota = await quotaObj.GetQuota(false);
-                // The comparison is exact and case-sensitive. A null result throws, and the catch
-                // below turns that into false.
-                if (quota.Equals("Refresh Quota"))
+                string strResp = string.Empty;
+                Quota objQuota = new Quota();
+                if ((await objQuota.GetQuota(false)).Equals("Refresh Quota"))
                 {
-                    string stmpretuerror = string.Empty;
+                    strResp = string.Empty;
                     return false;
                 }
             }
@@ -443,53 +388,41 @@ namespace BriveDor.ViewModels.LoginProcess
                 objUtil.Write_UITrace("Error in PrivateKeyValidationClass.CheckForQuota: " + ex.Message.ToString());
                 return false;
             }
+
             return true;
         }
 
-        /// <summary>
-        /// Writes a key that the server has accepted. If KEYSTATUS already reads "SET", only the
-        /// stored key copies are refreshed and the profile flags are left alone. Otherwise the
-        /// flags are written too.
-        /// </summary>
         public void PrivateKeySettings(string privateKey, string UserName, bool IsDefaultPvyKeyChecked)
         {
             try
             {
-
-                GlobalOperation obj = new GlobalOperation();
-                string KeyStatus = string.Empty;
-                objUtil.ReadUserProfile(obj.sLogPath + IBCOMMON + "\\" + UserName + "\\", IBWINSERVERINI,
-                                        this.ELMERAIDRIVE, "KEYSTATUS", ref KeyStatus);
-                // Unlike AssignPrivateKey, this comparison is case-sensitive and does not trim.
-                if (KeyStatus == "SET")
+                GlobalOperation Path = new GlobalOperation();
+                string sKeystat = string.Empty;
+                objUtil.ReadUserProfile((Path.sLogPath + IBCOMMON + "\\" + UserName + "\\"), IBWINSERVERINI, ELMERAIDRIVE, "KEYSTATUS", ref sKeystat);
+                if (sKeystat == "SET")
                 {
-                    objUtil.WriteFile(obj.sLogPath + IBCOMMON + "\\" + UserName.Trim(), PVTKEY, Util.EncryptPwd(privateKey.Trim()), Encoding.Unicode, false);
+                    objUtil.WriteFile(Path.sLogPath + IBCOMMON + "\\" + UserName.Trim(), PVTKEY, Util.EncryptPwd(privateKey.Trim()), System.Text.Encoding.Unicode, false);
                     Util.WriteIntoRegistry("HKEY_CURRENT_USER", "SOFTWARE\\" + IDREGPATH, UserName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
                     Util.WriteIntoRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, UserName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
-                    string svalue = "";
-                    objUtil.Read_File(obj.sLogPath + IBCOMMON + "\\" + UserName.Trim() + "\\", UserName.Trim() + ".txt", ref svalue);
-                    svalue = Util.DecryptPwd(svalue);
+
+                    string sp = "";
+                    objUtil.Read_File((Path.sLogPath + IBCOMMON + "\\" + UserName.Trim() + "\\"), (UserName.Trim() + ".txt"), ref sp);
+                    sp = Util.DecryptPwd(sp);
+                    return;
+                }
+                if (IsDefaultPvyKeyChecked)
+                {
+                    objUtil.WriteUserServerProfile("KEYSTATUS", "SET", UserName.Trim());
+                    objUtil.WriteUserServerProfile("KEYTYPE", "DEFAULT", UserName.Trim());
                 }
                 else
                 {
-                    // A default key stores no key material, only KEYSTATUS=SET and
-                    // KEYTYPE=DEFAULT.
-                    if (IsDefaultPvyKeyChecked)
-                    {
-                        objUtil.WriteUserServerProfile("KEYSTATUS", "SET", UserName.Trim());
-                        objUtil.WriteUserServerProfile("KEYTYPE", "DEFAULT", UserName.Trim());
-                    }
-                    else
-                    {
-                        // The key is written to the file and to both registry hives before the
-                        // profile is marked SET/PRIVATE. That way a profile saying PRIVATE can
-                        // already find a stored key.
-                        objUtil.WriteFile(obj.sLogPath + IBCOMMON + "\\" + UserName.Trim(), PVTKEY, Util.EncryptPwd(privateKey.Trim()), Encoding.Unicode, false);
-                        Util.WriteIntoRegistry("HKEY_CURRENT_USER", "SOFTWARE\\" + IDREGPATH, UserName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
-                        Util.WriteIntoRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, UserName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
-                        objUtil.WriteUserServerProfile("KEYSTATUS", "SET", UserName.Trim());
-                        objUtil.WriteUserServerProfile("KEYTYPE", "PRIVATE", UserName.Trim());
-                    }
+                    objUtil.WriteFile(Path.sLogPath + IBCOMMON + "\\" + UserName.Trim(), PVTKEY, Util.EncryptPwd(privateKey.Trim()), System.Text.Encoding.Unicode, false);
+                    Util.WriteIntoRegistry(("HKEY_CURRENT_USER"), ("SOFTWARE\\" + IDREGPATH), UserName + "encw", Util.EncryptPwd(privateKey.Trim()), ("String"));
+                    Util.WriteIntoRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, UserName.Trim() + "encw", Util.EncryptPwd(privateKey.Trim()), "String");
+
+                    objUtil.WriteUserServerProfile("KEYSTATUS", "SET", UserName.Trim());
+                    objUtil.WriteUserServerProfile("KEYTYPE", "PRIVATE", UserName.Trim());
                 }
             }
             catch (Exception ex)
@@ -498,36 +431,33 @@ namespace BriveDor.ViewModels.LoginProcess
             }
         }
 
-        /// <summary>
-        /// Lookup order is the key file, then HKCU, then HKLM. Returns empty when nothing is found
-        /// or reading throws, and AssignPrivateKey treats empty as "configuration required".
-        /// </summary>
         public string GetPrivateKey(string userName)
         {
-            string strPvtKey = string.Empty;
-            GlobalOperation obj = new GlobalOperation();
+            string pvtKey = string.Empty;
+            GlobalOperation ServPath = new GlobalOperation();
             try
             {
-                // Registry values are used only when the key file is absent. A file that is
-                // present but unreadable does not fall back.
-                if (File.Exists(obj.sLogPath + IBCOMMON + "\\" + userName + "\\" + PVTKEY))
+                if (File.Exists(ServPath.sLogPath + IBCOMMON + "\\" + userName + "\\" + PVTKEY))
                 {
-                    objUtil.Read_File(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", PVTKEY, ref strPvtKey);
-                    strPvtKey = Util.DecryptPwd(strPvtKey);
+                    objUtil.Read_File(CurrentUserData.AppPath + IBCOMMON + "\\" + userName + "\\", PVTKEY, ref pvtKey);
+                    pvtKey = Util.DecryptPwd(pvtKey);
                 }
                 else
                 {
-                    object objpvt = null;
-                    objpvt = Util.ReadFromRegistry("HKEY_CURRENT_USER", "Software\\" + IDREGPATH, userName.Trim() + "encw");
-                    if (objpvt == null)
+                    object regres = null;
+
+                    regres = Util.ReadFromRegistry("HKEY_CURRENT_USER", ("Software\\" + IDREGPATH), userName.Trim() + "encw");
+
+                    if (regres == null)
                     {
-                        objpvt = Util.ReadFromRegistry("HKEY_LOCAL_MACHINE", "SOFTWARE\\" + IDREGPATH, userName.Trim() + "encw");
+                        regres = Util.ReadFromRegistry(("HKEY_LOCAL_MACHINE"), ("SOFTWARE\\" + IDREGPATH), (userName.Trim() + "encw"));
                     }
-                    if (objpvt != null)
+
+                    if (regres != null)
                     {
-                        strPvtKey = objpvt.ToString();
-                        strPvtKey = Util.DecryptPwd(strPvtKey);
-                        objpvt = null;
+                        pvtKey = regres.ToString();
+                        pvtKey = Util.DecryptPwd(pvtKey);
+                        regres = null;
                     }
                 }
             }
@@ -535,8 +465,10 @@ namespace BriveDor.ViewModels.LoginProcess
             {
                 objUtil.Write_UITrace("Error in PrivateKeyValidationClass.GetPrivateKey: " + ex.Message.ToString());
             }
-            return strPvtKey;
+            return pvtKey;
         }
+
+        #endregion
 
     }
 }

@@ -1,170 +1,155 @@
-using BriveDor.ViewModels.ServerBackup;
 using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
-using BriveDor.ViewModels.ServerBackup.HyperVBackup;
-using BriveDor.ViewModels.ServerBackup.VMBackup;
-using BriveDor.ViewModels.Schedule;
-using BriveDor.Views.Windows;
-using IDUserControlLib;
-using IDUserControlLib.ViewModels.FolderSelection;
-using IDUserControlLib.ViewModels.Utility;
-using IDUserControlLib.Views.Windows.NetworkPathBox;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using BriveDor.ViewModels;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
 {
-    /// <summary>
-    /// Interaction logic for DriveImageBackup.xaml
-    /// </summary>
-    public partial class DriveImageBackup : UserControl 
+    public partial class DriveImageBackup : UserControl
     {
-        TreeViewWindow treeViewWindow = null;
-        /// <summary>
-        /// Supplied by the view model through NetworkDriveSelectedRaise. OpenNetworkWnd shows its
-        /// dialog through this context, so that event must have been raised before the network
-        /// picker is opened.
-        /// </summary>
-        private SynchronizationContext _syncContext;
+        IDUserControlLib.TreeViewWindow treeViewWindow;
+        private System.Threading.SynchronizationContext _syncContext;
         public DriveImageBackup()
         {
             InitializeComponent();
-            // The view model is created once and kept on the singleton. Later instances of this
-            // control reuse it, together with the selection view model of the instance that
-            // created it.
+
+            // The view model is shared through CCBackupViewModel.Instance. Only the first instance
+            // of this control creates it, and that binds it to the first instance's selection view
+            // model. Later instances reuse it as it is.
             if (CCBackupViewModel.Instance.driveImageBackupVieModel == null)
-            {
-                CCBackupViewModel.Instance.driveImageBackupVieModel = new ViewModels.ServerBackup.Clone_Computer_Backup.DriveImageBackupVieModel(1,this.onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM);
-            }
+                CCBackupViewModel.Instance.driveImageBackupVieModel = new DriveImageBackupVieModel(1, onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM);
+
             this.DataContext = CCBackupViewModel.Instance.driveImageBackupVieModel;
-            (this.DataContext as DriveImageBackupVieModel).NetworkDriveSelectedRaise += new DriveImageBackupVieModel.NetworkDriveSeleted(DiskImageBackupUI_NetworkDriveSelectedRaise);
-            (this.DataContext as DriveImageBackupVieModel).NetworkDriveDetailsSeletedRaise += new DriveImageBackupVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+            (DataContext as DriveImageBackupVieModel).NetworkDriveSelectedRaise += DiskImageBackupUI_NetworkDriveSelectedRaise;
+            (DataContext as DriveImageBackupVieModel).NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
+           
         }
 
         /// <summary>
-        /// The view model calls this to ask for credentials for a drive letter and UNC path. The
-        /// owner window is disabled while the dialog is open. If no owner window is found, the
-        /// dialog is never shown and its initial status is returned. If opening it throws, the
-        /// result is false.
+        /// Shows the map-drive credential dialog modally over the host window and returns the
+        /// dialog's status. Any exception returns false.
         /// </summary>
-        bool DiskImageBackupUI_NetworkDriveDetailsSeletedRaise(string sDriveLetter, string sUNCPat)
+        private bool DiskImageBackupUI_NetworkDriveDetailsSeletedRaise(string sDriveLetter, string sUNCPat)
         {
-            try
+           try
             {
-                MapDriveAuthWindow authPopup = new MapDriveAuthWindow(sDriveLetter, sUNCPat, true);
-                authPopup.Owner = Window.GetWindow(this);
-                if (authPopup.Owner != null)
+                IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow LW=new IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow(sDriveLetter, sUNCPat, true);
+                LW.Owner = Window.GetWindow(this);
+                // If there is no owning window, the dialog is never shown and LW.status is
+                // returned as the dialog was constructed.
+                if (LW.Owner != null)
                 {
-                    authPopup.Owner.IsEnabled = false;
-                    authPopup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    authPopup.ShowDialog();
+                    // The owner is disabled before ShowDialog. Nothing in this method enables it
+                    // again.
+                    LW.Owner.IsEnabled = false;
+                    LW.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    LW.ShowDialog();
                 }
-                return authPopup.status;
+                return LW.status;
+                  
+
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 return false;
             }
         }
 
         /// <summary>
-        /// Stores the UI context passed in by the view model, so the network picker can later be
-        /// shown on the UI thread from a worker task.
+        /// Only stores the context. OpenNetworkWnd later shows its picker through _syncContext, so
+        /// this event must fire before "Network" is chosen.
         /// </summary>
-        bool DiskImageBackupUI_NetworkDriveSelectedRaise(SynchronizationContext syncContext)
+        private bool DiskImageBackupUI_NetworkDriveSelectedRaise(System.Threading.SynchronizationContext syncContext)
         {
             try
             {
-                this._syncContext = syncContext;
+                _syncContext = syncContext;
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 return false;
             }
         }
 
         /// <summary>
-        /// Sets LoadDrive and clears BackupPath before the picker opens, so a cancelled pick leaves
-        /// no earlier path behind.
+        /// Sets LoadDrive and clears BackupPath before the picker opens, so a cancelled or empty
+        /// pick leaves no earlier path behind.
         /// </summary>
-        void loadnetworkwindow()
+        private void loadnetworkwindow()
         {
             try
             {
-                    (this.DataContext as DriveImageBackupVieModel).LoadDrive = true;
-
-                    (this.DataContext as DriveImageBackupVieModel).BackupPath = "";
-                   OpenNetworkWnd();
+                (this.DataContext as DriveImageBackupVieModel).LoadDrive = true;
+                (DataContext as DriveImageBackupVieModel).BackupPath = "";
+                OpenNetworkWnd();
             }
-            catch (Exception )
-            {
-            }
+            catch (Exception ex) { }
         }
-        
+
         private void OpenNetworkWnd()
         {
             try
             {
-                treeViewWindow = new TreeViewWindow(LocalizationUtility.GetLocalizationString("HDR_SELECT_NW_CMP"), "", false, false, false, (DirectoryNodeViewModel)null, FolderSelectionType.MapNetwork, true, (List<string>)null, FileSelectionType.All, true, "");
+                treeViewWindow = new IDUserControlLib.TreeViewWindow
+                    (IDUserControlLib.ViewModels.Utility.LocalizationUtility.GetLocalizationString("HDR_SELECT_NW_CMP"),
+                    "", false, false, false, null, IDUserControlLib.ViewModels.FolderSelection.FolderSelectionType.ComputerFolderAndNetworkFolder, true, null,
+                    IDUserControlLib.ViewModels.FolderSelection.FileSelectionType.None, true, "");
+
                 treeViewWindow.Owner = Window.GetWindow(this);
-                // The owner is disabled while the picker is open, so the main window accepts no
-                // input until it closes.
+                // Throws if the control has no window. The outer catch then swallows it and no
+                // picker opens.
                 treeViewWindow.Owner.IsEnabled = false;
-                Task.Run(() =>
+
+                // Task.Run followed by Send runs ShowDialog on the context's thread only after the
+                // current handler returns. The dropdown-closed event therefore finishes before the
+                // modal picker appears.
+                System.Threading.Tasks.Task.Run(() =>
                 {
-                    // Send runs the dialog on the UI thread, where WPF windows must be shown. The
-                    // worker task waits there until the dialog closes.
                     _syncContext.Send(x =>
                     {
                         try
                         {
-                            // On cancel, the combo box resets to its first entry, so "Network"
-                            // does not stay selected without a path.
-                            if (!treeViewWindow.ShowDialog().Value)
+                            // Cancelling resets the selection to DriveComboBox[0], which must be
+                            // non-empty.
+                            if (treeViewWindow.ShowDialog().Value.Equals(false))
                             {
-                                (this.DataContext as DriveImageBackupVieModel).DriveSelectedItem = (this.DataContext as DriveImageBackupVieModel).DriveComboBox[0];
-                                return;
-                            }
-                            (this.DataContext as DriveImageBackupVieModel).IsMapDriveVerified = false;
-                            // IsMapDriveVerified was cleared just above, so it ends up true only
-                            // when a path was obtained. A mapped drive path takes priority over
-                            // the tree selection. With neither, the combo box falls back to its
-                            // first entry.
-                            if (!string.IsNullOrEmpty(treeViewWindow.NetworkMapDrivePath))
-                            {
-                                (this.DataContext as DriveImageBackupVieModel).DriveImageBackupTempPath = treeViewWindow.NetworkMapDrivePath;
-                                (this.DataContext as DriveImageBackupVieModel).IsMapDriveVerified = true;
+                                (DataContext as DriveImageBackupVieModel).DriveSelectedItem = (DataContext as DriveImageBackupVieModel).DriveComboBox[0];
                             }
                             else
                             {
-                                if (treeViewWindow.CustomTree.SelectedTreeItem != null && !string.IsNullOrEmpty(treeViewWindow.CustomTree.SelectedTreeItem.FullPath))
+                                (DataContext as DriveImageBackupVieModel).IsMapDriveVerified = false;
+                                // IsMapDriveVerified is cleared first so a failed pick never keeps
+                                // an earlier verification. A mapped drive path wins over the tree
+                                // selection. Either one sets the temp path and marks it verified.
+                                // If there is neither, the combo box falls back to its first
+                                // entry.
+                                if (!string.IsNullOrEmpty(treeViewWindow.NetworkMapDrivePath))
                                 {
-                                    (this.DataContext as DriveImageBackupVieModel).DriveImageBackupTempPath = treeViewWindow.CustomTree.SelectedTreeItem.FullPath;
-                                    (this.DataContext as DriveImageBackupVieModel).IsMapDriveVerified = true;
+                                    (DataContext as DriveImageBackupVieModel).DriveImageBackupTempPath = treeViewWindow.NetworkMapDrivePath;
+                                    (DataContext as DriveImageBackupVieModel).IsMapDriveVerified = true;
+                                }
+                                else if (treeViewWindow.CustomTree.SelectedTreeItem != null && !string.IsNullOrEmpty(treeViewWindow.CustomTree.SelectedTreeItem.FullPath))
+                                {
+                                    (DataContext as DriveImageBackupVieModel).DriveImageBackupTempPath = treeViewWindow.CustomTree.SelectedTreeItem.FullPath;
+                                    (DataContext as DriveImageBackupVieModel).IsMapDriveVerified = true;
                                 }
                                 else
                                 {
-                                    (this.DataContext as DriveImageBackupVieModel).DriveSelectedItem = (this.DataContext as DriveImageBackupVieModel).DriveComboBox[0];
+                                    (DataContext as DriveImageBackupVieModel).DriveSelectedItem = (DataContext as DriveImageBackupVieModel).DriveComboBox[0];
                                 }
                             }
 
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                        }
 
+                        }
                     }, null);
                 });
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
             }
         }
@@ -173,87 +158,82 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
         {
             try
             {
-                var totWidth = logDataGrid.ActualWidth;
-                // Shrinks the first four columns to their minimum widths. The grid must have at
-                // least four columns.
+                var totwidth = logDataGrid.ActualWidth;
+                // Shrinks the first four columns back to their MinWidth. If there are fewer than
+                // four columns, the index throws and the catch swallows it.
                 logDataGrid.Columns[0].Width = logDataGrid.Columns[0].MinWidth;
                 logDataGrid.Columns[1].Width = logDataGrid.Columns[1].MinWidth;
                 logDataGrid.Columns[2].Width = logDataGrid.Columns[2].MinWidth;
                 logDataGrid.Columns[3].Width = logDataGrid.Columns[3].MinWidth;
+
             }
-            catch (Exception)
-            {
-            }
+            catch (Exception ex) { }
         }
 
-
-        /// <summary>
-        /// The handlers are attached while this control is visible and detached when it is hidden,
-        /// so a hidden screen does not react to backup target changes. Each show adds one
-        /// subscription and each hide removes it, because method-group delegates on the same target
-        /// compare equal. ServerType is set again on every show.
-        /// </summary>
-        void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
-
+        private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             try
             {
                 if (this.IsVisible)
                 {
-                    (this.DataContext as DriveImageBackupVieModel).ObjUtil.Write_UITrace("Drive Image backup Visible");
+                    (DataContext as DriveImageBackupVieModel).ObjUtil.Write_UITrace("Drive Image backup Visible");
 
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked += (this.DataContext as DriveImageBackupVieModel).ConfigureOnlineBackupControls;
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked += (this.DataContext as DriveImageBackupVieModel).ConfigureBrivedorExpressBackupControls;
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += (this.DataContext as DriveImageBackupVieModel).ConfigureLocalCloudDriveControls;
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += (this.DataContext as DriveImageBackupVieModel).BackupLocationChanged;
+                    // Handlers are attached while the control is visible and detached when it is
+                    // hidden, so only the visible tab reacts to the selection view's events.
+                    // ServerType is set again on every show.
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked += (DataContext as DriveImageBackupVieModel).ConfigureOnlineBackupControls;
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked += (DataContext as DriveImageBackupVieModel).ConfigureBrivedorExpressBackupControls;
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked += (DataContext as DriveImageBackupVieModel).ConfigureLocalCloudDriveControls;
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged += (DataContext as DriveImageBackupVieModel).BackupLocationChanged;
                     onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ServerType = "DiskClone";
 
                 }
                 else
                 {
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked -= (this.DataContext as DriveImageBackupVieModel).ConfigureOnlineBackupControls;
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked -= (this.DataContext as DriveImageBackupVieModel).ConfigureBrivedorExpressBackupControls;
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= (this.DataContext as DriveImageBackupVieModel).ConfigureLocalCloudDriveControls;
-
-                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged -= (this.DataContext as DriveImageBackupVieModel).BackupLocationChanged;
+                    // Each -= must name the same view model method as the matching += above, or
+                    // the handler stays attached.
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.OnlineCloudDriveChecked -= (DataContext as DriveImageBackupVieModel).ConfigureOnlineBackupControls;
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.ExpressCloudDriveChecked -= (DataContext as DriveImageBackupVieModel).ConfigureBrivedorExpressBackupControls;
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.LocalCloudDriveChecked -= (DataContext as DriveImageBackupVieModel).ConfigureLocalCloudDriveControls;
+                    onlineLocalCloudDriveSelectionView.OnlineLocalCloudDriveSelectionVM.BackupLocationChanged -= (DataContext as DriveImageBackupVieModel).BackupLocationChanged;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
             }
         }
 
-       private void ComboBox_DropDownClosed(object sender, EventArgs e)
+        private void ComboBox_DropDownClosed(object sender, EventArgs e)
         {
             try
             {
-                // Compares against the literal "Network". Choosing that entry opens the network
-                // picker once the list has closed.
-                if ((this.DataContext as DriveImageBackupVieModel).DriveSelectedItem.Equals("Network"))
+                // Exact comparison with "Network". A null DriveSelectedItem throws here, and the
+                // exception is logged.
+                if ((DataContext as DriveImageBackupVieModel).DriveSelectedItem.Equals("Network"))
                 {
-                    loadnetworkwindow();                
+                    loadnetworkwindow();
                 }
+               
             }
             catch (Exception ex)
             {
-                ServerBackupViewModel.Instance.ObjUtil.Write_UITrace("Exception inside DriveImageBackup.ComboBox_DropDownClosed" + ex.ToString());
+                BriveDor.ViewModels.ServerBackup.ServerBackupViewModel.Instance.ObjUtil.Write_UITrace("Exception inside DriveImageBackup.ComboBox_DropDownClosed" + ex.ToString());
             }
         }
 
-       /// <summary>
-       /// Refills the drive list each time the drop-down opens, not once at load.
-       /// </summary>
-       private void ComboBox_DropDownOpened(object sender, EventArgs e)
+        private void ComboBox_DropDownOpened(object sender, EventArgs e)
         {
+            // The drive list is rebuilt every time the dropdown opens, so drives added since the
+            // last open appear.
             try
             {
-                (this.DataContext as DriveImageBackupVieModel).AddDrivesToCmbbox();
+                (DataContext as DriveImageBackupVieModel).AddDrivesToCmbbox();
             }
             catch (Exception ex)
             {
-                ServerBackupViewModel.Instance.ObjUtil.Write_UITrace("Exception inside DriveImageBackup.ComboBox_Drop" + ex.ToString());
+                BriveDor.ViewModels.ServerBackup.ServerBackupViewModel.Instance.ObjUtil.Write_UITrace("Exception inside DriveImageBackup.ComboBox_Drop" + ex.ToString());
+
             }
-           
         }
     }
 }

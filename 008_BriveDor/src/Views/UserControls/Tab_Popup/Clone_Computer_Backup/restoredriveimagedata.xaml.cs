@@ -1,10 +1,9 @@
+using BriveDor.ViewModels.ServerBackup;
+using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
+using IDUserControlLib.Views.Windows.NetworkPathBox;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using BriveDor.ViewModels.ServerBackup;
-using BriveDor.ViewModels.ServerBackup.Clone_Computer_Backup;
-using BrivedorI18n;
 
 namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
 {
@@ -17,57 +16,67 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
         {
             InitializeComponent();
 
-            // The view model lives on the shared CCBackupViewModel instance and is created only
-            // when absent, so reopening this control keeps the earlier restore state.
+            // Keeps its own drive-image view model on the singleton, separate from the OS-image
+            // one, so the two restore screens don't share state.
             if (CCBackupViewModel.Instance.driveImageRestoreVieModel == null)
             {
-                CCBackupViewModel.Instance.driveImageRestoreVieModel = new DriveImageRestoreVieModel(3);
+                CCBackupViewModel.Instance.driveImageRestoreVieModel = new DriveImageRestoreVieModel(DriveImageRestoreVieModel.RestoreType.DriveImage);
             }
-            DataContext = CCBackupViewModel.Instance.driveImageRestoreVieModel;
 
-            DriveImageRestoreVieModel restoreViewModel = DataContext as DriveImageRestoreVieModel;
-            restoreViewModel.NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
-            Loaded += (s, e) => { restoreViewModel.NetworkDriveDetailsSeletedRaise -= DiskImageBackupUI_NetworkDriveDetailsSeletedRaise; restoreViewModel.NetworkDriveDetailsSeletedRaise += DiskImageBackupUI_NetworkDriveDetailsSeletedRaise; };
-            Unloaded += (s, e) => restoreViewModel.NetworkDriveDetailsSeletedRaise -= DiskImageBackupUI_NetworkDriveDetailsSeletedRaise;
+            this.DataContext = CCBackupViewModel.Instance.driveImageRestoreVieModel;
+
+            ((DriveImageRestoreVieModel)this.DataContext).NetworkDriveDetailsSeletedRaise += new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+
+            DriveImageRestoreVieModel restoreVieModel = (DriveImageRestoreVieModel)this.DataContext;
+            this.Loaded += (s, e) =>
+            {
+                restoreVieModel.NetworkDriveDetailsSeletedRaise -= new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+                restoreVieModel.NetworkDriveDetailsSeletedRaise += new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+            };
+            this.Unloaded += (s, e) =>
+            {
+                restoreVieModel.NetworkDriveDetailsSeletedRaise -= new DriveImageRestoreVieModel.NetworkDriveDetailsSeleted(DiskImageBackupUI_NetworkDriveDetailsSeletedRaise);
+            };
         }
 
+
         /// <summary>
-        /// Shows the map-drive credential dialog modally over this window and returns its status.
-        /// Any exception yields false, so the caller treats the drive as not authenticated.
+        /// Opens the share credentials dialog over this control's window and returns its status.
+        /// Any exception gives false.
         /// </summary>
-        private bool DiskImageBackupUI_NetworkDriveDetailsSeletedRaise(string sDriveLetter, string sUNCPat)
+        bool DiskImageBackupUI_NetworkDriveDetailsSeletedRaise(string sDriveLetter, string sUNCPat)
         {
             try
             {
-                IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow MapDriveAuthWindow = new IDUserControlLib.Views.Windows.NetworkPathBox.MapDriveAuthWindow(sDriveLetter, sUNCPat, true);
-                MapDriveAuthWindow.Owner = Window.GetWindow(this);
-                MapDriveAuthWindow.Owner.IsEnabled = false;
-                MapDriveAuthWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                MapDriveAuthWindow.ShowDialog();
-
-                return MapDriveAuthWindow.status;
+                MapDriveAuthWindow mapDrvAuthWindow = new MapDriveAuthWindow(sDriveLetter, sUNCPat, true);
+                mapDrvAuthWindow.Owner = Window.GetWindow(this);
+                mapDrvAuthWindow.Owner.IsEnabled = false;
+                mapDrvAuthWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                mapDrvAuthWindow.ShowDialog();
+                return mapDrvAuthWindow.status;
             }
-            catch (Exception)
-            {
-                return false;
-            }
+            catch (Exception exc) { }
+            return false;
         }
 
-
+        /// <summary>
+        /// This grid has five columns: the first four are set to their minimum widths and the
+        /// star-sized fifth fills the rest.
+        /// </summary>
         private void Refresh_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                double _width = this.logDataGrid.ActualWidth;
+                double listWidth = this.logDataGrid.ActualWidth;
                 this.logDataGrid.Columns[0].Width = this.logDataGrid.Columns[0].MinWidth;
                 this.logDataGrid.Columns[1].Width = this.logDataGrid.Columns[1].MinWidth;
                 this.logDataGrid.Columns[2].Width = this.logDataGrid.Columns[2].MinWidth;
                 this.logDataGrid.Columns[3].Width = this.logDataGrid.Columns[3].MinWidth;
                 this.logDataGrid.Columns[4].Width = this.logDataGrid.Columns[4].Width;
-            }
-            catch (Exception) { }
-        }
 
+            }
+            catch (Exception exc) { }
+        }
 
         private void PopupUser_Closed(object sender, EventArgs e)
         {
@@ -75,30 +84,28 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Clone_Computer_Backup
             {
                 this.IsEnabled = true;
             }
-            catch (Exception) { }
+            catch (Exception exc) { }
         }
 
-        /// <summary>
-        /// Opening the popup disables this control; PopupUser_Closed enables it again.
-        /// </summary>
         private void PopupUser_Opened(object sender, EventArgs e)
         {
             try
             {
                 this.IsEnabled = false;
             }
-            catch (Exception) { }
+            catch (Exception exc) { }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
-                // Column 4 takes the remaining width as a star column. This is set on Loaded, once
-                // the grid's columns exist.
-                logDataGrid.Columns[4].Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+                // Column index 4 is the last column here, while the OS-image screen stretches
+                // index 3.
+                this.logDataGrid.Columns[4].Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+
             }
-            catch { }
+            catch (Exception exc) { }
         }
     }
 }
