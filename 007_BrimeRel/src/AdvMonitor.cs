@@ -91,7 +91,7 @@ namespace BrimeRel
                 return false;
             }
         }
-#if OLDER_VERSIONS // older versions of StartOffice365Backup (007 AdvMonitor.Office365) and StartDiskImageBackup (007 AdvMonitor.StartDiskImageBackup): those are built
+#if OLDER_VERSIONS // older versions of StartOffice365Backup (AdvMonitor.Office365) and StartDiskImageBackup (AdvMonitor.StartDiskImageBackup): those are built
         public bool StartOffice365Backup(string sCmdArgs, string termfile, string strAdmStatus, string sSessionFile)
         {
             try
