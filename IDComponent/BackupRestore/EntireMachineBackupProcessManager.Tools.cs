@@ -3,7 +3,7 @@ using Ionic.Zip;
 
 namespace IDComponent.BackupRestore
 {
-    // Part for the tools area (020 NtfsReaderSample): the metadata archive (IDMetadata.dat) that holds the
+    // Part for the tools area (NtfsReaderSample): the metadata archive (IDMetadata.dat) that holds the
     // file-list databases, one entry each, named by the database's file name.
     public partial class EntireMachineBackupProcessManager
     {

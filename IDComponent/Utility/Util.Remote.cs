@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace IDComponent.Utility
 {
-    // Member 018 (IxteZo) needs from Util.
+    // Member IxteZo needs from Util.
     public partial class Util
     {
         /// <summary>Writes the set's items given as text, one item a line.</summary>

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace IDComponent.Utility
 {
-    // Part for the tools area (020 NtfsReaderSample): the file system of a drive and the directory test with
+    // Part for the tools area (NtfsReaderSample): the file system of a drive and the directory test with
     // the file reference number.
     public partial class Util
     {

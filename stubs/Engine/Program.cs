@@ -1,6 +1,6 @@
 // Stand-in for the backup engine "idevsutil", a separate program outside this product that
-// the client runs as a process (011 EVSAPI/FolderListExplorer, 012 EVSGetTrayQuota, and
-// IDComponent.BackupRestore.EVSOperations for 008 ExecuteThread and the service).
+// the client runs as a process (Sync EVSAPI/FolderListExplorer, BackupTray EVSGetTrayQuota, and
+// IDComponent.BackupRestore.EVSOperations for BriveDor ExecuteThread and the service).
 // The cloud account is a local folder: IDEVSUTIL_ACCOUNT_ROOT, or by default
 // <ApplicationData>/idevsutil-account; each user has <root>/<user>/data (current files) and
 // <root>/<user>/versions/<path>/<n> (older versions). IDEVSUTIL_TOTAL_QUOTA sets the quota.

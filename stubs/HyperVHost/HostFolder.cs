@@ -1,7 +1,7 @@
 // Stand-in for a Hyper-V host: a local folder (environment variable HYPERV_HOST_DIR, else
 // <temp>/HyperVHost) with one folder per VM, named by its id, holding vm.ini ("Name=", "State=",
 // "Version=", one "Disk=" line per disk file), checkpoints under Snapshots/ and reference points
-// under ReferencePoints/ (one ini each). It answers the WMI objects 013_Hyperv reads and runs the
+// under ReferencePoints/ (one ini each). It answers the WMI objects Hyperv reads and runs the
 // methods it invokes.
 using System.Collections.Generic;
 using System.Diagnostics;

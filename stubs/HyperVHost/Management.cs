@@ -1,4 +1,4 @@
-// Stand-in for the members of System.Management (WMI) that 013_Hyperv calls, answered from the
+// Stand-in for the members of System.Management (WMI) that Hyperv calls, answered from the
 // folder host in HostFolder.cs: WQL "SELECT * FROM class [WHERE a = 'v' [AND ...]]" and
 // "ASSOCIATORS OF {path} WHERE AssocClass = Msvm_HostedDependency", related objects, and the
 // methods of the host services (run at once, or as a completed job).

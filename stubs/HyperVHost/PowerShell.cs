@@ -1,5 +1,5 @@
 // Stand-in for the members of System.Management.Automation (PowerShell with the Hyper-V module)
-// that 013_Hyperv calls when not built on Windows. Commands and plain pipelines
+// that Hyperv calls when not built on Windows. Commands and plain pipelines
 // ("Get-VM -Id 'x' | Rename-VM -NewName 'y'", runspace $variables allowed) run against the folder
 // host of HostFolder.cs; the Hyper-V cmdlets it knows are in HostShell.cs. Anything else is
 // reported in Streams.Error as an unknown term.

@@ -1,4 +1,4 @@
-// Stand-in for the sync engine "valvotro.exe" (native code, kept out of the build: 016_vc), which
+// Stand-in for the sync engine "valvotro.exe" (native code, kept out of the build: vc), which
 // the tray (LorsaRel's SyncTrayHelper) starts from the "Sync" folder beside it with the user name.
 // It finds the user's sync configuration as the engine does (Sync.PathEngine: IBLocalAppPath.txt of
 // the parent folder) and, every two seconds while not paused, mirrors the sync folder (SYNCROOT)

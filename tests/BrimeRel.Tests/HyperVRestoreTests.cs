@@ -14,7 +14,7 @@ namespace BrimeRel.Tests
 {
     /// <summary>
     /// The main app's Hyper-V restore as its request reaches the service: a VM of the Hyper-V host
-    /// stand-in (HYPERV_HOST_DIR), backed up by 013's vm_backup, is restored as itself or as a new
+    /// stand-in (HYPERV_HOST_DIR), backed up by Hyperv's vm_backup, is restored as itself or as a new
     /// VM by the restore program that the service starts. The main app's files go in its folder
     /// (Util.GetAppDataPath) and the program finds them through the service's (IBLocalService.txt).
     /// </summary>

@@ -58,7 +58,7 @@ namespace BriveDor.Tests
         public void CloudDriveQuotaShowsTheEngineFigures()
         {
             Stored("data/docs/plan.txt", 262144);
-            // 011 finds its data folder and the engine (utils.exe) beside the program, here the test host
+            // Sync finds its data folder and the engine (utils.exe) beside the program, here the test host
             File.WriteAllText(PathEngine.GetApplicationPath() + @"\IBLocalAppPath.txt", root + "/app/", Encoding.Unicode);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "utils.exe"), Path.Combine(PathEngine.GetApplicationPath(), "utils.exe"), true);
             string config = PathEngine.GetSyncConfigFullFilePath(user);
