@@ -734,7 +734,7 @@ namespace office365lib
                     string urls = "https://outlook.office365.com/EWS/Exchange.asmx";
                     service.Url = new Uri(urls);
                 }
-                catch (Exception exce_wd)
+                catch (Exception)
                 {
                     service.AutodiscoverUrl(global_administrator, RedirectionCallback);
                 }
@@ -794,7 +794,7 @@ namespace office365lib
                     {
                         response1 = service.BindToItems(foundTask.Select(item => item.Id), itemProp1);
                     }
-                    catch (Exception excre)
+                    catch (Exception)
                     {
                         Write_trace("batch item response failed");
 
@@ -983,7 +983,7 @@ namespace office365lib
                 {
                     response1 = service.BindToItems(foundTask.Select(item => item.Id), itemProp1);
                 }
-                catch (Exception excpep)
+                catch (Exception)
                 {
                     
 
@@ -1183,7 +1183,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                     try { tasktxt += "<recurrence.StartDate>"; DateTime rstarter = taskrec.StartDate; string recstar = rstarter.ToString(); tasktxt += recstar + "</recurrence.StartDate>"; } catch (Exception) { tasktxt += "</recurrence.StartDate>"; }
                     try { tasktxt += "<recurrence.EndDate>"; DateTime? recend = taskrec.EndDate; string recendtxt = recend.ToString(); tasktxt += recendtxt + "</recurrence.EndDate>"; } catch (Exception) { tasktxt += "</recurrence.EndDate>"; }
                     try { tasktxt += "<recurrence.NumberOfOccurrences>"; int? recnum = taskrec.NumberOfOccurrences; string recnumstring = recnum.ToString(); tasktxt += recnumstring + "</recurrence.NumberOfOccurrences>"; } catch (Exception) { tasktxt += "</recurrence.NumberOfOccurrences>"; }
-                    try { tasktxt += "<sensisitivity>"; Sensitivity ferq = task.Sensitivity; tasktxt += ferq.ToString() + "</sensisitivity>"; } catch (Exception tcthistext) { }
+                    try { tasktxt += "<sensisitivity>"; Sensitivity ferq = task.Sensitivity; tasktxt += ferq.ToString() + "</sensisitivity>"; } catch (Exception) { }
                 }
 
                 try { tasktxt += "<LastModifiedtime>"; string tct1 = task.LastModifiedName.ToString(); tasktxt += tct1 + "</LastModifiedtime>"; } catch (Exception) { tasktxt += "</LastModifiedtime>"; }
@@ -1397,8 +1397,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                 {
                     response1 = service.BindToItems(foundTask.Select(item => item.Id), itemProp1);
                 }
-                catch (
-                    Exception excpep)
+                catch (Exception)
                 {
                     Write_trace("batch update failed");
 
@@ -1523,7 +1522,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         streamWriter.Close();
                     }
                 }
-                catch (Exception blank1) { }
+                catch (Exception) { }
             }
             catch (Exception exc) {
                 Write_trace("Error " + exc.ToString());
@@ -1613,7 +1612,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                                 }
                             }
                         }
-                        catch (Exception idontcare) {
+                        catch (Exception) {
                         }
                     }
                     try
@@ -1625,7 +1624,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                             {
                                 Guid_hash.Add(folderpath + "/" + subjectname + "-" + guid.ToString() + mailformat, itemid);
                             }
-                            catch (Exception eswcex) {
+                            catch (Exception) {
                                 
                             }
                         }
@@ -1736,7 +1735,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                             }
                         }
                     }
-                    catch (Exception Idontcare) { }
+                    catch (Exception) { }
                 }
                 try
                 {
@@ -1747,7 +1746,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         {
                             Guid_hash.Add(folderpath + "/" + subjectname + "-" + guid.ToString() + mailformat, itemid);
                         }
-                        catch (Exception eswcex)
+                        catch (Exception)
                         {
 
                         }
@@ -2250,7 +2249,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                 {
                     outlookfolder = (Folder)folderhash[folderpath];
                 }
-                catch (Exception exhsa) { }
+                catch (Exception) { }
                 if (outlookfolder == null)
                 {
                     folder = createfolder(folderpath, folderType, ref service_local);
@@ -2361,7 +2360,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                               
                             task.CompleteDate = Convert.ToDateTime(completeted_date);
                         }
-                            catch (Exception exblas) { }
+                            catch (Exception) { }
                         }
                             
                     }
@@ -2374,7 +2373,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                             try {
                             task.DueDate = Convert.ToDateTime(duedate);
                         }
-                            catch (Exception caxzzz) { }
+                            catch (Exception) { }
                         }
                            
                     }
@@ -2585,7 +2584,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
 
                             task.Body = Base64Decode(n.FirstChild.Value.ToString());
                         }
-                        catch (Exception swcweer) { }
+                        catch (Exception) { }
 
 
                     }
@@ -2637,7 +2636,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
 
                 }
             }
-            catch (Exception csqa) { }
+            catch (Exception) { }
 
             return txt;
         }
@@ -2712,7 +2711,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         server_copy = true;
 
                     }
-                    catch (Exception cnoaz)
+                    catch (Exception)
                     {
                     }
                 }
@@ -2772,7 +2771,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         server_copy = true;
 
                     }
-                    catch (Exception cnoaz)
+                    catch (Exception)
                     {
                     }
                 }
@@ -3142,9 +3141,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
 
                                     contact.SetExtendedProperty(extendedPropertyOfficeLocation, office_locationedit);
                                 }
-                                catch (Exception wwqc) { }
+                                catch (Exception) { }
                             }
-                        } catch (Exception cax) { }
+                        } catch (Exception) { }
                        
 
 
@@ -3274,7 +3273,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         }
                     }
                 }
-                catch (Exception wesx) { }
+                catch (Exception) { }
 
                 string bin_id = (string)Guid_restore[zipfilename];
                 bool server_copy = false;
