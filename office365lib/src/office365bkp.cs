@@ -1183,7 +1183,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                     try { tasktxt += "<recurrence.StartDate>"; DateTime rstarter = taskrec.StartDate; string recstar = rstarter.ToString(); tasktxt += recstar + "</recurrence.StartDate>"; } catch (Exception) { tasktxt += "</recurrence.StartDate>"; }
                     try { tasktxt += "<recurrence.EndDate>"; DateTime? recend = taskrec.EndDate; string recendtxt = recend.ToString(); tasktxt += recendtxt + "</recurrence.EndDate>"; } catch (Exception) { tasktxt += "</recurrence.EndDate>"; }
                     try { tasktxt += "<recurrence.NumberOfOccurrences>"; int? recnum = taskrec.NumberOfOccurrences; string recnumstring = recnum.ToString(); tasktxt += recnumstring + "</recurrence.NumberOfOccurrences>"; } catch (Exception) { tasktxt += "</recurrence.NumberOfOccurrences>"; }
-                    try { tasktxt += "<sensisitivity>"; Sensitivity ferq = task.Sensitivity; tasktxt += ferq.ToString() + "</sensisitivity>"; } catch (Exception) { }
+                    try { tasktxt += "<sensisitivity>"; Sensitivity sensitivity = task.Sensitivity; tasktxt += sensitivity.ToString() + "</sensisitivity>"; } catch (Exception) { }
                 }
 
                 try { tasktxt += "<LastModifiedtime>"; string tct1 = task.LastModifiedName.ToString(); tasktxt += tct1 + "</LastModifiedtime>"; } catch (Exception) { tasktxt += "</LastModifiedtime>"; }
@@ -2849,7 +2849,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
 
                 string car_phone = "";
 
-                string ownavoice = "";
+                string radioPhone = "";
 
                 string telextype = "";
 
@@ -2968,7 +2968,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                             }
                             else if (keyName.StartsWith("X-MS-TEL;TYPE=RADIO"))
                             {
-                                ownavoice = keyValue;
+                                radioPhone = keyValue;
                             }
                             else if (keyName.StartsWith("X-MS-SPOUSE;TYPE=N"))
                             {
@@ -3113,7 +3113,7 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         contact.PhoneNumbers[PhoneNumberKey.Callback] = callback_phone;
 
                         contact.PhoneNumbers[PhoneNumberKey.AssistantPhone] = assisphonenumber;
-                        contact.PhoneNumbers[PhoneNumberKey.RadioPhone] = ownavoice;
+                        contact.PhoneNumbers[PhoneNumberKey.RadioPhone] = radioPhone;
 
                         contact.PhoneNumbers[PhoneNumberKey.TtyTddPhone] = ttydd_phone;
                         contact.PhoneNumbers[PhoneNumberKey.Pager] = pagernumber;
