@@ -671,9 +671,9 @@ namespace office365lib
 
 
             }
-            catch (Exception exccmdg)
+            catch (Exception ex)
             {
-                error = exccmdg.ToString();
+                error = ex.ToString();
 
             }
             return email_users_array;
@@ -750,10 +750,10 @@ namespace office365lib
                     curInbox = Folder.Bind(service, folder_id);
 
                 }
-                catch (Exception exceppe)
+                catch (Exception ex)
                 {
-                    error = exceppe.Message.ToString();
-                    Write_trace("Error in login lib" + exceppe.ToString());
+                    error = ex.Message.ToString();
+                    Write_trace("Error in login lib" + ex.ToString());
                     return false;
                 }
                 Console.WriteLine("The " + curInbox.DisplayName + " has " + curInbox.ChildFolderCount + " child folders.");
@@ -844,9 +844,9 @@ namespace office365lib
                                     catch (Exception exx) { Write_trace("unknown item"); }
                                 }
                             }
-                            catch (Exception exfg1)
+                            catch (Exception ex)
                             {
-                                System.Console.WriteLine("Exception while getting a message: {0}", exfg1.Message);
+                                System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                             }
                         }
                     }
@@ -891,10 +891,10 @@ namespace office365lib
                     {
                         response1 = service.BindToItems(foundTask.Select(item => item.Id), itemProp1);
                     }
-                    catch (Exception ecpp)
+                    catch (Exception ex)
                     {
 
-                        Write_trace("batch update failed:" + ecpp.ToString());
+                        Write_trace("batch update failed:" + ex.ToString());
                     }
                     if (response1 == null)
                     {
@@ -941,9 +941,9 @@ namespace office365lib
                                     catch (Exception exx) { Write_trace("unknown item"); }
                                 }
                             }
-                            catch (Exception exfg)
+                            catch (Exception ex)
                             {
-                                System.Console.WriteLine("Exception while getting a message: {0}", exfg.Message);
+                                System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                             }
 
                         }
@@ -1031,9 +1031,9 @@ namespace office365lib
                                 catch (Exception exx) { }
                             }
                         }
-                        catch (Exception exfg)
+                        catch (Exception ex)
                         {
-                            System.Console.WriteLine("Exception while getting a message: {0}", exfg.Message);
+                            System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                         }
                     }
                 }
@@ -1307,9 +1307,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                     {
                          response = service.BindToItems(findResults.Select(item => item.Id), itemProps);
                     }
-                    catch (Exception ecpp)
+                    catch (Exception ex)
                     {
-                        Write_trace("failure of batch update:: " + ecpp.ToString());
+                        Write_trace("failure of batch update:: " + ex.ToString());
                     }
                     if (response == null)
                     {
@@ -1353,9 +1353,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                                     catch (Exception exx) { Write_trace("unknown item"); }
                                 }
                             }
-                            catch (Exception exfg)
+                            catch (Exception ex)
                             {
-                                System.Console.WriteLine("Exception while getting a message: {0}", exfg.Message);
+                                System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                             }
                         }
                     }
@@ -1444,9 +1444,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                                 catch (Exception exx) { Write_trace("unknown item"); }
                             }
                         }
-                        catch (Exception exfg)
+                        catch (Exception ex)
                         {
-                            System.Console.WriteLine("Exception while getting a message: {0}", exfg.Message);
+                            System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                         }
                     }
                 }
@@ -1814,9 +1814,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                 {
                     response1 = service.BindToItems(foundTask.Select(item => item.Id), itemProp1);
                 }
-                catch (Exception ecpp)
+                catch (Exception ex)
                 {
-                    Write_trace("failed batch response" + ecpp.ToString());
+                    Write_trace("failed batch response" + ex.ToString());
                 }
 
                 if (response1 == null)
@@ -1863,9 +1863,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                                 catch (Exception exx) { Write_trace("unknown item"); }
                             }
                         }
-                        catch (Exception exfg)
+                        catch (Exception ex)
                         {
-                            System.Console.WriteLine("Exception while getting a message: {0}", exfg.Message);
+                            System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                         }
                     }
                 }
@@ -1911,9 +1911,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                         response = service.BindToItems(findResults.Select(item => item.Id), itemProps);
 
                     }
-                    catch (Exception ecpp)
+                    catch (Exception ex)
                     {
-                        Write_trace("failure of batch update:: " + ecpp.ToString());
+                        Write_trace("failure of batch update:: " + ex.ToString());
                     }
                     if (response == null)
                     {
@@ -1959,9 +1959,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                                     catch (Exception exx) { Write_trace("unknown item"); }
                                 }
                             }
-                            catch (Exception exfg)
+                            catch (Exception ex)
                             {
-                                System.Console.WriteLine("Exception while getting a message: {0}", exfg.Message);
+                                System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                             }
                         }
                     }
@@ -2002,9 +2002,9 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                     {
                         response1 = service.BindToItems(foundTask.Select(item => item.Id), itemProp1);
                     }
-                    catch (Exception ecpp)
+                    catch (Exception ex)
                     {
-                        Write_trace("failed batch response" + ecpp.ToString());
+                        Write_trace("failed batch response" + ex.ToString());
                     }
                     if (response1 == null)
                     {
@@ -2050,12 +2050,12 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                                         EmailMessage msgemail = (EmailMessage)it;
                                         writemailbytearray(it.MimeContent.Content, it.Subject, ".eml", destination, parentfolder,"",it.Id.UniqueId);
                                     }
-                                    catch (Exception caux) { Write_trace("unknown item" + caux.ToString()); }
+                                    catch (Exception ex) { Write_trace("unknown item" + ex.ToString()); }
                                 }
                             }
-                            catch (Exception exfg1)
+                            catch (Exception ex)
                             {
-                                System.Console.WriteLine("Exception while getting a message: {0}", exfg1.Message);
+                                System.Console.WriteLine("Exception while getting a message: {0}", ex.Message);
                             }
                         }
                     }
