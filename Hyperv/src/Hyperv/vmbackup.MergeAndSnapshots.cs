@@ -96,11 +96,10 @@ namespace Hyperv
                 using (disk)
                 using (SparseStream destinationStream = disk.Content)
                 {
-                    // Each split file covers 0x20000000 bytes (512 MiB) of the disk, despite the
-                    // constant's name, so chunk N starts at N * 512 MiB. For example, chunk 3
-                    // writes from offset 1,610,612,736.
-                    const long BYTES_PER_GB = 0x20000000L; //512 * 1024 * 1024 L
-                    long offset = chunkNumber * BYTES_PER_GB;
+                    // Each split file covers 0x20000000 bytes (512 MiB) of the disk, so chunk N
+                    // starts at N * 512 MiB. For example, chunk 3 writes from offset 1,610,612,736.
+                    const long BYTES_PER_SPLIT = 0x20000000L; //512 * 1024 * 1024 L
+                    long offset = chunkNumber * BYTES_PER_SPLIT;
 
                     destinationStream.Seek(offset, SeekOrigin.Begin);
 
@@ -112,7 +111,7 @@ namespace Hyperv
                     // capacity. For example, a 1,800 MiB disk with chunk 3 at 1,536 MiB gives
                     // min(512, 264) MiB. If Capacity could not be read, diskCapacity stays 0 and
                     // the full split size is used.
-                    minBytestoRead = diskCapacity > 0 ? Math.Min(BYTES_PER_GB, diskCapacity - offset) : BYTES_PER_GB;
+                    minBytestoRead = diskCapacity > 0 ? Math.Min(BYTES_PER_SPLIT, diskCapacity - offset) : BYTES_PER_SPLIT;
                     writetrace($"[MergeSplitFileIntoHyperVDisk] : Merging Split File: {sourceFilePath} into Virtual Disk: {destinationFilePath} at Offset: {offset}, Bytes to Merge: {minBytestoRead}");
                     long totalRemainingBytes = minBytestoRead;
                     using (Stream sourceStream = File.Open(sourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
