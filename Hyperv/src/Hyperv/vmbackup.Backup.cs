@@ -231,7 +231,7 @@ namespace Hyperv
                         writetrace(string.Format("Calculated total size from vm_backup : {0}", setsize));
                     }
 
-                    Hashtable toatbl = new Hashtable();
+                    Hashtable recentid_Tbl = new Hashtable();
                     string strDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                     if (DifferentialBackup == "FULLBACKUP")
@@ -515,7 +515,7 @@ namespace Hyperv
                                         if ((File.Exists(strDir + @"\hyperguid.txt")))
                                         {
                                             string recentid = File.ReadAllText(strDir + @"\hyperguid.txt");
-                                            toatbl[path_list[i]] = recentid;
+                                            recentid_Tbl[path_list[i]] = recentid;
                                         }
                                     }
                                     else
@@ -575,9 +575,9 @@ namespace Hyperv
                         // Change IDs are saved only when at least one disk yielded an ID and the
                         // checkpoint gave at least one reference point. Otherwise the whole run is
                         // marked failure.
-                        if (((toatbl.Count > 0) && (path1.Count > 0)))
+                        if (((recentid_Tbl.Count > 0) && (path1.Count > 0)))
                         {
-                            foreach (DictionaryEntry element in toatbl)
+                            foreach (DictionaryEntry element in recentid_Tbl)
                             {
                                 string recentid = element.Value.ToString();
                                 string recentid_test = "";
@@ -892,7 +892,7 @@ namespace Hyperv
                                                         {
                                                             string recentid = File.ReadAllText(strDir + @"\hyperguid.txt");
                                                             writetrace("INCbackup   GetVirtualDiskInformation guid  " + recentid);
-                                                            toatbl[key3] = recentid;
+                                                            recentid_Tbl[key3] = recentid;
                                                         }
                                                     }
                                                     else
@@ -976,7 +976,7 @@ namespace Hyperv
                                 path1 = convert_referencepoint(new HypervDiskData { snapshotId = snapshot_point }, vmid);
                                 if (((vhd_path_list_duplicate.Count > 0) && (path1.Count > 0)))
                                 {
-                                    foreach (DictionaryEntry element in toatbl)
+                                    foreach (DictionaryEntry element in recentid_Tbl)
                                     {
                                         string recentid = element.Value.ToString();
                                         string recentid_test = "";
