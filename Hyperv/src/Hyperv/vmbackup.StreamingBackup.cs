@@ -646,10 +646,10 @@ namespace Hyperv
 
                                     if (File.Exists(exefilepath + "\\hyperguid.txt"))
                                     {
-                                        string boby = File.ReadAllText(exefilepath + "\\hyperguid.txt");
+                                        string recentid = File.ReadAllText(exefilepath + "\\hyperguid.txt");
                                         // Sets with the path as key; a repeated path keeps the
                                         // latest ID.
-                                        changevalue[PathTOProcess[i]] = boby;
+                                        changevalue[PathTOProcess[i]] = recentid;
                                     }
                                 }
                                 else
