@@ -207,7 +207,7 @@ namespace UserControls
         {
             string schTime = "";
             string sCurrBksetName = string.Empty;
-            ListViewItem sturyear = null;
+            ListViewItem listItem = null;
 
             IDComponent.Utility.Util objUtil = new IDComponent.Utility.Util(m_GlobalOp.sAppPath, m_GlobalOp.sEXEPath);
             try
@@ -317,13 +317,13 @@ namespace UserControls
                         // second. If either step throws, the raw string is shown instead.
                         DateTime schTimeForDisplay = DateTime.ParseExact(Convert.ToDateTime(schTime).ToString(strDateFormat),
                                                                          strDateFormat, CultureInfo.InvariantCulture);
-                        sturyear = new ListViewItem(new string[] { schTimeForDisplay.ToString(), "", m_schstruct.username, m_schstruct.BackupsetName });
+                        listItem = new ListViewItem(new string[] { schTimeForDisplay.ToString(), "", m_schstruct.username, m_schstruct.BackupsetName });
                     }
                     catch
                     {
-                        sturyear = new ListViewItem(new string[] { schTime, "", m_schstruct.username, m_schstruct.BackupsetName });
+                        listItem = new ListViewItem(new string[] { schTime, "", m_schstruct.username, m_schstruct.BackupsetName });
                     }
-                    sturyear.Tag = m_schstruct.BackupsetName;
+                    listItem.Tag = m_schstruct.BackupsetName;
                     // The static next-time value holds the word "Immediate" rather than a date
                     // when the immediate run is selected.
                     SchControl.m_NxtSchTime = chkImmediate_schctrl.Checked ? "Immediate" : schTime;
@@ -333,9 +333,9 @@ namespace UserControls
                         // SelListIndex is replaced. An out-of-range index is swallowed, leaving
                         // the list unchanged.
                         if (Sch_list_lv.Items.Count == 0)
-                            Sch_list_lv.Items.Insert(SelListIndex, sturyear);
+                            Sch_list_lv.Items.Insert(SelListIndex, listItem);
                         else
-                            Sch_list_lv.Items[SelListIndex] = sturyear;
+                            Sch_list_lv.Items[SelListIndex] = listItem;
                     }
                     catch
                     {
@@ -949,7 +949,7 @@ namespace UserControls
 
         private void AddtoListView(IDComponent.Utility.GlobalType.Scheduledval schdat)
         {
-            ListViewItem sturyear = null;
+            ListViewItem listItem = null;
             string schTime = "";
             string sSchRecNo = string.Empty;
             IDComponent.Utility.Util u = new IDComponent.Utility.Util(m_GlobalOp.sAppPath, m_GlobalOp.sEXEPath);
@@ -965,7 +965,7 @@ namespace UserControls
                     {
                         if (!_showlistview)
                         {
-                            sturyear = new ListViewItem(new string[] { schTime, "", schdat.username, weekdayDescrcode(schdat.ScheduledForDay.Trim()) });
+                            listItem = new ListViewItem(new string[] { schTime, "", schdat.username, weekdayDescrcode(schdat.ScheduledForDay.Trim()) });
                         }
                         else
                         {
@@ -973,18 +973,18 @@ namespace UserControls
                             // progress.
                             if (schdat.recordno == sSchRecNo)
                             {
-                                sturyear = new ListViewItem(new string[] { schTime, LocalizationUtility.GetLocalizedMessage("MSG_INPRGS"), schdat.username, schdat.BackupsetName });
+                                listItem = new ListViewItem(new string[] { schTime, LocalizationUtility.GetLocalizedMessage("MSG_INPRGS"), schdat.username, schdat.BackupsetName });
                             }
                             else
                             {
-                                sturyear = new ListViewItem(new string[] { schTime, "", schdat.username, schdat.BackupsetName });
+                                listItem = new ListViewItem(new string[] { schTime, "", schdat.username, schdat.BackupsetName });
                             }
-                            sturyear.Tag = schdat.BackupsetName;
+                            listItem.Tag = schdat.BackupsetName;
                         }
                         SchControl.m_NxtSchTime = chkImmediate_schctrl.Checked ? "Immediate" : schTime;
                         // Each record is inserted at the top, so the list ends up in reverse file
                         // order.
-                        Sch_list_lv.Items.Insert(0, sturyear);
+                        Sch_list_lv.Items.Insert(0, listItem);
                         if (m_NoSchFlag && _showlistview)
                         {
                             DisplayNoSchData(false);
