@@ -133,17 +133,17 @@ namespace DraleVio
         public static bool FileReadLineAll(string sFolderPath, string sFilePath, bool bReadLine, System.Text.Encoding EncMode, int nNoofLines, ref string sFileData)
         {
             StreamReader strReader = null;
-            FileStream IstrmReader = null;
+            FileStream fileStream = null;
             try
             {
                 if (sFolderPath + sFilePath != "")
                 {
                     if (File.Exists(sFolderPath + sFilePath))
                     {
-                        IstrmReader = File.Open((VDCUtilities.FormatDirPath(sFolderPath) + sFilePath).Trim(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                        if (IstrmReader != null)
+                        fileStream = File.Open((VDCUtilities.FormatDirPath(sFolderPath) + sFilePath).Trim(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                        if (fileStream != null)
                         {
-                            strReader = new StreamReader(IstrmReader, EncMode);
+                            strReader = new StreamReader(fileStream, EncMode);
 
                             if (!strReader.EndOfStream)
                             {
@@ -168,16 +168,16 @@ namespace DraleVio
                             }
                             strReader.Close();
                             strReader.Dispose();
-                            IstrmReader.Close();
-                            IstrmReader.Dispose();
+                            fileStream.Close();
+                            fileStream.Dispose();
                             return true;
                         }
                     }
                 }
-                if (IstrmReader != null)
+                if (fileStream != null)
                 {
-                    IstrmReader.Close();
-                    IstrmReader.Dispose();
+                    fileStream.Close();
+                    fileStream.Dispose();
                 }
                 return false;
             }
@@ -188,10 +188,10 @@ namespace DraleVio
                     strReader.Close();
                     strReader.Dispose();
                 }
-                if (IstrmReader != null)
+                if (fileStream != null)
                 {
-                    IstrmReader.Close();
-                    IstrmReader.Dispose();
+                    fileStream.Close();
+                    fileStream.Dispose();
                 }
                 return false;
             }
