@@ -229,8 +229,7 @@ namespace LorsaRel.ViewModels.Utility
         /// </summary>
         public string GetSyncStaus()
         {
-            string status = LocalizationUtility.GetLocalizedMessage("MSG_SYNC_FILES_ARE_UPTODATE");
-            return status;
+            return LocalizationUtility.GetLocalizedMessage("MSG_SYNC_FILES_ARE_UPTODATE");
         }
 
         /// <summary>
