@@ -85,7 +85,7 @@ namespace NtfsReaderSample
         {
             string MainDBFilePath = string.Empty;
             string globalpath = string.Empty;
-            string param3 = string.Empty;
+            string mode = string.Empty;
             string ntfsReaderLogPath = string.Empty;
             string TempPath = string.Empty;
             string Path = string.Empty;
@@ -108,21 +108,21 @@ namespace NtfsReaderSample
                 MainDBFilePath = args[0];
                 ntfsReaderLogPath = args[2];
                 Path = args[1];
-                param3 = args[3];
+                mode = args[3];
 
                 //read drive list from global path  txt
                 globalpath = Path + @"\globalpath.txt";
                 // Runs before util exists, so nothing here may log. The chosen file name tells the
                 // caller which phase the status belongs to.
-                if (param3.Equals("PROCESSBITMAPERROR"))
+                if (mode.Equals("PROCESSBITMAPERROR"))
                 {
                     statusPath = ntfsReaderLogPath + @"\" + "ntfsReaderProcessError.txt";
                 }
-                else if (param3.Equals("UPDATE") || param3.Equals("UPDATENTFS"))
+                else if (mode.Equals("UPDATE") || mode.Equals("UPDATENTFS"))
                 {
                     statusPath = ntfsReaderLogPath + @"\" + "ntfsReaderSync.txt";
                 }
-                else if (param3.Equals("UPDATEACL") || param3.Equals("UPDATEACLNTFS"))
+                else if (mode.Equals("UPDATEACL") || mode.Equals("UPDATEACLNTFS"))
                 {
                     statusPath = ntfsReaderLogPath + @"\" + "ntfsReaderSyncComplete.txt";
                 }
@@ -155,7 +155,7 @@ namespace NtfsReaderSample
 
                 // The bitmap probe does not need the metadata archive, so it runs and returns
                 // before the archive-existence check below.
-                if (param3.Equals("PROCESSBITMAPERROR"))
+                if (mode.Equals("PROCESSBITMAPERROR"))
                 {
                     ProcessDrivesForBitMapError();
                     File.WriteAllText(statusPath, "SUCCESS");
@@ -177,7 +177,7 @@ namespace NtfsReaderSample
 
                 DateTime statusStamp = File.GetLastWriteTimeUtc(statusPath);
                 Stopwatch stopWatch1 = new Stopwatch();
-                if (param3.Equals("UPDATE"))
+                if (mode.Equals("UPDATE"))
                 {
                     //update NTFS for USN parsed fiels from change jounral
                     stopWatch1.Restart();
@@ -185,7 +185,7 @@ namespace NtfsReaderSample
                     stopWatch1.Stop();
                     util.Write_SystemBkpRestrTrace("NtfsReader:UpdateForIncrementalBackup::Time taken to execute UpdateForIncrementalBackup: " + stopWatch1.Elapsed.ToString(), Util.Operation.None);
                 }
-                else if(param3.Equals("UPDATEACL"))
+                else if(mode.Equals("UPDATEACL"))
                 {
                     stopWatch1.Restart();
                     //update ACL for USN parsed fiels from change jounral
@@ -193,7 +193,7 @@ namespace NtfsReaderSample
                     stopWatch1.Stop();
                     util.Write_SystemBkpRestrTrace("NtfsReader:UpdateOnlyACLintoDB::Time taken to execute UpdateOnlyACLintoDB: " + stopWatch1.Elapsed.ToString(), Util.Operation.None);
                 }
-                else if(param3.Equals("UPDATENTFS"))
+                else if(mode.Equals("UPDATENTFS"))
                 {
                     stopWatch1.Restart();
                     UpdateNTFSDBIfBitMapError(MainDBFilePath, ntfsReaderLogPath);
@@ -201,7 +201,7 @@ namespace NtfsReaderSample
                     util.Write_SystemBkpRestrTrace("NtfsReader:UpdateNTFSDBIfBitMapError::Time taken to execute UpdateNTFSDBIfBitMapError: " + stopWatch1.Elapsed.ToString(), Util.Operation.None);
 
                 }
-                else if(param3.Equals("UPDATEACLNTFS"))
+                else if(mode.Equals("UPDATEACLNTFS"))
                 {
                     stopWatch1.Restart();
                     //update ACL for USN parsed fiels from change jounral
