@@ -244,7 +244,7 @@ namespace BackupTray
                 this.SCH_RESTORE_TERM_FILE = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("schedulerestoretermfile");
                 this.AppID = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("Id");
                 this.EXLUDE_PARTIALFOLDERPATH = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("ExclPartFldPath");
-                string sMI = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBLocalAppPathFName");
+                string localPathFileName = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IBLocalAppPathFName");
                 IDREGPATH = IDComponent.AppResource.ResourceDictionary.Resources.GetResource("IDREGPATH");
 
                 FileReadWrite fileRW = new FileReadWrite();
@@ -267,9 +267,9 @@ namespace BackupTray
                 // end of the constructor. The sync config path is therefore built from an empty
                 // user name.
                 Sync.UserSettingsReaderWriter.SetConfigurationValue(Sync.PathEngine.GetSyncConfigFullFilePath(this.sUserName), Sync.ConfigurationKey.SYNC_CurrentProfile, IDComponent.Utility.Util.StripSpecialChars(IDComponent.Utility.Util.GetCurrentProfilename()));
-                if (File.Exists(FILEPATHNAME + sMI) == false)
+                if (File.Exists(FILEPATHNAME + localPathFileName) == false)
                 {
-                    objUtil.File_WriteAppend(FILEPATHNAME, sMI, LOCALPATH, false, false, 0, System.Text.Encoding.Unicode);
+                    objUtil.File_WriteAppend(FILEPATHNAME, localPathFileName, LOCALPATH, false, false, 0, System.Text.Encoding.Unicode);
                 }
                 toolTips.SetToolTip(pictHelp, IDComponent.AppResource.ToolTips.GetLocalizationString("MSG_ONLINE_HELP"));
 
