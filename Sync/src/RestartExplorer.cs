@@ -93,9 +93,9 @@ namespace Sync
                 // exited.
                 result = Convert.ToInt32(obj2["ParentProcessId"]);
             }
-            catch (Exception expreion)
+            catch (Exception ex)
             {
-                Console.WriteLine(expreion.ToString());
+                Console.WriteLine(ex.ToString());
                 result = 0;
             }
             return result;
