@@ -20,9 +20,9 @@ namespace Sync
         {
         }
 
-        internal EVSAPI(FormProgressforVersion formprogree)
+        internal EVSAPI(FormProgressforVersion formProgress)
         {
-            formProgressVersion = formprogree;
+            formProgressVersion = formProgress;
         }
 
         /// <param name="StartInfoArguments"></param>
