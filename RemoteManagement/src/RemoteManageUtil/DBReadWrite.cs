@@ -185,25 +185,25 @@ namespace RemoteManagement.RemoteManageUtil
 
                 DBResult result;
                 bool tokenrefreshed = false;
-                UpdateServerTimeisCalledFrom weishinser = UpdateServerTimeisCalledFrom.DBWebsock;
+                UpdateServerTimeisCalledFrom calledfrom = UpdateServerTimeisCalledFrom.DBWebsock;
                 do
                 {
                     //Websocket
                     DBWebsock web = new DBWebsock();
                     result = web.StartWebsock("wss://" + ip + ":" + portno + "/" + WebManageConstants.EVSNOTIFY_WS + WebManageConstants.EVSNOTIFYDB + dbpath, Util.ConvertToBase64(data), request.token);
-                    weishinser = UpdateServerTimeisCalledFrom.DBWebsock;
+                    calledfrom = UpdateServerTimeisCalledFrom.DBWebsock;
                     if (!result.Status && (result.Data == null || result.Data.ToString() != "4009"))
                     {
                         //REST fallback when the socket fails
                         result = new DBHttpCall().PostHttpCall(ip, portno, dbpath, request.channeltype == DBChannelType.read, Util.ConvertToBase64(data));
-                        weishinser = UpdateServerTimeisCalledFrom.DBRestAPI;
+                        calledfrom = UpdateServerTimeisCalledFrom.DBRestAPI;
                     }
                     // "4009" is the text both transports put in Data on an authentication failure.
                     // Without a subscriber it counts as an ordinary failure.
                     if (result.Data != null && result.Data.ToString() == "4009" && UpdateWebsockServerToken != null && !tokenrefreshed)
                     {
                         RemoteLog.Write_Trace("Retry call from  DBWrite: " + request.table.ToString());
-                        request.token = UpdateWebsockServerToken(weishinser);
+                        request.token = UpdateWebsockServerToken(calledfrom);
                         tokenrefreshed = true;
                         // Set to 2 so the decrement below brings it to 1. The loop then sends the
                         // request once more, with the new token stored on the request.
