@@ -225,8 +225,7 @@ namespace VmwareBackup
 
         public string getThumbprint(string Serverip)
         {
-            string thubm=Utility.GetRemoteCertificateThumbprint(Serverip, 443, 100000);
-            return thubm;
+            return Utility.GetRemoteCertificateThumbprint(Serverip, 443, 100000);
         }
 
         public bool checkforcancel(string filename, bool termcomp)
