@@ -545,9 +545,9 @@ namespace BrimeRel
 
                 string sourceFilePath = "";
 
-                string ditinatinFile = System.DateTime.Now.ToString("MM-dd-yyyy") + ".xml";
+                string destinationFile = System.DateTime.Now.ToString("MM-dd-yyyy") + ".xml";
 
-                string ditinatinFilePaht = Path.Combine(folderPath, ditinatinFile);
+                string destinationFilePath = Path.Combine(folderPath, destinationFile);
 
 
                 if (latestFile.Name == "CurrIntBackup.xml" ||
@@ -588,20 +588,20 @@ namespace BrimeRel
                     }
                 }
 
-                if (File.Exists(ditinatinFilePaht))
+                if (File.Exists(destinationFilePath))
                 {
                     objUtil.Write_Trace("Daily file exists. Appending updated records...");
 
                     XDocument daily;
 
-                    using (var fs = new FileStream(ditinatinFilePaht, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (var fs = new FileStream(destinationFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         daily = XDocument.Load(fs);
                     }                   
 
                     daily.Root?.Add(recordsToAppend);
 
-                    using (var fs = new FileStream(ditinatinFilePaht, FileMode.Create, FileAccess.Write, FileShare.None))
+                    using (var fs = new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
                         daily.Save(fs);
                     }                 
@@ -609,14 +609,14 @@ namespace BrimeRel
                 }
                 else
                 {
-                    using (var fs = new FileStream(ditinatinFilePaht, FileMode.Create, FileAccess.Write, FileShare.None))
+                    using (var fs = new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
                         xmlDoc.Save(fs);
                     }
 
                     File.Delete(sourceFilePath);
 
-                    objUtil.Write_Trace("File renamed to: " + ditinatinFile + " with updated status.");
+                    objUtil.Write_Trace("File renamed to: " + destinationFile + " with updated status.");
                 }
             }
             catch (Exception ex)
