@@ -110,7 +110,7 @@ namespace BrimeRel
                 if (backuppath.StartsWith("\\\\"))
                 {
                     bool bStorageOnMapdrive = false;
-                    bool bStorageOnMapdy = false;
+                    bool bStorageInMapDetails = false;
                     // The trailing backslash is removed so the server name matches the entries in
                     // the map information files.
                     string machineName = (storageServer.TrimEnd('\\'));
@@ -191,7 +191,7 @@ namespace BrimeRel
                                 // The loop does not stop at the first match. Each matching entry
                                 // runs net use again and rewrites backuppath, so the last match
                                 // decides the drive letter.
-                                bStorageOnMapdy = true;
+                                bStorageInMapDetails = true;
 
                                 List<string> results = new List<string>();
                                 if (!objUtil.CheckNetUseCommand(scratchPadServer, mapDetail.UserName, mapDetail.Password, ref results, ref driveLetter, "", false))
@@ -210,7 +210,7 @@ namespace BrimeRel
                             }
                         }
                     }
-                    if (!bStorageOnMapdrive && !bStorageOnMapdy)
+                    if (!bStorageOnMapdrive && !bStorageInMapDetails)
                     {
                         string log = string.Format(IDComponent.Localization.LocalizationResourceManager.GetLocalizedMessage("MSG_ADV_BACKUP_FAIL_NETDRV"),
                                                                 "Microsoft 365 backup", storageServer);
