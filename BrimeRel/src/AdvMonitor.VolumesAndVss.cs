@@ -21,7 +21,7 @@ namespace BrimeRel
     {
         public string get_AllVolumes_for_dynamicDisk(List<string> dynamicDisks, ref  List<XmlElement> diskXmlelement, XmlDocument report, ref bool isSpannedDisk, ref string fallbackvolumes, ref bool isOsDriveLocked)
         {
-            string readtkpath1 = string.Empty;
+            string volumes = string.Empty;
             try
             {
                 Dictionary<string, string> diskSpaceMap = GetDrivesUsedSpace();
@@ -171,7 +171,7 @@ namespace BrimeRel
                                         nodebasicswitchpartition1.SetAttribute("UsedSpace", partDiskFree);
                                     }
 
-                                    readtkpath1 = readtkpath1 + "#" + partitionName;
+                                    volumes = volumes + "#" + partitionName;
                                     fallbackvolumes = fallbackvolumes + "#" + partitionName;
                                     nodeDisk.AppendChild(nodebasicswitchpartition1);
                                 }
@@ -218,12 +218,12 @@ namespace BrimeRel
                 objUtil.Write_Trace("error in get_AllVolumes_for_dynamicDisk " + ssException.ToString());
 
             }
-            return readtkpath1;
+            return volumes;
         }
 
         public string getAllVolumes(ref List<XmlElement> diskXmlelement, XmlDocument report, ref string fallbackvolumes, ref string spandisk, ref double version_os)
         {
-            string readtkpath = string.Empty;
+            string volumes = string.Empty;
 
             try
             {
@@ -270,15 +270,15 @@ namespace BrimeRel
 
                     if (dynamicDisks.Count == 0)
                     {
-                        readtkpath = getAllPartitions_wmi(internaldisk, ref diskXmlelement, report, ref fallbackvolumes, ref isOsDriveLocked);
+                        volumes = getAllPartitions_wmi(internaldisk, ref diskXmlelement, report, ref fallbackvolumes, ref isOsDriveLocked);
 
-                        if (string.IsNullOrEmpty(readtkpath))
+                        if (string.IsNullOrEmpty(volumes))
                         {
-                            readtkpath+= get_AllVolumes_basicDisk_fallback(internaldisk, ref diskXmlelement, report, ref fallbackvolumes, ref isOsDriveLocked);
+                            volumes+= get_AllVolumes_basicDisk_fallback(internaldisk, ref diskXmlelement, report, ref fallbackvolumes, ref isOsDriveLocked);
 
-                            if (readtkpath.Length > 0)
+                            if (volumes.Length > 0)
                             {
-                                readtkpath = readtkpath + "\\";
+                                volumes = volumes + "\\";
 
                             }
                             if (fallbackvolumes.Length > 0)
@@ -302,7 +302,7 @@ namespace BrimeRel
                             internaldisk.Remove(dyDisk);
                         }
                         bool isSpannedDisk = false;
-                        readtkpath = get_AllVolumes_for_dynamicDisk(dynamicDisks, ref diskXmlelement, report,ref isSpannedDisk,ref fallbackvolumes,ref isOsDriveLocked);
+                        volumes = get_AllVolumes_for_dynamicDisk(dynamicDisks, ref diskXmlelement, report,ref isSpannedDisk,ref fallbackvolumes,ref isOsDriveLocked);
 
                         if (isOsDriveLocked)
                         {
@@ -318,18 +318,18 @@ namespace BrimeRel
                         }
                         else
                         {
-                            objUtil.Write_Trace("dynamic volumes are " + readtkpath);
+                            objUtil.Write_Trace("dynamic volumes are " + volumes);
                             if (internaldisk.Count > 0)
                             {
-                                string readtkpath2 = getAllPartitions_wmi(internaldisk, ref diskXmlelement, report,ref fallbackvolumes, ref isOsDriveLocked);
+                                string basicVolumes = getAllPartitions_wmi(internaldisk, ref diskXmlelement, report,ref fallbackvolumes, ref isOsDriveLocked);
 
-                                if (string.IsNullOrEmpty(readtkpath2))
+                                if (string.IsNullOrEmpty(basicVolumes))
                                 {
-                                    readtkpath2 =readtkpath2+ get_AllVolumes_basicDisk_fallback(internaldisk, ref diskXmlelement, report, ref fallbackvolumes, ref isOsDriveLocked);
+                                    basicVolumes =basicVolumes+ get_AllVolumes_basicDisk_fallback(internaldisk, ref diskXmlelement, report, ref fallbackvolumes, ref isOsDriveLocked);
 
-                                    if (readtkpath2.Length > 0)
+                                    if (basicVolumes.Length > 0)
                                     {
-                                        readtkpath2 = readtkpath2 + "\\";
+                                        basicVolumes = basicVolumes + "\\";
 
                                     }
                                     if (fallbackvolumes.Length > 0)
@@ -338,20 +338,20 @@ namespace BrimeRel
                                     }
                                 }
 
-                                readtkpath += readtkpath2;
+                                volumes += basicVolumes;
 
                                 if (isOsDriveLocked)
                                 {
                                     spandisk = "2";
                                     return string.Empty;
                                 }
-                                objUtil.Write_Trace("dynamic volumes + basic volumes are " + readtkpath);
+                                objUtil.Write_Trace("dynamic volumes + basic volumes are " + volumes);
                             }
                             else
                             {
-                                if (readtkpath.Length > 0)
+                                if (volumes.Length > 0)
                                 {
-                                    readtkpath = readtkpath + "\\";
+                                    volumes = volumes + "\\";
 
                                 }
                                 if (fallbackvolumes.Length > 0)
@@ -373,13 +373,13 @@ namespace BrimeRel
                 objUtil.Write_Trace("error in getAllVolumes " + ssException.ToString());
             }
 
-            return readtkpath;
+            return volumes;
         }
 
         // volume enumeration alternative if wmi based volumes backup fails
         public string get_AllVolumes_basicDisk_fallback(List<string> internaldisk, ref  List<XmlElement> diskXmlelement, XmlDocument report, ref string fallbackvolumes, ref bool isOsDriveLocked)
         {
-            string readtkpath1 = string.Empty;
+            string volumes = string.Empty;
             try
             {
                 Dictionary<string, string> diskSpaceMap = GetDrivesUsedSpace();
@@ -524,7 +524,7 @@ namespace BrimeRel
                                         nodebasicswitchpartition1.SetAttribute("UsedSpace", partDiskFree);
                                     }
 
-                                    readtkpath1 = readtkpath1 + "#" + partitionName;
+                                    volumes = volumes + "#" + partitionName;
                                     fallbackvolumes = fallbackvolumes + "#" + partitionName;
                                     nodeDisk.AppendChild(nodebasicswitchpartition1);
                                 }
@@ -557,14 +557,14 @@ namespace BrimeRel
                     }
                 }
 
-                objUtil.Write_Trace("get_AllVolumes_for_BasicDisk fallback completed successfully::"+ readtkpath1);
+                objUtil.Write_Trace("get_AllVolumes_for_BasicDisk fallback completed successfully::"+ volumes);
             }
             catch (Exception ssException)
             {
                 objUtil.Write_Trace("error in get_AllVolumes_for_BasicDisk " + ssException.ToString());
 
             }
-            return readtkpath1;
+            return volumes;
         }
 
 
