@@ -62,7 +62,7 @@ namespace BrimeRel
             Utility.Util apiTrustUtil = new Utility.Util(Utility.Util.GetAppDataPath(), string.Empty);
             Connect.ApiTrustCache.Initialize(role, signatureValidationEnabled, null, apiTrustUtil);
             this.InitializeComponent();
-            this.ServiceName = (string)AppResource.ResourceDictionary.Resources.GetResource("ServiceName");
+            this.ServiceName = AppResource.ResourceDictionary.Resources.GetResource("ServiceName");
             objSerUtil = new ServiceUtil();
             CanHandleSessionChangeEvent = true;
             CanStop = true;
@@ -797,9 +797,9 @@ namespace BrimeRel
             try
             {
                 string _remoteInstall = string.Empty;
-                string trayexe = (string)AppResource.ResourceDictionary.Resources.GetResource("StrTrayExeName");
-                string guiexe = (string)AppResource.ResourceDictionary.Resources.GetResource("GUI_EXE_NAME");
-                string bglaunchexe = (string)AppResource.ResourceDictionary.Resources.GetResource("BackgroundExe");
+                string trayexe = AppResource.ResourceDictionary.Resources.GetResource("StrTrayExeName");
+                string guiexe = AppResource.ResourceDictionary.Resources.GetResource("GUI_EXE_NAME");
+                string bglaunchexe = AppResource.ResourceDictionary.Resources.GetResource("BackgroundExe");
                 objUtil.ReadUserProfile(localPath + IBCOMMON, IBWINIDRIVEINI, ELMERAIDRIVE, "REMOTEINSTALL", ref _remoteInstall);
                 if (_remoteInstall == "1")
                 {
@@ -910,7 +910,7 @@ namespace BrimeRel
             try
             {
                 ProcessStartInfo objPSI = new ProcessStartInfo();
-                objPSI.FileName = ExePath + (string)AppResource.ResourceDictionary.Resources.GetResource("STOPEXE");
+                objPSI.FileName = ExePath + AppResource.ResourceDictionary.Resources.GetResource("STOPEXE");
                 objPSI.Arguments = ELMERAIDRIVE + " 1";
                 objPSI.CreateNoWindow = true;
                 objPSI.UseShellExecute = false;
@@ -1034,7 +1034,7 @@ namespace BrimeRel
             string sBgMutexPrefix = "Global\\" + sMutexId + APPLICATIONID + "_";
             try
             {
-                sbBackgroundExe.Append((string)AppResource.ResourceDictionary.Resources.GetResource("BackgroundExe"));
+                sbBackgroundExe.Append(AppResource.ResourceDictionary.Resources.GetResource("BackgroundExe"));
                 if (objScheduler == null)
                     return;
                 BackupSetType? bkpSetType = null;
@@ -1272,7 +1272,7 @@ namespace BrimeRel
                 }
                 guid = "BrimeRel";
                 AppResource.ResourceDictionary.Resources.LoadResources(1);
-                APPLICATIONID = (string)AppResource.ResourceDictionary.Resources.GetResource("Id");
+                APPLICATIONID = AppResource.ResourceDictionary.Resources.GetResource("Id");
                 using (mutex = new Mutex(false, "Global\\" + guid + APPLICATIONID))
                 {
                     if (!mutex.WaitOne(0, false))
