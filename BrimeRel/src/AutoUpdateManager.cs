@@ -19,7 +19,7 @@ namespace BrimeRel
         /// The first check runs 2 minutes after Start and then repeats every 24 hours on a
         /// thread-pool timer.
         /// </summary>
-        private const int initalDelay = 2 * 60 * 1000;  //2 min
+        private const int initialDelay = 2 * 60 * 1000;  //2 min
         private const int autoUpdateCheckInterval = 24 * 60 * 60 * 1000;//every 24 hour
         private IDComponent.Utility.Util objUtil;
         private string LOCALPATH = string.Empty, EXEPATH = string.Empty;
@@ -55,7 +55,7 @@ namespace BrimeRel
         public void Start()
         {
             TimerCallback autoUpdateCB = new TimerCallback(AutoUpdate_TimerTick);
-            timerAutoUpdateCheck = new System.Threading.Timer(autoUpdateCB, string.Empty, initalDelay, autoUpdateCheckInterval);
+            timerAutoUpdateCheck = new System.Threading.Timer(autoUpdateCB, string.Empty, initialDelay, autoUpdateCheckInterval);
         }
 
         #region "Timer notification tick event"
