@@ -60,8 +60,8 @@ namespace SQLWrapperdll
                         writetrace("Unable to get DBdetails " + database, sApploc);
 
                     }
-                    string oulbkptime = "";
-                    string backuptype = checkstatus(servername, database, backuppath, schduletype, ref oulbkptime);
+                    string recoverymodel = "";
+                    string backuptype = checkstatus(servername, database, backuppath, schduletype, ref recoverymodel);
                     if ( backuptype.ToLower() == "fullbackup" )
                     {
                         backupFullList.Add(database);
@@ -3465,7 +3465,7 @@ namespace SQLWrapperdll
         /// <param name="bsuccess"></param>
         public void SQLDBbackup(string servername, string username, string password, string database, string backuppath, string schduletype, ref bool bsuccess)
         {
-            string oulbkptime = "";
+            string recoverymodel = "";
             nrestore = false;
             string strtservername = servername;
             sApploc = getlocalapp();
@@ -3482,7 +3482,7 @@ namespace SQLWrapperdll
             {
                 strtservername = servername.Replace("\\", " ");
             }
-            string backuptype = checkstatus(servername, database, backuppath, schduletype, ref oulbkptime);
+            string backuptype = checkstatus(servername, database, backuppath, schduletype, ref recoverymodel);
 
             if ( backuptype.ToLower() == "fullbackup" )
             {
