@@ -231,9 +231,9 @@ namespace BrimeRel
                                     }
                                 }
                             }
-                            catch (Exception ring)
+                            catch (Exception exd)
                             {
-                                objUtil.Write_Trace("Error in AdvMonitor.StartDiskImageBackup: Disk_trace.txt" + ring.ToString());
+                                objUtil.Write_Trace("Error in AdvMonitor.StartDiskImageBackup: Disk_trace.txt" + exd.ToString());
                             }
                             // A generic reason is used when the trace is missing, empty or has no
                             // matching line.
