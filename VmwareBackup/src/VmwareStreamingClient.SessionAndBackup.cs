@@ -666,7 +666,7 @@ namespace VmwareBackup
                         startoffset = diskinfo.startOffset + diskinfo.length;
                         continue;
                     }
-                    writetrace("new Incremental operation totallength" + ((long)diskinfo.changedArea.Length).ToString());
+                    writetrace("new Incremental operation totallength" + diskinfo.changedArea.Length.ToString());
                     writetrace("start sector::" + diskinfo.startOffset.ToString());
                     writetrace("start length::" + diskinfo.length.ToString());
                     for (long i = 0; i < diskinfo.changedArea.Length; i += 1L)
