@@ -32,16 +32,16 @@ namespace BrimeRel
                 string sIniVal = string.Empty;
                 IDComponent.Utility.ErrorCodes erroCode = ErrorCodes.Success;
                 string driveletter = string.Empty;
-                string reason = string.Empty;
+                string sLogfile = string.Empty;
 
                 //if silent process then check in specified parameters
                 if (string.IsNullOrEmpty(sSessionFile))
-                    IDComponent.Utility.Util.CreateTimeStampFile(ref reason);
+                    IDComponent.Utility.Util.CreateTimeStampFile(ref sLogfile);
                 else
-                    reason = sSessionFile;
+                    sLogfile = sSessionFile;
 
                 //Create backup start trace
-                objUtil.Write_Log(reason, "[HEADER:]", 0);
+                objUtil.Write_Log(sLogfile, "[HEADER:]", 0);
 
                 //check destination is mapped drive
                 if(strDiskImgDestPath.StartsWith(@"\\"))
@@ -75,7 +75,7 @@ namespace BrimeRel
                             string sErrMsg = objUtil.GetErrorByPriority(_lstNetuseExitCodes);
                             string sMsg = "Unable to continue disk image backup. " + "Reason: Unable to connect to network drive : " + driveletter + " " + "Error: " + sErrMsg;
                             objUtil.Write_Trace(sMsg + " Because of Net Use error.");
-                            objUtil.Write_Log(reason, sMsg, 2);
+                            objUtil.Write_Log(sLogfile, sMsg, 2);
                             erroCode = ErrorCodes.MapedDriveAcessError;
                             // The number written to map_perm.txt is a status code. Here 3 means
                             // the net use failed, 2 means no mapping data was found, and 1 means
@@ -118,7 +118,7 @@ namespace BrimeRel
                                     string sErrMsg = objUtil.GetErrorByPriority(_lstNetuseExitCodes);
                                     string sMsg = "Unable to continue disk image backup. " + "Reason: Unable to connect to network drive : " + driveletter + " " + "Error: " + sErrMsg;
                                     objUtil.Write_Trace(sMsg + " Because of Net Use error.");
-                                    objUtil.Write_Log(reason, sMsg, 2);
+                                    objUtil.Write_Log(sLogfile, sMsg, 2);
                                     erroCode = ErrorCodes.MapedDriveAcessError;
                                     File.WriteAllText(objUtil.APPDATA_PATH + IBCOMMON + "\\map_perm.txt", "3");
                                     return bDiskImgResult;
@@ -140,7 +140,7 @@ namespace BrimeRel
                     {
                         string sMsg = "Unable to continue disk image backup. " + "Reason: Unable to connect to network drive : " + strDiskImgDestPath;
                         objUtil.Write_Trace(sMsg + " Because Mapped drive details file not found.");
-                        objUtil.Write_Log(reason, sMsg, 2);
+                        objUtil.Write_Log(sLogfile, sMsg, 2);
                         File.WriteAllText(objUtil.APPDATA_PATH + IBCOMMON + "\\map_perm.txt", "2");
                         return bDiskImgResult;
                     }
@@ -235,7 +235,7 @@ namespace BrimeRel
                         {
                             sMsgIn = "Unable to continue disk image backup to the mapped drive: " + strDiskImgDestPath + " Run ElmeRa service in Administrator mode.";
                             objUtil.Write_Trace(sMsgIn);
-                            objUtil.Write_Log(reason, sMsgIn, 2);
+                            objUtil.Write_Log(sLogfile, sMsgIn, 2);
                             File.WriteAllText(objUtil.APPDATA_PATH + IBCOMMON + "\\map_perm.txt", "1");
                             return bDiskImgResult;
                         }
@@ -253,7 +253,7 @@ namespace BrimeRel
                             objUtil.Write_Trace("AdvMonitor.DoDiskImageBackup() : Drive not ready condition - Drive: " + strDiskImgDestPath.Substring(0, 3));
                             sMsgIn = string.Format("Selected drive {0} is not ready.", strDiskImgDestPath.Substring(0, 3));
                             objUtil.Write_Trace(sMsgIn);
-                            objUtil.Write_Log(reason, sMsgIn, 2);
+                            objUtil.Write_Log(sLogfile, sMsgIn, 2);
                             return bDiskImgResult;
                         }
 
@@ -336,7 +336,7 @@ namespace BrimeRel
                     {
                         sMsgIn = string.Format("File system type of destination location is not supported. You may try again by changing the destination location from \"{0}:\" drive to any other drive of your choice.", sDestinationDrivePath[0].ToString());
                         objUtil.Write_Trace(sMsgIn);
-                        objUtil.Write_Log(reason, sMsgIn, 2);
+                        objUtil.Write_Log(sLogfile, sMsgIn, 2);
                         return bDiskImgResult;
                     }
                 }
@@ -360,7 +360,7 @@ namespace BrimeRel
                             strSourceDiveLetter);
 
                     objUtil.Write_Trace(sMessage);
-                    objUtil.Write_Log(reason, sMessage, 2);
+                    objUtil.Write_Log(sLogfile, sMessage, 2);
 
                     objUtil.WriteDiskBackupIniFile(backupfoldername + @"\", "Backup.ini", "DiskBackup", "BackupDiskSpaceAvailable", "False");
                     return bDiskImgResult;
@@ -374,7 +374,7 @@ namespace BrimeRel
                     {
                         string sMsg = string.Format("Unable to continue the operation. Ensure that you have write access permission for the destination location");
                         objUtil.Write_Trace(sMsg);
-                        objUtil.Write_Log(reason, sMsg, 2);
+                        objUtil.Write_Log(sLogfile, sMsg, 2);
                         return bDiskImgResult;
                     }
                 }
@@ -414,7 +414,7 @@ namespace BrimeRel
 
                 //Write session started log
                 string sTempMsg = "Started disk image " + (bIncremental ? "incremental" : "full") + " backup of " + strSourceDiveLetter + " drive to " + strDiskImgDestPath;
-                objUtil.Write_Log(reason, sTempMsg, 1);
+                objUtil.Write_Log(sLogfile, sTempMsg, 1);
                 objUtil.Write_Trace(sTempMsg);
 
                 ulong ulBackupVal;
@@ -436,7 +436,7 @@ namespace BrimeRel
                     {
                         sMsgIn = "There is no write permission for the file " + DiskImageFilePath + "Incremental backup cannot continue.";
                         objUtil.Write_Trace(sMsgIn);
-                        objUtil.Write_Log(reason, sMsgIn, 2);
+                        objUtil.Write_Log(sLogfile, sMsgIn, 2);
                         return bDiskImgResult;
                     }
                 }
@@ -452,7 +452,7 @@ namespace BrimeRel
                             "\n\nTry deleting the file manually and then try the backup again.";
 
                         objUtil.Write_Trace(sMsgIn);
-                        objUtil.Write_Log(reason, sMsgIn, 2);
+                        objUtil.Write_Log(sLogfile, sMsgIn, 2);
                         return bDiskImgResult;
                     }
 
@@ -508,12 +508,12 @@ namespace BrimeRel
                 if (sBackupStatus.ToLowerInvariant().Trim() == "success".Trim())
                 {
                     objUtil.Write_Trace("Completed disk image backup of " + strSourceDiveLetter + " drive.");
-                    objUtil.Write_Log(reason, "Completed disk image backup of " + strSourceDiveLetter + " drive to " + DiskImageFilePath, 1);
+                    objUtil.Write_Log(sLogfile, "Completed disk image backup of " + strSourceDiveLetter + " drive to " + DiskImageFilePath, 1);
                 }
                 else
                 {
                     objUtil.Write_Trace("Disk image backup failed for " + strSourceDiveLetter + " drive.");
-                    objUtil.Write_Log(reason, "Disk image backup failed for " + strSourceDiveLetter + " drive to " + DiskImageFilePath, 2);
+                    objUtil.Write_Log(sLogfile, "Disk image backup failed for " + strSourceDiveLetter + " drive to " + DiskImageFilePath, 2);
                 }
 
                 string sData = string.Empty;
@@ -529,7 +529,7 @@ namespace BrimeRel
                     {
                         if(sData.Trim().ToLowerInvariant() != "success")
                         {
-                            objUtil.Write_Log(reason, "MBR/GPT Partition backup of drive failed. MBR/GPT Partition is required for restoring Operating System drive on dissimilar hardware[different computer].", 2);
+                            objUtil.Write_Log(sLogfile, "MBR/GPT Partition backup of drive failed. MBR/GPT Partition is required for restoring Operating System drive on dissimilar hardware[different computer].", 2);
                         }
                     }
                 }                
