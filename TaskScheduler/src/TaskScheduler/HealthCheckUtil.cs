@@ -53,15 +53,15 @@ namespace TaskScheduler
 
         public static bool ReadUserProfile(string sFolderPath, string sFileName, string section, string sKey, ref string outData)
         {
-            StringBuilder sMachineID;
+            StringBuilder valueBuffer;
 
             if (sFileName == "ExchTreeInfo.ini")
             {
-                sMachineID = new StringBuilder(20480);
+                valueBuffer = new StringBuilder(20480);
             }
             else
             {
-                sMachineID = new StringBuilder(MAX_PATH_LEN);
+                valueBuffer = new StringBuilder(MAX_PATH_LEN);
             }
 
 
@@ -74,8 +74,8 @@ namespace TaskScheduler
                 if (File.Exists(sFolderPath + sFileName))
                 {
                     uint sSize = 0;
-                    sSize = GetPrivateProfileString(section, sKey, "", sMachineID, (uint)sMachineID.Capacity, sFolderPath + sFileName);
-                    outData = sMachineID.ToString();
+                    sSize = GetPrivateProfileString(section, sKey, "", valueBuffer, (uint)valueBuffer.Capacity, sFolderPath + sFileName);
+                    outData = valueBuffer.ToString();
                     outData.Substring(0, (int)sSize);
 
                     return true;
