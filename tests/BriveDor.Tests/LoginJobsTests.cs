@@ -102,6 +102,23 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void PrivateCloudAccountSetsItsKeyAtItsServerAndWebPort()
+        {
+            Assert.NotNull(LoginTests.started);
+            // Its server INI names the local private cloud's server 127.0.0.1 and web port 8081.
+            CommonLogin login = new CommonLogin("privatecloud-user", "privatecloud-pass");
+            login.CheckIsMultiUserAccount += () => false;
+            bool completed = false;
+            login.LoginCompleted += (ok, user, password, twoFA) => completed = ok;
+
+            login.Login();
+            login.AuthenticatePrivateKey("privatecloud-user", "privatecloud-pass", "cloud-key", "cloud-key", false);
+
+            Assert.True(completed);
+            Assert.Equal("cloud-key", login.PrivateKeyValidationObj.PrivateKey);
+        }
+
+        [Fact]
         public void ChosenDefaultKeyIsConfiguredAndKept()
         {
             Assert.NotNull(LoginTests.started);

@@ -264,8 +264,12 @@ namespace BriveDor.ViewModels.LoginProcess
                     string quotaServer = string.Empty, quotaServerIp = "";
                     objUtil.ReadServerProfile(ServPath.sLogPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVER", userName.Trim(), password, ref quotaServer);
                     objUtil.ReadServerProfile(ServPath.sLogPath + IBCOMMON + "\\", IBWINSERVERINI, ELMERAIDRIVE, "QUOTASERVERIP", userName.Trim(), password, ref quotaServerIp);
+                    // A private cloud's address above carries its web port, which the quota server IP would replace.
                     if (!string.IsNullOrEmpty(dataCenter) && dataCenter.ToUpper().ToString() == "PRIVATECLOUD")
+                    {
                         quotaServer = server;
+                        quotaServerIp = string.Empty;
+                    }
                     httpconnectobj.ExecutePostWithIP(quotaServer, quotaServerIp, resource, postData, isSecure, "POST", out serverresponse, "application/x-www-form-urlencoded");
 
                     string msg;
