@@ -2594,11 +2594,11 @@ namespace SQLWrapperdll
                 writetrace("Entered  DoFullBackup SQL commands:: " + cmdline, sApploc);
                 exepath = "\"" + exepath + "\"";
                 this.ExecuteShellforSQLExchange(exepath, cmdline);
-                if ( File.Exists(cmdline) )
+                if ( File.Exists(cmdline.Trim('"')) )
                 {
                     try
                     {
-                        File.Delete(cmdline);
+                        File.Delete(cmdline.Trim('"'));
                     }
                     catch ( Exception )
                     {

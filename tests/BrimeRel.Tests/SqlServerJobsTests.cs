@@ -71,6 +71,8 @@ namespace BrimeRel.Tests
         public void BackedUpDatabaseIsRestoredWithItsLogBackupUnderANewName()
         {
             Assert.Equal("Success", Backup("Secret1"));
+            // the job file holds the password in plain text: the full backup deletes it once the tool has run
+            Assert.False(File.Exists(Util.FixPath(appPath + "IBCOMMON\\SQLcmd.txt")));
             // the incremental job's next run is a log backup (into Sales.linc beside the full dump), restored after it
             File.WriteAllBytes(Path.Combine(data, "Sales.mdf"), Enumerable.Repeat((byte)8, 8192).ToArray());
             Assert.Equal("Success", Backup("Secret1"));
