@@ -582,7 +582,7 @@ namespace SQLWrapperdll
                             //if the database details is not stored in the get databse details for backup report
                             if ( !bdb )
                             {
-                                if ( string.IsNullOrEmpty(colDblist) )
+                                if ( colDblist != database )
                                 {
                                     colDblist = database;
                                 }

@@ -169,6 +169,15 @@ namespace BrimeRel.Tests
         }
 
         [Fact]
+        public void DatabaseNamedInOtherCaseByTheServerKeepsItsDetailsInItsOwnIni()
+        {
+            // the server now names the set's database in capitals, and lists another database after it
+            File.WriteAllText(Path.Combine(data, "catalog.txt"), "database|SALES|FULL|ONLINE|Sales.mdf|Sales_log.ldf\ndatabase|Archive|SIMPLE|ONLINE|Archive.mdf|Archive_log.ldf\n");
+            Assert.Equal("Success", Backup("Secret1"));
+            Assert.False(File.Exists(Util.FixPath(bkp + "\\" + Source + "\\Archive\\Sqldb.ini")));
+        }
+
+        [Fact]
         public void WrongPasswordFailsTheBackupThroughTheErrorFile()
         {
             Assert.Equal("Failure", Backup("wrong"));
