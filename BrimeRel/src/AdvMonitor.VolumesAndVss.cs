@@ -635,7 +635,7 @@ namespace BrimeRel
                 if (vssstatus == "Stopped")
                 {
                     objUtil.Write_Trace("restarting vss service ");
-                    StartService("1", 10000);
+                    StartService("VSS", 10000);
                     vssstatus = check_vssservice("VSS");
                     objUtil.Write_Trace("status of vss service after restart is " + vssstatus);
 
@@ -646,7 +646,7 @@ namespace BrimeRel
                         if (vssstatus == "Stopped")
                         {
                             objUtil.Write_Trace("restarting swprv service ");
-                            StartService("1", 10000);
+                            StartService("swprv", 10000);
                             vssstatus = check_vssservice("VSS");
                             if (vssstatus == "Running")
                             {
@@ -655,7 +655,7 @@ namespace BrimeRel
 
                                 if (vssstatus == "Stopped")
                                 {
-                                    StartService("1", 10000);
+                                    StartService("swprv", 10000);
                                     vssstatus = check_vssservice("swprv");
                                     objUtil.Write_Trace("status of swprv service after restart is " + vssstatus);
 
@@ -677,7 +677,7 @@ namespace BrimeRel
                     objUtil.Write_Trace("status of swprv service is " + vssstatus);
                     if (vssstatus == "Stopped")
                     {
-                        StartService("1", 10000);
+                        StartService("swprv", 10000);
                         vssstatus = check_vssservice("swprv");
                         objUtil.Write_Trace("status of swprv service after restart is " + vssstatus);
 
