@@ -369,13 +369,8 @@ namespace BriveDor.ViewModels.Restore
            GlobalOperation _opr = new GlobalOperation();
             try
             {
-                // Paths are only ever added to EnumRstSet. It is emptied only when nothing at all
-                // is checked, so items checked earlier and since unchecked stay in the set while
-                // anything else is checked.
-                if (_treeList.CheckedNodes.Count == 0)
-                {
-                    EnumRstSet.Clear();
-                }
+                // EnumRstSet is emptied on each save, so it holds only the nodes checked now.
+                EnumRstSet.Clear();
                 foreach (TreeNode node in _treeList.CheckedNodes)
                 {
                     if (!(EnumRstSet.Contains(node.Tag.FullPath)))
