@@ -364,8 +364,7 @@ namespace BriveDor.ViewModels.Restore
         }
 
         /// <summary>
-        /// EnumRstSet accumulates paths across calls. It is cleared only when nothing is checked,
-        /// so unchecking one node while others remain checked does not remove its path. Paths are
+        /// EnumRstSet is cleared on each call, so it holds only the nodes checked now. Paths are
         /// written one per line in UTF-16.
         /// </summary>
         public void SaveRestoreSet()
@@ -374,8 +373,7 @@ namespace BriveDor.ViewModels.Restore
             GlobalOperation _swGlobal = new GlobalOperation();
             try
             {
-                if (_treeList.CheckedNodes.Count == 0)
-                    EnumRstSet.Clear();
+                EnumRstSet.Clear();
 
                 foreach (TreeNode tn in _treeList.CheckedNodes)
                 {
