@@ -329,9 +329,9 @@ namespace BriveDor.ViewModels.Backup
                             if (CurrentBackupInformation.Instance.IsBackupGoingOn())
                             {
                                 // Only the online backup set is checked for a running backup. A
-                                // Yes answer here returns with the set unchanged; No goes on to
+                                // No answer here returns with the set unchanged; Yes goes on to
                                 // remove the items.
-                                if (BriveDorMessageBoxForm.ShowYesNoDialog("Backupset content is changed during ongoing backup operation. Do you like to restart backup with existing change?",
+                                if (!BriveDorMessageBoxForm.ShowYesNoDialog("Backupset content is changed during ongoing backup operation. Do you like to restart backup with existing change?",
                                                                      PopupType.ThreeButton, WindowType.MessageBoxWindow))
                                 {
                                     return;
