@@ -78,11 +78,10 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server
                 {
                     if (userNameTextBox.IsKeyboardFocusWithin)
                     {
-                        passwordBox.Focus();
-                        // Enabling after Focus() means a PasswordBox that starts disabled does not
-                        // take focus on this Tab. The host branch below enables first and then
-                        // focuses.
+                        // Enabled first, as the host branch below does, since a disabled
+                        // PasswordBox cannot take focus.
                         passwordBox.IsEnabled = true;
+                        passwordBox.Focus();
                     }
                     else if (passwordBox.IsKeyboardFocusWithin)
                     {

@@ -74,8 +74,8 @@ namespace BriveDor.Views.UserControls.Tab_Popup.Oracle_Server
                 {
                     if (userNameTextBox.IsKeyboardFocusWithin)
                     {
-                        passwordBox.Focus();
                         passwordBox.IsEnabled = true;
+                        passwordBox.Focus();
                     }
                     else if (passwordBox.IsKeyboardFocusWithin)
                     {
