@@ -718,6 +718,10 @@ namespace BrimeRel
                     }
                     finally
                     {
+                        // the main app waits until hypvrest.txt appears: a program that did not start, or ended
+                        // without writing it, leaves the app a failure to read
+                        if (!File.Exists(strLocalPath + IBCOMMON + "\\hypvrest.txt"))
+                            objUtil.WriteFile(strLocalPath + IBCOMMON + "\\", "hypvrest.txt", "failed::the restore program gave no result", System.Text.Encoding.UTF8);
                         IDComponent.TCP.ServerOperationsManager.Instance.OperationEnded(account, "restore");
                     }
                 });

@@ -67,6 +67,8 @@ namespace BrimeRel.Tests
 
         public void Dispose()
         {
+            // the service's restore task looks for the result file before it ends: not to be deleted before that
+            Poll.Await(() => ServerOperationsManager.Instance.IsBackupRestoreRunning() ? null : "");
             Environment.SetEnvironmentVariable("HYPERV_HOST_DIR", null);
             File.Delete(Path.Combine(exePath, "IBLocalService.txt"));
             foreach (var file in saved)
@@ -112,6 +114,14 @@ namespace BrimeRel.Tests
             Assert.Equal(7, File.ReadAllBytes(copy.First(l => l.StartsWith("Disk=")).Substring(5))[100 * 1024]);
             Assert.Contains("Name=web", File.ReadAllLines(Path.Combine(host, vmid, "vm.ini")));
             Assert.Equal(0, File.ReadAllBytes(disk)[100 * 1024]);
+        }
+
+        [Fact]
+        public void RestoreProgramThatDoesNotStartStillLeavesAFailedResultFile()
+        {
+            string service = File.ReadAllText(Path.Combine(exePath, "IBLocalService.txt"));
+            new AdvMonitor(service, exePath).OnClientRequest(this, new HyperVRestoreCommand("\"" + exePath + "\\missing_hypervbkp.exe\"") { ProfileName = Profile });
+            Assert.StartsWith("failed::", Poll.Await(() => File.Exists(common + "hypvrest.txt") ? File.ReadAllText(common + "hypvrest.txt") : null));
         }
     }
 }
