@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Json;
@@ -86,8 +87,8 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     {
                         if (string.IsNullOrWhiteSpace(_restoreAs))
                         {
-                            // Every validation of a row writes the shared restore button flag. The
-                            // button therefore follows whichever row was validated last.
+                            // Every validation of a row writes the shared restore button flag. It is
+                            // enabled again only when no row of the table fails.
                             HyperVControlViewModel.Instance.HyperVRestoreVM.IsHyperVRestoreButtonEnabled = false;
                             return "Restore As name is required.";
                         }
@@ -99,8 +100,8 @@ namespace BriveDor.ViewModels.ServerBackup.Hyperv
                     }
 
                     // This is reached for any column other than RestoreAs and for a RestoreAs
-                    // value that passes. Both re-enable the button.
-                    HyperVControlViewModel.Instance.HyperVRestoreVM.IsHyperVRestoreButtonEnabled = true;
+                    // value that passes. Both re-enable the button unless another row fails.
+                    HyperVControlViewModel.Instance.HyperVRestoreVM.IsHyperVRestoreButtonEnabled = HyperVControlViewModel.Instance.HyperVRestoreVM.VMNameRows.All(r => r.IsValid && r.RestoreAs.Length <= 100);
                     return string.Empty;
 
                 }
