@@ -69,9 +69,9 @@ namespace Sync
                 XmlDocument doc = new XmlDocument();
                 if (output.Contains("<"))
                 {
-                    doc.LoadXml(output); //may throw 'Data at root level is invalid' here
                     try
                     {
+                        doc.LoadXml(output); //may throw 'Data at root level is invalid' here
                         if (doc.SelectNodes("//tree").Count <= 0)
                         {
                             TraceWriter.Write(TraceWriter.TraceType.FAILURE, "OutPutXML GetQuota DON'T contain 'tree' node: " + output);
