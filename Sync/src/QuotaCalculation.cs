@@ -129,9 +129,9 @@ namespace Sync
             XmlDocument doc = new XmlDocument();
             if (OutputLine.Contains("<"))
             {
-                doc.LoadXml(OutputLine);
                 try
                 {
+                    doc.LoadXml(OutputLine);
                     if (doc.SelectNodes("//tree").Count <= 0)
                     {
                         TraceWriter.Write(TraceWriter.TraceType.FAILURE, "OutputXml_PostGetServerAddress DON'T contain 'tree' node: " + OutputLine);
