@@ -158,10 +158,11 @@ public class SelectiveSyncReaderWriter
         ExeConfigurationFileMap file = new ExeConfigurationFileMap();
         file.ExeConfigFilename = configFile;
         bool x = true;
+        int loopcount = 0;
         // Loops until the remove and save both succeed; every failure, such as a locked file,
-        // waits 10 ms, pumps the UI message queue and tries again, so a file that never
-        // opens keeps the caller here.
-        while (x)
+        // waits 10 ms, pumps the UI message queue and tries again, at most 100 times, so a file
+        // that never opens is left as it is.
+        while (x && loopcount++ < 100)
         {
             try
             {
@@ -224,7 +225,8 @@ public class SelectiveSyncReaderWriter
         ExeConfigurationFileMap file = new ExeConfigurationFileMap();
         file.ExeConfigFilename = configFile;
         bool x = true;
-        while (x)
+        int loopcount = 0;
+        while (x && loopcount++ < 100)
         {
             try
             {
@@ -334,7 +336,8 @@ public class SelectiveSyncReaderWriter
 
     /// <summary>
     /// Returns every appSettings entry except the "©" key, sorted by ordinal comparison. Returns
-    /// null when the file does not exist; a file with no settings gives an empty dictionary.
+    /// null when the file does not exist or can't be read in 100 tries; a file with no settings
+    /// gives an empty dictionary.
     /// </summary>
     private static SortedDictionary<string, string> FullListWhereAndWhat(string Configurationfilepath)
     {
@@ -342,7 +345,8 @@ public class SelectiveSyncReaderWriter
         file.ExeConfigFilename = Configurationfilepath;
         SortedDictionary<string, string> dictionaryNameOfFile = null;
         bool x = true;
-        while (x)
+        int loopcount = 0;
+        while (x && loopcount++ < 100)
         {
             try
             {

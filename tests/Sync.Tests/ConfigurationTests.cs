@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Sync.Tests
@@ -35,6 +36,19 @@ namespace Sync.Tests
             new MainReaderWriterofConfigurationFiles().WriteDictionary(config, new System.Collections.Generic.SortedDictionary<string, string> { { ConfigurationKey.EVSPort.ToString(), "443" } });
             Assert.Equal("443", UserSettingsReaderWriter.GetConfigurationValue(config, ConfigurationKey.EVSPort));
             Assert.Equal("/home/alice/Sync", UserSettingsReaderWriter.GetConfigurationValue(config, ConfigurationKey.SYNCROOT));
+        }
+
+        [Fact]
+        public void SelectiveSyncListCutOffMidWriteIsGivenUp()
+        {
+            PrepareAccount("erin");
+            var lists = new UserSettingsReaderWriter.SelectiveSyncReaderWriter("erin");
+            File.WriteAllText(lists.XmlPathUnSelectedList, "<?xml version=\"1.0\"?><configuration><appSettings><add key=\"/docs\" value=\"0\" />");
+
+            var read = Task.Run(() => lists.GetUncheckedFullList());
+            Assert.True(read.Wait(60000));
+            Assert.Null(read.Result);
+            Assert.True(Task.Run(() => lists.RemoveSingleEntryFromUncheckedXML("/docs")).Wait(60000));
         }
 
         [Fact]
