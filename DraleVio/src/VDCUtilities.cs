@@ -250,7 +250,7 @@ namespace DraleVio
             try
             {
                 FileSystemRights Rights = 0;
-                Rights = FileSystemRights.FullControl;
+                Rights = FileSystemRights.Modify;
                 FileSystemAccessRule AccessRule = new FileSystemAccessRule("Users",
                     Rights, InheritanceFlags.None, PropagationFlags.NoPropagateInherit, AccessControlType.Allow);
                 DirectoryInfo Directory = new DirectoryInfo(destinationDirectory);
@@ -289,7 +289,7 @@ namespace DraleVio
                 DirectorySecurity dirSecurity = di.GetAccessControl();
                 WindowsIdentity Current = WindowsIdentity.GetCurrent();
                 // Add Access rule for the inheritance
-                FileSystemAccessRule AccessRule = new FileSystemAccessRule("Users", FileSystemRights.FullControl,
+                FileSystemAccessRule AccessRule = new FileSystemAccessRule("Users", FileSystemRights.Modify,
                     InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                     PropagationFlags.None, AccessControlType.Allow);
                 dirSecurity.AddAccessRule(AccessRule);
