@@ -3310,18 +3310,18 @@ namespace SQLWrapperdll
                 writetrace("Differential Backup for database commands :: " + cmdline1, sApploc);
 
                 this.ExecuteShellforSQLExchange(exepath, cmdline1);
-                if ( !File.Exists(sDestPath + "\\" + "[" + sDatabase + "]" + "_" + "1" + ".dmp") )
+                if ( !File.Exists(sDestPath + "\\" + "[" + sDatabase + "]" + "_" + filenumber.ToLower() + ".log") )
                 {
                     Thread.Sleep(12000);
                 }
-                if ( File.Exists(sDestPath + "\\" + "[" + sDatabase + "]" + "_" + "1" + ".dmp") && !nchkcancel )
+                if ( File.Exists(sDestPath + "\\" + "[" + sDatabase + "]" + "_" + filenumber.ToLower() + ".log") && !nchkcancel )
                 {
                     writetrace("Completed the Differential backup.Started to compress ", sApploc);
-                    bool bzipsucess = zipfile(sDestPath + "\\" + sDatabase + ".linc", sDestPath + "\\" + "[" + sDatabase + "]" + "_" + "1" + ".dmp");
+                    bool bzipsucess = zipfile(sDestPath + "\\" + sDatabase + ".linc", sDestPath + "\\" + "[" + sDatabase + "]" + "_" + filenumber.ToLower() + ".log");
                     if ( bzipsucess )
                     {
                         writetrace("Successfully completed differential Backup for database :: " + sDatabase, sApploc);
-                        if ( !WriteDBdetails(sServerName, sDatabase, sUsername, sPassword, backuppath, "DIFF") )
+                        if ( !WriteDBdetails(sServerName, sDatabase, sUsername, sPassword, backuppath, "INC") )
                         {
                             bsuccess = false;
                             writetrace("Unable to get dbdetails in DoDiffbackup" + sDatabase, sApploc);
