@@ -323,17 +323,17 @@ namespace SQLWrapperdll
                                 {
                                     FullbkpTime = ( (DateTime)reader.GetSqlDateTime(3) ).ToString();
                                 }
-                                catch ( Exception ) { }
+                                catch ( Exception ) { FullbkpTime = ""; }
                                 try
                                 {
                                     DiffbkpTime = ( (DateTime)reader.GetSqlDateTime(4) ).ToString();
                                 }
-                                catch ( Exception ) { }
+                                catch ( Exception ) { DiffbkpTime = ""; }
                                 try
                                 {
                                     LogbkpTime = ( (DateTime)reader.GetSqlDateTime(5) ).ToString();
                                 }
-                                catch ( Exception ) { }
+                                catch ( Exception ) { LogbkpTime = ""; }
                                 WritePrivateProfileString(servername + "->" + colDblist, "Recovery Model", colRecoverymodel, backuppath + "Sqlbackup.ini");
                                 WritePrivateProfileString(servername + "->" + colDblist, "Log Backup Time", LogbkpTime, backuppath + "Sqlbackup.ini");
                                 WritePrivateProfileString(servername + "->" + colDblist, "Diff Backup Time", DiffbkpTime, backuppath + "Sqlbackup.ini");
