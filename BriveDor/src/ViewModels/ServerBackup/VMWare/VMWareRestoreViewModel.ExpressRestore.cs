@@ -77,9 +77,10 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                         StopServicePolling?.Invoke(this, new Util.StatusEventArgs("1"));
 
                         // Polls every 500 ms until either the service writes vddk.txt or the TCP
-                        // handler sets bVDDKDownloadRespReceived. Only the literal text "true"
-                        // (case and whitespace ignored) counts as success; an empty file ends the
-                        // wait without success.
+                        // handler sets bVDDKDownloadRespReceived, or the link to the service is
+                        // gone (a stopped service neither writes nor replies). Only the literal text
+                        // "true" (case and whitespace ignored) counts as success; an empty file ends
+                        // the wait without success.
                         do
                         {
                             Thread.Sleep(500);
@@ -100,7 +101,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                                 break;
                             }
 
-                        } while (!bVDDKDownloadRespReceived);
+                        } while (!bVDDKDownloadRespReceived && TCPClientWrapper.Instance.IsConnected);
 
                         TCPClientWrapper.Instance.MessageReceived -= Instance_MessageReceived;
 

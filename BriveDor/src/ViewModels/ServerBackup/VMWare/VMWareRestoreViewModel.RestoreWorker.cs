@@ -234,8 +234,9 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                             if (StopServicePolling != null)
                                 StopServicePolling(this, new Util.StatusEventArgs("1"));
                             // Polls every 0.5 s for the result file written by the service. The
-                            // loop ends when that file appears, or when the message handler sets
-                            // the response flag. There is no timeout.
+                            // loop ends when that file appears, when the message handler sets
+                            // the response flag, or when the link to the service is gone (a
+                            // stopped service neither writes nor replies). There is no timeout.
                             do
                             {
                                 Thread.Sleep(500);
@@ -259,7 +260,7 @@ namespace BriveDor.ViewModels.ServerBackup.VMWare
                                     break;
                                 }
                             }
-                            while (!bVDDKDownloadRespReceived);
+                            while (!bVDDKDownloadRespReceived && TCPClientWrapper.Instance.IsConnected);
 
                             TCPClientWrapper.Instance.MessageReceived -= new MessageReceivedEventHandler(Instance_MessageReceived);
                             // Without the toolkit no disk can be restored, so the whole restore
