@@ -1181,7 +1181,8 @@ namespace BriveDor.ViewModels.ServerBackup.Oracle_Server
             try
             {
                 string SQLAccType = string.Empty;
-                string exchDBPath = string.Empty;
+                // The saved set carries the "[Express]" or "[Local]" suffix of its type, as OracleServerSaveBackupSet names it.
+                string exchDBPath = IsBrivedorExpressCloudBackup ? "[Express]" : IsLocalBackupOnly ? "[Local]" : string.Empty;
 
                 ObjUtil.ReadUserProfile(IDComponent.Utility.Util.GetAppDataPath() + IBCOMMON + "\\" +
                      CurrentUserData.Username?.Trim() + "\\", IBWINSERVERINI, ELMERAIDRIVE,
