@@ -2141,8 +2141,21 @@ tasktxt += item64 + "</txtbody>"; } catch (Exception) { tasktxt += "</txtbody>";
                     if (occurance > 0)
                     {
                         string occ = destination.Substring(0, occurance);
-
-                        FileStream oFileStream = new FileStream(occ + "\\Metadata.txt", FileMode.CreateNew, FileAccess.ReadWrite);
+                        // the zip keeps the items of earlier backups to this folder: their ids stay in the map
+                        if (File.Exists(occ + "\\Metadata.txt"))
+                        {
+                            using (FileStream oldStream = new FileStream(occ + "\\Metadata.txt", FileMode.Open, FileAccess.Read))
+                            {
+                                foreach (DictionaryEntry entry in (Hashtable)bf.Deserialize(oldStream))
+                                {
+                                    if (!Guid_hash.ContainsKey(entry.Key))
+                                    {
+                                        Guid_hash.Add(entry.Key, entry.Value);
+                                    }
+                                }
+                            }
+                        }
+                        FileStream oFileStream = new FileStream(occ + "\\Metadata.txt", FileMode.Create, FileAccess.ReadWrite);
                         StreamWriter writedata = new StreamWriter(oFileStream);
                         bf.Serialize(writedata.BaseStream, Guid_hash);
                         writedata.Close();

@@ -67,6 +67,27 @@ namespace office365lib.Tests
         }
 
         [Fact]
+        public void SecondBackupToTheSameFolderKeepsEveryMailMappedForRestore()
+        {
+            var source = Service("user1@contoso.test");
+            var inbox = new Folder(source) { DisplayName = "Inbox", FolderClass = "IPF.Note" };
+            inbox.Save(WellKnownFolderName.MsgFolderRoot);
+            new EmailMessage(source) { MimeContent = new MimeContent("UTF-8", Encoding.UTF8.GetBytes(Mail)) }.Save(inbox.Id);
+            // the job's form <backup path>\<domain>\<mailbox>\<mailbox>.ofl: the metadata map goes beside the zip
+            var zip = _root + "/backup\\contoso.test\\user1\\user1.ofl";
+
+            Assert.True(new office365bkp().DobackupEWS(Admin, Password, "user1@contoso.test", zip));
+            new EmailMessage(source) { MimeContent = new MimeContent("UTF-8", Encoding.UTF8.GetBytes(Mail.Replace("Quarterly", "Yearly"))) }.Save(inbox.Id);
+            Assert.True(new office365bkp().DobackupEWS(Admin, Password, "user1@contoso.test", zip));
+
+            // restoring to the same mailbox puts each mail back onto its own copy: none is doubled
+            new office365bkp().Dorestore(Admin, "user1@contoso.test", Password, zip);
+
+            var items = inbox.FindItems(new ItemView(10)).Items;
+            Assert.Equal(new[] { "Quarterly report", "Yearly report" }, items.Select(i => i.Subject).OrderBy(s => s));
+        }
+
+        [Fact]
         public void MailboxesAreListedOnlyWithTheRightLogin()
         {
             string error = string.Empty;
