@@ -388,6 +388,29 @@ namespace BriveDor.Tests
         }
 
         [Fact]
+        public void ReindexThatTheEngineFailsReturnsWhenTheEngineEnds()
+        {
+            // The restore tree's reindex (WriteLog.DBRecreation) with no password held: the engine refuses the sign-in and sends no summary record.
+            string appData = Util.GetAppDataPath();
+            var util = new Util(appData, exePath);
+            string previousUser = string.Empty;
+            util.ReadUserProfile(appData + "IBCOMMON\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", ref previousUser);
+            util.WriteUserProfile(appData + "IBCOMMON\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", User);
+            var password = AIBackupJobTests.App.GetType("BriveDor.ViewModels.Utility.CurrentUserData").GetProperty("Password");
+            object previousPassword = password.GetValue(null);
+            try
+            {
+                password.SetValue(null, string.Empty);
+                Assert.True(Task.Run(() => new app::BriveDor.ViewModels.Utility.WriteLog().DBRecreation(string.Empty)).Wait(TimeSpan.FromSeconds(30)));
+            }
+            finally
+            {
+                password.SetValue(null, previousPassword);
+                util.WriteUserProfile(appData + "IBCOMMON\\", util.IBWINIDRIVEINI, util.ELMERAIDRIVE, "UserName", previousUser);
+            }
+        }
+
+        [Fact]
         public void ProgressWithoutTransferTotalIsDropped()
         {
             // long.Parse of the missing totrfsize throws, so a per-file message without it yields null.

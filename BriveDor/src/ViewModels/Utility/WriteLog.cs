@@ -565,8 +565,8 @@ namespace BriveDor.ViewModels.Utility
         }
 
         /// <summary>
-        /// Rebuilds the portable local index from a reindex run and returns only when that run
-        /// reports completion.
+        /// Rebuilds the portable local index from a reindex run and returns when that run
+        /// reports completion or has ended.
         /// </summary>
         public void DBRecreation(string serverRoot)
         {
@@ -639,12 +639,12 @@ namespace BriveDor.ViewModels.Utility
                 // Replaces any server root set through the parameter list with the portable disk
                 // ID.
                 evsAPIParameters.ServerRoot = evsGlobals.PortableDiskID;
-                objPS.EVS_API_EXECUTE(evsAPIParameters, false);
+                Task<bool> reindexRun = Task.Run(() => objPS.EVS_API_EXECUTE(evsAPIParameters, false));
 
                 // Blocks the calling thread until ps_ReindexOutputReceived sees the handler report
-                // completion. The wait has no time limit, so the call returns only once that
-                // happens or an exception is thrown before this loop.
-                while (!IsReindexComplete)
+                // completion, or until the run ends (EVS_API_EXECUTE returns once the engine has
+                // exited), so a run that fails without a completion record ends the wait too.
+                while (!IsReindexComplete && !reindexRun.IsCompleted)
                 {
                     Task.Delay(20).Wait();
                 }
