@@ -36,8 +36,9 @@ namespace BriveDor.ViewModels.Utility
         public static Util ObjUtil { get; set; }
 
         /// <summary>
-        /// Order of setup: the backup-set names come first, then the watcher is started and the map
-        /// filled, and ObjUtil is assigned last.
+        /// Order of setup: the backup-set names come first, then ObjUtil is assigned, so that the
+        /// catch blocks of the drive watcher and the map can trace, and then the watcher is started
+        /// and the map filled.
         /// </summary>
         static ViewModelUtility()
         {
@@ -45,10 +46,9 @@ namespace BriveDor.ViewModels.Utility
             ExpressBackupSetName = "ExpressBackupSet_" + CurrentUserData.ProfileName;
             MappedDriveBackupSetName = "MappedDriveBackupSet_Online_" + CurrentUserData.ProfileName;
             DefaultBackupSetName = "Default BackupSet_" + CurrentUserData.ProfileName;
+            ObjUtil = new Util(Util.GetAppDataPath(), AppDomain.CurrentDomain.BaseDirectory, Util.StripSpecialChars(Util.GetCurrentProfilename()));
             InitiateDriveWatcher();
             UpdateDrivesInfo();
-
-            ObjUtil = new Util(Util.GetAppDataPath(), AppDomain.CurrentDomain.BaseDirectory, Util.StripSpecialChars(Util.GetCurrentProfilename()));
         }
 
         /// <summary>
