@@ -3,7 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
+using app::BriveDor.ViewModels.ServerBackup.BrickExchange;
 using app::BriveDor.ViewModels.ServerBackup.ExchangeServer;
 using IDComponent.TCP;
 using IDComponent.Utility;
@@ -54,6 +57,48 @@ namespace BriveDor.Tests
             server.Children[0].IsChecked = true;
             Assert.True(vm.RestoreNow());
             Assert.Equal("backed up", File.ReadAllText(Path.Combine(host, "MailboxDB.edb")));
+        }
+
+        /// <summary>Runs the message box that MSExchangeServer sends to the UI context, reads it and closes it as the user would.</summary>
+        private class MessageBoxContext : SynchronizationContext
+        {
+            public readonly List<string> Shown = new List<string>();
+            public readonly ManualResetEventSlim Sent = new ManualResetEventSlim();
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => { Shown.Add(string.Concat(f.Controls[0].Controls.OfType<Label>().Select(l => l.Text))); f.Close(); });
+                    timer.Start();
+                    d(state);
+                }
+                Sent.Set();
+            }
+        }
+
+        [Fact]
+        public void BrickRestoreWhoseHelperCannotBeStartedIsNotReportedAsCompleted()
+        {
+            // the brick level helper is not beside the program here, so the restore cannot run
+            ExchangeServerControlViewModel.Instance.exchangeServer = new app::BriveDor.ViewModels.ServerBackup.MSExchangeServer(1);
+            BrickExchangeRestoreViewModel vm = BrickExchangeControlViewModel.Instance.BrickExchangeRestoreVM;
+            vm.ExchangeBrickLevelSelectedItem = new ExchangeBrickLevelModel("alice", new ExchangeBrickLevelModel("DB1", new ExchangeBrickLevelModel("EX1", null)));
+            vm.RestoreDestination = Path.Combine(root, "restored");
+            var ui = new MessageBoxContext();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                Assert.True(vm.RestoreNow());
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.True(ui.Sent.Wait(TimeSpan.FromSeconds(60)));
+            Assert.Equal(new[] { "Mailbox restore failed." }, ui.Shown);
         }
 
         [Fact]

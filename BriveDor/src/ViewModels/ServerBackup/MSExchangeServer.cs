@@ -1242,7 +1242,7 @@ namespace BriveDor.ViewModels.ServerBackup
                             // follows after a 10 ms pause.
                             ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2013_EXE), "InitiateBkRs");
                             System.Threading.Thread.Sleep(10);
-                            ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2013_EXE), RestoreArgs);
+                            e.Result = ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2013_EXE), RestoreArgs);
                         }
                         // This check is chained to the 2013 check above, so the else branch runs
                         // the brick executable only when the version is neither 2013 nor 2010.
@@ -1250,11 +1250,11 @@ namespace BriveDor.ViewModels.ServerBackup
                         {
                             ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2010_EXE), "InitiateBkRs");
                             System.Threading.Thread.Sleep(10);
-                            ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2010_EXE), RestoreArgs);
+                            e.Result = ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_2010_EXE), RestoreArgs);
                         }
                         else
                         {
-                            ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_BRICK_EXE), RestoreArgs);
+                            e.Result = ExecuteShellforSQlExchange(string.Format("\"{0}{1}\"", CurrentUserData.ExePath + "\\", IDComponent.Utility.Constants.EXCH_BRICK_EXE), RestoreArgs);
 
                         }
                     }
@@ -1265,7 +1265,7 @@ namespace BriveDor.ViewModels.ServerBackup
                         // array.
                         if (ActualArgument != null && ActualArgument.Length >= 2)
                         {
-                            ExecuteShellforSQlExchange(ActualArgument[0], ActualArgument[1]);
+                            e.Result = ExecuteShellforSQlExchange(ActualArgument[0], ActualArgument[1]);
                         }
                     }
                 }
@@ -1296,7 +1296,7 @@ namespace BriveDor.ViewModels.ServerBackup
                 // dismissed on the context captured when the restore started. If
                 // DoBricklevelRestore was called from a thread with no SynchronizationContext,
                 // uiContext is null here, and the exception is caught and logged below.
-                uiContext.Send(x => BriveDorMessageBox.Show(LocalizationUtility.GetLocalizedMessage("MSG_BRICK_RESTORECOMPLETE"),
+                uiContext.Send(x => BriveDorMessageBox.Show(LocalizationUtility.GetLocalizedMessage(e.Result as bool? == true ? "MSG_BRICK_RESTORECOMPLETE" : "MSG_BRICK_RESTOREFAILED"),
                        IDUserControlLib.ViewModels.MessageBoxServices.PopupType.Information,
                        IDUserControlLib.ViewModels.MessageBoxServices.WindowType.Normal,
                        false), null);
@@ -1306,7 +1306,7 @@ namespace BriveDor.ViewModels.ServerBackup
                 Log("MSExchangeServer", ex.Message.ToString(), "bgExchangeBrickRestore_RunWorkerCompleted");
             }
         }
-        public void ExecuteShellforSQlExchange(string Executepath, string sCmdLine)
+        public bool ExecuteShellforSQlExchange(string Executepath, string sCmdLine)
         {
             try
             {
@@ -1353,7 +1353,9 @@ namespace BriveDor.ViewModels.ServerBackup
             catch (System.Exception ex)
             {
                 Log("MSExchangeServer", ex.Message, "ExecuteShellforSQlExchange");
+                return false;
             }
+            return true;
         }
         public void WriteExchangeStatus(string Path, string Content)
         {
