@@ -64,6 +64,20 @@ public class HostTests
         Assert.False(nchange);
     }
 
+    [Fact]
+    public void ExportOfAVmTheHostNoLongerHasFailsWhereAnEarlierExportLies()
+    {
+        string vmid = NewVm(out string disk);
+        string set = Path.Combine(Path.GetTempPath(), "hvset_" + Path.GetRandomFileName());
+        string ini = Path.Combine(set, "backup.ini");
+        string status = "";
+        Assert.True(new vmbackup().exportsnapshot("web", vmid, Path.Combine(set, "configuration"), ini, ref status));
+
+        // the streaming backup's configuration folder outlives a full backup
+        vmbackup.remove_vm_new(vmid, "web");
+        Assert.False(new vmbackup().exportsnapshot("web", vmid, Path.Combine(set, "configuration"), ini, ref status));
+    }
+
     static string Export(string vmid, string disk, out string set)
     {
         set = Path.Combine(Path.GetTempPath(), "hvset_" + Path.GetRandomFileName());

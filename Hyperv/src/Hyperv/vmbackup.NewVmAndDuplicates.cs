@@ -282,8 +282,9 @@ namespace Hyperv
             return return_value;
         }
 
-        public void exportsnapshot_new(string vm_name, string vmid, string backupfolder, string inipath)
+        public bool exportsnapshot_new(string vm_name, string vmid, string backupfolder, string inipath)
         {
+            bool flag = false;
             try
             {
                 ManagementScope managementScope = new ManagementScope("root\\virtualization\\v2");
@@ -304,24 +305,26 @@ namespace Hyperv
                     methodParameters["ExportSettingData"] = GetConfigOnlyVirtualSystemExportSettingDataInstance(managementScope);
                     ManagementBaseObject managementBaseObject = serviceObject.InvokeMethod("ExportSystemDefinition", methodParameters, null);
                     // A return value of 4096 means the export runs as an asynchronous job, which
-                    // has to be awaited through ValidateOutput; other codes are not checked
-                    // further.
+                    // has to be awaited through ValidateOutput; 0 means it finished at once, and
+                    // any other code is a failure.
                     if ((uint)managementBaseObject["ReturnValue"] == 4096u)
                     {
-                        bool flag = WmiUtilities.ValidateOutput(managementBaseObject, managementScope);
+                        flag = WmiUtilities.ValidateOutput(managementBaseObject, managementScope);
                     }
                     else
                     {
-                        bool flag = false;
+                        flag = (uint)managementBaseObject["ReturnValue"] == 0u;
                     }
                     managementBaseObject.Dispose();
                 }
                 virtualMachine.Dispose();
                 serviceObject.Dispose();
             }
-            catch
+            catch (Exception ex)
             {
+                writetrace("Error in exportsnapshot_new " + ex.Message);
             }
+            return flag;
         }
 
         public bool check_for_virtualmachine(string backupfolder)
